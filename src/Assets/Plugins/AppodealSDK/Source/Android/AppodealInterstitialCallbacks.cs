@@ -1,0 +1,12 @@
+namespace AppodealAds.Unity.Android
+{
+    using AppodealAds.Unity.Common;
+
+    public class AppodealInterstitialCallbacks
+    {
+        public AppodealInterstitialCallbacks(IInterstitialAdListener listener)
+        {
+        }
+
+    }
+}

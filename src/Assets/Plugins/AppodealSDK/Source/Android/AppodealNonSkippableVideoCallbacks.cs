@@ -1,0 +1,12 @@
+namespace AppodealAds.Unity.Android
+{
+    using AppodealAds.Unity.Common;
+
+    public class AppodealNonSkippableVideoCallbacks
+    {
+
+        public AppodealNonSkippableVideoCallbacks(INonSkippableVideoAdListener listener)
+        {
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class ShotDecal : MonoBehaviour
+{
+    private void OnEnable()
+    {
+    }
+
+    private void OnDisable()
+    {
+    }
+}

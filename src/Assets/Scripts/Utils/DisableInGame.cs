@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class DisableInGame : MonoBehaviour
+{
+    void Awake()
+    {
+        this.gameObject.SetActive(false);
+    }
+}

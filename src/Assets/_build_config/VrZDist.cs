@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class VrZDist : MonoBehaviour
+{
+    public float value;
+
+    public static void UpdateAllZ()
+    {
+    }
+}

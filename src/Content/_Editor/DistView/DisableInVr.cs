@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class DisableInVr :MonoBehaviour {
+
+	void Start () {
+        if (hVR.isVrMode) {
+            gameObject.SetActive(false);
+            Debug.Log("Disabled in VR " + name);
+        }
+	}
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class RemoveIfNotEditor : MonoBehaviour {
+
+    private void Awake() {
+        if (!Application.isEditor && !Debug.isDebugBuild) {
+            Destroy (gameObject);
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class ControlLink : ImpactHandler
+{
+    public Control control;
+
+    internal override void Impact(ref Data data)
+    {
+        control.ImpactCallBack(ref data);
+    }
+}

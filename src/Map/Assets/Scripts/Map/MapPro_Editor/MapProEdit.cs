@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class MapProEdit : MonoBehaviour
+{
+	public static bool CanLoadDeffered()
+	{
+		return true;
+	}
+}

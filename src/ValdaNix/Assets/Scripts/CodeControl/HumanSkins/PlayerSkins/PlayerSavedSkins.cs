@@ -1,0 +1,7 @@
+using UnityEngine;
+
+[System.Serializable]
+public class PlayerSavedSkins
+{
+	internal const string loadResources = "HumanSkins/";
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class FixIt : MonoBehaviour
+{
+    internal virtual void Fix(bool isNowAppear)
+    {
+
+    }
+}

@@ -1,0 +1,3 @@
+public class Mis_End : Mis_Item
+{
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class ShadowsLod : MonoBehaviour
+{
+    public MeshRenderer lod;
+
+}
