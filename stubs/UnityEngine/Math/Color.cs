@@ -1,0 +1,108 @@
+// Stand-in for UnityEngine's Color (RGBA floats, named colours, HSV conversion).
+using System;
+using System.Globalization;
+
+namespace UnityEngine
+{
+	[Serializable]
+	public struct Color : IEquatable<Color>
+	{
+		public float r;
+		public float g;
+		public float b;
+		public float a;
+
+		public Color(float r, float g, float b, float a) { this.r = r; this.g = g; this.b = b; this.a = a; }
+		public Color(float r, float g, float b) { this.r = r; this.g = g; this.b = b; a = 1f; }
+
+		public static Color white => new Color(1f, 1f, 1f, 1f);
+		public static Color black => new Color(0f, 0f, 0f, 1f);
+		public static Color red => new Color(1f, 0f, 0f, 1f);
+		public static Color green => new Color(0f, 1f, 0f, 1f);
+		public static Color blue => new Color(0f, 0f, 1f, 1f);
+		public static Color yellow => new Color(1f, 0.92156863f, 0.015686275f, 1f);
+		public static Color cyan => new Color(0f, 1f, 1f, 1f);
+		public static Color magenta => new Color(1f, 0f, 1f, 1f);
+		public static Color gray => new Color(0.5f, 0.5f, 0.5f, 1f);
+		public static Color grey => new Color(0.5f, 0.5f, 0.5f, 1f);
+		public static Color clear => new Color(0f, 0f, 0f, 0f);
+
+		public static Color Lerp(Color a, Color b, float t)
+		{
+			t = Mathf.Clamp01(t);
+			return new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t);
+		}
+
+		public static Color HSVToRGB(float H, float S, float V) { return HSVToRGB(H, S, V, true); }
+
+		// H, S, V in 0..1; without hdr the channels are clamped to 0..1.
+		public static Color HSVToRGB(float H, float S, float V, bool hdr)
+		{
+			Color c = new Color(V, V, V, 1f);
+			if (S == 0f) return Clamp(c, hdr);
+			float h = (H - (float)Math.Floor(H)) * 6f;
+			int i = (int)Math.Floor(h);
+			float f = h - i;
+			float p = V * (1f - S), q = V * (1f - S * f), t = V * (1f - S * (1f - f));
+			switch (i)
+			{
+				case 0: c = new Color(V, t, p); break;
+				case 1: c = new Color(q, V, p); break;
+				case 2: c = new Color(p, V, t); break;
+				case 3: c = new Color(p, q, V); break;
+				case 4: c = new Color(t, p, V); break;
+				default: c = new Color(V, p, q); break;
+			}
+			return Clamp(c, hdr);
+		}
+
+		static Color Clamp(Color c, bool hdr)
+		{
+			if (hdr) return c;
+			return new Color(Mathf.Clamp01(c.r), Mathf.Clamp01(c.g), Mathf.Clamp01(c.b), c.a);
+		}
+
+		public static void RGBToHSV(Color rgb, out float H, out float S, out float V)
+		{
+			float max = Math.Max(rgb.r, Math.Max(rgb.g, rgb.b));
+			float min = Math.Min(rgb.r, Math.Min(rgb.g, rgb.b));
+			float d = max - min;
+			V = max;
+			S = max > 0f ? d / max : 0f;
+			if (d <= 0f)
+			{
+				H = 0f;
+				return;
+			}
+			float h;
+			if (max == rgb.r) h = (rgb.g - rgb.b) / d;
+			else if (max == rgb.g) h = 2f + (rgb.b - rgb.r) / d;
+			else h = 4f + (rgb.r - rgb.g) / d;
+			h /= 6f;
+			if (h < 0f) h += 1f;
+			H = h;
+		}
+
+		public static Color operator +(Color x, Color y) { return new Color(x.r + y.r, x.g + y.g, x.b + y.b, x.a + y.a); }
+		public static Color operator -(Color x, Color y) { return new Color(x.r - y.r, x.g - y.g, x.b - y.b, x.a - y.a); }
+		public static Color operator *(Color x, Color y) { return new Color(x.r * y.r, x.g * y.g, x.b * y.b, x.a * y.a); }
+		public static Color operator *(Color x, float f) { return new Color(x.r * f, x.g * f, x.b * f, x.a * f); }
+		public static Color operator *(float f, Color x) { return new Color(x.r * f, x.g * f, x.b * f, x.a * f); }
+		public static Color operator /(Color x, float f) { return new Color(x.r / f, x.g / f, x.b / f, x.a / f); }
+
+		public static bool operator ==(Color x, Color y) { return (Vector4)x == (Vector4)y; }
+		public static bool operator !=(Color x, Color y) { return !(x == y); }
+
+		public static implicit operator Vector4(Color c) { return new Vector4(c.r, c.g, c.b, c.a); }
+		public static implicit operator Color(Vector4 v) { return new Color(v.x, v.y, v.z, v.w); }
+
+		public bool Equals(Color o) { return r.Equals(o.r) && g.Equals(o.g) && b.Equals(o.b) && a.Equals(o.a); }
+		public override bool Equals(object o) { return o is Color c && Equals(c); }
+		public override int GetHashCode() { return ((Vector4)this).GetHashCode(); }
+
+		public override string ToString()
+		{
+			return string.Format(CultureInfo.InvariantCulture, "RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a);
+		}
+	}
+}
