@@ -78,7 +78,7 @@ namespace UnityEngine
 			float d = (float)(rad * (180.0 / Math.PI));
 			d %= 360f;
 			if (d < 0f) d += 360f;
-			return d >= 360f ? 0f : d;
+			return d >= 360f ? 0f : d + 0f;
 		}
 
 		public static Quaternion AngleAxis(float angle, Vector3 axis)

@@ -1,0 +1,105 @@
+// Stand-in for UnityEngine's Rect (x, y, width, height in floats).
+using System;
+using System.Globalization;
+
+namespace UnityEngine
+{
+	[Serializable]
+	public struct Rect : IEquatable<Rect>
+	{
+		float m_XMin;
+		float m_YMin;
+		float m_Width;
+		float m_Height;
+
+		public Rect(float x, float y, float width, float height)
+		{
+			m_XMin = x;
+			m_YMin = y;
+			m_Width = width;
+			m_Height = height;
+		}
+
+		public Rect(Vector2 position, Vector2 size) : this(position.x, position.y, size.x, size.y) { }
+
+		public float x
+		{
+			get { return m_XMin; }
+			set { m_XMin = value; }
+		}
+
+		public float y
+		{
+			get { return m_YMin; }
+			set { m_YMin = value; }
+		}
+
+		public float width
+		{
+			get { return m_Width; }
+			set { m_Width = value; }
+		}
+
+		public float height
+		{
+			get { return m_Height; }
+			set { m_Height = value; }
+		}
+
+		public Vector2 position
+		{
+			get { return new Vector2(m_XMin, m_YMin); }
+			set { m_XMin = value.x; m_YMin = value.y; }
+		}
+
+		public Vector2 size
+		{
+			get { return new Vector2(m_Width, m_Height); }
+			set { m_Width = value.x; m_Height = value.y; }
+		}
+
+		public Vector2 center => new Vector2(m_XMin + m_Width * 0.5f, m_YMin + m_Height * 0.5f);
+
+		public float xMin
+		{
+			get { return m_XMin; }
+			set { float r = xMax; m_XMin = value; m_Width = r - value; }
+		}
+
+		public float yMin
+		{
+			get { return m_YMin; }
+			set { float t = yMax; m_YMin = value; m_Height = t - value; }
+		}
+
+		public float xMax
+		{
+			get { return m_XMin + m_Width; }
+			set { m_Width = value - m_XMin; }
+		}
+
+		public float yMax
+		{
+			get { return m_YMin + m_Height; }
+			set { m_Height = value - m_YMin; }
+		}
+
+		public bool Contains(Vector2 p) { return p.x >= xMin && p.x < xMax && p.y >= yMin && p.y < yMax; }
+
+		public static bool operator ==(Rect a, Rect b)
+		{
+			return a.m_XMin == b.m_XMin && a.m_YMin == b.m_YMin && a.m_Width == b.m_Width && a.m_Height == b.m_Height;
+		}
+
+		public static bool operator !=(Rect a, Rect b) { return !(a == b); }
+
+		public bool Equals(Rect o) { return this == o; }
+		public override bool Equals(object o) { return o is Rect r && this == r; }
+		public override int GetHashCode() { return m_XMin.GetHashCode() ^ (m_Width.GetHashCode() << 2) ^ (m_YMin.GetHashCode() >> 2) ^ (m_Height.GetHashCode() >> 1); }
+
+		public override string ToString()
+		{
+			return string.Format(CultureInfo.InvariantCulture, "(x:{0:F2}, y:{1:F2}, width:{2:F2}, height:{3:F2})", m_XMin, m_YMin, m_Width, m_Height);
+		}
+	}
+}
