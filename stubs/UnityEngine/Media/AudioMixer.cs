@@ -1,0 +1,18 @@
+// Stand-in for UnityEngine.Audio's AudioMixer and AudioMixerGroup (exposed parameters kept, no mixing).
+using System.Collections.Generic;
+
+namespace UnityEngine.Audio
+{
+	public class AudioMixer : Object
+	{
+		readonly Dictionary<string, float> values = new Dictionary<string, float>();
+
+		public bool SetFloat(string name, float value) { values[name] = value; return true; }
+		public bool GetFloat(string name, out float value) => values.TryGetValue(name, out value);
+	}
+
+	public class AudioMixerGroup : Object
+	{
+		public AudioMixer audioMixer { get; set; }
+	}
+}
