@@ -10,6 +10,7 @@ namespace UnityEngine
 		float m_Value;
 		float m_InTangent;
 		float m_OutTangent;
+		int m_TangentMode;
 
 		public Keyframe(float time, float value) : this(time, value, 0f, 0f) { }
 
@@ -19,6 +20,7 @@ namespace UnityEngine
 			m_Value = value;
 			m_InTangent = inTangent;
 			m_OutTangent = outTangent;
+			m_TangentMode = 0;
 		}
 
 		public float time
@@ -43,6 +45,13 @@ namespace UnityEngine
 		{
 			get { return m_OutTangent; }
 			set { m_OutTangent = value; }
+		}
+
+		// Kept only (Unity's editor tangent flags); Evaluate uses the tangents as set.
+		public int tangentMode
+		{
+			get { return m_TangentMode; }
+			set { m_TangentMode = value; }
 		}
 	}
 }
