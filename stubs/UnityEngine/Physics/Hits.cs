@@ -1,0 +1,55 @@
+// Stand-in for UnityEngine's RaycastHit, Collision and ContactPoint (plain data filled by the stand-in physics).
+namespace UnityEngine
+{
+	public struct RaycastHit
+	{
+		internal Collider col;
+		internal int tri;
+
+		public Vector3 point { get; set; }
+		public Vector3 normal { get; set; }
+		public float distance { get; set; }
+		public Collider collider => col;
+		public Rigidbody rigidbody => col != null ? col.attachedRigidbody : null;
+		public Transform transform
+		{
+			get { var rb = rigidbody; return rb != null ? rb.transform : col != null ? col.transform : null; }
+		}
+		// -1 off meshes; a mesh collider (its bounds box here) answers 0.
+		public int triangleIndex => col == null ? -1 : tri;
+	}
+
+	public struct ContactPoint
+	{
+		internal Vector3 p, n;
+		internal Collider self, other;
+		internal float sep;
+
+		public Vector3 point => p;
+		public Vector3 normal => n;
+		public Collider thisCollider => self;
+		public Collider otherCollider => other;
+		public float separation => sep;
+	}
+
+	// What one side of a touching pair is told about the other.
+	public class Collision
+	{
+		internal Collider other;
+		internal ContactPoint[] points;
+		internal Vector3 relVel, imp;
+
+		public Collider collider => other;
+		public GameObject gameObject => other != null ? other.gameObject : null;
+		public Rigidbody rigidbody => other != null ? other.attachedRigidbody : null;
+		public Transform transform
+		{
+			get { var rb = rigidbody; return rb != null ? rb.transform : other != null ? other.transform : null; }
+		}
+		public ContactPoint[] contacts => (ContactPoint[])points.Clone();
+		public int contactCount => points.Length;
+		public ContactPoint GetContact(int index) => points[index];
+		public Vector3 relativeVelocity => relVel;
+		public Vector3 impulse => imp;
+	}
+}

@@ -1,0 +1,149 @@
+// Stand-in for UnityEngine's Rigidbody and ForceMode (plain integration each fixed step, no solver).
+using System;
+
+namespace UnityEngine
+{
+	public enum ForceMode { Force = 0, Acceleration = 5, Impulse = 1, VelocityChange = 2 }
+
+	public class Rigidbody : Component
+	{
+		Vector3 v, w;
+		Vector3 accel, dv, angAccel, angDv;	// world: per-second changes and instant changes of velocity
+		Vector3 com;
+		bool comSet, sleeping, hasExtent;
+		Vector3 extentMid, extentSize;
+		int extentStep = -1;
+		float lowTime;
+
+		public Rigidbody() => Physics.Hook();
+
+		public float mass { get; set; } = 1f;
+		public float drag { get; set; }
+		public float angularDrag { get; set; } = 0.05f;
+		public bool useGravity { get; set; } = true;
+		public bool isKinematic { get; set; }
+		public bool detectCollisions { get; set; } = true;
+		public float maxAngularVelocity { get; set; } = 7f;
+		public float sleepThreshold { get; set; } = 0.005f;
+
+		public Vector3 velocity { get => v; set { v = value; Wake(value); } }
+		public Vector3 angularVelocity { get => w; set { w = value; Wake(value); } }
+		public Vector3 position { get => transform.position; set => transform.position = value; }
+		public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
+
+		// Local centre of mass: the middle of the body's colliders unless set.
+		public Vector3 centerOfMass
+		{
+			get => comSet ? com : Extent(out var c, out _) ? c : Vector3.zero;
+			set { com = value; comSet = true; }
+		}
+		public Vector3 worldCenterOfMass => transform.position + transform.rotation * centerOfMass;
+
+		// Diagonal inertia of a solid box spanning the body's colliders (local frame), as Unity gives (1,1,1) without colliders.
+		public Vector3 inertiaTensor
+		{
+			get
+			{
+				if (!Extent(out _, out var s)) return Vector3.one;
+				float k = mass / 12f;
+				var t = new Vector3(k * (s.y * s.y + s.z * s.z), k * (s.x * s.x + s.z * s.z), k * (s.x * s.x + s.y * s.y));
+				return Vector3.Max(t, Vector3.one * 1e-4f);
+			}
+		}
+
+		public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
+		{
+			if (force.sqrMagnitude == 0) return;
+			switch (mode)
+			{
+				case ForceMode.Force: accel += force / mass; break;
+				case ForceMode.Acceleration: accel += force; break;
+				case ForceMode.Impulse: dv += force / mass; break;
+				default: dv += force; break;
+			}
+			sleeping = false; lowTime = 0;
+		}
+
+		public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force)
+		{
+			if (torque.sqrMagnitude == 0) return;
+			bool perMass = mode == ForceMode.Force || mode == ForceMode.Impulse;
+			Vector3 x = perMass ? InverseInertia(torque) : torque;
+			if (mode == ForceMode.Force || mode == ForceMode.Acceleration) angAccel += x; else angDv += x;
+			sleeping = false; lowTime = 0;
+		}
+
+		public void AddForceAtPosition(Vector3 force, Vector3 position, ForceMode mode = ForceMode.Force)
+		{
+			AddForce(force, mode);
+			AddTorque(Vector3.Cross(position - worldCenterOfMass, force), mode);
+		}
+
+		// Pushes away from the explosion (lowered by upwardsModifier), fading to nothing at radius.
+		public void AddExplosionForce(float explosionForce, Vector3 explosionPosition, float explosionRadius, float upwardsModifier = 0f, ForceMode mode = ForceMode.Force)
+		{
+			Vector3 c = worldCenterOfMass, d = c - (explosionPosition - Vector3.up * upwardsModifier);
+			float dist = (c - explosionPosition).magnitude;
+			float fade = explosionRadius > 0 ? 1f - dist / explosionRadius : 1f;
+			if (fade <= 0) return;
+			AddForce((d.sqrMagnitude > 1e-12f ? d.normalized : Vector3.up) * (explosionForce * fade), mode);
+		}
+
+		public Vector3 GetPointVelocity(Vector3 worldPoint) => v + Vector3.Cross(w, worldPoint - worldCenterOfMass);
+
+		public bool IsSleeping() => sleeping;
+		public void Sleep() { sleeping = true; v = w = Vector3.zero; lowTime = 0; }
+		public void WakeUp() { sleeping = false; lowTime = 0; }
+
+		void Wake(Vector3 value) { if (value.sqrMagnitude > 0) { sleeping = false; lowTime = 0; } }
+
+		Vector3 InverseInertia(Vector3 worldTorque)
+		{
+			Quaternion r = transform.rotation;
+			Vector3 l = Quaternion.Inverse(r) * worldTorque, i = inertiaTensor;
+			return r * new Vector3(l.x / i.x, l.y / i.y, l.z / i.z);
+		}
+
+		// Centre and size of the body's colliders in its (unscaled) local frame, kept for the current step.
+		bool Extent(out Vector3 centre, out Vector3 size)
+		{
+			if (extentStep != Physics.steps)
+			{
+				extentStep = Physics.steps;
+				hasExtent = false;
+				Vector3 lo = Vector3.zero, hi = Vector3.zero, pos = transform.position;
+				Quaternion inv = Quaternion.Inverse(transform.rotation);
+				foreach (var col in GetComponentsInChildren<Collider>())
+					if (col.enabled && col.attachedRigidbody == this && col.GetShape(out var s)) s.Span(pos, inv, ref hasExtent, ref lo, ref hi);
+				extentMid = (lo + hi) * 0.5f; extentSize = hi - lo;
+			}
+			centre = extentMid; size = extentSize;
+			return hasExtent;
+		}
+
+		// One fixed step: forces, gravity, drag, then velocity into the transform.
+		internal void Integrate(float dt)
+		{
+			if (isKinematic || sleeping) { accel = dv = angAccel = angDv = Vector3.zero; return; }
+			v += accel * dt + dv;
+			if (useGravity) v += Physics.gravity * dt;
+			w += angAccel * dt + angDv;
+			accel = dv = angAccel = angDv = Vector3.zero;
+			v *= Math.Max(0f, 1f - drag * dt);
+			w *= Math.Max(0f, 1f - angularDrag * dt);
+			if (w.magnitude > maxAngularVelocity) w = w.normalized * maxAngularVelocity;
+
+			Transform t = transform;
+			Vector3 lc = centerOfMass;
+			Quaternion rot = t.rotation;
+			Vector3 c = t.position + rot * lc + v * dt;
+			float ang = w.magnitude * dt;
+			if (ang > 0) rot = (Quaternion.AngleAxis(ang * Mathf.Rad2Deg, w.normalized) * rot).normalized;
+			t.rotation = rot;
+			t.position = c - rot * lc;
+
+			if (0.5f * (v.sqrMagnitude + w.sqrMagnitude) < sleepThreshold) { lowTime += dt; if (lowTime >= 0.4f) Sleep(); }
+			else lowTime = 0;
+		}
+	}
+}
