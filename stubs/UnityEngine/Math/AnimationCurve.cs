@@ -25,8 +25,6 @@ namespace UnityEngine
 
 		public int length => m_Keys.Count;
 
-		public Keyframe this[int index] => m_Keys[index];
-
 		// Index of the new key, or -1 when a key already sits at that time.
 		public int AddKey(Keyframe key)
 		{
@@ -37,11 +35,9 @@ namespace UnityEngine
 			return i;
 		}
 
-		public int AddKey(float time, float value) { return AddKey(new Keyframe(time, value)); }
-
 		public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
 		{
-			if (timeStart == timeEnd) return new AnimationCurve(new Keyframe(timeStart, valueStart));
+			if (timeStart == timeEnd) return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, 0f));
 			float t = (valueEnd - valueStart) / (timeEnd - timeStart);
 			return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, t), new Keyframe(timeEnd, valueEnd, t, 0f));
 		}

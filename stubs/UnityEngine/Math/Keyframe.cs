@@ -12,8 +12,6 @@ namespace UnityEngine
 		float m_OutTangent;
 		int m_TangentMode;
 
-		public Keyframe(float time, float value) : this(time, value, 0f, 0f) { }
-
 		public Keyframe(float time, float value, float inTangent, float outTangent)
 		{
 			m_Time = time;

@@ -7,7 +7,7 @@ namespace UnityEngine
 	[Serializable]
 	public struct Quaternion : IEquatable<Quaternion>
 	{
-		public const float kEpsilon = 1e-6f;
+		const float kEpsilon = 1e-6f;
 		public float x;
 		public float y;
 		public float z;
@@ -25,8 +25,6 @@ namespace UnityEngine
 				return m < Mathf.Epsilon ? identity : new Quaternion(x / m, y / m, z / m, w / m);
 			}
 		}
-
-		public void Normalize() { this = normalized; }
 
 		public static float Dot(Quaternion a, Quaternion b) { return a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w; }
 
@@ -161,7 +159,7 @@ namespace UnityEngine
 
 		public static Quaternion Slerp(Quaternion a, Quaternion b, float t) { return SlerpUnclamped(a, b, Mathf.Clamp01(t)); }
 
-		public static Quaternion SlerpUnclamped(Quaternion a, Quaternion b, float t)
+		static Quaternion SlerpUnclamped(Quaternion a, Quaternion b, float t)
 		{
 			float d = Dot(a, b);
 			if (d < 0f)

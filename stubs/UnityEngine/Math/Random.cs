@@ -8,7 +8,7 @@ namespace UnityEngine
 		public static void InitState(int seed) { rng = new System.Random(seed); }
 
 		// 0..1 inclusive of both ends, as Unity's.
-		public static float value => (float)(rng.Next(0, 16777217) / 16777216.0);
+		static float value => (float)(rng.Next(0, 16777217) / 16777216.0);
 
 		public static float Range(float minInclusive, float maxInclusive)
 		{

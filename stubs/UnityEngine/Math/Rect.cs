@@ -20,8 +20,6 @@ namespace UnityEngine
 			m_Height = height;
 		}
 
-		public Rect(Vector2 position, Vector2 size) : this(position.x, position.y, size.x, size.y) { }
-
 		public float x
 		{
 			get { return m_XMin; }
@@ -57,34 +55,6 @@ namespace UnityEngine
 			get { return new Vector2(m_Width, m_Height); }
 			set { m_Width = value.x; m_Height = value.y; }
 		}
-
-		public Vector2 center => new Vector2(m_XMin + m_Width * 0.5f, m_YMin + m_Height * 0.5f);
-
-		public float xMin
-		{
-			get { return m_XMin; }
-			set { float r = xMax; m_XMin = value; m_Width = r - value; }
-		}
-
-		public float yMin
-		{
-			get { return m_YMin; }
-			set { float t = yMax; m_YMin = value; m_Height = t - value; }
-		}
-
-		public float xMax
-		{
-			get { return m_XMin + m_Width; }
-			set { m_Width = value - m_XMin; }
-		}
-
-		public float yMax
-		{
-			get { return m_YMin + m_Height; }
-			set { m_Height = value - m_YMin; }
-		}
-
-		public bool Contains(Vector2 p) { return p.x >= xMin && p.x < xMax && p.y >= yMin && p.y < yMax; }
 
 		public static bool operator ==(Rect a, Rect b)
 		{
