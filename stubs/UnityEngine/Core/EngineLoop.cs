@@ -175,8 +175,10 @@ namespace UnityEngine
 				if (!more)
 				{
 					co.stack.Pop();
-					if (co.stack.Count == 0) { End(co); return; }
-					continue;
+					if (co.stack.Count > 0) continue;
+					End(co);
+					foreach (var other in coroutines.ToArray()) if (other.waitFor == co && !other.done) Step(other);
+					return;
 				}
 				var y = top.Current;
 				if (y is IEnumerator inner) { co.stack.Push(inner); continue; }

@@ -3,29 +3,29 @@ namespace UnityEngine
 {
 	public static class Time
 	{
-		internal const float FrameStep = 0.02f;
+		internal const double FrameStep = 0.02;
 		internal static int frameCount;
-		internal static float unscaledTime;
+		static double scaledTime;
 
-		public static float time { get; internal set; }
+		public static float time => (float)scaledTime;
 		public static float deltaTime { get; internal set; }
-		public static float fixedDeltaTime { get; set; } = FrameStep;
+		public static float fixedDeltaTime { get; set; } = (float)FrameStep;
 		public static float timeScale { get; set; } = 1f;
 
 		internal static void Advance()
 		{
 			frameCount++;
-			unscaledTime += FrameStep;
-			deltaTime = FrameStep * timeScale;
-			time += deltaTime;
+			deltaTime = (float)(FrameStep * timeScale);
+			scaledTime += FrameStep * timeScale;
 		}
 
 		internal static void Reset()
 		{
 			frameCount = 0;
-			unscaledTime = time = deltaTime = 0f;
+			scaledTime = 0;
+			deltaTime = 0f;
 			timeScale = 1f;
-			fixedDeltaTime = FrameStep;
+			fixedDeltaTime = (float)FrameStep;
 		}
 	}
 }
