@@ -1,0 +1,126 @@
+// Stand-in for Unity's prefab assets: builds a GameObject tree from the JSON files that ship in Resources.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace UnityEngine
+{
+	// {"name","active","tag","layer","components":[{"type":"TypeName","fields":{...}}],"children":[...]}
+	// Vectors and colours are arrays ([x,y,z]); "@child/path" or "@child/path:Type" names an object of the same prefab;
+	// any other string given to an engine-object field is loaded from Resources.
+	static class PrefabJson
+	{
+		const BindingFlags Members = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+		static readonly Dictionary<string, Type> types = new Dictionary<string, Type>();
+		static readonly JsonSerializer serializer = JsonSerializer.Create(new JsonSerializerSettings
+		{
+			ContractResolver = JsonUtility.Settings.ContractResolver,
+			Converters = { new ArrayStructConverter() },
+		});
+
+		internal static GameObject Build(string json, string defaultName)
+		{
+			var fills = new List<(Component, JObject)>();
+			GameObject root;
+			using (EngineLoop.AssetScope())
+			{
+				root = Node(JObject.Parse(json), null, defaultName, fills);
+				foreach (var (c, fields) in fills)
+					foreach (var p in fields.Properties()) Set(c, p.Name, p.Value, root);
+			}
+			return root;
+		}
+
+		static GameObject Node(JObject node, Transform parent, string defaultName, List<(Component, JObject)> fills)
+		{
+			var go = new GameObject((string)node["name"] ?? defaultName);
+			if (parent != null) go.transform.SetParent(parent, false);
+			if (node["tag"] != null) go.tag = (string)node["tag"];
+			if (node["layer"] != null) go.layer = (int)node["layer"];
+			foreach (JObject c in node["components"] ?? new JArray())
+			{
+				Type type = FindType((string)c["type"]);
+				if (type == null) { Debug.LogError("Prefab " + defaultName + ": no component type " + c["type"]); continue; }
+				Component comp = go.AddComponent(type);
+				if (c["fields"] is JObject f) fills.Add((comp, f));
+			}
+			foreach (JObject child in node["children"] ?? new JArray()) Node(child, go.transform, "GameObject", fills);
+			if (node["active"] != null && !(bool)node["active"]) go.SetActive(false);
+			return go;
+		}
+
+		internal static Type FindType(string name)
+		{
+			if (types.TryGetValue(name, out Type t)) return t;
+			var all = AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(x => x != null); } })
+				.Where(x => typeof(Component).IsAssignableFrom(x)).ToList();
+			t = all.FirstOrDefault(x => x.FullName == name) ?? all.FirstOrDefault(x => x.Name == name);
+			return types[name] = t;
+		}
+
+		// A field by name (private ones too), else a settable property (Transform.localPosition, Behaviour.enabled).
+		static void Set(Component c, string name, JToken value, GameObject root)
+		{
+			for (Type t = c.GetType(); t != null; t = t.BaseType)
+			{
+				FieldInfo f = t.GetField(name, Members | BindingFlags.DeclaredOnly);
+				if (f != null) { f.SetValue(c, Convert(value, f.FieldType, root)); return; }
+			}
+			PropertyInfo p = c.GetType().GetProperty(name, Members);
+			if (p != null && p.CanWrite) p.SetValue(c, Convert(value, p.PropertyType, root));
+			else Debug.LogError("Prefab " + root.name + ": " + c.GetType().Name + " has no field " + name);
+		}
+
+		static object Convert(JToken value, Type type, GameObject root)
+		{
+			if (value.Type == JTokenType.Null) return null;
+			if (typeof(Object).IsAssignableFrom(type)) return Reference((string)value, type, root);
+			Type element = type.IsArray ? type.GetElementType() : type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) ? type.GetGenericArguments()[0] : null;
+			if (element != null && typeof(Object).IsAssignableFrom(element))
+			{
+				var items = value.Select(v => Convert(v, element, root)).ToList();
+				IList list = type.IsArray ? Array.CreateInstance(element, items.Count) : (IList)Activator.CreateInstance(type);
+				for (int i = 0; i < items.Count; i++) { if (type.IsArray) list[i] = items[i]; else list.Add(items[i]); }
+				return list;
+			}
+			return value.ToObject(type, serializer);
+		}
+
+		static Object Reference(string text, Type type, GameObject root)
+		{
+			if (!text.StartsWith("@")) return Resources.LoadAsset(text, type);
+			string[] parts = text.Substring(1).Split(':');
+			Transform tr = parts[0] == "" ? root.transform : root.transform.Find(parts[0]);
+			if (tr == null) { Debug.LogError("Prefab " + root.name + ": no child " + parts[0]); return null; }
+			if (parts.Length > 1) return tr.gameObject.GetComponent(parts[1]);
+			if (type == typeof(GameObject) || type == typeof(Object)) return tr.gameObject;
+			return tr.gameObject.GetComponent(type);
+		}
+
+		// Reads Unity structs of floats (Vector3, Quaternion, Color...) from [x,y,z] arrays or {"x":..} objects.
+		class ArrayStructConverter : JsonConverter
+		{
+			public override bool CanWrite => false;
+			public override bool CanConvert(Type t) =>
+				t.IsValueType && t.Namespace == "UnityEngine" && !t.IsEnum && Fields(t).Length > 0 && Fields(t).All(f => f.FieldType == typeof(float));
+
+			static FieldInfo[] Fields(Type t) => t.GetFields(BindingFlags.Instance | BindingFlags.Public).OrderBy(f => f.MetadataToken).ToArray();
+
+			public override object ReadJson(JsonReader reader, Type t, object existing, JsonSerializer s)
+			{
+				JToken token = JToken.Load(reader);
+				object box = Activator.CreateInstance(t);
+				FieldInfo[] fields = Fields(t);
+				if (token is JArray a) for (int i = 0; i < a.Count && i < fields.Length; i++) fields[i].SetValue(box, (float)a[i]);
+				else if (token is JObject o) foreach (var f in fields) if (o[f.Name] != null) f.SetValue(box, (float)o[f.Name]);
+				return box;
+			}
+
+			public override void WriteJson(JsonWriter writer, object value, JsonSerializer s) => throw new NotSupportedException();
+		}
+	}
+}
