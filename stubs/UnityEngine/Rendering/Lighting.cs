@@ -1,0 +1,98 @@
+// Stand-in for UnityEngine's Light, Flare, LensFlare, Projector, ReflectionProbe, LODGroup and LOD: value holders, nothing lit or drawn.
+using UnityEngine.Rendering;
+
+namespace UnityEngine
+{
+	public sealed class Light : Behaviour
+	{
+		public LightType type { get; set; } = LightType.Point;
+		public Color color { get; set; } = Color.white;
+		public float intensity { get; set; } = 1f;
+		public float range { get; set; } = 10f;
+		public float spotAngle { get; set; } = 30f;
+		public LightShadows shadows { get; set; }
+		public float shadowStrength { get; set; } = 1f;
+		public int cullingMask { get; set; } = -1;
+		public LightRenderMode renderMode { get; set; }
+		public Flare flare { get; set; }
+	}
+
+	public sealed class Flare : Object { }
+
+	public sealed class LensFlare : Behaviour
+	{
+		public Flare flare { get; set; }
+		public float brightness { get; set; } = 1f;
+		public Color color { get; set; } = Color.white;
+	}
+
+	public sealed class Projector : Behaviour
+	{
+		public Material material { get; set; }
+		public float nearClipPlane { get; set; } = 0.1f;
+		public float farClipPlane { get; set; } = 100f;
+		public float fieldOfView { get; set; } = 60f;
+		public float aspectRatio { get; set; } = 1f;
+		public bool orthographic { get; set; }
+		public float orthographicSize { get; set; } = 10f;
+		public int ignoreLayers { get; set; }
+	}
+
+	public sealed class ReflectionProbe : Behaviour
+	{
+		public ReflectionProbeMode mode { get; set; }
+		public Texture bakedTexture { get; set; }
+		public Texture customBakedTexture { get; set; }
+		public float intensity { get; set; } = 1f;
+		public int resolution { get; set; } = 128;
+		public Vector3 size { get; set; } = new Vector3(10f, 10f, 10f);
+		public int RenderProbe() => 0;
+	}
+
+	public struct LOD
+	{
+		public float screenRelativeTransitionHeight;
+		public float fadeTransitionWidth;
+		public Renderer[] renderers;
+		public LOD(float screenRelativeTransitionHeight, Renderer[] renderers)
+		{
+			this.screenRelativeTransitionHeight = screenRelativeTransitionHeight;
+			this.renderers = renderers;
+			fadeTransitionWidth = 0f;
+		}
+	}
+
+	public class LODGroup : Component
+	{
+		LOD[] lods = new LOD[0];
+		public bool enabled { get; set; } = true;
+		public float size { get; set; } = 1f;
+		public Vector3 localReferencePoint { get; set; }
+		public int lodCount => lods.Length;
+		public LOD[] GetLODs() => (LOD[])lods.Clone();
+		public void SetLODs(LOD[] scriptingLODs) => lods = scriptingLODs == null ? new LOD[0] : (LOD[])scriptingLODs.Clone();
+		public void ForceLOD(int index) { }
+
+		// Size and centre (in local space) of the box around every LOD's renderers.
+		public void RecalculateBounds()
+		{
+			bool any = false;
+			Vector3 min = Vector3.zero, max = Vector3.zero;
+			foreach (var lod in lods)
+				if (lod.renderers != null)
+					foreach (var r in lod.renderers)
+						if (r)
+						{
+							Bounds b = r.bounds;
+							min = any ? Vector3.Min(min, b.min) : b.min;
+							max = any ? Vector3.Max(max, b.max) : b.max;
+							any = true;
+						}
+			if (!any) return;
+			Vector3 s = max - min, scale = transform.lossyScale;
+			float k = Mathf.Max(Mathf.Abs(scale.x), Mathf.Max(Mathf.Abs(scale.y), Mathf.Abs(scale.z)));
+			size = Mathf.Max(s.x, Mathf.Max(s.y, s.z)) / (k > 0f ? k : 1f);
+			localReferencePoint = transform.InverseTransformPoint((min + max) * 0.5f);
+		}
+	}
+}
