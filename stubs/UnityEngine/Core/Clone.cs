@@ -33,7 +33,7 @@ namespace UnityEngine
 				root.MoveToScene(parent.root.go.sceneData, parent.root.go.isAsset);
 			}
 			if (pos.HasValue) { rt.position = pos.Value; rt.rotation = rot.Value; }
-			else if (worldStays && parent != null) { rt.position = st.position; rt.rotation = st.rotation; }
+			else if (worldStays || parent == null) { rt.position = st.position; rt.rotation = st.rotation; }
 			root.Activate();
 			return map[original];
 		}

@@ -122,9 +122,11 @@ namespace UnityEngine
 		{
 			var m = Method(mb.GetType(), name);
 			if (m == null) return false;
+			var ps = m.GetParameters();
+			if (ps.Length == 1 && arg == null && ps[0].ParameterType.IsValueType) return true;
 			try
 			{
-				var r = m.Invoke(mb, m.GetParameters().Length == 0 ? null : new[] { arg });
+				var r = m.Invoke(mb, ps.Length == 0 ? null : new[] { arg });
 				if (r is IEnumerator e && !mb.destroyed) StartCoroutine(mb, e);
 			}
 			catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Object: names, ids, Unity's null rules, Destroy, Instantiate, FindObjectsOfType.
+// Stand-in for UnityEngine.Object: names, Unity's null rules, Destroy, Instantiate, FindObjectsOfType.
 using System;
 using System.Collections.Generic;
 using System.Linq;

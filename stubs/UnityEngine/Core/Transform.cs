@@ -1,10 +1,9 @@
 // Stand-in for UnityEngine.Transform: hierarchy and local/world position, rotation and scale (TRS chain).
-using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public class Transform : Component, IEnumerable
+	public class Transform : Component
 	{
 		internal Transform parentTr;
 		internal List<Transform> children = new List<Transform>();
@@ -62,10 +61,9 @@ namespace UnityEngine
 
 		// ---- hierarchy ----
 		public Transform parent { get => parentTr; set => SetParent(value, true); }
-		public Transform root => parentTr == null ? this : parentTr.root;
+		internal Transform root => parentTr == null ? this : parentTr.root;
 		public int childCount => children.Count;
 		public Transform GetChild(int index) => children[index];
-		public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
 
 		public void SetParent(Transform p) => SetParent(p, true);
 		public void SetParent(Transform p, bool worldPositionStays)
