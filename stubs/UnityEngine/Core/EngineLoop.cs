@@ -13,8 +13,6 @@ namespace UnityEngine
 		public static event Action FrameEnded;
 		// Set by the host: lays the root objects of a scene by its name (false or null: an empty scene).
 		public static Func<string, bool> LayScene;
-		// Scene names by build index, for the host to fill.
-		public static List<string> SceneNames = new List<string>();
 
 		internal static int assetDepth;
 		internal static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
@@ -51,7 +49,8 @@ namespace UnityEngine
 				pendingDestroys.RemoveAt(0);
 				Object.DestroyNow(o);
 			}
-			FrameEnded?.Invoke();
+			try { FrameEnded?.Invoke(); }
+			catch (Exception e) { Debug.LogException(e); }
 		}
 
 		// Destroys every live object and forgets pending work; assets (prefabs) stay. Time starts again.

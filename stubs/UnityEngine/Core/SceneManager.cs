@@ -61,7 +61,8 @@ namespace UnityEngine.SceneManagement
 				if (mode == LoadSceneMode.Single)
 				{
 					foreach (var go in GameObject.all.ToArray())
-						if (go.transform.parent == null && !go.isAsset && go.sceneData != DontDestroyScene) Object.DestroyNow(go);
+						if (go.transform.parent == null && !go.isAsset && go.sceneData != DontDestroyScene && (go.hideFlags & HideFlags.DontSaveInBuild) == 0)
+							Object.DestroyNow(go);
 					scenes.Clear();
 				}
 				var s = new SceneData { name = name };
