@@ -13,6 +13,8 @@ namespace UnityEngine
 		public static event Action FrameEnded;
 		// Set by the host: lays the root objects of a scene by its name (false or null: an empty scene).
 		public static Func<string, bool> LayScene;
+		// The scenes in the build, by build index (set by the host); others cannot be loaded. Empty: any name loads.
+		public static List<string> SceneNames = new List<string>();
 
 		internal static int assetDepth;
 		internal static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();

@@ -65,7 +65,7 @@ namespace UnityEngine
 
 		// ---- components ----
 		public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
-		internal Component AddComponent(Type type)
+		public Component AddComponent(Type type)
 		{
 			var c = AddComponentQuiet(type);
 			if (c is Behaviour b) b.Refresh();

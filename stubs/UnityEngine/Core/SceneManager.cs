@@ -17,7 +17,7 @@ namespace UnityEngine.SceneManagement
 		readonly SceneData data;
 		internal Scene(SceneData data) { this.data = data; }
 
-		public string name => data?.name;
+		public string name => data == null ? null : data.name ?? (EngineLoop.SceneNames.Count > 0 ? EngineLoop.SceneNames[0] : "");
 		public bool isLoaded => data != null && data.loaded;
 		public bool IsValid() => data != null;
 		public GameObject[] GetRootGameObjects()
@@ -40,15 +40,26 @@ namespace UnityEngine.SceneManagement
 		internal static SceneData ForNewObjects => laying ?? active;
 
 		public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
-		public static void LoadScene(string sceneName, LoadSceneMode mode) => pending.Add((sceneName, mode, null));
+		public static void LoadScene(string sceneName, LoadSceneMode mode)
+		{
+			if (InBuild(sceneName)) pending.Add((sceneName, mode, null));
+		}
 		public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
 		{
+			if (!InBuild(sceneName)) return null;
 			var op = new AsyncOperation();
 			pending.Add((sceneName, mode, op));
 			return op;
 		}
+		static bool InBuild(string name)
+		{
+			if (EngineLoop.SceneNames.Count == 0 || EngineLoop.SceneNames.Contains(name)) return true;
+			Debug.LogError("Scene '" + name + "' couldn't be loaded because it has not been added to the build settings.");
+			return false;
+		}
 
-		public static Scene GetSceneByName(string name) => new Scene(scenes.FirstOrDefault(s => s.name == name));
+		public static Scene GetActiveScene() => new Scene(active);
+		public static Scene GetSceneByName(string name) => new Scene(scenes.FirstOrDefault(s => new Scene(s).name == name));
 		public static Scene[] GetAllScenes() => scenes.Select(s => new Scene(s)).ToArray();
 
 		// Runs at the start of a frame: loads asked for since the last one.
@@ -81,7 +92,7 @@ namespace UnityEngine.SceneManagement
 		{
 			pending.Clear();
 			scenes.Clear();
-			active = new SceneData { name = "", loaded = true };
+			active = new SceneData { loaded = true };
 			scenes.Add(active);
 		}
 	}

@@ -4,7 +4,7 @@ namespace UnityEngine
 	public static class Time
 	{
 		internal const double FrameStep = 0.02;
-		internal static int frameCount;
+		public static int frameCount { get; private set; }
 		static double scaledTime;
 
 		public static float time => (float)scaledTime;
