@@ -5,11 +5,6 @@ namespace UnityEngine
 {
 	public class PhysicMaterial : Object
 	{
-		public PhysicMaterial() { }
-		public PhysicMaterial(string name) { this.name = name; }
-		public float dynamicFriction { get; set; } = 0.6f;
-		public float staticFriction { get; set; } = 0.6f;
-		public float bounciness { get; set; }
 	}
 
 	public class Collider : Component
@@ -20,7 +15,6 @@ namespace UnityEngine
 		public bool isTrigger { get; set; }
 		public PhysicMaterial sharedMaterial { get; set; }
 		public Rigidbody attachedRigidbody => go?.GetComponentInParent<Rigidbody>();
-		public Bounds bounds => GetShape(out var s) ? s.Aabb() : new Bounds(transform.position, Vector3.zero);
 
 		// Enabled, on an active object in the scene (not a prefab asset).
 		internal bool Live => !destroyed && enabled && go != null && go.live;
@@ -31,7 +25,7 @@ namespace UnityEngine
 
 	public class BoxCollider : Collider
 	{
-		public Vector3 center { get; set; }
+		internal Vector3 center { get; set; }
 		public Vector3 size { get; set; } = Vector3.one;
 
 		internal override bool GetShape(out Shape s)
@@ -47,7 +41,7 @@ namespace UnityEngine
 		public Vector3 center { get; set; }
 		public float radius { get; set; } = 0.5f;
 		public float height { get; set; } = 2f;
-		public int direction { get; set; } = 1;
+		internal int direction { get; set; } = 1;
 
 		internal override bool GetShape(out Shape s)
 		{
@@ -66,7 +60,6 @@ namespace UnityEngine
 	public class MeshCollider : Collider
 	{
 		public Mesh sharedMesh { get; set; }
-		public bool convex { get; set; }
 
 		internal override bool GetShape(out Shape s)
 		{

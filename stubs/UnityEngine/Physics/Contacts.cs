@@ -92,8 +92,8 @@ namespace UnityEngine
 			float inv = InverseMass(ra) + InverseMass(rbb);
 			float closing = Mathf.Max(0f, Vector3.Dot(vb - va, n));
 			Vector3 imp = inv > 0 ? n * (closing / inv) : Vector3.zero;
-			var ca = new Collision { other = b, relVel = vb - va, imp = imp, points = new[] { new ContactPoint { p = p, n = n, self = a, other = b } } };
-			var cb = new Collision { other = a, relVel = va - vb, imp = -imp, points = new[] { new ContactPoint { p = p, n = -n, self = b, other = a } } };
+			var ca = new Collision { other = b, relVel = vb - va, imp = imp, points = new[] { new ContactPoint { p = p, n = n, other = b } } };
+			var cb = new Collision { other = a, relVel = va - vb, imp = -imp, points = new[] { new ContactPoint { p = p, n = -n, other = a } } };
 			return (ca, cb);
 		}
 

@@ -6,9 +6,12 @@ namespace UnityEngine
 		internal Collider col;
 		internal int tri;
 
-		public Vector3 point { get; set; }
-		public Vector3 normal { get; set; }
-		public float distance { get; set; }
+		internal Vector3 p, n;
+		internal float d;
+
+		public Vector3 point => p;
+		public Vector3 normal => n;
+		public float distance => d;
 		public Collider collider => col;
 		public Rigidbody rigidbody => col != null ? col.attachedRigidbody : null;
 		public Transform transform
@@ -22,14 +25,11 @@ namespace UnityEngine
 	public struct ContactPoint
 	{
 		internal Vector3 p, n;
-		internal Collider self, other;
-		internal float sep;
+		internal Collider other;
 
 		public Vector3 point => p;
 		public Vector3 normal => n;
-		public Collider thisCollider => self;
 		public Collider otherCollider => other;
-		public float separation => sep;
 	}
 
 	// What one side of a touching pair is told about the other.
@@ -41,14 +41,11 @@ namespace UnityEngine
 
 		public Collider collider => other;
 		public GameObject gameObject => other != null ? other.gameObject : null;
-		public Rigidbody rigidbody => other != null ? other.attachedRigidbody : null;
 		public Transform transform
 		{
-			get { var rb = rigidbody; return rb != null ? rb.transform : other != null ? other.transform : null; }
+			get { var rb = other != null ? other.attachedRigidbody : null; return rb != null ? rb.transform : other != null ? other.transform : null; }
 		}
 		public ContactPoint[] contacts => (ContactPoint[])points.Clone();
-		public int contactCount => points.Length;
-		public ContactPoint GetContact(int index) => points[index];
 		public Vector3 relativeVelocity => relVel;
 		public Vector3 impulse => imp;
 	}

@@ -6,10 +6,10 @@ namespace UnityEngine
 {
 	public static class Physics
 	{
-		public const int DefaultRaycastLayers = ~(1 << 2);
-		public const int AllLayers = -1;
+		const int DefaultRaycastLayers = ~(1 << 2);
+		const int AllLayers = -1;
 
-		public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
+		internal static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
 		public static bool autoSimulation { get; set; } = true;
 		public static bool autoSyncTransforms { get; set; }
 
@@ -61,8 +61,8 @@ namespace UnityEngine
 			Vector3 dir = direction.normalized;
 			foreach (var (col, s) in Targets(layerMask))
 				if (s.Ray(origin, dir, maxDistance, out float t, out Vector3 n))
-					hits.Add(new RaycastHit { col = col, tri = col is MeshCollider ? 0 : -1, point = origin + dir * t, normal = n, distance = t });
-			hits.Sort((a, b) => a.distance.CompareTo(b.distance));
+					hits.Add(new RaycastHit { col = col, tri = col is MeshCollider ? 0 : -1, p = origin + dir * t, n = n, d = t });
+			hits.Sort((a, b) => a.d.CompareTo(b.d));
 			return hits;
 		}
 
@@ -98,16 +98,16 @@ namespace UnityEngine
 			foreach (var (col, s) in Targets(layerMask))
 			{
 				if (!Shape.Sweep(cast, dir, maxDistance, s, out float t)) continue;
-				var hit = new RaycastHit { col = col, tri = col is MeshCollider ? 0 : -1, distance = t, normal = -dir };
+				var hit = new RaycastHit { col = col, tri = col is MeshCollider ? 0 : -1, d = t, n = -dir };
 				if (t > 0)
 				{
 					Vector3 at = center + dir * t, p = s.Closest(at);
-					hit.point = p;
-					if ((at - p).sqrMagnitude > 1e-12f) hit.normal = (at - p).normalized;
+					hit.p = p;
+					if ((at - p).sqrMagnitude > 1e-12f) hit.n = (at - p).normalized;
 				}
 				hits.Add(hit);
 			}
-			hits.Sort((a, b) => a.distance.CompareTo(b.distance));
+			hits.Sort((a, b) => a.d.CompareTo(b.d));
 			return hits;
 		}
 

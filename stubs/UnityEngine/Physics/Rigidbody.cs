@@ -3,7 +3,7 @@ using System;
 
 namespace UnityEngine
 {
-	public enum ForceMode { Force = 0, Acceleration = 5, Impulse = 1, VelocityChange = 2 }
+	public enum ForceMode { Force = 0, Impulse = 1 }
 
 	public class Rigidbody : Component
 	{
@@ -18,13 +18,13 @@ namespace UnityEngine
 		public Rigidbody() => Physics.Hook();
 
 		public float mass { get; set; } = 1f;
-		public float drag { get; set; }
-		public float angularDrag { get; set; } = 0.05f;
+		internal float drag { get; set; }
+		internal float angularDrag { get; set; } = 0.05f;
 		public bool useGravity { get; set; } = true;
 		public bool isKinematic { get; set; }
 		public bool detectCollisions { get; set; } = true;
-		public float maxAngularVelocity { get; set; } = 7f;
-		public float sleepThreshold { get; set; } = 0.005f;
+		internal float maxAngularVelocity { get; set; } = 7f;
+		internal float sleepThreshold { get; set; } = 0.005f;
 
 		public Vector3 velocity { get => v; set { v = value; Wake(value); } }
 		public Vector3 angularVelocity { get => w; set { w = value; Wake(value); } }
@@ -37,10 +37,10 @@ namespace UnityEngine
 			get => comSet ? com : Extent(out var c, out _) ? c : Vector3.zero;
 			set { com = value; comSet = true; }
 		}
-		public Vector3 worldCenterOfMass => transform.position + transform.rotation * centerOfMass;
+		internal Vector3 worldCenterOfMass => transform.position + transform.rotation * centerOfMass;
 
 		// Diagonal inertia of a solid box spanning the body's colliders (local frame), as Unity gives (1,1,1) without colliders.
-		public Vector3 inertiaTensor
+		internal Vector3 inertiaTensor
 		{
 			get
 			{
@@ -51,25 +51,18 @@ namespace UnityEngine
 			}
 		}
 
-		public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
+		internal void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
 		{
 			if (force.sqrMagnitude == 0) return;
-			switch (mode)
-			{
-				case ForceMode.Force: accel += force / mass; break;
-				case ForceMode.Acceleration: accel += force; break;
-				case ForceMode.Impulse: dv += force / mass; break;
-				default: dv += force; break;
-			}
+			if (mode == ForceMode.Force) accel += force / mass; else dv += force / mass;
 			sleeping = false; lowTime = 0;
 		}
 
 		public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force)
 		{
 			if (torque.sqrMagnitude == 0) return;
-			bool perMass = mode == ForceMode.Force || mode == ForceMode.Impulse;
-			Vector3 x = perMass ? InverseInertia(torque) : torque;
-			if (mode == ForceMode.Force || mode == ForceMode.Acceleration) angAccel += x; else angDv += x;
+			Vector3 x = InverseInertia(torque);
+			if (mode == ForceMode.Force) angAccel += x; else angDv += x;
 			sleeping = false; lowTime = 0;
 		}
 

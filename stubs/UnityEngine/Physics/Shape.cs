@@ -27,13 +27,6 @@ namespace UnityEngine
 		// Bounding sphere radius around c.
 		public float Reach => box ? h.magnitude : (b - a).magnitude * 0.5f + r;
 
-		public Bounds Aabb()
-		{
-			if (!box) return new Bounds(c, Abs(b - a) + Vector3.one * (2f * r));
-			Vector3 e = Abs(ax) * h.x + Abs(ay) * h.y + Abs(az) * h.z;
-			return new Bounds(c, e * 2f);
-		}
-
 		// Grows lo..hi to hold the shape, seen in the frame (pos, inv rotation).
 		public void Span(Vector3 pos, Quaternion inv, ref bool any, ref Vector3 lo, ref Vector3 hi)
 		{
