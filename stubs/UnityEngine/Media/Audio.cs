@@ -3,13 +3,11 @@ namespace UnityEngine
 {
 	public class AudioClip : Object
 	{
-		public int samples { get; private set; }
-		public int channels { get; private set; }
-		public int frequency { get; private set; }
-		public float length => frequency > 0 ? (float)samples / frequency : 0f;
+		public float length { get; private set; }
 
+		// How the host or a test makes a blank clip of a given length.
 		public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) =>
-			new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency };
+			new AudioClip { name = name, length = frequency > 0 ? (float)lengthSamples / frequency : 0f };
 	}
 
 	public class AudioSource : Behaviour
@@ -24,20 +22,14 @@ namespace UnityEngine
 		public float maxDistance { get; set; } = 500f;
 		public bool playOnAwake { get; set; } = true;
 
-		// Seconds into the clip: game time since Play, scaled by pitch, wrapped when looping.
+		// Seconds into the clip: game time since Play, scaled by pitch, wrapped when looping; 0 when not playing.
 		public float time
 		{
 			get
 			{
-				if (!playing) return 0f;
+				if (!isPlaying) return 0f;
 				float t = (Time.time - startedAt) * Mathf.Abs(pitch);
-				float len = clip ? clip.length : 0f;
-				return loop && len > 0f ? t % len : Mathf.Min(t, len);
-			}
-			set
-			{
-				float p = Mathf.Abs(pitch) > 0f ? Mathf.Abs(pitch) : 1f;
-				startedAt = Time.time - value / p;
+				return loop && clip.length > 0f ? t % clip.length : t;
 			}
 		}
 
