@@ -78,78 +78,75 @@ namespace UnityEngine
 		{
 			bool engine = t.Assembly == typeof(Object).Assembly;
 			foreach (var f in Own(t))
-				if (engine || Serialized(f)) f.SetValue(dst, Copy(f.GetValue(src), map, engine, depth));
+				if (engine ? !typeof(Delegate).IsAssignableFrom(f.FieldType) : Serialized(f))
+					f.SetValue(dst, Copy(f.GetValue(src), map, depth));
 		}
 
 		static FieldInfo[] Own(Type t)
 		{
-			if (!cache.TryGetValue(t, out var fs)) cache[t] = fs = Array.FindAll(t.GetFields(Fields), f => !f.IsLiteral && !f.IsInitOnly);
+			if (!cache.TryGetValue(t, out var fs)) cache[t] = fs = Array.FindAll(t.GetFields(Fields), f => !f.IsLiteral);
 			return fs;
 		}
 
+		// Unity's rule: public or [SerializeField], not readonly or [NonSerialized], of a type it serializes.
 		static bool Serialized(FieldInfo f) =>
-			(f.IsPublic || f.IsDefined(typeof(SerializeField), true)) && !f.IsNotSerialized && Serializable(f.FieldType);
+			(f.IsPublic || f.IsDefined(typeof(SerializeField), true)) && !f.IsNotSerialized && !f.IsInitOnly && Serializable(f.FieldType);
 
 		static bool Serializable(Type t)
 		{
 			if (t.IsArray) return t.GetArrayRank() == 1 && Element(t.GetElementType());
-			if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return Element(t.GetGenericArguments()[0]);
+			if (IsList(t)) return Element(t.GetGenericArguments()[0]);
 			return Element(t);
 		}
 		static bool Element(Type t) =>
 			t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t)
-			|| t.IsValueType && (t.Namespace ?? "").StartsWith("UnityEngine") || UserSerializable(t);
-		static bool UserSerializable(Type t) =>
+			|| t.IsValueType && (t.Namespace ?? "").StartsWith("UnityEngine") || Deep(t);
+		// [Serializable] classes and structs (the project's and the engine's): copied by value.
+		static bool Deep(Type t) =>
 			!t.IsAbstract && !t.IsArray && t.IsDefined(typeof(SerializableAttribute), false) && !typeof(Delegate).IsAssignableFrom(t)
 			&& !(t.Namespace ?? "").StartsWith("System");
+		static bool Plain(Type t) => t.IsPrimitive || t.IsEnum || t == typeof(string) || t.IsValueType && (t.Namespace ?? "").StartsWith("UnityEngine");
+		static bool IsList(Type t) => t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>);
 
-		// A value as the clone gets it: objects of the tree remapped, containers and serializable classes copied.
-		static object Copy(object v, Dictionary<Object, Object> map, bool engine, int depth)
+		// A value as the clone gets it: objects of the tree remapped, arrays, lists and serializable data copied
+		// (listeners added in code are not), other collections shallow-copied, anything else shared.
+		static object Copy(object v, Dictionary<Object, Object> map, int depth)
 		{
 			if (v is Object o) return map.TryGetValue(o, out var m) ? m : v;
-			if (v == null || v is string || v is Delegate || depth > 10) return v;
+			if (v == null || v is string || depth > 10) return v;
 			var type = v.GetType();
-			if (type.IsPrimitive || type.IsEnum) return v;
+			if (Plain(type)) return v;
 			if (v is Array a)
 			{
 				var na = (Array)a.Clone();
-				for (int i = 0; i < na.Length; i++) na.SetValue(Copy(a.GetValue(i), map, engine, depth + 1), i);
+				if (Plain(type.GetElementType())) return na;
+				for (int i = 0; i < na.Length; i++) na.SetValue(Copy(a.GetValue(i), map, depth + 1), i);
 				return na;
 			}
-			if (v is IList list && type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+			if (v is IList list && IsList(type))
 			{
 				var nl = (IList)Activator.CreateInstance(type);
-				foreach (var item in list) nl.Add(Copy(item, map, engine, depth + 1));
+				foreach (var item in list) if (!(item is Delegate)) nl.Add(Copy(item, map, depth + 1));
 				return nl;
 			}
-			if (UserSerializable(type) || engine && type.Assembly == typeof(Object).Assembly && !type.IsValueType)
+			if (Deep(type))
 			{
 				object n = type.IsValueType ? v : type.GetConstructor(Type.EmptyTypes) == null
 					? RuntimeHelpers.GetUninitializedObject(type) : Activator.CreateInstance(type, true);
-				for (var t = type; t != null && t != typeof(object) && t != typeof(ValueType); t = t.BaseType) CopyOwn(t, v, n, map, depth + 1);
+				for (var t = type; t != typeof(object) && t != typeof(ValueType); t = t.BaseType) CopyOwn(t, v, n, map, depth + 1);
 				return n;
 			}
-			return engine ? Fresh(v) : v;
+			if (!(v is ICollection) || !type.IsGenericType) return v;
+			try { return Activator.CreateInstance(type, v); } catch (Exception) { return v; }
 		}
 
-		// A new generic collection holding the same items (so clones do not share engine state).
-		static object Fresh(object v)
-		{
-			if (!(v is ICollection) || !v.GetType().IsGenericType) return v;
-			try { return Activator.CreateInstance(v.GetType(), v); } catch (Exception) { return v; }
-		}
-
-		// Non-GameObject assets (materials, scriptable data): a field-by-field copy with fresh containers.
+		// Non-GameObject assets (materials, meshes...): a field-by-field copy with fresh containers.
 		static Object CopyPlain(Object original)
 		{
 			var type = original.GetType();
 			var n = (Object)RuntimeHelpers.GetUninitializedObject(type);
-			for (var t = type; t != typeof(Object); t = t.BaseType)
-				foreach (var f in Own(t))
-				{
-					var v = f.GetValue(original);
-					f.SetValue(n, v is Array a ? a.Clone() : Fresh(v));
-				}
+			var map = new Dictionary<Object, Object>(ReferenceEqualityComparer.Instance);
+			for (var t = type; t != typeof(Object); t = t.BaseType) CopyOwn(t, original, n, map, 0);
 			n.Init(original.name + "(Clone)", original.hideFlags);
 			return n;
 		}
