@@ -19,11 +19,10 @@ namespace UnityEngine.SceneManagement
 
 		public string name => data == null ? null : data.name ?? (EngineLoop.SceneNames.Count > 0 ? EngineLoop.SceneNames[0] : "");
 		public bool isLoaded => data != null && data.loaded;
-		public bool IsValid() => data != null;
 		public GameObject[] GetRootGameObjects()
 		{
 			var d = data;
-			return GameObject.all.Where(g => !g.destroyed && g.sceneData == d && g.transform.parent == null).ToArray();
+			return GameObject.all.Where(g => d != null && g.sceneData == d && !g.isAsset && g.transform.parent == null).ToArray();
 		}
 	}
 
