@@ -89,6 +89,7 @@ namespace UnityEngine.Rendering
 		public void SetViewport(Rect pixelRect) => calls.Add("SetViewport");
 		public void SetViewProjectionMatrices(Matrix4x4 view, Matrix4x4 proj) => calls.Add("SetViewProjectionMatrices");
 		public void SetGlobalMatrix(int nameID, Matrix4x4 value) => calls.Add("SetGlobalMatrix");
+		public void SetGlobalMatrix(string name, Matrix4x4 value) => calls.Add("SetGlobalMatrix");
 		public void SetGlobalTexture(int nameID, RenderTargetIdentifier value) => calls.Add("SetGlobalTexture");
 		public void SetGlobalVector(int nameID, Vector4 value) => calls.Add("SetGlobalVector");
 		public void SetGlobalVectorArray(int nameID, Vector4[] values) => calls.Add("SetGlobalVectorArray");

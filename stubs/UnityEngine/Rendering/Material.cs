@@ -77,6 +77,7 @@ namespace UnityEngine
 		public void DisableKeyword(string keyword) => keywords.Remove(keyword);
 		public bool IsKeywordEnabled(string keyword) => keywords.Contains(keyword);
 		public int FindPass(string passName) => -1;
+		public string GetPassName(int pass) => "";
 
 		public void CopyPropertiesFromMaterial(Material mat)
 		{
@@ -128,6 +129,8 @@ namespace UnityEngine
 		public void SetMatrix(string name, Matrix4x4 value) => Set(Shader.PropertyToID(name), value);
 		public void SetMatrix(int nameID, Matrix4x4 value) => Set(nameID, value);
 		public void SetVectorArray(string name, Vector4[] values) => Set(Shader.PropertyToID(name), values.Clone());
+		public void SetVectorArray(string name, List<Vector4> values) => Set(Shader.PropertyToID(name), values.ToArray());
+		public void SetMatrixArray(string name, List<Matrix4x4> values) => Set(Shader.PropertyToID(name), values.ToArray());
 		public void SetVectorArray(int nameID, Vector4[] values) => Set(nameID, values.Clone());
 	}
 

@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine's Renderer family (MeshRenderer, SkinnedMeshRenderer, LineRenderer, SpriteRenderer) and MeshFilter: value holders, no drawing.
 using System;
+using System.Collections.Generic;
 using UnityEngine.Rendering;
 
 namespace UnityEngine
@@ -20,6 +21,7 @@ namespace UnityEngine
 		public ReflectionProbeUsage reflectionProbeUsage { get; set; } = ReflectionProbeUsage.BlendProbes;
 		public MotionVectorGenerationMode motionVectorGenerationMode { get; set; }
 
+		public void GetSharedMaterials(List<Material> m) { m.Clear(); m.AddRange(mats); }
 		public Material[] sharedMaterials { get => (Material[])mats.Clone(); set => mats = value == null ? new Material[0] : (Material[])value.Clone(); }
 		public Material sharedMaterial
 		{

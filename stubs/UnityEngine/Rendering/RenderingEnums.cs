@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's rendering enums and the UnityEngine.Rendering namespace's enums (plain values).
+// Stand-in for UnityEngine's rendering enums and the UnityEngine.Rendering namespace's enums and SphericalHarmonicsL2 (plain values).
 namespace UnityEngine
 {
 	public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, R16 = 9, DXT1 = 10, DXT5 = 12, RGBA4444 = 13, BGRA32 = 14, RHalf = 15, RGHalf = 16, RGBAHalf = 17, RFloat = 18, RGFloat = 19, RGBAFloat = 20, ETC_RGB4 = 34, ETC2_RGBA8 = 47, ASTC_6x6 = 50 }
@@ -38,4 +38,10 @@ namespace UnityEngine.Rendering
 	public enum BuiltinRenderTextureType { None = 0, CurrentActive = 1, CameraTarget = 2, Depth = 3, DepthNormals = 4, ResolvedDepth = 5, GBuffer0 = 10, GBuffer1, GBuffer2, GBuffer3, Reflections }
 	public enum RenderBufferLoadAction { Load, Clear, DontCare }
 	public enum RenderBufferStoreAction { Store, Resolve, StoreAndResolve, DontCare }
+}
+
+namespace UnityEngine.Rendering
+{
+	// Spherical-harmonics lighting coefficients: only kept as a value.
+	public struct SphericalHarmonicsL2 { }
 }

@@ -48,7 +48,7 @@ namespace UnityEngine
 	public static class Graphics
 	{
 		public static void ExecuteCommandBuffer(CommandBuffer buffer) { }
-		public static void DrawTexture(Rect screenRect, Texture texture) { }
+		public static void DrawTexture(Rect screenRect, Texture texture, Material mat, int pass) { }
 	}
 
 	public static class Gizmos

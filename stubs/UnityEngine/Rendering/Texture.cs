@@ -40,6 +40,7 @@ namespace UnityEngine
 		public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear) : this(width, height, textureFormat, mipChain) { }
 
 		public TextureFormat format { get; private set; }
+		public bool streamingMipmaps => false;
 		public override int width { get => w; set { } }
 		public override int height { get => h; set { } }
 
@@ -128,6 +129,7 @@ namespace UnityEngine
 		public void Release() => isCreated = false;
 		public bool IsCreated() => isCreated;
 		public void DiscardContents() { }
+		public void DiscardContents(bool discardColor, bool discardDepth) { }
 		public RenderBuffer colorBuffer => new RenderBuffer { owner = this };
 		public RenderBuffer depthBuffer => new RenderBuffer { owner = this, depth = true };
 
