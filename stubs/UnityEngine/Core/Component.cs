@@ -33,7 +33,7 @@ namespace UnityEngine
 		}
 
 		// Marks the component destroyed and drops the engine's pending work for it.
-		internal virtual void Forget()
+		internal void Forget()
 		{
 			if (this is MonoBehaviour mb) EngineLoop.Drop(mb);
 			destroyed = true;
@@ -78,18 +78,18 @@ namespace UnityEngine
 				if (destroyed) return;
 			}
 			bool want = enabled && go.live;
-			if (want == running) return;
-			running = want;
-			if (want)
+			if (want && !running)
 			{
+				running = true;
 				EngineLoop.Call(this, "OnEnable", null);
 				if (!started && !startQueued) { startQueued = true; EngineLoop.pendingStarts.Add(this); }
 			}
-			else
+			else if (!want && running)
 			{
+				running = false;
 				EngineLoop.Call(this, "OnDisable", null);
-				if (!go.live) StopAllCoroutines();
 			}
+			if (!destroyed && !go.live) StopAllCoroutines();
 		}
 
 		public Coroutine StartCoroutine(IEnumerator routine) => EngineLoop.StartCoroutine(this, routine);

@@ -45,12 +45,8 @@ namespace UnityEngine
 			Broadcast("LateUpdate");
 			Broadcast("OnGUI");
 			Resume(true);
-			while (pendingDestroys.Count > 0)
-			{
-				var o = pendingDestroys[0];
-				pendingDestroys.RemoveAt(0);
-				Object.DestroyNow(o);
-			}
+			for (int i = 0; i < pendingDestroys.Count; i++) Object.DestroyNow(pendingDestroys[i]);
+			pendingDestroys.Clear();
 			try { FrameEnded?.Invoke(); }
 			catch (Exception e) { Debug.LogException(e); }
 		}
@@ -66,6 +62,7 @@ namespace UnityEngine
 			coroutines.Clear();
 			SceneManager.Reset();
 			Time.Reset();
+			assetDepth = 0;
 		}
 
 		// GameObjects made inside the scope are assets: in no scene, sent no messages, found by no Find.
@@ -155,6 +152,7 @@ namespace UnityEngine
 
 		internal static void StopCoroutines(MonoBehaviour mb, Predicate<Coroutine> which)
 		{
+			if (coroutines.Count == 0) return;
 			foreach (var co in coroutines.ToArray())
 				if (ReferenceEquals(co.owner, mb) && which(co)) End(co);
 		}

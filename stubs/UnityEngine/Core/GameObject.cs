@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.GameObject: components, active state, tag, layer, scene, Find, SendMessage.
+// Stand-in for UnityEngine.GameObject: components, active state, tag, layer, scene, SendMessage.
 using System;
 using System.Collections.Generic;
 using System.Linq;
