@@ -4,7 +4,7 @@ using System;
 namespace UnityEngine.Networking
 {
 	// One object serves the server and every client of the process. Which side is asking decides isServer, isClient and
-	// hasAuthority: a client's view while its messages are delivered, else the NetworkManager's connected client, else the server.
+	// hasAuthority: a client's view while its messages and callbacks run, else the NetworkManager's connected client, else the server.
 	public sealed class NetworkIdentity : MonoBehaviour
 	{
 		NetworkInstanceId id;
@@ -39,20 +39,30 @@ namespace UnityEngine.Networking
 			ownerConn?.AddOwned(netId);
 			player?.players.Add(this);
 			Each(b => b.OnStartServer(), null);
-			var local = ClientScene.LocalConn;
-			if (local != null && local.peer != null && local.peer.isReady) StartClient(local);
+			var client = NetworkServer.FirstReadyClient();
+			if (client != null) StartClient(client);
+			OwnerCallbacks(true);
 		}
 
-		// The object as a client of this process first sees it: OnStartClient, then local player and authority.
-		internal void StartClient(NetworkConnection view)
+		// The first client of the process to see the object runs OnStartClient once (the object is shared).
+		internal bool StartClient(NetworkConnection view)
 		{
-			if (clientStarted || !IsSpawned) return;
+			if (clientStarted || !IsSpawned) return false;
 			clientStarted = true;
 			Each(b => b.PreStartClient(), view);
 			Each(b => b.OnStartClient(), view);
-			if (playerConn != null && playerConn.peer == view) Each(b => b.OnStartLocalPlayer(), view);
-			if (owner != null && owner.peer == view) Each(b => b.OnStartAuthority(), view);
+			return true;
 		}
+
+		// The owning client's side: OnStartLocalPlayer for its player, OnStartAuthority for what it owns.
+		internal void OwnerCallbacks(bool authority)
+		{
+			if (!clientStarted) return;
+			if (playerConn?.peer != null) Each(b => b.OnStartLocalPlayer(), playerConn.peer);
+			if (authority && owner?.peer != null) Each(b => b.OnStartAuthority(), owner.peer);
+		}
+
+		internal bool OwnedBy(NetworkConnection conn) => IsSpawned && (owner == conn || playerConn == conn);
 
 		internal void MakePlayer(NetworkConnection conn, short pcId)
 		{
@@ -60,9 +70,7 @@ namespace UnityEngine.Networking
 			conn.players.Add(this);
 			bool gained = owner == null;
 			if (gained) { owner = conn; conn.AddOwned(id); }
-			if (!clientStarted || conn.peer != ClientScene.LocalConn) return;
-			Each(b => b.OnStartLocalPlayer(), conn.peer);
-			if (gained) Each(b => b.OnStartAuthority(), conn.peer);
+			OwnerCallbacks(gained);
 		}
 
 		internal void Unspawned()
@@ -80,7 +88,7 @@ namespace UnityEngine.Networking
 			if (owner == conn) return true;
 			owner = conn;
 			conn.AddOwned(id);
-			if (clientStarted && conn.peer == ClientScene.LocalConn) Each(b => b.OnStartAuthority(), conn.peer);
+			if (clientStarted && conn.peer != null) Each(b => b.OnStartAuthority(), conn.peer);
 			return true;
 		}
 

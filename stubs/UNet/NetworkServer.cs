@@ -41,6 +41,7 @@ namespace UnityEngine.Networking
 			handlers.Clear();
 			active = false;
 			listenPort = serverHostId = -1;
+			maxConnections = 4;
 		}
 
 		// A client of this process asks for a link: the server's end is made and both ends get Connect.
@@ -69,11 +70,22 @@ namespace UnityEngine.Networking
 		public static GameObject FindLocalObject(NetworkInstanceId netId) =>
 			objects.TryGetValue(netId, out var id) && id ? id.gameObject : null;
 
+		// The client now sees the spawned objects: those no client saw yet start on its side, and it takes up what it owns.
 		internal static void SetClientReady(NetworkConnection conn)
 		{
 			conn.isReady = true;
-			if (conn.peer != null && conn.peer == ClientScene.LocalConn)
-				foreach (var id in objects.Values.ToArray()) if (id) id.StartClient(conn.peer);
+			if (conn.peer == null) return;
+			foreach (var id in objects.Values.ToArray())
+				if (id && id.StartClient(conn.peer) && id.OwnedBy(conn)) id.OwnerCallbacks(true);
+		}
+
+		// The client end that runs client callbacks for new objects: the NetworkManager's client first, else the first ready one.
+		internal static NetworkConnection FirstReadyClient()
+		{
+			var local = ClientScene.LocalConn;
+			if (local != null && local.peer != null && local.peer.isReady) return local;
+			var c = connections.Find(x => x != null && x.isReady && x.Live && x.peer != null);
+			return c?.peer;
 		}
 
 		public static void Spawn(GameObject obj) => Spawn(obj, null, null, -1);
