@@ -85,7 +85,7 @@ namespace UnityEngine
 		// Live, active, in-scene objects of a type (GameObjects, components, or other loaded objects).
 		static IEnumerable<Object> Live(Type type)
 		{
-			if (typeof(Component).IsAssignableFrom(type) || type.IsInterface || type == typeof(Object))
+			if (typeof(Component).IsAssignableFrom(type) || type == typeof(Object))
 				foreach (var go in GameObject.all.ToArray())
 					if (!go.destroyed && !go.isAsset && go.activeInHierarchy)
 						foreach (var c in go.components.ToArray())
