@@ -21,8 +21,6 @@ namespace UnityEngine
 			readonly ParticleSystem ps;
 			internal MainModule(ParticleSystem ps) { this.ps = ps; }
 			public MinMaxGradient startColor { get => ps.startColorValue; set => ps.startColorValue = value; }
-			public bool loop { get => ps.loopValue; set => ps.loopValue = value; }
-			public float duration { get => ps.durationValue; set => ps.durationValue = value; }
 		}
 
 		public struct EmissionModule
@@ -41,8 +39,8 @@ namespace UnityEngine
 		public bool enableEmission { get => emissionEnabled; set => emissionEnabled = value; }
 
 		// Playing from Play until Stop, or until the duration passes in game time when not looping.
-		public bool isPlaying => playing && (loopValue || Time.time - startedAt < durationValue);
-		bool Emitting => isPlaying && emissionEnabled && gameObject.activeInHierarchy;
+		bool Running => playing && (loopValue || Time.time - startedAt < durationValue);
+		bool Emitting => Running && emissionEnabled && gameObject.activeInHierarchy;
 		// No particles are made: one stands for "emitting now", none otherwise.
 		public int particleCount => Emitting ? 1 : 0;
 		public bool IsAlive() => Emitting;
@@ -50,7 +48,7 @@ namespace UnityEngine
 		public void Play() => Play(true);
 		public void Play(bool withChildren)
 		{
-			if (!isPlaying) { playing = true; startedAt = Time.time; }
+			if (!Running) { playing = true; startedAt = Time.time; }
 			if (withChildren) foreach (var c in Children()) c.Play(false);
 		}
 		public void Stop() => Stop(true);
