@@ -22,11 +22,12 @@ namespace UnityEngine
 			var now = new Dictionary<long, Pair>();
 			var nowOrder = new List<Pair>();
 			for (int i = 0; i < cols.Count; i++)
-				for (int j = i + 1; j < cols.Count; j++)
+				for (int j = 0; j < cols.Count; j++)
 				{
 					var (a, sa, ra) = cols[i];
+					if (ra == null) break;
 					var (b, sb, rbb) = cols[j];
-					if (ra == null && rbb == null || ra == rbb) continue;
+					if (ra == rbb || rbb != null && j < i) continue;	// each pair once, from a side with a body
 					bool trigger = a.isTrigger || b.isTrigger;
 					if (!trigger && !Dynamic(ra) && !Dynamic(rbb)) continue;
 					if (!Shape.Overlap(sa, sb)) continue;

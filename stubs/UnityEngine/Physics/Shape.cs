@@ -158,7 +158,9 @@ namespace UnityEngine
 		public bool Ray(Vector3 o, Vector3 dir, float max, out float t, out Vector3 n)
 		{
 			t = 0; n = Vector3.zero;
-			if (Distance(o) <= 0f) return false;
+			Vector3 oc = c - o;
+			float reach = Reach, along = Math.Min(Math.Max(Vector3.Dot(oc, dir), 0f), max);
+			if ((oc - dir * along).sqrMagnitude > reach * reach || Distance(o) <= 0f) return false;
 			if (box)
 			{
 				float tmin = float.MinValue, tmax = float.MaxValue;
