@@ -3,11 +3,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public struct RenderBuffer
-	{
-		internal RenderTexture owner;
-		internal bool depth;
-	}
+	public struct RenderBuffer { }
 }
 
 namespace UnityEngine.Rendering

@@ -1,19 +1,11 @@
 // Stand-in for UnityEngine's Light, Flare, LensFlare, Projector, ReflectionProbe, LODGroup and LOD: value holders, nothing lit or drawn.
-using UnityEngine.Rendering;
-
 namespace UnityEngine
 {
 	public sealed class Light : Behaviour
 	{
-		public LightType type { get; set; } = LightType.Point;
 		public Color color { get; set; } = Color.white;
 		public float intensity { get; set; } = 1f;
 		public float range { get; set; } = 10f;
-		public float spotAngle { get; set; } = 30f;
-		public LightShadows shadows { get; set; }
-		public float shadowStrength { get; set; } = 1f;
-		public int cullingMask { get; set; } = -1;
-		public LightRenderMode renderMode { get; set; }
 		public Flare flare { get; set; }
 	}
 
@@ -21,9 +13,7 @@ namespace UnityEngine
 
 	public sealed class LensFlare : Behaviour
 	{
-		public Flare flare { get; set; }
 		public float brightness { get; set; } = 1f;
-		public Color color { get; set; } = Color.white;
 	}
 
 	public sealed class Projector : Behaviour
@@ -31,34 +21,24 @@ namespace UnityEngine
 		public Material material { get; set; }
 		public float nearClipPlane { get; set; } = 0.1f;
 		public float farClipPlane { get; set; } = 100f;
-		public float fieldOfView { get; set; } = 60f;
 		public float aspectRatio { get; set; } = 1f;
-		public bool orthographic { get; set; }
 		public float orthographicSize { get; set; } = 10f;
-		public int ignoreLayers { get; set; }
 	}
 
 	public sealed class ReflectionProbe : Behaviour
 	{
-		public ReflectionProbeMode mode { get; set; }
 		public Texture bakedTexture { get; set; }
-		public Texture customBakedTexture { get; set; }
-		public float intensity { get; set; } = 1f;
-		public int resolution { get; set; } = 128;
-		public Vector3 size { get; set; } = new Vector3(10f, 10f, 10f);
 		public int RenderProbe() => 0;
 	}
 
 	public struct LOD
 	{
 		public float screenRelativeTransitionHeight;
-		public float fadeTransitionWidth;
 		public Renderer[] renderers;
 		public LOD(float screenRelativeTransitionHeight, Renderer[] renderers)
 		{
 			this.screenRelativeTransitionHeight = screenRelativeTransitionHeight;
 			this.renderers = renderers;
-			fadeTransitionWidth = 0f;
 		}
 	}
 
@@ -68,10 +48,8 @@ namespace UnityEngine
 		public bool enabled { get; set; } = true;
 		public float size { get; set; } = 1f;
 		public Vector3 localReferencePoint { get; set; }
-		public int lodCount => lods.Length;
 		public LOD[] GetLODs() => (LOD[])lods.Clone();
 		public void SetLODs(LOD[] scriptingLODs) => lods = scriptingLODs == null ? new LOD[0] : (LOD[])scriptingLODs.Clone();
-		public void ForceLOD(int index) { }
 
 		// Size and centre (in local space) of the box around every LOD's renderers.
 		public void RecalculateBounds()

@@ -5,7 +5,6 @@ using UnityEngine.Rendering;
 
 namespace UnityEngine
 {
-	public enum MotionVectorGenerationMode { Camera, Object, ForceNoMotion }
 
 	public class Renderer : Component
 	{
