@@ -22,12 +22,13 @@ namespace UnityEngine
 			var now = new Dictionary<long, Pair>();
 			var nowOrder = new List<Pair>();
 			for (int i = 0; i < cols.Count; i++)
+			{
+				var (a, sa, ra) = cols[i];
+				if (ra == null) continue;
 				for (int j = 0; j < cols.Count; j++)
 				{
-					var (a, sa, ra) = cols[i];
-					if (ra == null) break;
 					var (b, sb, rbb) = cols[j];
-					if (ra == rbb || rbb != null && j < i) continue;	// each pair once, from a side with a body
+					if (ra == rbb || rbb != null && j < i) continue;	// each pair once, seen from a side with a body
 					bool trigger = a.isTrigger || b.isTrigger;
 					if (!trigger && !Dynamic(ra) && !Dynamic(rbb)) continue;
 					if (!Shape.Overlap(sa, sb)) continue;
@@ -35,6 +36,7 @@ namespace UnityEngine
 					now[Key(a, b)] = p;
 					nowOrder.Add(p);
 				}
+			}
 			var before = touching;
 			var beforeOrder = order;
 			touching = now; order = nowOrder;
