@@ -34,26 +34,14 @@ namespace UnityEngine
 			set { m_Extents = value * 0.5f; }
 		}
 
-		public Vector3 min
-		{
-			get { return m_Center - m_Extents; }
-			set { SetMinMax(value, max); }
-		}
-
-		public Vector3 max
-		{
-			get { return m_Center + m_Extents; }
-			set { SetMinMax(min, value); }
-		}
+		public Vector3 min => m_Center - m_Extents;
+		public Vector3 max => m_Center + m_Extents;
 
 		public void SetMinMax(Vector3 min, Vector3 max)
 		{
 			m_Extents = (max - min) * 0.5f;
 			m_Center = min + m_Extents;
 		}
-
-		public static bool operator ==(Bounds a, Bounds b) { return a.center == b.center && a.extents == b.extents; }
-		public static bool operator !=(Bounds a, Bounds b) { return !(a == b); }
 
 		public bool Equals(Bounds o) { return m_Center.Equals(o.m_Center) && m_Extents.Equals(o.m_Extents); }
 		public override bool Equals(object o) { return o is Bounds b && Equals(b); }

@@ -138,9 +138,6 @@ namespace UnityEngine
 			return m;
 		}
 
-		public static bool operator ==(Matrix4x4 a, Matrix4x4 b) { return a.Equals(b); }
-		public static bool operator !=(Matrix4x4 a, Matrix4x4 b) { return !a.Equals(b); }
-
 		public bool Equals(Matrix4x4 o)
 		{
 			for (int i = 0; i < 16; i++)

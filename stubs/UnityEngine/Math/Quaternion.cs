@@ -36,7 +36,8 @@ namespace UnityEngine
 
 		public static Quaternion Euler(Vector3 e) { return Euler(e.x, e.y, e.z); }
 
-		public static Quaternion EulerRotation(float x, float y, float z) { return EulerRad(x, y, z); }
+		// Radians (Unity's old name).
+		public static Quaternion EulerRotation(Vector3 e) { return EulerRad(e.x, e.y, e.z); }
 
 		static Quaternion EulerRad(float x, float y, float z)
 		{

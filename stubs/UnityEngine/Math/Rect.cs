@@ -56,15 +56,8 @@ namespace UnityEngine
 			set { m_Width = value.x; m_Height = value.y; }
 		}
 
-		public static bool operator ==(Rect a, Rect b)
-		{
-			return a.m_XMin == b.m_XMin && a.m_YMin == b.m_YMin && a.m_Width == b.m_Width && a.m_Height == b.m_Height;
-		}
-
-		public static bool operator !=(Rect a, Rect b) { return !(a == b); }
-
-		public bool Equals(Rect o) { return this == o; }
-		public override bool Equals(object o) { return o is Rect r && this == r; }
+		public bool Equals(Rect o) { return m_XMin.Equals(o.m_XMin) && m_YMin.Equals(o.m_YMin) && m_Width.Equals(o.m_Width) && m_Height.Equals(o.m_Height); }
+		public override bool Equals(object o) { return o is Rect r && Equals(r); }
 		public override int GetHashCode() { return m_XMin.GetHashCode() ^ (m_Width.GetHashCode() << 2) ^ (m_YMin.GetHashCode() >> 2) ^ (m_Height.GetHashCode() >> 1); }
 
 		public override string ToString()
