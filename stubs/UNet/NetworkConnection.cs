@@ -8,7 +8,7 @@ namespace UnityEngine.Networking
 		public int hostId = -1;
 		public int connectionId = -1;
 		public bool isReady;
-		public string address;
+		internal string address;
 		public NetworkError lastError;
 
 		HashSet<NetworkInstanceId> owned;
@@ -27,7 +27,7 @@ namespace UnityEngine.Networking
 		internal void AddOwned(NetworkInstanceId id) => (owned ??= new HashSet<NetworkInstanceId>()).Add(id);
 		internal void RemoveOwned(NetworkInstanceId id) => owned?.Remove(id);
 
-		internal bool Send(short msgType, MessageBase msg)
+		public bool Send(short msgType, MessageBase msg)
 		{
 			var w = new NetworkWriter();
 			w.StartMessage(msgType);
@@ -36,7 +36,7 @@ namespace UnityEngine.Networking
 			return SendWriter(w, 0);
 		}
 
-		internal bool SendWriter(NetworkWriter writer, int channelId)
+		public bool SendWriter(NetworkWriter writer, int channelId)
 		{
 			if (!Live || peer == null) return false;
 			NetworkTransport.Post(this, peer, 0, writer.ToArray(), channelId);

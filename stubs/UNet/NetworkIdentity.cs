@@ -21,7 +21,7 @@ namespace UnityEngine.Networking
 		internal short PlayerControllerId => IsSpawned && playerConn != null ? playerId : (short)-1;
 
 		public bool isServer => IsSpawned && ClientScene.View == null;
-		public bool isClient => IsSpawned && ClientScene.View != null;
+		internal bool isClient => IsSpawned && ClientScene.View != null;
 		public bool hasAuthority
 		{
 			get

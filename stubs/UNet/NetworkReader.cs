@@ -11,11 +11,8 @@ namespace UnityEngine.Networking
 
 		public NetworkReader() : this(new byte[0]) { }
 		public NetworkReader(byte[] buffer) { buf = buffer; }
-		public NetworkReader(NetworkWriter writer) : this(writer.ToArray()) { }
 
-		public uint Position => (uint)pos;
-		public int Length => buf.Length;
-		public void SeekZero() => pos = 0;
+		internal int Position => pos;
 
 		byte Get()
 		{
@@ -26,16 +23,10 @@ namespace UnityEngine.Networking
 
 		public bool ReadBoolean() => Get() != 0;
 		public byte ReadByte() => Get();
-		public sbyte ReadSByte() => (sbyte)Get();
-		public char ReadChar() => (char)Get();
 		public short ReadInt16() => (short)GetLE(2);
 		public ushort ReadUInt16() => (ushort)GetLE(2);
 		public int ReadInt32() => (int)GetLE(4);
-		public uint ReadUInt32() => (uint)GetLE(4);
-		public long ReadInt64() => (long)GetLE(8);
-		public ulong ReadUInt64() => GetLE(8);
 		public float ReadSingle() => BitConverter.Int32BitsToSingle((int)GetLE(4));
-		public double ReadDouble() => BitConverter.Int64BitsToDouble((long)GetLE(8));
 
 		public uint ReadPackedUInt32()
 		{
@@ -59,7 +50,7 @@ namespace UnityEngine.Networking
 			return s;
 		}
 
-		public byte[] ReadBytes(int count)
+		internal byte[] ReadBytes(int count)
 		{
 			if (count < 0 || pos + count > buf.Length) throw new IndexOutOfRangeException("NetworkReader:ReadBytes out of range: " + count + " " + ToString());
 			var a = new byte[count];
@@ -67,20 +58,15 @@ namespace UnityEngine.Networking
 			pos += count;
 			return a;
 		}
-		public byte[] ReadBytesAndSize()
+		internal byte[] ReadBytesAndSize()
 		{
 			int n = ReadUInt16();
 			return n == 0 ? new byte[0] : ReadBytes(n);
 		}
 
-		public Vector2 ReadVector2() => new Vector2(ReadSingle(), ReadSingle());
 		public Vector3 ReadVector3() => new Vector3(ReadSingle(), ReadSingle(), ReadSingle());
-		public Vector4 ReadVector4() => new Vector4(ReadSingle(), ReadSingle(), ReadSingle(), ReadSingle());
-		public Quaternion ReadQuaternion() => new Quaternion(ReadSingle(), ReadSingle(), ReadSingle(), ReadSingle());
-		public Color ReadColor() => new Color(ReadSingle(), ReadSingle(), ReadSingle(), ReadSingle());
-		public Color32 ReadColor32() => new Color32(Get(), Get(), Get(), Get());
 
-		public NetworkInstanceId ReadNetworkId() => new NetworkInstanceId(ReadPackedUInt32());
+		internal NetworkInstanceId ReadNetworkId() => new NetworkInstanceId(ReadPackedUInt32());
 
 		public GameObject ReadGameObject()
 		{

@@ -66,7 +66,7 @@ namespace UnityEngine.Networking
 
 	// Attributes the UNet weaver reads; here they only mark methods and fields.
 	[AttributeUsage(AttributeTargets.Method)] public class CommandAttribute : Attribute { public int channel; }
-	[AttributeUsage(AttributeTargets.Method)] public class ClientRpcAttribute : Attribute { public int channel; }
+	[AttributeUsage(AttributeTargets.Method)] public class ClientRpcAttribute : Attribute { }
 	[AttributeUsage(AttributeTargets.Method)] public class TargetRpcAttribute : Attribute { public int channel; }
 	[AttributeUsage(AttributeTargets.Method)] public class ServerAttribute : Attribute { }
 	[AttributeUsage(AttributeTargets.Method)] public class ClientAttribute : Attribute { }

@@ -12,8 +12,6 @@ namespace UnityEngine.Networking
 		public NetworkWriter() { }
 
 		public byte[] ToArray() { var a = new byte[pos]; Array.Copy(buf, a, pos); return a; }
-		public byte[] AsArray() => buf;
-		public void SeekZero() => pos = 0;
 
 		void Put(byte b)
 		{
@@ -23,7 +21,7 @@ namespace UnityEngine.Networking
 		void PutLE(ulong v, int bytes) { for (int i = 0; i < bytes; i++) Put((byte)(v >> (8 * i))); }
 
 		// Header of a message; FinishMessage fills in the payload size.
-		public void StartMessage(short msgType) { SeekZero(); Write((ushort)0); Write(msgType); }
+		public void StartMessage(short msgType) { pos = 0; Write((ushort)0); Write(msgType); }
 		public void FinishMessage()
 		{
 			int size = pos - 4;
@@ -32,16 +30,10 @@ namespace UnityEngine.Networking
 
 		public void Write(bool value) => Put((byte)(value ? 1 : 0));
 		public void Write(byte value) => Put(value);
-		public void Write(sbyte value) => Put((byte)value);
-		public void Write(char value) => Put((byte)value);
 		public void Write(short value) => PutLE((ushort)value, 2);
 		public void Write(ushort value) => PutLE(value, 2);
 		public void Write(int value) => PutLE((uint)value, 4);
-		public void Write(uint value) => PutLE(value, 4);
-		public void Write(long value) => PutLE((ulong)value, 8);
-		public void Write(ulong value) => PutLE(value, 8);
 		public void Write(float value) => PutLE((uint)BitConverter.SingleToInt32Bits(value), 4);
-		public void Write(double value) => PutLE((ulong)BitConverter.DoubleToInt64Bits(value), 8);
 
 		// Variable-length unsigned int: 1 byte up to 240, then 2, 3, 4 or 5 bytes.
 		public void WritePackedUInt32(uint value)
@@ -61,19 +53,14 @@ namespace UnityEngine.Networking
 			foreach (var b in bytes) Put(b);
 		}
 
-		public void WriteBytesAndSize(byte[] buffer, int count)
+		internal void WriteBytesAndSize(byte[] buffer, int count)
 		{
 			if (buffer == null || count == 0) { Write((ushort)0); return; }
 			Write((ushort)count);
 			for (int i = 0; i < count; i++) Put(buffer[i]);
 		}
 
-		public void Write(Vector2 v) { Write(v.x); Write(v.y); }
 		public void Write(Vector3 v) { Write(v.x); Write(v.y); Write(v.z); }
-		public void Write(Vector4 v) { Write(v.x); Write(v.y); Write(v.z); Write(v.w); }
-		public void Write(Quaternion q) { Write(q.x); Write(q.y); Write(q.z); Write(q.w); }
-		public void Write(Color c) { Write(c.r); Write(c.g); Write(c.b); Write(c.a); }
-		public void Write(Color32 c) { Put(c.r); Put(c.g); Put(c.b); Put(c.a); }
 
 		public void Write(NetworkInstanceId value) => WritePackedUInt32(value.Value);
 
@@ -84,7 +71,5 @@ namespace UnityEngine.Networking
 			if (value && !id) Debug.LogWarning("NetworkWriter " + value + " has no NetworkIdentity");
 			WritePackedUInt32(id ? id.netId.Value : 0);
 		}
-
-		public void Write(MessageBase msg) => msg.Serialize(this);
 	}
 }
