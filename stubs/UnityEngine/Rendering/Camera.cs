@@ -12,8 +12,7 @@ namespace UnityEngine
 		readonly Dictionary<CameraEvent, List<CommandBuffer>> buffers = new Dictionary<CameraEvent, List<CommandBuffer>>();
 
 		public static Camera main => allCameras.FirstOrDefault(c => c.tag == "MainCamera");
-		public static Camera[] allCameras => FindObjectsOfType<Camera>().Where(c => c.isActiveAndEnabled).OrderBy(c => c.depth).ToArray();
-		public static int allCamerasCount => allCameras.Length;
+		public static Camera[] allCameras => FindObjectsOfType<Camera>().Where(c => c.isActiveAndEnabled).ToArray();
 		public static Camera current => null; // set only while a camera renders, which never happens here
 
 		public float fieldOfView { get; set; } = 60f;
@@ -21,7 +20,6 @@ namespace UnityEngine
 		public float farClipPlane { get; set; } = 1000f;
 		public bool orthographic { get; set; }
 		public float orthographicSize { get; set; } = 5f;
-		public float depth { get; set; }
 		public int cullingMask { get; set; } = -1;
 		public int eventMask { get; set; } = -1;
 		public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
@@ -31,14 +29,11 @@ namespace UnityEngine
 		public RenderingPath actualRenderingPath => renderingPath == RenderingPath.UsePlayerSettings ? RenderingPath.Forward : renderingPath;
 		public DepthTextureMode depthTextureMode { get; set; }
 		public bool allowHDR { get; set; } = true;
-		public bool allowMSAA { get; set; } = true;
 		public bool useOcclusionCulling { get; set; } = true;
-		public float[] layerCullDistances { get; set; } = new float[32];
-		public bool layerCullSpherical { get; set; }
 		public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
 
 		// The viewport rect in pixels of the target (the target texture, else the screen).
-		public Rect pixelRect
+		internal Rect PixelRect
 		{
 			get
 			{
@@ -49,13 +44,11 @@ namespace UnityEngine
 				return new Rect(x0, y0, Mathf.Clamp01(r.x + r.width) * w - x0, Mathf.Clamp01(r.y + r.height) * h - y0);
 			}
 		}
-		public int pixelWidth => Math.Max(1, (int)pixelRect.width);
-		public int pixelHeight => Math.Max(1, (int)pixelRect.height);
+		public int pixelWidth => Math.Max(1, (int)PixelRect.width);
+		public int pixelHeight => Math.Max(1, (int)PixelRect.height);
 		public float aspect { get => fixedAspect ?? (float)pixelWidth / pixelHeight; set => fixedAspect = value; }
-		public void ResetAspect() => fixedAspect = null;
 
-		// Camera space looks down -Z (OpenGL style), so the camera-to-world matrix flips Z; the transform's scale is ignored.
-		public Matrix4x4 cameraToWorldMatrix => Matrix4x4.TRS(transform.position, transform.rotation, new Vector3(1f, 1f, -1f));
+		// Camera space looks down -Z (OpenGL style); the transform's scale is ignored.
 		public Matrix4x4 worldToCameraMatrix
 		{
 			get
@@ -119,14 +112,14 @@ namespace UnityEngine
 		public Vector3 WorldToScreenPoint(Vector3 position) => ViewportToScreenPoint(WorldToViewportPoint(position));
 		public Vector3 ViewportToWorldPoint(Vector3 position) => FromLocal(FromNdc(new Vector2(position.x * 2f - 1f, position.y * 2f - 1f), position.z));
 		public Vector3 ScreenToWorldPoint(Vector3 position) => ViewportToWorldPoint(ScreenToViewportPoint(position));
-		public Vector3 ViewportToScreenPoint(Vector3 position)
+		Vector3 ViewportToScreenPoint(Vector3 position)
 		{
-			Rect r = pixelRect;
+			Rect r = PixelRect;
 			return new Vector3(r.x + position.x * r.width, r.y + position.y * r.height, position.z);
 		}
 		public Vector3 ScreenToViewportPoint(Vector3 position)
 		{
-			Rect r = pixelRect;
+			Rect r = PixelRect;
 			return new Vector3((position.x - r.x) / r.width, (position.y - r.y) / r.height, position.z);
 		}
 		// A ray from the near plane through the point (parallel to the view for an orthographic camera).
@@ -147,10 +140,6 @@ namespace UnityEngine
 		{
 			if (buffers.TryGetValue(evt, out var list)) list.Remove(buffer);
 		}
-		public void RemoveCommandBuffers(CameraEvent evt) => buffers.Remove(evt);
-		public void RemoveAllCommandBuffers() => buffers.Clear();
-		public CommandBuffer[] GetCommandBuffers(CameraEvent evt) => buffers.TryGetValue(evt, out var list) ? list.ToArray() : new CommandBuffer[0];
-		public int commandBufferCount => buffers.Values.Sum(l => l.Count);
 
 		public void Render() { }
 	}
@@ -158,16 +147,10 @@ namespace UnityEngine
 	public static class GeometryUtility
 	{
 		// Left, right, bottom, top, near, far; normals point into the frustum.
-		public static Plane[] CalculateFrustumPlanes(Camera camera) => CalculateFrustumPlanes(camera.projectionMatrix * camera.worldToCameraMatrix);
-		public static Plane[] CalculateFrustumPlanes(Matrix4x4 worldToProjectionMatrix)
+		public static Plane[] CalculateFrustumPlanes(Camera camera)
 		{
+			Matrix4x4 m = camera.projectionMatrix * camera.worldToCameraMatrix;
 			var planes = new Plane[6];
-			CalculateFrustumPlanes(worldToProjectionMatrix, planes);
-			return planes;
-		}
-		public static void CalculateFrustumPlanes(Camera camera, Plane[] planes) => CalculateFrustumPlanes(camera.projectionMatrix * camera.worldToCameraMatrix, planes);
-		public static void CalculateFrustumPlanes(Matrix4x4 m, Plane[] planes)
-		{
 			for (int i = 0; i < 6; i++)
 			{
 				// Row 3 plus (even i) or minus (odd i) row 0, 1 or 2 of the matrix.
@@ -178,6 +161,7 @@ namespace UnityEngine
 				float len = normal.magnitude;
 				planes[i] = new Plane(normal / len, (m.m33 + k * row.w) / len);
 			}
+			return planes;
 		}
 
 		public static bool TestPlanesAABB(Plane[] planes, Bounds bounds)

@@ -61,7 +61,7 @@ namespace UnityEngine
 					foreach (var r in lod.renderers)
 						if (r)
 						{
-							Bounds b = r.bounds;
+							Bounds b = r.WorldBounds();
 							min = any ? Vector3.Min(min, b.min) : b.min;
 							max = any ? Vector3.Max(max, b.max) : b.max;
 							any = true;

@@ -5,23 +5,21 @@ using UnityEngine.Rendering;
 
 namespace UnityEngine
 {
-
 	public class Renderer : Component
 	{
 		Material[] mats = new Material[0];
-		MaterialPropertyBlock block;
+		Dictionary<int, object> block;
 
 		public bool enabled { get; set; } = true;
 		public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
 		public bool receiveShadows { get; set; } = true;
 		public int sortingOrder { get; set; }
-		public int lightmapIndex { get; set; } = -1;
 		public LightProbeUsage lightProbeUsage { get; set; } = LightProbeUsage.BlendProbes;
 		public ReflectionProbeUsage reflectionProbeUsage { get; set; } = ReflectionProbeUsage.BlendProbes;
 		public MotionVectorGenerationMode motionVectorGenerationMode { get; set; }
 
-		public void GetSharedMaterials(List<Material> m) { m.Clear(); m.AddRange(mats); }
 		public Material[] sharedMaterials { get => (Material[])mats.Clone(); set => mats = value == null ? new Material[0] : (Material[])value.Clone(); }
+		public void GetSharedMaterials(List<Material> m) { m.Clear(); m.AddRange(mats); }
 		public Material sharedMaterial
 		{
 			get => mats.Length > 0 ? mats[0] : null;
@@ -29,11 +27,7 @@ namespace UnityEngine
 		}
 		// As Unity: the first read makes this renderer its own copy of the shared material.
 		public Material material { get => Own(0); set => sharedMaterial = value; }
-		public Material[] materials
-		{
-			get { for (int i = 0; i < mats.Length; i++) Own(i); return sharedMaterials; }
-			set => sharedMaterials = value;
-		}
+		public Material[] materials { get { for (int i = 0; i < mats.Length; i++) Own(i); return sharedMaterials; } }
 		Material Own(int i)
 		{
 			if (i >= mats.Length || mats[i] == null) return null;
@@ -41,35 +35,20 @@ namespace UnityEngine
 			return mats[i];
 		}
 
-		public void SetPropertyBlock(MaterialPropertyBlock properties)
-		{
-			if (properties == null) { block = null; return; }
-			block ??= new MaterialPropertyBlock();
-			block.CopyFrom(properties);
-		}
-		public void GetPropertyBlock(MaterialPropertyBlock dest)
-		{
-			if (block == null) dest.Clear();
-			else dest.CopyFrom(block);
-		}
+		public void SetPropertyBlock(MaterialPropertyBlock properties) => block = properties == null ? null : new Dictionary<int, object>(properties.values);
+		public void GetPropertyBlock(MaterialPropertyBlock dest) => dest.values = block == null ? new Dictionary<int, object>() : new Dictionary<int, object>(block);
 
 		internal virtual Mesh BoundsMesh => null;
 		// The mesh's bounds carried into world space by the transform (a point at the position when there is no mesh).
-		public Bounds bounds
-		{
-			get
-			{
-				Bounds local = BoundsMesh != null ? BoundsMesh.bounds : default;
-				return GeometryUtility.TransformBounds(transform.localToWorldMatrix, local);
-			}
-		}
+		internal Bounds WorldBounds() => GeometryUtility.TransformBounds(transform.localToWorldMatrix, BoundsMesh != null ? BoundsMesh.bounds : default);
+
 		// Seen when enabled, active and inside some enabled camera's view.
 		public bool isVisible
 		{
 			get
 			{
 				if (!enabled || !gameObject.activeInHierarchy) return false;
-				Bounds b = bounds;
+				Bounds b = WorldBounds();
 				foreach (var cam in Camera.allCameras)
 					if (GeometryUtility.TestPlanesAABB(GeometryUtility.CalculateFrustumPlanes(cam), b)) return true;
 				return false;
@@ -89,30 +68,28 @@ namespace UnityEngine
 		public Transform[] bones { get; set; } = new Transform[0];
 		public Transform rootBone { get; set; }
 		public SkinQuality quality { get; set; }
-		public bool updateWhenOffscreen { get; set; }
 		public bool skinnedMotionVectors { get; set; } = true;
 		internal override Mesh BoundsMesh => sharedMesh;
 	}
 
 	public sealed class MeshFilter : Component
 	{
-		Mesh shared;
 		Mesh own;
-		public Mesh sharedMesh { get => shared; set => shared = value; }
+		public Mesh sharedMesh { get; set; }
 		// As Unity: reading `mesh` makes this filter its own copy of the shared mesh.
 		public Mesh mesh
 		{
 			get
 			{
-				if (shared != null && !ReferenceEquals(shared, own))
+				if (sharedMesh != null && !ReferenceEquals(sharedMesh, own))
 				{
-					own = Object.Instantiate(shared);
-					own.name = shared.name + " Instance";
-					shared = own;
+					own = Instantiate(sharedMesh);
+					own.name = sharedMesh.name + " Instance";
+					sharedMesh = own;
 				}
-				return shared;
+				return sharedMesh;
 			}
-			set { shared = own = value; }
+			set => sharedMesh = own = value;
 		}
 	}
 
@@ -120,22 +97,13 @@ namespace UnityEngine
 	{
 		Vector3[] points = new Vector3[0];
 		public int positionCount { get => points.Length; set => Array.Resize(ref points, Math.Max(0, value)); }
-		public Vector3 GetPosition(int index) => points[index];
-		public void SetPosition(int index, Vector3 position) => points[index] = position;
 		public void SetPositions(Vector3[] positions) { positionCount = positions.Length; positions.CopyTo(points, 0); }
 		public float startWidth { get; set; } = 1f;
 		public float endWidth { get; set; } = 1f;
-		public float widthMultiplier { get; set; } = 1f;
-		public Color startColor { get; set; } = Color.white;
-		public Color endColor { get; set; } = Color.white;
-		public bool useWorldSpace { get; set; } = true;
 	}
 
 	public sealed class SpriteRenderer : Renderer
 	{
-		public Sprite sprite { get; set; }
 		public Color color { get; set; } = Color.white;
-		public bool flipX { get; set; }
-		public bool flipY { get; set; }
 	}
 }

@@ -66,8 +66,6 @@ namespace UnityEngine.XR
 {
 	public static class XRSettings
 	{
-		public static bool enabled { get; set; }
 		public static bool showDeviceView { get; set; } = true;
-		public static string loadedDeviceName => "";
 	}
 }
