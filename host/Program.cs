@@ -1,0 +1,60 @@
+// The start: the host's part of a Unity player, and no more. It opens the first scene (a GameObject
+// carrying FirstScene), runs the player loop of the stand-in engine, lays each scene that the game
+// loads (Scenes.cs) and reads simple input lines from standard input (see README).
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+
+static class Program
+{
+	static bool quit;
+
+	static int Main(string[] args)
+	{
+		int boot = 300;
+		for (int i = 0; i < args.Length - 1; i++)
+			if (args[i] == "--frames")
+				boot = int.Parse(args[i + 1]);
+		Application.persistentDataPath = Path.Combine(Directory.GetCurrentDirectory(), "PlayerData");
+		Directory.CreateDirectory(Application.persistentDataPath);
+		Application.quitting += () => quit = true;
+		EngineLoop.SceneNames.AddRange(Scenes.Names);
+		EngineLoop.LayScene = Scenes.Lay;
+		Scenes.LayFirst();
+		Run(boot);
+		string line;
+		while (!quit && (line = Console.ReadLine()) != null)
+			Do(line.Trim());
+		Console.WriteLine("host: stopped after " + Time.frameCount + " frames, scene " + UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+		return 0;
+	}
+
+	static void Run(int frames)
+	{
+		for (int i = 0; i < frames && !quit; i++)
+			EngineLoop.Frame();
+	}
+
+	// One input line, then one frame (or the frames asked for).
+	static void Do(string line)
+	{
+		var w = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+		if (w.Length == 0 || w[0].StartsWith("#"))
+			return;
+		string arg = w.Length > 1 ? w[1] : "";
+		bool on = w.Length < 3 || w[2] != "up";
+		switch (w[0])
+		{
+			case "quit": quit = true; return;
+			case "wait": Run(int.Parse(arg)); return;
+			case "key": Input.SetKey((KeyCode)Enum.Parse(typeof(KeyCode), arg, true), on); break;
+			case "axis": Input.SetAxis(arg, float.Parse(w[2], System.Globalization.CultureInfo.InvariantCulture)); break;
+			case "gui": GUI.Press(string.Join(" ", w.Skip(1))); break;
+			case "click": Scenes.Click(string.Join(" ", w.Skip(1))); break;
+			case "scene": Scenes.Print(); return;
+			default: Console.WriteLine("host: unknown input line: " + line); return;
+		}
+		Run(1);
+	}
+}
