@@ -131,7 +131,7 @@ public class ControlArray : MonoBehaviour
 
     public static void InitControlItems()
     {
-        if (Application.isEditor && !Talteza.RealGame)
+        if (Application.isEditor && !Nuligine.RealGame)
         {
             if (byType(Type.Car))
                 byType(Type.Car).InitDirectFileLinks("Assets/Prefabs/Cars/");

@@ -37,7 +37,7 @@ public class App_CarShop_Car : GamePhone_AppScreen
     {
         if (setVisible && !buy)
         {
-            buy = MonoBehaviour.Instantiate(Talteza.me.ui.menuBuy, GameUI.me.rectUI);
+            buy = MonoBehaviour.Instantiate(Nuligine.me.ui.menuBuy, GameUI.me.rectUI);
             buy.set_text = buy.window_txt.text = "Buy Car" ;
             buy.AddIfNotExits(
                 this,

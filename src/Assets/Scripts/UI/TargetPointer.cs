@@ -24,7 +24,7 @@ public class TargetPointer : MonoBehaviour
         if (!GameUI.me || !GameUI.me.img)
             if (Application.isEditor)
                 return;
-        data = Instantiate(Talteza.me.ui.targetPointerData, GameUI.me.rectUI);
+        data = Instantiate(Nuligine.me.ui.targetPointerData, GameUI.me.rectUI);
         data.target = this;
         data.SetColor(imgColor, linesColor, mul_color_opacity > 0 ? mul_color_opacity : 0.8f);
         if (custom_sprite)

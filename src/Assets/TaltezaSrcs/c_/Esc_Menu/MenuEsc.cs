@@ -79,15 +79,15 @@ public class MenuEsc : MonoBehaviour {
         canvas = GetComponentInChildren<Canvas>();
         canvas.enabled = false;
         ExitButton.gameObject.SetActive(Platform.isNeedExitButton());
-        needSelectWhere = Talteza.RealGame && RemoteSettings.GetBool("ask_where_when_play", true);
+        needSelectWhere = Nuligine.RealGame && RemoteSettings.GetBool("ask_where_when_play", true);
     }
 
 
     void OnEnable() {
         me = me_cached;
         if (!wasStart) return;
-        Talteza.me.isPaused = !editCarInSceneGarage;
-        Talteza.me.ui.SkipEsc();
+        Nuligine.me.isPaused = !editCarInSceneGarage;
+        Nuligine.me.ui.SkipEsc();
         SettingsValues.me.sound.UpListnerVolume();
         hCursor.CheckState();
         VrTV.SetBool(hVR.isVirtualScreen);
@@ -119,8 +119,8 @@ public class MenuEsc : MonoBehaviour {
         IgnoreBackButton = false;
         editCarInSceneGarage = null;
         podiumObj.gameObject.SetActive(false);
-        Talteza.me.ui.SkipEsc();
-        Talteza.me.isPaused = false;
+        Nuligine.me.ui.SkipEsc();
+        Nuligine.me.isPaused = false;
         SettingsValues.me.sound.UpListnerVolume();
         hCursor.CheckState();
 
@@ -252,7 +252,7 @@ public class MenuEsc : MonoBehaviour {
         }
         if (Loading.me) Loading.me.StartLoad();
         else gameObject.SetActive(false);
-        Talteza.me.GetComponent<CreateUserInput>().enabled = true;
+        Nuligine.me.GetComponent<CreateUserInput>().enabled = true;
     }
 
     public void PhotoMode() {
@@ -333,8 +333,8 @@ public class MenuEsc : MonoBehaviour {
     public static MenuEsc OpenIt() {
         if (me) return me;
         if (!me_cached) {
-            if (!Application.isEditor) Talteza.me.ui.menuEsc.gameObject.SetActive(false);
-            GameObject menuEsc = Instantiate(Talteza.me.ui.menuEsc);
+            if (!Application.isEditor) Nuligine.me.ui.menuEsc.gameObject.SetActive(false);
+            GameObject menuEsc = Instantiate(Nuligine.me.ui.menuEsc);
             menuEsc.SetActive(true);
             return menuEsc.GetComponent<MenuEsc>();
         }

@@ -119,7 +119,7 @@ public class NetManager : NetworkManager, OnGuiGlobal.IOnGuiNeed
 
 
         if( !Application.isEditor || me.enableMapInEditor )
-            Talteza.me.map.gameObject.SetActive( true );
+            Nuligine.me.map.gameObject.SetActive( true );
 
         if( NetManagerTools.isCommandLineArgBatchmode() )
         {
@@ -221,7 +221,7 @@ public class NetManager : NetworkManager, OnGuiGlobal.IOnGuiNeed
         ClientScene.RegisterPrefab( loot.gameObject );
         ClientScene.RegisterPrefab( unet_settings.gameObject );
 
-        if( auto_start_single_mode && !Talteza.RealGame )
+        if( auto_start_single_mode && !Nuligine.RealGame )
             StartSingleMode();
         
         else if( NetManagerTools.isCommandLineArgHaveServerStr() )

@@ -84,7 +84,7 @@ public class WeaponeSelectItem : MenuPress {
         rect = this.GetComponent<RectTransform>();
         image = this.GetComponentInChildren<Image>();
 
-        if (Talteza.RealGame)
+        if (Nuligine.RealGame)
         {
             if (subType == SubTypes.Human_Car_Delivery)
             {
