@@ -31,6 +31,7 @@ namespace UnityEngine
 				float t = (Time.time - startedAt) * Mathf.Abs(pitch);
 				return loop && clip.length > 0f ? t % clip.length : t;
 			}
+			set => startedAt = Time.time - (pitch != 0f ? value / Mathf.Abs(pitch) : 0f);
 		}
 
 		public bool isPlaying

@@ -69,6 +69,8 @@ namespace UnityEngine
 		public void SetVector(int nameID, Vector4 value) => values[nameID] = value;
 		public void SetVectorArray(string name, List<Vector4> values) => this.values[Shader.PropertyToID(name)] = values.ToArray();
 		public void SetMatrixArray(string name, List<Matrix4x4> values) => this.values[Shader.PropertyToID(name)] = values.ToArray();
+		public void SetTexture(string name, Texture value) => values[Shader.PropertyToID(name)] = value;
+		public float GetFloat(int nameID) => values.TryGetValue(nameID, out var v) && v is float f ? f : 0f;
 	}
 
 	public sealed class Shader : Object

@@ -20,6 +20,7 @@ namespace UnityEngine
 
 		public Material[] sharedMaterials { get => (Material[])mats.Clone(); set => mats = value == null ? new Material[0] : (Material[])value.Clone(); }
 		public void GetSharedMaterials(List<Material> m) { m.Clear(); m.AddRange(mats); }
+		public void GetMaterials(List<Material> m) { m.Clear(); m.AddRange(materials); }
 		public Material sharedMaterial
 		{
 			get => mats.Length > 0 ? mats[0] : null;
