@@ -215,7 +215,7 @@ public class CarGarageUI : MenuSetTopGroup
         if (NetManager.isOnlineClient && nTime.Ms - lastSendDontKillMeOnline > 40000)
         {
             lastSendDontKillMeOnline = nTime.Ms;
-            InputControl.GetFirstUser().netInput.CallCmd_InGarageDontKillMe();
+            InputControl.GetFirstUser().netInput.Cmd_InGarageDontKillMe();
         }
     }
 
@@ -518,7 +518,7 @@ public class CarGarageUI : MenuSetTopGroup
             {
                 car.FixIt();
                 if (car.net_control)
-                    car.net_control.CallCmd_FixIt();
+                    car.net_control.Cmd_FixIt();
             }
             buy = null;
         };

@@ -2,7 +2,6 @@ using RootMotion.FinalIK;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using xio_message;
 
 public class PlayerControl : Control
 {
@@ -340,7 +339,7 @@ public class PlayerControl : Control
             this.player_ik.SetSitData(this.enterTo.sit_data);
             if (data.needAnimEnter != 0)
             {
-                this.InCar.carState = (this.enterTo.isUseOutOfCar() ? PlayerInCar.CarState.OutOfCarEnter : (this.AnimatorActive ? PlayerInCar.CarState.CarStartEnter : PlayerInCar.CarState.InCar));
+                this.InCar.carState = (this.enterTo.isUseOutOfCar() ? PlayerInCar.CarState.OutOfCar : (this.AnimatorActive ? PlayerInCar.CarState.CarStartEnter : PlayerInCar.CarState.InCar));
                 this.enterTo.enter_to_control_time = nTime.Game;
             }
             else
@@ -363,7 +362,7 @@ public class PlayerControl : Control
         {
             this.input.ai.CurrentChanged(wasParentControl);
         }
-        if (wasParentControl && !this.parent_control && this.enterTo.exitType == PlayerEnterTo.ExitType.Normal)
+        if (wasParentControl && !this.parent_control && this.enterTo.exitType == PlayerEnterTo.CarExitType.Def)
         {
             if (!this.input || !this.input.ai || this.input.ai.isNeedCloseDoorAfterExitFromCar())
             {

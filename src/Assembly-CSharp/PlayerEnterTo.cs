@@ -89,7 +89,7 @@ public class PlayerEnterTo : MonoBehaviour
         }
         else
         {
-            if (!this.UpMove2Point() || this.player.player_ik.door_ik.GetCurState() != PlayerDoorIK.DoorState.None || !(bool)(UnityEngine.Object)this.enter_to_control)
+            if (!this.UpMove2Point() || this.player.player_ik.door_ik.GetCurState() != PlayerDoorIK.State.Unused || !(bool)(UnityEngine.Object)this.enter_to_control)
                 return;
             if (this.stopEnterCar_WhenWeDropOut_WhoSitHere)
             {
@@ -214,11 +214,11 @@ public class PlayerEnterTo : MonoBehaviour
 
     private bool isFreeAndCanEnter()
     {
-        if (this.player.player_ik.door_ik.GetCurState() != PlayerDoorIK.DoorState.None)
+        if (this.player.player_ik.door_ik.GetCurState() != PlayerDoorIK.State.Unused)
             return false;
         if ((bool)(UnityEngine.Object)this.sit_data.nearDoor && !this.sit_data.nearDoor.isOpened())
         {
-            if (this.player.player_ik.door_ik.GetCurState() == PlayerDoorIK.DoorState.None)
+            if (this.player.player_ik.door_ik.GetCurState() == PlayerDoorIK.State.Unused)
             {
                 this.player.player_ik.door_ik.SetOpenDoor(this.sit_data.nearDoor, true);
                 if ((bool)(UnityEngine.Object)this.player.net_control && this.player.net_control.hasAuthority)

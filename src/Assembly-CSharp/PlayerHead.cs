@@ -49,19 +49,19 @@ public class PlayerHead : MonoBehaviour
     {
         if (!setVisible && (bool)(Object)FlyCamera.me)
             setVisible = true;
-        IPlayerSkin skinByType1 = this.player.saveLoad.GetCurSkinByType(PlayerSkin.Type.Head);
+        PlayerSaveLoad.CurSkin skinByType1 = this.player.saveLoad.GetCurSkinByType(PlayerSkin.Type.Head);
         if (skinByType1 != null)
             skinByType1.SetVisibleMeshRender(setVisible);
-        IPlayerSkin skinByType2 = this.player.saveLoad.GetCurSkinByType(PlayerSkin.Type.Hat);
+        PlayerSaveLoad.CurSkin skinByType2 = this.player.saveLoad.GetCurSkinByType(PlayerSkin.Type.Hat);
         if (skinByType2 != null)
             skinByType2.SetVisibleMeshRender(setVisible);
-        IPlayerSkin skinByType3 = this.player.saveLoad.GetCurSkinByType(PlayerSkin.Type.Glasses);
+        PlayerSaveLoad.CurSkin skinByType3 = this.player.saveLoad.GetCurSkinByType(PlayerSkin.Type.Glasses);
         if (skinByType3 != null)
             skinByType3.SetVisibleMeshRender(setVisible);
-        IPlayerSkin skinByType4 = this.player.saveLoad.GetCurSkinByType(PlayerSkin.Type.Mask);
+        PlayerSaveLoad.CurSkin skinByType4 = this.player.saveLoad.GetCurSkinByType(PlayerSkin.Type.Mask);
         if (skinByType4 != null)
             skinByType4.SetVisibleMeshRender(setVisible);
-        IPlayerSkin skinByType5 = this.player.saveLoad.GetCurSkinByType(PlayerSkin.Type.Heir);
+        PlayerSaveLoad.CurSkin skinByType5 = this.player.saveLoad.GetCurSkinByType(PlayerSkin.Type.Heir);
         if (skinByType5 == null)
             return;
         skinByType5.SetVisibleMeshRender(setVisible);

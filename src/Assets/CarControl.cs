@@ -499,7 +499,7 @@ public class CarControl : Control
 			if (Mathf.Abs(u.v_up) > 0.01f || Mathf.Abs(u.v_break) > 0.01f)
 			{
 
-				if (ph_car.engine.cur_state == CarEngine.State.Stopped)
+				if (ph_car.engine.cur_state == CarEngine.State.NotEnabled)
 				{
 					ph_car.engine.SetState(CarEngine.State.Starting);
 

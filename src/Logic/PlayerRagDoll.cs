@@ -40,7 +40,7 @@ public class PlayerRagDoll : MonoBehaviour {
   #region запреты
   internal bool isCanEnterRagdoll {
     get {
-      return player.InCar.carState == DriverInCar.CarState.Driving_and_lying && state != State.ragdolled && !player.parent_control;
+      return player.InCar.carState == PlayerInCar.CarState.None && state != State.ragdolled && !player.parent_control;
     }
   }
 
@@ -228,7 +228,7 @@ public class PlayerRagDoll : MonoBehaviour {
       AnimStandUpStartedTime = 0;
       StateWasChanged();
       if(player.isInputFromUser() && !forceReset) {
-        Cam.me.ApplyBlend(300f, manualUpdate: true);
+        Cam.me.ApplyBlend(300f);
       }
       RemoveRagDoll();
     } else {

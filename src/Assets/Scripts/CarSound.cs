@@ -623,7 +623,7 @@ public class CarSound : MonoBehaviour
 			}
 		}
 
-		if (car.signalizationEnabled && (wasLive - car.live) > 5 && (int)car.ph_car.engine.cur_state == (int)CarState.off)
+		if (car.signalizationEnabled && (wasLive - car.live) > 5 && (int)car.ph_car.engine.cur_state == (int)CarEngine.State.NotEnabled)
 		{
 			SetEnableSignalSoundIfNeed();
 		}

@@ -286,7 +286,7 @@ public class ControlArray : MonoBehaviour
         {
             var ps = t.control.GetComponent<PlayerSaveLoad>();
             if (ps)
-                if (spawnHuman == null || spawnHuman.falamy == SpawnHuman.Famaly.All)
+                if (spawnHuman == null || spawnHuman.falamy == SpawnHuman.Famaly.Any)
                     ps.RandomView(PlayerSkins.Sex.Count);
                 else if (spawnHuman.falamy == SpawnHuman.Famaly.Man)
                     ps.RandomView(PlayerSkins.Sex.Male);

@@ -219,7 +219,7 @@ public class CarShop_Item : MonoBehaviour {
 		InputControl inputControl = InputControl.GetFirstUser();
 		if (inputControl.netInput) 
 		{
-			inputControl.netInput.CallCmd_DeliveryCar(file_name, CarSaveLoad.GetXmlForCar(file_name), isTestdDrive);
+			inputControl.netInput.Cmd_DeliveryCar(file_name, CarSaveLoad.GetXmlForCar(file_name), isTestdDrive);
 		} else
 		{
 			GarageDoor gDoor = MenuEsc.me ? MenuEsc.me.nowSelectCarForGarage : null;

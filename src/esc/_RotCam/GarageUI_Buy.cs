@@ -60,7 +60,7 @@ public class CarGarageUI_Buy
                 if ((car.inputOwner && car.inputOwner == InputControl.firstUser) || car.isUsedInMenu)
                     sl.Save();
                 if (car.net_control)
-                    car.net_control.CallCmd_XmlData(_xmlWhenEnter);
+                    car.net_control.Cmd_XmlData(_xmlWhenEnter);
             }
             Object.Destroy(CarGarageUI.me.gameObject);
         }; buy.eventResertAndGo2MainMenu = () =>

@@ -80,7 +80,7 @@ public class PlayerInCar : MonoBehaviour
 				}
 				else
 				{
-					this.player.enterTo.exitType = this.player.isDead ? PlayerEnterTo.CarExitType.OutOfCar_Kik : PlayerEnterTo.CarExitType.Exit_Normal;
+					this.player.enterTo.exitType = this.player.isDead ? PlayerEnterTo.CarExitType.OutOfCar_Kik : PlayerEnterTo.CarExitType.Def;
 				}
 			}
 			Sitdown sit = this.player.player_ik.curSit;
@@ -95,7 +95,7 @@ public class PlayerInCar : MonoBehaviour
 
 			if (this.player.isPossibleToHandleParent() && this.player.parent_control is CarControl)
 			{
-				(this.player.parent_control as CarControl).NotUseHandBreakWhenEmpty = this.player.enterTo.exitType != PlayerEnterTo.CarExitType.Exit_Normal;
+				(this.player.parent_control as CarControl).NotUseHandBreakWhenEmpty = this.player.enterTo.exitType != PlayerEnterTo.CarExitType.Def;
 			}
 		}
 	}
@@ -161,7 +161,7 @@ public class PlayerInCar : MonoBehaviour
 			player.SetParentControlV(parentData);
 		}
 
-		if (player.enterTo.exitType != PlayerEnterTo.CarExitType.Exit_Normal)
+		if (player.enterTo.exitType != PlayerEnterTo.CarExitType.Def)
 		{
 			nHelp.SetGlobalTr(this.player.anims.hips, globRotHips);
 

@@ -249,7 +249,7 @@ public class CarEngine : MonoBehaviour
 			}
 			else if (carControl.distToCam < 100f)
 			{
-				carControl.sound.SetEnableNotRisingSound(enable: true);
+				carControl.sound.SetEnableNotRisingSound(setEnable: true);
 			}
 			TimeStarting = nTime.GameThisFrame;
 		}

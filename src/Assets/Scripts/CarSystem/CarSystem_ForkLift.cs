@@ -35,7 +35,7 @@ public class CarSystem_ForkLift : MonoBehaviour
 		if (NetManager.isServer)
 		{
 			netForkLift = Instantiate(NetManager.me.netCarForkLift);
-			netForkLift.NetworkcarGo = GetComponent<CarControl>().net_control.gameObject;
+			netForkLift.carGo = GetComponent<CarControl>().net_control.gameObject;
 			NetworkServer.Spawn(netForkLift.gameObject);
 		}
 
@@ -134,7 +134,7 @@ public class CarSystem_ForkLift : MonoBehaviour
 		{
 			lastTimeSend = nTime.GameThisFrame;
 
-			netForkLift.CallCmd_ForkLiftRot(new Half(targetRot));
+			netForkLift.Cmd_ForkLiftRot((Half)targetRot);
 		}
 	}
 
@@ -155,7 +155,7 @@ public class CarSystem_ForkLift : MonoBehaviour
 		{
 			lastTimeSend = nTime.GameThisFrame;
 
-			netForkLift.CallCmd_ForkLiftPos(new Half(targetPos));
+			netForkLift.Cmd_ForkLiftPos((Half)targetPos);
 		}
 	}
 }

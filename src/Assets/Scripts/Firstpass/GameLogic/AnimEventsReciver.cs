@@ -47,7 +47,7 @@ public class PlyaerAnimEventsReciver : MonoBehaviour
     }
     void OnAnimatorMove()
     {
-        if (player.body_collider.isTrigger || player.ragdoll.state != PlayerControl.RagdollState.animated) return;
+        if (player.body_collider.isTrigger || player.ragdoll.state != PlayerRagDoll.State.no_used) return;
         if (player.physics.lastUseFakeMoveWithoutRootMotion) return;
 
         animMoveCount++;

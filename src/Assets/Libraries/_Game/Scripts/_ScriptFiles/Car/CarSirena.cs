@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Scripts;
 using UnityEngine.Playables;
 
 public class CarSirena : MonoBehaviour

@@ -301,7 +301,7 @@ public class PlayerSaveLoad : MonoBehaviour
 		PlayerPrefs.Save();
 		if (NetManager.isOnlineClient && InputControl.firstUser && InputControl.firstUser.currentPlayer)
 			if (InputControl.firstUser.currentPlayer.net_control)
-				InputControl.firstUser.currentPlayer.net_control.CallCmd_XmlData(xmlText);
+				InputControl.firstUser.currentPlayer.net_control.Cmd_XmlData(xmlText);
 	}
 
 	internal void Load(XmlDocument doc = null, bool canLoadSexTypeFromXml = false)
