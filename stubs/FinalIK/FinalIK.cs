@@ -1,0 +1,34 @@
+// Stand-in for Final IK's AimIK and FullBodyBipedIK components: value holders, no solving.
+using UnityEngine;
+
+namespace RootMotion.FinalIK
+{
+	public class IKEffector
+	{
+		public Transform target;
+		public float positionWeight, rotationWeight;
+	}
+
+	public class IKSolverFullBodyBiped
+	{
+		public float IKPositionWeight = 1f;
+		public IKEffector leftHandEffector = new IKEffector(), rightHandEffector = new IKEffector(), bodyEffector = new IKEffector();
+	}
+
+	public class IKSolverAim
+	{
+		public float IKPositionWeight = 1f;
+		public Transform target, transform;
+		public Vector3 axis = Vector3.forward;
+	}
+
+	public class FullBodyBipedIK : MonoBehaviour
+	{
+		public IKSolverFullBodyBiped solver = new IKSolverFullBodyBiped();
+	}
+
+	public class AimIK : MonoBehaviour
+	{
+		public IKSolverAim solver = new IKSolverAim();
+	}
+}

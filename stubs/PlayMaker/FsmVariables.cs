@@ -1,0 +1,21 @@
+// Stand-in for PlayMaker's FSM variables (FsmBool, FsmFloat, FsmString): values that keep what is set.
+namespace HutongGames.PlayMaker
+{
+	public class FsmBool
+	{
+		public bool Value;
+		public static implicit operator FsmBool(bool value) => new FsmBool { Value = value };
+	}
+
+	public class FsmFloat
+	{
+		public float Value;
+		public static implicit operator FsmFloat(float value) => new FsmFloat { Value = value };
+	}
+
+	public class FsmString
+	{
+		public string Value;
+		public static implicit operator FsmString(string value) => new FsmString { Value = value };
+	}
+}
