@@ -29,7 +29,7 @@ public class Test_Memory : MonoBehaviour
 		position = new Rect(500f, 200f, 300f, 50f);
 		if (GUI.Button(position, "Remove Caches"))
 		{
-			Settings.UnloadAllUnused(unloadAssetBundles: true, unloadResources: true);
+			Settings.UnloadAllUnused(true, true);
 			GC.Collect();
 		}
 		position = new Rect(500f, 280f, 300f, 50f);

@@ -48,7 +48,7 @@ public class hFPS : MonoBehaviour {
       if (NetManager.isOnlineClient && NetChat.me && NetChat.me.needSendFps) {
         var playerWhoUseChat = InputControl.firstUser;
         if (playerWhoUseChat && playerWhoUseChat.netInput)
-          playerWhoUseChat.netInput.CallCmd_Fps((byte)lastShowFps);
+          playerWhoUseChat.netInput.Cmd_Fps((byte)lastShowFps);
       }
     }
   }

@@ -164,7 +164,7 @@ public class Radio : MonoBehaviour
                 if (car.net_control)
                 {
                     if (input.netInput.hasAuthority)
-                        input.netInput.CallCmd_ChangeRadio(car.net_control.gameObject, s.name);
+                        input.netInput.Cmd_ChangeRadio(car.net_control.gameObject, s.name);
                 }
                 else
                 {
@@ -245,7 +245,7 @@ public class Radio : MonoBehaviour
                 Control o = car.child_controls[i];
                 if (o && o.input && o.input.netInput.isConnected)
                 {
-                    c.CallTarget_Radio(o.input.netInput.connect2player, setSelectRadio);
+                    c.Target_Radio(o.input.netInput.connect2player, setSelectRadio);
                 }
             }
         }

@@ -271,9 +271,9 @@ public class InputBut : MonoBehaviour
         if ( isJoyInput )
         {
             float s_mul = hor ? 2 : 1;
-            to_return += JoyStick.GetValue( hor ? JoyStick.But.RightStickHorizontal : JoyStick.But.RightStickVertical, inputFromJoy ) * s_mul;
+            to_return += JoyStick.GetValue( hor ? JoyStick.But.R_Stick_X_p : JoyStick.But.R_Stick_Y_p, inputFromJoy ) * s_mul;
 
-            to_return -= JoyStick.GetValue( hor ? JoyStick.But.LeftStickHorizontal : JoyStick.But.LeftStickVertical, inputFromJoy ) * s_mul;
+            to_return -= JoyStick.GetValue( hor ? JoyStick.But.R_Stick_X_m : JoyStick.But.R_Stick_Y_m, inputFromJoy ) * s_mul;
 
         }
 
@@ -313,9 +313,9 @@ public class InputBut : MonoBehaviour
 
             {
                 float s_mul = hor ? 2 : 1;
-                to_return += JoyStick.GetValue( hor ? JoyStick.But.RightStickHorizontal : JoyStick.But.RightStickVertical, null ) * s_mul;
+                to_return += JoyStick.GetValue( hor ? JoyStick.But.R_Stick_X_p : JoyStick.But.R_Stick_Y_p, null ) * s_mul;
 
-                to_return -= JoyStick.GetValue( hor ? JoyStick.But.LeftStickHorizontal : JoyStick.But.LeftStickVertical, null ) * s_mul;
+                to_return -= JoyStick.GetValue( hor ? JoyStick.But.R_Stick_X_m : JoyStick.But.R_Stick_Y_m, null ) * s_mul;
 
             }
 

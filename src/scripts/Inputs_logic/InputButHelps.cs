@@ -130,7 +130,7 @@ public static class InputButHelps {
         }
     }
 
-    public static JoyStick.But DefJoy(InputBut.But b, int inex = 0) {
+    public static JoyStick.But DefJoy(InputBut.But b, int player = 0) {
         switch (b) {
             case InputBut.But.Camera: return JoyStick.But.R_Stick;
             case InputBut.But.EnterToVehice: return JoyStick.But.Y;
@@ -175,7 +175,7 @@ public static class InputButHelps {
     public static bool isButForKeyboard(InputBut.But b) {
         if (b == InputBut.But.LockUnlock)
             return true;
-        return b > InputBut.But.None && b != InputBut.But.VehicleBegin
+        return b > InputBut.But.Unknown && b != InputBut.But.VehicleBegin
         && b != InputBut.But.HumanBegin && b != InputBut.But.HumanEnd
         && b != InputBut.But.CarShop && b != InputBut.But.Count;
     }

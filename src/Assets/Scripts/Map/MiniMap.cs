@@ -98,7 +98,7 @@ public class MiniMap : MonoBehaviour {
     }
     internal static bool isNeedHide(InputControl input) {
         bool isHide = false;
-        isHide |= WeaponeSelect.isStartSelect || MenuEsc.me || CarGarageUI.createdCount > 0 || TouchsEdit.isOpen || FadeUI.fadeState != FadeUI.FadeState.none || FlyCamera.me || Nuligine.me.isPaused || NetUI_PlayersList.me || !SettingsValues.User.ShowGui.isVisibleGui || DisableGameUI.CountCreated > 0 || Ads.isNeedHideTouches;
+        isHide |= WeaponeSelect.isStartSelect || MenuEsc.me || CarGarageUI.createdCount > 0 || TouchsEdit.isOpen || FadeUI.fadeState != FadeUI.FadeState.Unfaded || FlyCamera.me || Nuligine.me.isPaused || NetUI_PlayersList.me || !SettingsValues.User.ShowGui.isVisibleGui || DisableGameUI.CountCreated > 0 || Ads.isNeedHideTouches;
         if (input) {
             PlayerControl c = input.currentPlayer;
             if (c && c.isDead) {

@@ -11,7 +11,7 @@ partial class SettingsValues : Values
 
         internal Keyboard()
         {
-            for(int i = 0; i < (int)InputBut.But.END; i++)
+            for(int i = 0; i < (int)InputBut.But.Count; i++)
                 buttons.Add(new But((InputBut.But)i, this));
         }
 
@@ -80,7 +80,7 @@ partial class SettingsValues : Values
         internal JoyStickS(Values setParent)
         {
             parent = setParent;
-            for (int i = 0; i < (int)InputBut.But.END; i++)
+            for (int i = 0; i < (int)InputBut.But.Count; i++)
                 buttons.Add(new But((InputBut.But)i, this));
         }
 

@@ -1,10 +1,7 @@
-using nη;
 using System;
 using System.Xml;
 using UnityEngine;
 using UnityEngine.UI;
-using USNL;
-using USNL.InputSys;
 
 /// <summary>
 /// Singleton
@@ -15,7 +12,7 @@ public class Touchs : MonoBehaviour
 	public static bool wasTached = false;
 
 	readonly Touchs_CamRot _CamRotOnlyOverButtons = new Touchs_CamRot(true);
-	readonly Touchs_CamRot _CamRot = new Touchs_CamRot(false);
+	internal readonly Touchs_CamRot _CamRot = new Touchs_CamRot(false);
 	internal Vector2 camRotVelocity { get { return _CamRot.velocity + _CamRotOnlyOverButtons.velocity; } }
 	internal bool isCamRotUsed { get { return _CamRot.fingerId != -1 || _CamRotOnlyOverButtons.fingerId != -1; } }
 

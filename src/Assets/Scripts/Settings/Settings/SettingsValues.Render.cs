@@ -207,7 +207,7 @@ partial class SettingsValues : Values
 
             public void UpQulity(SettingsQuality.Types type)
             {
-                if (type == SettingsQuality.Types.Ultra_fast || type == SettingsQuality.Types.Fast)
+                if (type == SettingsQuality.Types.Fastest || type == SettingsQuality.Types.Fast)
                 {
                     if (Platform.isAndroid() && SystemInfo.systemMemorySize < 2800)
                     {
@@ -405,7 +405,7 @@ partial class SettingsValues : Values
 
             public void UpQulity(SettingsQuality.Types qulity)
             {
-				if (qulity == SettingsQuality.Types.Fast || qulity == SettingsQuality.Types.Ultra_fast)
+				if (qulity == SettingsQuality.Types.Fast || qulity == SettingsQuality.Types.Fastest)
 					SetValue(Types.First());
 				else
 				if (qulity == SettingsQuality.Types.Fantastic)
@@ -526,7 +526,7 @@ partial class SettingsValues : Values
             public static float GetDistViewForPlayerInCar()
             {               
                 float getVal = 30;
-                if (SettingsQuality.type == SettingsQuality.Types.Ultra_fast)
+                if (SettingsQuality.type == SettingsQuality.Types.Fastest)
                     getVal = 18;
                 else
                 if (SettingsQuality.type == SettingsQuality.Types.Fast)
@@ -567,7 +567,7 @@ partial class SettingsValues : Values
 
             public void UpQulity(SettingsQuality.Types qulity)
             {
-                if (qulity == SettingsQuality.Types.Ultra_fast || qulity == SettingsQuality.Types.Fast)
+                if (qulity == SettingsQuality.Types.Fastest || qulity == SettingsQuality.Types.Fast)
                     SetValue(Types.First());
                 else SetValue(Types.Last());
             }
@@ -695,7 +695,7 @@ partial class SettingsValues : Values
 
             public void UpQulity(SettingsQuality.Types qulity)
             {
-                if (qulity == SettingsQuality.Types.Ultra_fast || Settings.isLowMemory())
+                if (qulity == SettingsQuality.Types.Fastest || Settings.isLowMemory())
                     SetValue(Types.Off.ToString());
                 else
                 if (qulity == SettingsQuality.Types.Fast || Platform.isAndroid() || Platform.isOS())
@@ -751,7 +751,7 @@ partial class SettingsValues : Values
                 if (Platform.isAndroid() || Platform.isOS())
                     SetValue(Types.Off.ToString());
                 else
-				if (qulity == SettingsQuality.Types.Ultra_fast || qulity == SettingsQuality.Types.Fast)
+				if (qulity == SettingsQuality.Types.Fastest || qulity == SettingsQuality.Types.Fast)
 					SetValue(Types.Off.ToString());
 				else
 				if (qulity == SettingsQuality.Types.Good)
@@ -804,7 +804,7 @@ partial class SettingsValues : Values
 
             public void UpQulity(SettingsQuality.Types qulity)
             {
-                if (qulity == SettingsQuality.Types.Ultra_fast || qulity == SettingsQuality.Types.Fast ||
+                if (qulity == SettingsQuality.Types.Fastest || qulity == SettingsQuality.Types.Fast ||
                     Platform.isAndroid() || Platform.isOS())
                     SetValue(Types.Off.ToString());
                 else
@@ -866,7 +866,7 @@ partial class SettingsValues : Values
                     if (!CarDamageMesh.isCreateDamageMeshsForCar)
                         foreach (Control it in Control.controls)
                             if (it is CarControl)
-                                ((CarControl)it).FixIt(useUI: false);
+                                ((CarControl)it).FixIt(false);
                 }
             }
             internal override void ToDef()

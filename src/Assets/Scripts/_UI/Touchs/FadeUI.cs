@@ -1,8 +1,6 @@
 using System.Collections.Generic;
-using nη;
 using UnityEngine;
 using UnityEngine.UI;
-using USNL;
 
 public class FadeUI : MonoBehaviour
 {

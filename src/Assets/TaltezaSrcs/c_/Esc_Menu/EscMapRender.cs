@@ -59,7 +59,7 @@ public class EscMapRender : MonoBehaviour {
         var input = InputControl.GetFirstUser();
         if (!input || !input.netInput || input.netInput.isViewUI_AllMap == b) return;
         input.netInput.isViewUI_AllMap = b;
-        input.netInput.CallCmd_ChangeViewUI(b,input.netInput.isViewUI_PlayersLists,input.netInput.isViewUI_ServerInfo);
+        input.netInput.Cmd_ChangeViewUI(b,input.netInput.isViewUI_PlayersLists,input.netInput.isViewUI_ServerInfo);
     }
 
     // Update is called once per frame
