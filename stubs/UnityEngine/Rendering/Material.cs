@@ -23,6 +23,7 @@ namespace UnityEngine
 		public Shader shader { get; set; }
 		public int passCount => 1;
 		public string GetPassName(int pass) => "";
+		public int FindPass(string passName) => 0; // the one pass answers for any name (shaders are not shipped)
 
 		public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
 		public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
