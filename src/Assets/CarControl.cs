@@ -113,7 +113,7 @@ public class CarControl : Control
 
 	internal Race_CarKill kill;
 	internal Race_CarRespaum resp;
-	private CarCollisionParticles collision_particles;
+	private CollisionParticles collision_particles;
 	internal CarBron bron;
 
 	internal float add_fake_speed;

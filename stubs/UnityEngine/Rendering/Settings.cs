@@ -49,6 +49,7 @@ namespace UnityEngine
 	{
 		public static void ExecuteCommandBuffer(CommandBuffer buffer) { }
 		public static void DrawTexture(Rect screenRect, Texture texture, Material mat, int pass) { }
+		public static void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material, int layer) { }
 	}
 
 	public static class Gizmos

@@ -538,6 +538,15 @@ public class Control : MonoBehaviour, InputBut.IEvent {
 		return null;
 	}
 
+	// a control that cannot take new guns (a car) answers with the weapon of this type it already has
+	internal virtual Weapone TakeGun(Weapone.Type type, int bulletsCount = -1, bool disableAutoSelect = false) {
+		return GetWeapone(type);
+	}
+
+	internal virtual bool canSelectWeapone(Weapone set) {
+		return true;
+	}
+
 	internal void CheckBodySleep() {
 		if(isBodySleep != body.IsSleeping()) {
 			isBodySleep = !isBodySleep;
