@@ -1,4 +1,4 @@
-// Stand-in for Final IK's AimIK and FullBodyBipedIK components: value holders, no solving.
+// Stand-in for Final IK's AimIK, FullBodyBipedIK and HandPoser components: value holders, no solving or posing.
 using UnityEngine;
 
 namespace RootMotion.FinalIK
@@ -30,5 +30,11 @@ namespace RootMotion.FinalIK
 	public class AimIK : MonoBehaviour
 	{
 		public IKSolverAim solver = new IKSolverAim();
+	}
+
+	public class HandPoser : MonoBehaviour
+	{
+		public Transform poseRoot;
+		public float weight = 1f;
 	}
 }
