@@ -282,8 +282,8 @@ public class Touchs : MonoBehaviour
 	}
 
 	#region Cam
-	float _camPitchWhenPress;
-	float _camYawWhenPress;
+	internal float _camPitchWhenPress;
+	internal float _camYawWhenPress;
 
 	public AnimationCurve RotateCamSpeed;
 
