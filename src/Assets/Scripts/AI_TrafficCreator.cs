@@ -386,7 +386,7 @@ public class AI_TrafficCreator : MonoBehaviour
                 playerSaveLoad.LoadSkinFromResources(spawner.humanSkins.Length > 0 ? spawner.humanSkins[0] : "policeman_simple");
             }
 
-            Weapone.Type gun = traffic.weapon == Weapone.Type.None ? spawner.GetWeaponByIndex(0) : traffic.weapon;
+            Weapone.Type gun = traffic.weapon == Weapone.Type.Unknow ? spawner.GetWeaponByIndex(0) : traffic.weapon;
 
             InputControl inputControl = InputControl.Create("Ai traffic " + traffic.TypeToSpawn + " t " + (int)nTime.Ms+" "+human.name, InputControl.Type.Ai, playerControl);
             if (!inputControl)

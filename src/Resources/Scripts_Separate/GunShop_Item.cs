@@ -97,7 +97,7 @@ public class GunShop_Item : MonoBehaviour
 
     void OnEnable()
     {
-        if (type != Weapone.Type.Not_Use)
+        if (type != Weapone.Type.Unknow)
         {
             UpdateButtons();
         }

@@ -706,7 +706,8 @@ public class AI_Police : AI_Core
         Debug.DrawRay(myPos, direction * distance, Color.yellow);
         var ray = new Ray(myPos, direction);
 
-        if (hPhysics.RaycastNoTriggers(ray, out var hit, distance, _player.body))
+        var hit = new RaycastHit();
+        if (hPhysics.RaycastNoTriggers(ray, ref hit, distance, _player.body))
             return hit;
 
         return default;

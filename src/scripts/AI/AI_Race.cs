@@ -179,7 +179,7 @@ class AI_Race : MonoBehaviour
 			for (var i = 0; i < race.trasses.Count; i++)
 			{
 				var _trassa = race.trasses[i];
-				if (_trassa.type == AI_Trassa.Type.Simple) trassa = _trassa;
+				if (_trassa.type == AI_Trassa.Type.Race) trassa = _trassa;
 			}
 		
 		cur_control = input.currentOrParent;

@@ -81,7 +81,7 @@ public class AI_Attack_System
         {
             var isFind = false;
 
-            for (int weaponeIndex = 0; weaponeIndex < _player.weapones.Length; weaponeIndex++) //first find weapone in player weapones
+            for (int weaponeIndex = 0; weaponeIndex < _player.weapones.Count; weaponeIndex++) //first find weapone in player weapones
             {
                 if (_player.weapones[weaponeIndex].type == type)
                 {
@@ -98,7 +98,7 @@ public class AI_Attack_System
                 _player.SetSelectWeapone(_player.TakeGun(type, bulletsCount));
             }
 
-            if (type == Weapone.Type.Hand) // if player want use hands - delete actual weapon
+            if (type == Weapone.Type.Player_Hand) // if player want use hands - delete actual weapon
             {
                 _player.SetSelectWeapone(Weapone.Type.Player_Hand, false);
                 CurrWeapon = type;

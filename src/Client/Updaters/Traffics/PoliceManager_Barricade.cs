@@ -7,7 +7,6 @@ using Random = UnityEngine.Random;
 
 ///Создаёт завалы на дорогах
 ///
-using Utils;
 
 public class RoadBarricade
 {
@@ -316,7 +315,7 @@ public class PoliceRoadBarricade : MonoBehaviour
 		_debugBlock3 = null;
 
 		//Найти ближайший славен для игрока
-		var nearestBlock = _spawnHelper?.CalcNearestCodirBlock(playerPos, playerDir, isMainline: true);
+		var nearestBlock = _spawnHelper?.CalcNearestCodirBlock(playerPos, playerDir, isCodir: true);
 
 		if(nearestBlock == null)
 			return null;

@@ -638,7 +638,7 @@ internal class MyDrawGizmo: MonoBehaviour
     public Vector3 carSize;
     private void OnDrawGizmos()
     {
-        if (AI_Manager.me.debugState == DebugState.not)
+        if (AI_Manager.me.debugState == DebugState.Off)
         {
             return;
         }

@@ -146,7 +146,7 @@ class AI_Human_Traffic : AI_Core {
         }
 
         if (AiTarget.IsCarControl) {
-            if(attackSystem.CurrWeapon == Weapone.Type.Empty||
+            if(attackSystem.CurrWeapon == Weapone.Type.Unknow||
                 attackSystem.CurrWeapon == Weapone.Type.Player_Hand) {
 
                 if (!_goingToGetInCar) {
@@ -338,7 +338,7 @@ class AI_Human_Traffic : AI_Core {
         InitAttackSystem();
         InitMovementSystem();
 
-        _weapon = mRandom.Range01() < 0.7f ? Weapone.Type.Pistol_9mm : Weapone.Type.Uzi;
+        _weapon = mRandom.Range01() < 0.7f ? Weapone.Type.Player_Pistol : Weapone.Type.Player_Uzi;
         attackSystem.GivePlayerWeapon(_weapon, 1000);
         shootDist = attackSystem.ClosestMovementDistance;
         this._isAttacking = true;

@@ -88,7 +88,7 @@ public class PlayerDoorIK : TargetIK
 			{
 				CachParticles.me.PlayAll(detail.transform.position, Quaternion.identity, CarData.me.car_sound.CloseDoorCarSound);
 				detail.SetYaw(0f);
-				detail.Fix();
+				detail.Fix(false);
 				makeUnused();
 				return;
 			}
@@ -130,7 +130,7 @@ public class PlayerDoorIK : TargetIK
 		if (state == State.Unused) return;
 		if (state == State.CloseDoor &&  detail && !detail.first.is_destroy && System.Math.Abs(detail.GetYaw()) < 1f)
 		{
-			detail.Fix();
+			detail.Fix(false);
 		}
 
 		// Dont forget remove ik component to this door!
