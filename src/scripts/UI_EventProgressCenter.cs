@@ -135,6 +135,11 @@ public class UI_EventProgressCenter : MonoBehaviour
 		Update();
 	}
 
+	public void Begin(Type type)
+	{
+		Begin(type, GetByType(type).time);
+	}
+
 	private Item GetByType(Type type)
 	{
 		foreach (var item in items)

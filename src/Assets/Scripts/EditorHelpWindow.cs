@@ -1,4 +1,3 @@
-using Spaces;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using Consts;
 
 /// <summary>
 /// Связывает объекты из Грунта

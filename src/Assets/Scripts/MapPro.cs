@@ -70,7 +70,7 @@ public class MapPro
 			xz.LoadBinary3(reader, isLoadDeffered);
 		}
 
-		if(loggerLevel >= mLogger.Level.Log_All)
+		if(loggerLevel >= mLogger.Level.Full)
 			UnityEngine.Debug.Log("MapPro.LoadingBynary, objInfos.Len: " + objInfos.Count + "xz.count: " + count
 				+ " IDs " + IDs + " curLoadingVersion " + curLoadingVersion);
 

@@ -42,6 +42,7 @@ namespace UnityEngine
 		internal virtual Mesh BoundsMesh => null;
 		// The mesh's bounds carried into world space by the transform (a point at the position when there is no mesh).
 		internal Bounds WorldBounds() => GeometryUtility.TransformBounds(transform.localToWorldMatrix, BoundsMesh != null ? BoundsMesh.bounds : default);
+		public Bounds bounds => WorldBounds();
 
 		// Seen when enabled, active and inside some enabled camera's view.
 		public bool isVisible

@@ -32,7 +32,7 @@ public class MapProLinks : MonoBehaviour
 			{
 				value.SetLoadedObject(link.file);
 			}
-			else if (MapPro.loggerLevel >= MapPro.LoggerLevel.detaild && num < 20)
+			else if (MapPro.loggerLevel >= mLogger.Level.Medium && num < 20)
 			{
 				num++;
 				Debug.LogWarning("MapProLinks fail to find obj by guid in MapPro.ObjInfos, file: " + link.file.name);

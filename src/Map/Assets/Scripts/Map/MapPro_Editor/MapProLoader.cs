@@ -124,12 +124,12 @@ public class MapProLoader : MonoBehaviour
 
 	private bool GetCanLoad()
 	{
-		if (MapPro.loggerLevel >= MapPro.LoggerLevel.soft && !GroundLoader.isAllLoaded)
+		if (MapPro.loggerLevel >= mLogger.Level.Top && !GroundLoader.isAllLoaded)
 		{
 			Print("MapProLoader.wait GroundLoading");
 			return false;
 		}
-		if (MapPro.loggerLevel >= MapPro.LoggerLevel.soft && Nuligine.RealGame && !(bool)MapProLinks.me)
+		if (MapPro.loggerLevel >= mLogger.Level.Top && Nuligine.RealGame && !(bool)MapProLinks.me)
 		{
 			Print("MapProLoader.wait links");
 			return false;

@@ -192,7 +192,7 @@ public class MapPro_ObjItem : LinkedListMyNode, DistanceWorker.IEvents, FileBloc
 			RemoveDistWorker();
 		}
 		mapPro.needToCreate.Remove(this);
-		if (MapPro.loggerLevel >= MapPro.LoggerLevel.detaild)
+		if (MapPro.loggerLevel >= mLogger.Level.Medium)
 		{
 			Debug.Log(string.Concat("MapProXZ_Items.SetCreated, created: ", (created != null && created.go) ? created.go.name : "null", " obj info: ", (created != null && created.go) ? created.go.name : "null"));
 		}

@@ -33,7 +33,7 @@ public class WireData : MonoBehaviour
 		else
 		if (SettingsValues.me != null)
 			qua = SettingsQuality.type;
-		if (qua == SettingsQuality.Types.Ultrafast)
+		if (qua == SettingsQuality.Types.Fastest)
 		{
 			me.segDist = 3.5f;
 			return;

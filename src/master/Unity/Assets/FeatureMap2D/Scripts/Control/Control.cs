@@ -111,7 +111,7 @@ public class Control : MonoBehaviour, InputBut.IEvent {
 
 			if(_ActualSetLive(value, isInitLive, who)) {
 				if(net_control && net_control.netIdentity.isServer) {///do not use isServer!!!
-					net_control.CallRpc_SetLive(value, isInitLive, who.net);
+					net_control.Rpc_SetLive(value, isInitLive, who.net);
 					net_control.LiveChanget(wasLive, live, isInitLive, ref who.net);
 				}
 			}
@@ -172,7 +172,7 @@ public class Control : MonoBehaviour, InputBut.IEvent {
 	virtual internal void Awake() {
 		if(log) {
 			if(!Debug.isDebugBuild)
-				log.logLevel = ControlLog.Level.Nothing;
+				log.logLevel = ControlLog.None;
 			
 		}
 
@@ -449,7 +449,7 @@ public class Control : MonoBehaviour, InputBut.IEvent {
 		if(but == InputBut.But.LockUnlock && isInputFromUser() && this is PlayerControl) {
 			Control near = TouchBut_LockUnlock.CanLockCar(this);
 			if(near && near.net_control) {
-				GetHandleInput().netInput.CallCmd_Lock(near.net_control.gameObject, !near.isLocked);
+				GetHandleInput().netInput.Cmd_Lock(near.net_control.gameObject, !near.isLocked);
 			} else if(near) {
 				near.SetLocked(!near.isLocked, GetHandleInput());
 			}
@@ -473,7 +473,7 @@ public class Control : MonoBehaviour, InputBut.IEvent {
 		bool isCar = !parent_control;
 		InputBut.But butWeaponeFire, butWeaponeSelect;
 		butWeaponeFire = isCar ? InputBut.But.Car_Fire : InputBut.But.Human_Fire;
-		butWeaponeSelect = isCar ? InputBut.But.Car_WeaponSelect : InputBut.But.Human_WeaponSelect;
+		butWeaponeSelect = isCar ? InputBut.But.Car_Weapone : InputBut.But.Human_Weapone;
 		if(but == InputBut.But.OnlineListPlayers) {
 			if(canShowSomeMenu()) {
 				GamePhone.Show();
@@ -579,7 +579,7 @@ public class Control : MonoBehaviour, InputBut.IEvent {
 
 	internal void SetSelectWeapone(Weapone set) {
 		if(net_control) {
-			net_control.NetWeapones.SetSelectWepone(set ? set.type : (this is PlayerControl ? Weapone.Type.PlayerHand : Weapone.Type.NotSelected));
+			net_control.NetWeapones.SetSelectWepone(set ? set.type : (this is PlayerControl ? Weapone.Type.Player_Hand : Weapone.Type.Unknow));
 		} else
 			_ActualSelectWeapone(set);
 	}
@@ -740,7 +740,7 @@ public class Control : MonoBehaviour, InputBut.IEvent {
 		cur_cam_dir = setCurDir;
 		if(net_control && net_control.hasAuthority && NetManager.isOnlineClient && Quaternion.Angle(net_control.net_camDir, cur_cam_dir) > 3.0f) {
 			net_control.net_camDir = cur_cam_dir;
-			net_control.CallCmd_CamDir(NetCompress.Rotation.Compress(cur_cam_dir));
+			net_control.Cmd_CamDir(NetCompress.Rotation.Compress(cur_cam_dir));
 		}
 	}
 
@@ -782,9 +782,9 @@ public class Control : MonoBehaviour, InputBut.IEvent {
 			return;
 		isLocked = setLocked;
 		if(InputControl.firstUser == whoChange || inputOwner == InputControl.firstUser) {
-			UI_EventProgressCenter.me.Cancel(isLocked? UI_EventProgressCenter.Type.Lock : UI_EventProgressCenter.Type.Unlock);
+			UI_EventProgressCenter.me.Cancel(isLocked? UI_EventProgressCenter.Type.CarLocked : UI_EventProgressCenter.Type.CarUnLocked);
 
-			UI_EventProgressCenter.me.Begin(isLocked ? UI_EventProgressCenter.Type.Unlock : UI_EventProgressCenter.Type.Lock);
+			UI_EventProgressCenter.me.Begin(isLocked ? UI_EventProgressCenter.Type.CarUnLocked : UI_EventProgressCenter.Type.CarLocked);
 		}
 	}
 
