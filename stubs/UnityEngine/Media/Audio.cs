@@ -31,7 +31,7 @@ namespace UnityEngine
 				float t = (Time.time - startedAt) * Mathf.Abs(pitch);
 				return loop && clip.length > 0f ? t % clip.length : t;
 			}
-			set => startedAt = Time.time - (pitch != 0f ? value / Mathf.Abs(pitch) : 0f);
+			set { playFrom = value; if (playing) startedAt = Time.time - (pitch != 0f ? value / Mathf.Abs(pitch) : 0f); }
 		}
 
 		public bool isPlaying
@@ -44,8 +44,9 @@ namespace UnityEngine
 			}
 		}
 
-		public void Play() { playing = true; startedAt = Time.time; }
-		public void Stop() => playing = false;
+		float playFrom; // the time last set: the next Play starts there (time = x; Play())
+		public void Play() { playing = true; startedAt = Time.time - (pitch != 0f ? playFrom / Mathf.Abs(pitch) : 0f); playFrom = 0f; }
+		public void Stop() { playing = false; playFrom = 0f; }
 
 		// Unity plays a playOnAwake source when it becomes enabled and active, and stops it when it is disabled.
 		internal override void Refresh()
