@@ -263,7 +263,7 @@ using UnityEngine.Networking;
 			if ( player.input && player.input.type == InputControl.Type.NetUser && player.net_control ) {
 				player.SetLive(Math.Min(player.live+bulletsCount,100), false);
 				if ( NetLoot ) {
-					NetLoot.CallTarget_YouTaked( player.input.netInput.connect2player );
+					NetLoot.Target_YouTaked( player.input.netInput.connect2player );
 				}
 				Destroy(gameObject);
 			}
@@ -291,7 +291,7 @@ using UnityEngine.Networking;
 					bool _isNeedSelectWhenTake = isForceSelectWeapone || player.net_control.NetWeapones.isNeedSelectWhenTake(weponeType);
 					player.net_control.NetWeapones.AddWeapone(weponeType, (short)bulletsCount, false, _isNeedSelectWhenTake);
 					if ( NetLoot ) {
-						NetLoot.CallTarget_YouTaked( player.input.netInput.connect2player );
+						NetLoot.Target_YouTaked( player.input.netInput.connect2player );
 					}
 					Destroy(gameObject);
 				}
@@ -333,8 +333,8 @@ using UnityEngine.Networking;
 	public void RandomPosFromPlayer(Rigidbody playerBody) {
 		Vector3 pos = transform.position;
 		Vector3 random_way = Quaternion.Euler(mRandom.Range(20, 60), mRandom.Range(-180, 180), 0) * Vector3.forward;
-		RaycastHit hitInfo;
-		if (hPhysics.RayCastOnlyStatic(new Ray(pos+new Vector3(0, 1.5f, 0), random_way), out hitInfo, 3)) {
+		RaycastHit hitInfo = default(RaycastHit);
+		if (hPhysics.RayCastOnlyStatic(new Ray(pos+new Vector3(0, 1.5f, 0), random_way), ref hitInfo, 3)) {
 			pos = hitInfo.point;
 		}
 		else {
@@ -343,7 +343,7 @@ using UnityEngine.Networking;
 		}
 		transform.position = pos;
 		if ( NetLoot ) {
-			NetLoot.Networkpos = pos;
+			NetLoot.pos = pos;
 		}
 	}
 

@@ -146,7 +146,7 @@ public class WeaponeAzot1 : Weapone
         {
             Fire();
             if(NetManager.isOnlineClient && car && car.net_control) {
-                car.net_control.CallCmd_FireAzot();
+                car.net_control.Cmd_FireAzot();
             }
         }
     }

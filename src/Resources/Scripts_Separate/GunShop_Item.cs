@@ -238,7 +238,7 @@ public class GunShop_Item : MonoBehaviour
 
         if (player.net_control)
         {
-            player.net_control.NetWeapones.CallCmd_TakeGun(type, -1);
+            player.net_control.NetWeapones.Cmd_TakeGun(type, -1);
         }
         else
         {

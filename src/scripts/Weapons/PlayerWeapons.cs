@@ -576,7 +576,7 @@ public class PlayerWeaponeGranatBase : PlayerWeaponeBase
 
         if (player.input.netInput)
         {
-            player.input.netInput.CallCmd_DropBomb(ctr.position, ctr.rotation, Cam.me.unityCam.transform.forward * 10);
+            player.input.netInput.Cmd_DropBomb(ctr.position, ctr.rotation, Cam.me.unityCam.transform.forward * 10);
         }
         else
         {

@@ -152,8 +152,8 @@ public class PlayerWeaponesOwn : MonoBehaviour {
 
         if (netControl)
         {
-            netControl.NetWeapones.CallCmd_TakeGun(type, (short)bulletsCount);
-            if (setSelect) netControl.NetWeapones.CallCmd_SetSelectWeapone(type);
+            netControl.NetWeapones.Cmd_TakeGun(type, (short)bulletsCount);
+            if (setSelect) netControl.NetWeapones.Cmd_SetSelectWeapone(type);
             
         }
         else

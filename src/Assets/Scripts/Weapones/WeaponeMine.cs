@@ -20,7 +20,7 @@ public class WeaponMine:MonoBehaviour
     void Activate(Control who_activate)
     {
         RaycastHit raycastHit = default(RaycastHit);
-        if (!hPhysics.RaycastNoTriggers(new Ray(who_activate.body_pos, Vector3.down), out raycastHit, 10f, who_activate.body))
+        if (!hPhysics.RaycastNoTriggers(new Ray(who_activate.body_pos, Vector3.down), ref raycastHit, 10f, who_activate.body))
             return;
         creator = who_activate;
         transform.position = raycastHit.point;

@@ -108,7 +108,7 @@ class WeaponRoket:MonoBehaviour
         {
             RaycastHit raycast = default(RaycastHit);
             Ray ray = new Ray(tr.position, tr.rotation * Vector3.forward);
-            if (hPhysics.RaycastNoTriggers(ray, out raycast, speed * 1.5f, creator ? creator.body : null))
+            if (hPhysics.RaycastNoTriggers(ray, ref raycast, speed * 1.5f, creator ? creator.body : null))
             {
                 var dist = (tr.position - raycast.point).magnitude - 0.5f;
                 tr.position = ray.GetPoint(dist);

@@ -61,7 +61,7 @@ public class Bomb : MonoBehaviour
             if (it.whoActivate == input) {
                 if (NetManager.isServer) {
                     NetBomb net = it.netBomb;
-                    net.CallRpc_DoBom();
+                    net.Rpc_DoBom();
                     it.DoBum();
                     NetworkServer.Destroy(net.gameObject);
                 } else {
@@ -75,7 +75,7 @@ public class Bomb : MonoBehaviour
     internal static void Activate(InputControl input)
     {
         if (NetManager.lastWasOnlineClient) {
-            input.netInput.CallCmd_BombActivate();
+            input.netInput.Cmd_BombActivate();
         } else if (NetManager.isSingleMode) {
             RealActivate(input);
         }
