@@ -1,0 +1,50 @@
+using UnityEngine;
+
+// A pooled car or character of a ControlArray. Disabling it (MoveToCache, enabled = false, or its object
+// being switched off) gives it back to the pool's free list; holdNotBackToCach keeps the automatic
+// clean-ups (traffic near a point, garage doors) from taking an item someone holds.
+public class TrafficItem : MonoBehaviour
+{
+	internal Control control;
+	internal ControlArray.ControlItem control_arr_item;
+	internal ControlArray.Type type;
+	internal bool holdNotBackToCach;
+	// The spawner that counts this item among its traffic.
+	internal TrafficSpawner traffic_spawner;
+
+	internal void Init(ControlArray.Type setType, Control setControl, ControlArray.ControlItem setItem)
+	{
+		type = setType;
+		control = setControl;
+		control_arr_item = setItem;
+		// Pools find their free items by the control's name.
+		name = setItem.name;
+	}
+
+	internal void MoveToCache()
+	{
+		enabled = false;
+	}
+
+	void OnDisable()
+	{
+		holdNotBackToCach = false;
+		if (traffic_spawner)
+			traffic_spawner.count--;
+		traffic_spawner = null;
+
+		ControlArray array = ControlArray.byType(type);
+		if (array)
+			array.ToFreeArr(gameObject);
+	}
+
+	void OnDestroy()
+	{
+		ControlArray array = ControlArray.byType(type);
+		if (array)
+		{
+			array.used_items.Remove(this);
+			array.free_items.Remove(this);
+		}
+	}
+}
