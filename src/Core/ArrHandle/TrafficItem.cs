@@ -2,7 +2,8 @@ using UnityEngine;
 
 // A pooled car or character of a ControlArray. Disabling it (MoveToCache, enabled = false, or its object
 // being switched off) gives it back to the pool's free list; holdNotBackToCach keeps the automatic
-// clean-ups (traffic near a point, garage doors) from taking an item someone holds.
+// clean-ups (traffic near a point, garage doors, traffic gone far) from taking an item someone holds.
+// Traffic of a spawner goes back by itself once farther from the camera than the spawner's MaxDist.
 public class TrafficItem : MonoBehaviour
 {
 	internal Control control;
@@ -24,6 +25,30 @@ public class TrafficItem : MonoBehaviour
 	internal void MoveToCache()
 	{
 		enabled = false;
+	}
+
+	void Update()
+	{
+		if (!traffic_spawner || holdNotBackToCach || !control)
+			return;
+		Vector3 pos = control.body_pos;
+		if (hCamera.GetMinDist(ref pos) < traffic_spawner.MaxDist * 1.1f || isWithUser())
+			return;
+		MoveToCache();
+	}
+
+	// The user drives it or sits in it.
+	bool isWithUser()
+	{
+		InputControl input = control.GetHandleInput();
+		if (input && input.isUser())
+			return true;
+		for (int i = 0; i < control.child_controls.Count; i++)
+		{
+			if (control.child_controls[i] && control.child_controls[i].isInputFromUser())
+				return true;
+		}
+		return false;
 	}
 
 	void OnDisable()
