@@ -14,6 +14,7 @@ public class hVR
 	const float hudDist = 1f, hudWidth = 1.2f; // metres before the eyes, canvas width
 	const float menuDist = 1.5f, menuWidth = 1.6f;
 	const int zTestAlways = 8; // CompareFunction.Always for the UI shader's unity_GUIZTestMode
+	const string cursorName = "VR Cursor";
 
 	static int vrMode = -1;
 	static readonly Dictionary<Material, Material> noZTestMats = new Dictionary<Material, Material>();
@@ -122,8 +123,6 @@ public class hVR
 			cursor.SetAsLastSibling();
 		}
 	}
-
-	const string cursorName = "VR Cursor";
 
 	// Under the mouse, or in VR under the head ray.
 	internal static bool isMouseOrHeadIntersect(RectTransform rect)
