@@ -65,13 +65,11 @@ public class Initializer : MonoBehaviour
 			me = null;
 	}
 
-	// One child at least each frame, more while the budget lasts.
+	// One child a step, while the frame's budget lasts.
 	void Update()
 	{
-		bool isFirst = true;
-		while (loaders.Count > 0 && (isFirst || isHaveTime))
+		while (loaders.Count > 0 && isHaveTime)
 		{
-			isFirst = false;
 			MeshesLoader loader = loaders[0];
 			if (!loader)
 			{
