@@ -61,6 +61,7 @@ namespace UnityEngine.Rendering
 		public void SetViewProjectionMatrices(Matrix4x4 view, Matrix4x4 proj) => calls.Add("SetViewProjectionMatrices");
 		public void SetGlobalMatrix(int nameID, Matrix4x4 value) => calls.Add("SetGlobalMatrix");
 		public void SetGlobalMatrix(string name, Matrix4x4 value) => calls.Add("SetGlobalMatrix");
+		public void SetGlobalVector(string name, Vector4 value) => calls.Add("SetGlobalVector");
 		public void SetGlobalTexture(int nameID, RenderTargetIdentifier value) => calls.Add("SetGlobalTexture");
 		public void EnableShaderKeyword(string keyword) => calls.Add("EnableShaderKeyword");
 	}
