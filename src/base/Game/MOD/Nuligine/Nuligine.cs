@@ -162,6 +162,7 @@ public class Nuligine : MonoBehaviour
 	void LateUpdate()
 	{
 		UI_EventIcon.ManualLateUpdate();
+		DistanceManager.Update();
 	}
 
 	void FixedUpdate()
