@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using DG.Tweening;
 using UnityEngine;
 
 /// <summary>
@@ -49,7 +48,7 @@ public class Mis_MoveHelper : MonoBehaviour
                 var teleport = PlayerTeleport.CreatGo("Mis_Teleport, object.name: " + o.name);
                 teleport.transform.position = o.transform.position + Vector3.up;
                 teleport.transform.rotation = o.transform.rotation;
-                teleport.Init();
+                teleport.Init(false, false);
                 GetData();
                 Destroy(teleport.gameObject);
             }

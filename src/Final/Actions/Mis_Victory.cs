@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Analytics;
 using UnityEngine.Analytics;
 using UnityEngine.UI;
 

@@ -1,4 +1,3 @@
-using Analytics;
 using System;
 using UnityEngine;
 using UnityEngine.Analytics;

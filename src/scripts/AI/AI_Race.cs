@@ -251,7 +251,7 @@ class AI_Race : MonoBehaviour
 		
 		input.buts.SetValExternal(InputBut.But.Human_Left, calc_move_to.car_detect.GetToLeft());
 		
-		input.buts.SetValExternal(InputBut.But.Car_Track, (is_finish || calc_speed.is_hand_break) ? 1 : 0);
+		input.buts.SetValExternal(InputBut.But.Car_HandBreak, (is_finish || calc_speed.is_hand_break) ? 1 : 0);
 		
 		UpCarInCar();
 	}

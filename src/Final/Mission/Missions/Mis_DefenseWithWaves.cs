@@ -86,7 +86,7 @@ public class Mis_DefenseWithWaves : MissionBase
                 return;
             }
 
-            GameUI.me.ShowPopup(string.Format("#[{2}]\n\r{0}\\{1}", Waves.IndexOf(_currentWave) + 1, Waves.Count, MessageBetweenWaves), delay: 3);
+            GameUI.me.ShowPopup(string.Format("#[{2}]\n\r{0}\\{1}", Waves.IndexOf(_currentWave) + 1, Waves.Count, MessageBetweenWaves), t: 3);
 
             _currentWave = Waves[Waves.IndexOf(_currentWave) + 1];
 

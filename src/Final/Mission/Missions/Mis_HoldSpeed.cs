@@ -34,7 +34,7 @@ public class Mis_HoldSpeed : MissionBase
         if (_loseOrWin || !_isInited)
             return;
 
-        SpeedMeterUi.Change(Car.CurrentSpeed);
+        SpeedMeterUi.Change((float)Car.CurrentSpeed);
 
         if (Car.CurrentSpeed > MaxSpeed || Car.CurrentSpeed < MinSpeed)
         {

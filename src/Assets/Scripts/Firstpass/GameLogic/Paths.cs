@@ -1,7 +1,5 @@
 using UnityEngine;
 using System;
-using nPathFinding;
-using nPathFinding.my;
 public class PlayerTeleport : MonoBehaviour
 {
 

@@ -112,7 +112,7 @@ public class Mis_BombOnCar : MissionBase
             fade_state = 3;            
             FadeUI.me.SetFade(false);
         }
-        if (fade_state == 3 && FadeUI.fadeState == FadeUI.FadeState.Full)
+        if (fade_state == 3 && FadeUI.fadeState == FadeUI.FadeState.Unfaded)
         {
             fade_state = 10;
             Mis_Message.Show(move_back_msg);

@@ -1,5 +1,4 @@
 using System;
-using Mirror;
 using UnityEngine;
 using Random = System.Random;
 

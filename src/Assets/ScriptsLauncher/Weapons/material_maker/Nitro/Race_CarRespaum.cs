@@ -1,9 +1,7 @@
 using System.Linq;
-using com.cynorix.nunetwork;
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using Mirror;
 using Debug = UnityEngine.Debug;
 using Random = UnityEngine.Random;
 

@@ -161,7 +161,7 @@ public class App_DeliveryCar : GamePhone_App {
         var input = InputControl.GetFirstUser();
 
         if (input.netInput) {
-            input.netInput.CallCmd_DeliveryCar(file_name, CarSaveLoad.GetXmlForCar(file_name), isTestdDrive);
+            input.netInput.Cmd_DeliveryCar(file_name, CarSaveLoad.GetXmlForCar(file_name), isTestdDrive);
         } else {
             GarageDoor enter_garage = MenuEsc.me ? MenuEsc.me.nowSelectCarForGarage : null;
             if (isTestdDrive && MenuEsc.me) enter_garage = null;
