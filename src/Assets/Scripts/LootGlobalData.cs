@@ -86,9 +86,9 @@ public class LootGlobalData : MonoBehaviour
         {
             l.NetLoot = GameObject.Instantiate(NetManager.me.loot, Created.me.netLoots);
             l.NetLoot.Loot = l;
-            l.NetLoot.NetworklootType = data.lootType;
-            l.NetLoot.NetworkweaponeType = data.weaponeType;
-            l.NetLoot.Networkpos = l.transform.position;
+            l.NetLoot.lootType = data.lootType;
+            l.NetLoot.weaponeType = data.weaponeType;
+            l.NetLoot.pos = l.transform.position;
             NetworkServer.Spawn(l.NetLoot.gameObject);
         }
         return l;

@@ -336,7 +336,7 @@ public class EventsData : MonoBehaviour
 		if (!setInfo)
 			return;
 		tryStartEvent = setInfo;
-		AdsByEvent.Show (isRestart ? AdsByEvent.From.EventRestart : AdsByEvent.From.EventStart);
+		AdsByEvent.Show (isRestart ? AdsByEvent.From.Mis_Restart : AdsByEvent.From.Mis_Begin);
 
 		if (!NetManager.isSingleMode) {
 			NetManager.me.StopHost();

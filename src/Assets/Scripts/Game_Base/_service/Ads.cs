@@ -296,7 +296,7 @@ public class Ads : OnReleaseGameCheck, AppodealAds.Unity.Common.IInterstitialAdL
 		if (!inpCtrl || !inpCtrl.netInput || !inpCtrl.netInput.hasAuthority)
 			return;
 
-		inpCtrl.netInput.CallCmd_WatchAds(nowVisible);
+		inpCtrl.netInput.Cmd_WatchAds(nowVisible);
 	}
 
 	private void CheckDelivery()
