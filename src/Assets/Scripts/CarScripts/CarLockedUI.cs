@@ -75,7 +75,7 @@ public class CarLockedUI : MonoBehaviour
 		buy.eventBuy = delegate
 		{
 			bool flag = false;
-			MenuBuy_Item[] array = buy.items;
+			var array = buy.items;
 			foreach (MenuBuy_Item menuBuy_Item in array)
 			{
 				if (menuBuy_Item.obj as CarLockedUI == this && menuBuy_Item.isActive())

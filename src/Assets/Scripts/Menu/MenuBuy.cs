@@ -15,7 +15,7 @@ public class MenuBuy : MenuSetTopGroup
 	public PriceUI totalCoins;
 	public PriceUI totalDiamonds;
 
-	internal MenuBuy_Item[] items = new MenuBuy_Item[0];
+	internal List<MenuBuy_Item> items = new List<MenuBuy_Item>();
 	internal Action eventBuy;
 	internal Action eventClose;
 	internal Action eventResertAndGo2MainMenu;
@@ -24,7 +24,7 @@ public class MenuBuy : MenuSetTopGroup
 	// The line of obj, made if missing; isOneHide: paid in coins (else in diamonds).
 	internal MenuBuy_Item AddIfNotExits(object obj, int cost, bool isOneHide, string itemName, Sprite iconSprite = null)
 	{
-		for (int i = 0; i < items.Length; i++)
+		for (int i = 0; i < items.Count; i++)
 			if (items[i].obj == obj)
 				return items[i];
 
@@ -40,8 +40,7 @@ public class MenuBuy : MenuSetTopGroup
 		}
 		item.SetCost(cost, isOneHide);
 		item.gameObject.SetActive(true);
-		Array.Resize(ref items, items.Length + 1);
-		items[items.Length - 1] = item;
+		items.Add(item);
 		UpTotal();
 		return item;
 	}
@@ -59,7 +58,7 @@ public class MenuBuy : MenuSetTopGroup
 
 	internal void ItemsChanged()
 	{
-		for (int i = 0; i < items.Length; i++)
+		for (int i = 0; i < items.Count; i++)
 		{
 			if (items[i].eventListItemsWasChanget != null)
 				items[i].eventListItemsWasChanget();
@@ -70,7 +69,7 @@ public class MenuBuy : MenuSetTopGroup
 	int TotalCost(bool inCoins)
 	{
 		int total = 0;
-		for (int i = 0; i < items.Length; i++)
+		for (int i = 0; i < items.Count; i++)
 		{
 			if (items[i].isActive() && items[i].useCoins == inCoins)
 				total += items[i].cost;
