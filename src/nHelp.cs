@@ -551,6 +551,11 @@ public static class nHelp
 		return rect && RectTransformUtility.RectangleContainsScreenPoint(rect, screenPos, UiCamera(rect));
 	}
 
+	internal static bool MouseOrHead_LocalPos(this RectTransform rect, ref Vector2 localPos)
+	{
+		return hVR.MouseOrHead_LocalPos(rect, ref localPos);
+	}
+
 	// Screen point in the rect: (0, 0) bottom-left, (1, 1) top-right; clamp01 keeps it inside.
 	internal static Vector2 MouseToLocal(RectTransform rect, Vector2 screenPos, bool clamp01 = false)
 	{

@@ -135,6 +135,22 @@ public class hVR
 		return HeadPointOn(rect, rect.rotation * Vector3.forward, out local) && isInside(rect.rect, local);
 	}
 
+	// Where the mouse, or the head ray in VR, points in rect: 0..1 from the bottom-left; true when inside.
+	internal static bool MouseOrHead_LocalPos(RectTransform rect, ref Vector2 localPos)
+	{
+		if (!isVrNoVirtualScreen)
+		{
+			localPos = nHelp.MouseToLocal(rect, Input.mousePosition);
+			return nHelp.isMouseIntersect(rect, Input.mousePosition);
+		}
+		Vector2 local;
+		if (!HeadPointOn(rect, rect.rotation * Vector3.forward, out local))
+			return false;
+		Rect r = rect.rect;
+		localPos = new Vector2((local.x - r.x) / r.width, (local.y - r.y) / r.height);
+		return isInside(r, local);
+	}
+
 	// Where the camera's forward ray meets the plane of rect (facing normal), in rect's local space.
 	static bool HeadPointOn(RectTransform rect, Vector3 normal, out Vector2 local)
 	{
