@@ -8,7 +8,7 @@ public class bend_TestClientsTCP : MonoBehaviour
     private static int PORT_NO = 8070;
 
     public bool addNewList = false;
-    public bool useLocalIP = false;
+    public bool useLocalIP = true;
     public int addCount = 1;
 
     public List<mClient> clients = new List<mClient>();

@@ -40,7 +40,7 @@ public class bend_TestTCP : MonoBehaviour
         server = null;
 
         if (thread != null)
-            thread.Abort();
+            thread.Join(1000); // no Thread.Abort on .NET: server.Stop() above ends AcceptTcpClient
 
         thread = null;
 
@@ -53,7 +53,7 @@ public class bend_TestTCP : MonoBehaviour
         server.Start();
         while (true)
         {
-            var client = server.AcceptTcpClient();
+            TcpClient client; try { client = server.AcceptTcpClient(); } catch (Exception) { break; } // stopped
 
             SendMsg(client);
 

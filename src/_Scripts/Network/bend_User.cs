@@ -84,8 +84,8 @@ public class bend_User
 
         Login jsonSend = new Login() { token = token.access_token, pass = password, login = login };
 
-        JObject answerJson = await RequestUDP.AsyncRequestObj2Json(RequestUDP.ip_Mirror, "/main/login/", jsonSend);
-        answerJson = answerJson.ConvertAnsverToJson();
+        RequestUDP answerReq = await RequestUDP.AsyncRequestObj2Json(RequestUDP.ip_Mirror, "/main/login/", jsonSend);
+        JObject answerJson = answerReq.ConvertAnsverToJson();
 
         loginErrorTxt = string.Empty;
 
@@ -130,8 +130,8 @@ public class bend_User
         JObject jsonSend = new JObject();
         token.WriteToken(jsonSend);
 
-        JObject answerJson = await RequestUDP.AsyncRequestJson(RequestUDP.ip_Mirror, "/main/check_state/", jsonSend);
-        answerJson = answerJson.ConvertAnsverToJson();
+        RequestUDP answerReq = await RequestUDP.AsyncRequestJson(RequestUDP.ip_Mirror, "/main/check_state/", jsonSend);
+        JObject answerJson = answerReq.ConvertAnsverToJson();
 
         lastTimeCheckSate = nTime.Ms;
 
@@ -155,8 +155,8 @@ public class bend_User
         Register jsonSend = new Register() { token = token.access_token };
         jsonSend.Init();
 
-        JObject answerJson = await RequestUDP.AsyncRequestObj2Json(RequestUDP.ip_Mirror, "/main/register/", jsonSend);
-        answerJson = answerJson.ConvertAnsverToJson();
+        RequestUDP answerReq = await RequestUDP.AsyncRequestObj2Json(RequestUDP.ip_Mirror, "/main/register/", jsonSend);
+        JObject answerJson = answerReq.ConvertAnsverToJson();
 
         if (token.CheckForFail(answerJson)) return;
 

@@ -2,10 +2,9 @@ using UnityEngine;
 using UnityEngine.UI;
 using System.Collections.Generic;
 using System.Linq;
-using Net.UI.MenuEsc;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
-using bend_MatchMaking;
+using static bend_MatchMaking;
 #if UNITY_EDITOR
 using UnityEditor;
 #endif
@@ -325,7 +324,7 @@ public class NetUI_ClinetChoiseServer : MonoBehaviour
 
 			if (pressTime < 1 || nTime.Ms - pressTime > 1000)
 			{
-				NetConnect.curConnect.CallCmd_DisconnectMe();
+				NetConnect.curConnect.Cmd_DisconnectMe();
 				NetConnect.curConnect.disconnectPressTime = nTime.Ms;
 			}
 		}

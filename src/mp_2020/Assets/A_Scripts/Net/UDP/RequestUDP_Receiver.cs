@@ -19,7 +19,7 @@ public class RequestUDP_Receiver : INetEventListener
 
     private const string url_check = "/system/check_connect";
 
-    internal NetManager net;
+    internal LiteNetLib.NetManager net;
     public bool test_DisableAllConnects;
     internal string check_secret_bend;
     private NetDataWriter data = new NetDataWriter();
@@ -95,17 +95,17 @@ public class RequestUDP_Receiver : INetEventListener
             curPeer.ConnectionState != ConnectionState.Connected)
             return;
 
-        bool inactive_client_disconnected = nTime.Ms - curPeer.lastTimeReceiveMsg > 61000;
+        bool inactive_client_disconnected = nTime.Ms - (float)curPeer.Tag > 61000;
         if (inactive_client_disconnected)
         {
             removeCountByInactivityTimeOut++;
             var disconnectPeer = curPeer;
-            curPeer = curPeer.NextPeer;
+            curPeer = NextPeer(curPeer);
             disconnectPeer.Disconnect();
         }
         else
         {
-            curPeer = curPeer.NextPeer;
+            curPeer = NextPeer(curPeer);
         }
 
 
@@ -119,7 +119,19 @@ public class RequestUDP_Receiver : INetEventListener
     private void UpPeerTime(NetPeer peer)
     {
         if (peer != null)
-            peer.lastTimeReceiveMsg = nTime.Ms;
+            peer.Tag = nTime.Ms;
+    }
+
+    private readonly List<NetPeer> peersTmp = new List<NetPeer>();
+
+    /// <summary>
+    /// следующий подключенный пир после этого (в LiteNetLib 2.1.5 нет NextPeer), null после последнего
+    /// </summary>
+    private NetPeer NextPeer(NetPeer peer)
+    {
+        net.GetPeers(peersTmp, ConnectionState.Connected);
+        int i = peersTmp.IndexOf(peer);
+        return i >= 0 && i + 1 < peersTmp.Count ? peersTmp[i + 1] : null;
     }
 
     internal static int removeCountByInactivityTimeOut;
@@ -173,13 +185,13 @@ public class RequestUDP_Receiver : INetEventListener
             }
 
             Debug.Log("    * * Stop Socket: " + port);
-            stop?._socket?.Close();
+            stop?.Stop(false); // 2.1.5 keeps the socket inside: Stop closes it
 
             Debug.Log("    * * Start Port: " + port);
         }
 
         // start new
-        net = new NetManager(this)
+        net = new LiteNetLib.NetManager(this)
         {
             UpdateTime = 15,
             DisconnectTimeout = 5000,
@@ -204,10 +216,10 @@ public class RequestUDP_Receiver : INetEventListener
     public void OnPeerConnected(NetPeer peer)
     {
         if (bend.isLog(bend.LogType.Info))
-            Debug.Log("[S] We have new peer " + peer.EndPoint);
+            Debug.Log("[S] We have new peer " + peer);
     }
 
-    public void OnNetworkReceive(NetPeer peer, NetPacketReader reader, DeliveryMethod deliveryMethod)
+    public void OnNetworkReceive(NetPeer peer, NetPacketReader reader, byte channelNumber, DeliveryMethod deliveryMethod)
     {
         if (test_exception)
         {
@@ -261,7 +273,7 @@ public class RequestUDP_Receiver : INetEventListener
                     response = await call_back.t1(body);
                 else if (call_back.t2 != null)
                 {
-                    var requestData = new RequestUDP.FullRequestData() { requestBody = body, fromIP = peer.EndPoint };
+                    var requestData = new RequestUDP.FullRequestData() { requestBody = body, fromIP = peer };
                     response = await call_back.t2(requestData);
                 }
                 else
@@ -370,7 +382,7 @@ public class RequestUDP_Receiver : INetEventListener
     public void OnPeerDisconnected(NetPeer peer, DisconnectInfo disconnectInfo)
     {
         if (bend.isLog(bend.LogType.Info))
-        Debug.Log("[S] peer disconnected " + peer.EndPoint + ", info: " + disconnectInfo.Reason);
+        Debug.Log("[S] peer disconnected " + peer + ", info: " + disconnectInfo.Reason);
     }
 
     public void OnNetworkError(IPEndPoint endPoint, SocketError socketError)
