@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-public class MathTests : World
+public class MathTests
 {
 	// nMat3 carries the rotations of map objects' bounds (AABB.transformAffine): a matrix made from a
 	// quaternion must rotate like it and give it back.
