@@ -516,7 +516,7 @@ public class CarGarageUI : MenuSetTopGroup
 
             if (buySuccess)
             {
-                car.FixIt();
+                car.FixIt(false);
                 if (car.net_control)
                     car.net_control.Cmd_FixIt();
             }
