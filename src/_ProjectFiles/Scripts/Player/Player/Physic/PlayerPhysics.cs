@@ -11,7 +11,7 @@ public class PlayerPhysics : MonoBehaviour
 
     internal Vector3 body_linear { get { return player.body_rot_inv * player.body_linearW; } set { player.body_linearW = player.body_rot * value; } }
 
-    internal ContactInfo contactInfo;
+    internal ContactInfo contactInfo = new ContactInfo();
     internal float time_collision_ground;
     internal float start_fly_time;
 
