@@ -41,7 +41,7 @@ public class NetUI_PlayersList : MonoBehaviour {
 		if (input.netInput.isViewUI_PlayersLists == b) return;
 		
 		input.netInput.isViewUI_PlayersLists = b;
-		input.netInput.CallCmd_ChangeViewUI(input.netInput.isViewUI_AllMap, b, input.netInput.isViewUI_ServerInfo);
+		input.netInput.Cmd_ChangeViewUI(input.netInput.isViewUI_AllMap, b, input.netInput.isViewUI_ServerInfo);
 	}
 
 	public	void ClosePressed() {

@@ -93,7 +93,7 @@ public class NetUI_ServerInfo : MonoBehaviour {
 		if (input.netInput.isViewUI_ServerInfo == b) return;
 		
 		input.netInput.isViewUI_ServerInfo = b;
-		input.netInput.CallCmd_ChangeViewUI(input.netInput.isViewUI_AllMap, input.netInput.isViewUI_PlayersLists, b);
+		input.netInput.Cmd_ChangeViewUI(input.netInput.isViewUI_AllMap, input.netInput.isViewUI_PlayersLists, b);
 	}
 
 	public	void ClosePressed() {

@@ -26,9 +26,9 @@ public class NetCarForkLift : NetworkBehaviour
     [SyncVar(hook = "UpValue_Pos")] internal System.Half pos;
     [SyncVar(hook = "UpValue_Rot")] internal System.Half rot;
     /// <summary>Подъем вилки</summary>
-    void UpValue_Pos(System.Half val) { Networkpos = val; }
+    void UpValue_Pos(System.Half val) { pos = val; }
     /// <summary>Угол вилки</summary>
-    void UpValue_Rot(System.Half val) { Networkrot = val; }
+    void UpValue_Rot(System.Half val) { rot = val; }
 
     #endregion
 
@@ -74,11 +74,11 @@ public class NetCarForkLift : NetworkBehaviour
 
     /// <summary>Угол вилки</summary>
     [Command(channel = 3)]
-    public void Cmd_ForkLiftRot(System.Half val) { Networkrot = val; }
+    public void Cmd_ForkLiftRot(System.Half val) { rot = val; }
 
     /// <summary>Подъем вилки</summary>
     [Command(channel = 3)]
-    public void Cmd_ForkLiftPos(System.Half val) { Networkpos = val; }
+    public void Cmd_ForkLiftPos(System.Half val) { pos = val; }
 
     #endregion
 

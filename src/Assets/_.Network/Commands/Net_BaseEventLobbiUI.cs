@@ -114,7 +114,7 @@ public class Net_BaseEventLobbiUI : NetworkBehaviour
         if (rootLobbiUI.activeSelf) return false;
         if (baseEvent.state != Net_BaseEvent.CurState.Lobbi) return false;
         if (Net_BaseEvent.curUserInRaceInst || DisableGameUI.isNeedDisable) return false;
-        if (FadeUI.fadeState != FadeUI.FadeState.wait) return false;
+        if (FadeUI.fadeState != FadeUI.FadeState.Unfaded) return false;
 
         var curUser = PlayerControl.curPlyaer;
         if (!curUser || curUser.isDead) return false;

@@ -60,7 +60,7 @@ public class NetUI_NikName : MonoBehaviour
 		{
 			InputControl inputSpectator = InputControl.GetFirstUser();
 			if (inputSpectator && inputSpectator.netInput.hasAuthority)
-				inputSpectator.netInput.CallCmd_InitNikName(_new, " renamed from: "+old);
+				inputSpectator.netInput.Cmd_InitNikName(_new, " renamed from: "+old);
 		}
 	}
 

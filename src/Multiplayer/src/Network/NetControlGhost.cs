@@ -104,7 +104,7 @@ public class NetControlGhost : NetworkBehaviour
     {
         if (!TryFind(control.net_control))
         {
-            control.net_control.CallCmd_RequaredGhost();
+            control.net_control.Cmd_RequaredGhost();
             return false;
         }
         return true;

@@ -211,7 +211,7 @@ public class Net_CS_BuyWeapone : MonoBehaviour
 
             Net_CS cs = GetComponentInParent <Net_CS>();
             InputControl.firstUser.netInput.baseLobby_cmds
-                                           .CallCmd_CS_BuyGuns(cs.gameObject, selectedWeapones.ToArray());
+                                           .Cmd_CS_BuyGuns(cs.gameObject, selectedWeapones.ToArray());
 
             selectedWeapones.Clear();
         }

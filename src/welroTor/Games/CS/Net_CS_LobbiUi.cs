@@ -192,7 +192,7 @@ public class Net_CS_LobbiUi : Net_BaseEventLobbiUI
              return;
 
         var command = (but == butSelectTerror)? (short)2 : (short)1;
-        InputControl.firstUser.netInput.baseLobby_cmds.CallCmd_CS_TryChangeCommand (race.gameObject, command);
+        InputControl.firstUser.netInput.baseLobby_cmds.Cmd_CS_TryChangeCommand (race.gameObject, command);
 
         lastTimeChangeCommand = nTime.GameThisFrame;  
     }

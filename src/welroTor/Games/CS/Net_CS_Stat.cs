@@ -251,6 +251,6 @@ public class Net_CS_Stat : MonoBehaviour
         lastTimeChangeCommand = nTime.GameThisFrame;
 
         var command = (but == but_change_commant_to_terrors)? (short)2 : (short)1;
-        InputControl.firstUser.netInput.baseLobby_cmds.CallCmd_CS_TryChangeCommand (cs.gameObject, command);
+        InputControl.firstUser.netInput.baseLobby_cmds.Cmd_CS_TryChangeCommand (cs.gameObject, command);
     }
 }

@@ -269,7 +269,7 @@ public class NetConnect : NetworkBehaviour {
         Vector3 spawnPos = SpawnPos.GetSpawnPos();
 
         NetControl control = Instantiate(NetManager.me.netControl);
-        control.NetworkobjName = "Male"; control.NetworkxmlData = setPlayerXml;
+        control.objName = "Male"; control.xmlData = setPlayerXml;
         control.CreateByName();
         NetworkServer.Spawn(control.gameObject);
 
@@ -283,7 +283,7 @@ public class NetConnect : NetworkBehaviour {
         this.netInput.serverTimeCreated = nTime.NetworkTimeCached;
         this.netInput.onServerNetPlayer = control;
         this.netInput.pirvateConnectID = privateGUID;
-        this.netInput.Networkplatform = platform;
+        this.netInput.platform = platform;
         this.netInput.SetNetConnectGO(this.gameObject);
 
         NetworkServer.SpawnWithClientAuthority(netInput.gameObject, conn);

@@ -47,7 +47,7 @@ public class NetworkTime : NetworkBehaviour
         if (nTime.GameThisFrame - lastTimeAsk > 100)
         {
             lastTimeAsk = nTime.GameThisFrame;
-            NetConnect.curConnect.CallCmd_SynkTime(nTime.Ms);
+            NetConnect.curConnect.Cmd_SynkTime(nTime.Ms);
         }
     }
 

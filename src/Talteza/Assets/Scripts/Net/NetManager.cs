@@ -594,7 +594,7 @@ public class NetManager : NetworkManager, OnGuiGlobal.IOnGuiNeed
             {
                 NetControl.StoreData b = default( NetControl.StoreData );
                 c2.Store( conn, ref b );
-                c2.CallTarget_ReStore( conn, b );
+                c2.Target_ReStore( conn, b );
             }
         }
 
@@ -605,7 +605,7 @@ public class NetManager : NetworkManager, OnGuiGlobal.IOnGuiNeed
             {
                 NetInputControl.StoreData n = default( NetInputControl.StoreData );
                 inpu.netInput.Store( ref n );
-                inpu.netInput.CallTarget_ReStore( conn, n );
+                inpu.netInput.Target_ReStore( conn, n );
             }
 
         }
@@ -670,7 +670,7 @@ public class NetManager : NetworkManager, OnGuiGlobal.IOnGuiNeed
 
         if( NetChat.me && NetChat.me.needSendFps != nHelp.NotEmpty( whoWatchServerInfo ) )
         {
-            NetChat.me.NetworkneedSendFps = nHelp.NotEmpty( whoWatchServerInfo );
+            NetChat.me.needSendFps = nHelp.NotEmpty( whoWatchServerInfo );
         }
 
 
@@ -708,7 +708,7 @@ public class NetManager : NetworkManager, OnGuiGlobal.IOnGuiNeed
             NetInputControl nInp = InputControl.inputs[i].netInput;
             if( nInp )
             {
-                nInp.CallTarget_Rtt( to.connect2player, nInp.rtt );
+                nInp.Target_Rtt( to.connect2player, nInp.rtt );
             }
         }
     }
@@ -718,7 +718,7 @@ public class NetManager : NetworkManager, OnGuiGlobal.IOnGuiNeed
         NetUI_ServerInfo.InfoData datainfo = new NetUI_ServerInfo.InfoData();
         datainfo.Init();
 
-        to.CallTarget_ServerInfo( to.connect2player, datainfo );
+        to.Target_ServerInfo( to.connect2player, datainfo );
 
         NetUI_ServerInfoPlayerItem.InfoData datainfoPlayer = new NetUI_ServerInfoPlayerItem.InfoData();
 
@@ -728,7 +728,7 @@ public class NetManager : NetworkManager, OnGuiGlobal.IOnGuiNeed
             if( nInp )
             {
                 datainfoPlayer.Init( nInp );
-                nInp.CallTarget_ServerInfoPlayer( to.connect2player, datainfoPlayer );
+                nInp.Target_ServerInfoPlayer( to.connect2player, datainfoPlayer );
             }
         }
     }

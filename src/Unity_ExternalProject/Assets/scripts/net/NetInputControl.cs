@@ -348,7 +348,7 @@ public class NetInputControl :NetworkBehaviour
         nc.ownerNetInput = isTestDrive ? null : gameObject;
         nc.CreateByName();
         var c = nc.objItem.control;
-        CarShop_Item.DeliveryCarAlign(c as CarControl, input.currentOrParent);
+        CarShop_Item.DeliveryCarAlign(c as CarControl, input.currentOrParent, null);
         NetworkServer.Spawn(nc.gameObject);
         var p = c.body_pos;
         nc.smoothSync.InitDistForAll(null, p);

@@ -55,10 +55,10 @@ public class NetRace : Net_BaseEvent
 
         if (NetManager.isServer)
         {
-            NetworkisParkur = Net_EventStartManager.curMode == UNet_Settings.Mode.RaceParcur;
+            isParkur = Net_EventStartManager.curMode == UNet_Settings.Mode.RaceParcur;
             var eventName = EventsList.GetRandomRace(isParkur);
             eventCopyFrom = EventsList.FindByName(eventName);
-            NetworktipName = isParkur ? "Challenge Race" : "Race";
+            tipName = isParkur ? "Challenge Race" : "Race";
         }
     }
 
@@ -66,7 +66,7 @@ public class NetRace : Net_BaseEvent
     {
         base.OnStartServer();
         CloneTrassaOnServer();
-        NetworkmaxPlayersCount = startPoses.items.Length;
+        maxPlayersCount = startPoses.items.Length;
 
         //create car list for race
         var engine = nHelp.GetRandom(CarEngine.GetEnginesForRade());
@@ -102,13 +102,13 @@ public class NetRace : Net_BaseEvent
             {
                 lastTimeSent2ServerComplite = forComplite;
                 float dist = racePoints.GetDistToFinish(curInput.current.body_pos);
-                curInput.netInput.baseLobby_cmds.CallCmd_SetPlayerDist2Finish(gameObject, dist);
+                curInput.netInput.baseLobby_cmds.Cmd_SetPlayerDist2Finish(gameObject, dist);
             }
 
             //respum
             if (racePoints)
             {
-                Control respumNotFinishControl = null;
+                CarControl respumNotFinishControl = null;
                 respumNotFinishControl = (curInput && !racePoints.isFinish ? curInput.currentOrParent as CarControl : null);
 
                 Race2.CheckForRespaum(respumNotFinishControl, racePoints);
@@ -170,7 +170,7 @@ public class NetRace : Net_BaseEvent
                 {
                     if (players[k].isCanSend)
                     {
-                        CallTarget_ChangeRacerPos(players[k].input.connect2player, p.id, (sbyte)p.positionIndex);
+                        Target_ChangeRacerPos(players[k].input.connect2player, p.id, (sbyte)p.positionIndex);
                     }
                 }
             }
@@ -228,8 +228,8 @@ public class NetRace : Net_BaseEvent
             return;
         }
 
-        NetworklapsCount = points.isSprint ? 1 : GetRndLapsCount();
-        NetworkeventDataXml = points.SaveRace();
+        lapsCount = points.isSprint ? 1 : GetRndLapsCount();
+        eventDataXml = points.SaveRace();
         startPoses = points.GetComponent<StartPoses>();
     }
 
@@ -279,7 +279,7 @@ public class NetRace : Net_BaseEvent
             raceUI.gameObject.SetActive(false);
 
         if (InputControl.firstUser)
-            InputControl.firstUser.netInput.baseLobby_cmds.CallCmd_Finish(gameObject, finishTime);
+            InputControl.firstUser.netInput.baseLobby_cmds.Cmd_Finish(gameObject, finishTime);
     }
 
     protected override void StateChanget(CurState was)
@@ -329,7 +329,7 @@ public class NetRace : Net_BaseEvent
                 }
                 input.netInput.spawn.Spawn(setTo.pos, setTo.rot, false, false);
                 r.takeCar = c.net_control;
-                CallTarget_FirstSpawnHold(input.netInput.connect2player, setTo);
+                Target_FirstSpawnHold(input.netInput.connect2player, setTo);
             }
         }
     }
@@ -337,8 +337,8 @@ public class NetRace : Net_BaseEvent
     Control AddCarToUser(InputControl input, Vector3 pos, Racer racer)
     {
         NetControl net = Instantiate(NetManager.me.netControl);
-        net.NetworkobjName = racer.data.carName;
-        net.NetworkxmlData = racer.data.carXml;
+        net.objName = racer.data.carName;
+        net.xmlData = racer.data.carXml;
         net.CreateByName();
         NetworkServer.Spawn(net.gameObject);
         net.smoothSync.InitDistForAll(null, pos);
@@ -373,7 +373,7 @@ public class NetRace : Net_BaseEvent
                     SortPlayersOnServer();
                     if (r.isCanSend) //for online
                     {
-                        CallTarget_YouFinishPos(r.input.connect2player, r.positionIndex, GetGainByWinPos(r.positionIndex));
+                        Target_YouFinishPos(r.input.connect2player, r.positionIndex, GetGainByWinPos(r.positionIndex));
                     }
                     r.isSendResultFinishTime = true;
                     r.notRemoveEventIfInputNull = true;
@@ -600,12 +600,12 @@ public class NetRace : Net_BaseEvent
         if (!NetworkServer.active) { Debug.LogWarning("[Server] function 'System.Void NetRace::PlayerTryChangeCar(NetInputControl,System.String,System.String)' called on client"); return; }
 
         var racer = GetPlayerByInput(playerInput) as Racer;
-        if (racer == null || !racer.isCanSend || state != CurState.Lobby) return;
+        if (racer == null || !racer.isCanSend || state != CurState.Lobbi) return;
         if (racer.data.carName == selectCarName && racer.data.carXml == xmlCar) return;
         racer.data.carName = selectCarName;
         racer.data.carXml = xmlCar;
         racer.CheckData(this);
-        CallRpc_ChangeJSon(racer.id, racer.GetInitData());
+        Rpc_ChangeJSon(racer.id, racer.GetInitData());
     }
 
 
@@ -639,7 +639,7 @@ public class NetRace : Net_BaseEvent
     {
         if (!canModifyRacersList())
         {
-            CallTarget_SetState(c, state);
+            Target_SetState(c, state);
             return;
         }
         base.SendStatesForNewConnectionImp(c, netInput);

@@ -20,11 +20,11 @@ public class NetRace_LobbiCarItem : MenuButtonEvent
     public void PressedEvent()
     {
         var  race = GetComponentInParent<NetRace>();
-        if (race.state != NetRace.CurState.Lobby)
+        if (race.state != NetRace.CurState.Lobbi)
             return;
         string data = CarSaveLoad.GetXmlForCar(carName);
 
-        InputControl.firstUser.netInput.baseLobby_cmds.CallCmd_SetSelectCar(race.gameObject, carName, data);
+        InputControl.firstUser.netInput.baseLobby_cmds.Cmd_SetSelectCar(race.gameObject, carName, data);
     }
 
     internal void SetCarName(int setIdx, string setCarName)

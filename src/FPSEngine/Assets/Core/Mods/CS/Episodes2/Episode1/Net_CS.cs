@@ -152,7 +152,7 @@ public class Net_CS : Net_BaseEvent
                     ownWeapones.Add(new OwnWeapones { type = item.type, bullets = (int)item.totalBulletsCount });
                 }
             }
-            weapones.RemoveNotInThisArray();
+            weapones.RemoveNotInThisArray(null);
         }
         public void UpRemoveByDist(Vector3 center, float killDist)
         {
@@ -575,7 +575,7 @@ public class Net_CS : Net_BaseEvent
     }
     protected override void PlayerWasAdded(BasePlayer basePlayer)
     {
-        if (state != CurState.Init)
+        if (state != CurState.Lobbi)
             if (NetManager.isServer)
                 FirstTimeSpawnPlyaer(basePlayer as CsBasePlayer);
     }
@@ -847,7 +847,7 @@ public class Net_CS : Net_BaseEvent
     {
         base.SetPlayerNull(player, isNeedSend);
 
-        if (state != CurState.Init && state != CurState.Complite)
+        if (state != CurState.Lobbi && state != CurState.Complite)
         {
             if (isSurvivalMode)
             {
@@ -930,7 +930,7 @@ public class Net_CS : Net_BaseEvent
     }
     public override bool PlayerTryChangeSkinXml(NetInputControl netInputControl, NetControl netControl, string setXmlData)
     {
-        if (state == CurState.Init || state == CurState.Complite) return true;
+        if (state == CurState.Lobbi || state == CurState.Complite) return true;
         CsBasePlayer p1 = GetPlayerByInput(netInputControl) as CsBasePlayer;
         if (p1 != null)
         {
