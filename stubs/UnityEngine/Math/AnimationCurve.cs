@@ -7,7 +7,7 @@ namespace UnityEngine
 	[Serializable]
 	public class AnimationCurve
 	{
-		List<Keyframe> m_Keys = new List<Keyframe>();
+		[SerializeField] List<Keyframe> m_Keys = new List<Keyframe>();
 
 		public AnimationCurve() { }
 

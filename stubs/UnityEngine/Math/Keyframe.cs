@@ -6,11 +6,11 @@ namespace UnityEngine
 	[Serializable]
 	public struct Keyframe
 	{
-		float m_Time;
-		float m_Value;
-		float m_InTangent;
-		float m_OutTangent;
-		int m_TangentMode;
+		[SerializeField] float m_Time;
+		[SerializeField] float m_Value;
+		[SerializeField] float m_InTangent;
+		[SerializeField] float m_OutTangent;
+		[SerializeField] int m_TangentMode;
 
 		public Keyframe(float time, float value, float inTangent, float outTangent)
 		{

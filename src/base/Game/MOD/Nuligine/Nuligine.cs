@@ -128,6 +128,7 @@ public class Nuligine : MonoBehaviour
 
 	void Update()
 	{
+		nTime.UpTime();
 		Scenes.CheckOnLoad();
 		Probe.Check();
 		if (Settings.me)
