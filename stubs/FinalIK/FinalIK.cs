@@ -3,18 +3,21 @@ using UnityEngine;
 
 namespace RootMotion.FinalIK
 {
+	[System.Serializable]
 	public class IKEffector
 	{
 		public Transform target;
 		public float positionWeight, rotationWeight;
 	}
 
+	[System.Serializable]
 	public class IKSolverFullBodyBiped
 	{
 		public float IKPositionWeight = 1f;
 		public IKEffector leftHandEffector = new IKEffector(), rightHandEffector = new IKEffector(), bodyEffector = new IKEffector();
 	}
 
+	[System.Serializable]
 	public class IKSolverAim
 	{
 		public float IKPositionWeight = 1f;

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's Animator (parameters, played states and layer weights kept; nothing is animated).
+// Stand-in for UnityEngine's Animator (parameters, played states and layer weights kept; bones are not animated).
 using System.Collections.Generic;
 using System.Text;
 
@@ -39,8 +39,24 @@ namespace UnityEngine
 		public bool applyRootMotion { get; set; }
 		public AnimatorCullingMode cullingMode { get; set; }
 		public AnimatorUpdateMode updateMode { get; set; }
-		public Vector3 deltaPosition => Vector3.zero;
+		public Vector3 deltaPosition { get; private set; }
 		public Quaternion deltaRotation => Quaternion.identity;
+
+		// The controller's clips are blank placeholders; what they give is root motion: forward along the
+		// animator's transform, the float parameter rootSpeedParameter times rootSpeed metres a second (set where
+		// the prefab is laid). Each fixed step the root moves and OnAnimatorMove is sent to the object's scripts.
+		public string rootSpeedParameter;
+		public float rootSpeed;
+
+		public Animator() => EngineLoop.FixedStepped += Step;
+
+		void Step(float dt)
+		{
+			if (destroyed) { EngineLoop.FixedStepped -= Step; return; }
+			if (!isActiveAndEnabled || !applyRootMotion || rootSpeedParameter == null) return;
+			deltaPosition = transform.rotation * Vector3.forward * (GetFloat(rootSpeedParameter) * rootSpeed * dt);
+			gameObject.SendMessage("OnAnimatorMove", null, SendMessageOptions.DontRequireReceiver);
+		}
 
 		// CRC-32 of the UTF-8 name: the same number for the same name on every run.
 		public static int StringToHash(string name)
