@@ -19,9 +19,9 @@ static class Program
 		Application.persistentDataPath = Path.Combine(Directory.GetCurrentDirectory(), "PlayerData");
 		Directory.CreateDirectory(Application.persistentDataPath);
 		Application.quitting += () => quit = true;
-		EngineLoop.SceneNames.AddRange(Scenes.Names);
-		EngineLoop.LayScene = Scenes.Lay;
-		Scenes.LayFirst();
+		EngineLoop.SceneNames.AddRange(HostScenes.Names);
+		EngineLoop.LayScene = HostScenes.Lay;
+		HostScenes.LayFirst();
 		Run(boot);
 		string line;
 		while (!quit && (line = Console.ReadLine()) != null)
@@ -51,8 +51,8 @@ static class Program
 			case "key": Input.SetKey((KeyCode)Enum.Parse(typeof(KeyCode), arg, true), on); break;
 			case "axis": Input.SetAxis(arg, float.Parse(w[2], System.Globalization.CultureInfo.InvariantCulture)); break;
 			case "gui": GUI.Press(string.Join(" ", w.Skip(1))); break;
-			case "click": Scenes.Click(string.Join(" ", w.Skip(1))); break;
-			case "scene": Scenes.Print(); return;
+			case "click": HostScenes.Click(string.Join(" ", w.Skip(1))); break;
+			case "scene": HostScenes.Print(); return;
 			default: Console.WriteLine("host: unknown input line: " + line); return;
 		}
 		Run(1);

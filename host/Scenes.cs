@@ -1,54 +1,63 @@
 // The scenes of the player: the project ships no scene files, so the host lays each scene's root
-// objects, the way the Unity player would load them from scene data (scripts named by type).
+// objects, the way the Unity player would load them from scene data, then wakes them (Awake, OnEnable).
 using System;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
-static class Scenes
+static class HostScenes
 {
-	internal static readonly string[] Names = { "First", "Misc" };
-
-	static Type Script(string name)
-	{
-		return Type.GetType(name + ", Assembly-CSharp", true);
-	}
-
-	static Component Add(GameObject go, string script)
-	{
-		return go.AddComponent(Script(script));
-	}
-
-	static void Set(Component c, string field, object value)
-	{
-		c.GetType().GetField(field).SetValue(c, value);
-	}
+	// The build's scenes: the first scene, the main scene and the city's streamed parts.
+	internal static readonly string[] Names = new[] { "First", "Misc" }.Concat(City.Parts).ToArray();
 
 	// Scene 0: an object carrying FirstScene and its OBB failure panel.
 	internal static void LayFirst()
 	{
-		var root = new GameObject("FirstScene");
-		var obbFail = new GameObject("ObbFail");
-		obbFail.transform.SetParent(root.transform);
-		root.SetActive(false);
-		Set(Add(root, "FirstScene"), "obbFail", obbFail);
-		root.SetActive(true);
+		var root = Kit.Obj("FirstScene");
+		var obbFail = Kit.Child(root, "ObbFail", false);
+		Kit.Add<FirstScene>(root, f => f.obbFail = obbFail);
+		Wake(SceneManager.GetActiveScene());
 	}
 
 	internal static bool Lay(string scene)
 	{
-		return false;
+		if (scene == "Misc")
+			Misc.Lay();
+		else if (City.Parts.Contains(scene))
+			City.Lay(scene);
+		else
+			return false;
+		Wake(SceneManager.GetSceneByName(scene));
+		return true;
 	}
 
+	// The laid roots wake in the order they were laid.
+	static void Wake(Scene scene)
+	{
+		foreach (var go in scene.GetRootGameObjects())
+			if (!go.activeSelf && !Misc.keptInactive.Contains(go))
+				go.SetActive(true);
+	}
+
+	// Presses the game's menu button of that name, as a click on it would.
 	internal static void Click(string name)
 	{
-		Console.WriteLine("host: no clickable object " + name);
+		var button = UnityEngine.Object.FindObjectsOfType<MenuPress>().FirstOrDefault(b => b.name == name);
+		if (button)
+			button.MakeActive(true);
+		else
+			Console.WriteLine("host: no menu button " + name);
 	}
 
 	internal static void Print()
 	{
-		var scene = SceneManager.GetActiveScene();
-		Console.WriteLine("host: scene " + scene.name);
-		foreach (var go in scene.GetRootGameObjects())
-			Console.WriteLine("host:   " + go.name + (go.activeSelf ? "" : " (inactive)"));
+		foreach (var scene in SceneManager.GetAllScenes())
+		{
+			Console.WriteLine("host: scene " + scene.name + (scene.name == SceneManager.GetActiveScene().name ? " (active)" : ""));
+			foreach (var go in scene.GetRootGameObjects())
+				Console.WriteLine("host:   " + go.name + (go.activeSelf ? "" : " (inactive)"));
+		}
+		var player = PlayerControl.curPlyaer;
+		Console.WriteLine("host: player " + (player ? player.name + " at " + player.transform.position : "none"));
 	}
 }

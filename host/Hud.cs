@@ -1,0 +1,137 @@
+// The HUD prefabs that GameUI and Nuligine hold: the split-screen canvas and the widgets that GameUI.Init
+// puts on it. Each has the children and components that the code looks up; art is left blank.
+using UnityEngine;
+using UnityEngine.UI;
+
+static class Hud
+{
+	// GameUI.SplitScreenUI: a canvas whose first child is the screen image, with the Fade, Blood and Bonus overlays.
+	internal static GameObject SplitScreenUI()
+	{
+		return Kit.Prefab("SplitScreenUI", go =>
+		{
+			go.AddComponent<RectTransform>();
+			Kit.Add<Canvas>(go);
+			Kit.Add<MenuFocusManager>(go);
+			var screen = Kit.UI<RawImage>(go, "RawImage").gameObject;
+			Kit.UI<Image>(screen, "Blood");
+			Kit.UI<Image>(screen, "Bonus");
+			Kit.UI<Image>(screen, "Fade");
+		});
+	}
+
+	internal static PopupMessage Popup()
+	{
+		return Kit.Prefab<PopupMessage>("PopupMessage", (go, p) =>
+		{
+			go.AddComponent<RectTransform>();
+			Kit.Add<Canvas>(go);
+			p.centerRoot = Kit.UI(go, "Center");
+			p.txtCenter = Text(p.centerRoot, "Text");
+			p.bottomRoot = Kit.UI(go, "Bottom");
+			p.txtBottom = Text(p.bottomRoot, "Text");
+		});
+	}
+
+	internal static ParkingMessage Parking()
+	{
+		return Kit.Prefab<ParkingMessage>("ParkingMessage", (go, p) =>
+		{
+			go.AddComponent<RectTransform>();
+			Kit.Add<Canvas>(go);
+			p.txt = Text(go, "Text");
+		});
+	}
+
+	// The minimap: a canvas, its root panel, the render button with its camera, image and player marker.
+	internal static MiniMap MiniMap()
+	{
+		return Kit.Prefab<MiniMap>("MiniMap", (go, m) =>
+		{
+			go.AddComponent<RectTransform>();
+			Kit.Add<Canvas>(go);
+			var root = Kit.UI(go, "Root");
+			m.liveBar = Kit.UI(root, "LiveBar").GetComponent<RectTransform>();
+			m.rightPanel = Kit.UI<Image>(root, "RightPanel");
+			var render = Kit.UI(root, "Render");
+			Kit.Add<Image>(render);
+			Kit.Add<MiniMap_Render>(render, r =>
+			{
+				r.rawImage = Kit.UI<RawImage>(render, "Map");
+				r.useCamera = Kit.Add<Camera>(Kit.Child(render, "MiniMap Camera"));
+				r.PlayerImg = Kit.UI<Image>(render, "Player");
+				Kit.UI<Image>(r.PlayerImg.gameObject, "Arrow");
+				r.imgNoShadow = Kit.UI<Image>(render, "NoShadow");
+			});
+		});
+	}
+
+	// The weapon button: the root, its panel and one item that the sub-items are copied from.
+	internal static WeaponeUI_Tool WeaponeTool()
+	{
+		return Kit.Prefab<WeaponeUI_Tool>("WeaponeUI_Tool", (go, w) =>
+		{
+			go.AddComponent<RectTransform>();
+			w.root = Kit.UI(go, "Root");
+			w.rectForIntersection = w.root.GetComponent<RectTransform>();
+			w.itemsPanel = Kit.UI(w.root, "Items");
+			w.mainItem = ToolItem(w.root, "Main");
+			w.subItemsFrom = ToolItem(w.itemsPanel, "Item");
+		});
+	}
+
+	static WeaponeUI_ToolItem ToolItem(GameObject parent, string name)
+	{
+		var go = Kit.UI(parent, name);
+		return Kit.Add<WeaponeUI_ToolItem>(go, i =>
+		{
+			i.butImg = Kit.UI<RawImage>(go, "Image");
+			i.intersecton = go.GetComponent<RectTransform>();
+			i.count = Kit.UI<TMPro.TextMeshProUGUI>(go, "Count");
+			i.count2 = Kit.UI<TMPro.TextMeshProUGUI>(go, "Count2");
+		});
+	}
+
+	// The weapon wheel: a canvas, its root, and the sub-group button that each group is copied from.
+	internal static WeaponeSelect WeaponeSelect()
+	{
+		return Kit.Prefab<WeaponeSelect>("WeaponeSelect", (go, w) =>
+		{
+			go.AddComponent<RectTransform>();
+			Kit.Add<Canvas>(go);
+			var root = Kit.UI(go, "Root");
+			w.tempCursor = Kit.UI(root, "Cursor").GetComponent<RectTransform>();
+			w.txt = Text(root, "Text");
+			w.cost = Kit.UI<Text>(root, "Cost");
+			var group = Kit.UI(root, "SubGroup");
+			Kit.Add<Image>(group);
+			Kit.UI<Image>(group, "round");
+			var button = Kit.UI<Image>(group, "Button").gameObject;
+			Kit.Add<MenuButtonEvent>(button, b => b.text = Text(button, "Text"));
+			w.subGroup = group.GetComponent<RectTransform>();
+		});
+	}
+
+	// The seat selector: a canvas with one image for each seat and exit.
+	internal static UI_SitSelect SitSelect()
+	{
+		return Kit.Prefab<UI_SitSelect>("UI_SitSelect", (go, s) =>
+		{
+			go.AddComponent<RectTransform>();
+			Kit.Add<Canvas>(go);
+			var root = Kit.UI(go, "Root");
+			s.tempCursor = Kit.UI(root, "Cursor").GetComponent<RectTransform>();
+			s.txt = Text(root, "Text");
+			for (var t = UI_SitSelect.Type.Sit_f_l; t < UI_SitSelect.Type.Count; t++)
+				Kit.UI<Image>(root, t.ToString());
+		});
+	}
+
+	// A localized text: a Text with the Localize that sets it.
+	internal static Localize Text(GameObject parent, string name)
+	{
+		var go = Kit.UI(parent, name);
+		Kit.Add<Text>(go);
+		return Kit.Add<Localize>(go);
+	}
+}

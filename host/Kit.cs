@@ -1,0 +1,126 @@
+// The host's way of laying scene data: objects and prefabs with the real components and the field values
+// that a scene file would hold. Fields left unset get what Unity's serializer gives them: "" for strings,
+// empty arrays and lists, a new instance of each [Serializable] class.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+
+static class Kit
+{
+	const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+
+	// A root object of the scene being laid; it wakes (Awake, OnEnable) when the whole scene is laid.
+	internal static GameObject Obj(string name, string layer = null)
+	{
+		var go = new GameObject(name);
+		go.SetActive(false);
+		if (layer != null)
+			go.layer = LayerMask.NameToLayer(layer);
+		return go;
+	}
+
+	// A prefab: an asset, in no scene, woken only in its instances.
+	internal static GameObject Prefab(string name, Action<GameObject> build)
+	{
+		using (EngineLoop.AssetScope())
+		{
+			var go = new GameObject(name);
+			build(go);
+			return go;
+		}
+	}
+
+	internal static T Prefab<T>(string name, Action<GameObject, T> build = null) where T : Component
+	{
+		T made = null;
+		Prefab(name, go =>
+		{
+			made = Add<T>(go);
+			build?.Invoke(go, made);
+		});
+		return made;
+	}
+
+	internal static GameObject Child(GameObject parent, string name, bool active = true)
+	{
+		var go = new GameObject(name);
+		go.transform.SetParent(parent.transform, false);
+		if (!active)
+			go.SetActive(false);
+		return go;
+	}
+
+	// A child on a RectTransform, as UI objects are.
+	internal static GameObject UI(GameObject parent, string name, bool active = true)
+	{
+		var go = Child(parent, name, active);
+		go.AddComponent<RectTransform>();
+		return go;
+	}
+
+	internal static T Add<T>(GameObject go, Action<T> set = null) where T : Component
+	{
+		var c = go.GetComponent<T>() ?? go.AddComponent<T>();
+		Defaults(c, c.GetType(), 0);
+		set?.Invoke(c);
+		return c;
+	}
+
+	// A UI child with a component on it.
+	internal static T UI<T>(GameObject parent, string name, Action<T> set = null) where T : Component
+	{
+		return Add(UI(parent, name), set);
+	}
+
+	// A sound effect prefab: an AudioSource with a blank clip.
+	internal static GameObject Sound(string name)
+	{
+		return Prefab(name, go => Add<AudioSource>(go));
+	}
+
+	// Fills each sound field of a data holder (GameObject, or an array of them) with a blank sound prefab.
+	internal static void Sounds(object data)
+	{
+		foreach (var f in data.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
+			if (f.FieldType == typeof(GameObject) && f.GetValue(data) == null)
+				f.SetValue(data, Sound(f.Name));
+			else if (f.FieldType == typeof(GameObject[]) && ((GameObject[])f.GetValue(data) ?? new GameObject[0]).Length == 0)
+				f.SetValue(data, new[] { Sound(f.Name) });
+	}
+
+	// Unity's serialized defaults for the project's fields left null.
+	static void Defaults(object obj, Type type, int depth)
+	{
+		for (var t = type; t != null && t.Assembly != typeof(GameObject).Assembly && t != typeof(object); t = t.BaseType)
+			foreach (var f in t.GetFields(Fields))
+			{
+				if (f.IsLiteral || f.IsInitOnly || f.IsNotSerialized || !(f.IsPublic || f.IsDefined(typeof(SerializeField), true)))
+					continue;
+				if (f.GetValue(obj) != null)
+					continue;
+				object v = Default(f.FieldType, depth);
+				if (v != null)
+					f.SetValue(obj, v);
+			}
+	}
+
+	static object Default(Type type, int depth)
+	{
+		if (type == typeof(string))
+			return "";
+		if (type.IsArray && type.GetArrayRank() == 1)
+			return Array.CreateInstance(type.GetElementType(), 0);
+		if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+			return Activator.CreateInstance(type);
+		if (depth < 6 && type.IsClass && !type.IsAbstract && !typeof(UnityEngine.Object).IsAssignableFrom(type)
+			&& type.IsDefined(typeof(SerializableAttribute), false) && !typeof(Delegate).IsAssignableFrom(type)
+			&& !(type.Namespace ?? "").StartsWith("System") && type.GetConstructor(Type.EmptyTypes) != null)
+		{
+			object v = Activator.CreateInstance(type);
+			Defaults(v, type, depth + 1);
+			return v;
+		}
+		return null;
+	}
+}

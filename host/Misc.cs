@@ -1,0 +1,138 @@
+// Scene "Misc", the game's main scene: the Nuligine main object with the prefabs that it holds, and the
+// managers that the code reaches through their `me` singletons. Roots wake in the order they are laid.
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+
+static class Misc
+{
+	// Roots that the scene holds switched off (the code switches them on).
+	internal static readonly List<GameObject> keptInactive = new List<GameObject>();
+
+	internal static void Lay()
+	{
+		keptInactive.Clear();
+		var nuligine = Kit.Obj("Nuligine");
+		var main = Kit.Add<Nuligine>(nuligine);
+		Kit.Add<CreateUserInput>(nuligine);
+		main.ui.PupuMessage = Hud.Popup();
+		main.ui.ParkMessage = Hud.Parking();
+		Weapons(main.weapones);
+
+		Settings();
+		Kit.Add<Created>(Kit.Obj("Created"));
+		Kit.Add<Initializer>(Kit.Obj("Initializer"));
+		Camera();
+		Net.Lay();
+		Kit.Add<PlayerWeaponesOwn>(Kit.Obj("PlayerWeaponesOwn"));
+		Kit.Add<PlayerSkins>(Kit.Obj("PlayerSkins"), s =>
+		{
+			s.male.sexType = PlayerSkins.Sex.Male;
+			s.feMale.sexType = PlayerSkins.Sex.FeMale;
+		});
+		Kit.Add<PlayerGlobalData>(Kit.Obj("PlayerGlobalData"), d => Kit.Sounds(d.player_sound));
+		Kit.Add<Mis_Data>(Kit.Obj("Mis_Data"), d => Kit.Sounds(d.mis_sound));
+		Kit.Add<DownloadAssetBundle>(Kit.Obj("DownloadAssetBundle"));
+		Controls();
+
+		Kit.Add<GameUI>(Kit.Obj("GameUI"), g =>
+		{
+			g.SplitScreenUI = Hud.SplitScreenUI();
+			g.miniMap = Hud.MiniMap();
+			g.WeaponeUiTool = Hud.WeaponeTool();
+			g.weaponeSelect = Hud.WeaponeSelect();
+			g.sitSelect = Hud.SitSelect();
+		});
+	}
+
+	// Settings with the localization file and the audio mixer's groups that the volume settings drive.
+	static void Settings()
+	{
+		var go = Kit.Obj("Settings");
+		var mixer = new UnityEngine.Audio.AudioMixer { name = "Mixer" };
+		UnityEngine.Audio.AudioMixerGroup Group(string name) => new UnityEngine.Audio.AudioMixerGroup { name = name, audioMixer = mixer };
+		Kit.Add<global::Settings>(go, s =>
+		{
+			s.LocalizationXml = Resources.Load<TextAsset>("Localization");
+			s.links = Kit.Add<AudioMixerLinks>(go, l =>
+			{
+				l.master = Group("Master");
+				l.effects = Group("Effects");
+				l.music = Group("Music");
+				l.carEngine = Group("CarEngine");
+				l.menuMusic = Group("MenuMusic");
+			});
+		});
+	}
+
+	// The pools of humans and cars, and the links to their prefabs (the player is the human "Male").
+	static void Controls()
+	{
+		var go = Kit.Obj("Controls");
+		foreach (var type in new[] { ControlArray.Type.Human, ControlArray.Type.Car, ControlArray.Type.Policeman, ControlArray.Type.PoliceCar })
+			Kit.Add<ControlArray>(Kit.Child(go, type + "s"), a => a.type = type);
+		Kit.Add<ControlLinks>(Kit.Child(go, "HumanLinks"), l => l.links = new[] { Link("Male", People.Male()) });
+		Kit.Add<ControlLinks>(Kit.Child(go, "CarLinks"), l => l.isCars = true);
+	}
+
+	static ControlLinks.Link Link(string name, Control prefab)
+	{
+		return new ControlLinks.Link { name = name, file = prefab, GUID = name };
+	}
+
+	// The human weapons: the data of each (the player's hand, pistols, light and heavy guns, the magnet bomb).
+	static void Weapons(Nuligine.Weapones w)
+	{
+		WeaponeInfo Info(string name, Weapone.Type type, WeaponeInfo.Group group, int cost, float damage)
+		{
+			return Kit.Prefab<WeaponeInfo>(name, (go, i) =>
+			{
+				i.type = type;
+				i.group = group;
+				i.cost = cost;
+				i.humanDamage = damage;
+				i.firePoint = Kit.Child(go, "FirePoint").transform;
+			});
+		}
+		w.hand = Info("Hand", Weapone.Type.Player_Hand, WeaponeInfo.Group.Unknow, 0, 10);
+		w.gun = Info("Gun", Weapone.Type.Player_Pistol, WeaponeInfo.Group.Guns, 500, 20);
+		w.usp = Info("Usp", Weapone.Type.Player_Usp, WeaponeInfo.Group.Guns, 800, 22);
+		w.deagle = Info("Deagle", Weapone.Type.Player_Deagle, WeaponeInfo.Group.Guns, 1200, 35);
+		w.uzi = Info("Uzi", Weapone.Type.Player_Uzi, WeaponeInfo.Group.Light, 1500, 15);
+		w.mp5 = Info("MP5", Weapone.Type.Player_MP5, WeaponeInfo.Group.Light, 2000, 18);
+		w.bison = Info("Bison", Weapone.Type.Player_Bison, WeaponeInfo.Group.Light, 2500, 18);
+		w.ak47 = Info("Ak47", Weapone.Type.Player_Ak47, WeaponeInfo.Group.Hi, 3500, 30);
+		w.m4a1 = Info("M4A1", Weapone.Type.Player_M4A1, WeaponeInfo.Group.Hi, 4000, 28);
+		w.famas = Info("Famas", Weapone.Type.Player_Famas, WeaponeInfo.Group.Hi, 4500, 28);
+		w.bomb = Info("Bomb", Weapone.Type.Player_BombMagnet, WeaponeInfo.Group.Bomb, 3000, 100);
+	}
+
+	// The game camera: Cam on the root; the rendering camera on a child that follows the current view; the
+	// player's view, a camera that does not render, whose pose Cam works out each frame.
+	static void Camera()
+	{
+		var root = Kit.Obj("Cam");
+		var view = Kit.Child(root, "View");
+		var camera = Kit.Add<Camera>(view);
+		Kit.Add<UnityStandardAssets.ImageEffects.GlobalFog>(view);
+		Kit.Add<UnityEngine.PostProcessing.PostProcessingBehaviour>(view, p => p.profile = new UnityEngine.PostProcessing.PostProcessingProfile());
+		var player = Kit.Child(root, "PlayerView");
+		var current = Kit.Add<CamCurrent>(player, c =>
+		{
+			c.unityCam = Kit.Add<Camera>(player);
+			c.isView = c.isSceneLoad = true;
+		});
+		var limits = Kit.Add<CamPlayerLimits>(root, l =>
+		{
+			l.baseSlot = new CamPlayerLimits.Slot { pos = new Vector3(0, 0.3f, -3f), rootOffset = new Vector3(0, 1.6f, 0), camRot = new Vector3(5, 0, 0), fovy = 60 };
+			l.weaponeSlot = new CamPlayerLimits.Slot { pos = new Vector3(0.6f, 0.2f, -1.8f), rootOffset = new Vector3(0, 1.6f, 0), camRot = new Vector3(3, 0, 0), fovy = 50 };
+		});
+		Kit.Add<Cam>(root, c =>
+		{
+			c.unityCam = camera;
+			c.currentForPlayer = current;
+			c.camPlayerLimits = limits;
+			c.ParentTr = view.transform;
+		});
+	}
+}

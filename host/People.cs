@@ -1,0 +1,114 @@
+// The people's prefabs: the human "Male" that the player and the pedestrians are made from, with the parts
+// that PlayerControl drives, its physics body and a humanoid skeleton (bones named as Unity's HumanBodyBones).
+using RootMotion.FinalIK;
+using UnityEngine;
+
+static class People
+{
+	internal static PlayerControl Male()
+	{
+		return Kit.Prefab<PlayerControl>("Male", (go, p) =>
+		{
+			var body = Kit.Child(go, "Body");
+			body.layer = LayerMask.NameToLayer("Player");
+			p.body = Kit.Add<Rigidbody>(body, b => b.mass = 70);
+			p.body_collider = Kit.Add<CapsuleCollider>(body, c => { c.height = 1.8f; c.radius = 0.3f; c.center = new Vector3(0, 0.9f, 0); });
+
+			var model = Kit.Child(go, "Model");
+			p.tr_view = model.transform;
+			p.animator = Kit.Add<Animator>(model);
+			p.ik = Kit.Add<FullBodyBipedIK>(model);
+			var hips = Skeleton(model);
+			Transform Bone(HumanBodyBones b) => Find(hips, b.ToString());
+
+			p.ragdoll = Kit.Add<PlayerRagDoll>(go, r => { r.Hips = hips; r.Head = Bone(HumanBodyBones.Head); });
+			p.player_ik = Kit.Add<PlayerIK>(go, k =>
+			{
+				k.player = p;
+				k.ik = p.ik;
+				k.ik_hand_left = Hold(go, "IK Hand Left", p);
+				k.ik_hand_right = Hold(go, "IK Hand Right", p);
+				k.ik_body = Hold(go, "IK Body", p);
+				k.door_ik = Kit.Add<PlayerDoorIK>(go, d => d.player = p);
+				k.Aim = Kit.Add<AimIK>(model);
+			});
+			p.physics = Kit.Add<PlayerPhysics>(go, f => f.player = p);
+			Kit.Add<PlayerJump>(go, j => j.player = p);
+			p.enterTo = Kit.Add<PlayerEnterTo>(go);
+			p.sound = Kit.Add<PlayerSound>(go);
+			p.saveLoad = Kit.Add<PlayerSaveLoad>(go, s =>
+			{
+				s.player = p;
+				s.prefabName = "Male";
+				s.previewInEditor = Kit.Add<MeshRenderer>(Kit.Child(model, "Preview"));
+			});
+			p.armor.player = p;
+			p.InCar = Kit.Add<PlayerInCar>(go, c => c.player = p);
+			p.head = Kit.Add<PlayerHead>(go, h =>
+			{
+				h.player = p;
+				h.headTr = Bone(HumanBodyBones.Head);
+				h.SpineTr = Bone(HumanBodyBones.Spine);
+			});
+			p.ShotBones = Kit.Add<PlayerShotsBones>(go, s => s.playerControl = p);
+			p.anims = Kit.Add<PlyaerAnimEventsReciver>(model, a =>
+			{
+				a.player = p;
+				a.hips = hips;
+				a.spine = Bone(HumanBodyBones.Spine);
+				a.Chest = Bone(HumanBodyBones.Chest);
+				a.head = Bone(HumanBodyBones.Head);
+				a.lHand = Bone(HumanBodyBones.LeftHand);
+				a.rHand = Bone(HumanBodyBones.RightHand);
+				a.lArm = Bone(HumanBodyBones.LeftUpperArm);
+				a.rArm = Bone(HumanBodyBones.RightUpperArm);
+				a.lShoulder = Bone(HumanBodyBones.LeftShoulder);
+				a.rShoulder = Bone(HumanBodyBones.RightShoulder);
+			});
+			p.prefabName = "Male";
+			p.view.isMan = true;
+			p.view.Vitality = 100;
+		});
+	}
+
+	static PlyaerHoldIK Hold(GameObject go, string name, PlayerControl p)
+	{
+		var hold = Kit.Add<PlyaerHoldIK>(Kit.Child(go, name), h => h.player = p);
+		hold.tr = hold.transform;
+		return hold;
+	}
+
+	static Transform Find(Transform t, string name)
+	{
+		if (t.name == name)
+			return t;
+		for (int i = 0; i < t.childCount; i++)
+		{
+			var found = Find(t.GetChild(i), name);
+			if (found)
+				return found;
+		}
+		return null;
+	}
+
+	// Hips, spine, chest, neck and head; legs from the hips, arms from the chest.
+	static Transform Skeleton(GameObject model)
+	{
+		Transform Bone(Transform parent, string name, float up)
+		{
+			var b = new GameObject(name).transform;
+			b.SetParent(parent, false);
+			b.localPosition = new Vector3(0, up, 0);
+			return b;
+		}
+		var hips = Bone(model.transform, "Hips", 1f);
+		var chest = Bone(Bone(hips, "Spine", 0.15f), "Chest", 0.2f);
+		Bone(Bone(chest, "Neck", 0.25f), "Head", 0.1f);
+		foreach (var side in new[] { "Left", "Right" })
+		{
+			Bone(Bone(Bone(hips, side + "UpperLeg", -0.1f), side + "LowerLeg", -0.45f), side + "Foot", -0.4f);
+			Bone(Bone(Bone(Bone(chest, side + "Shoulder", 0.2f), side + "UpperArm", 0f), side + "LowerArm", -0.3f), side + "Hand", -0.25f);
+		}
+		return hips;
+	}
+}
