@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's Resources: files under <AppContext.BaseDirectory>/Resources (text assets and JSON prefabs).
+// Stand-in for UnityEngine's Resources: files under <AppContext.BaseDirectory>/Resources (text assets, JSON prefabs and materials).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -37,6 +37,7 @@ namespace UnityEngine
 			string file = Path.Combine(Root, path);
 			Object asset = null;
 			if (File.Exists(file + ".prefab.json")) asset = PrefabJson.Build(File.ReadAllText(file + ".prefab.json"), Path.GetFileName(path));
+			else if (File.Exists(file + ".mat.json")) asset = BuildMaterial(File.ReadAllText(file + ".mat.json"), Path.GetFileName(path));
 			else
 			{
 				string found = textExtensions.Select(e => file + e).FirstOrDefault(File.Exists);
@@ -44,6 +45,16 @@ namespace UnityEngine
 			}
 			if (asset) cache[path] = asset;
 			return asset;
+		}
+
+		// A material: {"shader": name, "textures": {"_Property": "texture name"}}; its textures are blank placeholders.
+		static Material BuildMaterial(string json, string name)
+		{
+			var o = Newtonsoft.Json.Linq.JObject.Parse(json);
+			var mat = new Material(Shader.Find((string)o["shader"] ?? "")) { name = name };
+			if (o["textures"] is Newtonsoft.Json.Linq.JObject textures)
+				foreach (var p in textures.Properties()) mat.SetTexture(p.Name, new Texture2D(1, 1) { name = (string)p.Value });
+			return mat;
 		}
 
 		// Loads at once: the request is done when it is made.
