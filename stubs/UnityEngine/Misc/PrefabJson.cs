@@ -11,7 +11,7 @@ namespace UnityEngine
 {
 	// {"name","active","tag","layer","components":[{"type":"TypeName","fields":{...}}],"children":[...]}
 	// Vectors and colours are arrays ([x,y,z]); "@child/path" or "@child/path:Type" names an object of the same prefab;
-	// any other string given to an engine-object field is loaded from Resources.
+	// any other string given to an engine-object field is loaded from Resources; a mesh may be given inline as {"vertices","triangles"}.
 	static class PrefabJson
 	{
 		const BindingFlags Members = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
@@ -78,6 +78,8 @@ namespace UnityEngine
 		static object Convert(JToken value, Type type, GameObject root)
 		{
 			if (value.Type == JTokenType.Null) return null;
+			if (type == typeof(Mesh) && value is JObject mesh)
+				return new Mesh { vertices = mesh["vertices"].ToObject<Vector3[]>(serializer), triangles = mesh["triangles"].ToObject<int[]>() };
 			if (typeof(Object).IsAssignableFrom(type)) return Reference((string)value, type, root);
 			Type element = type.IsArray ? type.GetElementType() : type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) ? type.GetGenericArguments()[0] : null;
 			if (element != null && typeof(Object).IsAssignableFrom(element))

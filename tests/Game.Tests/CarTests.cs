@@ -1,0 +1,130 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+using Xunit.Abstractions;
+
+public class CarTests : World, IDisposable
+{
+	readonly ITestOutputHelper output;
+	readonly List<string> errors = new List<string>();
+
+	public CarTests(ITestOutputHelper output)
+	{
+		this.output = output;
+		Debug.Logged += Log;
+	}
+
+	void Log(string m, LogType t)
+	{
+		if (t == LogType.Exception || t == LogType.Error)
+			errors.Add(m);
+	}
+
+	public new void Dispose()
+	{
+		Debug.Logged -= Log;
+		base.Dispose();
+	}
+
+	// C3: a mine's blast hurts the car through its body's ImpactHandler, a car at 0 dies with a jolt,
+	// and the garage's repair brings it back to full health.
+	[Fact]
+	public void C3_Damage_ExplosionHurtsAndKillsTheCarAndFixItRepairsIt()
+	{
+		var car = CarWorld.Car();
+		EngineLoop.Frames(5);
+		hPhysics.Explosion(car.body.position + new Vector3(0, 0, 6), 20, default(WhoKill));
+		EngineLoop.Frames(2);
+		output.WriteLine("live " + car.live);
+		foreach (var e in errors) output.WriteLine(e);
+		Assert.InRange(car.live, 1, 84);
+		hPhysics.Explosion(car.body.position, 20, default(WhoKill));
+		EngineLoop.Frames(2);
+		Assert.True(car.isDead);
+		Assert.True(car.body.angularVelocity.magnitude > 1);
+		car.FixIt(false);
+		Assert.Equal(100, car.live);
+		Assert.Empty(errors);
+	}
+
+	// C4: an empty parked car holds its handbrake, so its back lights glow and its Light reaches out;
+	// the front lights stay off by day and come on by night.
+	[Fact]
+	public void C4_Lights_ParkedCarShowsBrakeLightsAndHeadlightsAtNight()
+	{
+		var car = CarWorld.Car();
+		EngineLoop.Frames(10);
+		CarLight back = car.lights.lights[2], front = car.lights.lights[0];
+		var backLight = back.GetComponentInChildren<Light>(true);
+		Assert.True(back.IsBack && backLight.gameObject.activeSelf && backLight.range > 10);
+		Assert.False(front.GetComponentInChildren<Light>(true).gameObject.activeSelf);
+		DayNight.isNowDay = false;
+		try
+		{
+			car.lights.CheckState();
+			EngineLoop.Frames(10);
+			Assert.True(front.GetComponentInChildren<Light>(true).gameObject.activeSelf);
+		}
+		finally { DayNight.isNowDay = true; }
+		Assert.Empty(errors);
+	}
+
+	// C5: a new look for a traffic car (RandomView) takes a generated colour and random finish, and
+	// writes them into the car's own instance of its body material.
+	[Fact]
+	public void C5_Look_ChangeViewPaintsTheBodyMaterial()
+	{
+		CarWorld.Lay();
+		var generator = new GameObject("CarColors");
+		generator.SetActive(false);
+		generator.AddComponent<CarColorGenerator>().colors = new[] { new CarColorGenerator.ColorVal { color = Color.blue, percent = 100 } };
+		generator.SetActive(true);
+		var holder = new GameObject("Scene");
+		holder.SetActive(false);
+		var car = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Cars/Sedan"), holder.transform).GetComponent<CarControl>();
+		var paint = new Material(Shader.Find("Custom/Car/Body")) { name = "Body" };
+		car.carMaterial.body.mat = paint;
+		holder.SetActive(true);
+		var body = car.carMaterial.body;
+		Assert.NotSame(paint, body.usedMatreial);
+		var before = body.color;
+		((RandomView)car.carMaterial).ChangeView(false);
+		Assert.NotEqual(before, body.color);
+		Assert.Equal(body.color, body.usedMatreial.color);
+		Assert.InRange(body.usedMatreial.GetFloat("_Mettalic"), 0.3f, 0.8f);
+		Assert.Equal(Color.white, paint.color);
+		Assert.Empty(errors);
+	}
+
+	// C7: the tuning of a car is saved as XML under "CarSaved_<prefab>" and a new car of that prefab loads it.
+	[Fact]
+	public void C7_SaveLoad_TuningGoesToPlayerPrefsAndBackIntoAnotherCar()
+	{
+		var first = CarWorld.Car();
+		first.carMaterial.body.color = new Color(0.2f, 0.7f, 0.1f, 1);
+		first.carMaterial.wheel.Gloss = 0.9f;
+		first.GetComponent<CarSaveLoad>().Save();
+		Assert.Contains("CarMat", PlayerPrefs.GetString("CarSaved_Sedan"));
+		Assert.Equal(PlayerPrefs.GetString("CarSaved_Sedan"), CarSaveLoad.GetXmlForCar("Sedan"));
+		var second = CarWorld.Car(new Vector3(10, 0, 0));
+		Assert.NotEqual(first.carMaterial.body.color, second.carMaterial.body.color);
+		second.GetComponent<CarSaveLoad>().Load();
+		Assert.Equal(first.carMaterial.body.color, second.carMaterial.body.color);
+		Assert.Equal(0.9f, second.carMaterial.wheel.Gloss, 3);
+		Assert.Equal("", CarSaveLoad.GetXmlForCar("Truck"));
+		Assert.Empty(errors);
+	}
+
+	// C13: the car registry answers from the pool of car prefabs that the scene links.
+	[Fact]
+	public void C13_CarData_NamesAndEnginesComeFromTheLinkedCars()
+	{
+		var sedan = CarWorld.Pools();
+		Assert.Equal("Lada Sedan", CarData.GetCarNameByCarFileName("Sedan"));
+		Assert.Contains(sedan.ph_car.engine, CarEngine.GetEnginesFromCars());
+		Assert.Equal(new[] { sedan }, CarData.GetCarsByEngine(sedan.ph_car.engine).ToArray());
+		Assert.Empty(errors);
+	}
+}

@@ -1,0 +1,79 @@
+using UnityEngine;
+
+// The scene data that cars and weapons reach: the main object, the car data with its sound prefabs, the
+// containers of created objects, a ground to stand on.
+static class CarWorld
+{
+	internal static void Lay()
+	{
+		if (Nuligine.me)
+			return;
+		var main = new GameObject("Nuligine");
+		main.SetActive(false);
+		var nuligine = main.AddComponent<Nuligine>();
+		nuligine.ui = new Nuligine.UI();
+		nuligine.weapones = new Nuligine.Weapones();
+		nuligine.destruction = new Nuligine.Destruction();
+		main.AddComponent<Created>();
+		var d = main.AddComponent<CarData>();
+		{
+			var s = d.car_sound = new CarData.CarSoundData();
+			GameObject Sound(string name) => Asset(name, g => g.AddComponent<AudioSource>());
+			s.OpenDoorCarSound = Sound("OpenDoor"); s.CloseDoorCarSound = Sound("CloseDoor");
+			s.WinSoundCarSound = new[] { Sound("Wind") }; s.EngineNoiseForCar1 = new[] { Sound("EngineNoise") };
+			s.horns = new[] { Sound("Horn") }; s.JetSound = new[] { Sound("Jet") }; s.NoiseForRadio = Sound("RadioNoise");
+			s.CarSoundGaz = Sound("Gaz"); s.KamazSoundGaz = Sound("KamazGaz"); s.CarSoundGear = Sound("Gear"); s.KamazSoundGear = Sound("KamazGear");
+			s.StartUpSoundCar = Sound("StartCar"); s.StartUpSoundSelo = Sound("StartSelo"); s.StartUpSoundKamaz = Sound("StartKamaz");
+			s.NotRisingSoundCar = new[] { Sound("NotRising") }; s.SignalSoundCar = new[] { Sound("Signal") };
+			s.SignalSoundPolice = new[] { Sound("Police") }; s.DamperSoundCar = new[] { Sound("Damper") }; s.DirtSoundCar = new[] { Sound("Dirt") };
+			d.percent_50 = Asset("Smoke50", g => g.AddComponent<ParticleSystem>()).GetComponent<ParticleSystem>();
+			d.percent_30 = Asset("Smoke30", g => g.AddComponent<ParticleSystem>()).GetComponent<ParticleSystem>();
+			d.percent_15 = Asset("Smoke15", g => g.AddComponent<ParticleSystem>()).GetComponent<ParticleSystem>();
+			d.EngineNoiseSoundCar = AnimationCurve.Linear(0, 1, 1, 1);
+		}
+		main.AddComponent<PlayerWeaponesOwn>();
+		var cam = new GameObject("Cam");
+		cam.SetActive(false);
+		cam.AddComponent<Cam>().unityCam = cam.AddComponent<Camera>();
+		cam.SetActive(true);
+		var ground = new GameObject("Ground");
+		ground.layer = hPhysics.layerStatic;
+		ground.transform.position = new Vector3(0, -0.5f, 0);
+		ground.AddComponent<BoxCollider>().size = new Vector3(2000, 1, 2000);
+		main.SetActive(true);
+	}
+
+	// A prefab: an object in no scene, woken only in its instances.
+	internal static GameObject Asset(string name, System.Action<GameObject> build)
+	{
+		using (EngineLoop.AssetScope())
+		{
+			var go = new GameObject(name);
+			build(go);
+			return go;
+		}
+	}
+
+	// The pools of controls with the car prefabs linked, as scene "Misc" holds them; gives the Sedan prefab.
+	internal static CarControl Pools()
+	{
+		Lay();
+		var sedan = Resources.Load<GameObject>("Cars/Sedan").GetComponent<CarControl>();
+		var go = new GameObject("Controls");
+		go.SetActive(false);
+		go.AddComponent<ControlArray>().type = ControlArray.Type.Car;
+		var links = go.AddComponent<ControlLinks>();
+		links.isCars = true;
+		links.links = new[] { new ControlLinks.Link { name = "Sedan", file = sedan, GUID = "sedan" } };
+		go.SetActive(true);
+		return sedan;
+	}
+
+	internal static CarControl Car(Vector3 pos = default, string name = "Sedan")
+	{
+		Lay();
+		var prefab = Resources.Load<GameObject>("Cars/" + name);
+		var go = Object.Instantiate(prefab, pos, Quaternion.identity);
+		return go.GetComponent<CarControl>();
+	}
+}
