@@ -37,64 +37,103 @@ public class EngineTests : World
 		w.Put(v.z);
 	}
 
-	// A Map.bytes in MapProXZ's layout: one object info (guid g1, view distances 1) and one top cell at 0,0 holding
-	// one item per position.
-	static void WriteMap(params Vector3[] positions)
+	// A Map.bytes in MapProXZ's layout: an object info per prefab (guid = its name, view distances 1) and one top cell
+	// at 0,0 holding the items; an item's data goes in a block of its own, as wires and decals keep theirs.
+	static void WriteMap(params (GameObject prefab, Vector3 pos, NetDataWriter data)[] items)
 	{
-		var items = new NetDataWriter();
-		foreach (var pos in positions)
+		var file = new FileBlocks_Writer();
+		var guids = new System.Collections.Generic.List<string>();
+		var cell = new NetDataWriter();
+		foreach (var it in items)
 		{
-			Put(items, pos);
-			Put(items, Vector3.one);
-			Put(items, Vector3.zero);
-			items.Put(1);
-			items.Put(-1);
+			if (!guids.Contains(it.prefab.name))
+				guids.Add(it.prefab.name);
+			Put(cell, it.pos);
+			Put(cell, Vector3.one);
+			Put(cell, Vector3.zero);
+			cell.Put(guids.IndexOf(it.prefab.name) + 1);
+			cell.Put(it.data == null ? -1 : file.AddFileBlock(it.data, "data"));
+			if (it.data != null)
+				cell.Put((byte)0);
 		}
 		var main = new NetDataWriter();
 		main.Put(MapPro.binaryVersion);
-		main.Put(positions.Length);
-		main.Put(1);
-		main.Put(1);
-		main.Put(1);
-		main.Put("g1");
-		main.Put("Props/Box");
-		main.Put((byte)0);
-		main.Put((byte)0);
-		for (int i = 0; i < 6; i++)
-			main.Put(1f);
+		main.Put(items.Length);
+		main.Put(guids.Count);
+		main.Put(guids.Count);
+		for (int g = 0; g < guids.Count; g++)
+		{
+			main.Put(g + 1);
+			main.Put(guids[g]);
+			main.Put("Props/" + guids[g]);
+			main.Put((byte)0);
+			main.Put((byte)0);
+			for (int i = 0; i < 6; i++)
+				main.Put(1f);
+		}
 		main.Put(1);
 		main.Put(0);
 		main.Put(0);
 		main.Put(500f);
-		main.Put(positions.Length);
 		main.Put(items.Length);
-		main.Put(items.Data, 0, items.Length);
+		main.Put(cell.Length);
+		main.Put(cell.Data, 0, cell.Length);
 		main.Put((byte)0);
-		var file = new FileBlocks_Writer();
 		file.AddFileBlock(main, "map");
 		Application.streamingAssetsPath = Path.Combine(Application.persistentDataPath, "StreamingAssets");
 		Directory.CreateDirectory(Application.streamingAssetsPath);
 		File.WriteAllBytes(Path.Combine(Application.streamingAssetsPath, "Map.bytes"), file.GetResultDataBytes());
 	}
 
-	[Fact]
-	public void E1_MapStreaming_ObjectsNearTheCameraAreCreatedAtTheirPlaces()
+	static GameObject Prefab(string name, System.Action<GameObject> build = null)
 	{
-		WriteMap(new Vector3(10, 0, 20), new Vector3(400, 0, 0));
-		LayNuligine();
-		CameraAt(Vector3.zero);
+		using (EngineLoop.AssetScope())
+		{
+			var go = new GameObject(name);
+			build?.Invoke(go);
+			return go;
+		}
+	}
+
+	// The map loader reads Map.bytes on its first frame; then the links scene binds the object infos to their prefabs.
+	static MapProLoader LoadMap(params GameObject[] prefabs)
+	{
 		MapProLoader.wasLoaded = false;
 		var loader = new GameObject("Map").AddComponent<MapProLoader>();
 		EngineLoop.Frame();
-		GameObject box;
-		using (EngineLoop.AssetScope())
-			box = new GameObject("Box");
-		var links = new GameObject("Links");
-		links.SetActive(false);
-		links.AddComponent<MapProLinks>().links = new[] { new MapProLinks.Link { GUID = "g1", file = box, name = "Box" } };
+		var links = Inactive("Links");
+		links.AddComponent<MapProLinks>().links = System.Array.ConvertAll(prefabs, p => new MapProLinks.Link { GUID = p.name, file = p, name = p.name });
 		links.SetActive(true);
+		return loader;
+	}
+
+	// Frames until done: the items' data blocks come from FileBlocks' loading thread, in real time.
+	static void FramesUntil(System.Func<bool> done)
+	{
+		var watch = System.Diagnostics.Stopwatch.StartNew();
+		while (!done() && watch.ElapsedMilliseconds < 3000)
+		{
+			EngineLoop.Frame();
+			System.Threading.Thread.Sleep(2);
+		}
+		EngineLoop.Frame();
+	}
+
+	static Transform[] Instances(string prefabName)
+	{
+		return System.Array.FindAll(Object.FindObjectsOfType<Transform>(), t => t.name == prefabName + "(Clone)");
+	}
+
+	[Fact]
+	public void E1_MapStreaming_ObjectsNearTheCameraAreCreatedAtTheirPlaces()
+	{
+		var box = Prefab("Box");
+		WriteMap((box, new Vector3(10, 0, 20), null), (box, new Vector3(400, 0, 0), null));
+		LayNuligine();
+		CameraAt(Vector3.zero);
+		var loader = LoadMap(box);
 		EngineLoop.Frames(10);
-		var created = System.Array.FindAll(Object.FindObjectsOfType<Transform>(), t => t.name == "Box(Clone)");
+		var created = Instances("Box");
 		Assert.Single(created);
 		Assert.Equal(new Vector3(10, 0, 20), created[0].position);
 		Assert.Equal(1, loader.Used_Count);
@@ -206,5 +245,68 @@ public class EngineTests : World
 		EngineLoop.Frame();
 		Assert.False(light.enabled);
 		Assert.False(particles.emission.enabled);
+	}
+
+	[Fact]
+	public void E7_Pools_AnEffectPlaysAtItsPlaceAndItsInstanceIsReusedWhenDone()
+	{
+		LayNuligine();
+		GameObject sparks;
+		using (EngineLoop.AssetScope())
+		{
+			sparks = new GameObject("Sparks");
+			sparks.AddComponent<ParticleSystem>();
+			sparks.AddComponent<AudioSource>().clip = AudioClip.Create("hit", 4410, 1, 44100, false);
+			var info = sparks.AddComponent<AudioInfo>();
+			info.MinVolume = info.MaxVolume = 0.5f;
+		}
+		var first = CachParticles.me.GetAndPlayAll(new GameObject("At").transform, sparks);
+		var second = CachParticles.me.GetAndPlayAll(first.transform, sparks);
+		Assert.NotSame(first, second);
+		Assert.True(first.systesm[0].IsAlive());
+		Assert.True(first.sound.isPlaying);
+		Assert.Equal(0.5f, first.sound.volume);
+		Assert.Same(Nuligine.me.transform, CachParticles.me.transform.parent);
+
+		EngineLoop.Frames(300);
+		var third = CachParticles.me.GetAndPlayAll(first.transform, sparks);
+		Assert.True(third == first || third == second);
+	}
+
+	static NetDataWriter WireData(int id, params int[] connectTo)
+	{
+		var w = new NetDataWriter();
+		w.Put(id);
+		w.Put(connectTo.Length);
+		foreach (int to in connectTo)
+			w.Put(to);
+		return w;
+	}
+
+	[Fact]
+	public void E10_Wires_MapPolesConnectWithASaggingWireMesh()
+	{
+		var pole = Prefab("Pole", go => go.AddComponent<Wire>().points.Add(new Vector3(0, 8, 0)));
+		WriteMap((pole, new Vector3(0, 0, 0), WireData(1, 2)), (pole, new Vector3(20, 0, 0), WireData(2)));
+		var main = Inactive("Nuligine");
+		main.AddComponent<Nuligine>();
+		main.AddComponent<Created>();
+		var data = main.AddComponent<WireData>();
+		data.curve = AnimationCurve.Linear(0, 0, 0.5f, -1);
+		main.SetActive(true);
+		CameraAt(Vector3.zero);
+		LoadMap(pole);
+		FramesUntil(() => Instances("Pole").Length == 2);
+		var wire = Created.me.Wires.GetComponentInChildren<MeshFilter>().sharedMesh.vertices;
+		Assert.NotEmpty(wire);
+		float minX = 99, maxX = -99, minY = 99;
+		foreach (var v in wire)
+		{
+			minX = Mathf.Min(minX, v.x);
+			maxX = Mathf.Max(maxX, v.x);
+			minY = Mathf.Min(minY, v.y);
+		}
+		Assert.True(minX < 0.1f && maxX > 19.9f);
+		Assert.True(minY < 7);
 	}
 }

@@ -56,9 +56,9 @@ public class Wire : MonoBehaviour, MapProData
 		connect_to_ids = Created.TakeInts(count);
 		for (int i = 0; connect_to_ids != null && i < connect_to_ids.Length; i++)
 			connect_to_ids[i] = m.ReadInt32();
-		CheckWaitID();
 		AddToArr(false);
 		AddToArr(true);
+		CheckWaitID();
 		mEditorUtility.SetDirty(this);
 	}
 	public void LoadIt(NetDataReader reader)
@@ -69,9 +69,9 @@ public class Wire : MonoBehaviour, MapProData
 		connect_to_ids = Created.TakeInts(count);
 		for (int i = 0; connect_to_ids != null && i < connect_to_ids.Length; i++)
 			connect_to_ids[i] = reader.ReadInt32();
-		CheckWaitID();
 		AddToArr(false);
 		AddToArr(true);
+		CheckWaitID();
 		mEditorUtility.SetDirty(this);
 	}
 	private static int CheckIdCount(int count, long availableBytes)
