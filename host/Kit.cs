@@ -73,6 +73,21 @@ static class Kit
 		return Add(UI(parent, name), set);
 	}
 
+	// A private [SerializeField] field, as the scene data sets it.
+	internal static void Set(object obj, string field, object value)
+	{
+		for (var t = obj.GetType(); t != null; t = t.BaseType)
+		{
+			var f = t.GetField(field, Fields);
+			if (f != null)
+			{
+				f.SetValue(obj, value);
+				return;
+			}
+		}
+		throw new MissingFieldException(obj.GetType().Name, field);
+	}
+
 	// A sound effect prefab: an AudioSource with a blank clip.
 	internal static GameObject Sound(string name)
 	{

@@ -14,7 +14,7 @@ static class Misc
 		keptInactive.Clear();
 		var nuligine = Kit.Obj("Nuligine");
 		var main = Kit.Add<Nuligine>(nuligine);
-		Kit.Add<CreateUserInput>(nuligine);
+		Kit.Add<CreateUserInput>(nuligine, c => c.enabled = false);
 		main.ui.PupuMessage = Hud.Popup();
 		main.ui.ParkMessage = Hud.Parking();
 		Weapons(main.weapones);
@@ -23,6 +23,10 @@ static class Misc
 		Kit.Add<Created>(Kit.Obj("Created"));
 		Kit.Add<Initializer>(Kit.Obj("Initializer"));
 		Camera();
+		Home();
+		Ground();
+		Kit.Add<MapProLoader>(Kit.Obj("Map"), m => main.map = m);
+		Weathers();
 		Net.Lay();
 		Kit.Add<PlayerWeaponesOwn>(Kit.Obj("PlayerWeaponesOwn"));
 		Kit.Add<PlayerSkins>(Kit.Obj("PlayerSkins"), s =>
@@ -43,6 +47,10 @@ static class Misc
 			g.weaponeSelect = Hud.WeaponeSelect();
 			g.sitSelect = Hud.SitSelect();
 		});
+		Menu.Loading();
+		Menu.Lay();
+		foreach (var part in City.Parts)
+			Kit.Add<Scenes>(Kit.Obj("Scene " + part), s => s.sceneName = part);
 	}
 
 	// Settings with the localization file and the audio mixer's groups that the volume settings drive.
@@ -105,6 +113,69 @@ static class Misc
 		w.m4a1 = Info("M4A1", Weapone.Type.Player_M4A1, WeaponeInfo.Group.Hi, 4000, 28);
 		w.famas = Info("Famas", Weapone.Type.Player_Famas, WeaponeInfo.Group.Hi, 4500, 28);
 		w.bomb = Info("Bomb", Weapone.Type.Player_BombMagnet, WeaponeInfo.Group.Bomb, 3000, 100);
+	}
+
+	// The player's home: where the player first appears, with the camera that looks at it while the city loads.
+	static void Home()
+	{
+		var go = Kit.Obj("PlayerHome");
+		go.transform.position = City.home;
+		var cam = Kit.Child(go, "Camera");
+		cam.transform.localPosition = new Vector3(0, 3, -6);
+		Kit.Add<CamCurrent>(cam, c =>
+		{
+			c.unityCam = Kit.Add<Camera>(cam);
+			c.isView = c.isSceneLoad = true;
+			c.layerIndex = 5;
+		});
+		Kit.Add<SpawnPos>(go, s => s.type = SpawnPos.Type.Only_Player1);
+	}
+
+	// The ground tiles' loader (tiles "Ground/x X z Z" from Resources) with the far ground that it shows
+	// beyond the tiles, and the plane that it draws the ground into the minimap with.
+	static void Ground()
+	{
+		Mesh Plane(float half)
+		{
+			var mesh = new Mesh
+			{
+				vertices = new[] { new Vector3(-half, 0, -half), new Vector3(-half, 0, half), new Vector3(half, 0, half), new Vector3(half, 0, -half) },
+				uv = new[] { new Vector2(0, 0), new Vector2(0, 1), new Vector2(1, 1), new Vector2(1, 0) },
+				triangles = new[] { 0, 1, 2, 0, 2, 3 },
+			};
+			mesh.RecalculateBounds();
+			return mesh;
+		}
+		var go = Kit.Obj("GroundLoader");
+		Kit.Add<GroundLoader>(go, g =>
+		{
+			g.lodFrom = Kit.Prefab("GroundLod", lod =>
+			{
+				Kit.Add<MeshFilter>(lod, f => f.sharedMesh = Plane(2000));
+				Kit.Add<MeshRenderer>(lod, r => r.sharedMaterial = new Material(Shader.Find("Standard")));
+			});
+			g.emptyMat = new Material(Shader.Find("Standard"));
+			Kit.Set(g, "shaderForMiniMap", Shader.Find("MiniMap/Ground"));
+			Kit.Set(g, "miniMapMesh", Plane(2000));
+		});
+	}
+
+	// The weather presets (render settings, sun, sky): "Main" is the current one.
+	static void Weathers()
+	{
+		var go = Kit.Obj("WeatherManager");
+		var main = Kit.Child(go, "Main");
+		main.transform.rotation = Quaternion.Euler(50, -30, 0);
+		Kit.Add<Light>(main);
+		Kit.Add<Weather>(main, w =>
+		{
+			w.skyBoxPath = "Skyboxes/Day";
+			w.postProcces = new UnityEngine.PostProcessing.PostProcessingProfile();
+			w.ambientLight = w.ambientSkyColor = new Color(0.6f, 0.65f, 0.7f);
+			w.fogColor = new Color(0.7f, 0.75f, 0.8f);
+			w.miniMapColor = w.groundLodColor = Color.white;
+		});
+		Kit.Add<WeatherManager>(go);
 	}
 
 	// The game camera: Cam on the root; the rendering camera on a child that follows the current view; the

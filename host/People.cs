@@ -10,7 +10,6 @@ static class People
 		return Kit.Prefab<PlayerControl>("Male", (go, p) =>
 		{
 			var body = Kit.Child(go, "Body");
-			body.layer = LayerMask.NameToLayer("Player");
 			p.body = Kit.Add<Rigidbody>(body, b => b.mass = 70);
 			p.body_collider = Kit.Add<CapsuleCollider>(body, c => { c.height = 1.8f; c.radius = 0.3f; c.center = new Vector3(0, 0.9f, 0); });
 
@@ -65,6 +64,7 @@ static class People
 				a.lShoulder = Bone(HumanBodyBones.LeftShoulder);
 				a.rShoulder = Bone(HumanBodyBones.RightShoulder);
 			});
+			p.log = Kit.Add<ControlLog>(go, l => l.control = p);
 			p.prefabName = "Male";
 			p.view.isMan = true;
 			p.view.Vitality = 100;

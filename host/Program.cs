@@ -30,10 +30,20 @@ static class Program
 		return 0;
 	}
 
+	// Frames at the player's pace, 50 a second: the game's timers in milliseconds (nTime.Ms) read the real clock.
+	static readonly System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
+	static double nextFrameMs;
+
 	static void Run(int frames)
 	{
 		for (int i = 0; i < frames && !quit; i++)
+		{
+			double wait = nextFrameMs - clock.Elapsed.TotalMilliseconds;
+			if (wait > 0)
+				System.Threading.Thread.Sleep((int)wait);
+			nextFrameMs = Math.Max(nextFrameMs, clock.Elapsed.TotalMilliseconds - 100) + Time.fixedDeltaTime * 1000;
 			EngineLoop.Frame();
+		}
 	}
 
 	// One input line, then one frame (or the frames asked for).

@@ -55,9 +55,9 @@ static class HostScenes
 		{
 			Console.WriteLine("host: scene " + scene.name + (scene.name == SceneManager.GetActiveScene().name ? " (active)" : ""));
 			foreach (var go in scene.GetRootGameObjects())
-				Console.WriteLine("host:   " + go.name + (go.activeSelf ? "" : " (inactive)"));
+				Console.WriteLine("host:   " + go.name + (go.activeSelf ? "" : " (inactive)") + " [" + string.Join(", ", go.GetComponents<Component>().Select(c => c.GetType().Name)) + "]");
 		}
 		var player = PlayerControl.curPlyaer;
-		Console.WriteLine("host: player " + (player ? player.name + " at " + player.transform.position : "none"));
+		Console.WriteLine("host: player " + (player ? player.name + " at " + player.body_pos : "none"));
 	}
 }

@@ -1,0 +1,149 @@
+// The Esc menu of scene "Misc" (the game opens on it), the podium behind it and the loading screen that
+// covers the city's loading once play starts. Buttons are the game's MenuButtonEvent widgets; their
+// clicks call the menu's own methods, as the scene's event bindings do.
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.UI;
+
+static class Menu
+{
+	// The menu object, woken with the scene: its top panel (Play, Back), money, the main buttons, the
+	// "play where" choice (single or online) and the settings it shows.
+	internal static MenuEsc Lay()
+	{
+		var go = Kit.Obj("MenuEsc");
+		go.AddComponent<RectTransform>();
+		Kit.Add<Canvas>(go);
+		Kit.Add<MenuFocusManager>(go);
+		Kit.Add<MenuGroup>(go);
+		Kit.Add<AudioSource>(go);
+		var menu = Kit.Add<MenuEsc>(go);
+		menu.panel = Kit.UI<Image>(go, "Panel");
+		Kit.UI<Text>(go, "Logo");
+		menu.top = Top(go, menu);
+		menu.money = Kit.UI<Text>(go, "Money");
+		menu.diamonds = Kit.UI<Text>(go, "Diamonds");
+		menu.phonoMode = Button(go, "PhotoMode", menu.PhotoMode);
+		menu.restorePurchases = Button(go, "RestorePurchases", menu.RestorePurchases);
+		menu.debugViewVR = Button(go, "DebugViewVR", null);
+		menu.exitButton = menu.ExitButton = Button(go, "Exit", menu.ExitGamePressed);
+		menu.remove_ads = Button(go, "RemoveAds", menu.RemoveAds);
+		menu.buttonCars = Button(go, "But_Car", null);
+		menu.buttonGuns = Button(go, "But_Gun", null);
+		Button(go, "But_Player", null);
+		menu.shop = Button(go, "Shop", null);
+		menu.eventsButton = Button(go, "Events", null);
+		menu.onlineButton = Button(go, "Online", null);
+		menu.buttonMap = Button(go, "Map", null);
+		menu.GarageUI_Esc = Button(go, "GarageUI_Esc", null);
+		Button(go, "EditTouches", menu.EditTouches);
+		menu.VrTV = Switch(go, "VrTV");
+		menu.timeWeather = Choice(go, "TimeWeather");
+		menu.timeWeather.ChangeEvent.AddListener(menu.UpTimeWeather);
+		menu.playWhere = Kit.UI(go, "PlayWhere", false);
+		Kit.Add<MenuSetTopGroup>(menu.playWhere, g => g.set_text = "play_where");
+		Button(menu.playWhere, "Single", menu.Where_PlaySingle);
+		menu.podiumObj = Podium();
+		return menu;
+	}
+
+	// The top panel: the current group's name, Back and Play (back to the game), the coins and diamonds.
+	static MenuTopPanel Top(GameObject menu, MenuEsc esc)
+	{
+		var go = Kit.UI(menu, "Top");
+		return Kit.Add<MenuTopPanel>(go, t =>
+		{
+			t.cur_gruop_txt = Hud.Text(go, "Group");
+			t.back_button = Button(go, "Back", () => t.BackPressed());
+			t.back_to_game = Button(go, "Play", t.BackToGaemPressed);
+			t.def_button = t.back_to_game.gameObject;
+			t.root = go;
+			t.mainPanel = Kit.UI(go, "Main");
+			t.right_panel = Kit.UI(go, "Right").GetComponent<RectTransform>();
+			t.eventsButton = Kit.UI(go, "EventsButton").GetComponent<RectTransform>();
+			t.coins = Kit.UI(go, "Coins").GetComponent<RectTransform>();
+			t.diamondsTxt = Kit.UI<Text>(go, "DiamondsTxt");
+			t.shopImg = Kit.UI<Image>(go, "ShopImg");
+		});
+	}
+
+	static MenuButtonEvent Button(GameObject parent, string name, UnityAction click)
+	{
+		var go = Kit.UI(parent, name);
+		Kit.Add<Image>(go);
+		var text = Hud.Text(go, "Text");
+		return Kit.Add<MenuButtonEvent>(go, b =>
+		{
+			b.text = text;
+			if (click != null)
+				b.OnClickEvent.AddListener(click);
+		});
+	}
+
+	// Settings that the menu itself keeps (not among the saved settings): a switch and a list of values.
+	static MenuSettingBool Switch(GameObject parent, string name)
+	{
+		var go = Kit.UI(parent, name);
+		Kit.Add<Image>(go);
+		return Kit.Add<MenuSettingBool>(go, s =>
+		{
+			s.isSkipSaves = true;
+			s.text = Hud.Text(go, "Text");
+			s.value = Hud.Text(go, "Value");
+			s.OnOff = Kit.UI<Image>(go, "OnOff");
+		});
+	}
+
+	static MenuSettingText Choice(GameObject parent, string name)
+	{
+		var go = Kit.UI(parent, name);
+		Kit.Add<Image>(go);
+		return Kit.Add<MenuSettingText>(go, s =>
+		{
+			s.isSkipSaves = true;
+			s.text = Hud.Text(go, "Text");
+			s.value = Hud.Text(go, "Value");
+			s.L = Kit.UI<Text>(go, "L");
+			s.R = Kit.UI<Text>(go, "R");
+		});
+	}
+
+	// The stage behind the menu: where the player, the car and the guns are shown, and its camera.
+	static MenuPodium Podium()
+	{
+		return Kit.Prefab<MenuPodium>("MenuPodium", (go, p) =>
+		{
+			p.pos_human = Kit.Child(go, "Human").transform;
+			p.pos_car = Kit.Child(go, "Car").transform;
+			var cam = Kit.Child(go, "Camera");
+			cam.transform.localPosition = new Vector3(0, 1.5f, -5);
+			p.pos_cam = Kit.Add<Camera>(cam);
+			p.cam_fovy = 40;
+			p.camCur = Kit.Add<CamCurrent>(cam, c =>
+			{
+				c.unityCam = p.pos_cam;
+				c.isView = true;
+				c.layerIndex = 10;
+			});
+			p.guns = Kit.Child(go, "Guns");
+			p.sprites = Kit.Child(go, "Sprites");
+			p.carSprite = Kit.Add<SpriteRenderer>(Kit.Child(p.sprites, "Car"));
+			p.humanSprite = Kit.Add<SpriteRenderer>(Kit.Child(p.sprites, "Human"));
+			p.gunSprite = Kit.Add<SpriteRenderer>(Kit.Child(p.sprites, "Gun"));
+			p.bodyCover = Kit.Child(go, "BodyCover");
+			Kit.Add<EditCar_Preview>(go);
+		});
+	}
+
+	// The loading screen: its panel (first child), the background, the picture and the fade over them.
+	internal static void Loading()
+	{
+		var go = Kit.Obj("Loading");
+		go.AddComponent<RectTransform>();
+		var load = Kit.Add<global::Loading>(go);
+		Kit.UI(go, "Panel");
+		load.backGound = Kit.UI<Image>(go, "BackGround");
+		load.img = Kit.UI<RawImage>(go, "Image");
+		load.over = Kit.UI<Image>(go, "Over");
+	}
+}
