@@ -309,4 +309,109 @@ public class EngineTests : World
 		Assert.True(minX < 0.1f && maxX > 19.9f);
 		Assert.True(minY < 7);
 	}
+
+	[Fact]
+	public void E12_Switches_SceneObjectsFollowTheGameTypeAndTheGame()
+	{
+		var parkingOnly = Inactive("ParkingOnly");
+		var disable = parkingOnly.AddComponent<DisableByGameType>();
+		disable.type = GameType.Type.MadOut_CarParking;
+		disable.method = DisableByGameType.Method.DisableIfNotEqual;
+		var notParking = Inactive("NotInParking");
+		notParking.AddComponent<DisableByGameType>().type = GameType.Type.MadOut_CarParking;
+		var shop = Inactive("ShopButton");
+		var bcoShop = Inactive("BcoShop");
+		var enable = bcoShop.AddComponent<EnableByGameType>();
+		enable.type = GameType.Type.MadOut2_BCO;
+		enable.customeTarget = shop;
+		var editorOnly = Inactive("EditorOnly");
+		editorOnly.AddComponent<RemoveInGame>();
+		var hidden = Inactive("Hidden");
+		hidden.AddComponent<DisableInGame>();
+		foreach (var go in new[] { parkingOnly, notParking, bcoShop, editorOnly, hidden })
+			go.SetActive(true);
+		EngineLoop.Frame();
+		Assert.Equal(GameType.Type.MadOut2_BCO, GameType.curType);
+		Assert.False(parkingOnly.activeSelf);
+		Assert.True(notParking.activeSelf);
+		Assert.True(shop.activeSelf);
+		Assert.True(editorOnly == null);
+		Assert.False(hidden.activeSelf);
+	}
+
+	[Fact]
+	public void E12_Switches_TimedObjectsGoAfterTheirSecondsOfGameTime()
+	{
+		LayNuligine();
+		EngineLoop.Frame();
+		var smoke = Inactive("Smoke");
+		smoke.AddComponent<DestroyByTime>().sec = 1;
+		var hint = Inactive("Hint");
+		hint.AddComponent<DisableByTime>().sec = 2;
+		smoke.SetActive(true);
+		hint.SetActive(true);
+		EngineLoop.Frames(45);
+		Assert.True(smoke != null);
+		EngineLoop.Frames(10);
+		Assert.True(smoke == null);
+		Assert.True(hint.activeSelf);
+		EngineLoop.Frames(55);
+		Assert.False(hint.activeSelf);
+	}
+
+	[Fact]
+	public void E13_PrefabLinks_TheLinkedPrefabsAreLaidUnderTheirHolder()
+	{
+		var cone = Prefab("Cone");
+		var track = Inactive("Track");
+		track.transform.position = new Vector3(100, 0, 0);
+		var links = track.AddComponent<PrefabLinks>();
+		links.items.Add(new PrefabLinks.Item { from_go = cone, pos = new Vector3(1, 0, 2), rot = new Vector3(0, 90, 0), scale = new Vector3(2, 2, 2) });
+		track.SetActive(true);
+		var laid = track.transform.GetChild(0);
+		Assert.Equal("Cone(Clone)", laid.name);
+		Assert.Equal(new Vector3(101, 0, 2), laid.position);
+		Assert.Equal(90, laid.eulerAngles.y, 3);
+		Assert.Equal(new Vector3(2, 2, 2), laid.localScale);
+		Assert.Empty(links.items);
+	}
+
+	[Fact]
+	public void E16_DebugOverlays_TheMapButtonSwitchesTheMapOffAndOn()
+	{
+		WriteMap();
+		var map = LoadMap();
+		var debug = Inactive("Debug");
+		debug.AddComponent<DisablePhysics>().type = DisablePhysics.Type.Map;
+		debug.SetActive(true);
+		GUI.Press("Disable Map");
+		EngineLoop.Frame();
+		Assert.False(map.gameObject.activeSelf);
+		GUI.Press("Enable Map");
+		EngineLoop.Frame();
+		Assert.True(map.gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void E16_DebugOverlays_TheGlobalOverlayOffersWhatIsSwitchedOff()
+	{
+		WriteMap();
+		var main = Inactive("Nuligine");
+		var nuligine = main.AddComponent<Nuligine>();
+		nuligine.map = LoadMap();
+		var traffic = Inactive("Traffic");
+		main.AddComponent<OnGuiGlobal>().traffic = traffic;
+		main.SetActive(true);
+		EngineLoop.Frames(2);
+		GUI.Press("Enable Traffic");
+		EngineLoop.Frame();
+		Assert.True(traffic.activeSelf);
+
+		nuligine.map.Remove();
+		Assert.False(nuligine.map.gameObject.activeSelf);
+		EngineLoop.Frames(2);
+		GUI.Press("Enable Map");
+		EngineLoop.Frame();
+		Assert.True(nuligine.map.gameObject.activeSelf);
+	}
 }
