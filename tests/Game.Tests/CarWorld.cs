@@ -12,7 +12,12 @@ static class CarWorld
 		main.SetActive(false);
 		var nuligine = main.AddComponent<Nuligine>();
 		nuligine.ui = new Nuligine.UI();
-		nuligine.weapones = new Nuligine.Weapones();
+		nuligine.weapones = new Nuligine.Weapones
+		{
+			rockets = new[] { Resources.Load<GameObject>("Weapones/Roket") },
+			mines = new[] { Resources.Load<GameObject>("Weapones/Mine") },
+			bullets = new GameObject[0],
+		};
 		nuligine.destruction = new Nuligine.Destruction();
 		main.AddComponent<Created>();
 		var d = main.AddComponent<CarData>();
@@ -69,11 +74,18 @@ static class CarWorld
 		return sedan;
 	}
 
-	internal static CarControl Car(Vector3 pos = default, string name = "Sedan")
+	internal static CarControl Car(Vector3 pos = default, float yaw = 0, string name = "Sedan")
 	{
 		Lay();
 		var prefab = Resources.Load<GameObject>("Cars/" + name);
-		var go = Object.Instantiate(prefab, pos, Quaternion.identity);
+		var go = Object.Instantiate(prefab, pos, Quaternion.Euler(0, yaw, 0));
 		return go.GetComponent<CarControl>();
+	}
+
+	// The car's weapon made at its mount point, as a race does for its cars.
+	internal static T Weapone<T>(CarControl car, string mount) where T : Weapone
+	{
+		var setup = car.tr_view.Find(mount).GetComponent<WeaponeSetup>();
+		return (T)setup.Create();
 	}
 }

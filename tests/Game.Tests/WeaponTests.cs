@@ -1,0 +1,114 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+using Xunit.Abstractions;
+
+public class WeaponTests : World, IDisposable
+{
+	readonly ITestOutputHelper output;
+	readonly List<string> errors = new List<string>();
+
+	public WeaponTests(ITestOutputHelper output)
+	{
+		this.output = output;
+		Debug.Logged += Log;
+	}
+
+	void Log(string m, LogType t)
+	{
+		if (t == LogType.Exception || t == LogType.Error)
+			errors.Add(m);
+	}
+
+	public new void Dispose()
+	{
+		Debug.Logged -= Log;
+		base.Dispose();
+	}
+
+	// W4: a race car's homing rocket flies to the car it aims at and takes 36 of its health; a dropped mine
+	// waits until its layer has driven off, then blows up under the next car; nitro doubles the engine for 2.5 s.
+	[Fact]
+	public void W4_CarCombatKit_RocketHitsTheTargetMineBlowsUpUnderTheNextCarNitroBoosts()
+	{
+		var shooter = CarWorld.Car();
+		var target = CarWorld.Car(new Vector3(0, 0, 25));
+		EngineLoop.Frames(45);
+		var rockets = CarWorld.Weapone<WeaponeRocket1>(shooter, "Weapone_Rocket");
+		rockets.FillFull();
+		Assert.Equal(2, rockets.totalBulletsCount);
+		rockets.to_fire = target;
+		rockets.Fire();
+		Assert.Equal(1, rockets.totalBulletsCount);
+		EngineLoop.Frames(120);
+		foreach (var e in errors) output.WriteLine(e);
+		Assert.Equal(85 - 36, target.live, 3);
+
+		var mines = CarWorld.Weapone<WeaponeMine1>(shooter, "Weapone_Mine");
+		mines.FillFull();
+		EngineLoop.Frames(50);
+		mines.Fire();
+		Assert.Equal(3, mines.totalBulletsCount);
+		EngineLoop.Frames(2);
+		shooter.SetPosAndRot(new Vector3(20, 0, 0), Quaternion.identity);
+		EngineLoop.Frames(2);
+		var next = CarWorld.Car(new Vector3(0, 0, 0.5f));
+		EngineLoop.Frames(2);
+		Assert.True(next.live < 60);
+		Assert.Equal(85, shooter.live);
+
+		var nitro = (WeaponeAzot1)WeaponeAzot1.FillNitro(shooter);
+		Assert.Equal(5, nitro.totalBulletsCount);
+		nitro.FireAzotPressed();
+		EngineLoop.Frames(10);
+		Assert.Equal(2, shooter.azot_mul);
+		Assert.Equal(4, nitro.totalBulletsCount);
+		EngineLoop.Frames(150);
+		Assert.Equal(1, shooter.azot_mul);
+		Assert.Empty(errors);
+	}
+
+	// W11: a car that runs into a breakable prop breaks it: the prop goes, its broken pieces take its place,
+	// and the car loses some health for the hit; a blast breaks a prop and throws its pieces; a light knock does not.
+	[Fact]
+	public void W11_Destruction_CarBreaksThePropAndABlastThrowsThePieces()
+	{
+		var car = CarWorld.Car();
+		var fence = Prop("Fence", new Vector3(0, 0.5f, 4));
+		EngineLoop.Frames(10);
+		car.body.velocity = new Vector3(0, 0, 10);
+		EngineLoop.Frames(30);
+		Assert.False(fence);
+		var pieces = Created.me.destructed.GetComponentsInChildren<Rigidbody>();
+		Assert.Single(pieces);
+		Assert.True(car.live < 85);
+
+		var box = Prop("Box", new Vector3(30, 0.5f, 0));
+		var hit = new ImpactHandler.Data { impVal = 20, pos = new Vector3(30, 0, 0) };
+		box.Impact(ref hit);
+		Assert.True(box);
+		hPhysics.Explosion(new Vector3(31, 0, 0), 10, default(WhoKill));
+		EngineLoop.Frames(2);
+		Assert.False(box);
+		var thrown = Created.me.destructed.GetComponentsInChildren<Rigidbody>().Except(pieces).Single();
+		Assert.True(thrown.velocity.x < -0.1f);
+		Assert.Empty(errors);
+	}
+
+	static Destruction Prop(string name, Vector3 pos)
+	{
+		var broken = CarWorld.Asset(name + "_Broken", g =>
+		{
+			g.AddComponent<BoxCollider>();
+			g.AddComponent<Rigidbody>().mass = 20;
+		});
+		var go = new GameObject(name);
+		go.transform.position = pos;
+		go.AddComponent<BoxCollider>();
+		var prop = go.AddComponent<Destruction>();
+		prop.DestroedObject = broken;
+		return prop;
+	}
+}
