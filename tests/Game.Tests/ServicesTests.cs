@@ -1,0 +1,184 @@
+using System;
+using System.IO;
+using System.Linq;
+using LiteNetLib.Utils;
+using UnityEngine;
+using Xunit;
+
+public class ServicesTests : World
+{
+	// The store and the ads as the main scene holds them.
+	static void LayStoreAndAds()
+	{
+		var go = Kit.Obj("Services");
+		Kit.Add<InApp>(go);
+		Kit.Add<Ads>(go);
+		go.SetActive(true);
+	}
+
+	[Fact]
+	public void V1_Analitics_MarksTheRunAndFindsTheCrashOfTheLastRun()
+	{
+		var go = Kit.Obj("Analitics");
+		Kit.Add<Analitics>(go);
+		go.SetActive(true);
+		Assert.False(Analitics.isRunAfterCrash);
+		Assert.Equal(1, PlayerPrefs.GetInt("CrashDetect"));
+
+		EngineLoop.Reset();	// the game dies without quitting: the mark stays
+		go = Kit.Obj("Analitics");
+		Kit.Add<Analitics>(go);
+		go.SetActive(true);
+		Assert.True(Analitics.isRunAfterCrash);
+
+		EngineLoop.SendMessageToAll("OnApplicationQuit");
+		Assert.Equal(0, PlayerPrefs.GetInt("CrashDetect"));
+	}
+
+	// RateApp asks once; a player who rated is never asked again.
+	[Fact]
+	public void V1_RateApp_OffOnceRated()
+	{
+		PlayerPrefs.SetInt("WasRated", 1);
+		var go = Kit.Obj("RateApp");
+		var rate = Kit.Add<RateApp>(go);
+		go.SetActive(true);
+		EngineLoop.Frame();
+		Assert.False(rate.enabled);
+	}
+
+	[Fact]
+	public void V2_Purchases_UnpaidUntilTheStorePaysAndRewardedVideosNeverPay()
+	{
+		LayStoreAndAds();
+		EngineLoop.Frame();
+		string removeAds = GameType.InAppName(InApp.Type.RemoveAds);
+
+		InApp.me.Buy(removeAds);
+		var video = Ads.me.ShowRewardedVideo("FreeMoney", Ads.Rewarded.Type.NoAds25Min_AndFreeMoney);
+		video.AddCoins = 2500;
+		EngineLoop.Frames(50);
+		Assert.False(PlayerPrefs.HasKey("WR"));
+		Assert.True(Ads.adsNotDisabled);
+		Assert.Equal(0, Money.Count);
+
+		InApp.me.Purchased(removeAds, true);
+		Assert.Equal(1, PlayerPrefs.GetInt("WR"));
+		Assert.True(Ads.adsWasDisabled);
+	}
+
+	// Only the remove-ads product removes ads; restoring finds nothing on a store with no purchases.
+	[Fact]
+	public void V2_Purchases_OtherProductsAndRestoreLeaveAdsOn()
+	{
+		LayStoreAndAds();
+		InApp.me.Purchased(GameType.InAppName(InApp.Type.Diamonds), true);
+		InApp.me.RestorePurchases();
+		Assert.True(Ads.adsNotDisabled);
+	}
+
+	static EventsData LayEvents()
+	{
+		var go = Kit.Obj("EventsData");
+		var data = Kit.Add<EventsData>(go, d =>
+		{
+			d.gameType = GameType.curType;
+			d.eventsInfo = new[] { "Race1", "Race2", "Park1" }.Select(n => new EventDataItem { LevelName = n }).ToList();
+		});
+		go.SetActive(true);
+		return data;
+	}
+
+	[Fact]
+	public void V3_EventsData_CompletedEventIsSavedAndLoadsBack()
+	{
+		var data = LayEvents();
+		Assert.True(data.eventsInfo[1].isEventClosed());
+
+		data.CompliteEvent(data.eventsInfo[0]);
+
+		Assert.Contains("Race1", PlayerPrefs.GetString("Events_new"));
+		EngineLoop.Reset();
+		data = LayEvents();
+		Assert.True(data.eventsInfo[0].isComplite);
+		Assert.False(data.eventsInfo[1].isComplite);
+		Assert.False(data.eventsInfo[1].isEventClosed());
+	}
+
+	// Saves of the old game (one key per mission kind) are taken over into the new key and removed.
+	[Fact]
+	public void V3_EventsData_OldSavesMoveToTheNewKey()
+	{
+		PlayerPrefs.SetString("EventsRaces", "<Complited><Event Name=\"Race2\" /></Complited>");
+		var data = LayEvents();
+		Assert.True(data.eventsInfo[1].isComplite);
+		Assert.False(PlayerPrefs.HasKey("EventsRaces"));
+		Assert.Contains("Race2", PlayerPrefs.GetString("Events_new"));
+	}
+
+	static string StreamingFile(string name, byte[] bytes)
+	{
+		string path = Path.Combine(Application.streamingAssetsPath, name);
+		Directory.CreateDirectory(Path.GetDirectoryName(path));
+		File.WriteAllBytes(path, bytes);
+		return path;
+	}
+
+	[Fact]
+	public void V4_FileBlocks_PacksFilesAndReadsThemBack()
+	{
+		var writer = new FileBlocks_Writer();
+		var a = new NetDataWriter();
+		a.Put("first file");
+		var b = new NetDataWriter();
+		b.Put(12345);
+		int ia = writer.AddFileBlock(a, "a"), ib = writer.AddFileBlock(b, "b");
+		string name = "blocks-" + Guid.NewGuid().ToString("N") + ".bytes";
+		string path = StreamingFile(name, writer.GetResultDataBytes());
+		try
+		{
+			var blocks = new FileBlocks(name);
+			Assert.Equal(3, blocks.itemsCount);
+			Assert.Equal("first file", blocks.LoadFileByIndex(ia).WaitLoading().GetString());
+			Assert.Equal(12345, blocks.LoadFileByIndex(ib).WaitLoading().GetInt());
+			blocks.Destroy();
+		}
+		finally { File.Delete(path); }
+	}
+
+	[Fact]
+	public void V4_AssetBundle_LoadsByGuidFromItsFile()
+	{
+		string fname = "bundle-" + Guid.NewGuid().ToString("N");
+		string deps = "deps-" + Guid.NewGuid().ToString("N");
+		string depsPath = Path.Combine(AppContext.BaseDirectory, "Resources", deps + ".xml");
+		File.WriteAllText(depsPath, "<Root><Data><Cars /><Players /><RenderSettings /></Data><Items><I GUID=\"g1\" guid=\"" + fname + "\" /></Items></Root>");
+		string path = DownloadAssetBundle.pathToSreamAssets + fname;
+		Directory.CreateDirectory(Path.GetDirectoryName(path));
+		File.WriteAllText(path, "{\"name\":\"Links\",\"components\":[{\"type\":\"AudioMixerLinks\",\"fields\":{\"musicMulVolume\":0.25}}]}");
+		try
+		{
+			var go = Kit.Obj("DownloadAssetBundle");
+			Kit.Add<DownloadAssetBundle>(go, d => d.depsFile = Resources.Load<TextAsset>(deps));
+			go.SetActive(true);
+			AudioMixerLinks found = null;
+			DownloadAssetBundle.DownloadByGUID("g1", bundle => found = bundle.FindByType<AudioMixerLinks>());
+			Assert.Equal(0.25f, found.musicMulVolume);
+		}
+		finally { File.Delete(path); File.Delete(depsPath); }
+	}
+
+	// The links of the scene fill the pools, whichever of them wakes first.
+	[Fact]
+	public void V5_ControlLinks_FillThePoolsInAnyOrder()
+	{
+		var male = Kit.Prefab("Male", g => g.AddComponent<PlayerControl>()).GetComponent<PlayerControl>();
+		var go = Kit.Obj("Controls");
+		Kit.Add<ControlLinks>(Kit.Child(go, "HumanLinks"), l => l.links = new[] { new ControlLinks.Link { name = "Male", file = male, GUID = "m" } });
+		Kit.Add<ControlArray>(Kit.Child(go, "Humans"), a => a.type = ControlArray.Type.Human);
+		go.SetActive(true);
+		var item = ControlArray.byType(ControlArray.Type.Human).GetByName("Male");
+		Assert.True(item.isLoaded());
+		Assert.Same(male, item.control);
+	}
+}
