@@ -1,7 +1,8 @@
 // The NetManager object of "Misc" and the networked prefabs that it registers (each a NetworkIdentity with
-// its NetworkBehaviour); single play spawns none of them, online play spawns them through UNet.
+// its NetworkBehaviours and the links between them); single play spawns none of them, online play spawns them through UNet.
 using UnityEngine;
 using UnityEngine.Networking;
+using UnityEngine.UI;
 
 static class Net
 {
@@ -11,16 +12,31 @@ static class Net
 		Kit.Add<NetManager>(go, n =>
 		{
 			n.autoDrop = Kit.Add<NetClientAudoDropConnection>(go);
-			n.player_prefab = Prefab<NetInputControl>("NetPlayer", p => Kit.Add<InputControl>(p.gameObject)).gameObject;
+			n.player_prefab = Prefab<NetInputControl>("NetPlayer", (p, i) =>
+			{
+				i.spawn = Kit.Add<NetSpawn>(p, s => { s.netInput = i; s.netIdentity = p.GetComponent<NetworkIdentity>(); });
+				i.baseLobby_cmds = Kit.Add<Net_BaseLobby_Cmds>(p);
+				i.ui = Kit.Add<NetInputControlUI>(p, u => u.netInput = i);
+			}).gameObject;
 			n.baseNetConnect = Prefab<NetConnect>("NetConnect");
-			n.chat = Prefab<NetChat>("NetChat");
-			n.netControl = Prefab<NetControl>("NetControl");
+			n.chat = Prefab<NetChat>("NetChat", Chat);
+			n.netControl = Prefab<NetControl>("NetControl", (c, nc) =>
+			{
+				nc.netIdentity = c.GetComponent<NetworkIdentity>();
+				nc.smoothSync = Kit.Add<Smooth.SmoothSync>(c);
+				nc.syncPlayer = Kit.Add<NetSyncPlayer>(c, s => { s.netControl = nc; s.netIdentity = nc.netIdentity; s.enabled = false; });
+				nc.NetWeapones = Kit.Add<NetControlWeapones>(c, w => w.netControl = nc);
+			});
 			n.netWeapone = Prefab<NetWeapone>("NetWeapone");
 			n.netRace = Prefab<NetRace>("NetRace");
 			n.netCS = Prefab<Net_CS>("Net_CS");
 			n.bomb = Prefab<NetBomb>("NetBomb");
-			n.netRagDollSync = Prefab<NetRagDollSync>("NetRagDollSync");
-			n.netCarForkLift = Prefab<NetCarForkLift>("NetCarForkLift");
+			n.netRagDollSync = Prefab<NetRagDollSync>("NetRagDollSync", (r, s) =>
+			{
+				s.netIdentity = r.GetComponent<NetworkIdentity>();
+				s.smoothSync = Kit.Add<Smooth.SmoothSync>(r);
+			});
+			n.netCarForkLift = Prefab<NetCarForkLift>("NetCarForkLift", (f, s) => s.netIdentity = f.GetComponent<NetworkIdentity>());
 			n.netControlGhost = Prefab<NetControlGhost>("NetControlGhost");
 			n.loot = Prefab<Net_Loot>("Net_Loot");
 			n.unet_settings = Prefab<UNet_Settings>("UNet_Settings");
@@ -28,12 +44,46 @@ static class Net
 		});
 	}
 
-	static T Prefab<T>(string name, System.Action<T> more = null) where T : NetworkBehaviour
+	static T Prefab<T>(string name, System.Action<GameObject, T> more = null) where T : NetworkBehaviour
 	{
 		return Kit.Prefab<T>(name, (go, c) =>
 		{
 			Kit.Add<NetworkIdentity>(go);
-			more?.Invoke(c);
+			more?.Invoke(go, c);
+		});
+	}
+
+	// The chat's canvas: the message line template, the input line and the name tag template shown over each player.
+	static void Chat(GameObject go, NetChat chat)
+	{
+		go.AddComponent<RectTransform>();
+		Kit.Add<Canvas>(go);
+		chat.itemTemplate = Kit.UI<NetUI_ChatItem>(go, "Message", i =>
+		{
+			i.incomingBackGround = Kit.UI<Image>(i.gameObject, "Back");
+			i.nikName = Kit.UI<Text>(i.gameObject, "Nik");
+			i.txt = Kit.UI<Text>(i.gameObject, "Text");
+			Kit.Set(i, "nikNamePro", Kit.UI<TMPro.TextMeshProUGUI>(i.gameObject, "NikPro"));
+			Kit.Set(i, "txtPro", Kit.UI<TMPro.TextMeshProUGUI>(i.gameObject, "TextPro"));
+		});
+		chat.inputLine = Kit.UI<InputField>(go, "Input");
+		var tags = Kit.UI(go, "NameTags");
+		Kit.Add<Canvas>(tags);
+		chat.playerUI = Kit.UI<NetPlayerUI>(tags, "NameTag", p =>
+		{
+			var tag = p.gameObject;
+			Kit.Set(p, "canvas", tags.GetComponent<Canvas>());
+			Kit.Set(p, "nikName", Kit.UI<Text>(tag, "Nik"));
+			Kit.Set(p, "nikNamePro", Kit.UI<TMPro.TextMeshProUGUI>(tag, "NikPro"));
+			p.liveRoot = Kit.UI<Image>(tag, "Live");
+			p.liveValue = Kit.UI<Image>(p.liveRoot.gameObject, "Value");
+			p.watchAd = Kit.UI<Image>(tag, "WatchAd");
+			p.farIcon = Kit.UI<Image>(tag, "Far");
+			p.chat_message_root = Kit.UI<Image>(tag, "Chat");
+			p.chat_message_txt = Kit.UI<Text>(p.chat_message_root.gameObject, "Text");
+			Kit.Set(p, "chat_message_txt_pro", Kit.UI<TMPro.TextMeshProUGUI>(p.chat_message_root.gameObject, "TextPro"));
+			Kit.Set(p, "chat_message_dist_pro", Kit.UI<TMPro.TextMeshProUGUI>(p.chat_message_root.gameObject, "Dist"));
+			p.posInRace = Kit.UI<Text>(Kit.UI(tag, "RacePos"), "Text");
 		});
 	}
 }

@@ -30,6 +30,8 @@ namespace UnityEngine
 
 		public static void Frame()
 		{
+			if (System.Threading.SynchronizationContext.Current != MainThreadContext.me)
+				System.Threading.SynchronizationContext.SetSynchronizationContext(MainThreadContext.me);
 			SceneManager.LoadPending();
 			Time.Advance();
 			RunStarts();
@@ -41,6 +43,7 @@ namespace UnityEngine
 			}
 			RunStarts();
 			Broadcast("Update");
+			MainThreadContext.me.Run();
 			Resume(false);
 			Broadcast("LateUpdate");
 			Broadcast("OnGUI");
@@ -60,6 +63,7 @@ namespace UnityEngine
 			pendingDestroys.Clear();
 			foreach (var c in coroutines) c.done = true;
 			coroutines.Clear();
+			MainThreadContext.me.Clear();
 			SceneManager.Reset();
 			Time.Reset();
 			assetDepth = 0;
