@@ -28,6 +28,25 @@ public class CarTests : World, IDisposable
 		base.Dispose();
 	}
 
+	// C2: a car that crashes into a wall plays one of the scene's pooled collision sounds where it hit,
+	// louder for a harder hit, with the impact particles of that strength.
+	[Fact]
+	public void C2_Audio_CrashPlaysAPooledCollisionSoundAndParticles()
+	{
+		var car = CarWorld.Car();
+		var wall = new GameObject("Wall");
+		wall.transform.position = new Vector3(0, 1, 4);
+		wall.AddComponent<BoxCollider>().size = new Vector3(6, 2, 0.5f);
+		EngineLoop.Frames(10);
+		car.body.velocity = new Vector3(0, 0, 8);
+		EngineLoop.Frames(20);
+		var sound = UnityEngine.Object.FindObjectsOfType<CarSoundCollision>().Single(s => s.sound.isPlaying);
+		Assert.InRange(sound.transform.position.z, 1.5f, 4.5f);
+		Assert.Equal(1f, sound.sound.volume);
+		Assert.Contains(CachParticles.me.GetComponentsInChildren<ParticleSystem>(), p => p.name.StartsWith("ImpactHi") && p.IsAlive());
+		Assert.Empty(errors);
+	}
+
 	// C3: a mine's blast hurts the car through its body's ImpactHandler, a car at 0 dies with a jolt,
 	// and the garage's repair brings it back to full health.
 	[Fact]

@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 
 // The scene data that cars and weapons reach: the main object, the car data with its sound prefabs, the
@@ -23,7 +24,7 @@ static class CarWorld
 		var d = main.AddComponent<CarData>();
 		{
 			var s = d.car_sound = new CarData.CarSoundData();
-			GameObject Sound(string name) => Asset(name, g => g.AddComponent<AudioSource>());
+			GameObject Sound(string name) => Asset(name, g => g.AddComponent<AudioSource>().clip = Clip(name));
 			s.OpenDoorCarSound = Sound("OpenDoor"); s.CloseDoorCarSound = Sound("CloseDoor");
 			s.WinSoundCarSound = new[] { Sound("Wind") }; s.EngineNoiseForCar1 = new[] { Sound("EngineNoise") };
 			s.horns = new[] { Sound("Horn") }; s.JetSound = new[] { Sound("Jet") }; s.NoiseForRadio = Sound("RadioNoise");
@@ -35,6 +36,16 @@ static class CarWorld
 			d.percent_30 = Asset("Smoke30", g => g.AddComponent<ParticleSystem>()).GetComponent<ParticleSystem>();
 			d.percent_15 = Asset("Smoke15", g => g.AddComponent<ParticleSystem>()).GetComponent<ParticleSystem>();
 			d.EngineNoiseSoundCar = AnimationCurve.Linear(0, 1, 1, 1);
+			d.impactParticles = new[] { "ImpactLow", "ImpactMid", "ImpactHi" }.Select(n => Asset(n, g => g.AddComponent<ParticleSystem>()).GetComponent<ParticleSystem>()).ToArray();
+			for (int i = 0; i < 2; i++)
+			{
+				var snd = new GameObject("CollisionSound" + i);
+				snd.transform.SetParent(main.transform);
+				var source = snd.AddComponent<AudioSource>();
+				source.clip = Clip("Crash");
+				source.playOnAwake = false;
+				snd.AddComponent<CarSoundCollision>().sound = source;
+			}
 		}
 		main.AddComponent<PlayerWeaponesOwn>();
 		var cam = new GameObject("Cam");
@@ -47,6 +58,9 @@ static class CarWorld
 		ground.AddComponent<BoxCollider>().size = new Vector3(2000, 1, 2000);
 		main.SetActive(true);
 	}
+
+	// A blank clip of a second.
+	internal static AudioClip Clip(string name) => AudioClip.Create(name, 44100, 1, 44100, false);
 
 	// A prefab: an object in no scene, woken only in its instances.
 	internal static GameObject Asset(string name, System.Action<GameObject> build)
