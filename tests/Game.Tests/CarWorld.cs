@@ -9,6 +9,8 @@ static class CarWorld
 	{
 		if (Nuligine.me)
 			return;
+		nTime.UpTime();	// the game clock starts again with the engine's
+
 		var main = new GameObject("Nuligine");
 		main.SetActive(false);
 		var nuligine = main.AddComponent<Nuligine>();
