@@ -46,6 +46,7 @@ namespace UnityEngine
 			MainThreadContext.me.Run();
 			Resume(false);
 			Broadcast("LateUpdate");
+			Camera.RenderAll();
 			Broadcast("OnGUI");
 			Resume(true);
 			for (int i = 0; i < pendingDestroys.Count; i++) Object.DestroyNow(pendingDestroys[i]);

@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine's Camera and GeometryUtility: settings kept, real projection maths, nothing drawn.
+// Stand-in for UnityEngine's Camera and GeometryUtility: settings kept, real projection maths, nothing drawn
+// (each frame the enabled cameras "render": their scripts get OnPreRender).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -13,7 +14,10 @@ namespace UnityEngine
 
 		public static Camera main => allCameras.FirstOrDefault(c => c.tag == "MainCamera");
 		public static Camera[] allCameras => FindObjectsOfType<Camera>().Where(c => c.isActiveAndEnabled).ToArray();
-		public static Camera current => null; // set only while a camera renders, which never happens here
+		public static Camera current { get; private set; }
+		static readonly List<Camera> made = new List<Camera>();
+
+		public Camera() => made.Add(this);
 
 		public float fieldOfView { get; set; } = 60f;
 		public float nearClipPlane { get; set; } = 0.3f;
@@ -141,7 +145,20 @@ namespace UnityEngine
 			if (buffers.TryGetValue(evt, out var list)) list.Remove(buffer);
 		}
 
-		public void Render() { }
+		public void Render()
+		{
+			current = this;
+			try { gameObject.SendMessage("OnPreRender", null, SendMessageOptions.DontRequireReceiver); }
+			finally { current = null; }
+		}
+
+		// After LateUpdate, as Unity renders: each enabled camera in a scene.
+		internal static void RenderAll()
+		{
+			made.RemoveAll(c => c.destroyed);
+			foreach (var c in made.ToArray())
+				if (c.isActiveAndEnabled) c.Render();
+		}
 	}
 
 	public static class GeometryUtility
