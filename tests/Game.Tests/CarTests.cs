@@ -28,6 +28,36 @@ public class CarTests : World, IDisposable
 		base.Dispose();
 	}
 
+	// C1: the player at the wheel drives: gas speeds the car up along its nose as the engine starts, its rpm
+	// climbs and it takes first gear; steering left turns it left; the brake slows it down.
+	[Fact]
+	public void C1_Drive_GasSpeedsUpSteeringTurnsBrakeSlows()
+	{
+		var player = CarWorld.Game();
+		var car = CarWorld.Car(player.body_pos + new Vector3(3, 0, 0));
+		EngineLoop.Frames(5);
+		player.SetParentControl(car);
+		errors.Clear();
+		Input.SetKey(KeyCode.W, true);
+		EngineLoop.Frames(100);
+		var engine = car.ph_car.engine;
+		Assert.Equal(CarEngine.State.Enabled, engine.cur_state);
+		Assert.True(engine.cur_gear >= 1 && engine.rpm > 1000);
+		float speed = car.body_linear.z;
+		Assert.True(speed > 4 && Mathf.Abs(car.body_linear.x) < 0.5f);
+		Input.SetKey(KeyCode.A, true);
+		EngineLoop.Frames(50);
+		Input.SetKey(KeyCode.A, false);
+		Input.SetKey(KeyCode.W, false);
+		Assert.InRange(car.body.rotation.eulerAngles.y, 270, 355);
+		speed = car.body_linear.z;
+		Input.SetKey(KeyCode.S, true);
+		EngineLoop.Frames(50);
+		Input.SetKey(KeyCode.S, false);
+		Assert.True(car.body_linear.z < speed - 2);
+		Assert.Empty(errors);
+	}
+
 	// C2: a car that crashes into a wall plays one of the scene's pooled collision sounds where it hit,
 	// louder for a harder hit, with the impact particles of that strength.
 	[Fact]

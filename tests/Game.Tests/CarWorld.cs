@@ -8,8 +8,13 @@ static class CarWorld
 	internal static void Lay()
 	{
 		if (Nuligine.me)
+		{
+			if (!CarData.me)
+				Data(Nuligine.me.gameObject);
 			return;
-		nTime.UpTime();	// the game clock starts again with the engine's
+		}
+		nTime.UpTime();	// the game clock starts again with the engine's, the camera at the origin
+		hCamera.firstCamPos = Vector3.zero;
 
 		var main = new GameObject("Nuligine");
 		main.SetActive(false);
@@ -23,6 +28,45 @@ static class CarWorld
 		};
 		nuligine.destruction = new Nuligine.Destruction();
 		main.AddComponent<Created>();
+		Data(main);
+		main.AddComponent<PlayerWeaponesOwn>();
+		var cam = new GameObject("Cam");
+		cam.SetActive(false);
+		cam.AddComponent<Cam>().unityCam = cam.AddComponent<Camera>();
+		cam.SetActive(true);
+		var ground = new GameObject("Ground");
+		ground.layer = hPhysics.layerStatic;
+		ground.transform.position = new Vector3(0, -0.5f, 0);
+		ground.AddComponent<BoxCollider>().size = new Vector3(2000, 1, 2000);
+		main.SetActive(true);
+	}
+
+	// The game as the player starts it: the first scene opens scene "Misc" on the Esc menu; Play, then Single
+	// makes the player; the menu is closed as the loading screen does. Gives the player.
+	internal static PlayerControl Game()
+	{
+		EngineLoop.SceneNames.Clear();
+		EngineLoop.SceneNames.AddRange(HostScenes.Names);
+		EngineLoop.LayScene = HostScenes.Lay;
+		HostScenes.LayFirst();
+		for (int i = 0; i < 300 && !MenuEsc.me; i++)
+			EngineLoop.Frame();
+		EngineLoop.Frames(2);
+		HostScenes.Click("Play");
+		EngineLoop.Frames(2);
+		HostScenes.Click("Single");
+		for (int i = 0; i < 300 && !PlayerControl.curPlyaer; i++)
+			EngineLoop.Frame();
+		if (MenuEsc.me)
+			MenuEsc.me.gameObject.SetActive(false);
+		nTime.UpTime();
+		EngineLoop.Frames(2);
+		return PlayerControl.curPlyaer;
+	}
+
+	// The car data of scene "Misc": sound prefabs, smoke and impact particles, pooled crash sounds.
+	static void Data(GameObject main)
+	{
 		var d = main.AddComponent<CarData>();
 		{
 			var s = d.car_sound = new CarData.CarSoundData();
@@ -42,23 +86,15 @@ static class CarWorld
 			for (int i = 0; i < 2; i++)
 			{
 				var snd = new GameObject("CollisionSound" + i);
+				snd.SetActive(false);
 				snd.transform.SetParent(main.transform);
 				var source = snd.AddComponent<AudioSource>();
 				source.clip = Clip("Crash");
 				source.playOnAwake = false;
 				snd.AddComponent<CarSoundCollision>().sound = source;
+				snd.SetActive(true);
 			}
 		}
-		main.AddComponent<PlayerWeaponesOwn>();
-		var cam = new GameObject("Cam");
-		cam.SetActive(false);
-		cam.AddComponent<Cam>().unityCam = cam.AddComponent<Camera>();
-		cam.SetActive(true);
-		var ground = new GameObject("Ground");
-		ground.layer = hPhysics.layerStatic;
-		ground.transform.position = new Vector3(0, -0.5f, 0);
-		ground.AddComponent<BoxCollider>().size = new Vector3(2000, 1, 2000);
-		main.SetActive(true);
 	}
 
 	// A blank clip of a second.
