@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Threading;
 using UnityEngine;
+using System.Threading.Tasks;
 using Xunit;
 using Xunit.Abstractions;
 
@@ -93,5 +94,175 @@ public class BackendTests : World, IDisposable
 		Assert.Equal(1, client.token.user.ID);
 		Assert.Equal("user1", PlayerPrefs.GetString("auth_l"));
 		Assert.NotEqual("lost", PlayerPrefs.GetString("auth_p"));
+	}
+
+	// B2: a request over UDP gets the answer of its path from the server side (RequestUDP_Receiver, ws_MainThread).
+	static T Done<T>(Task<T> task) => task.IsCompleted ? task.Result : default;
+
+	[Fact]
+	public void B2_RequestUDP_GetsTheAnswerOfItsPath()
+	{
+		backend = new Backend(null);
+		EngineLoop.Frame();
+		var req = RequestUDP.AsyncRequestString(RequestUDP.ip_MainServer, "/test/", "hello");
+		Assert.True(Run(() => req.IsCompleted));
+		Assert.Equal(0, Done(req).isError);
+		Assert.Equal("test ok, 5 chars: hello", Done(req).result);
+	}
+
+	// B2: a path the server does not have answers 404 (no JSON); the same path is "in request" while it waits and
+	// for a while after; a server that is not there times the request out.
+	[Fact]
+	public void B2_RequestUDP_UnknownPathIs404AndNoServerTimesOut()
+	{
+		backend = new Backend(null);
+		EngineLoop.Frame();
+		var req = RequestUDP.AsyncRequestString(RequestUDP.ip_MainServer, "/no_such/", "{}");
+		Assert.True(RequestUDP.isInRequest(RequestUDP.ip_MainServer, "/no_such/"));
+		Assert.True(Run(() => req.IsCompleted));
+		Assert.Equal((int)RequestUDP.ErrorCodes.PageNotFound, Done(req).isError);
+		Assert.Null(Done(req).ConvertAnsverToJson());
+		Assert.True(RequestUDP.isInRequest(RequestUDP.ip_MainServer, "/no_such/", 5000));
+		Assert.False(RequestUDP.isInRequest(RequestUDP.ip_MainServer, "/no_such/", -1));
+
+		var nobody = new System.Net.IPEndPoint(RequestUDP.ip_MainServer.Address, 20499);
+		var lost = RequestUDP.AsyncRequestString(nobody, "/test/", "hello", 1);
+		Assert.True(Run(() => lost.IsCompleted, 3000));
+		Assert.Equal((int)RequestUDP.ErrorCodes.TimeOut, Done(lost).isError);
+	}
+
+	// B4: the test tools: the TCP test server greets each client that the client tool opens (on this machine), and
+	// the request flood sends its /test/ requests to the main server, which answers each.
+	[Fact]
+	public void B4_TestTools_TcpGreetingAndRequestFlood()
+	{
+		var log = new System.Collections.Generic.List<string>();
+		Debug.Logged += (m, t) => { lock (log) log.Add(m); };
+		backend = new Backend(null);
+		new GameObject("TestTCP").AddComponent<bend_TestTCP>();
+		var listeners = System.Net.NetworkInformation.IPGlobalProperties.GetIPGlobalProperties();
+		Assert.True(Run(() => Array.Exists(listeners.GetActiveTcpListeners(), e => e.Port == 8070), 2000));
+		var clients = new GameObject("TestClients").AddComponent<bend_TestClientsTCP>();
+		clients.addCount = 2;
+		clients.addNewList = true;
+		var flood = new GameObject("TestManyREQ").AddComponent<bend_TestManyREQ>();
+		flood.addCount = 3;
+		flood.addNewList = true;
+		bool Logged(string s) { lock (log) return log.Contains(s); }
+		Assert.True(Run(() => Logged("res 2 ands: test ok, 20 chars: str_data GIP GIP URA")));
+		Assert.True(Logged("Received : Привет мир, 0") && Logged("Received : Привет мир, 1"));
+		Assert.True(Logged("res 0 ands: test ok, 20 chars: str_data GIP GIP URA"));
+	}
+
+	// The game, booted as the player starts it (single play, the Esc menu).
+	static void Boot()
+	{
+		EngineLoop.SceneNames.Clear();
+		EngineLoop.SceneNames.AddRange(HostScenes.Names);
+		EngineLoop.LayScene = HostScenes.Lay;
+		HostScenes.LayFirst();
+		EngineLoop.Frames(30);
+	}
+
+	// The online page's server browser as the menu holds it: mode tabs, the server row template, buttons and texts.
+	static NetUI_ClinetChoiseServer Browser()
+	{
+		var go = Kit.Obj("ServerBrowser");
+		go.AddComponent<RectTransform>();
+		Kit.Add<MenuFocusManager>(go);
+		var modes = Kit.UI(go, "Modes");
+		foreach (var mode in new[] { NetUI_OnlineModeGroup.ModeGroup.FreeRoam, NetUI_OnlineModeGroup.ModeGroup.Race })
+			Kit.UI<NetUI_OnlineModeGroup>(modes, mode.ToString(), m =>
+			{
+				m.mode = mode;
+				m.countTxt = Kit.UI<UnityEngine.UI.Text>(m.gameObject, "Count");
+				m.selected = Kit.UI(m.gameObject, "Selected");
+			});
+		var content = Kit.UI(go, "Content");
+		var browser = Kit.Add<NetUI_ClinetChoiseServer>(go, b =>
+		{
+			b.modes = modes;
+			b.disconnectButton = Kit.UI<MenuButton>(go, "Disconnect");
+			b.connectButton = Kit.UI<MenuButton>(go, "Connect");
+			b.connectingToServer = Kit.UI(go, "Connecting");
+			b.updateList = Kit.UI(go, "Updating");
+			b.onlineVersion = Kit.UI<UnityEngine.UI.Text>(go, "Version");
+			b.totalPlayersTxt = Kit.UI<UnityEngine.UI.Text>(go, "Players");
+			b.contentRect = content.GetComponent<RectTransform>();
+			b.baseItem = Kit.UI<NetUI_ServerItem>(content, "Server", i =>
+			{
+				var row = i.gameObject;
+				Localize Field(string name) => Kit.Add<Localize>(Kit.UI<UnityEngine.UI.Text>(row, name).gameObject);
+				i.txt_index = Kit.UI<UnityEngine.UI.Text>(row, "Index");
+				i.txt_player_count = Field("Players");
+				i.txt_conn_count = Field("Connects");
+				i.txt_ip = Field("Port");
+				i.txt_ping = Field("Ping");
+				i.txt_desk = Field("Desc");
+				i.waitInfo = Kit.UI<UnityEngine.UI.Image>(row, "Wait");
+				i.canReConnect = Kit.UI(row, "CanReConnect");
+				i.alredyConnected = Kit.UI(row, "Connected");
+				i.lang = Kit.UI<UnityEngine.UI.Text>(row, "Lang");
+				i.lang_ru = Kit.UI<UnityEngine.UI.Image>(row, "Ru");
+				i.lang_en = Kit.UI<UnityEngine.UI.Image>(row, "En");
+				i.lang_ch = Kit.UI<UnityEngine.UI.Image>(row, "Ch");
+			});
+		});
+		go.SetActive(true);
+		return browser;
+	}
+
+	static NetUI_ServerItem Row(NetUI_ClinetChoiseServer browser, int port)
+	{
+		foreach (var row in browser.GetComponentsInChildren<NetUI_ServerItem>())
+			if (row.port == port)
+				return row;
+		return null;
+	}
+
+	static string Tab(NetUI_ClinetChoiseServer browser, string mode) => browser.modes.transform.Find(mode).GetComponent<NetUI_OnlineModeGroup>().countTxt.text;
+
+	// B3: the browser lists the servers that the backend knows, as their lobby ports answer (players, limit, language),
+	// with each mode tab's count; pressing a row asks the backend for it and connects the game there.
+	[Fact]
+	public void B3_ServerBrowser_ListsTheLiveServerAndConnectsToIt()
+	{
+		using (var server = new GameServerProcess("-port:7840 -maxConn:5 -lang:en"))
+		{
+			Assert.NotNull(GameServerProcess.AskLobby(7840));
+			backend = new Backend("127.0.0.1:7840(FreeRoam),7842(Race)");
+			Boot();
+			var browser = Browser();
+			Assert.True(Run(() => Row(browser, 7840)));
+			var row = Row(browser, 7840);
+			Assert.Equal("(0/5)", row.txt_player_count.text);
+			Assert.Equal("en", row.lang.text);
+			Assert.Equal(new Color(0f, 1f, 0f, 0.85f), row.txt_index.color);
+			Assert.Equal("1 / 0", Tab(browser, "FreeRoam"));
+			Assert.Equal("1 / 0", Tab(browser, "Race"));
+			row.UIPressed();
+			Assert.True(Run(() => NetManager.me.networkPort == 7840));
+			Assert.Equal("127.0.0.1", NetManager.me.networkAddress);
+		}
+	}
+
+	// B3: a server that does not answer its lobby port is listed greyed out; pressing it does nothing, and the automatic
+	// connect finds no server with room (fail_because_busy): the game connects nowhere.
+	[Fact]
+	public void B3_ServerBrowser_DeadServerCannotBeJoined()
+	{
+		backend = new Backend("127.0.0.1:7850(FreeRoam)");
+		Boot();
+		var browser = Browser();
+		Assert.True(Run(() => Row(browser, 7850)));
+		var row = Row(browser, 7850);
+		Assert.Equal("(0/0)", row.txt_player_count.text);
+		Assert.NotEqual(new Color(0f, 1f, 0f, 0.85f), row.txt_index.color);
+		row.UIPressed();
+		Assert.False(row.waitInfo.enabled);
+		browser.Press_ConnectToServer();
+		Assert.True(browser.connectingToServer.activeSelf);
+		Assert.True(Run(() => !browser.connectingToServer.activeSelf));
+		Assert.NotEqual(7850, NetManager.me.networkPort);
 	}
 }

@@ -67,6 +67,18 @@ public class OnlineTests : World, IDisposable
 		return client;
 	}
 
+	// N1: a dedicated server starts from its command line (port, player limit, language) and answers on its lobby port.
+	[Fact]
+	public void N1_Session_DedicatedServerStartsFromItsCommandLine()
+	{
+		using (var server = new GameServerProcess("-port:7830 -maxConn:3 -lang:ru"))
+		{
+			string answer = GameServerProcess.AskLobby(7830);
+			output.WriteLine(answer ?? server.log.ToString());
+			Assert.Equal("ip:127.0.0.1|port:7830|count:0|conn:0|max:3|lang:ru|", answer);
+		}
+	}
+
 	[Fact]
 	public void N3_Join_PlayerGetsAGuidNameAndAPlayerOnTheServer()
 	{
@@ -78,5 +90,61 @@ public class OnlineTests : World, IDisposable
 		var player = NetManager.netControlsByIndex[0];
 		output.WriteLine("nik " + player.nikName + " id " + player.pirvateConnectID + " control " + player.input.currentPlayer + " count " + Control.controls.Count);
 		EngineLoop.Frames(20);
+	}
+}
+
+// A dedicated game server in its own process: the game started with the server's command line. Stopped by Dispose.
+sealed class GameServerProcess : IDisposable
+{
+	readonly System.Diagnostics.Process process;
+	internal readonly System.Text.StringBuilder log = new System.Text.StringBuilder();
+
+	internal GameServerProcess(string args)
+	{
+		string dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+		System.IO.Directory.CreateDirectory(dir);
+		string dotnet = Environment.ProcessPath ?? "dotnet";
+		if (!System.IO.Path.GetFileNameWithoutExtension(dotnet).StartsWith("dotnet"))
+			dotnet = "dotnet";
+		var info = new System.Diagnostics.ProcessStartInfo(dotnet, "\"" + System.IO.Path.Combine(AppContext.BaseDirectory, "Host.dll") + "\" bend_GameServer " + args + " --frames 100000")
+		{
+			WorkingDirectory = dir,
+			RedirectStandardInput = true,
+			RedirectStandardOutput = true,
+			RedirectStandardError = true,
+			UseShellExecute = false,
+		};
+		process = System.Diagnostics.Process.Start(info);
+		process.OutputDataReceived += (s, e) => { lock (log) log.AppendLine(e.Data); };
+		process.ErrorDataReceived += (s, e) => { lock (log) log.AppendLine(e.Data); };
+		process.BeginOutputReadLine();
+		process.BeginErrorReadLine();
+	}
+
+	// Asks the server's lobby port (game port + 1) as the backend and the browser do; null if it does not answer in time.
+	internal static string AskLobby(int port, int ms = 5000)
+	{
+		var udp = new SimpleUDP(0, false);
+		try
+		{
+			var time = System.Diagnostics.Stopwatch.StartNew();
+			while (time.ElapsedMilliseconds < ms)
+			{
+				udp.SendString("ip:127.0.0.1|port:" + port + "|", "127.0.0.1", port + 1);
+				System.Threading.Thread.Sleep(50);
+				var answer = udp.GetNewMessages();
+				if (answer != null)
+					return answer[0].text;
+			}
+			return null;
+		}
+		finally { udp.Destroy(false); }
+	}
+
+	public void Dispose()
+	{
+		try { process.Kill(true); process.WaitForExit(2000); }
+		catch (InvalidOperationException) { }
+		process.Dispose();
 	}
 }

@@ -27,7 +27,7 @@ public class bend_TestTCP : MonoBehaviour
         }
         finally
         {
-            if (server != null)
+            if (server != null && !thread.IsAlive) // the listener thread may already run: stop it only if it did not start
                 server.Stop();
         }
     }
