@@ -58,6 +58,35 @@ public class CarTests : World, IDisposable
 		Assert.Empty(errors);
 	}
 
+	// C10: the player sits at the wheel (the car is handled by the user, handbrake off); E asks to get out, the
+	// exit clip's events (sent as the clip sends them) finish it: the seat is free and the empty car holds its handbrake.
+	[Fact]
+	public void C10_EnterExit_PlayerTakesTheWheelAndGetsOutWithE()
+	{
+		var player = CarWorld.Game();
+		var car = CarWorld.Car(player.body_pos + new Vector3(3, 0, 0));
+		EngineLoop.Frames(5);
+		player.SetParentControl(car);
+		EngineLoop.Frames(5);
+		errors.Clear();
+		Assert.Same(player, car.hadnle_sit.who_sit_here);
+		Assert.True(car.nowHandleUser && player.body_collider.isTrigger);
+		Assert.Equal(0, car.ph_car.user_input.v_hadbreak);
+		Input.SetKey(KeyCode.E, true);
+		EngineLoop.Frames(3);
+		Input.SetKey(KeyCode.E, false);
+		EngineLoop.Frames(3);
+		Assert.Equal(PlayerInCar.CarState.StartCarExit, player.InCar.carState);
+		player.animator.gameObject.SendMessage("car_start_exit", null, SendMessageOptions.RequireReceiver);
+		player.animator.gameObject.SendMessage("car_end_exit", null, SendMessageOptions.RequireReceiver);
+		EngineLoop.Frames(3);
+		Assert.False(player.parent_control);
+		Assert.Null(car.hadnle_sit.who_sit_here);
+		Assert.Equal(PlayerInCar.CarState.None, player.InCar.carState);
+		Assert.Equal(1, car.ph_car.user_input.v_hadbreak);
+		Assert.Empty(errors);
+	}
+
 	// C2: a car that crashes into a wall plays one of the scene's pooled collision sounds where it hit,
 	// louder for a harder hit, with the impact particles of that strength.
 	[Fact]
@@ -87,7 +116,6 @@ public class CarTests : World, IDisposable
 		hPhysics.Explosion(car.body.position + new Vector3(0, 0, 6), 20, default(WhoKill));
 		EngineLoop.Frames(2);
 		output.WriteLine("live " + car.live);
-		foreach (var e in errors) output.WriteLine(e);
 		Assert.InRange(car.live, 1, 84);
 		hPhysics.Explosion(car.body.position, 20, default(WhoKill));
 		EngineLoop.Frames(2);

@@ -82,6 +82,10 @@ static class CarWorld
 			d.percent_30 = Asset("Smoke30", g => g.AddComponent<ParticleSystem>()).GetComponent<ParticleSystem>();
 			d.percent_15 = Asset("Smoke15", g => g.AddComponent<ParticleSystem>()).GetComponent<ParticleSystem>();
 			d.EngineNoiseSoundCar = AnimationCurve.Linear(0, 1, 1, 1);
+			d.speed_open_door = AnimationCurve.Linear(0, 0, 1, 1);
+			d.speed_open_door_when_jump = AnimationCurve.Linear(0, 0, 1, 1);
+			d.exitFromCarAlpha = AnimationCurve.Linear(0, 0, 1, 1);
+			d.Enter2CarAlpha = AnimationCurve.Linear(0, 0, 1, 1);
 			d.impactParticles = new[] { "ImpactLow", "ImpactMid", "ImpactHi" }.Select(n => Asset(n, g => g.AddComponent<ParticleSystem>()).GetComponent<ParticleSystem>()).ToArray();
 			for (int i = 0; i < 2; i++)
 			{
