@@ -206,4 +206,328 @@ public class RaceTests : World
 		go.SetActive(true);
 		return c;
 	}
+
+	// The mission menu as the Esc menu holds it: the grid's template tile, chapter circles, closed-chapter panel, loading spinner.
+	static UI_Events LayEventsMenu()
+	{
+		var menu = new GameObject("Events");
+		menu.SetActive(false);
+		menu.AddComponent<RectTransform>().sizeDelta = new Vector2(800, 450);
+		menu.AddComponent<MenuFocusManager>();
+		new GameObject("ResourceLoading").AddComponent<ResourceLoading>();
+		var circles = new GameObject("Circles").AddComponent<RectTransform>();
+		circles.SetParent(menu.transform, false);
+		circles.sizeDelta = new Vector2(200, 20);
+		var count = circles.gameObject.AddComponent<MenuCircleCount>();
+		count.imgCurGroup = Child<Image>(circles.gameObject, "Circle");
+		count.imgCurGroupSelect = Child<Image>(circles.gameObject, "Select");
+		var tile = Child<UI_Event_Item>(menu, "Tile");
+		tile.gameObject.AddComponent<RectTransform>().sizeDelta = new Vector2(180, 130);
+		tile.txt = Label(tile.gameObject, "Txt");
+		tile.txt2 = Label(tile.gameObject, "Txt2");
+		tile.txt_index = Child<Text>(tile.gameObject, "Index");
+		tile.internalEventName = Child<Text>(tile.gameObject, "Name");
+		tile.reward = Child<Text>(tile.gameObject, "Reward");
+		tile.fon_img_res = Child<LoadTextureFromResource>(tile.gameObject, "Fon");
+		tile.backGround = Child<Image>(tile.gameObject, "Back");
+		tile.pressScale = tile.backGround.transform;
+		tile.we_as_button_full = Child<MenuButton>(tile.gameObject, "Button");
+		tile.compliteImg = Child<Image>(tile.gameObject, "Complite");
+		tile.nowActive = Child<RectTransform>(tile.gameObject, "Active");
+		tile.closed = new GameObject("Closed");
+		tile.closed.transform.SetParent(tile.transform, false);
+		tile.tipFirstPress = Child<Image>(tile.gameObject, "Tip");
+		tile.MulColor = Color.white;
+		var events = menu.AddComponent<UI_Events>();
+		events.set_text = "Missions";
+		events.chapterClosed = Child<Image>(menu, "ChapterClosed");
+		events.chapterClosedTxt = Label(menu, "ChapterTxt");
+		events.loading = Child<RectTransform>(Child<RectTransform>(menu, "Loading").gameObject, "Spinner");
+		menu.SetActive(true);
+		return events;
+	}
+
+	static T Child<T>(GameObject parent, string name) where T : Component
+	{
+		var go = new GameObject(name);
+		go.transform.SetParent(parent.transform, false);
+		return go.AddComponent<T>();
+	}
+
+	static List<UI_Event_Item> Tiles(UI_Events menu)
+	{
+		var tiles = new List<UI_Event_Item>(menu.GetComponentsInChildren<UI_Event_Item>(true));
+		tiles.RemoveAt(0);	// the template
+		return tiles;
+	}
+
+	// R1: the menu loads the game type's catalogue, lays its events on the grid and starts the one pressed; a tile
+	// that is still closed asks for three presses.
+	[Fact]
+	public void R1_MissionMenu_ListsTheCatalogueAndStartsThePressedEvent()
+	{
+		LayMisc(events: false);
+		new GameObject("Funnels").AddComponent<Funnels>();
+		var menu = LayEventsMenu();
+		EngineLoop.Frames(2);
+		Assert.Equal(2, PlayerPrefs.GetInt("funnel_mis_step"));
+		var tiles = Tiles(menu);
+		Assert.Equal(12, tiles.Count);
+		Assert.Equal(new[] { true, true, true, false }, tiles.GetRange(0, 4).ConvertAll(t => t.gameObject.activeSelf));
+		Assert.Equal("Circuit_1", tiles[1].internalEventName.text);
+		Assert.Equal("5000", tiles[1].reward.text);
+		Assert.False(tiles[0].closed.activeSelf);
+		Assert.True(tiles[1].closed.activeSelf);
+
+		tiles[1].Pressed();
+		tiles[1].Pressed();
+		Assert.Null(EventsData.me.tryStartEvent);
+		tiles[1].Pressed();
+		Assert.Equal("Circuit_1", EventsData.me.tryStartEvent.LevelName);
+		tiles[0].Pressed();
+		Assert.Equal("Sprint_1", EventsData.me.tryStartEvent.LevelName);
+		Assert.Equal(3, PlayerPrefs.GetInt("funnel_mis_step"));
+	}
+
+	// ---- The race world: scene "Misc" as the host lays it, with the race and mission parts it holds (the result window,
+	// HUD icons, message and delivery prefabs, the race settings with their prefabs), the mission catalogue, and the
+	// user driving a car.
+
+	static CarControl userCar;
+	static PlayerControl user;
+
+	static void LayMisc(GameType.Type type = GameType.Type.MadOut2_BCO, bool events = true)
+	{
+		if (System.Environment.GetEnvironmentVariable("RACE_DBG") != null) Debug.Logged += (m, t) => { if (t == LogType.Exception || t == LogType.Error) System.Console.WriteLine("DBG " + m); };
+		GameType._curType = type;
+		EngineLoop.SceneNames.Clear();
+		EngineLoop.SceneNames.AddRange(HostScenes.Names);
+		EngineLoop.LayScene = HostScenes.Lay;
+		UnityEngine.SceneManagement.SceneManager.LoadScene("Misc");
+		EngineLoop.Frame();
+		ControlLinks.car.links = new[] { new ControlLinks.Link { name = "Sedan", GUID = "Sedan", file = Resources.Load<CarControl>("Cars/Sedan") } };
+		ControlArray.InitControlItems();
+		var ui = Nuligine.me.ui;
+		ui.missionResutUI = ResultWindow();
+		ui.EventIconDead = Kit.Prefab<UI_EventIcon_Dead>("EventIconDead", (go, i) => Icon(go, i));
+		ui.EventLiveChanget = Kit.Prefab<UI_EventIcon_LiveChanget>("EventLiveChanget", (go, i) => { Icon(go, i); i.live = Kit.UI<TMPro.TextMeshProUGUI>(go, "Live"); });
+		Mis_Data.me.ui_message = Kit.Prefab<Mis_Message>("Mis_Message", (go, m) =>
+		{
+			Canvas(go);
+			m.panel = Kit.UI(go, "Panel").GetComponent<RectTransform>();
+			m.msg = Hud.Text(m.panel.gameObject, "Msg");
+			m.firstBut = Kit.UI<MenuButton>(m.panel.gameObject, "Ok");
+		});
+		var race = new GameObject("RaceSettings");
+		race.SetActive(false);
+		Kit.Add<RaceSettings>(race, r =>
+		{
+			r.raceUi = Kit.Prefab<RaceUI>("RaceUI", (go, u) =>
+			{
+				Canvas(go);
+				u.PosLapsRoot = Kit.UI(go, "PosLaps").GetComponent<RectTransform>();
+				u.Position = Kit.UI<Text>(u.PosLapsRoot.gameObject, "Position");
+				u.Laps = Kit.UI<Text>(u.PosLapsRoot.gameObject, "Laps");
+				u.Back2RaceRoot = Kit.UI(go, "Back2Race").GetComponent<RectTransform>();
+				u.Back2RaceTxt = Kit.UI<Text>(u.Back2RaceRoot.gameObject, "Text");
+			});
+			r.raceTimeUI = Kit.Prefab<RaceTimeUI>("RaceTimeUI", (go, u) =>
+			{
+				Canvas(go);
+				u.time = Kit.UI<Text>(go, "Time");
+				u.time_ms = Kit.UI<Text>(go, "Ms");
+			});
+			r.RespauMaterial = new Material(Shader.Find("Standard"));
+			r.startRace = RaceAnimPrefab("StartRace");
+			r.finishRace = RaceAnimPrefab("FinishRace");
+		});
+		race.SetActive(true);
+		if (events)
+			Object.Instantiate(Resources.Load<GameObject>(type == GameType.Type.MadOut2_BCO ? "Missions_BCO/EventsData" : "Missions_CarParking/EventsData"));
+		// The game opens on the Esc menu; going back to the game starts single play and the player appears.
+		MenuEsc.needSelectWhere = false;
+		MenuEsc.me.gameObject.SetActive(false);
+		for (int i = 0; i < 50 && !PlayerControl.curPlyaer; i++)
+			EngineLoop.Frame();
+		user = PlayerControl.curPlyaer;
+		EngineLoop.Frames(2);
+	}
+
+	// The player gets into a car parked beside them, at the wheel.
+	static void LayUser()
+	{
+		userCar = CarWorld.Car(user.body_pos + new Vector3(3, 0.6f, 0));
+		EngineLoop.Frame();
+		user.SetParentControl(userCar);
+		EngineLoop.Frames(5);
+	}
+
+	static void Icon(GameObject go, UI_EventIcon icon)
+	{
+		icon.rect = go.AddComponent<RectTransform>();
+		icon.canvas = Kit.Add<Canvas>(go);
+		icon.text = Kit.UI<Text>(go, "Text");
+	}
+
+	static void Canvas(GameObject go)
+	{
+		go.AddComponent<RectTransform>();
+		Kit.Add<Canvas>(go);
+	}
+
+	static Animator RaceAnimPrefab(string name)
+	{
+		return Kit.Prefab<Animator>(name, (go, a) =>
+		{
+			Canvas(go);
+			Kit.Add<RaceAnim>(go, r =>
+			{
+				r.winText = Hud.Text(go, "Win");
+				r.loseText = Hud.Text(go, "Lose");
+			});
+		});
+	}
+
+	// The result window: the win/fail animations (their last frame calls Mis_Anim.Complite) and the main window.
+	static MissionResultUI ResultWindow()
+	{
+		return Kit.Prefab<MissionResultUI>("MissionResultUI", (go, r) =>
+		{
+			Canvas(go);
+			r.raceAnim = Kit.UI<RaceAnim>(go, "RaceAnim");
+			r.misComplite = Kit.UI<Mis_Anim>(go, "Complite");
+			r.misFail = Kit.UI<Mis_Anim>(go, "Fail");
+			r.MainWin = Kit.UI(go, "MainWin");
+			r.nextEventButton = Kit.UI<MenuButton>(r.MainWin, "Next");
+			r.can_next = Kit.UI(r.MainWin, "CanNext");
+			r.complite_txt = Kit.UI(r.MainWin, "CompliteTxt");
+			r.moneyRoot = Kit.UI(r.MainWin, "MoneyRoot");
+			r.money = Kit.UI<Text>(r.moneyRoot, "Money");
+		});
+	}
+
+	// The game's timers in milliseconds read the real clock (nTime.Ms): the test moves that clock on instead of waiting.
+	static void Later(float ms)
+	{
+		var f = typeof(nTime).GetField("initMs", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
+		f.SetValue(null, (long)f.GetValue(null) - (long)(ms * 10000));
+	}
+
+	static EventDataItem Event(string name) => EventsData.me.eventsInfo.Find(e => e.LevelName == name);
+
+	// Starts an event as the menu does, through the fade, and runs frames until the mission is there.
+	static MissionBase StartEvent(string name)
+	{
+		EventsData.me.NeedStartEvent(Event(name));
+		for (int i = 0; i < 20 && !MissionBase.me; i++)
+		{
+			EngineLoop.Frame();
+			Later(300);
+		}
+		EngineLoop.Frame();
+		return MissionBase.me;
+	}
+
+	// R13: a mission message waits for its OK button (shown after half a second), which calls back and closes it.
+	[Fact]
+	public void R13_MissionMessage_OkCallsBackAndCloses()
+	{
+		LayMisc(events: false);
+		int answered = 0;
+		Mis_Message.Show("#[Go to the garage]", () => answered++);
+		var msg = Object.FindObjectOfType<Mis_Message>();
+		Assert.Equal(GameUI.me.rectUI, msg.transform.parent);
+		Assert.Equal("#[Go to the garage]", msg.msg.text);
+		EngineLoop.Frames(2);
+		Assert.False(msg.firstBut.gameObject.activeSelf);
+		Later(600);
+		EngineLoop.Frame();
+		Assert.True(msg.firstBut.gameObject.activeSelf);
+		msg.Yes();
+		EngineLoop.Frame();
+		Assert.Equal(1, answered);
+		Assert.False(msg);
+	}
+
+	// R13: death and damage icons float over the world point on the HUD and go after their time (1400 / 400 ms).
+	[Fact]
+	public void R13_WorldIcons_ShowOverThePointAndExpire()
+	{
+		LayMisc(events: false);
+		Vector3 ahead = Cam.me.unityCam.transform.position + Cam.me.unityCam.transform.forward * 20;
+		UI_EventIcon_Dead.Create(ahead);
+		UI_EventIcon_LiveChanget.Create(ahead, 37.6f);
+		var dead = Object.FindObjectOfType<UI_EventIcon_Dead>();
+		var hit = Object.FindObjectOfType<UI_EventIcon_LiveChanget>();
+		Assert.Equal(GameUI.me.rectUI, dead.transform.parent);
+		Assert.Equal("37", hit.live.text);
+		EngineLoop.Frames(2);
+		Assert.True(dead.canvas.enabled);
+		EngineLoop.Frames(25);
+		Assert.False(hit);
+		Assert.True(dead);
+		EngineLoop.Frames(50);
+		Assert.False(dead);
+	}
+
+	// R13: a progress bar follows its value, turns the danger colour below a quarter and blinks at a tenth; a back
+	// timer shows minutes, seconds and tenths left.
+	[Fact]
+	public void R13_ProgressBarAndTimer_ShowTheirValues()
+	{
+		LayMisc(events: false);
+		var bar = Scene<ProgressUI>("bar", new GameObject("hud"));
+		bar.Text = Label(bar.gameObject, "text");
+		bar.RectParent = Child<RectTransform>(bar.gameObject, "back");
+		bar.RectParent.sizeDelta = new Vector2(200, 20);
+		bar.Rect = Child<RectTransform>(bar.RectParent.gameObject, "fill");
+		bar.Image = bar.Rect.gameObject.AddComponent<Image>();
+		bar.NormalColor = Color.green;
+		bar.DangerColor = Color.red;
+		bar.Init(40, "#[Boxes]");
+		bar.Change(30);
+		EngineLoop.Frame();
+		Assert.Equal(150, bar.Rect.sizeDelta.x, 1);
+		Assert.Equal(Color.green, bar.Image.color);
+		bar.Change(4);
+		var shown = new HashSet<bool>();
+		for (int i = 0; i < 30; i++) { EngineLoop.Frame(); shown.Add(bar.Image.enabled); }
+		Assert.Equal(Color.red, bar.Image.color);
+		Assert.Equal(2, shown.Count);
+
+		var timer = Scene<TimerUI>("timer", new GameObject("hud2"));
+		timer.time = Child<Text>(timer.gameObject, "t");
+		timer.time_ms = Child<Text>(timer.gameObject, "ms");
+		timer.SetTime(125300);
+		Assert.Equal("2:5:", timer.time.text);
+		Assert.Equal("2", timer.time_ms.text);
+	}
+
+	// R2: an event from the catalogue becomes the current mission; winning it shows the result window, pays its
+	// money, marks the event complete (saved) and, once the win animation ends, removes the mission.
+	[Fact]
+	public void R2_Mission_StartsFromTheCatalogueAndAWinPaysAndSaves()
+	{
+		LayMisc();
+		var mission = StartEvent("Sprint_1");
+		Assert.IsType<Race2>(mission);
+		Assert.Equal("Sprint_1", mission.eventDataItem.LevelName);
+		Assert.True(Vector3.Distance(user.parent_control.body_pos, new Vector3(0, 0.6f, 0)) < 1 || Vector3.Distance(user.parent_control.body_pos, new Vector3(4, 0.6f, 0)) < 1);
+		int money = Money.Count;
+
+		mission.PlayCompliteAnimation(2000);
+		var result = MissionResultUI.me;
+		Assert.Equal(GameUI.me.rectUI, result.transform.parent);
+		Assert.Equal(money + 2000, Money.Count);
+		Assert.Contains("Sprint_1", PlayerPrefs.GetString("Events_new"));
+		Assert.False(Event("Circuit_1").isEventClosed());
+		Assert.False(result.MainWin.activeSelf);
+
+		result.misComplite.Complite();
+		EngineLoop.Frame();
+		Assert.False(MissionBase.me);
+		Assert.True(result.MainWin.activeSelf);
+		result.Pressed_NexMission();
+		Assert.Equal("Circuit_1", EventsData.me.tryStartEvent.LevelName);
+	}
 }
