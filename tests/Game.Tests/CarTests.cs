@@ -87,6 +87,50 @@ public class CarTests : World, IDisposable
 		Assert.Empty(errors);
 	}
 
+	// C11: at the wheel of a forklift the mouse wheel lifts the forks (to 3 m at most) and tilts them (to 9 degrees);
+	// the forks follow step by step.
+	[Fact]
+	public void C11_ForkLift_MouseWheelLiftsAndTiltsTheForks()
+	{
+		var player = CarWorld.Game();
+		var car = CarWorld.Car(player.body_pos + new Vector3(3, 0, 0));
+		var rig = new GameObject("ForkLift");
+		rig.SetActive(false);
+		rig.transform.SetParent(car.tr_view, false);
+		var fork = rig.AddComponent<CarSystem_ForkLift>();
+		fork.rootPitch = new GameObject("Pitch").transform;
+		fork.move = new GameObject("Forks").transform;
+		fork.liftMove = new GameObject("Mast").transform;
+		foreach (var t in new[] { fork.rootPitch, fork.move, fork.liftMove })
+			t.SetParent(rig.transform, false);
+		rig.SetActive(true);
+		EngineLoop.Frames(5);
+		player.SetParentControl(car);
+		EngineLoop.Frames(5);
+		errors.Clear();
+		Scroll(new Vector2(0.2f, 1), 5);
+		Assert.Equal(0.5f, fork.targetPos, 3);
+		Assert.Equal(0f, fork.targetRot, 3);
+		Scroll(new Vector2(3, 1), 40);
+		EngineLoop.Frames(60);
+		Assert.Equal(3f, fork.targetPos, 3);
+		Assert.Equal(9f, fork.targetRot, 3);
+		Assert.Equal(3f, fork.move.localPosition.y, 3);
+		Assert.True(fork.liftMove.localPosition.y > 0.5f);
+		Assert.Equal(351f, fork.rootPitch.localRotation.eulerAngles.x, 1);
+		Assert.Empty(errors);
+	}
+
+	// Turns the mouse wheel by this much each frame for some frames.
+	static void Scroll(Vector2 delta, int frames)
+	{
+		for (int i = 0; i < frames; i++)
+		{
+			Input.SetMouse(Vector3.zero, delta);
+			EngineLoop.Frame();
+		}
+	}
+
 	// C2: a car that crashes into a wall plays one of the scene's pooled collision sounds where it hit,
 	// louder for a harder hit, with the impact particles of that strength.
 	[Fact]
