@@ -121,6 +121,36 @@ public class CarTests : World, IDisposable
 		Assert.Empty(errors);
 	}
 
+	// C12: a parking mission's spot tells the driver how to park (turn, come closer, stop) and, once the car
+	// stands still in it straight and centred, sends its mission graph "UserEnter"; driving off sends "UserExit".
+	[Fact]
+	public void C12_Parking_StandingStraightInTheSpotWinsAndLeavingIsTold()
+	{
+		var player = CarWorld.Game();
+		var car = CarWorld.Car(player.body_pos + new Vector3(3, 0, 0));
+		EngineLoop.Frames(5);
+		player.SetParentControl(car);
+		var mission = new GameObject("ParkingMission").AddComponent<PlayMakerFSM>();
+		var spot = new GameObject("Spot");
+		spot.transform.SetParent(mission.transform, false);
+		spot.transform.SetPositionAndRotation(car.body.position, Quaternion.Euler(0, 20, 0));
+		spot.AddComponent<BoxCollider>().isTrigger = true;
+		spot.AddComponent<ParkingPoint>();
+		EngineLoop.Frames(60);
+		errors.Clear();
+		Assert.Equal("park_turn_right", GameUI.me.parkingInfo.txt.text);
+		Assert.Empty(mission.Fsm.Events);
+		spot.transform.rotation = car.body.rotation;
+		EngineLoop.Frames(20);
+		Assert.Equal("park_stop", GameUI.me.parkingInfo.txt.text);
+		Assert.Contains("UserEnter", mission.Fsm.Events);
+		Input.SetKey(KeyCode.W, true);
+		EngineLoop.Frames(150);
+		Input.SetKey(KeyCode.W, false);
+		Assert.Equal("UserExit", mission.Fsm.Events.Last());
+		Assert.Empty(errors);
+	}
+
 	// Turns the mouse wheel by this much each frame for some frames.
 	static void Scroll(Vector2 delta, int frames)
 	{
