@@ -48,7 +48,7 @@ static class Misc
 			g.sitSelect = Hud.SitSelect();
 		});
 		Menu.Loading();
-		Menu.Lay();
+		main.ui.menuEsc = Menu.Lay().gameObject;
 		foreach (var part in City.Parts)
 			Kit.Add<Scenes>(Kit.Obj("Scene " + part), s => s.sceneName = part);
 	}

@@ -86,4 +86,28 @@ static class Net
 			p.posInRace = Kit.UI<Text>(Kit.UI(tag, "RacePos"), "Text");
 		});
 	}
+
+	// Nuligine's players list (ui.netPalyersList): a panel with the row template (index, name, ping, platform, event).
+	internal static NetUI_PlayersList PlayersList()
+	{
+		return Kit.Prefab<NetUI_PlayersList>("NetPlayersList", (go, l) =>
+		{
+			go.AddComponent<RectTransform>();
+			l.baseItem = Kit.UI<NetUI_PlayerListItem>(go, "Player", i =>
+			{
+				var row = i.gameObject;
+				i.index = Kit.UI<Text>(row, "Index");
+				i.nikName = Kit.UI<Text>(row, "Nik");
+				i.ping = Kit.UI<Text>(row, "Ping");
+				i.ourPlayer = Kit.UI<Image>(row, "Our");
+				i.inCar = Kit.UI(row, "InCar");
+				i.platform_ios = Kit.UI<RawImage>(row, "Ios");
+				i.platform_android = Kit.UI<RawImage>(row, "Android");
+				i.platform_steam_linux = Kit.UI<RawImage>(row, "Linux");
+				i.platform_steam_windows = Kit.UI<RawImage>(row, "Windows");
+				i.platform_steam_macos = Kit.UI<RawImage>(row, "MacOs");
+				i.whereEvent = Kit.UI<Text>(row, "Event");
+			});
+		});
+	}
 }

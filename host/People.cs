@@ -1,5 +1,6 @@
 // The people's prefabs: the human "Male" that the player and the pedestrians are made from, with the parts
 // that PlayerControl drives, its physics body and a humanoid skeleton (bones named as Unity's HumanBodyBones).
+// Its animations are placeholders whose root motion is move_y (1 walking, 4 running) times 1.5 m/s.
 using RootMotion.FinalIK;
 using UnityEngine;
 
@@ -15,7 +16,11 @@ static class People
 
 			var model = Kit.Child(go, "Model");
 			p.tr_view = model.transform;
-			p.animator = Kit.Add<Animator>(model);
+			p.animator = Kit.Add<Animator>(model, a =>
+			{
+				a.rootSpeedParameter = "move_y";
+				a.rootSpeed = 1.5f;
+			});
 			p.ik = Kit.Add<FullBodyBipedIK>(model);
 			var hips = Skeleton(model);
 			Transform Bone(HumanBodyBones b) => Find(hips, b.ToString());
@@ -65,6 +70,7 @@ static class People
 				a.rShoulder = Bone(HumanBodyBones.RightShoulder);
 			});
 			p.log = Kit.Add<ControlLog>(go, l => l.control = p);
+			p.meshes_loader = Kit.Add<MeshesLoader>(go, m => { m.control = p; m.res_name = "Male"; });
 			p.prefabName = "Male";
 			p.view.isMan = true;
 			p.view.Vitality = 100;

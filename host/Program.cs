@@ -19,14 +19,15 @@ static class Program
 		Application.persistentDataPath = Path.Combine(Directory.GetCurrentDirectory(), "PlayerData");
 		Directory.CreateDirectory(Application.persistentDataPath);
 		Application.quitting += () => quit = true;
-		EngineLoop.SceneNames.AddRange(HostScenes.Names);
-		EngineLoop.LayScene = HostScenes.Lay;
-		HostScenes.LayFirst();
+		HostScenes.Open();
 		Run(boot);
 		string line;
 		while (!quit && (line = Console.ReadLine()) != null)
 			Do(line.Trim());
+		EngineLoop.SendMessageToAll("OnApplicationQuit");
 		Console.WriteLine("host: stopped after " + Time.frameCount + " frames, scene " + UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+		Console.Out.Flush();
+		Environment.Exit(0);
 		return 0;
 	}
 

@@ -10,6 +10,16 @@ static class HostScenes
 	// The build's scenes: the first scene, the main scene and the city's streamed parts.
 	internal static readonly string[] Names = new[] { "First", "Misc" }.Concat(City.Parts).ToArray();
 
+	// The player starts: the build's scenes are known, the host lays each scene that the code loads, and
+	// scene 0 opens.
+	internal static void Open()
+	{
+		EngineLoop.SceneNames.Clear();
+		EngineLoop.SceneNames.AddRange(Names);
+		EngineLoop.LayScene = Lay;
+		LayFirst();
+	}
+
 	// Scene 0: an object carrying FirstScene and its OBB failure panel.
 	internal static void LayFirst()
 	{
@@ -58,6 +68,7 @@ static class HostScenes
 				Console.WriteLine("host:   " + go.name + (go.activeSelf ? "" : " (inactive)") + " [" + string.Join(", ", go.GetComponents<Component>().Select(c => c.GetType().Name)) + "]");
 		}
 		var player = PlayerControl.curPlyaer;
-		Console.WriteLine("host: player " + (player ? player.name + " at " + player.body_pos : "none"));
+		Console.WriteLine("host: player " + (player ? player.name + " at " + player.body_pos + ", live " + player.live : "none")
+			+ (MenuEsc.me ? ", menu open" : "") + ", time scale " + Time.timeScale);
 	}
 }

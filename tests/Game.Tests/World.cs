@@ -23,4 +23,42 @@ public abstract class World : IDisposable
 		EngineLoop.Reset();
 		NetworkTransport.Shutdown();
 	}
+
+	// The start as the host makes it: scene 0 (FirstScene) opens and loads "Misc", which the host lays; the
+	// game then shows its Esc menu. Returns the main object.
+	internal static Nuligine Boot()
+	{
+		HostScenes.Open();
+		for (int i = 0; i < 20 && !MenuEsc.me; i++)
+			EngineLoop.Frame();
+		return Nuligine.me;
+	}
+
+	// From the menu to the city: Play, then single play; the city streams in and the player appears at home.
+	// The loading screen is skipped as the game's debug builds skip it (its fades run on the real clock).
+	internal static PlayerControl Play()
+	{
+		if (!Nuligine.me)
+			Boot();
+		Loading.DestoryIfExists();
+		HostScenes.Click("Play");
+		EngineLoop.Frame();
+		HostScenes.Click("Single");
+		for (int i = 0; i < 300 && !(PlayerControl.curPlyaer && SceneLoaded.isLoad("City")); i++)
+			EngineLoop.Frame();
+		EngineLoop.Frames(5);
+		return PlayerControl.curPlyaer;
+	}
+
+	// Presses the game's menu button of that name (as the host's "click" line).
+	internal static void Click(string button) => HostScenes.Click(button);
+
+	// Holds a key down for some frames, then lets it go (as the host's "key" lines).
+	internal static void Hold(KeyCode key, int frames)
+	{
+		Input.SetKey(key, true);
+		EngineLoop.Frames(frames);
+		Input.SetKey(key, false);
+		EngineLoop.Frame();
+	}
 }

@@ -129,6 +129,7 @@ public class Nuligine : MonoBehaviour
 	void Update()
 	{
 		nTime.UpTime();
+		nTime.UpTimeScale();
 		nTime.curFrameID++;
 		Scenes.CheckOnLoad();
 		Probe.Check();
