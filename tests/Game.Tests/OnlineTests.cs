@@ -48,6 +48,19 @@ public class OnlineTests : World, IDisposable
 		HostScenes.LayFirst();
 		for (int i = 0; i < 100 && !NetManager.isServer; i++)
 			EngineLoop.Frame();
+		var ground = new GameObject("Ground");
+		ground.layer = LayerMask.NameToLayer("Static");
+		ground.AddComponent<BoxCollider>().size = new Vector3(1000, 1, 1000);
+		ground.transform.position = new Vector3(0, -0.5f, 0);
+		if (!Radio.me)
+		{
+			// the car radio of scene "Misc" (a station that plays one tune)
+			var radio = Kit.Obj("Radio");
+			Kit.Add<AudioSource>(radio);
+			Kit.Add<RadioStation>(Kit.Child(radio, "Rock"), r => r.musics = new[] { new RadioStation.Item { clip = AudioClip.Create("tune", 44100, 1, 44100, false) } });
+			Kit.Add<Radio>(radio);
+			radio.SetActive(true);
+		}
 		var sedan = Resources.Load<GameObject>("Cars/Sedan").GetComponent<Control>();
 		ControlLinks.car.links = new[] { new ControlLinks.Link { name = "Lexi", file = sedan, GUID = "lexi" } };
 		ControlArray.InitControlItems();
@@ -79,17 +92,141 @@ public class OnlineTests : World, IDisposable
 		}
 	}
 
+	class Nothing : MessageBase { }
+	const short onClient = MsgType.Highest + 100;
+
+	// Runs on the player's game, in its next frame (as its own loop would): the server pokes the client, whose handler acts.
+	static void OnClient(NetworkClient client, NetInputControl player, Action act)
+	{
+		client.RegisterHandler(onClient, m => act());
+		player.connect2player.Send(onClient, new Nothing());
+		EngineLoop.Frames(2);
+	}
+
+	static NetInputControl Player(int index) => NetManager.netControlsByIndex[index];
+
+	// N3: a player's game joins: the server gives it a GUID (saved), makes its input with its nickname and a "Male" player
+	// that it owns, and gives the first player on the server a test-drive car.
 	[Fact]
-	public void N3_Join_PlayerGetsAGuidNameAndAPlayerOnTheServer()
+	public void N3_Join_PlayerGetsAGuidItsNameAndAPlayer()
 	{
 		Server();
 		Join("Tester");
-		var guid = PlayerPrefs.GetString(NetConnect.private_id);
+		string guid = PlayerPrefs.GetString(NetConnect.private_id);
 		Assert.NotEmpty(guid);
 		Assert.Equal(1, NetManager.curCount);
-		var player = NetManager.netControlsByIndex[0];
-		output.WriteLine("nik " + player.nikName + " id " + player.pirvateConnectID + " control " + player.input.currentPlayer + " count " + Control.controls.Count);
-		EngineLoop.Frames(20);
+		var net = Player(0);
+		Assert.Equal("Tester", net.nikName);
+		Assert.Equal(guid, net.pirvateConnectID);
+		Assert.True(net.isConnected);
+		Assert.Equal("Male", net.netControl.objName);
+		Assert.Same(net.input, net.input.currentPlayer.input);
+		Assert.Equal(net.netConnect.conn, net.netControl.netIdentity.clientAuthorityOwner);
+		Assert.Contains(NetControl.netControls, c => c.objName == "Lexi" && c.control);
+	}
+
+	// N3: a player whose link dropped comes back with its GUID to its own input (not a second one); a new player over
+	// the server's limit is turned away.
+	[Fact]
+	public void N3_Join_ReconnectTakesBackTheSameInputAndAFullServerRefuses()
+	{
+		Server();
+		var first = Join("Tester");
+		var net = Player(0);
+		first.Disconnect();
+		EngineLoop.Frames(3);
+		Assert.False(net.isConnected);
+		Join("Tester");
+		Assert.Equal(1, NetManager.curCount);
+		Assert.Same(net, Player(0));
+		Assert.Equal(2, net.connectionCreateCount);
+		Assert.True(net.isConnected);
+
+		NetManager.maxPlayersAllowed = 1;
+		PlayerPrefs.SetString(NetConnect.private_id, "another-player");
+		var other = Join("Other");
+		Assert.Equal(1, NetManager.curCount);
+		Assert.False(other.isConnected);
+	}
+
+	// N2: the client's clock sync asks the server's time until it has more than 10 samples; the link stays up while
+	// packets come (the server drops a connection only after 4 s without any).
+	[Fact]
+	public void N2_KeepAlive_ClockSyncCompletesAndTheLinkStays()
+	{
+		Server();
+		var client = Join("Tester");
+		var net = Player(0);
+		NetworkTime.Reset();
+		for (int i = 0; i < 11; i++)
+		{
+			Assert.False(NetworkTime.isReadyToUse);
+			OnClient(client, net, NetworkTime.UpdateSend);
+			EngineLoop.Frames(4);
+		}
+		Assert.True(NetworkTime.isReadyToUse);
+		EngineLoop.Frames(220);
+		Assert.True(net.isConnected);
+		Assert.Equal(1, NetManager.curCount);
+	}
+
+	// N4: a player's request to sit in a car is carried out by the server: the player sits at the wheel and its connection
+	// takes over the car.
+	[Fact]
+	public void N4_Replication_EnteringACarSeatsThePlayerAndHandsItTheCar()
+	{
+		Server();
+		var client = Join("Tester");
+		var net = Player(0);
+		var player = net.input.currentPlayer;
+		var car = NetControl.netControls.Find(c => c.objName == "Lexi");
+		Assert.Null(car.netIdentity.clientAuthorityOwner);
+		OnClient(client, net, () => player.net_control.Send2Server_TrySetParent(Control.SetParentData.Def(car.control, default, PlayerEnterTo.CarExitType.Def)));
+		Assert.Same(car.control, player.parent_control);
+		Assert.Same(car, player.net_control.parentNetControl);
+		Assert.Equal(net.netConnect.conn, car.netIdentity.clientAuthorityOwner);
+	}
+
+	// N4: every 2 s the server removes a car that nobody uses when every player is over 100 m from it.
+	[Fact]
+	public void N4_Replication_ServerRemovesAnUnusedCarFarFromEveryone()
+	{
+		Server();
+		Join("Tester");
+		var car = NetControl.netControls.Find(c => c.objName == "Lexi");
+		EngineLoop.Frames(110);
+		Assert.True(car);
+		car.control.SetPosAndRot(Player(0).input.currentPlayer.body_pos + new Vector3(150, 0, 0), Quaternion.identity);
+		EngineLoop.Frames(110);
+		Assert.False(car);
+	}
+
+	static string Text(Transform parent, string name) => parent.Find(name).GetComponent<TMPro.TextMeshProUGUI>().text;
+
+	// N9: a chat message goes to everyone: a chat line with the sender's name, and a bubble over the sender's name tag;
+	// the players list shows each player with its index.
+	[Fact]
+	public void N9_Hud_ChatLineNameTagBubbleAndPlayersList()
+	{
+		Server();
+		var client = Join("Tester");
+		var net = Player(0);
+		OnClient(client, net, () => net.Cmd_AddMessage("hello"));
+		var line = Array.Find(NetChat.me.GetComponentsInChildren<NetUI_ChatItem>(), i => i.msg.message == "hello");
+		Assert.NotNull(line);
+		Assert.Equal("Tester", Text(line.transform, "NikPro"));
+		Assert.Equal("hello", Text(line.transform, "TextPro"));
+		var tag = net.ui.GetOrCreatePlayerUI();
+		Assert.True(tag.chat_message_root.gameObject.activeSelf);
+		Assert.Equal("hello", Text(tag.chat_message_root.transform, "TextPro"));
+
+		if (!Nuligine.me.ui.netPalyersList)
+			Nuligine.me.ui.netPalyersList = Net.PlayersList();
+		NetUI_PlayersList.Show(true);
+		var rows = NetUI_PlayersList.me.GetComponentsInChildren<NetUI_PlayerListItem>();
+		Assert.Single(rows);
+		Assert.Equal("Tester", rows[0].nikName.text);
+		Assert.Equal("1", rows[0].index.text);
 	}
 }
 
