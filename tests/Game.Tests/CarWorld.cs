@@ -28,6 +28,7 @@ static class CarWorld
 		};
 		nuligine.destruction = new Nuligine.Destruction();
 		main.AddComponent<Created>();
+		main.AddComponent<Initializer>();
 		Data(main);
 		main.AddComponent<PlayerWeaponesOwn>();
 		var cam = new GameObject("Cam");
@@ -60,9 +61,83 @@ static class CarWorld
 		if (MenuEsc.me)
 			MenuEsc.me.gameObject.SetActive(false);
 		nTime.UpTime();
+		Complete(PlayerControl.curPlyaer);
 		EngineLoop.Frames(2);
 		return PlayerControl.curPlyaer;
 	}
+
+	// What scene "Misc" and the human prefab hold that the host does not lay yet: car data, car-weapon
+	// prefabs, the shots and weapon data objects, the camera's after-animation hook, and the player's
+	// animator states that fire and reload a gun.
+	static void Complete(PlayerControl player)
+	{
+		var main = Nuligine.me;
+		if (!CarData.me)
+			Data(main.gameObject);
+		if (main.weapones.rockets == null || main.weapones.rockets.Length == 0)
+			main.weapones.rockets = new[] { Resources.Load<GameObject>("Weapones/Roket") };
+		if (main.weapones.mines == null || main.weapones.mines.Length == 0)
+			main.weapones.mines = new[] { Resources.Load<GameObject>("Weapones/Mine") };
+		if (!Shots.me)
+		{
+			var shots = new GameObject("Shots");
+			shots.SetActive(false);
+			shots.AddComponent<Shots>().testParticles = Asset("ShotParticles", g => g.AddComponent<ParticleSystem>());
+			shots.SetActive(true);
+		}
+		if (!WeaponeData.me)
+		{
+			var data = new GameObject("WeaponeData");
+			data.SetActive(false);
+			var d = data.AddComponent<WeaponeData>();
+			d.infos = main.weapones.humanWeapones.ToArray();
+			d.turn_when_shot_yaw = new Vector2(-1, 1);
+			d.turn_when_shot_pitch = new Vector2(1, 2);
+			d.mul_to_zero = d.mulSprey = 0.9f;
+			d.addSpreyEveryShot = 1;
+			data.SetActive(true);
+		}
+		var models = PlayerGlobalData.me.weapones;
+		if (!models.Ak47)
+		{
+			var w = main.weapones;
+			models.Gun = w.gun.gameObject; models.Usp = w.usp.gameObject; models.Deagle = w.deagle.gameObject;
+			models.Uzi = w.uzi.gameObject; models.MP5 = w.mp5.gameObject; models.Bison = w.bison.gameObject;
+			models.Ak47 = w.ak47.gameObject; models.M4A1 = w.m4a1.gameObject; models.Famas = w.famas.gameObject;
+			models.Bomb = models.Detonator = w.bomb.gameObject;
+		}
+		if (!WeaponePointer_UI.me)
+		{
+			var pointer = Kit.UI(GameUI.me.rectUI.gameObject, "WeaponePointer", false);
+			Kit.Add<WeaponePointer_UI>(pointer, p =>
+			{
+				p.moveRight = Kit.UI<RectTransform>(pointer, "Right");
+				p.moveLeft = Kit.UI<RectTransform>(pointer, "Left");
+				p.moveUp = Kit.UI<RectTransform>(pointer, "Up");
+				p.moveDown = Kit.UI<RectTransform>(pointer, "Down");
+				p.weaponePointer = Kit.UI<UnityEngine.UI.Image>(pointer, "Pointer");
+				p.wepoinePointerLive = Kit.UI<UnityEngine.UI.Image>(pointer, "PointerLive");
+			});
+			pointer.SetActive(true);
+		}
+		if (!Cam.me.unityCam.GetComponent<Anim2ShadersCam>())
+			Cam.me.unityCam.gameObject.AddComponent<Anim2ShadersCam>();
+		var aim = player.player_ik.Aim;
+		if (aim && !aim.solver.target)
+		{
+			aim.solver.target = new GameObject("AimTarget").transform;
+			aim.solver.target.SetParent(player.tr_view, false);
+		}
+		if (player.animator.controllerStates.Count == 0)
+		{
+			var unset = ScriptableObjectOf<AnimDisableParametr>();
+			unset.Param = "Weapone_Reload";
+			player.animator.controllerStates.Add(new Animator.State { whileBool = "Weapone_Shot", length = 0.1f, behaviours = new StateMachineBehaviour[] { ScriptableObjectOf<AnimWeaponeShot>() } });
+			player.animator.controllerStates.Add(new Animator.State { whileBool = "Weapone_Reload", length = 1f, exitAtEnd = true, behaviours = new StateMachineBehaviour[] { unset, ScriptableObjectOf<AnimWeaponeReload>() } });
+		}
+	}
+
+	static T ScriptableObjectOf<T>() where T : StateMachineBehaviour, new() => new T();
 
 	// The car data of scene "Misc": sound prefabs, smoke and impact particles, pooled crash sounds.
 	static void Data(GameObject main)

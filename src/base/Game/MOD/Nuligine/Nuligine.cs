@@ -155,6 +155,14 @@ public class Nuligine : MonoBehaviour
 				player.sound.mUpdate();
 		}
 
+		// Each control whose view the camera may see puts that view (model, wheels, a seated player) on its body.
+		for (int i = 0; i < Control.controls.Count; i++)
+		{
+			Control control = Control.controls[i];
+			if (control.isNeedUpdateViewPos())
+				control.SetViewPosOnBody();
+		}
+
 		Loot.UpdateGlobal();
 		DistanceView.UpdateAllInstances();
 
