@@ -33,11 +33,14 @@ static class Misc
 		{
 			s.male.sexType = PlayerSkins.Sex.Male;
 			s.feMale.sexType = PlayerSkins.Sex.FeMale;
+			Skins.Catalogue(s);
 		});
 		Kit.Add<PlayerGlobalData>(Kit.Obj("PlayerGlobalData"), d => Kit.Sounds(d.player_sound));
 		Kit.Add<Mis_Data>(Kit.Obj("Mis_Data"), d => Kit.Sounds(d.mis_sound));
+		Cars();
 		Kit.Add<DownloadAssetBundle>(Kit.Obj("DownloadAssetBundle"));
 		Controls();
+		Traffic.Lay();
 
 		Kit.Add<GameUI>(Kit.Obj("GameUI"), g =>
 		{
@@ -73,14 +76,35 @@ static class Misc
 		});
 	}
 
-	// The pools of humans and cars, and the links to their prefabs (the player is the human "Male").
+	// The cars' shared data: their sounds, damage smoke, door and seat timing curves.
+	static void Cars()
+	{
+		ParticleSystem Smoke(string name) => Kit.Prefab(name, g => Kit.Add<ParticleSystem>(g)).GetComponent<ParticleSystem>();
+		Kit.Add<CarData>(Kit.Obj("CarData"), d =>
+		{
+			Kit.Sounds(d.car_sound);
+			d.percent_50 = Smoke("Smoke50");
+			d.percent_30 = Smoke("Smoke30");
+			d.percent_15 = Smoke("Smoke15");
+			d.speed_open_door = d.speed_open_door_when_jump = AnimationCurve.Linear(0, 0, 1, 1);
+			d.exitFromCarAlpha = d.Enter2CarAlpha = AnimationCurve.Linear(0, 0, 1, 1);
+			d.EngineNoiseSoundCar = AnimationCurve.Linear(0, 1, 1, 1);
+		});
+	}
+
+	// The pools of humans and cars, and the links to their prefabs (the player is the human "Male"; the cars
+	// ship in Resources "Cars/").
 	static void Controls()
 	{
 		var go = Kit.Obj("Controls");
 		foreach (var type in new[] { ControlArray.Type.Human, ControlArray.Type.Car, ControlArray.Type.Policeman, ControlArray.Type.PoliceCar })
 			Kit.Add<ControlArray>(Kit.Child(go, type + "s"), a => a.type = type);
 		Kit.Add<ControlLinks>(Kit.Child(go, "HumanLinks"), l => l.links = new[] { Link("Male", People.Male()) });
-		Kit.Add<ControlLinks>(Kit.Child(go, "CarLinks"), l => l.isCars = true);
+		Kit.Add<ControlLinks>(Kit.Child(go, "CarLinks"), l =>
+		{
+			l.isCars = true;
+			l.links = new[] { Link("Sedan", Resources.Load<CarControl>("Cars/Sedan")) };
+		});
 	}
 
 	static ControlLinks.Link Link(string name, Control prefab)

@@ -13,6 +13,13 @@ static class People
 			var body = Kit.Child(go, "Body");
 			p.body = Kit.Add<Rigidbody>(body, b => b.mass = 70);
 			p.body_collider = Kit.Add<CapsuleCollider>(body, c => { c.height = 1.8f; c.radius = 0.3f; c.center = new Vector3(0, 0.9f, 0); });
+			Kit.Add<ControlLink>(body, l => l.control = p);
+			var near = Kit.Child(body, "Triggers");
+			near.layer = LayerMask.NameToLayer("Triggers");
+			near.transform.localPosition = new Vector3(0, 1, 2);
+			Kit.Add<BoxCollider>(near, c => { c.isTrigger = true; c.size = new Vector3(2, 2, 6); });
+			Kit.Add<ControlLink>(near, l => l.control = p);
+			p.triggers = Kit.Add<ControlTriggers>(near, t => t.control = p);
 
 			var model = Kit.Child(go, "Model");
 			p.tr_view = model.transform;
