@@ -28,6 +28,38 @@ public class WeaponTests : World, IDisposable
 		base.Dispose();
 	}
 
+	// W1: with an AK in hand, holding the fire button shoots: each shot spends a bullet and kicks the camera;
+	// an empty magazine reloads by itself from the bullets left.
+	[Fact]
+	public void W1_Firearms_FireSpendsAmmoKicksAndReloads()
+	{
+		var player = CarWorld.Game();
+		var ak = player.TakeGun(Weapone.Type.Player_Ak47, 40, false);
+		player.SetSelectWeapone(ak);
+		EngineLoop.Frames(5);
+		errors.Clear();
+		Assert.Equal(32, ak.bulletsInMagazin);
+		Input.SetKey(KeyCode.Mouse0, true);
+		for (int i = 0; i < 300 && ak.totalBulletsCount > 8; i++)
+		{
+			EngineLoop.Frame();
+			if (i == 10)
+			{
+				Assert.InRange(ak.bulletsInMagazin, 26, 31);
+				Assert.Equal(ak.bulletsInMagazin + 8, ak.totalBulletsCount);
+				Assert.True(WeaponeData.me.curSprey > 0);
+			}
+		}
+		Assert.Equal(0, ak.bulletsInMagazin);
+		Input.SetKey(KeyCode.Mouse0, false);
+		EngineLoop.Frames(5);
+		Assert.True(ak.isReloading());
+		EngineLoop.Frames(60);
+		Assert.Equal(8, ak.bulletsInMagazin);
+		Assert.False(ak.isReloading());
+		Assert.Empty(errors);
+	}
+
 	// W4: a race car's homing rocket flies to the car it aims at and takes 36 of its health; a dropped mine
 	// waits until its layer has driven off, then blows up under the next car; nitro doubles the engine for 2.5 s.
 	[Fact]

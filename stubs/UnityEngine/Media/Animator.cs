@@ -48,11 +48,54 @@ namespace UnityEngine
 		public string rootSpeedParameter;
 		public float rootSpeed;
 
+		// The controller's states that carry behaviours (set where the prefab is laid): one is entered while its bool
+		// parameter is on, sends OnStateUpdate each step with its clip's normalized time, and is left at the clip's
+		// end (exitAtEnd) or when the bool goes off.
+		[System.Serializable]
+		public class State
+		{
+			public string whileBool;
+			public float length = 1f;
+			public bool exitAtEnd;
+			public StateMachineBehaviour[] behaviours = new StateMachineBehaviour[0];
+			internal bool on;
+			internal float startedAt;
+		}
+		public List<State> controllerStates = new List<State>();
+		// Each animator plays its own copies of its states' behaviours (as Unity makes them per animator).
+		static readonly System.Runtime.CompilerServices.ConditionalWeakTable<State, Animator> owners = new System.Runtime.CompilerServices.ConditionalWeakTable<State, Animator>();
+
 		public Animator() => EngineLoop.FixedStepped += Step;
+
+		void StepStates(int layer)
+		{
+			foreach (var st in controllerStates)
+			{
+				if (!owners.TryGetValue(st, out var owner))
+				{
+					owners.Add(st, this);
+					st.behaviours = System.Array.ConvertAll(st.behaviours, b => (StateMachineBehaviour)Instantiate(b));
+				}
+				var info = new AnimatorStateInfo { shortNameHash = StringToHash(st.whileBool), length = st.length, normalizedTime = (Time.time - st.startedAt) / st.length };
+				if (!st.on && GetBool(st.whileBool))
+				{
+					st.on = true; st.startedAt = Time.time; info.normalizedTime = 0f;
+					foreach (var b in st.behaviours) b.OnStateEnter(this, info, layer);
+				}
+				else if (st.on && (st.exitAtEnd ? info.normalizedTime >= 1f : !GetBool(st.whileBool)))
+				{
+					st.on = false;
+					foreach (var b in st.behaviours) b.OnStateExit(this, info, layer);
+				}
+				else if (st.on)
+					foreach (var b in st.behaviours) b.OnStateUpdate(this, info, layer);
+			}
+		}
 
 		void Step(float dt)
 		{
 			if (destroyed) { EngineLoop.FixedStepped -= Step; return; }
+			if (isActiveAndEnabled) StepStates(0);
 			if (!isActiveAndEnabled || !applyRootMotion || rootSpeedParameter == null) return;
 			deltaPosition = transform.rotation * Vector3.forward * (GetFloat(rootSpeedParameter) * rootSpeed * dt);
 			gameObject.SendMessage("OnAnimatorMove", null, SendMessageOptions.DontRequireReceiver);
