@@ -38,6 +38,7 @@ static class Misc
 		Kit.Add<PlayerGlobalData>(Kit.Obj("PlayerGlobalData"), d => Kit.Sounds(d.player_sound));
 		Kit.Add<Mis_Data>(Kit.Obj("Mis_Data"), d => Kit.Sounds(d.mis_sound));
 		Cars();
+		Services();
 		Kit.Add<DownloadAssetBundle>(Kit.Obj("DownloadAssetBundle"));
 		Controls();
 		Traffic.Lay();
@@ -73,6 +74,44 @@ static class Misc
 				l.carEngine = Group("CarEngine");
 				l.menuMusic = Group("MenuMusic");
 			});
+		});
+	}
+
+	// The store, the ads with their two panels (the countdown before an interstitial, the offer to turn ads
+	// off), and the FPS counter.
+	static void Services()
+	{
+		Kit.Add<InApp>(Kit.Obj("InApp"));
+		Kit.Add<Ads>(Kit.Obj("Ads"), a =>
+		{
+			a.time2Ads = Kit.Prefab("Time2Ads", go =>
+			{
+				go.AddComponent<RectTransform>();
+				Kit.UI<Image>(Kit.UI(go, "scale"), "back pannel");
+				var close = Kit.UI<Image>(go, "Close").gameObject;
+				Kit.Add<MenuButtonEvent>(close, b => b.text = Hud.Text(close, "Text"));
+			});
+			a.adsUI_src = Kit.Prefab<Ads_UI>("AdsUI", (go, u) =>
+			{
+				go.AddComponent<RectTransform>();
+				u.disableTxt = Kit.UI(go, "Disable");
+				u.disable25Min = Hud.Text(u.disableTxt, "Text");
+				u.removeTxt = Kit.UI(go, "Remove");
+				u.removeAdsTxt = Hud.Text(u.removeTxt, "Text");
+				u.loadingImg = Kit.UI(go, "Loading").transform;
+			});
+		});
+		var fps = Kit.Obj("FPS");
+		fps.AddComponent<RectTransform>();
+		Kit.Add<hFPS>(fps, f =>
+		{
+			f.root = Kit.UI(fps, "Root").transform;
+			f.fpsTxt = Kit.UI<TMPro.TextMeshProUGUI>(f.root.gameObject, "Fps");
+			f.cpuTxt = Kit.UI<Text>(f.root.gameObject, "CpuTxt");
+			f.gpuTxt = Kit.UI<Text>(f.root.gameObject, "GpuTxt");
+			f.cpu = Kit.UI<Image>(f.root.gameObject, "Cpu");
+			f.gpu = Kit.UI<Image>(f.root.gameObject, "Gpu");
+			f.garbage = Kit.UI<Image>(f.root.gameObject, "Garbage");
 		});
 	}
 
