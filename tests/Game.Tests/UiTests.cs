@@ -185,4 +185,204 @@ public class UiTests : World
 		Assert.Equal((1, 1), (cars, guns));
 		Assert.Same(gunsButton, menu.GetComponent<MenuFocusManager>().curActive);
 	}
+
+	// The touch HUD prefab (Nuligine.ui.menuTouchs): the walk button, the D-pad and the layout editor, with the
+	// default layouts of the game's Resources.
+	static Touchs TouchsPrefab()
+	{
+		return Kit.Prefab<Touchs>("Touchs", (go, t) =>
+		{
+			go.AddComponent<RectTransform>();
+			Kit.Add<Canvas>(go);
+			t.prefsFile = Resources.Load<TextAsset>("Touchs");
+			t.RotateCamSpeed = AnimationCurve.Linear(0, 0, 1, 1);
+			var walk = Kit.UI<RawImage>(go, "Walk").gameObject;
+			TopLeft(walk);
+			Kit.Add<TouchBut>(walk, b => b.but = InputBut.But.Human_Walk);
+			var pad = Kit.UI<Image>(go, "DPad").gameObject;
+			TopLeft(pad);
+			Kit.Add<TouchDpad>(pad, d =>
+			{
+				d.CursorRoot = Kit.UI(pad, "CursorRoot").GetComponent<RectTransform>();
+				d.Cursor = Kit.UI<Image>(d.CursorRoot.gameObject, "Cursor").rectTransform;
+			});
+			var edit = Kit.UI(go, "Edit");
+			Kit.Add<TouchsEdit>(edit, e =>
+			{
+				e.showImg = Kit.UI<Image>(edit, "Show");
+				e.EditUnder = Kit.UI<Image>(edit, "Under");
+				e.rootButtons = Kit.UI(edit, "Buttons").GetComponent<RectTransform>();
+				var size = Kit.UI(edit, "Size");
+				e.size = Kit.Add<MenuSliderPanel>(size, sl =>
+				{
+					sl.panel = Kit.UI<Image>(size, "Panel");
+					sl.hRoot = Kit.UI<RawImage>(size, "Root");
+					sl.hPoint = Kit.UI<RawImage>(size, "Point");
+					sl.text = Kit.Add<Localize>(Kit.UI<Text>(size, "Text").gameObject);
+					sl.value = Kit.UI<Text>(size, "Value");
+					sl.L = Kit.UI<Text>(size, "L");
+					sl.R = Kit.UI<Text>(size, "R");
+				});
+				e.CarMode = Kit.Add<MenuButtonEvent>(Kit.UI<Image>(edit, "Car").gameObject);
+				e.PlayerMode = Kit.Add<MenuButtonEvent>(Kit.UI<Image>(edit, "Player").gameObject);
+			});
+		});
+	}
+
+	static void TopLeft(GameObject go)
+	{
+		var r = go.GetComponent<RectTransform>();
+		r.anchorMin = r.anchorMax = new Vector2(0, 1);
+		r.sizeDelta = new Vector2(100, 100);
+	}
+
+	static void Touch(Vector2 at, TouchPhase phase, int tapCount = 1)
+	{
+		Input.SetTouches(new Touch { fingerId = 1, position = at, phase = phase, tapCount = tapCount });
+		EngineLoop.Frame();
+	}
+
+	[Fact]
+	public void U6_Touchs_FirstTouchShowsTheHudAndItsButtonPressesTheButton()
+	{
+		var player = CarWorld.Game();
+		Nuligine.me.ui.menuTouchs = TouchsPrefab();
+		Touch(new Vector2(10, 10), TouchPhase.Began);
+		Touch(new Vector2(10, 10), TouchPhase.Ended);
+		var touchs = GameUI.me.touchs;
+		var walk = touchs.buts.First(b => b.but == InputBut.But.Human_Walk);
+		Assert.Equal(new Vector2(0.89f, 0.62f), walk.pos);	// the default layout for a big screen
+
+		Touch(walk.transform.position, TouchPhase.Began);
+		EngineLoop.Frame();
+		Assert.True(player.input.buts.isPressed(InputBut.But.Human_Walk));
+		Touch(walk.transform.position, TouchPhase.Ended);
+		EngineLoop.Frame();
+		Assert.False(player.input.buts.isPressed(InputBut.But.Human_Walk));
+	}
+
+	// A triple tap at the top centre opens the layout editor; a button dragged there and "done" is saved and
+	// the next HUD lays it there; "default" goes back to the shipped layout.
+	[Fact]
+	public void U6_TouchsEdit_LayoutIsSavedAndLoadsBack()
+	{
+		CarWorld.Game();
+		Nuligine.me.ui.menuTouchs = TouchsPrefab();
+		GameUI.me.UpTouchsIfNeed(true);
+		var touchs = GameUI.me.touchs;
+		var edit = touchs.GetComponentInChildren<TouchsEdit>(true);
+		var top = new Vector2(Screen.width / 2, Screen.height * 0.9f);
+		Touch(top, TouchPhase.Began, 3);
+		Touch(top, TouchPhase.Ended, 3);
+		Assert.True(TouchsEdit.isOpen);
+		Assert.Equal(0f, Time.timeScale);
+
+		var walk = touchs.buts.First(b => b.but == InputBut.But.Human_Walk);
+		Input.SetMouse(walk.transform.position);
+		Input.SetKey(KeyCode.Mouse0, true);
+		EngineLoop.Frame();
+		Input.SetMouse(new Vector2(Screen.width * 0.5f, Screen.height * 0.5f));
+		EngineLoop.Frame();
+		Input.SetKey(KeyCode.Mouse0, false);
+		EngineLoop.Frame();
+		edit.EditFinish();
+		Assert.False(TouchsEdit.isOpen);
+		Assert.Equal(0.5f, walk.pos.x, 2);
+		Assert.Contains("Human_Walk x=\"0.5", PlayerPrefs.GetString("Touchs"));
+
+		Object.Destroy(touchs.gameObject);
+		EngineLoop.Frame();
+		GameUI.me.UpTouchsIfNeed(true);
+		walk = GameUI.me.touchs.buts.First(b => b.but == InputBut.But.Human_Walk);
+		Assert.Equal(0.5f, walk.pos.x, 2);
+		GameUI.me.touchs.GetComponentInChildren<TouchsEdit>(true).ToDef();
+		Assert.Equal(0.89f, walk.pos.x, 2);
+		Assert.False(PlayerPrefs.HasKey("Touchs"));
+	}
+
+	[Fact]
+	public void U5_Input_TheLocalPlayerIsSpawnedAndKeysReachItsButtons()
+	{
+		var player = CarWorld.Game();
+		var input = InputControl.GetFirstUser();
+		Assert.Equal(InputControl.Type.User, input.type);
+		Assert.Same(player, input.current);
+		Assert.Equal("Male", player.name);
+		var slot = Cam.me.cur_slot.type;
+
+		Press(KeyCode.C);	// Camera: the player's next camera slot
+		Assert.NotEqual(slot, Cam.me.cur_slot.type);
+		Input.SetKey(KeyCode.W, true);
+		EngineLoop.Frame();
+		Input.SetKey(KeyCode.W, false);
+		Assert.Equal(1f, input.buts.GetVertical());
+	}
+
+	// Keys do not reach the player while a menu is open or the input is blocked.
+	[Fact]
+	public void U5_Input_BlockedUnderTheMenuAndByDisablePlayerInput()
+	{
+		CarWorld.Game();
+		var input = InputControl.GetFirstUser();
+		var slot = Cam.me.cur_slot.type;
+		MenuEsc.OpenIt();
+		EngineLoop.Frame();
+		Press(KeyCode.C);
+		Assert.Equal(slot, Cam.me.cur_slot.type);
+		MenuEsc.me.gameObject.SetActive(false);
+
+		var block = new GameObject("Block").AddComponent<DisablePlayerInput>();
+		EngineLoop.Frame();
+		Input.SetKey(KeyCode.W, true);
+		EngineLoop.Frame();
+		Input.SetKey(KeyCode.W, false);
+		Assert.Equal(0f, input.buts.GetVertical());
+	}
+
+	// The keyboard page of the settings: a group named "Keyboard" whose button template is copied for each key.
+	static GameObject LayKeyboardPage()
+	{
+		var page = Kit.Obj("Keyboard");
+		page.AddComponent<RectTransform>().sizeDelta = new Vector2(800, 2000);
+		page.AddComponent<Canvas>();
+		Kit.Add<MenuFocusManager>(page);
+		Kit.Add<MenuGroup>(page);
+		var but = Kit.UI<Image>(page, "But").gameObject;
+		but.GetComponent<RectTransform>().sizeDelta = new Vector2(600, 40);
+		Kit.Add<MenuSettingBut>(but, b =>
+		{
+			b.text = Hud.Text(but, "Text");
+			b.value = Hud.Text(but, "Value");
+			b.valueImg = Kit.UI<Image>(but, "Img");
+		});
+		page.SetActive(true);
+		return page;
+	}
+
+	[Fact]
+	public void U4_Rebind_PressedKeyIsSavedAndDrivesTheButtonAfterARestart()
+	{
+		CarWorld.Game();
+		var page = LayKeyboardPage();
+		EngineLoop.Frame();
+		var camera = page.GetComponentsInChildren<MenuSettingBut>().First(b => b.name == "Camera");
+		camera.MakeActive(true);
+		camera.MakeActive(true);	// "Press Button"
+		EngineLoop.Frames(7);
+		Press(KeyCode.V);
+		Assert.Equal("V", camera.GetValue());
+		Assert.Contains("Camera=\"V\"", PlayerPrefs.GetString("Settings"));
+		Object.Destroy(page);
+		var slot = Cam.me.cur_slot.type;
+		Press(KeyCode.V);
+		Assert.NotEqual(slot, Cam.me.cur_slot.type);
+
+		EngineLoop.Reset();
+		CarWorld.Game();
+		slot = Cam.me.cur_slot.type;
+		Press(KeyCode.C);
+		Assert.Equal(slot, Cam.me.cur_slot.type);
+		Press(KeyCode.V);
+		Assert.NotEqual(slot, Cam.me.cur_slot.type);
+	}
 }

@@ -68,7 +68,7 @@ public class InputBut : MonoBehaviour
         input = GetComponent<InputControl>();
         for ( int i = 0; i < ( int )But.Count; i++ )
         {
-            ButValue[ i ] = new KeyValue() { keyBoardKode = InputButHelps.DefKey( ( But )i ) };
+            ButValue[ i ] = new KeyValue() { keyBoardKode = SettingsValues.me != null ? SettingsValues.me.keyboard.GetCode( ( But )i ) : InputButHelps.DefKey( ( But )i ) };
         }
     }
 

@@ -26,8 +26,8 @@ public class Touchs : MonoBehaviour
 	void Awake ()
 	{
 		_CamRotOnlyOverButtons.touchs = _CamRot.touchs = this;
-		gameObject.SetActive(false);
 		dPad = GetComponentInChildren<TouchDpad>();
+		gameObject.SetActive(false);
 		me = this;
 	}
 
@@ -36,6 +36,7 @@ public class Touchs : MonoBehaviour
 	internal void Init()
 	{
 		instanceCount++;
+		gameObject.SetActive(true);
 		text = GetComponentsInChildren<Text>();
 		items = GetComponentsInChildren<TouchItem>();
 		foreach (TouchItem item in items) {
@@ -45,17 +46,16 @@ public class Touchs : MonoBehaviour
 		for (int i = 0; i < butByIndex.Length; i++) {
 			butByIndex[i] = Get((InputBut.But)i);
 		}
-		gameObject.SetActive(true);
 		dPad.Init(GameUI.me.rectUI);
 		GetComponentInChildren<TouchsEdit>(true).Init(this);
+		if (!Application.isEditor ||editorAutoInches) {
+			curInches = GetCurInches();
+		}
 		Update();
 		Canvas canvas = GetComponentInParent<Canvas>();
 		nHelp.ResetLocal(canvas.transform);
 		nHelp.FillFull(canvas.GetComponent<RectTransform>());
 
-		if (!Application.isEditor ||editorAutoInches) {
-			curInches = GetCurInches();
-		}
 		LoadDef();
 		LoadCustom();
 	}
