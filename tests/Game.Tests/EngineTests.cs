@@ -3,8 +3,23 @@ using LiteNetLib.Utils;
 using UnityEngine;
 using Xunit;
 
-public class EngineTests : World
+public class EngineTests : World, System.IDisposable
 {
+	static readonly string shippedStreamingAssets = Application.streamingAssetsPath;
+
+	// A fresh player's quality (a booted game's settings raise the LOD bias, and distances scale with it).
+	public EngineTests()
+	{
+		QualitySettings.lodBias = 1;
+	}
+
+	// The tests' own Map.bytes lives in their own folder; the shipped one is there again for the next test.
+	public new void Dispose()
+	{
+		base.Dispose();
+		Application.streamingAssetsPath = shippedStreamingAssets;
+	}
+
 	// The main object that drives the per-frame parts, as scene "Misc" holds it.
 	static Nuligine LayNuligine()
 	{
@@ -125,18 +140,39 @@ public class EngineTests : World
 	}
 
 	[Fact]
-	public void E1_MapStreaming_ObjectsNearTheCameraAreCreatedAtTheirPlaces()
+	public void E1_MapStreaming_TheCityMapLaysItsObjectsAroundHome()
+	{
+		MapProLoader.wasLoaded = false;
+		Boot();
+		FramesUntil(() => Instances("Pole").Length == 3);
+		var poles = Instances("Pole");
+		Assert.Equal(3, poles.Length);
+		Assert.Contains(poles, p => p.position == new Vector3(-80, 0, -100));
+	}
+
+	[Fact]
+	public void E1_MapStreaming_ObjectsBeyondReachGoBackToThePoolAndComeBackFromIt()
 	{
 		var box = Prefab("Box");
-		WriteMap((box, new Vector3(10, 0, 20), null), (box, new Vector3(400, 0, 0), null));
+		WriteMap((box, new Vector3(-100, 0, -90), null), (box, new Vector3(100, 0, 0), null));
 		LayNuligine();
-		CameraAt(Vector3.zero);
+		CameraAt(new Vector3(-90, 3, -110));
 		var loader = LoadMap(box);
 		EngineLoop.Frames(10);
-		var created = Instances("Box");
-		Assert.Single(created);
-		Assert.Equal(new Vector3(10, 0, 20), created[0].position);
+		var near = Instances("Box");
+		Assert.Single(near);
+		Assert.Equal(new Vector3(-100, 0, -90), near[0].position);
 		Assert.Equal(1, loader.Used_Count);
+
+		CameraAt(new Vector3(300, 3, 300));
+		EngineLoop.Frames(10);
+		Assert.False(near[0].gameObject.activeSelf);
+		Assert.Equal(0, loader.Used_Count);
+
+		CameraAt(new Vector3(-90, 3, -110));
+		EngineLoop.Frames(10);
+		Assert.True(near[0].gameObject.activeSelf);
+		Assert.Equal(1, loader.Instance_Count);
 	}
 
 	static Weather LayWeather(GameObject manager, string name, bool night, Color fog)

@@ -31,7 +31,6 @@ public static class DistanceManager
 	static readonly List<DistanceWorker> workers = new List<DistanceWorker>();
 	static readonly List<Event> events = new List<Event>();
 	static bool isRunEvents;
-	static bool wasCamPos;
 
 	internal static void Add(DistanceWorker worker)
 	{
@@ -88,9 +87,8 @@ public static class DistanceManager
 
 		Worker.Data d = Worker.gData;
 		Vector3 camPos = hCamera.firstCamGlobalPos;
-		d.camMoveDist = wasCamPos ? (camPos - d.camPos).magnitude : 0;
+		d.camMoveDist = (camPos - d.camPos).magnitude;
 		d.camPos = camPos;
-		wasCamPos = true;
 
 		int calculateMinMaxCount = 0;
 		for (int i = 0; i < workers.Count; i++)

@@ -23,7 +23,8 @@ namespace UnityEngine
 		static readonly string root = Path.Combine(Path.GetTempPath(), "unity-player");
 		public static string dataPath { get; set; } = Path.Combine(root, "Data");
 		public static string persistentDataPath { get; set; } = Path.Combine(root, "persistent");
-		public static string streamingAssetsPath { get; set; } = Path.Combine(root, "Data", "StreamingAssets");
+		// The streaming assets ship with the main code, beside its Resources.
+		public static string streamingAssetsPath { get; set; } = Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
 		public static string absoluteURL { get; set; } = "";
 
 		public static bool isPlaying => true;
