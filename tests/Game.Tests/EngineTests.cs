@@ -450,4 +450,50 @@ public class EngineTests : World, System.IDisposable
 		EngineLoop.Frame();
 		Assert.True(nuligine.map.gameObject.activeSelf);
 	}
+
+	[Fact]
+	public void E2_GroundTiles_TheGroundUnderHomeStreamsInAndCanBeStoodOn()
+	{
+		Boot();
+		for (int i = 0; i < 100 && !GroundLoader.isAllLoaded; i++)
+			EngineLoop.Frame();
+		Assert.True(GroundLoader.underCamLoaded && GroundLoader.isAllLoaded);
+		Assert.True(Physics.Raycast(new Vector3(-90, 10, -110), Vector3.down, out RaycastHit hit, 20));
+		Assert.Equal(0, hit.point.y, 2);
+		Assert.Same(GroundLoader.me.transform, hit.collider.transform.parent);
+	}
+
+	[Fact]
+	public void E3_Meshes_AControlInViewGetsItsMeshesFromItsResourceFile()
+	{
+		var main = Inactive("Nuligine");
+		main.AddComponent<Nuligine>();
+		main.AddComponent<Initializer>();
+		main.AddComponent<PlayerWeaponesOwn>();
+		main.SetActive(true);
+		var human = Inactive("Human");
+		human.transform.position = new Vector3(0, 0, 10);
+		var control = human.AddComponent<Control>();
+		control.body = human.AddComponent<Rigidbody>();
+		control.tr_view = human.transform;
+		var loader = control.meshes_loader = human.AddComponent<MeshesLoader>();
+		loader.control = control;
+		loader.res_name = "Male";
+		var body = new GameObject("Body");
+		body.transform.SetParent(human.transform, false);
+		var filter = body.AddComponent<MeshFilter>();
+		body.AddComponent<MeshRenderer>();
+		var part = body.AddComponent<MeshLoadFromResources>();
+		part.mesh_guid = "male_body";
+		part.mats_guids = new string[0];
+		CameraAt(Vector3.zero);
+		human.SetActive(true);
+		EngineLoop.Frames(3);
+		Assert.NotNull(filter.sharedMesh);
+		Assert.Equal(8, filter.sharedMesh.vertexCount);
+		Assert.True(loader.isAllInited());
+
+		human.SetActive(false);
+		Assert.Null(filter.sharedMesh);
+	}
 }
