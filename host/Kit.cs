@@ -88,6 +88,18 @@ static class Kit
 		throw new MissingFieldException(obj.GetType().Name, field);
 	}
 
+	// Binds a UnityEvent field of a component to a method of the target, as a scene's event binding does.
+	internal static EventBinding Bind(Component source, string eventName, UnityEngine.Object target, string method)
+	{
+		return Add<EventBinding>(source.gameObject, b =>
+		{
+			b.source = source;
+			b.eventName = eventName;
+			b.target = target;
+			b.method = method;
+		});
+	}
+
 	// A sound effect prefab: an AudioSource with a blank clip.
 	internal static GameObject Sound(string name)
 	{

@@ -2,7 +2,6 @@
 // covers the city's loading once play starts. Buttons are the game's MenuButtonEvent widgets; their
 // clicks call the menu's own methods, as the scene's event bindings do.
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.UI;
 
 static class Menu
@@ -23,28 +22,43 @@ static class Menu
 		menu.top = Top(go, menu);
 		menu.money = Kit.UI<Text>(go, "Money");
 		menu.diamonds = Kit.UI<Text>(go, "Diamonds");
-		menu.phonoMode = Button(go, "PhotoMode", menu.PhotoMode);
-		menu.restorePurchases = Button(go, "RestorePurchases", menu.RestorePurchases);
-		menu.debugViewVR = Button(go, "DebugViewVR", null);
-		menu.exitButton = menu.ExitButton = Button(go, "Exit", menu.ExitGamePressed);
-		menu.remove_ads = Button(go, "RemoveAds", menu.RemoveAds);
-		menu.buttonCars = Button(go, "But_Car", null);
-		menu.buttonGuns = Button(go, "But_Gun", null);
-		Button(go, "But_Player", null);
-		menu.shop = Button(go, "Shop", null);
-		menu.eventsButton = Button(go, "Events", null);
-		menu.onlineButton = Button(go, "Online", null);
-		menu.buttonMap = Button(go, "Map", null);
-		menu.GarageUI_Esc = Button(go, "GarageUI_Esc", null);
-		Button(go, "EditTouches", menu.EditTouches);
+		menu.phonoMode = Button(go, "PhotoMode", menu, "PhotoMode");
+		menu.restorePurchases = Button(go, "RestorePurchases", menu, "RestorePurchases");
+		menu.debugViewVR = Button(go, "DebugViewVR");
+		menu.exitButton = menu.ExitButton = Button(go, "Exit", menu, "ExitGamePressed");
+		menu.remove_ads = Button(go, "RemoveAds", menu, "RemoveAds");
+		menu.buttonCars = Button(go, "But_Car");
+		menu.buttonGuns = Button(go, "But_Gun");
+		Button(go, "But_Player");
+		menu.shop = Button(go, "Shop");
+		menu.eventsButton = Button(go, "Events");
+		menu.onlineButton = Button(go, "Online");
+		menu.buttonMap = Button(go, "Map");
+		menu.GarageUI_Esc = Button(go, "GarageUI_Esc");
+		Button(go, "EditTouches", menu, "EditTouches");
 		menu.VrTV = Switch(go, "VrTV");
 		menu.timeWeather = Choice(go, "TimeWeather");
-		menu.timeWeather.ChangeEvent.AddListener(menu.UpTimeWeather);
+		Kit.Bind(menu.timeWeather, "ChangeEvent", menu, "UpTimeWeather");
 		menu.playWhere = Kit.UI(go, "PlayWhere", false);
 		Kit.Add<MenuSetTopGroup>(menu.playWhere, g => g.set_text = "play_where");
-		Button(menu.playWhere, "Single", menu.Where_PlaySingle);
+		Button(menu.playWhere, "Single", menu, "Where_PlaySingle");
 		menu.podiumObj = Podium();
 		return menu;
+	}
+
+	// The question box (Nuligine's ui.askBoxUI): its text, Yes and No.
+	internal static AskBoxUI AskBox()
+	{
+		return Kit.Prefab<AskBoxUI>("AskBoxUI", (go, a) =>
+		{
+			go.AddComponent<RectTransform>();
+			Kit.Add<Canvas>(go);
+			Kit.Add<MenuFocusManager>(go);
+			a.panel = Kit.UI(go, "Panel").GetComponent<RectTransform>();
+			a.msg = Hud.Text(a.panel.gameObject, "Msg");
+			a.firstBut = Button(a.panel.gameObject, "Yes", a, "Yes");
+			Button(a.panel.gameObject, "No", a, "Cansel");
+		});
 	}
 
 	// The top panel: the current group's name, Back and Play (back to the game), the coins and diamonds.
@@ -54,8 +68,8 @@ static class Menu
 		return Kit.Add<MenuTopPanel>(go, t =>
 		{
 			t.cur_gruop_txt = Hud.Text(go, "Group");
-			t.back_button = Button(go, "Back", () => t.BackPressed());
-			t.back_to_game = Button(go, "Play", t.BackToGaemPressed);
+			t.back_button = Button(go, "Back", t, "BackPressed");
+			t.back_to_game = Button(go, "Play", t, "BackToGaemPressed");
 			t.def_button = t.back_to_game.gameObject;
 			t.root = go;
 			t.mainPanel = Kit.UI(go, "Main");
@@ -67,17 +81,16 @@ static class Menu
 		});
 	}
 
-	static MenuButtonEvent Button(GameObject parent, string name, UnityAction click)
+	// A menu button (an image with its text) whose click calls the target's method.
+	internal static MenuButtonEvent Button(GameObject parent, string name, Object target = null, string method = null)
 	{
 		var go = Kit.UI(parent, name);
 		Kit.Add<Image>(go);
 		var text = Hud.Text(go, "Text");
-		return Kit.Add<MenuButtonEvent>(go, b =>
-		{
-			b.text = text;
-			if (click != null)
-				b.OnClickEvent.AddListener(click);
-		});
+		var button = Kit.Add<MenuButtonEvent>(go, b => b.text = text);
+		if (target)
+			Kit.Bind(button, "OnClickEvent", target, method);
+		return button;
 	}
 
 	// Settings that the menu itself keeps (not among the saved settings): a switch and a list of values.

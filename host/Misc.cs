@@ -1,6 +1,7 @@
 // Scene "Misc", the game's main scene: the Nuligine main object with the prefabs that it holds, and the
 // managers that the code reaches through their `me` singletons. Roots wake in the order they are laid.
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -35,7 +36,15 @@ static class Misc
 			s.feMale.sexType = PlayerSkins.Sex.FeMale;
 			Skins.Catalogue(s);
 		});
-		Kit.Add<PlayerGlobalData>(Kit.Obj("PlayerGlobalData"), d => Kit.Sounds(d.player_sound));
+		Kit.Add<PlayerGlobalData>(Kit.Obj("PlayerGlobalData"), d =>
+		{
+			Kit.Sounds(d.player_sound);
+			d.player_sound.WordForHuman = d.player_sound.WordForWoman = new[] { "Hey", "Stop", "Help", "Police", "Run", "Go", "Dead" }.Select(Kit.Sound).ToArray();
+			d.ragDoll = d.ragdoll_pubg_skelect = People.RagDoll();
+			var capsule = AnimationCurve.Linear(0, 0, 1, 0);
+			d.jumpData = new PlayerGlobalData.JumpData { capsuleSize_Hide = capsule, capsuleSize_Over = capsule, capsuleSize_Low = capsule, capsuleSize_VeryLow = capsule, capsuleSize_None = capsule };
+			d.speedCurve = AnimationCurve.Linear(0, 0, 4, 1);
+		});
 		Kit.Add<Mis_Data>(Kit.Obj("Mis_Data"), d => Kit.Sounds(d.mis_sound));
 		Cars();
 		Services();
@@ -53,6 +62,7 @@ static class Misc
 		});
 		Menu.Loading();
 		main.ui.menuEsc = Menu.Lay().gameObject;
+		main.ui.askBoxUI = Menu.AskBox();
 		foreach (var part in City.Parts)
 			Kit.Add<Scenes>(Kit.Obj("Scene " + part), s => s.sceneName = part);
 	}
