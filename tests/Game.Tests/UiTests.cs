@@ -142,20 +142,20 @@ public class UiTests : World
 		return b;
 	}
 
+	// Where a UI object is on the screen.
+	static Vector2 Center(Component c)
+	{
+		var corners = new Vector3[4];
+		c.GetComponent<RectTransform>().GetWorldCorners(corners);
+		return (corners[0] + corners[2]) / 2;
+	}
+
 	static void Click(Vector2 at)
 	{
 		Input.SetMouse(at);
 		Input.SetKey(KeyCode.Mouse0, true);
 		EngineLoop.Frame();
 		Input.SetKey(KeyCode.Mouse0, false);
-		EngineLoop.Frame();
-	}
-
-	static void Press(KeyCode key)
-	{
-		Input.SetKey(key, true);
-		EngineLoop.Frame();
-		Input.SetKey(key, false);
 		EngineLoop.Frame();
 	}
 
@@ -174,14 +174,14 @@ public class UiTests : World
 		var gunsButton = LayButton(menu, "Guns", () => guns++);
 		menu.SetActive(true);
 		EngineLoop.Frames(2);
-		Assert.True(gunsButton.transform.position.y < carsButton.transform.position.y);
+		Assert.True(Center(gunsButton).y < Center(carsButton).y);
 
-		Click(carsButton.transform.position);
+		Click(Center(carsButton));
 		Assert.Equal(1, cars);
 		Assert.Contains(CachParticles.me.GetComponentsInChildren<AudioSource>(), a => a.isPlaying);
 
-		Press(KeyCode.DownArrow);
-		Press(KeyCode.Return);
+		Hold(KeyCode.DownArrow, 1);
+		Hold(KeyCode.Return, 1);
 		Assert.Equal((1, 1), (cars, guns));
 		Assert.Same(gunsButton, menu.GetComponent<MenuFocusManager>().curActive);
 	}
@@ -245,7 +245,7 @@ public class UiTests : World
 	[Fact]
 	public void U6_Touchs_FirstTouchShowsTheHudAndItsButtonPressesTheButton()
 	{
-		var player = CarWorld.Game();
+		var player = Play();
 		Nuligine.me.ui.menuTouchs = TouchsPrefab();
 		Touch(new Vector2(10, 10), TouchPhase.Began);
 		Touch(new Vector2(10, 10), TouchPhase.Ended);
@@ -253,10 +253,10 @@ public class UiTests : World
 		var walk = touchs.buts.First(b => b.but == InputBut.But.Human_Walk);
 		Assert.Equal(new Vector2(0.89f, 0.62f), walk.pos);	// the default layout for a big screen
 
-		Touch(walk.transform.position, TouchPhase.Began);
+		Touch(Center(walk), TouchPhase.Began);
 		EngineLoop.Frame();
 		Assert.True(player.input.buts.isPressed(InputBut.But.Human_Walk));
-		Touch(walk.transform.position, TouchPhase.Ended);
+		Touch(Center(walk), TouchPhase.Ended);
 		EngineLoop.Frame();
 		Assert.False(player.input.buts.isPressed(InputBut.But.Human_Walk));
 	}
@@ -266,7 +266,7 @@ public class UiTests : World
 	[Fact]
 	public void U6_TouchsEdit_LayoutIsSavedAndLoadsBack()
 	{
-		CarWorld.Game();
+		Play();
 		Nuligine.me.ui.menuTouchs = TouchsPrefab();
 		GameUI.me.UpTouchsIfNeed(true);
 		var touchs = GameUI.me.touchs;
@@ -278,7 +278,7 @@ public class UiTests : World
 		Assert.Equal(0f, Time.timeScale);
 
 		var walk = touchs.buts.First(b => b.but == InputBut.But.Human_Walk);
-		Input.SetMouse(walk.transform.position);
+		Input.SetMouse(Center(walk));
 		Input.SetKey(KeyCode.Mouse0, true);
 		EngineLoop.Frame();
 		Input.SetMouse(new Vector2(Screen.width * 0.5f, Screen.height * 0.5f));
@@ -303,14 +303,14 @@ public class UiTests : World
 	[Fact]
 	public void U5_Input_TheLocalPlayerIsSpawnedAndKeysReachItsButtons()
 	{
-		var player = CarWorld.Game();
+		var player = Play();
 		var input = InputControl.GetFirstUser();
 		Assert.Equal(InputControl.Type.User, input.type);
 		Assert.Same(player, input.current);
 		Assert.Equal("Male", player.name);
 		var slot = Cam.me.cur_slot.type;
 
-		Press(KeyCode.C);	// Camera: the player's next camera slot
+		Hold(KeyCode.C, 1);	// Camera: the player's next camera slot
 		Assert.NotEqual(slot, Cam.me.cur_slot.type);
 		Input.SetKey(KeyCode.W, true);
 		EngineLoop.Frame();
@@ -322,12 +322,12 @@ public class UiTests : World
 	[Fact]
 	public void U5_Input_BlockedUnderTheMenuAndByDisablePlayerInput()
 	{
-		CarWorld.Game();
+		Play();
 		var input = InputControl.GetFirstUser();
 		var slot = Cam.me.cur_slot.type;
 		MenuEsc.OpenIt();
 		EngineLoop.Frame();
-		Press(KeyCode.C);
+		Hold(KeyCode.C, 1);
 		Assert.Equal(slot, Cam.me.cur_slot.type);
 		MenuEsc.me.gameObject.SetActive(false);
 
@@ -362,27 +362,27 @@ public class UiTests : World
 	[Fact]
 	public void U4_Rebind_PressedKeyIsSavedAndDrivesTheButtonAfterARestart()
 	{
-		CarWorld.Game();
+		Play();
 		var page = LayKeyboardPage();
 		EngineLoop.Frame();
 		var camera = page.GetComponentsInChildren<MenuSettingBut>().First(b => b.name == "Camera");
 		camera.MakeActive(true);
 		camera.MakeActive(true);	// "Press Button"
 		EngineLoop.Frames(7);
-		Press(KeyCode.V);
+		Hold(KeyCode.V, 1);
 		Assert.Equal("V", camera.GetValue());
 		Assert.Contains("Camera=\"V\"", PlayerPrefs.GetString("Settings"));
 		Object.Destroy(page);
 		var slot = Cam.me.cur_slot.type;
-		Press(KeyCode.V);
+		Hold(KeyCode.V, 1);
 		Assert.NotEqual(slot, Cam.me.cur_slot.type);
 
 		EngineLoop.Reset();
-		CarWorld.Game();
+		Play();
 		slot = Cam.me.cur_slot.type;
-		Press(KeyCode.C);
+		Hold(KeyCode.C, 1);
 		Assert.Equal(slot, Cam.me.cur_slot.type);
-		Press(KeyCode.V);
+		Hold(KeyCode.V, 1);
 		Assert.NotEqual(slot, Cam.me.cur_slot.type);
 	}
 }
