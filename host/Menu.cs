@@ -61,6 +61,27 @@ static class Menu
 		});
 	}
 
+	// The in-game phone (Nuligine's ui.gamePhone): a canvas with the phone's screen, its home screen with
+	// the buttons that open the menu and close the phone, and the apps' place.
+	internal static GamePhone Phone()
+	{
+		return Kit.Prefab<GamePhone>("GamePhone", (go, p) =>
+		{
+			go.AddComponent<RectTransform>();
+			Kit.Add<Canvas>(go);
+			Kit.Add<MenuFocusManager>(go);
+			var phone = Kit.UI(go, "Phone");
+			p.rectSize = Kit.Add<RectTransformSize>(phone, r => { r.target = new Vector2(600, 1000); r.mulScale = 1; });
+			p.screenBackGround = Kit.UI<Image>(phone, "Screen");
+			p.homeRoot = Kit.UI(phone, "Home");
+			Button(p.homeRoot, "Menu", p, "ShowMenuEsc");
+			Button(p.homeRoot, "Close", p, "PressClose");
+			p.appsRoot = Kit.UI(phone, "Apps");
+			Button(phone, "Back", p, "PressBack");
+			Button(phone, "HomeButton", p, "PressHome");
+		});
+	}
+
 	// The top panel: the current group's name, Back and Play (back to the game), the coins and diamonds.
 	static MenuTopPanel Top(GameObject menu, MenuEsc esc)
 	{

@@ -63,6 +63,7 @@ static class Misc
 		Menu.Loading();
 		main.ui.menuEsc = Menu.Lay().gameObject;
 		main.ui.askBoxUI = Menu.AskBox();
+		main.ui.gamePhone = Menu.Phone();
 		foreach (var part in City.Parts)
 			Kit.Add<Scenes>(Kit.Obj("Scene " + part), s => s.sceneName = part);
 	}
