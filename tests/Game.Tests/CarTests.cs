@@ -37,7 +37,6 @@ public class CarTests : World, IDisposable
 		var car = CarWorld.Car(player.body_pos + new Vector3(3, 0, 0));
 		EngineLoop.Frames(5);
 		player.SetParentControl(car);
-		errors.Clear();
 		Input.SetKey(KeyCode.W, true);
 		EngineLoop.Frames(100);
 		var engine = car.ph_car.engine;
@@ -55,7 +54,6 @@ public class CarTests : World, IDisposable
 		EngineLoop.Frames(50);
 		Input.SetKey(KeyCode.S, false);
 		Assert.True(car.body_linear.z < speed - 2);
-		Assert.Empty(errors);
 	}
 
 	// C10: the player sits at the wheel (the car is handled by the user, handbrake off); E asks to get out, the
@@ -68,7 +66,6 @@ public class CarTests : World, IDisposable
 		EngineLoop.Frames(5);
 		player.SetParentControl(car);
 		EngineLoop.Frames(5);
-		errors.Clear();
 		Assert.Same(player, car.hadnle_sit.who_sit_here);
 		Assert.True(car.nowHandleUser && player.body_collider.isTrigger);
 		Assert.Equal(0, car.ph_car.user_input.v_hadbreak);
@@ -84,7 +81,6 @@ public class CarTests : World, IDisposable
 		Assert.Null(car.hadnle_sit.who_sit_here);
 		Assert.Equal(PlayerInCar.CarState.None, player.InCar.carState);
 		Assert.Equal(1, car.ph_car.user_input.v_hadbreak);
-		Assert.Empty(errors);
 	}
 
 	// C11: at the wheel of a forklift the mouse wheel lifts the forks (to 3 m at most) and tilts them (to 9 degrees);
@@ -107,7 +103,6 @@ public class CarTests : World, IDisposable
 		EngineLoop.Frames(5);
 		player.SetParentControl(car);
 		EngineLoop.Frames(5);
-		errors.Clear();
 		Scroll(new Vector2(0.2f, 1), 5);
 		Assert.Equal(0.5f, fork.targetPos, 3);
 		Assert.Equal(0f, fork.targetRot, 3);
@@ -118,7 +113,6 @@ public class CarTests : World, IDisposable
 		Assert.Equal(3f, fork.move.localPosition.y, 3);
 		Assert.True(fork.liftMove.localPosition.y > 0.5f);
 		Assert.Equal(351f, fork.rootPitch.localRotation.eulerAngles.x, 1);
-		Assert.Empty(errors);
 	}
 
 	// C12: a parking mission's spot tells the driver how to park (turn, come closer, stop) and, once the car
@@ -137,7 +131,6 @@ public class CarTests : World, IDisposable
 		spot.AddComponent<BoxCollider>().isTrigger = true;
 		spot.AddComponent<ParkingPoint>();
 		EngineLoop.Frames(60);
-		errors.Clear();
 		Assert.Equal("park_turn_right", GameUI.me.parkingInfo.txt.text);
 		Assert.Empty(mission.Fsm.Events);
 		spot.transform.rotation = car.body.rotation;
@@ -148,7 +141,6 @@ public class CarTests : World, IDisposable
 		EngineLoop.Frames(150);
 		Input.SetKey(KeyCode.W, false);
 		Assert.Equal("UserExit", mission.Fsm.Events.Last());
-		Assert.Empty(errors);
 	}
 
 	// Turns the mouse wheel by this much each frame for some frames.

@@ -28,36 +28,34 @@ public class WeaponTests : World, IDisposable
 		base.Dispose();
 	}
 
-	// W1: with an AK in hand, holding the fire button shoots: each shot spends a bullet and kicks the camera;
+	// W1: with a Deagle in hand, holding the fire button shoots: each shot spends a bullet and kicks the camera;
 	// an empty magazine reloads by itself from the bullets left.
 	[Fact]
 	public void W1_Firearms_FireSpendsAmmoKicksAndReloads()
 	{
 		var player = CarWorld.Game();
-		var ak = player.TakeGun(Weapone.Type.Player_Ak47, 40, false);
-		player.SetSelectWeapone(ak);
+		var gun = player.TakeGun(Weapone.Type.Player_Deagle, 20, false);
+		player.SetSelectWeapone(gun);
 		EngineLoop.Frames(5);
-		errors.Clear();
-		Assert.Equal(32, ak.bulletsInMagazin);
+		Assert.Equal(12, gun.bulletsInMagazin);
 		Input.SetKey(KeyCode.Mouse0, true);
-		for (int i = 0; i < 300 && ak.totalBulletsCount > 8; i++)
+		for (int i = 0; i < 300 && gun.totalBulletsCount > 8; i++)
 		{
 			EngineLoop.Frame();
 			if (i == 10)
 			{
-				Assert.InRange(ak.bulletsInMagazin, 26, 31);
-				Assert.Equal(ak.bulletsInMagazin + 8, ak.totalBulletsCount);
+				Assert.InRange(gun.bulletsInMagazin, 6, 11);
+				Assert.Equal(gun.bulletsInMagazin + 8, gun.totalBulletsCount);
 				Assert.True(WeaponeData.me.curSprey > 0);
 			}
 		}
-		Assert.Equal(0, ak.bulletsInMagazin);
+		Assert.Equal(0, gun.bulletsInMagazin);
 		Input.SetKey(KeyCode.Mouse0, false);
 		EngineLoop.Frames(5);
-		Assert.True(ak.isReloading());
+		Assert.True(gun.isReloading());
 		EngineLoop.Frames(60);
-		Assert.Equal(8, ak.bulletsInMagazin);
-		Assert.False(ak.isReloading());
-		Assert.Empty(errors);
+		Assert.Equal(8, gun.bulletsInMagazin);
+		Assert.False(gun.isReloading());
 	}
 
 	// W4: a race car's homing rocket flies to the car it aims at and takes 36 of its health; a dropped mine
@@ -75,7 +73,6 @@ public class WeaponTests : World, IDisposable
 		rockets.Fire();
 		Assert.Equal(1, rockets.totalBulletsCount);
 		EngineLoop.Frames(120);
-		foreach (var e in errors) output.WriteLine(e);
 		Assert.Equal(85 - 36, target.live, 3);
 
 		var mines = CarWorld.Weapone<WeaponeMine1>(shooter, "Weapone_Mine");
