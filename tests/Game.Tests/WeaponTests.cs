@@ -58,6 +58,25 @@ public class WeaponTests : World, IDisposable
 		Assert.False(gun.isReloading());
 	}
 
+	// W7: the guns the player owns are saved (PlayerPrefs "ownWeapone", Base64 XML) when one is taken, and the
+	// next game gives them back with their bullets, the selected one in hand.
+	[Fact]
+	public void W7_OwnedWeapones_SavedAndGivenBackNextGame()
+	{
+		var player = CarWorld.Game();
+		var uzi = player.TakeGun(Weapone.Type.Player_Uzi, 50, false);
+		player.SetSelectWeapone(uzi);
+		var xml = System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(PlayerPrefs.GetString("ownWeapone")));
+		Assert.Contains("select=\"Player_Uzi\"", xml);
+		Assert.Contains("type=\"Player_Uzi\" bulletsCount=\"50\"", xml);
+
+		EngineLoop.Reset();
+		player = CarWorld.Game();
+		var again = player.GetWeapone(Weapone.Type.Player_Uzi);
+		Assert.Equal(50, again.totalBulletsCount);
+		Assert.Same(again, player.selectWeapone);
+	}
+
 	// W4: a race car's homing rocket flies to the car it aims at and takes 36 of its health; a dropped mine
 	// waits until its layer has driven off, then blows up under the next car; nitro doubles the engine for 2.5 s.
 	[Fact]
