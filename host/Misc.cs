@@ -1,18 +1,13 @@
 // Scene "Misc", the game's main scene: the Nuligine main object with the prefabs that it holds, and the
 // managers that the code reaches through their `me` singletons. Roots wake in the order they are laid.
-using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 
 static class Misc
 {
-	// Roots that the scene holds switched off (the code switches them on).
-	internal static readonly List<GameObject> keptInactive = new List<GameObject>();
-
 	internal static void Lay()
 	{
-		keptInactive.Clear();
 		var nuligine = Kit.Obj("Nuligine");
 		var main = Kit.Add<Nuligine>(nuligine);
 		Kit.Add<CreateUserInput>(nuligine, c => c.enabled = false);

@@ -45,7 +45,7 @@ static class HostScenes
 	static void Wake(Scene scene)
 	{
 		foreach (var go in scene.GetRootGameObjects())
-			if (!go.activeSelf && !Misc.keptInactive.Contains(go))
+			if (!go.activeSelf)
 				go.SetActive(true);
 	}
 

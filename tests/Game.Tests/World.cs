@@ -12,6 +12,8 @@ public abstract class World : IDisposable
 	protected World()
 	{
 		EngineLoop.Reset();
+		EngineLoop.SceneNames.Clear();
+		EngineLoop.LayScene = null;
 		NetworkTransport.Shutdown();
 		Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(Application.persistentDataPath);
