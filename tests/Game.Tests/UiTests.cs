@@ -385,4 +385,30 @@ public class UiTests : World
 		Hold(KeyCode.V, 1);
 		Assert.NotEqual(slot, Cam.me.cur_slot.type);
 	}
+
+	[Fact]
+	public void U7_Cam_FollowsThePlayerTurnsWithTheMouseAndGoesFirstPerson()
+	{
+		var player = Play();
+		Cam.me.gameObject.AddComponent<CamApply>();	// the camera rig's script that puts the view on the real camera
+		var cam = Cam.me.unityCam.transform;
+		Hold(KeyCode.W, 50);
+		Vector3 behind = cam.position - player.body_pos;
+		Assert.InRange(Vector3.Dot(behind, player.body_rot * Vector3.forward), -6f, -2f);
+		Assert.InRange(behind.y, 1f, 3f);
+
+		Vector3 look = cam.forward;
+		Input.SetAxis("Mouse X", 5);
+		EngineLoop.Frames(10);
+		Input.SetAxis("Mouse X", 0);
+		EngineLoop.Frame();
+		Assert.True(Vector3.Angle(look, cam.forward) > 45);
+
+		Hold(KeyCode.C, 1);
+		EngineLoop.Frames(30);
+		Assert.True(Cam.me.isFirstPerson);
+		Assert.Equal(player.body_pos.x, cam.position.x, 1);
+		Assert.Equal(player.body_pos.z, cam.position.z, 1);
+		Assert.InRange(cam.position.y - player.body_pos.y, 1.2f, 2f);
+	}
 }

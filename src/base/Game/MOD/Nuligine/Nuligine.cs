@@ -141,6 +141,8 @@ public class Nuligine : MonoBehaviour
 		bool isServer = NetManager.isServer;
 		for (int i = 0; i < InputControl.inputs.Count; i++)
 			InputControl.inputs[i].UpdateManual(isServer);
+		if (Cam.me)
+			Cam.me.ManualUpdate();
 
 		if (hFPS.me)
 			hFPS.me.mUpdate();
