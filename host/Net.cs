@@ -28,7 +28,25 @@ static class Net
 				nc.NetWeapones = Kit.Add<NetControlWeapones>(c, w => w.netControl = nc);
 			});
 			n.netWeapone = Prefab<NetWeapone>("NetWeapone");
-			n.netRace = Prefab<NetRace>("NetRace");
+			n.netRace = Prefab<NetRace>("NetRace", (r, race) => race.ui = Kit.Add<NetRaceLobbiUI>(r, u =>
+			{
+				Lobby(r, u);
+				u.race = race;
+				u.selectCarTxt = Loc(u.rootLobbiUI, "SelectedCar");
+				u.nowInParkurRace = Kit.UI(u.rootLobbiUI, "Parkour");
+				u.baseRacer = Kit.UI(u.rootLobbiUI, "Racer").GetComponent<RectTransform>();
+				Kit.UI<Text>(u.baseRacer.gameObject, "Place");
+				Kit.UI<Text>(u.baseRacer.gameObject, "Nik");
+				Kit.UI(u.baseRacer.gameObject, "Ready");
+				Kit.UI<Text>(u.baseRacer.gameObject, "Car");
+				u.baseCarItem = Kit.UI<NetRace_LobbiCarItem>(u.rootLobbiUI, "CarItem", c =>
+				{
+					c.carNameTxt = Loc(c.gameObject, "Name");
+					c.idx = Kit.UI<Text>(c.gameObject, "Index");
+					c.carImg = Kit.UI<LoadTextureFromResource>(c.gameObject, "Image");
+					c.nowSelected = Kit.UI<Image>(c.gameObject, "Selected");
+				});
+			}));
 			n.netCS = Prefab<Net_CS>("Net_CS");
 			n.bomb = Prefab<NetBomb>("NetBomb");
 			n.netRagDollSync = Prefab<NetRagDollSync>("NetRagDollSync", (r, s) =>
@@ -40,7 +58,7 @@ static class Net
 			n.netControlGhost = Prefab<NetControlGhost>("NetControlGhost");
 			n.loot = Prefab<Net_Loot>("Net_Loot");
 			n.unet_settings = Prefab<UNet_Settings>("UNet_Settings");
-			n.loadEventsMap = Kit.Child(go, "EventsMap", false);
+			n.loadEventsMap = EventsMap(go);
 		});
 	}
 
@@ -51,6 +69,55 @@ static class Net
 			Kit.Add<NetworkIdentity>(go);
 			more?.Invoke(go, c);
 		});
+	}
+
+	// The lobby UI of an online event (under its own canvas): the tip with the countdown and progress, the lobby panel
+	// with the accept/cancel/close buttons and the player count, and the debug-build cheats.
+	static GameObject Lobby(GameObject go, Net_BaseEventLobbiUI u)
+	{
+		var canvas = Kit.UI(go, "LobbyUI");
+		Kit.Add<Canvas>(canvas);
+		Kit.Add<MenuFocusManager>(canvas);
+		u.rootTipUI = Kit.UI(canvas, "Tip");
+		u.rootLobbiUI = Kit.UI(canvas, "Lobby");
+		u.raceTipProgress = Kit.UI(Kit.UI(u.rootTipUI, "Progress"), "Bar").GetComponent<RectTransform>();
+		u.bottom_tip = Loc(u.rootTipUI, "Name");
+		u.whenRaceWillStartInfo = Loc(u.rootTipUI, "Start");
+		u.acpectMiniTipIcon = Kit.UI(u.rootTipUI, "Accepted");
+		u.miniTip_textAddedCount = Kit.UI<Text>(u.rootTipUI, "Added");
+		u.pressEnter = Kit.UI(u.rootTipUI, "PressEnter");
+		u.AcpectPanel = Kit.UI(u.rootLobbiUI, "Accept");
+		u.ButAcpect = Kit.UI<MenuButton>(u.AcpectPanel, "Yes");
+		u.ButCancel = Kit.UI<MenuButton>(u.rootLobbiUI, "Cancel");
+		u.ButClose = Kit.UI<MenuButton>(u.rootLobbiUI, "Close");
+		u.countUsers = Loc(u.rootLobbiUI, "Count");
+		u.mapName = Loc(u.rootLobbiUI, "Map");
+		Kit.Set(u, "forceStartRace", Kit.UI<MenuButton>(u.rootLobbiUI, "ForceStart"));
+		Kit.Set(u, "forceFinishEvent", Kit.UI<MenuButton>(u.rootLobbiUI, "ForceFinish"));
+		return canvas;
+	}
+
+	// A localized text.
+	static Localize Loc(GameObject parent, string name)
+	{
+		return Kit.Add<Localize>(Kit.UI<Text>(parent, name).gameObject);
+	}
+
+	// The events map that a game server switches on (NetManager.loadEventsMap): the online race tracks, each with its
+	// start places (NetRace takes one at random).
+	static GameObject EventsMap(GameObject net)
+	{
+		var map = Kit.Child(net, "EventsMap", false);
+		var races = Kit.Child(map, "NetRaces");
+		Kit.Add<EventsList>(races, l => l.savePostfix = "NetRace");
+		var track = Kit.Child(races, "Race_Harbour");
+		Kit.Add<RaceDirectionPoints>(track, p => p.isSprint = true);
+		Kit.Add<StartPoses>(track, p => p.items = new[]
+		{
+			new StartPoses.Item { pos = new Vector3(0, 0, 20) }, new StartPoses.Item { pos = new Vector3(4, 0, 20) },
+			new StartPoses.Item { pos = new Vector3(0, 0, 26) }, new StartPoses.Item { pos = new Vector3(4, 0, 26) },
+		});
+		return map;
 	}
 
 	// The chat's canvas: the message line template, the input line and the name tag template shown over each player.

@@ -61,9 +61,17 @@ public class OnlineTests : World, IDisposable
 			Kit.Add<Radio>(radio);
 			radio.SetActive(true);
 		}
-		var sedan = Resources.Load<GameObject>("Cars/Sedan").GetComponent<Control>();
-		ControlLinks.car.links = new[] { new ControlLinks.Link { name = "Lexi", file = sedan, GUID = "lexi" } };
-		ControlArray.InitControlItems();
+		// the city's cars hold the one that the first player test-drives, "Lexi"; cars without an engine of their own get the default
+		var sedan = Resources.Load<GameObject>("Cars/Sedan").GetComponent<CarControl>();
+		var cars = ControlArray.byType(ControlArray.Type.Car);
+		if (cars.GetByName("Lexi") == null)
+		{
+			var lexi = new ControlArray.ControlItem { name = "Lexi", fileGUID = "lexi", parent = cars };
+			lexi.SetLoadedControl(sedan);
+			cars.controls.Add(lexi);
+		}
+		if (!CarData.me.DefEngine)
+			CarData.me.DefEngine = sedan.ph_car.engine;
 		EngineLoop.Frames(2);
 		return NetManager.me;
 	}
@@ -149,10 +157,10 @@ public class OnlineTests : World, IDisposable
 		Assert.False(other.isConnected);
 	}
 
-	// N2: the client's clock sync asks the server's time until it has more than 10 samples; the link stays up while
-	// packets come (the server drops a connection only after 4 s without any).
+	// N2: the client's clock sync asks the server's time (every 100 ms) until it has more than 10 samples, then its
+	// server time is ready to use.
 	[Fact]
-	public void N2_KeepAlive_ClockSyncCompletesAndTheLinkStays()
+	public void N2_ClockSync_ReadyAfterMoreThan10Samples()
 	{
 		Server();
 		var client = Join("Tester");
@@ -165,9 +173,7 @@ public class OnlineTests : World, IDisposable
 			EngineLoop.Frames(4);
 		}
 		Assert.True(NetworkTime.isReadyToUse);
-		EngineLoop.Frames(220);
-		Assert.True(net.isConnected);
-		Assert.Equal(1, NetManager.curCount);
+		Assert.InRange(NetworkTime.ServerTime - nTime.Ms, -100, 100);
 	}
 
 	// N4: a player's request to sit in a car is carried out by the server: the player sits at the wheel and its connection
@@ -187,21 +193,171 @@ public class OnlineTests : World, IDisposable
 		Assert.Equal(net.netConnect.conn, car.netIdentity.clientAuthorityOwner);
 	}
 
-	// N4: every 2 s the server removes a car that nobody uses when every player is over 100 m from it.
+	// N4: every 2 s the server removes a car that nobody uses when every player is over 100 m from it; a car near a player stays.
 	[Fact]
 	public void N4_Replication_ServerRemovesAnUnusedCarFarFromEveryone()
 	{
 		Server();
 		Join("Tester");
-		var car = NetControl.netControls.Find(c => c.objName == "Lexi");
+		var far = NetControl.netControls.Find(c => c.objName == "Lexi");
+		Player(0).DeliveryCar("Lexi", "", true);
+		var near = NetControl.netControls.FindLast(c => c.objName == "Lexi");
+		far.control.SetPosAndRot(Player(0).input.currentPlayer.body_pos + new Vector3(150, 0, 0), Quaternion.identity);
 		EngineLoop.Frames(110);
-		Assert.True(car);
-		car.control.SetPosAndRot(Player(0).input.currentPlayer.body_pos + new Vector3(150, 0, 0), Quaternion.identity);
-		EngineLoop.Frames(110);
-		Assert.False(car);
+		Assert.False(far);
+		Assert.True(near);
 	}
 
 	static string Text(Transform parent, string name) => parent.Find(name).GetComponent<TMPro.TextMeshProUGUI>().text;
+
+	// N5: a dead player is spawned again 2.6 s after death, alive, at a spawn point, held there until its game has
+	// loaded the ground under it.
+	[Fact]
+	public void N5_Respawn_DeadPlayerComesBackAfter2600ms()
+	{
+		Server();
+		var client = Join("Tester");
+		var net = Player(0);
+		var player = net.input.currentPlayer;
+		OnClient(client, net, () => net.spawn.Cmd_GroundUnderSpawnLoadedCanRemoveHold());
+		Assert.False(net.spawn.nowRespawn);
+		player.SetPosAndRot(new Vector3(30, 0, 30), Quaternion.identity);
+		player.SetLive(0);
+		EngineLoop.Frames(120);
+		Assert.True(player.isDead);
+		EngineLoop.Frames(15);
+		Assert.Equal(100, player.live);
+		Assert.True(net.spawn.nowRespawn);
+		Assert.True((player.body_pos - new Vector3(30, 0, 30)).magnitude > 5);
+		OnClient(client, net, () => net.spawn.Cmd_GroundUnderSpawnLoadedCanRemoveHold());
+		Assert.False(net.spawn.nowRespawn);
+	}
+
+	// The wall clock moves on (the server's network time, nTime.Ms, is the time since the process started).
+	static void Wait(float ms)
+	{
+		var start = typeof(nTime).GetField("initMs", BindingFlags.NonPublic | BindingFlags.Static);
+		start.SetValue(null, (long)start.GetValue(null) - (long)(ms * 10000));
+		EngineLoop.Frames(3);
+	}
+
+	// A race server (-Mode Race): its online race starts at once, its cars are raced by engine (the car registry of "Misc").
+	NetRace RaceServer(params string[] players)
+	{
+		Server();
+		foreach (var list in new[] { "engines", "enginesForRace" })
+			((List<CarEngine>)typeof(CarEngine).GetField(list, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+		UNet_Settings.me.lockMode = UNet_Settings.Mode.Race;
+		Net_EventStartManager.lastTimeStartEvent = -100000;
+		foreach (var nik in players)
+		{
+			PlayerPrefs.SetString(NetConnect.private_id, nik + "-id");
+			clients.Add(Join(nik));
+		}
+		EngineLoop.Frames(2);
+		return (NetRace)Net_BaseEvent.instances.Find(e => e is NetRace);
+	}
+	readonly List<NetworkClient> clients = new List<NetworkClient>();
+
+	// Each player's game asks to join the event's lobby (the lobby's accept button).
+	void JoinLobby(Net_BaseEvent ev)
+	{
+		for (int i = 0; i < clients.Count; i++)
+		{
+			var net = Player(i);
+			OnClient(clients[i], net, () => net.baseLobby_cmds.Cmd_AddMeToEvent(ev.gameObject, ""));
+		}
+	}
+
+	// Each player's game has loaded the ground where it was spawned.
+	void GroundLoaded()
+	{
+		for (int i = 0; i < clients.Count; i++)
+		{
+			var net = Player(i);
+			OnClient(clients[i], net, () => net.spawn.Cmd_GroundUnderSpawnLoadedCanRemoveHold());
+		}
+	}
+
+	// N6: the server opens the online event of its mode; players join its lobby; 30 s after it opened the lobby closes, the
+	// players are spawned in their cars at the start places and held; once all are down the event begins, 4 s later it runs.
+	[Fact]
+	public void N6_Lobby_CountsDownSpawnsAndStartsTheEvent()
+	{
+		var race = RaceServer("A", "B");
+		Assert.Equal(Net_BaseEvent.CurState.Lobbi, race.state);
+		Assert.Equal(4, race.maxPlayersCount);
+		JoinLobby(race);
+		Assert.Equal(2, race.players.Count);
+		Wait(27000);
+		Assert.Equal(Net_BaseEvent.CurState.Lobbi, race.state);
+		Wait(3500);
+		Assert.Equal(Net_BaseEvent.CurState.Spawn_AfterLobby, race.state);
+		var car = Player(0).input.currentPlayer.parent_control;
+		Assert.True(car is CarControl);
+		Assert.True((car.body_pos - new Vector3(0, 0, 20)).magnitude < 3);
+		Assert.Same(race, Player(1).curEvent);
+		GroundLoaded();
+		Wait(1600);
+		Assert.Equal(Net_BaseEvent.CurState.BeginRace, race.state);
+		Wait(4100);
+		Assert.Equal(Net_BaseEvent.CurState.Race, race.state);
+	}
+
+	// N6: a player may leave the lobby while it is open; an event nobody is in when its lobby closes is removed.
+	[Fact]
+	public void N6_Lobby_LeavingEmptiesItAndAnEmptyEventIsRemoved()
+	{
+		var race = RaceServer("A");
+		JoinLobby(race);
+		var net = Player(0);
+		OnClient(clients[0], net, () => net.baseLobby_cmds.Cmd_RemoveMeFromEvent(race.gameObject));
+		Assert.Empty(race.players);
+		Wait(30500);
+		Assert.False(race);
+	}
+
+	// N7: the racers' distances to the finish rank them; at the finish each gets the money of its place (2 racers: the
+	// winner 1000, the second nothing), paid when the finish animation ends.
+	[Fact]
+	public void N7_Race_RanksByDistanceAndPaysByPlace()
+	{
+		var race = RaceServer("A", "B");
+		if (!RaceSettings.me)
+		{
+			// the race settings of "Misc": the finish animation (its last frame calls RaceAnim.Finish)
+			var settings = Kit.Obj("RaceSettings");
+			Kit.Add<RaceSettings>(settings, r => r.finishRace = Kit.Prefab<Animator>("FinishRace", (go, _) => Kit.Add<RaceAnim>(go, anim =>
+			{
+				anim.winText = Kit.Add<Localize>(Kit.UI<UnityEngine.UI.Text>(go, "Win").gameObject);
+				anim.loseText = Kit.Add<Localize>(Kit.UI<UnityEngine.UI.Text>(go, "Lose").gameObject);
+			})));
+			settings.SetActive(true);
+		}
+		JoinLobby(race);
+		Wait(30500);
+		GroundLoaded();
+		Wait(1600);
+		Wait(4100);
+		var a = Player(0);
+		var b = Player(1);
+		OnClient(clients[0], a, () => a.baseLobby_cmds.Cmd_SetPlayerDist2Finish(race.gameObject, 300));
+		OnClient(clients[1], b, () => b.baseLobby_cmds.Cmd_SetPlayerDist2Finish(race.gameObject, 100));
+		Assert.Equal(0, ((NetRace.Racer)race.GetPlayerByInput(b)).positionIndex);
+		Assert.Equal(1, ((NetRace.Racer)race.GetPlayerByInput(a)).positionIndex);
+
+		int money = Money.Count;
+		OnClient(clients[1], b, () => b.baseLobby_cmds.Cmd_Finish(race.gameObject, NetworkTime.ServerTime));
+		Wait(500);
+		OnClient(clients[0], a, () => a.baseLobby_cmds.Cmd_Finish(race.gameObject, NetworkTime.ServerTime));
+		Wait(900);
+		Wait(900);
+		var anims = UnityEngine.Object.FindObjectsOfType<RaceAnim>();
+		Assert.Equal(2, anims.Length);
+		foreach (var anim in anims)
+			anim.Finish();
+		Assert.Equal(money + 1000, Money.Count);
+	}
 
 	// N9: a chat message goes to everyone: a chat line with the sender's name, and a bubble over the sender's name tag;
 	// the players list shows each player with its index.

@@ -43,6 +43,7 @@ public class Net_BaseEventLobbiUI : NetworkBehaviour
 
     protected virtual void Awake()
     {
+        baseEvent = GetComponent<Net_BaseEvent>(); // the event this lobby belongs to (nothing else sets it)
         pressEnter.SetActive(Platform.isSteam() || Application.isEditor);
 
         forceStartRace.gameObject.SetActive(Debug.isDebugBuild);

@@ -7,6 +7,8 @@ public class Net_BaseLobby_Cmds : NetworkBehaviour
 {
     [NonSerialized] public NetInputControl netInput;
 
+    void Awake() { netInput = GetComponent<NetInputControl>(); } // the player whose commands these are (nothing else sets it)
+
     [Command]
     internal void Cmd_AddMeToEvent(GameObject eventObj, string jsonData)
     {
