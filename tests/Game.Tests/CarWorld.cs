@@ -42,28 +42,14 @@ static class CarWorld
 		main.SetActive(true);
 	}
 
-	// The game as the player starts it: the first scene opens scene "Misc" on the Esc menu; Play, then Single
-	// makes the player; the menu is closed as the loading screen does. Gives the player.
+	// The game as the player starts it (World.Play), with what the host does not lay yet. Gives the player.
 	internal static PlayerControl Game()
 	{
-		EngineLoop.SceneNames.Clear();
-		EngineLoop.SceneNames.AddRange(HostScenes.Names);
-		EngineLoop.LayScene = HostScenes.Lay;
-		HostScenes.LayFirst();
-		for (int i = 0; i < 300 && !MenuEsc.me; i++)
-			EngineLoop.Frame();
-		EngineLoop.Frames(2);
-		HostScenes.Click("Play");
-		EngineLoop.Frames(2);
-		HostScenes.Click("Single");
-		for (int i = 0; i < 300 && !PlayerControl.curPlyaer; i++)
-			EngineLoop.Frame();
-		if (MenuEsc.me)
-			MenuEsc.me.gameObject.SetActive(false);
+		var player = World.Play();
 		nTime.UpTime();
-		Complete(PlayerControl.curPlyaer);
+		Complete(player);
 		EngineLoop.Frames(2);
-		return PlayerControl.curPlyaer;
+		return player;
 	}
 
 	// What scene "Misc" and the human prefab hold that the host does not lay yet: car data, car-weapon
