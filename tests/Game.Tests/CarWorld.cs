@@ -108,6 +108,8 @@ static class CarWorld
 		}
 		if (!Cam.me.unityCam.GetComponent<Anim2ShadersCam>())
 			Cam.me.unityCam.gameObject.AddComponent<Anim2ShadersCam>();
+		if (player.ShotBones.bones.Length == 0)
+			ShotBones(player);
 		var aim = player.player_ik.Aim;
 		if (aim && !aim.solver.target)
 		{
@@ -121,6 +123,22 @@ static class CarWorld
 			player.animator.controllerStates.Add(new Animator.State { whileBool = "Weapone_Shot", length = 0.1f, behaviours = new StateMachineBehaviour[] { ScriptableObjectOf<AnimWeaponeShot>() } });
 			player.animator.controllerStates.Add(new Animator.State { whileBool = "Weapone_Reload", length = 1f, exitAtEnd = true, behaviours = new StateMachineBehaviour[] { unset, ScriptableObjectOf<AnimWeaponeReload>() } });
 		}
+	}
+
+	// The human's hit spheres on its skeleton's bones, as the human prefab holds them.
+	internal static void ShotBones(PlayerControl human)
+	{
+		PlayerShotsBones.Bone Sphere(HumanBodyBones bone, float radius) => new PlayerShotsBones.Bone
+		{
+			bone = bone, radius = radius, tr = human.animator.GetBoneTransform(bone), offsets = new[] { Vector3.zero },
+		};
+		human.ShotBones.bones = new[]
+		{
+			Sphere(HumanBodyBones.Head, 0.12f), Sphere(HumanBodyBones.Chest, 0.18f), Sphere(HumanBodyBones.Spine, 0.16f),
+			Sphere(HumanBodyBones.Hips, 0.16f), Sphere(HumanBodyBones.LeftUpperLeg, 0.1f), Sphere(HumanBodyBones.RightUpperLeg, 0.1f),
+			Sphere(HumanBodyBones.LeftLowerLeg, 0.08f), Sphere(HumanBodyBones.RightLowerLeg, 0.08f),
+			Sphere(HumanBodyBones.LeftUpperArm, 0.07f), Sphere(HumanBodyBones.RightUpperArm, 0.07f),
+		};
 	}
 
 	static T ScriptableObjectOf<T>() where T : StateMachineBehaviour, new() => new T();

@@ -58,6 +58,32 @@ public class WeaponTests : World, IDisposable
 		Assert.False(gun.isReloading());
 	}
 
+	// W2: a bullet that reaches a human hurts by the gun's damage times the body part's factor (head 1.5, lower
+	// leg 0.5); a vest takes part of a chest hit and wears down; the one who shot is remembered as the enemy.
+	[Fact]
+	public void W2_HitResolution_BodyPartAndVestSetTheDamageAndTheShooterIsKnown()
+	{
+		var player = CarWorld.Game();
+		var shooter = (PlayerControl)ControlArray.byType(ControlArray.Type.Human).GetOrCreateByName("Male").control;
+		shooter.SetPosAndRot(player.body_pos + player.body_rot * new Vector3(0, 0, 10), Quaternion.identity);
+		EngineLoop.Frames(2);
+		var who = WhoKill.Init(shooter, Weapone.Type.Player_Ak47);
+		float Shoot(HumanBodyBones at)
+		{
+			float was = player.live;
+			Vector3 from = shooter.body_pos + new Vector3(0, 1.5f, 0), to = player.animator.GetBoneTransform(at).position;
+			Shots.me.Add(from, (to - from).normalized, 715, 8, who, Weapone.Type.Player_Ak47);
+			return was - player.live;
+		}
+		float ak = WeaponeData.GetHumanDamage(Weapone.Type.Player_Ak47);
+		Assert.InRange(Shoot(HumanBodyBones.Head), ak * 1.5f * 0.79f, ak * 1.5f);
+		Assert.InRange(Shoot(HumanBodyBones.LeftLowerLeg), ak * 0.5f * 0.79f, ak * 0.5f);
+		player.armor.bodyArmorLevel = 2;
+		Assert.InRange(Shoot(HumanBodyBones.Chest), ak * 0.46f * 0.79f, ak * 0.46f);
+		Assert.InRange(player.armor.bodyArmorLive, 100 - ak * 0.6f, 100 - ak * 0.6f * 0.79f);
+		Assert.True(shooter.isMarkAsAnamyForCurUser > 0);
+	}
+
 	// W7: the guns the player owns are saved (PlayerPrefs "ownWeapone", Base64 XML) when one is taken, and the
 	// next game gives them back with their bullets, the selected one in hand.
 	[Fact]
