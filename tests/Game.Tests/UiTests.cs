@@ -411,4 +411,47 @@ public class UiTests : World
 		Assert.Equal(player.body_pos.z, cam.position.z, 1);
 		Assert.InRange(cam.position.y - player.body_pos.y, 1.2f, 2f);
 	}
+
+	static float Db(string group)
+	{
+		Settings.me.links.master.audioMixer.GetFloat(group, out float db);
+		return db;
+	}
+
+	[Fact]
+	public void U1_MenuEsc_PausesMutesTheGameAsksBeforeExitAndGoesBack()
+	{
+		Play();
+		Hold(KeyCode.Escape, 1);
+		Assert.True(MenuEsc.me);
+		Assert.True(Nuligine.me.isPaused);
+		Assert.Equal(0f, Time.timeScale);
+		Assert.Equal(-80f, Db("Effects"));
+		Assert.True(Db("MenuMusic") > -80f);
+
+		int quits = 0;
+		System.Action quit = () => quits++;
+		Application.quitting += quit;
+		try
+		{
+			Click("Exit");
+			EngineLoop.Frame();
+			Assert.Equal(1, AskBoxUI.createdCount);
+			Click("No");
+			EngineLoop.Frame();
+			Assert.Equal((0, 0), (AskBoxUI.createdCount, quits));
+			Click("Exit");
+			EngineLoop.Frame();
+			Click("Yes");
+			Assert.Equal(1, quits);
+		}
+		finally { Application.quitting -= quit; }
+
+		Click("Play");
+		EngineLoop.Frame();
+		Assert.False(MenuEsc.me);
+		Assert.False(Nuligine.me.isPaused);
+		Assert.Equal(1f, Time.timeScale);
+		Assert.True(Db("Effects") > -80f);
+	}
 }
