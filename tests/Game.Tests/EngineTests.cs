@@ -496,4 +496,78 @@ public class EngineTests : World, System.IDisposable
 		human.SetActive(false);
 		Assert.Null(filter.sharedMesh);
 	}
+
+	[Fact]
+	public void E9_Control_TheUsersButtonsReachItsControl()
+	{
+		Play();
+		var slot = Cam.me.cur_slot.type;
+		Hold(KeyCode.C, 2);
+		Assert.NotEqual(slot, Cam.me.cur_slot.type);
+	}
+
+	static Control LayControl(string name)
+	{
+		var go = Inactive(name);
+		var control = go.AddComponent<Control>();
+		control.body = go.AddComponent<Rigidbody>();
+		control.tr_view = go.transform;
+		go.SetActive(true);
+		return control;
+	}
+
+	[Fact]
+	public void E9_Control_HealthDeathAndSeatsOffline()
+	{
+		new GameObject("Weapones").AddComponent<PlayerWeaponesOwn>();
+		var car = LayControl("Car");
+		var man = LayControl("Man");
+		Assert.True(man.MinusLive(Vector3.zero, 30, default(WhoKill)));
+		Assert.Equal(55, man.live);
+		Assert.False(man.MinusLive(Vector3.zero, 80, default(WhoKill)));
+		Assert.True(man.isDead);
+		Assert.True(man.AddLive(200));
+		Assert.Equal(100, man.live);
+		Assert.False(man.AddLive(10));
+
+		man.SetParentControl(car);
+		Assert.Same(car, man.parent_control);
+		Assert.Contains(man, car.child_controls);
+		man.gameObject.SetActive(false);
+		Assert.Empty(car.child_controls);
+		Assert.Equal(85, man.live);
+	}
+
+	[Fact]
+	public void E8_Physics_AnExplosionPushesAndDamagesTheCarsAroundIt()
+	{
+		Play();
+		var car = Object.Instantiate(Resources.Load<GameObject>("Cars/Sedan"), new Vector3(-90, 0.1f, -80), Quaternion.identity).GetComponent<CarControl>();
+		EngineLoop.Frames(2);
+		var at = car.body.position + new Vector3(-2, 0, 0);
+		hPhysics.Explosion(at, 15, default(WhoKill));
+		EngineLoop.Frame();
+		Assert.True(car.live < 85);
+		Assert.True(car.body.velocity.x > 0);
+	}
+
+	[Fact]
+	public void E8_Physics_AShotHitsThePlayersBoneUnlessAWallIsInTheWay()
+	{
+		var player = Play();
+		var head = player.anims.head;
+		player.ShotBones.bones = new[] { new PlayerShotsBones.Bone { radius = 0.15f, offsets = new[] { Vector3.zero }, tr = head, bone = HumanBodyBones.Head } };
+		var from = head.position + new Vector3(0, 0, 20);
+		var shot = hPhysics.RaycastShot(new Ray(from, head.position - from), 100, null);
+		Assert.True(shot.isHitPlayer);
+		Assert.Same(player, shot.hitPlayer);
+		Assert.Equal(HumanBodyBones.Head, shot.hitBone);
+
+		var wall = new GameObject("Wall");
+		wall.transform.position = head.position + new Vector3(0, 0, 10);
+		wall.AddComponent<BoxCollider>().size = new Vector3(4, 4, 0.3f);
+		shot = hPhysics.RaycastShot(new Ray(from, head.position - from), 100, null);
+		Assert.False(shot.isHitPlayer);
+		Assert.Same(wall.GetComponent<Collider>(), shot.collider);
+	}
 }
