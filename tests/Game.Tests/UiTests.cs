@@ -454,4 +454,27 @@ public class UiTests : World
 		Assert.Equal(1f, Time.timeScale);
 		Assert.True(Db("Effects") > -80f);
 	}
+
+	[Fact]
+	public void U10_Phone_TabShowsItItsButtonsOpenTheMenuAndCloseIt()
+	{
+		Play();
+		Hold(KeyCode.Tab, 1);
+		Assert.True(GamePhone.me && GamePhone.me.gameObject.activeSelf);
+		Assert.True(GamePhone.me.isHomeScreen);
+		EngineLoop.Frames(60);
+		Assert.Equal(0.85f, GamePhone.me.rectSize.mulScale, 2);	// zoomed in from 0.3
+
+		Click("Menu");
+		EngineLoop.Frame();
+		Assert.True(MenuEsc.me);
+		Assert.False(GamePhone.me.gameObject.activeSelf);
+		Click("Play");
+		EngineLoop.Frame();
+
+		Hold(KeyCode.Tab, 1);
+		Assert.True(GamePhone.me.gameObject.activeSelf);
+		Click("Close");
+		Assert.False(GamePhone.me.gameObject.activeSelf);
+	}
 }
