@@ -300,13 +300,12 @@ public class RaceTests : World
 	{
 		if (System.Environment.GetEnvironmentVariable("RACE_DBG") != null) Debug.Logged += (m, t) => { if (t == LogType.Exception || t == LogType.Error) System.Console.WriteLine("DBG " + m); };
 		GameType._curType = type;
-		EngineLoop.SceneNames.Clear();
-		EngineLoop.SceneNames.AddRange(HostScenes.Names);
-		EngineLoop.LayScene = HostScenes.Lay;
-		UnityEngine.SceneManagement.SceneManager.LoadScene("Misc");
-		EngineLoop.Frame();
-		ControlLinks.car.links = new[] { new ControlLinks.Link { name = "Sedan", GUID = "Sedan", file = Resources.Load<CarControl>("Cars/Sedan") } };
-		ControlArray.InitControlItems();
+		user = CarWorld.Game();
+		if (ControlLinks.car.links.Length == 0)
+		{
+			ControlLinks.car.links = new[] { new ControlLinks.Link { name = "Sedan", GUID = "Sedan", file = Resources.Load<CarControl>("Cars/Sedan") } };
+			ControlArray.InitControlItems();
+		}
 		var ui = Nuligine.me.ui;
 		ui.missionResutUI = ResultWindow();
 		ui.EventIconDead = Kit.Prefab<UI_EventIcon_Dead>("EventIconDead", (go, i) => Icon(go, i));
@@ -338,18 +337,13 @@ public class RaceTests : World
 				u.time_ms = Kit.UI<Text>(go, "Ms");
 			});
 			r.RespauMaterial = new Material(Shader.Find("Standard"));
+			r.enginesForRace = new[] { Resources.Load<CarControl>("Cars/Sedan").GetComponentInChildren<CarEngine>(true) };
 			r.startRace = RaceAnimPrefab("StartRace");
 			r.finishRace = RaceAnimPrefab("FinishRace");
 		});
 		race.SetActive(true);
 		if (events)
 			Object.Instantiate(Resources.Load<GameObject>(type == GameType.Type.MadOut2_BCO ? "Missions_BCO/EventsData" : "Missions_CarParking/EventsData"));
-		// The game opens on the Esc menu; going back to the game starts single play and the player appears.
-		MenuEsc.needSelectWhere = false;
-		MenuEsc.me.gameObject.SetActive(false);
-		for (int i = 0; i < 50 && !PlayerControl.curPlyaer; i++)
-			EngineLoop.Frame();
-		user = PlayerControl.curPlyaer;
 		EngineLoop.Frames(2);
 	}
 
@@ -529,5 +523,140 @@ public class RaceTests : World
 		Assert.True(result.MainWin.activeSelf);
 		result.Pressed_NexMission();
 		Assert.Equal("Circuit_1", EventsData.me.tryStartEvent.LevelName);
+	}
+
+	// Puts the user's car on a point, heading along the gate, and lets the physics see it there.
+	static void DriveTo(Transform point, int frames = 3)
+	{
+		var car = (CarControl)user.parent_control;
+		car.SetPosAndRot(point.position + new Vector3(0, 0.6f, 0), point.rotation);
+		EngineLoop.Frames(frames);
+	}
+
+	// R7: the sprint's gates light up one after another as the user drives through them; the last one wins the event's money.
+	[Fact]
+	public void R7_CheckpointRace_GatesInOrderThenFinishPays()
+	{
+		LayMisc();
+		var race = (Race2)StartEvent("Sprint_1");
+		var gates = race.racePoints.basePoints;
+		Assert.Equal(new[] { true, false, false }, System.Array.ConvertAll(gates, g => g.gameObject.activeSelf));
+		int money = Money.Count;
+
+		DriveTo(gates[1].transform);
+		Assert.True(gates[0].gameObject.activeSelf);
+		DriveTo(gates[0].transform);
+		Assert.Equal(new[] { false, true, false }, System.Array.ConvertAll(gates, g => g.gameObject.activeSelf));
+		Assert.Equal(gates[1], race.racePoints.curPoint);
+		DriveTo(gates[1].transform);
+		Assert.Null(MissionResultUI.me);
+		DriveTo(gates[2].transform);
+		Assert.True(race.racePoints.isFinish);
+		Assert.True(MissionResultUI.me);
+		Assert.Equal(money + 2000, Money.Count);
+	}
+
+	// A race's start: the loading wait (up to 5 s of the real clock) ends with the start animation, whose last frame
+	// (an animation event) lets the racers go.
+	static void GoAfterLoading()
+	{
+		EngineLoop.Frame();
+		Later(1600);
+		for (int i = 0; i < 100 && !Object.FindObjectOfType<RaceAnim>(); i++)
+			EngineLoop.Frame();
+		Object.FindObjectOfType<RaceAnim>().Finish();
+		EngineLoop.Frame();
+	}
+
+	// R8: the time trial holds the user at the start until the start animation ends, counts down 10 s, adds time at
+	// each gate, and pays for the time left at the finish (capped at the race's maximum).
+	[Fact]
+	public void R8_TimeTrial_CountsDownAndPaysForTimeLeft()
+	{
+		LayMisc();
+		var race = (RaceTime)StartEvent("Time_1");
+		EngineLoop.Frame();
+		Assert.True(InputControl.firstUser.buts.isInputBlocked);
+		GoAfterLoading();
+		Assert.False(InputControl.firstUser.buts.isInputBlocked);
+		var ui = Object.FindObjectOfType<RaceTimeUI>();
+		Assert.Equal("9", ui.time.text);
+		int money = Money.Count;
+
+		DriveTo(race.points[0].transform);
+		EngineLoop.Frame();
+		Assert.Equal("11", ui.time.text);	// + 40 m x 0.3 x 0.13 s
+		DriveTo(race.points[1].transform);
+		DriveTo(race.points[2].transform);
+		Assert.Equal(money + 3000, Money.Count);
+	}
+
+	// R8: the time budget follows the car's engine (raceTimeMultiply); when it runs out the trial is lost: the fail
+	// window, no money.
+	[Fact]
+	public void R8_TimeTrial_TimeOutFails()
+	{
+		LayMisc();
+		LayUser();
+		userCar.ph_car.engine.raceTimeMultiply = 0.1f;	// a 1 s trial
+		StartEvent("Time_1");
+		GoAfterLoading();
+		int money = Money.Count;
+		EngineLoop.Frames(40);
+		Assert.Null(MissionResultUI.me);
+		EngineLoop.Frames(15);
+		Assert.True(MissionResultUI.me.misFail.gameObject.activeSelf);
+		Assert.True(user.isAlive);
+		Assert.Equal(money, Money.Count);
+	}
+
+	// R3: the circuit race puts the user and an AI racer at the start, lets them go after the start animation, ranks
+	// them each frame on the race HUD, counts the user's laps and pays the winner.
+	[Fact]
+	public void R3_CircuitRace_AgainstAnAiCarLapsRankAndWin()
+	{
+		LayMisc();
+		var race = (Race)StartEvent("Circuit_1");
+		EngineLoop.Frame();
+		Assert.Equal(2, race.racers.Count);
+		var bot = race.racers.Find(r => !r.isUser());
+		Assert.True(bot.currentOrParent is CarControl);
+		Assert.True(bot.buts.isInputBlocked);
+		GoAfterLoading();
+		Assert.False(bot.buts.isInputBlocked);
+		Assert.Equal("1/2", GameUI.me.race.Laps.text);
+		int money = Money.Count;
+		var points = race.trassa_select.GetComponentsInChildren<WayPoint>();
+		for (int i = 1; i <= 2 * points.Length + 1; i++)
+		{
+			var p = points[i % points.Length].transform;
+			var next = points[(i + 1) % points.Length].transform;
+			((CarControl)user.parent_control).SetPosAndRot(p.position + new Vector3(0, 0.6f, 0), Quaternion.LookRotation(next.position - p.position));
+			EngineLoop.Frames(3);
+			if (i == points.Length + 1)
+				Assert.Equal("2/2", GameUI.me.race.Laps.text);
+		}
+		Assert.Equal("1/2", GameUI.me.race.Position.text);
+		Assert.Equal(money + 5000, Money.Count);
+	}
+
+	// R4: the AI racer drives its car along the track: gas on, steering toward the track ahead, its progress and the
+	// ranking follow where it is.
+	[Fact]
+	public void R4_AiRaceDriver_DrivesAlongTheTrack()
+	{
+		LayMisc();
+		var race = (Race)StartEvent("Circuit_1");
+		var bot = race.racers.Find(r => !r.isUser());
+		var ai = bot.ai.GetAiRacing();
+		GoAfterLoading();
+		var car = (CarControl)bot.currentOrParent;
+		Vector3 start = car.body_pos;
+		float wasComplite = ai.complite;
+		EngineLoop.Frames(120);
+		Assert.Equal(1, bot.buts.GetVal(InputBut.But.Car_Gaz));
+		Assert.True(ai.calc_move_to.move_to.y > car.body_pos.z + 20 && Mathf.Abs(ai.calc_move_to.move_to.x) < 8);
+		Assert.True(car.body_pos.z - start.z > 1);
+		Assert.True(ai.complite > wasComplite + 1);
 	}
 }
