@@ -477,4 +477,26 @@ public class UiTests : World
 		Click("Close");
 		Assert.False(GamePhone.me.gameObject.activeSelf);
 	}
+
+	[Fact]
+	public void U8_Hud_FlashesBloodOnDamageShowsPopupsAndTheFpsCounter()
+	{
+		var player = Play();
+		Assert.Equal(new Vector2(Screen.width, Screen.height), GameUI.me.rectUI.sizeDelta);
+		var blood = GameUI.me.rectUI.Find("Blood").gameObject;
+		player.SetLive(player.live - 20);
+		EngineLoop.Frame();
+		Assert.True(blood.activeSelf);
+		EngineLoop.Frames(40);	// 650 ms of game time
+		Assert.False(blood.activeSelf);
+
+		Money.Add(2500, "test", true);
+		Assert.True(GameUI.me.popup.gameObject.activeSelf && GameUI.me.popup.bottomRoot.activeSelf);
+		Assert.Equal("+2 500 $", GameUI.me.popup.txtBottom.ui.text);
+
+		SettingsValues.me.dev.showFps.SetValue("true");
+		Assert.True(hFPS.me.root.gameObject.activeSelf);
+		SettingsValues.me.dev.showFps.SetValue("false");
+		Assert.False(hFPS.me.root.gameObject.activeSelf);
+	}
 }
