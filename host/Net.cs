@@ -47,7 +47,7 @@ static class Net
 					c.nowSelected = Kit.UI<Image>(c.gameObject, "Selected");
 				});
 			}));
-			n.netCS = Prefab<Net_CS>("Net_CS");
+			n.netCS = Prefab<Net_CS>("Net_CS", CopsVsBandits);
 			n.bomb = Prefab<NetBomb>("NetBomb");
 			n.netRagDollSync = Prefab<NetRagDollSync>("NetRagDollSync", (r, s) =>
 			{
@@ -117,7 +117,80 @@ static class Net
 			new StartPoses.Item { pos = new Vector3(0, 0, 20) }, new StartPoses.Item { pos = new Vector3(4, 0, 20) },
 			new StartPoses.Item { pos = new Vector3(0, 0, 26) }, new StartPoses.Item { pos = new Vector3(4, 0, 26) },
 		});
+		var cs = Kit.Child(map, "CS_Maps");
+		Kit.Add<EventsList>(cs, l => l.savePostfix = "CS");
+		var port = Kit.Child(cs, "CS_Port");
+		Kit.Add<UI_Event_Item_Info>(port, i => i.txt = "Port");
+		Kit.Add<StartPoses>(Kit.Child(port, "CS_Conter"), p => p.items = new[]
+		{
+			new StartPoses.Item { pos = new Vector3(-20, 0, 0) }, new StartPoses.Item { pos = new Vector3(-20, 0, 4) },
+		});
+		Kit.Add<StartPoses>(Kit.Child(port, "CS_Terror"), p => p.items = new[]
+		{
+			new StartPoses.Item { pos = new Vector3(20, 0, 0), rot = new Vector3(0, 180, 0) }, new StartPoses.Item { pos = new Vector3(20, 0, 4), rot = new Vector3(0, 180, 0) },
+		});
 		return map;
+	}
+
+	// Cops vs bandits: its lobby (team lists, team buttons, kill counts), the weapon shop, the stats board and the
+	// minimap's zone.
+	static void CopsVsBandits(GameObject go, Net_CS cs)
+	{
+		cs.ui = Kit.Add<Net_CS_LobbiUi>(go, u =>
+		{
+			var canvas = Lobby(go, u);
+			u.race = cs;
+			RectTransform Row(string name)
+			{
+				var row = Kit.UI(u.rootLobbiUI, name);
+				Kit.UI<Text>(row, "Place");
+				Kit.UI<Text>(row, "Nik");
+				Kit.UI(row, "Ready");
+				Kit.UI(row, "CUR_USER");
+				return row.GetComponent<RectTransform>();
+			}
+			u.baseUserTerrorItem = Row("Terror");
+			u.baseUserConterItem = Row("Conter");
+			u.baseUserSurItem = Row("Survivor");
+			u.butSelectTerror = Kit.UI<MenuButton>(u.rootLobbiUI, "ToTerror");
+			u.butSelectConter = Kit.UI<MenuButton>(u.rootLobbiUI, "ToConter");
+			u.pressY = Kit.UI(u.rootLobbiUI, "PressY");
+			u.surMode = Kit.UI(u.rootLobbiUI, "Survival");
+			u.rootKillCount = Kit.UI(canvas, "KillCount");
+			u.kill_terrors = Kit.UI<Text>(u.rootKillCount, "Terrors");
+			u.kill_counter = Kit.UI<Text>(u.rootKillCount, "Conters");
+			u.sur_kill_count = Kit.UI<Text>(u.rootKillCount, "Survival");
+			u.player_is_terror = Kit.UI<Image>(u.rootKillCount, "IsTerror");
+			u.player_is_conter = Kit.UI<Image>(u.rootKillCount, "IsConter");
+			u.timeElapse = Kit.UI<Text>(u.rootKillCount, "Time");
+			u.sur_time_elapse = Kit.UI<Text>(u.rootKillCount, "SurTime");
+			u.wrongDirection = Kit.UI(canvas, "WrongDirection");
+			cs.rootBuyWeapone = Kit.UI<Net_CS_BuyWeapone>(canvas, "BuyWeapons", b =>
+			{
+				b.cs = cs;
+				b.baseGroup = Kit.UI(b.gameObject, "Group");
+				Kit.UI<Text>(b.baseGroup, "txt");
+				b.totalPriceTxt = Kit.UI<Text>(b.gameObject, "Total");
+				b.continueBut = Kit.UI<MenuButton>(b.gameObject, "Continue");
+				b.haveMoneyTxt = Kit.UI<Text>(b.gameObject, "Money");
+			});
+			cs.stat = Kit.UI<Net_CS_Stat>(canvas, "Stats", st =>
+			{
+				st.cs = cs;
+				st.baseItem = Kit.UI(st.gameObject, "Item").GetComponent<RectTransform>();
+				foreach (var field in new[] { "IDX", "NIK_NAME", "K", "D", "MONEY", "PING", "TERROR", "CONTER" })
+					Kit.UI<Text>(st.baseItem.gameObject, field);
+				Kit.UI(st.baseItem.gameObject, "CUR_USER");
+				Kit.UI(st.baseItem.gameObject, "DISCONECT");
+				st.kill_terrors = Kit.UI<Text>(st.gameObject, "KillTerrors");
+				st.kill_counter = Kit.UI<Text>(st.gameObject, "KillConters");
+				st.but_change_commant_to_terrors = Kit.UI<MenuButton>(st.gameObject, "ToTerror");
+				st.but_change_commant_to_conter = Kit.UI<MenuButton>(st.gameObject, "ToConter");
+				st.closeBut = Kit.UI<MenuButton>(st.gameObject, "Close");
+				st.splitCommandsLine = Kit.UI(st.gameObject, "Split").GetComponent<RectTransform>();
+			});
+		});
+		cs.miniMap_Zone = Kit.Child(go, "Zone").transform;
 	}
 
 	// The chat's canvas: the message line template, the input line and the name tag template shown over each player.

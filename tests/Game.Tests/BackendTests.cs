@@ -154,16 +154,6 @@ public class BackendTests : World, IDisposable
 		Assert.True(Logged("res 0 ands: test ok, 20 chars: str_data GIP GIP URA"));
 	}
 
-	// The game, booted as the player starts it (single play, the Esc menu).
-	static void Boot()
-	{
-		EngineLoop.SceneNames.Clear();
-		EngineLoop.SceneNames.AddRange(HostScenes.Names);
-		EngineLoop.LayScene = HostScenes.Lay;
-		HostScenes.LayFirst();
-		EngineLoop.Frames(30);
-	}
-
 	// The online page's server browser as the menu holds it: mode tabs, the server row template, buttons and texts.
 	static NetUI_ClinetChoiseServer Browser()
 	{

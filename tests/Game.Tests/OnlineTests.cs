@@ -42,11 +42,8 @@ public class OnlineTests : World, IDisposable
 	static NetManager Server()
 	{
 		ServerArg(1);
-		EngineLoop.SceneNames.Clear();
-		EngineLoop.SceneNames.AddRange(HostScenes.Names);
-		EngineLoop.LayScene = HostScenes.Lay;
-		HostScenes.LayFirst();
-		for (int i = 0; i < 100 && !NetManager.isServer; i++)
+		Boot();
+		for (int i = 0; i < 100 && !(NetManager.isServer && UNet_Settings.me && NetChat.me); i++)
 			EngineLoop.Frame();
 		var ground = new GameObject("Ground");
 		ground.layer = LayerMask.NameToLayer("Static");
@@ -242,12 +239,15 @@ public class OnlineTests : World, IDisposable
 	}
 
 	// A race server (-Mode Race): its online race starts at once, its cars are raced by engine (the car registry of "Misc").
-	NetRace RaceServer(params string[] players)
+	NetRace RaceServer(params string[] players) => EventServer<NetRace>(UNet_Settings.Mode.Race, players);
+
+	// A game server of an event mode (its -Mode argument) with the players on it; the server opens the mode's event at once.
+	T EventServer<T>(UNet_Settings.Mode mode, params string[] players) where T : Net_BaseEvent
 	{
 		Server();
 		foreach (var list in new[] { "engines", "enginesForRace" })
 			((List<CarEngine>)typeof(CarEngine).GetField(list, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
-		UNet_Settings.me.lockMode = UNet_Settings.Mode.Race;
+		UNet_Settings.me.lockMode = mode;
 		Net_EventStartManager.lastTimeStartEvent = -100000;
 		foreach (var nik in players)
 		{
@@ -255,7 +255,7 @@ public class OnlineTests : World, IDisposable
 			clients.Add(Join(nik));
 		}
 		EngineLoop.Frames(2);
-		return (NetRace)Net_BaseEvent.instances.Find(e => e is NetRace);
+		return (T)Net_BaseEvent.instances.Find(e => e is T);
 	}
 	readonly List<NetworkClient> clients = new List<NetworkClient>();
 
@@ -357,6 +357,53 @@ public class OnlineTests : World, IDisposable
 		foreach (var anim in anims)
 			anim.Finish();
 		Assert.Equal(money + 1000, Money.Count);
+	}
+
+	// N8: cops vs bandits: the lobby deals the players into the two teams by balance; when the lobby closes each is
+	// spawned at its team's side with the start money; a team change that would break the balance is refused.
+	[Fact]
+	public void N8_CopsVsBandits_TeamsStartPlacesAndMoney()
+	{
+		var cs = EventServer<Net_CS>(UNet_Settings.Mode.CS, "A", "B");
+		Assert.Equal(Net_BaseEvent.CurState.Lobbi, cs.state);
+		JoinLobby(cs);
+		var a = (Net_CS.CsBasePlayer)cs.GetPlayerByInput(Player(0));
+		var b = (Net_CS.CsBasePlayer)cs.GetPlayerByInput(Player(1));
+		Assert.Equal(Net_CS.commandID_cops, a.data.commandID);
+		Assert.Equal(Net_CS.commandID_terror, b.data.commandID);
+		Wait(30500);
+		Assert.Equal(Net_BaseEvent.CurState.Spawn_AfterLobby, cs.state);
+		Assert.True((Player(0).input.currentPlayer.body_pos - new Vector3(-20, 0, 0)).magnitude < 1);
+		Assert.True((Player(1).input.currentPlayer.body_pos - new Vector3(20, 0, 0)).magnitude < 1);
+		Assert.Equal(800, a.money);
+		Assert.Equal(800, b.money);
+		EngineLoop.Frames(80);
+		var net = Player(0);
+		OnClient(clients[0], net, () => net.baseLobby_cmds.Cmd_CS_TryChangeCommand(cs.gameObject, Net_CS.commandID_terror));
+		Assert.Equal(Net_CS.commandID_cops, a.data.commandID);
+	}
+
+	// N8: a kill pays the killer 300 and the killed 800 and counts for the killer's team.
+	[Fact]
+	public void N8_CopsVsBandits_KillPaysAndCounts()
+	{
+		var cs = EventServer<Net_CS>(UNet_Settings.Mode.CS, "A", "B");
+		JoinLobby(cs);
+		Wait(30500);
+		GroundLoaded();
+		Wait(1600);
+		Wait(2100);
+		Assert.Equal(Net_BaseEvent.CurState.Race, cs.state);
+		var a = (Net_CS.CsBasePlayer)cs.GetPlayerByInput(Player(0));
+		var b = (Net_CS.CsBasePlayer)cs.GetPlayerByInput(Player(1));
+		EngineLoop.Frames(80); // past the 1.5 s that shields a player just spawned
+		Player(0).input.currentPlayer.SetLive(0, false, WhoKill.Init(Player(1).input));
+		Assert.Equal(1, cs.kill_count_terrors);
+		Assert.Equal(0, cs.kill_count);
+		Assert.Equal(1, b.killCount);
+		Assert.Equal(1, a.deadCount);
+		Assert.Equal(800 + 300, b.money);
+		Assert.Equal(800 + 800, a.money);
 	}
 
 	// N9: a chat message goes to everyone: a chat line with the sender's name, and a bubble over the sender's name tag;
