@@ -499,4 +499,21 @@ public class UiTests : World
 		SettingsValues.me.dev.showFps.SetValue("false");
 		Assert.False(hFPS.me.root.gameObject.activeSelf);
 	}
+
+	// The minimap's camera looks down on the player from above and turns with the game camera; a click on
+	// the minimap opens the menu.
+	[Fact]
+	public void U9_MiniMap_FollowsThePlayerAndOpensTheMenuOnClick()
+	{
+		var player = Play();
+		Hold(KeyCode.W, 50);
+		var render = GameUI.me.miniMap.render;
+		var cam = render.useCamera;
+		EngineLoop.Frames(10);
+		Assert.True(new Vector2(player.body_pos.x - cam.transform.position.x, player.body_pos.z - cam.transform.position.z).magnitude < 0.5f);
+		Assert.True(Vector3.Angle(cam.transform.forward, Vector3.down) < 1);
+
+		Click(Center(render));
+		Assert.True(MenuEsc.me);
+	}
 }
