@@ -570,4 +570,107 @@ public class EngineTests : World, System.IDisposable
 		Assert.False(shot.isHitPlayer);
 		Assert.Same(wall.GetComponent<Collider>(), shot.collider);
 	}
+
+	[Fact]
+	public void E14_NavMesh_TheBakerFollowsThePlayerAndBakesAroundIt()
+	{
+		var player = Play();
+		var baker = Inactive("NavMesh");
+		var surface = baker.AddComponent<UnityEngine.AI.NavMeshSurface>();
+		baker.AddComponent<NavigationBaker>();
+		baker.SetActive(true);
+		EngineLoop.Frames(2);
+		Assert.True(Vector3.Distance(player.body.position, baker.transform.position) < 0.1f);
+		Assert.NotNull(surface.navMeshData);
+	}
+
+	static ImposterAtlas LayImposters()
+	{
+		var cam = Inactive("Cam");
+		cam.AddComponent<Cam>().unityCam = cam.AddComponent<Camera>();
+		var go = Inactive("Imposters");
+		go.AddComponent<ImposterMesh>().material = new Material(Shader.Find("Imposter"));
+		go.AddComponent<ImposterManager>();
+		var atlas = go.AddComponent<ImposterAtlas>();
+		cam.SetActive(true);
+		go.SetActive(true);
+		return atlas;
+	}
+
+	[Fact]
+	public void E11_ImposterAtlas_TheImposterMeshDrawsFromTheAtlasTexture()
+	{
+		var atlas = LayImposters();
+		Assert.Same(atlas.texture, ImposterMesh.instance.material.mainTexture);
+	}
+
+	static ImposterJob Job(float size)
+	{
+		var go = new GameObject("Far");
+		go.AddComponent<MeshFilter>().sharedMesh = new Mesh { vertices = new[] { Vector3.zero, new Vector3(size, size, size) }, triangles = new[] { 0, 1, 0 } };
+		var job = new ImposterJob(new Renderer[] { go.AddComponent<MeshRenderer>() });
+		job.ChangeVisible(true);
+		return job;
+	}
+
+	[Fact]
+	public void E11_ImposterAtlas_VisibleImpostersGetSlotsThatHiddenOnesGiveBack()
+	{
+		ImposterManager.jobs.Clear();
+		ImposterManager.texelsPerMeter = 8;
+		LayImposters();
+		var tower = Job(8);
+		var house = Job(4);
+		EngineLoop.Frame();
+		Assert.True(tower.pasted && house.pasted);
+		Assert.Equal(2, tower.pasted_size_w);
+		Assert.NotEqual(tower.pasted_x, house.pasted_x);
+
+		tower.ChangeVisible(false);
+		EngineLoop.Frame();
+		Assert.False(tower.pasted);
+		var next = Job(8);
+		EngineLoop.Frame();
+		Assert.Equal(tower.pasted_x, next.pasted_x);
+		ImposterManager.jobs.Clear();
+	}
+
+	// A flat decal's data, as the map editor saves it (Decal.SaveIt).
+	static NetDataWriter DecalData(byte layer)
+	{
+		var w = new NetDataWriter();
+		w.Put(80f);
+		w.Put(0.009f);
+		w.Put(-1);
+		w.Put((byte)255);
+		w.Put((byte)0);
+		w.Put(layer);
+		w.Put((byte)1);
+		w.Put(0.01f);
+		return w;
+	}
+
+	[Fact]
+	public void E15_Decals_MapDecalsJoinTheRenderListInLayerOrderWhileInView()
+	{
+		var zebra = Prefab("Zebra", go => go.AddComponent<global::DecalData>());
+		WriteMap((zebra, new Vector3(-95, 0, -105), DecalData(130)), (zebra, new Vector3(-85, 0, -105), DecalData(110)));
+		var main = Inactive("Nuligine");
+		main.AddComponent<Nuligine>();
+		main.AddComponent<Created>();
+		main.SetActive(true);
+		Decal.Arr.instance.m_sDiffuse.Clear();
+		CameraAt(new Vector3(-90, 3, -110));
+		LoadMap(zebra);
+		FramesUntil(() => Decal.Arr.instance.m_sDiffuse.Count == 2);
+		var list = Decal.Arr.instance.m_sDiffuse;
+		Assert.Equal(2, list.Count);
+		Assert.Equal(110, list[0].order_layer);
+		Assert.Equal(new Vector3(-85, 0, -105), list[0].transform.position);
+		Assert.True(list[0].mesh.isFlat && list[0].mesh.GetMeshForRender());
+
+		CameraAt(new Vector3(300, 3, 300));
+		EngineLoop.Frames(5);
+		Assert.Empty(list);
+	}
 }
