@@ -659,4 +659,117 @@ public class RaceTests : World
 		Assert.True(car.body_pos.z - start.z > 1);
 		Assert.True(ai.complite > wasComplite + 1);
 	}
+
+	// The HUD's radial progress items (the respawn hold among them).
+	static UI_EventProgressCenter LayProgressCenter()
+	{
+		var go = Kit.UI(GameUI.me.rectUI.gameObject, "ProgressCenter", false);
+		return Kit.Add<UI_EventProgressCenter>(go, c =>
+		{
+			c.baseItem = Kit.UI(go, "Item");
+			Kit.UI<RawImage>(c.baseItem, "img", r => r.material = new Material(Shader.Find("UI/Default")));
+			Hud.Text(c.baseItem, "txt");
+			c.items.Add(new UI_EventProgressCenter.Item { name = "#[Respawn]", type = UI_EventProgressCenter.Type.Respaum, time = 1000 });
+			go.SetActive(true);
+		});
+	}
+
+	// R6: holding the respawn button in a checkpoint race fills the progress item for a second, then puts the car
+	// back on the last gate taken.
+	[Fact]
+	public void R6_Respawn_HoldingTheButtonPutsTheCarBackAtTheLastGate()
+	{
+		LayMisc();
+		var center = LayProgressCenter();
+		var race = (Race2)StartEvent("Sprint_1");
+		var gate = race.racePoints.basePoints[0].transform;
+		DriveTo(gate);
+		EngineLoop.Frames(50);
+		var car = (CarControl)user.parent_control;
+		car.SetPosAndRot(new Vector3(40, 0.6f, 50), Quaternion.Euler(0, 0, 90));
+		Input.SetKey(KeyCode.R, true);
+		EngineLoop.Frames(25);
+		Assert.True(center.gameObject.activeSelf);
+		Assert.True(Vector3.Distance(car.body_pos, gate.position) > 20);
+		EngineLoop.Frames(30);
+		Input.SetKey(KeyCode.R, false);
+		Assert.True(Vector3.Distance(car.body_pos, gate.position) < 2);
+		Assert.True(Vector3.Angle(car.body.rotation * Vector3.up, Vector3.up) < 5);
+	}
+
+	// The phone's car delivery app: the owned cars' list, the delivery options, the progress bar, the closed panel;
+	// and the delivery progress window that Nuligine holds.
+	static App_DeliveryCar LayDeliveryApp()
+	{
+		Nuligine.me.ui.deliveryUI = Kit.Prefab<DeliveryCarUI>("DeliveryUI", (go, d) =>
+		{
+			Canvas(go);
+			Kit.Set(d, "_percent", Kit.UI<Text>(go, "Percent"));
+			Kit.Set(d, "_progressRect", Kit.UI<RectTransform>(Kit.UI(go, "Bar"), "Fill"));
+		});
+		var go = Kit.UI(GameUI.me.rectUI.gameObject, "App_DeliveryCar", false);
+		return Kit.Add<App_DeliveryCar>(go, a =>
+		{
+			var list = Kit.UI(go, "Cars");
+			a.carScrollList = Kit.Add<CarUI_ScrollList>(list, l =>
+			{
+				l.baseCarItem = Kit.UI<CarUI_ScrollList_Item>(list, "Car", i =>
+				{
+					i.carNameTxt = Hud.Text(i.gameObject, "Name");
+					i.idx = Kit.UI<Text>(i.gameObject, "Idx");
+					i.carImg = Kit.UI<LoadTextureFromResource>(i.gameObject, "Img");
+					i.nowSelected = Kit.UI<Image>(i.gameObject, "Selected");
+				});
+			});
+			a.delivery_slow = Kit.UI<MenuButton>(go, "Slow");
+			a.delivery_normal = Kit.UI<MenuButton>(go, "Normal");
+			a.delivery_fast = Kit.UI<MenuButton>(go, "Fast");
+			a.watchLoading = Kit.UI<Image>(go, "WatchLoading");
+			a.watch = Kit.UI<MenuButton>(go, "Watch");
+			a.delivering = Kit.UI<RectTransform>(go, "Delivering");
+			a.progress = Kit.UI<RectTransform>(a.delivering.gameObject, "Progress", r => r.sizeDelta = new Vector2(300, 20));
+			a.selectCarName = Kit.UI<Text>(go, "CarName");
+			a.selectCarImg = Kit.UI<LoadTextureFromResource>(go, "CarImg");
+			var closed = Kit.UI(go, "Closed");
+			Kit.Set(a, "delivery_closed", closed);
+			Kit.Set(a, "delivery_closed_progress", Kit.UI<RectTransform>(closed, "Progress"));
+		});
+	}
+
+	// R14: the phone lists the owned cars; the slow delivery costs 800 coins, fills its bar over 30 s and brings the
+	// car beside the player; the delivery buttons stay closed for a minute after.
+	[Fact]
+	public void R14_CarDelivery_PaysWaitsAndBringsTheCarBesideThePlayer()
+	{
+		LayMisc(events: false);
+		CarSell.BuyCar("Sedan");
+		Money.Add(1000, "test");
+		var app = LayDeliveryApp();
+		app.gameObject.SetActive(true);
+		EngineLoop.Frame();
+		var item = app.carScrollList.GetComponentsInChildren<CarUI_ScrollList_Item>()[0];
+		Assert.Equal("Sedan", item.carName);
+		item.PressEvent();
+		EngineLoop.Frame();
+		Assert.True(app.delivery_slow.gameObject.activeSelf);
+
+		app.Delivery(app.delivery_slow);
+		Assert.Equal(200, Money.Count);
+		EngineLoop.Frame();
+		Assert.True(app.delivering.gameObject.activeSelf);
+		Assert.False(app.delivery_slow.gameObject.activeSelf);
+		Later(15000);
+		EngineLoop.Frame();
+		Assert.InRange(app.progress.sizeDelta.x, 150, 170);
+		Assert.Null(System.Array.Find(Object.FindObjectsOfType<CarControl>(), c => c.inputOwner == InputControl.firstUser));
+		Later(15100);
+		EngineLoop.Frames(2);
+		var car = System.Array.Find(Object.FindObjectsOfType<CarControl>(), c => c.inputOwner == InputControl.firstUser);
+		Assert.True(Vector3.Distance(car.body_pos, user.body_pos) < 5);
+		Assert.False(app.delivering.gameObject.activeSelf);
+		Assert.False(app.delivery_slow.gameObject.activeSelf);
+
+		app.Delivery(app.delivery_fast);	// no diamonds: nothing happens
+		Assert.Empty(DeliveryCarUI.deliverys);
+	}
 }
