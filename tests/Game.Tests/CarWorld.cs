@@ -83,6 +83,13 @@ static class CarWorld
 			d.addSpreyEveryShot = 1;
 			data.SetActive(true);
 		}
+		var bomb = main.weapones.bomb.gameObject;
+		if (!bomb.GetComponent<Bomb>())
+		{
+			bomb.AddComponent<Rigidbody>().mass = 1;
+			bomb.AddComponent<BoxCollider>().size = new Vector3(0.2f, 0.1f, 0.2f);
+			bomb.AddComponent<Bomb>();
+		}
 		var models = PlayerGlobalData.me.weapones;
 		if (!models.Ak47)
 		{

@@ -84,6 +84,35 @@ public class WeaponTests : World, IDisposable
 		Assert.True(shooter.isMarkAsAnamyForCurUser > 0);
 	}
 
+	// W3: the magnet bomb thrown at a car (the throw clip's event sent as the clip sends it) sticks to it, the
+	// detonator button (Q) shows, and pressing it from a safe distance blows the bomb up with the car.
+	[Fact]
+	public void W3_MagnetBomb_SticksToTheCarAndTheDetonatorBlowsItUp()
+	{
+		var player = CarWorld.Game();
+		var bomb = player.TakeGun(Weapone.Type.Player_BombMagnet, 2, false);
+		player.SetSelectWeapone(bomb);
+		EngineLoop.Frames(20);
+		var ahead = Cam.me.unityCam.transform.forward;
+		ahead.y = 0;
+		var car = CarWorld.Car(player.body_pos + ahead.normalized * 3.5f, Quaternion.LookRotation(ahead).eulerAngles.y + 90);
+		EngineLoop.Frames(5);
+		player.animator.gameObject.SendMessage("AnimEvent_Shot", null, SendMessageOptions.RequireReceiver);
+		Assert.Equal(1, bomb.totalBulletsCount);
+		EngineLoop.Frames(30);
+		var thrown = Bomb.ListActiveBombs.Single();
+		Assert.Same(car.body.transform, thrown.transform.parent);
+		Assert.True(Bomb.isNeedShowDitonatorButUI(player.input));
+		player.SetPosAndRot(player.body_pos - ahead.normalized * 25, player.body_rot);
+		EngineLoop.Frames(2);
+		Input.SetKey(KeyCode.Q, true);
+		EngineLoop.Frames(2);
+		Input.SetKey(KeyCode.Q, false);
+		EngineLoop.Frames(2);
+		Assert.True(car.isDead);
+		Assert.Empty(Bomb.ListActiveBombs);
+	}
+
 	// W7: the guns the player owns are saved (PlayerPrefs "ownWeapone", Base64 XML) when one is taken, and the
 	// next game gives them back with their bullets, the selected one in hand.
 	[Fact]
