@@ -32,7 +32,12 @@ static class People
 			var hips = Skeleton(model);
 			Transform Bone(HumanBodyBones b) => Find(hips, b.ToString());
 
-			p.ragdoll = Kit.Add<PlayerRagDoll>(go, r => { r.Hips = hips; r.Head = Bone(HumanBodyBones.Head); });
+			p.ragdoll = Kit.Add<PlayerRagDoll>(go, r =>
+			{
+				r.Hips = hips;
+				r.Head = Bone(HumanBodyBones.Head);
+				r.rootBodyParts = Kit.Add<PlayerRagDoll_Item>(hips.gameObject, i => { i.player = p; i.tr = hips; i.boneType = HumanBodyBones.Hips; i.boneExits = true; });
+			});
 			p.player_ik = Kit.Add<PlayerIK>(go, k =>
 			{
 				k.player = p;
@@ -43,7 +48,7 @@ static class People
 				k.door_ik = Kit.Add<PlayerDoorIK>(go, d => d.player = p);
 				k.Aim = Kit.Add<AimIK>(model);
 			});
-			p.physics = Kit.Add<PlayerPhysics>(go, f => f.player = p);
+			p.physics = Kit.Add<PlayerPhysics>(body, f => f.player = p);
 			Kit.Add<PlayerJump>(go, j => j.player = p);
 			p.enterTo = Kit.Add<PlayerEnterTo>(go);
 			p.sound = Kit.Add<PlayerSound>(go);
@@ -76,11 +81,24 @@ static class People
 				a.lShoulder = Bone(HumanBodyBones.LeftShoulder);
 				a.rShoulder = Bone(HumanBodyBones.RightShoulder);
 			});
-			p.log = Kit.Add<ControlLog>(go, l => l.control = p);
+			p.log = Kit.Add<ControlLog>(body, l => l.control = p);
 			p.meshes_loader = Kit.Add<MeshesLoader>(go, m => { m.control = p; m.res_name = "Male"; });
 			p.prefabName = "Male";
 			p.view.isMan = true;
 			p.view.Vitality = 100;
+		});
+	}
+
+	// The ragdoll that PlayerGlobalData instantiates for a knocked-down human: one body for the hips that the
+	// skeleton's hips follow (a box, as long as the human lying down).
+	internal static RagDoll RagDoll()
+	{
+		return Kit.Prefab<RagDoll>("RagDoll", (go, r) =>
+		{
+			var hips = Kit.Child(go, "Hips");
+			Kit.Add<Rigidbody>(hips, b => b.mass = 70);
+			Kit.Add<BoxCollider>(hips, c => c.size = new Vector3(0.5f, 0.3f, 1.8f));
+			r.rootBodyParts = Kit.Add<RagDoll_Bone>(hips, b => { b.tr = hips.transform; b.boneType = HumanBodyBones.Hips; });
 		});
 	}
 
