@@ -91,7 +91,7 @@ namespace UnityEngine
 			if (sa.Reach <= sb.Reach) p = sb.Surface(sa.c, out n);
 			else { p = sa.Surface(sb.c, out n); n = -n; }
 			Rigidbody ra = a.attachedRigidbody, rbb = b.attachedRigidbody;
-			Vector3 va = ra != null ? ra.GetPointVelocity(p) : Vector3.zero, vb = rbb != null ? rbb.GetPointVelocity(p) : Vector3.zero;
+			Vector3 va = ra != null ? ra.GetPointVelocity(p) + ra.stopped : Vector3.zero, vb = rbb != null ? rbb.GetPointVelocity(p) + rbb.stopped : Vector3.zero;
 			float inv = InverseMass(ra) + InverseMass(rbb);
 			float closing = Mathf.Max(0f, Vector3.Dot(vb - va, n));
 			Vector3 imp = inv > 0 ? n * (closing / inv) : Vector3.zero;

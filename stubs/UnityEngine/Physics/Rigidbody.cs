@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine's Rigidbody and ForceMode (plain integration each fixed step, no solver).
+// Stand-in for UnityEngine's Rigidbody and ForceMode (plain integration each fixed step; the one solver rule:
+// solid static colliders stop the body's solid colliders).
 using System;
 
 namespace UnityEngine
@@ -114,9 +115,41 @@ namespace UnityEngine
 			return hasExtent;
 		}
 
+		// The velocity that static colliders took away this step (the collision reports the impulse of it).
+		internal Vector3 stopped;
+
+		// The move d as far as solid static colliders (no Rigidbody) let the body's solid colliders go: up to the
+		// first touch; along a surface it already touches, not into it. The velocity into the surface is lost.
+		Vector3 Stop(Vector3 d)
+		{
+			if (!detectCollisions || d.sqrMagnitude < 1e-12f) return d;
+			var own = new System.Collections.Generic.List<Shape>();
+			foreach (var col in GetComponentsInChildren<Collider>())
+				if (col.enabled && !col.isTrigger && col.attachedRigidbody == this && col.GetShape(out var s)) own.Add(s);
+			if (own.Count == 0) return d;
+			var solid = Physics.Live<Collider>(c => c.enabled && !c.isTrigger && c.attachedRigidbody == null);
+			foreach (var target in solid)
+			{
+				if (!target.GetShape(out var ts)) continue;
+				foreach (var s in own)
+				{
+					float len = d.magnitude;
+					if (len < 1e-6f) return d;
+					if (!Shape.Sweep(s, d / len, len, ts, out float at)) continue;
+					ts.Surface(s.Moved(d / len * at).c, out Vector3 n);
+					float into = Vector3.Dot(v, n);
+					if (at > 0) d = d / len * at;
+					else if (Vector3.Dot(d, n) < 0) d -= n * Vector3.Dot(d, n);
+					if (into < 0) { v -= n * into; stopped += n * into; }
+				}
+			}
+			return d;
+		}
+
 		// One fixed step: forces, gravity, drag, then velocity into the transform.
 		internal void Integrate(float dt)
 		{
+			stopped = Vector3.zero;
 			if (isKinematic || sleeping) { accel = dv = angAccel = angDv = Vector3.zero; return; }
 			v += accel * dt + dv;
 			if (useGravity) v += Physics.gravity * dt;
@@ -129,7 +162,7 @@ namespace UnityEngine
 			Transform t = transform;
 			Vector3 lc = centerOfMass;
 			Quaternion rot = t.rotation;
-			Vector3 c = t.position + rot * lc + v * dt;
+			Vector3 c = t.position + rot * lc + Stop(v * dt);
 			float ang = w.magnitude * dt;
 			if (ang > 0) rot = (Quaternion.AngleAxis(ang * Mathf.Rad2Deg, w.normalized) * rot).normalized;
 			t.rotation = rot;
