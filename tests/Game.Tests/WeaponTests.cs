@@ -150,6 +150,54 @@ public class WeaponTests : World, IDisposable
 		return bonus;
 	}
 
+	// W6: an armed passer-by who dies drops his gun as loot with his bullets; the player who walks onto it
+	// takes the gun, and the loot goes; an aspirin loot heals.
+	[Fact]
+	public void W6_Loot_DeadManDropsHisGunThePlayerPicksItUpAspirinHeals()
+	{
+		var player = CarWorld.Game();
+		var data = new GameObject("LootGlobalData");
+		data.SetActive(false);
+		data.AddComponent<LootGlobalData>().loots = new[] { LootPrefab(Loot.Type.Weapone, Weapone.Type.Player_Uzi), LootPrefab(Loot.Type.Aspirine, Weapone.Type.Unknow) };
+		data.SetActive(true);
+		var man = (PlayerControl)ControlArray.byType(ControlArray.Type.Human).GetOrCreateByName("Male").control;
+		man.SetPosAndRot(player.body_pos + new Vector3(0, 0, 6), Quaternion.identity);
+		var uzi = man.TakeGun(Weapone.Type.Player_Uzi, 40, false);
+		man.SetSelectWeapone(uzi);
+		EngineLoop.Frames(2);
+		man.SetLive(0);
+		var loot = Created.me.Loots.GetComponentInChildren<Loot>();
+		Assert.Equal(Weapone.Type.Player_Uzi, loot.weponeType);
+		Assert.Null(man.GetWeapone(Weapone.Type.Player_Uzi));
+		player.SetPosAndRot(loot.transform.position, player.body_rot);
+		EngineLoop.Frames(3);
+		Assert.Equal(uzi.totalBulletsCount, player.GetWeapone(Weapone.Type.Player_Uzi).totalBulletsCount);
+		Assert.False(loot.gameObject.activeSelf);
+
+		player.SetLive(40);
+		var aspirin = LootGlobalData.me.TryCreateOne(new LootGlobalData.InitData { lootType = Loot.Type.Aspirine, setBulletsCount = 15, setPos = player.body_pos + new Vector3(3, 0, 0) }, null);
+		player.SetPosAndRot(aspirin.transform.position, player.body_rot);
+		EngineLoop.Frames(3);
+		Assert.Equal(55, player.live);
+	}
+
+	static Loot LootPrefab(Loot.Type type, Weapone.Type gun)
+	{
+		return CarWorld.Asset("Loot_" + type, g =>
+		{
+			g.AddComponent<BoxCollider>().isTrigger = true;
+			var loot = g.AddComponent<Loot>();
+			loot.type = type;
+			loot.weponeType = gun;
+			loot.mesh = new GameObject("Mesh").transform;
+			loot.plane = new GameObject("Plane").transform;
+			loot.mesh.SetParent(g.transform, false);
+			loot.plane.SetParent(g.transform, false);
+			loot.moveCurve = g.AddComponent<MoveUpDown>();
+			loot.moveCurve.curve = AnimationCurve.Linear(0, 0, 1, 0.2f);
+		}).GetComponent<Loot>();
+	}
+
 	// W7: the guns the player owns are saved (PlayerPrefs "ownWeapone", Base64 XML) when one is taken, and the
 	// next game gives them back with their bullets, the selected one in hand.
 	[Fact]
