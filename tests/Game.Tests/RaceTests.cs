@@ -772,4 +772,43 @@ public class RaceTests : World
 		app.Delivery(app.delivery_fast);	// no diamonds: nothing happens
 		Assert.Empty(DeliveryCarUI.deliverys);
 	}
+
+	// R10: a mission car is taken from the car pool when the camera comes within its spawn distance, set on its point,
+	// and tells its FSM when it is loaded, when the user gets in and out and when it dies; far away it goes back.
+	[Fact]
+	public void R10_MissionCar_SpawnsNearTheCameraAndReportsToItsFsm()
+	{
+		LayMisc(events: false);
+		var go = new GameObject("MissionCar");
+		go.SetActive(false);
+		go.transform.position = user.body_pos + new Vector3(6, 0, 0);
+		var fsm = go.AddComponent<PlayMakerFSM>();
+		var mis = go.AddComponent<Mis_Car>();
+		mis.file_guid = "Sedan";
+		go.SetActive(true);
+		EngineLoop.Frame();
+		var car = mis.GetCreatedCar();
+		Assert.True(Vector3.Distance(car.body_pos, go.transform.position) < 1.5f);
+		Assert.Equal(new[] { "CarLoaded" }, fsm.Fsm.Events);
+
+		user.SetParentControl(car);
+		EngineLoop.Frames(2);
+		Assert.Contains("UserEnter2Car", fsm.Fsm.Events);
+		user.SetParentControl(null);
+		EngineLoop.Frames(2);
+		Assert.Contains("UserLeaveCar", fsm.Fsm.Events);
+		mis.Kill();
+		EngineLoop.Frames(2);
+		Assert.Contains("CarDead", fsm.Fsm.Events);
+
+		var far = new GameObject("FarCar");
+		far.SetActive(false);
+		far.transform.position = user.body_pos + new Vector3(300, 0, 0);
+		far.AddComponent<PlayMakerFSM>();
+		var farMis = far.AddComponent<Mis_Car>();
+		farMis.file_guid = "Sedan";
+		far.SetActive(true);
+		EngineLoop.Frames(2);
+		Assert.Null(farMis.GetCreatedCar());
+	}
 }
