@@ -175,6 +175,34 @@ public class EngineTests : World, System.IDisposable
 		Assert.Equal(1, loader.Instance_Count);
 	}
 
+	[Fact]
+	public void E1_MapStreaming_ObjectsAboveTheDensitySettingStayAway()
+	{
+		var bench = Prefab("Bench", go => go.AddComponent<Quality>().from = go.GetComponent<Quality>().to = 60);
+		WriteMap((bench, new Vector3(-95, 0, -105), null));
+		LayNuligine();
+		CameraAt(new Vector3(-90, 3, -110));
+		var loader = LoadMap(bench);
+		EngineLoop.Frames(5);
+		var made = Instances("Bench")[0].gameObject;
+		Assert.True(made.activeSelf);
+		try
+		{
+			Settings.objects_dencity = 40;
+			loader.mapPro.UpdateObjectsDencity();
+			EngineLoop.Frames(5);
+			Assert.False(made.activeSelf);
+			Settings.objects_dencity = 100;
+			loader.mapPro.UpdateObjectsDencity();
+			EngineLoop.Frames(5);
+			Assert.True(made.activeSelf);
+		}
+		finally
+		{
+			Settings.objects_dencity = 100;
+		}
+	}
+
 	static Weather LayWeather(GameObject manager, string name, bool night, Color fog)
 	{
 		var go = new GameObject(name);
@@ -672,5 +700,48 @@ public class EngineTests : World, System.IDisposable
 		CameraAt(new Vector3(300, 3, 300));
 		EngineLoop.Frames(5);
 		Assert.Empty(list);
+	}
+
+	[Fact]
+	public void E7_Pools_PooledObjectsAreHandedOutAgainAndReturnedByType()
+	{
+		LayNuligine();
+		var bonus = Prefab("Bonus", go => go.AddComponent<BonusBox>());
+		var crate = Prefab("Crate");
+		var a = CachObj.me.Get(Vector3.one, Quaternion.identity, bonus);
+		var b = CachObj.me.Get(Vector3.zero, Quaternion.identity, crate);
+		Assert.Equal(Vector3.one, a.obj.transform.position);
+		Assert.NotSame(a, CachObj.me.Get(bonus));
+
+		CachObj.me.AllByTypeReturnToCach<BonusBox>();
+		Assert.False(a.obj.activeSelf);
+		Assert.True(b.obj.activeSelf);
+		Assert.Same(a, CachObj.me.Get(bonus));
+		Assert.True(a.obj.activeSelf);
+	}
+
+	[Fact]
+	public void E8_Physics_WheelAndCameraRaysSkipTheirOwnBodiesAndTriggers()
+	{
+		var car = new GameObject("Car");
+		var body = car.AddComponent<Rigidbody>();
+		car.AddComponent<BoxCollider>().size = new Vector3(2, 1, 4);
+		var zone = new GameObject("Zone");
+		zone.transform.position = new Vector3(0, -1, 0);
+		var trigger = zone.AddComponent<BoxCollider>();
+		trigger.isTrigger = true;
+		var ground = new GameObject("Ground");
+		ground.transform.position = new Vector3(0, -2, 0);
+		ground.AddComponent<BoxCollider>().size = new Vector3(50, 1, 50);
+		var from = new Vector3(0, 2, 0);
+		var down = Vector3.down;
+		var hit = new RaycastHit();
+		Assert.True(hPhysics.RaycastWheel(ref from, ref down, ref hit, 10, body));
+		Assert.Same(ground.GetComponent<Collider>(), hit.collider);
+
+		var eye = new Vector3(0, 0, -10);
+		Assert.True(hPhysics.CamRayCast(new Ray(eye, Vector3.forward), ref hit, 20, null, null));
+		Assert.Same(car.transform, hit.transform);
+		Assert.False(hPhysics.CamRayCast(new Ray(eye, Vector3.forward), ref hit, 20, car.transform, null));
 	}
 }
