@@ -198,6 +198,28 @@ public class WeaponTests : World, IDisposable
 		}).GetComponent<Loot>();
 	}
 
+	// W10: the HUD's weapon button shows the gun in hand with its magazine and the bullets left; shots widen
+	// the crosshair.
+	[Fact]
+	public void W10_WeaponeHud_ShowsTheAmmoAndShotsWidenTheCrosshair()
+	{
+		var player = CarWorld.Game();
+		var gun = player.TakeGun(Weapone.Type.Player_Deagle, 20, false);
+		player.SetSelectWeapone(gun);
+		EngineLoop.Frames(5);
+		var item = WeaponeUI_Tool.me.mainItem;
+		Assert.Equal("12", item.count.text);
+		Assert.Equal("8", item.count2.text);
+		float calm = WeaponePointer_UI.me.moveRight.anchoredPosition.x;
+		Input.SetKey(KeyCode.Mouse0, true);
+		EngineLoop.Frames(12);
+		Input.SetKey(KeyCode.Mouse0, false);
+		EngineLoop.Frames(2);
+		Assert.Equal(gun.bulletsInMagazin.ToString(), item.count.text);
+		Assert.NotEqual("12", item.count.text);
+		Assert.True(WeaponePointer_UI.me.moveRight.anchoredPosition.x > calm);
+	}
+
 	// W7: the guns the player owns are saved (PlayerPrefs "ownWeapone", Base64 XML) when one is taken, and the
 	// next game gives them back with their bullets, the selected one in hand.
 	[Fact]
