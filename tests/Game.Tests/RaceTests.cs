@@ -811,4 +811,82 @@ public class RaceTests : World
 		EngineLoop.Frames(2);
 		Assert.Null(farMis.GetCreatedCar());
 	}
+
+	// R12: the defence mission spawns its targets wave by wave at its spawn points, tells the player between waves,
+	// and sends its FSM the win event once every target of the last wave is killed.
+	[Fact]
+	public void R12_DefenseWithWaves_SpawnsWavesAndWinsWhenAllAreKilled()
+	{
+		LayMisc(events: false);
+		var go = new GameObject("Defense");
+		go.SetActive(false);
+		var fsm = go.AddComponent<PlayMakerFSM>();
+		var target = Kit.Child(go, "Target", false);
+		var point = Kit.Child(go, "Spawn");
+		point.transform.position = new Vector3(10, 0, 20);
+		var mis = Kit.Add<Mis_DefenseWithWaves>(go, m =>
+		{
+			m.Target = target;
+			m.SpawnPoints = new List<GameObject> { point };
+			m.Waves = new List<Mis_DefenseWithWaves.Wave> { new Mis_DefenseWithWaves.Wave { CountCreate = 2, MinCreateForOneTime = 1, MaxCreateForOneTime = 1 }, new Mis_DefenseWithWaves.Wave { CountCreate = 1, MinCreateForOneTime = 1, MaxCreateForOneTime = 1 } };
+			m.DelayBetweenWaves = 0.2f;
+			m.DelayBetweenSpawnFrom = m.DelayBetweenSpawnTo = 0;
+			m.MessageBetweenWaves = "Wave";
+			m.WinEvent = "Win";
+		});
+		go.SetActive(true);
+		List<Transform> Targets() => new List<Transform>(System.Array.FindAll(go.GetComponentsInChildren<Transform>(), t => t.name.StartsWith("Target ")));
+
+		mis.Spawn();
+		EngineLoop.Frame();
+		Assert.Single(Targets());
+		Assert.Equal(point.transform.position, Targets()[0].position);
+		mis.BotDead();
+		EngineLoop.Frame();
+		Assert.Equal(2, Targets().Count);
+		mis.BotDead();
+		Assert.True(GameUI.me.popup.gameObject.activeSelf);
+		Assert.Equal("#[Wave]\n\r1\\2", GameUI.me.popup.txtCenter.text);
+		EngineLoop.Frames(2);
+		Assert.Equal(2, Targets().Count);
+		EngineLoop.Frames(10);
+		Assert.Equal(3, Targets().Count);
+		Assert.Empty(fsm.Fsm.Events);
+		mis.BotDead();
+		Assert.Equal(new[] { "Win" }, fsm.Fsm.Events);
+	}
+
+	// R12: in the hold-speed mission the car must keep its speed between the limits; standing still past the delay
+	// kills the car.
+	[Fact]
+	public void R12_HoldSpeed_TooSlowPastTheDelayKillsTheCar()
+	{
+		LayMisc(events: false);
+		var go = new GameObject("HoldSpeed");
+		go.SetActive(false);
+		go.transform.position = user.body_pos + new Vector3(6, 0, 0);
+		go.AddComponent<PlayMakerFSM>();
+		var car = Kit.Add<Mis_Car>(go, c => c.file_guid = "Sedan");
+		var mis = Kit.Add<Mis_HoldSpeed>(go, m =>
+		{
+			m.Car = car;
+			m.MinSpeed = 20;
+			m.MaxSpeed = 90;
+			m.DelayBeforeLoseWhenSpeedIsNormal = 0.5f;
+			m.SpeedMeterUi = Kit.Prefab<SpeedMeterUI>("SpeedMeter", (p, u) =>
+			{
+				Canvas(p);
+				Kit.Set(u, "_text", Hud.Text(p, "Text"));
+				Kit.Set(u, "_speedText", Kit.UI<Text>(p, "Speed"));
+				Kit.Set(u, "_progressRect", Kit.UI<Image>(Kit.UI(p, "Bar"), "Fill").rectTransform);
+			});
+		});
+		go.SetActive(true);
+		EngineLoop.Frame();
+		mis.Init();
+		EngineLoop.Frames(15);
+		Assert.True(car.GetCreatedCar().isAlive);
+		EngineLoop.Frames(15);
+		Assert.True(car.GetCreatedCar().isDead);
+	}
 }
