@@ -56,6 +56,67 @@ public class CarTests : World, IDisposable
 		Assert.True(car.body_linear.z < speed - 2);
 	}
 
+	// C9: a car delivered to the player stands beside him, his, with its saved tuning; at a home garage the
+	// player's step into its zone opens the car menu for that garage, the car chosen appears inside, and the door
+	// opens as he walks up to it.
+	[Fact]
+	public void C9_Delivery_CarComesToThePlayerAndToHisGarage()
+	{
+		var player = CarWorld.Game();
+		var tuned = CarWorld.Car(player.body_pos + new Vector3(40, 0, 0));
+		tuned.carMaterial.body.color = new Color(0.1f, 0.2f, 0.9f, 1);
+		tuned.GetComponent<CarSaveLoad>().Save();
+		CarShop_Item.CreateDeliveryCar("Sedan");
+		var car = ControlArray.byType(ControlArray.Type.Car).used_items.Last().control as CarControl;
+		Assert.InRange((car.body_pos - player.body_pos).magnitude, 1, 4);
+		Assert.Same(player.input, car.inputOwner);
+		Assert.Equal(tuned.carMaterial.body.color, car.carMaterial.body.color);
+
+		var door = Garage(player.body_pos + new Vector3(0, 0, 20));
+		player.SetPosAndRot(door.sphere.transform.position, player.body_rot);
+		EngineLoop.Frames(3);
+		Assert.Same(door, MenuEsc.me.nowSelectCarForGarage);
+		CarShop_Item.CreateDeliveryCar("Sedan");
+		var inGarage = ControlArray.byType(ControlArray.Type.Car).used_items.Last().control as CarControl;
+		Assert.InRange((inGarage.body_pos - door.spawnCarPos.position).magnitude, 0, 1.5f);
+		player.SetPosAndRot(door.transform.position, player.body_rot);
+		EngineLoop.Frames(3);
+		Assert.True(door.doorAnimator.GetBool("open"));
+	}
+
+	// A home garage (scene data): its door zone, the sphere before it that opens the car menu, the place where
+	// the car appears and the box checked for cars left inside.
+	static GarageDoor Garage(Vector3 at)
+	{
+		var go = new GameObject("Garage");
+		go.SetActive(false);
+		go.transform.position = at;
+		go.AddComponent<BoxCollider>().isTrigger = true;
+		var door = go.AddComponent<GarageDoor>();
+		door.door = new GameObject("Door").transform;
+		door.door.SetParent(go.transform, false);
+		door.doorAnimator = door.door.gameObject.AddComponent<Animator>();
+		door.openSound = go.AddComponent<AudioSource>();
+		door.closeSound = go.AddComponent<AudioSource>();
+		door.spawnCarPos = new GameObject("SpawnCar").transform;
+		door.spawnCarPos.SetParent(go.transform, false);
+		door.spawnCarPos.localPosition = new Vector3(0, 0, 6);
+		door.removeWhoInsideBox = new GameObject("Inside").transform;
+		door.removeWhoInsideBox.SetParent(go.transform, false);
+		door.removeWhoInsideBox.localPosition = new Vector3(0, 1, 6);
+		door.removeWhoInsideBox.localScale = new Vector3(4, 2, 7);
+		var sphere = new GameObject("Sphere");
+		sphere.transform.SetParent(go.transform, false);
+		sphere.transform.localPosition = new Vector3(0, 0, -6);
+		sphere.AddComponent<BoxCollider>().isTrigger = true;
+		door.sphere = sphere.AddComponent<GarageDoorSphere>();
+		door.sphere.door = door;
+		door.sphere.viewObj = new GameObject("View");
+		door.sphere.viewObj.transform.SetParent(sphere.transform, false);
+		go.SetActive(true);
+		return door;
+	}
+
 	// C10: the player sits at the wheel (the car is handled by the user, handbrake off); E asks to get out, the
 	// exit clip's events (sent as the clip sends them) finish it: the seat is free and the empty car holds its handbrake.
 	[Fact]
