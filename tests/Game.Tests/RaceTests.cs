@@ -889,4 +889,35 @@ public class RaceTests : World
 		EngineLoop.Frames(15);
 		Assert.True(car.GetCreatedCar().isDead);
 	}
+
+	// R5: in a combat race the fire zone opens when the user drives through it: its wall goes, the user's car weapons
+	// are made and filled, and aiming is on; a car killed in this race flies up, comes back to 70 health after
+	// 2.5 s and respawns on the track a second later.
+	[Fact]
+	public void R5_CombatRace_FireZoneArmsTheCarsAndAKilledCarRespawns()
+	{
+		LayMisc();
+		var race = (Race)StartEvent("Fire_1");
+		Assert.True(race.isHaveFireZone());
+		var bot = race.racers.Find(r => !r.isUser());
+		GoAfterLoading();
+		var zone = Object.FindObjectOfType<RaceFireZone>();
+		Assert.False(RaceFireZone.isOpened);
+		DriveTo(zone.transform);
+		Assert.True(RaceFireZone.isOpened);
+		Assert.False(zone.disableMesh.activeSelf);
+		var car = (CarControl)user.parent_control;
+		Assert.True(user.input.ai.GetAiRacing().fire_to.enabled);
+		Assert.Contains(car.weapones, w => w.type == Weapone.Type.CarRocket && w.totalBulletsCount > 0);
+
+		var botCar = (CarControl)bot.currentOrParent;
+		botCar.SetLive(0);
+		Assert.True(botCar.GetComponent<Race_CarKill>());
+		EngineLoop.Frames(130);
+		Assert.Equal(70, botCar.live);
+		Assert.False(botCar.GetComponent<Race_CarRespaum>());
+		EngineLoop.Frames(55);
+		Assert.False(botCar.GetComponent<Race_CarKill>());
+		Assert.True(botCar.GetComponent<Race_CarRespaum>());
+	}
 }
