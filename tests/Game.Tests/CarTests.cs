@@ -56,6 +56,60 @@ public class CarTests : World, IDisposable
 		Assert.True(car.body_linear.z < speed - 2);
 	}
 
+	// C8: at a car dealer the cars for sale stand locked once the player comes into the lot; stepping to one
+	// opens "Buy Car" at its price; buying pays the coins, records the car as his (PlayerPrefs "CarSell") and
+	// unlocks it.
+	[Fact]
+	public void C8_BuyCar_DealerSellsTheCarForCoinsAndUnlocksIt()
+	{
+		var player = CarWorld.Game();
+		CarSell.alreadyBuy.Clear();
+		Money.Add(6000, "test");
+		var spot = Dealer(player.body_pos + new Vector3(0, 0, 30), "Sedan");
+		player.SetPosAndRot(spot.transform.position + new Vector3(8, 0, 0), player.body_rot);
+		EngineLoop.Frames(5);
+		var place = spot.transform.Find("CarPos").position;
+		var car = UnityEngine.Object.FindObjectsOfType<CarControl>().OrderBy(c => (c.body_pos - place).magnitude).First();
+		Assert.InRange((car.body_pos - place).magnitude, 0, 1.5f);
+		Assert.True(car.isLocked);
+		player.SetPosAndRot(spot.transform.position, player.body_rot);
+		EngineLoop.Frames(3);
+		var buy = UnityEngine.Object.FindObjectOfType<MenuBuy>();
+		Assert.Equal("Buy Car", buy.window_txt.text);
+		Assert.Equal(5000, buy.items.Single().cost);
+		buy.Buy();
+		Assert.Equal(1000, Money.Count);
+		Assert.Equal("Sedan", PlayerPrefs.GetString("CarSell"));
+		Assert.True(CarSell.isBuyIt("Sedan"));
+		Assert.False(car.isLocked);
+	}
+
+	// A car dealer's lot (scene data): the area that shows its cars to a player who comes in, one sale spot
+	// with the place of the car.
+	static CarSell Dealer(Vector3 at, string carName)
+	{
+		var lot = new GameObject("CarSellArea");
+		lot.SetActive(false);
+		lot.transform.position = at;
+		lot.AddComponent<BoxCollider>().size = new Vector3(40, 4, 40);
+		lot.GetComponent<BoxCollider>().isTrigger = true;
+		lot.AddComponent<MiniMap_Icon>();
+		lot.AddComponent<CarSellArea>();
+		var spot = new GameObject("CarSell_" + carName);
+		spot.transform.SetParent(lot.transform, false);
+		spot.AddComponent<BoxCollider>().isTrigger = true;
+		var place = new GameObject("CarPos");
+		place.transform.SetParent(spot.transform, false);
+		place.transform.localPosition = new Vector3(0, 0, 4);
+		place.AddComponent<MeshFilter>();
+		place.AddComponent<MeshRenderer>();
+		new GameObject("mesh").transform.SetParent(spot.transform, false);
+		var sell = spot.AddComponent<CarSell>();
+		sell.file_name = carName;
+		lot.SetActive(true);
+		return sell;
+	}
+
 	// C9: a car delivered to the player stands beside him, his, with its saved tuning; at a home garage the
 	// player's step into its zone opens the car menu for that garage, the car chosen appears inside, and the door
 	// opens as he walks up to it.

@@ -90,6 +90,18 @@ static class CarWorld
 			bomb.AddComponent<BoxCollider>().size = new Vector3(0.2f, 0.1f, 0.2f);
 			bomb.AddComponent<Bomb>();
 		}
+		if (!main.ui.menuBuy)
+			main.ui.menuBuy = Kit.Prefab<MenuBuy>("MenuBuy", (go, m) =>
+			{
+				go.AddComponent<RectTransform>();
+				m.window_txt = Kit.UI<UnityEngine.UI.Text>(go, "Title");
+				var line = Kit.UI(go, "Item");
+				m.itemSample = Kit.Add<MenuBuy_Item>(line, i =>
+				{
+					i.txt_name = Kit.UI<UnityEngine.UI.Text>(line, "Name");
+					i.tick = Kit.UI(line, "Tick");
+				});
+			});
 		var models = PlayerGlobalData.me.weapones;
 		if (!models.Ak47)
 		{
