@@ -390,7 +390,8 @@ public class UiTests : World
 	public void U7_Cam_FollowsThePlayerTurnsWithTheMouseAndGoesFirstPerson()
 	{
 		var player = Play();
-		Cam.me.gameObject.AddComponent<CamApply>();	// the camera rig's script that puts the view on the real camera
+		if (!Cam.me.GetComponent<CamApply>())
+			Cam.me.gameObject.AddComponent<CamApply>();	// the camera rig's script that puts the view on the real camera
 		var cam = Cam.me.unityCam.transform;
 		Hold(KeyCode.W, 50);
 		Vector3 behind = cam.position - player.body_pos;
