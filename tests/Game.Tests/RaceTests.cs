@@ -273,7 +273,7 @@ public class RaceTests : World
 		Assert.Equal(2, PlayerPrefs.GetInt("funnel_mis_step"));
 		var tiles = Tiles(menu);
 		Assert.Equal(12, tiles.Count);
-		Assert.Equal(new[] { true, true, true, false }, tiles.GetRange(0, 4).ConvertAll(t => t.gameObject.activeSelf));
+		Assert.Equal(new[] { true, true, true, true, false }, tiles.GetRange(0, 5).ConvertAll(t => t.gameObject.activeSelf));
 		Assert.Equal("Circuit_1", tiles[1].internalEventName.text);
 		Assert.Equal("5000", tiles[1].reward.text);
 		Assert.False(tiles[0].closed.activeSelf);
@@ -287,6 +287,48 @@ public class RaceTests : World
 		tiles[0].Pressed();
 		Assert.Equal("Sprint_1", EventsData.me.tryStartEvent.LevelName);
 		Assert.Equal(3, PlayerPrefs.GetInt("funnel_mis_step"));
+		for (int i = 0; i < 20 && !MissionBase.me; i++)
+		{
+			EngineLoop.Frame();
+			Later(300);
+		}
+		Assert.Equal("Sprint_1", MissionBase.me.eventDataItem.LevelName);
+	}
+
+	// R1: thirteen events make two chapters of twelve tiles; the second opens once six of the first are complete, and
+	// only an open chapter is remembered as the one to show next time.
+	[Fact]
+	public void R1_MissionMenu_ChapterOpensAfterSixCompleteEvents()
+	{
+		GameType._curType = GameType.Type.MadOut2_BCO;
+		var data = new GameObject("EventsData");
+		data.SetActive(false);
+		var events = data.AddComponent<EventsData>();
+		events.gameType = GameType.Type.MadOut2_BCO;
+		for (int i = 0; i < 13; i++)
+			events.eventsInfo.Add(new EventDataItem { LevelName = "Ev" + i, txt = "Ev" + i, WinCoins = 100 });
+		data.SetActive(true);
+		var menu = LayEventsMenu();
+		EngineLoop.Frames(2);
+		menu.NextGroup();
+		Assert.False(PlayerPrefs.HasKey("select_chapter_idx"));
+		Assert.Equal("Ev12", Tiles(menu)[0].internalEventName.text);
+		Assert.False(Tiles(menu)[1].gameObject.activeSelf);
+		Assert.Equal("#[Chapter] 2 #[Closed]", menu.chapterClosedTxt.text);
+		for (int i = 0; i < 5; i++)
+			events.CompliteEvent(events.eventsInfo[i]);
+		menu.PrevGroup();
+		menu.NextGroup();
+		Assert.Equal("#[Chapter] 2 #[Closed], #[Complite] 5/6 #[Events]", menu.chapterClosedTxt.text);
+		menu.PrevGroup();
+		menu.NextGroup();
+		Assert.Equal(0, PlayerPrefs.GetInt("select_chapter_idx"));
+		events.CompliteEvent(events.eventsInfo[7]);
+		menu.PrevGroup();
+		menu.NextGroup();
+		menu.PrevGroup();
+		menu.NextGroup();
+		Assert.Equal(1, PlayerPrefs.GetInt("select_chapter_idx"));
 	}
 
 	// ---- The race world: scene "Misc" as the host lays it, with the race and mission parts it holds (the result window,
