@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine's Rigidbody and ForceMode (plain integration each fixed step; the one solver rule:
 // solid static colliders stop the body's solid colliders).
 using System;
+using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -123,19 +124,20 @@ namespace UnityEngine
 		Vector3 Stop(Vector3 d)
 		{
 			if (!detectCollisions || d.sqrMagnitude < 1e-12f) return d;
-			var own = new System.Collections.Generic.List<Shape>();
+			List<Shape> solid = Solid();
+			if (solid.Count == 0) return d;
 			foreach (var col in GetComponentsInChildren<Collider>())
-				if (col.enabled && !col.isTrigger && col.attachedRigidbody == this && col.GetShape(out var s)) own.Add(s);
-			if (own.Count == 0) return d;
-			var solid = Physics.Live<Collider>(c => c.enabled && !c.isTrigger && c.attachedRigidbody == null);
-			foreach (var target in solid)
 			{
-				if (!target.GetShape(out var ts)) continue;
-				foreach (var s in own)
+				if (!col.enabled || col.isTrigger || col.attachedRigidbody != this || !col.GetShape(out var s)) continue;
+				foreach (var ts in solid)
 				{
 					float len = d.magnitude;
 					if (len < 1e-6f) return d;
-					if (!Shape.Sweep(s, d / len, len, ts, out float at)) continue;
+					if ((s.c - ts.c).magnitude > s.Reach + ts.Reach + len) continue;
+					bool before = Shape.Overlap(s, ts);
+					if (!before && !Shape.Overlap(s.Moved(d), ts)) continue;
+					float at = 0;
+					if (!before) Shape.Sweep(s, d / len, len, ts, out at);
 					ts.Surface(s.Moved(d / len * at).c, out Vector3 n);
 					float into = Vector3.Dot(v, n);
 					if (at > 0) d = d / len * at;
@@ -144,6 +146,19 @@ namespace UnityEngine
 				}
 			}
 			return d;
+		}
+
+		// The shapes of the solid colliders without a Rigidbody, once a step.
+		static readonly List<Shape> solidShapes = new List<Shape>();
+		static int solidStep = -1;
+		static List<Shape> Solid()
+		{
+			if (solidStep == Physics.steps) return solidShapes;
+			solidStep = Physics.steps;
+			solidShapes.Clear();
+			foreach (var c in Physics.Live<Collider>(c => c.enabled && !c.isTrigger && c.attachedRigidbody == null))
+				if (c.GetShape(out var s)) solidShapes.Add(s);
+			return solidShapes;
 		}
 
 		// One fixed step: forces, gravity, drag, then velocity into the transform.
