@@ -356,7 +356,8 @@ public class CarTests : World, IDisposable
 		Assert.Empty(errors);
 	}
 
-	// C7: the tuning of a car is saved as XML under "CarSaved_<prefab>" and a new car of that prefab loads it.
+	// C7: the tuning of a car is saved as XML under "CarSaved_<prefab>" and a new car of that prefab loads it;
+	// broken XML gives the car its menu colour back.
 	[Fact]
 	public void C7_SaveLoad_TuningGoesToPlayerPrefsAndBackIntoAnotherCar()
 	{
@@ -372,6 +373,8 @@ public class CarTests : World, IDisposable
 		Assert.Equal(first.carMaterial.body.color, second.carMaterial.body.color);
 		Assert.Equal(0.9f, second.carMaterial.wheel.Gloss, 3);
 		Assert.Equal("", CarSaveLoad.GetXmlForCar("Truck"));
+		second.GetComponent<CarSaveLoad>().LoadXml("<CarMat><CarMaterial><Body");
+		Assert.Equal(second.view.menuColor, second.carMaterial.body.color);
 		Assert.Empty(errors);
 	}
 

@@ -29,11 +29,12 @@ public class WeaponTests : World, IDisposable
 	}
 
 	// W1: with a Deagle in hand, holding the fire button shoots: each shot spends a bullet and kicks the camera;
-	// an empty magazine reloads by itself from the bullets left.
+	// an empty magazine reloads by itself from the bullets left; a gun shot dry gives way to the best gun left.
 	[Fact]
 	public void W1_Firearms_FireSpendsAmmoKicksAndReloads()
 	{
 		var player = CarWorld.Game();
+		var uzi = player.TakeGun(Weapone.Type.Player_Uzi, 30, false);
 		var gun = player.TakeGun(Weapone.Type.Player_Deagle, 20, false);
 		player.SetSelectWeapone(gun);
 		EngineLoop.Frames(5);
@@ -56,6 +57,12 @@ public class WeaponTests : World, IDisposable
 		EngineLoop.Frames(60);
 		Assert.Equal(8, gun.bulletsInMagazin);
 		Assert.False(gun.isReloading());
+		Input.SetKey(KeyCode.Mouse0, true);
+		for (int i = 0; i < 100 && gun && gun.totalBulletsCount > 0; i++)
+			EngineLoop.Frame();
+		Input.SetKey(KeyCode.Mouse0, false);
+		EngineLoop.Frames(2);
+		Assert.Same(uzi, player.selectWeapone);
 	}
 
 	// W2: a bullet that reaches a human hurts by the gun's damage times the body part's factor (head 1.5, lower
@@ -204,6 +211,7 @@ public class WeaponTests : World, IDisposable
 	public void W10_WeaponeHud_ShowsTheAmmoAndShotsWidenTheCrosshair()
 	{
 		var player = CarWorld.Game();
+		var uzi = player.TakeGun(Weapone.Type.Player_Uzi, 30, false);
 		var gun = player.TakeGun(Weapone.Type.Player_Deagle, 20, false);
 		player.SetSelectWeapone(gun);
 		EngineLoop.Frames(5);
