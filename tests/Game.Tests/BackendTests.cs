@@ -137,7 +137,8 @@ public class BackendTests : World, IDisposable
 	public void B4_TestTools_TcpGreetingAndRequestFlood()
 	{
 		var log = new System.Collections.Generic.List<string>();
-		Debug.Logged += (m, t) => { lock (log) log.Add(m); };
+		Action<string, LogType> keep = (m, t) => { lock (log) log.Add(m); };
+		Debug.Logged += keep;
 		backend = new Backend(null);
 		new GameObject("TestTCP").AddComponent<bend_TestTCP>();
 		var listeners = System.Net.NetworkInformation.IPGlobalProperties.GetIPGlobalProperties();
@@ -152,6 +153,7 @@ public class BackendTests : World, IDisposable
 		Assert.True(Run(() => Logged("res 2 ands: test ok, 20 chars: str_data GIP GIP URA")));
 		Assert.True(Logged("Received : Привет мир, 0") && Logged("Received : Привет мир, 1"));
 		Assert.True(Logged("res 0 ands: test ok, 20 chars: str_data GIP GIP URA"));
+		Debug.Logged -= keep;
 	}
 
 	// The online page's server browser as the menu holds it: mode tabs, the server row template, buttons and texts.

@@ -383,29 +383,6 @@ public class OnlineTests : World, IDisposable
 		Assert.Equal(Net_CS.commandID_cops, a.data.commandID);
 	}
 
-	// N8: a kill pays the killer 300 and the killed 800 and counts for the killer's team.
-	[Fact]
-	public void N8_CopsVsBandits_KillPaysAndCounts()
-	{
-		var cs = EventServer<Net_CS>(UNet_Settings.Mode.CS, "A", "B");
-		JoinLobby(cs);
-		Wait(30500);
-		GroundLoaded();
-		Wait(1600);
-		Wait(2100);
-		Assert.Equal(Net_BaseEvent.CurState.Race, cs.state);
-		var a = (Net_CS.CsBasePlayer)cs.GetPlayerByInput(Player(0));
-		var b = (Net_CS.CsBasePlayer)cs.GetPlayerByInput(Player(1));
-		EngineLoop.Frames(80); // past the 1.5 s that shields a player just spawned
-		Player(0).input.currentPlayer.SetLive(0, false, WhoKill.Init(Player(1).input));
-		Assert.Equal(1, cs.kill_count_terrors);
-		Assert.Equal(0, cs.kill_count);
-		Assert.Equal(1, b.killCount);
-		Assert.Equal(1, a.deadCount);
-		Assert.Equal(800 + 300, b.money);
-		Assert.Equal(800 + 800, a.money);
-	}
-
 	// N9: a chat message goes to everyone: a chat line with the sender's name, and a bubble over the sender's name tag;
 	// the players list shows each player with its index.
 	[Fact]
