@@ -287,6 +287,22 @@ public class WeaponTests : World, IDisposable
 		return page.GetComponent<GunShop>();
 	}
 
+	// W9: holding the weapon button (right mouse) opens the radial quick menu and pauses the game; letting go
+	// closes it and the game runs on.
+	[Fact]
+	public void W9_RadialMenu_HoldingTheWeaponButtonPausesTheGame()
+	{
+		var player = CarWorld.Game();
+		Input.SetKey(KeyCode.Mouse1, true);
+		EngineLoop.Frames(3);
+		Assert.True(WeaponeSelect.isStartSelect);
+		Assert.Equal(0, Time.timeScale);
+		Input.SetKey(KeyCode.Mouse1, false);
+		EngineLoop.Frames(3);
+		Assert.False(WeaponeSelect.isStartSelect);
+		Assert.Equal(1, Time.timeScale);
+	}
+
 	// W7: the guns the player owns are saved (PlayerPrefs "ownWeapone", Base64 XML) when one is taken, and the
 	// next game gives them back with their bullets, the selected one in hand.
 	[Fact]
