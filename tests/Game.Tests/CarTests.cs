@@ -356,6 +356,59 @@ public class CarTests : World, IDisposable
 		Assert.Empty(errors);
 	}
 
+	// C6: in the tuning garage the paid repair (1500 coins) fixes the car; a new body colour from the colour
+	// swatch paints the car at once, and leaving asks "Save Car Tuning" for the paint (300); paying saves the tuning.
+	[Fact]
+	public void C6_Garage_PaidRepairAndPaintSavedOnLeaving()
+	{
+		var player = CarWorld.Game();
+		var car = CarWorld.Car(player.body_pos + new Vector3(3, 0, 0));
+		EngineLoop.Frames(3);
+		player.SetParentControl(car);
+		car.inputOwner = player.input;
+		car.SetLive(40);
+		Money.Add(2000, "test");
+		var catalogue = new GameObject("CarPaintSprites");
+		catalogue.AddComponent<CarPaintSprites>();
+		var garage = GaragePanel(car);
+		EngineLoop.Frames(3);
+
+		garage.FixCar();
+		UnityEngine.Object.FindObjectOfType<MenuBuy>().Buy();
+		Assert.Equal(100, car.live);
+		Assert.Equal(500, Money.Count);
+
+		garage.bodyColor.SetColor(Color.red);
+		EngineLoop.Frames(2);
+		Assert.Equal(Color.red, car.carMaterial.body.color);
+		Assert.False(garage.backPressed());
+		var buy = UnityEngine.Object.FindObjectsOfType<MenuBuy>().Single(b => b.set_text == "Save Car Tuning");
+		Assert.Equal(300, buy.items.Single().cost);
+		buy.Buy();
+		EngineLoop.Frames(2);
+		Assert.Equal(200, Money.Count);
+		Assert.Contains("CarMaterial", CarSaveLoad.GetXmlForCar("Sedan"));
+		Assert.False(garage);
+	}
+
+	// The garage's tuning panel (scene data): the body and wheel colour swatches, the vinyl tile, the repair button.
+	static CarGarageUI GaragePanel(CarControl car)
+	{
+		var go = new GameObject("CarGarageUI");
+		go.SetActive(false);
+		go.AddComponent<RectTransform>();
+		var g = go.AddComponent<CarGarageUI>();
+		g.car = car;
+		g.root = Kit.UI<RectTransform>(go, "Root");
+		g.bodyColor = Kit.UI<MenuColor>(go, "BodyColor");
+		g.wheelColor = Kit.UI<MenuColor>(go, "WheelColor");
+		g.paintLayerText = Kit.UI<UnityEngine.UI.Text>(go, "Layer");
+		g.paintSpriteSrc = Kit.UI<CarPaintSprite>(Kit.UI(go, "Sprites"), "Sprite");
+		Kit.Set(g, "fixCar", Kit.UI<MenuButton>(go, "FixCar"));
+		go.SetActive(true);
+		return g;
+	}
+
 	// C7: the tuning of a car is saved as XML under "CarSaved_<prefab>" and a new car of that prefab loads it;
 	// broken XML gives the car its menu colour back.
 	[Fact]
