@@ -17,6 +17,23 @@ static class Hud
 			Kit.UI<Image>(screen, "Blood");
 			Kit.UI<Image>(screen, "Bonus");
 			Kit.UI<Image>(screen, "Fade");
+			var hits = Kit.UI(go, "HitDirection");
+			var hit = Kit.UI(hits, "Hit");
+			Kit.UI<Image>(hit, "Arrow");
+			Kit.Add<UI_PlayerHitDirection>(hits, h => h.baseHit = hit.GetComponent<RectTransform>());
+		});
+	}
+
+	// The floating icons over a human the player hit (its life lost) or killed.
+	internal static T EventIcon<T>(string name) where T : UI_EventIcon
+	{
+		return Kit.Prefab<T>(name, (go, i) =>
+		{
+			i.rect = go.AddComponent<RectTransform>();
+			i.canvas = Kit.Add<Canvas>(go);
+			i.text = Kit.UI<Text>(go, "Text", t => t.text = name);
+			if (i is UI_EventIcon_LiveChanget live)
+				live.live = Kit.UI<TMPro.TextMeshProUGUI>(go, "Live");
 		});
 	}
 

@@ -13,6 +13,8 @@ static class Misc
 		Kit.Add<CreateUserInput>(nuligine, c => c.enabled = false);
 		main.ui.PupuMessage = Hud.Popup();
 		main.ui.ParkMessage = Hud.Parking();
+		main.ui.EventIconDead = Hud.EventIcon<UI_EventIcon_Dead>("Dead");
+		main.ui.EventLiveChanget = Hud.EventIcon<UI_EventIcon_LiveChanget>("LiveChanget");
 		Weapons(main.weapones);
 
 		Settings();
@@ -36,6 +38,11 @@ static class Misc
 			Kit.Sounds(d.player_sound);
 			d.player_sound.WordForHuman = d.player_sound.WordForWoman = new[] { "Hey", "Stop", "Help", "Police", "Run", "Go", "Dead" }.Select(Kit.Sound).ToArray();
 			d.ragDoll = d.ragdoll_pubg_skelect = People.RagDoll();
+			Kit.Set(d, "PlayerDead_MiniMapIcon", Kit.Prefab("PlayerDeadIcon", g => Kit.Add<MiniMap_Icon>(g, i =>
+			{
+				i.spriteTexture = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
+				i.DistShow = 200;
+			})));
 			var capsule = AnimationCurve.Linear(0, 0, 1, 0);
 			d.jumpData = new PlayerGlobalData.JumpData { capsuleSize_Hide = capsule, capsuleSize_Over = capsule, capsuleSize_Low = capsule, capsuleSize_VeryLow = capsule, capsuleSize_None = capsule };
 			d.speedCurve = AnimationCurve.Linear(0, 0, 4, 1);
@@ -44,6 +51,7 @@ static class Misc
 		Cars();
 		Services();
 		Kit.Add<DownloadAssetBundle>(Kit.Obj("DownloadAssetBundle"));
+		Kit.Add<ResourceLoading>(Kit.Obj("ResourceLoading"));
 		Controls();
 		Traffic.Lay();
 
@@ -274,5 +282,6 @@ static class Misc
 			c.camPlayerLimits = limits;
 			c.ParentTr = view.transform;
 		});
+		Kit.Add<CamApply>(root);
 	}
 }
