@@ -243,6 +243,7 @@ public class Weather : MonoBehaviour
     void UpWheters()
     {
         AmbienceWeather.isNight = IsNight;
+        TimeSound.issNight = IsNight;
         AmbienceWeather.isRain = IsRian;
         AmbienceWeather.isDay = !IsNight;
 
