@@ -85,6 +85,13 @@ static class Kit
 				return;
 			}
 		}
+		// an engine component's inspector value that the code never touches (Rigidbody.drag)
+		var p = obj.GetType().GetProperty(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+		if (p != null && p.CanWrite)
+		{
+			p.SetValue(obj, value);
+			return;
+		}
 		throw new MissingFieldException(obj.GetType().Name, field);
 	}
 

@@ -43,6 +43,10 @@ static class Misc
 				i.spriteTexture = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
 				i.DistShow = 200;
 			})));
+			ParticleSystem Particles(string name) => Kit.Prefab(name, g => Kit.Add<ParticleSystem>(g)).GetComponent<ParticleSystem>();
+			d.impactParticles = new[] { Particles("ImpactLow"), Particles("ImpactMid"), Particles("ImpactHi") };
+			d.HandHitParticles = new[] { Particles("HandHit"), Particles("HandHitBlood"), Particles("HandHitTeeth") };
+			d.ShotsParticles = new[] { new PlayerGlobalData.ShotParticle { Particle = Particles("ShotBlood").gameObject, MinDist = 40 }, new PlayerGlobalData.ShotParticle { Particle = Particles("ShotFar").gameObject } };
 			var capsule = AnimationCurve.Linear(0, 0, 1, 0);
 			d.jumpData = new PlayerGlobalData.JumpData { capsuleSize_Hide = capsule, capsuleSize_Over = capsule, capsuleSize_Low = capsule, capsuleSize_VeryLow = capsule, capsuleSize_None = capsule };
 			d.speedCurve = AnimationCurve.Linear(0, 0, 4, 1);
@@ -54,6 +58,7 @@ static class Misc
 		Kit.Add<ResourceLoading>(Kit.Obj("ResourceLoading"));
 		Controls();
 		Traffic.Lay();
+		Loots.Lay(main.weapones);
 
 		Kit.Add<GameUI>(Kit.Obj("GameUI"), g =>
 		{

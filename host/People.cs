@@ -90,13 +90,13 @@ static class People
 	}
 
 	// The ragdoll that PlayerGlobalData instantiates for a knocked-down human: one body for the hips that the
-	// skeleton's hips follow (a box, as long as the human lying down).
+	// skeleton's hips follow (a box, as long as the human lying down; its drag stands for the ground's friction).
 	internal static RagDoll RagDoll()
 	{
 		return Kit.Prefab<RagDoll>("RagDoll", (go, r) =>
 		{
 			var hips = Kit.Child(go, "Hips");
-			Kit.Add<Rigidbody>(hips, b => b.mass = 70);
+			Kit.Add<Rigidbody>(hips, b => { b.mass = 70; Kit.Set(b, "drag", 3f); });
 			Kit.Add<BoxCollider>(hips, c => c.size = new Vector3(0.5f, 0.3f, 1.8f));
 			r.rootBodyParts = Kit.Add<RagDoll_Bone>(hips, b => { b.tr = hips.transform; b.boneType = HumanBodyBones.Hips; });
 		});

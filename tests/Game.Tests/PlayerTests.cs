@@ -15,10 +15,11 @@ public class PlayerTests : World
 		Debug.Logged += (text, type) => { if (type == LogType.Exception) errors.Add(text); };
 	}
 
-	// The game started as the player starts it; what went wrong before the player stood in the city is not ours.
+	// The game started as the player starts it (with what CarWorld completes of the scene data); what went wrong
+	// before the player stood in the city is not ours.
 	PlayerControl Game()
 	{
-		var player = Play();
+		var player = CarWorld.Game();
 		errors.Clear();
 		return player;
 	}
@@ -97,5 +98,86 @@ public class PlayerTests : World
 		Assert.Equal(2, player.animator.GetInteger("FlyDown"));
 		EngineLoop.Frames(60);
 		Assert.InRange(player.body_pos.y, -1.1f, 0.2f);
+	}
+
+	// P5: a shot from another human takes its damage off the player's life, flashes the blood overlay, turns the
+	// hit-direction arrow on and marks the shooter as the player's enemy; the player's blows on that human put a
+	// life-lost icon over it, and the killing blow a dead icon, the dead mark on the minimap and its ragdoll.
+	[Fact]
+	public void P5_Damage_ShotHurtsThePlayerOnTheHudAndTheKillShowsOverTheVictim()
+	{
+		var player = Game();
+		var other = Human(player.body_pos + new Vector3(0, 0, 6));
+		EngineLoop.Frame();
+		var shot = Hit(ImpactHandler.Type.Shot, other, player.body_pos + Vector3.up, 30);
+		player.body.GetComponent<ImpactHandler>().Impact(ref shot);
+		EngineLoop.Frames(2);
+		Assert.Equal(55, player.live);
+		Assert.True(GameUI.me.rectUI.Find("Blood").gameObject.activeSelf);
+		Assert.Single(UI_PlayerHitDirection.me.used);
+		Assert.True(other.isAnamyForCurUser());
+
+		var blow = Hit(ImpactHandler.Type.HandHit, player, other.body_pos + Vector3.up, 50);
+		other.body.GetComponent<ImpactHandler>().Impact(ref blow);
+		Assert.Contains(UI_EventIcon.icons, i => i is UI_EventIcon_LiveChanget);
+		other.body.GetComponent<ImpactHandler>().Impact(ref blow);
+		EngineLoop.Frame();
+		Assert.True(other.isDead);
+		Assert.Contains(UI_EventIcon.icons, i => i is UI_EventIcon_Dead);
+		Assert.Contains(UnityEngine.Object.FindObjectsOfType<MiniMap_Icon>(), i => i.name.StartsWith("PlayerDeadIcon"));
+		Assert.True(other.ragdoll.isRagdolled);
+		Assert.Equal(1, other.animator.GetFloat("isDead"));
+		NoErrors();
+	}
+
+	// P6: a crash past 1100 throws the player into a ragdoll (the animator stops, the body turns trigger, life is
+	// lost by the impulse); once the ragdoll lies still the player stands up (RagDoll_Up set) and plays on.
+	// A faint keeps the ragdoll down until the stick moves after a second.
+	[Fact]
+	public void P6_Ragdoll_CrashKnocksDownThenStandsUpAndAFaintWaitsForTheStick()
+	{
+		var player = Game();
+		var crash = Hit(ImpactHandler.Type.Impact, null, player.body_pos + Vector3.up, 0, 1300);
+		player.body.GetComponent<ImpactHandler>().Impact(ref crash);
+		Assert.True(player.ragdoll.isRagdolled);
+		Assert.True(player.ragdoll.usedRagDoll);
+		Assert.False(player.animator.enabled);
+		EngineLoop.Frame();
+		Assert.True(player.body_collider.isTrigger);
+		Assert.Equal(85 - 50, player.live, 1);
+		for (int i = 0; i < 300 && player.ragdoll.isRagdolled; i++)
+			EngineLoop.Frame();
+		Assert.Equal(PlayerRagDoll.State.stand_uping, player.ragdoll.state);
+		Assert.NotEqual(0, player.animator.GetInteger("RagDoll_Up"));
+		Assert.False(player.ragdoll.usedRagDoll);
+		EngineLoop.Frames(160);
+		Assert.True(player.ragdoll.isNotUsed());
+		Assert.False(player.body_collider.isTrigger);
+
+		player.ragdoll.Faint();
+		EngineLoop.Frames(150);
+		Assert.True(player.ragdoll.isRagdolled);
+		Hold(KeyCode.W, 5);
+		EngineLoop.Frames(100);
+		Assert.False(player.ragdoll.isRagdolled);
+		NoErrors();
+	}
+
+	// P7: a picked-up pistol is added, filled and selected, and the user's guns are saved; taking it again adds
+	// the bullets given; a gun the game does not know is refused with an error.
+	[Fact]
+	public void P7_TakeGun_AddsSelectsAndSavesTheUsersGuns()
+	{
+		var player = Game();
+		var gun = player.TakeGun(Weapone.Type.Player_Pistol);
+		Assert.IsType<PlayerWeaponePistol>(gun);
+		Assert.Same(gun, player.selectWeapone);
+		Assert.True(gun.totalBulletsCount > 0);
+		Assert.Contains("Player_Pistol", System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(PlayerPrefs.GetString("ownWeapone"))));
+		gun.totalBulletsCount = 10;
+		Assert.Same(gun, player.TakeGun(Weapone.Type.Player_Pistol, 12));
+		Assert.Equal(22, gun.totalBulletsCount);
+		Assert.Null(player.TakeGun(Weapone.Type.CarRocket));
+		NoErrors();
 	}
 }
