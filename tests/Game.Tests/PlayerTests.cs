@@ -180,4 +180,108 @@ public class PlayerTests : World
 		Assert.Null(player.TakeGun(Weapone.Type.CarRocket));
 		NoErrors();
 	}
+
+	// A wall across the player's way, h metres high, its front face `ahead` metres in front of the body.
+	static GameObject Wall(PlayerControl player, float h, float ahead = 0.9f)
+	{
+		var wall = new GameObject("Wall");
+		wall.transform.position = player.body_pos + player.body_rot * new Vector3(0, h / 2, ahead + 0.1f);
+		wall.transform.rotation = player.body_rot;
+		wall.AddComponent<BoxCollider>().size = new Vector3(2, h, 0.2f);
+		return wall;
+	}
+
+	// The jump state's clip, as the player's animator controller plays it when Jump_Type is set: its behaviour
+	// starts the jump on entering; the controller leaves the state at the clip's end.
+	static void PlayJumpState(PlayerControl player, string state)
+	{
+		player.animator.Play(state);
+		new AnimJump().OnStateEnter(player.animator, player.animator.GetCurrentAnimatorStateInfo(0), 0);
+	}
+
+	// P3: Space in front of a 1 m wall: the 14 box casts find it low (Jump_Type 3); the jump state lifts the
+	// player with gravity off, steps it up and over the wall's front, and ends with the state (gravity back).
+	[Fact]
+	public void P3_Jump_BoxCastsFindALowWallAndTheJumpCarriesThePlayerOverIt()
+	{
+		var player = Game();
+		Wall(player, 1f);
+		EngineLoop.Frames(3);
+		var start = player.body_pos;
+		Hold(KeyCode.Space, 2);
+		Assert.Equal(3, player.animator.GetInteger("Jump_Type"));
+		PlayJumpState(player, "Jump_Low");
+		Assert.True(player.player_Jump.isJumping);
+		Assert.False(player.body.useGravity);
+		EngineLoop.Frames(30);
+		Assert.True(Vector3.Dot(player.body_pos - start, player.body_rot * Vector3.forward) > 0.4f);
+		player.animator.Play("Idle");
+		EngineLoop.Frames(2);
+		Assert.False(player.player_Jump.isJumping);
+		Assert.True(player.body.useGravity);
+		NoErrors();
+	}
+
+	// P3's rules: the casts' heights tell a knee-high step (VeryLow), a 1.6 m wall (Over), a 2.2 m wall (Hide);
+	// in the open a standing player jumps in place (None), a running one forward (VeryLow).
+	[Fact]
+	public void P3_JumpTypes_ByObstacleHeightAndMovement()
+	{
+		var player = Game();
+		int Jump()
+		{
+			Hold(KeyCode.Space, 2);
+			int type = player.animator.GetInteger("Jump_Type");
+			player.animator.SetInteger("Jump_Type", 0);
+			return type;
+		}
+		foreach (var (h, type) in new[] { (0.6f, 2), (1.6f, 4), (2.2f, 5) })
+		{
+			var wall = Wall(player, h);
+			EngineLoop.Frame();
+			Assert.Equal(type, Jump());
+			UnityEngine.Object.DestroyImmediate(wall);
+		}
+		EngineLoop.Frame();
+		Assert.Equal(1, Jump());
+		Input.SetKey(KeyCode.W, true);
+		EngineLoop.Frames(10);
+		Assert.Equal(2, Jump());
+		Input.SetKey(KeyCode.W, false);
+	}
+
+	// P4: asked to sit at the Sedan's wheel, the player walks to the driver's door on his own (the enter path
+	// presses forward in each physics step), takes the seat (the car is his parent, his body a trigger), the enter clip's end seats him;
+	// E gets him out again and the exit clip's end puts him back on foot beside the car.
+	[Fact]
+	public void P4_EnterTo_WalksToTheDoorSitsAtTheWheelAndGetsOut()
+	{
+		var player = Game();
+		var car = CarWorld.Car(player.body_pos + new Vector3(4, 0, 6));
+		EngineLoop.Frames(5);
+		var wheel = car.sitdowns.First(s => s.steering_wheel);
+		float far = (player.body_pos - wheel.transform.position).magnitude;
+		player.enterTo.SetSitTo(car, wheel.sitID);
+		EngineLoop.Frames(30);
+		Assert.True((player.body_pos - wheel.transform.position).magnitude < far - 1);
+		for (int i = 0; i < 400 && !player.parent_control; i++)
+			EngineLoop.Frame();
+		Assert.Same(car, player.parent_control);
+		Assert.Equal(PlayerInCar.CarState.CarStartEnter, player.InCar.carState);
+		Assert.True(player.body_collider.isTrigger);
+		player.animator.gameObject.SendMessage("car_end_enter", null, SendMessageOptions.RequireReceiver);
+		EngineLoop.Frames(3);
+		Assert.Equal(PlayerInCar.CarState.InCar, player.InCar.carState);
+		Assert.Same(player, wheel.who_sit_here);
+
+		Hold(KeyCode.E, 3);
+		Assert.Equal(PlayerInCar.CarState.StartCarExit, player.InCar.carState);
+		player.animator.gameObject.SendMessage("car_start_exit", null, SendMessageOptions.RequireReceiver);
+		player.animator.gameObject.SendMessage("car_end_exit", null, SendMessageOptions.RequireReceiver);
+		EngineLoop.Frames(3);
+		Assert.False(player.parent_control);
+		Assert.Equal(PlayerInCar.CarState.None, player.InCar.carState);
+		Assert.True((player.body_pos - car.body_pos).magnitude < 4);
+		NoErrors();
+	}
 }
