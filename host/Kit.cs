@@ -110,7 +110,7 @@ static class Kit
 	// A sound effect prefab: an AudioSource with a blank clip.
 	internal static GameObject Sound(string name)
 	{
-		return Prefab(name, go => Add<AudioSource>(go));
+		return Prefab(name, go => Add<AudioSource>(go, a => a.clip = AudioClip.Create(name, 44100, 1, 44100, false)));
 	}
 
 	// Fills each sound field of a data holder (GameObject, or an array of them) with a blank sound prefab.

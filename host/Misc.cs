@@ -27,6 +27,10 @@ static class Misc
 		Weathers();
 		Net.Lay();
 		Kit.Add<PlayerWeaponesOwn>(Kit.Obj("PlayerWeaponesOwn"));
+		Kit.Add<PlayerSkinsOwn>(Kit.Obj("PlayerSkinsOwn"));
+		var music = Kit.Obj("MusicPlayer");
+		Kit.Add<AudioSource>(music);
+		Kit.Add<MusicPlayer>(music, m => m.musicsList = new[] { AudioClip.Create("Music1", 44100 * 60, 2, 44100, false), AudioClip.Create("Music2", 44100 * 60, 2, 44100, false) });
 		Kit.Add<PlayerSkins>(Kit.Obj("PlayerSkins"), s =>
 		{
 			s.male.sexType = PlayerSkins.Sex.Male;

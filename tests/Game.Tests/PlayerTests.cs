@@ -284,4 +284,140 @@ public class PlayerTests : World
 		Assert.True((player.body_pos - car.body_pos).magnitude < 4);
 		NoErrors();
 	}
+
+	static PlayerSkins.Item Skin(PlayerSkin.Type type, string name, PlayerSkins.Sex sex = PlayerSkins.Sex.Male) => PlayerSkins.me.GetGroup(type, sex).TryFindByName(name);
+
+	// P8: the chosen clothes are saved as XML in PlayerPrefs ("PlayerXml" for him, "PlayerXml_FeMale" for her)
+	// and loaded back into another human; the shoes raise the feet; police wear the look from Resources; a
+	// random look takes its items from the sex's groups.
+	[Fact]
+	public void P8_Skins_SaveToPlayerPrefsLoadBackAndDressPoliceAndPassersBy()
+	{
+		var player = Game();
+		var save = player.saveLoad;
+		save.SetSelectSkin(PlayerSkin.Type.TShort, Skin(PlayerSkin.Type.TShort, "tshirt_red"));
+		save.SetSelectSkin(PlayerSkin.Type.Shoes, Skin(PlayerSkin.Type.Shoes, "boots"));
+		Assert.Equal(0.07f, player.physics.cur_foots_size_y, 3);
+		save.Save();
+		Assert.Contains("tshirt_red", PlayerPrefs.GetString("PlayerXml"));
+
+		var other = Human(player.body_pos + new Vector3(3, 0, 0)).saveLoad;
+		other.Load();
+		Assert.Equal("tshirt_red", other.GetCurSkinByType(PlayerSkin.Type.TShort).skin.name);
+		Assert.Equal("jeans", other.GetCurSkinByType(PlayerSkin.Type.Pants).skin.name);
+		other.LoadSkinFromResources("policeman_simple");
+		Assert.Equal("police_cap", other.GetCurSkinByType(PlayerSkin.Type.Hat).skin.name);
+		Assert.Equal("police_shirt", other.GetCurSkinByType(PlayerSkin.Type.TShort).skin.name);
+
+		other.RandomView(PlayerSkins.Sex.FeMale);
+		Assert.Equal(PlayerSkins.Sex.FeMale, other.curSex);
+		Assert.Contains(other.GetCurSkinByType(PlayerSkin.Type.TShort).skin, PlayerSkins.me.GetGroup(PlayerSkin.Type.TShort, PlayerSkins.Sex.FeMale).skins);
+		PlayerSaveLoad.SetLastSavedSelectSex(PlayerSkins.Sex.FeMale);
+		other.Save();
+		Assert.Contains(other.GetCurSkinByType(PlayerSkin.Type.TShort).skin.name, PlayerPrefs.GetString("PlayerXml_FeMale"));
+		save.Load();
+		Assert.Equal(PlayerSkins.Sex.FeMale, save.curSex);
+		Assert.Equal(other.GetCurSkinByType(PlayerSkin.Type.TShort).skin, save.GetCurSkinByType(PlayerSkin.Type.TShort).skin);
+		NoErrors();
+	}
+
+	// P9: owned clothes are kept per sex in PlayerPrefs ("OwnSkins_Male", '@' after each name); the old single
+	// list "OwnSkins" moves to the men's list; a purchase is told to analytics once.
+	[Fact]
+	public void P9_OwnedSkins_SavedPerSexAndTheOldListMoves()
+	{
+		PlayerPrefs.SetString("OwnSkins", "cap_red@");
+		var events = new List<string>();
+		Debug.Logged += (text, type) => { if (text.StartsWith("Analytics.CustomEvent PlayerSkin")) events.Add(text); };
+		Game();
+		Assert.True(PlayerSkinsOwn.isOwn("cap_red", PlayerSkins.Sex.Male));
+		Assert.False(PlayerPrefs.HasKey("OwnSkins"));
+		PlayerSkinsOwn.me.AddSkin(Skin(PlayerSkin.Type.TShort, "tshirt_red"), PlayerSkins.Sex.Male);
+		PlayerSkinsOwn.me.AddSkin(Skin(PlayerSkin.Type.TShort, "tshirt_red"), PlayerSkins.Sex.Male);
+		PlayerSkinsOwn.me.AddSkin(Skin(PlayerSkin.Type.TShort, "dress_red", PlayerSkins.Sex.FeMale), PlayerSkins.Sex.FeMale);
+		Assert.Equal("cap_red@tshirt_red@", PlayerPrefs.GetString("OwnSkins_Male"));
+		Assert.Equal("dress_red@", PlayerPrefs.GetString("OwnSkins_FeMale"));
+		Assert.False(PlayerSkinsOwn.isOwn("dress_red", PlayerSkins.Sex.Male));
+		Assert.Equal(new[] { "Analytics.CustomEvent PlayerSkin {skin_Male=tshirt_red}", "Analytics.CustomEvent PlayerSkin {skin_FeMale=dress_red}" }, events);
+		Assert.True(Skin(PlayerSkin.Type.TShort, "tshirt_red").isOwnOrZeroPrice());
+		Assert.False(Skin(PlayerSkin.Type.Head, "head_02").isOwnOrZeroPrice());
+	}
+
+	// P12: the people's pool makes a human under Created's Humans, takes it back when it goes to the cache and
+	// gives the same one out again; clearing traffic near a point sends pooled humans back but never the user.
+	[Fact]
+	public void P12_Pool_ReusesCachedHumansAndClearingTrafficKeepsTheUser()
+	{
+		var player = Game();
+		var pool = ControlArray.byType(ControlArray.Type.Human);
+		var item = pool.GetOrCreateByName("Male");
+		Assert.Same(Created.me.Humans, item.transform.parent);
+		item.MoveToCache();
+		Assert.Contains(item, pool.free_items);
+		Assert.Same(item, pool.GetOrCreateByName("Male"));
+		Assert.True(item.gameObject.activeSelf);
+		item.control.SetPosAndRot(player.body_pos + new Vector3(2, 0, 0), Quaternion.identity);
+		ControlArray.RemoveTrafficNear(player.body_pos, 10, pool);
+		Assert.False(item.gameObject.activeSelf);
+		Assert.True(player.gameObject.activeSelf);
+		Assert.Null(pool.GetOrCreateByName("Nobody"));
+		NoErrors();
+	}
+
+	// The sound prefabs that the effect pool plays now.
+	static bool Playing(string sound) => CachParticles.me.GetComponentsInChildren<AudioSource>().Any(a => a.isPlaying && a.name.StartsWith(sound));
+
+	// P14: a hurt man groans, a badly hurt one shouts a word, a dead one gives his death cry; a woman has her own
+	// voice. (Footsteps follow the feet's animation, which the stand-in's blank clips do not move.)
+	[Fact]
+	public void P14_Sounds_VoicesForHurtAndDeathByTheSex()
+	{
+		var player = Game();
+		player.SetLive(70);
+		Assert.True(Playing("HumanDamageSound"));
+		Assert.True(Playing("Hey"));
+		player.SetLive(0);
+		Assert.True(Playing("HumanDeadSound"));
+		var woman = Human(player.body_pos + new Vector3(3, 0, 0));
+		woman.saveLoad.RandomView(PlayerSkins.Sex.FeMale);
+		woman.SetLive(60);
+		Assert.True(Playing("WomanDamageSound"));
+		NoErrors();
+	}
+
+	// P18: while a mission runs a random track plays, fading in; when it ends the music fades out and stops.
+	[Fact]
+	public void P18_Music_PlaysDuringAMissionAndFadesOutAfter()
+	{
+		Game();
+		var music = UnityEngine.Object.FindObjectOfType<MusicPlayer>().GetComponent<AudioSource>();
+		var mission = new GameObject("Mission").AddComponent<MissionBase>();
+		mission.StartMission(null);
+		MusicPlayer.CheckNeedMusic();
+		EngineLoop.Frames(2);
+		Assert.True(music.isPlaying);
+		Assert.NotNull(music.clip);
+		Assert.True(music.volume < 1);
+		UnityEngine.Object.Destroy(MissionBase.me.gameObject);
+		EngineLoop.Frame();
+		MusicPlayer.CheckNeedMusic();
+		EngineLoop.Frames(250);
+		Assert.False(music.isPlaying);
+	}
+
+	// P19: while a DisablePlayerInput exists (a mission's cut-scene adds one) the keys do not move the player.
+	[Fact]
+	public void P19_DisableInput_KeysDoNothingWhileTheBlockLives()
+	{
+		var player = Game();
+		var block = new GameObject("Cutscene").AddComponent<DisablePlayerInput>();
+		var start = player.body_pos;
+		Input.SetKey(KeyCode.W, true);
+		EngineLoop.Frames(30);
+		Assert.True((player.body_pos - start).magnitude < 0.05f);
+		UnityEngine.Object.Destroy(block.gameObject);
+		EngineLoop.Frames(30);
+		Assert.True((player.body_pos - start).magnitude > 1);
+		Input.SetKey(KeyCode.W, false);
+	}
 }
