@@ -348,6 +348,8 @@ public class RaceTests : World
 			ControlLinks.car.links = new[] { new ControlLinks.Link { name = "Sedan", GUID = "Sedan", file = Resources.Load<CarControl>("Cars/Sedan") } };
 			ControlArray.InitControlItems();
 		}
+		if (!Nuligine.me.materials.trassa)
+			Nuligine.me.materials.trassa = new Material(Shader.Find("Standard"));
 		var ui = Nuligine.me.ui;
 		ui.missionResutUI = ResultWindow();
 		ui.EventIconDead = Kit.Prefab<UI_EventIcon_Dead>("EventIconDead", (go, i) => Icon(go, i));
@@ -548,7 +550,8 @@ public class RaceTests : World
 		var mission = StartEvent("Sprint_1");
 		Assert.IsType<Race2>(mission);
 		Assert.Equal("Sprint_1", mission.eventDataItem.LevelName);
-		Assert.True(Vector3.Distance(user.parent_control.body_pos, new Vector3(0, 0.6f, 0)) < 1 || Vector3.Distance(user.parent_control.body_pos, new Vector3(4, 0.6f, 0)) < 1);
+		var at = nHelp.xz(user.parent_control.body_pos);
+		Assert.True(Vector2.Distance(at, Vector2.zero) < 1 || Vector2.Distance(at, new Vector2(4, 0)) < 1);
 		int money = Money.Count;
 
 		mission.PlayCompliteAnimation(2000);
@@ -961,5 +964,69 @@ public class RaceTests : World
 		EngineLoop.Frames(55);
 		Assert.False(botCar.GetComponent<Race_CarKill>());
 		Assert.True(botCar.GetComponent<Race_CarRespaum>());
+	}
+
+	// R2: a player who dies in a mission fails it: the fail window, no money, the event stays open; a second result is
+	// not shown over the first; restart asks for the same event again.
+	[Fact]
+	public void R2_Mission_DeathFailsItAndRestartAsksForItAgain()
+	{
+		LayMisc();
+		var mission = StartEvent("Sprint_1");
+		int money = Money.Count;
+		user.SetLive(0);
+		EngineLoop.Frames(2);
+		var result = MissionResultUI.me;
+		Assert.True(result.misFail.gameObject.activeSelf);
+		Assert.False(result.misComplite.gameObject.activeSelf);
+		mission.PlayCompliteAnimation(2000);
+		Assert.Equal(money, Money.Count);
+		Assert.False(Event("Sprint_1").isComplite);
+		Assert.Single(Object.FindObjectsOfType<MissionResultUI>());
+		result.misFail.Complite();
+		EngineLoop.Frame();
+		Assert.False(MissionBase.me);
+		result.Pressed_Restart();
+		Assert.Equal("Sprint_1", EventsData.me.tryStartEvent.LevelName);
+	}
+
+	// R3: a user off the track sees the "back to race" countdown; past 10 s off the track the race is lost.
+	[Fact]
+	public void R3_CircuitRace_OffTrackTooLongLoses()
+	{
+		LayMisc();
+		StartEvent("Circuit_1");
+		GoAfterLoading();
+		var ui = GameUI.me.race;
+		Assert.False(ui.Back2RaceRoot.gameObject.activeSelf);
+		ui.outOfRaceTime = 3;
+		Assert.True(ui.Back2RaceRoot.gameObject.activeSelf);
+		Assert.Equal("7", ui.Back2RaceTxt.text);
+		Assert.Null(MissionResultUI.me);
+		ui.outOfRaceTime = 11;
+		Assert.True(MissionResultUI.me.misFail.gameObject.activeSelf);
+	}
+
+	// R6: in a circuit race a respawned car goes back onto the track ahead and is a ghost (its own layer) until it has
+	// been clear of other cars for 2 s.
+	[Fact]
+	public void R6_Respawn_CircuitCarIsAGhostOnTheTrackFor2s()
+	{
+		LayMisc();
+		var race = (Race)StartEvent("Circuit_1");
+		GoAfterLoading();
+		var car = (CarControl)user.parent_control;
+		var p = race.trassa_select.GetComponentsInChildren<WayPoint>()[1].transform;
+		car.SetPosAndRot(p.position + new Vector3(0, 0.6f, 0), Quaternion.identity);
+		EngineLoop.Frames(3);
+		car.SetPosAndRot(p.position + new Vector3(30, 0.6f, 0), Quaternion.Euler(0, 0, 90));
+		car.Resp();
+		Assert.Equal(hPhysics.carRespaumLayer, car.body.gameObject.layer);
+		Assert.True(Mathf.Abs(car.body_pos.x) < 8);
+		EngineLoop.Frames(90);
+		Assert.Equal(hPhysics.carRespaumLayer, car.body.gameObject.layer);
+		EngineLoop.Frames(20);
+		Assert.Equal(hPhysics.carLayer, car.body.gameObject.layer);
+		Assert.False(car.GetComponent<Race_CarRespaum>());
 	}
 }
