@@ -295,6 +295,20 @@ public class RaceTests : World
 		Assert.Equal("Sprint_1", MissionBase.me.eventDataItem.LevelName);
 	}
 
+	// R1: the Car Parking game loads its own catalogue, whose missions are in its own folder.
+	[Fact]
+	public void R1_MissionMenu_CarParkingLoadsItsOwnCatalogue()
+	{
+		GameType._curType = GameType.Type.MadOut_CarParking;
+		var menu = LayEventsMenu();
+		EngineLoop.Frames(2);
+		Assert.Equal(GameType.Type.MadOut_CarParking, EventsData.me.gameType);
+		Assert.Equal(new[] { "Sprint_1", "Time_1" }, EventsData.me.eventsInfo.ConvertAll(e => e.LevelName));
+		Assert.True(Tiles(menu)[1].closed.activeSelf);
+		Assert.Equal("Missions_CarParking/Textures/time", EventsData.me.eventsInfo[1].GetPathToFonImage());
+		Assert.True(Resources.Load<Race2>("Missions_CarParking/Events/Sprint_1"));
+	}
+
 	// R1: thirteen events make two chapters of twelve tiles; the second opens once six of the first are complete, and
 	// only an open chapter is remembered as the one to show next time.
 	[Fact]
@@ -340,7 +354,6 @@ public class RaceTests : World
 
 	static void LayMisc(GameType.Type type = GameType.Type.MadOut2_BCO, bool events = true)
 	{
-		if (System.Environment.GetEnvironmentVariable("RACE_DBG") != null) Debug.Logged += (m, t) => { if (t == LogType.Exception || t == LogType.Error) System.Console.WriteLine("DBG " + m); };
 		GameType._curType = type;
 		user = CarWorld.Game();
 		if (ControlLinks.car.links.Length == 0)
@@ -1028,5 +1041,33 @@ public class RaceTests : World
 		EngineLoop.Frames(20);
 		Assert.Equal(hPhysics.carLayer, car.body.gameObject.layer);
 		Assert.False(car.GetComponent<Race_CarRespaum>());
+	}
+
+	// R11: a text state shows its texts one by one as modal messages, pausing the game while they show, and finishes
+	// after the last OK; with an auto-close time they go as popups instead.
+	[Fact]
+	public void R11_MissionText_ShowsEachTextThenFinishes()
+	{
+		LayMisc(events: false);
+		var fsm = new GameObject("mission").AddComponent<PlayMakerFSM>();
+		var text = new Mis_Text { showText = new FsmString[] { "#[Hello]", "#[Go]" }, PauseGame = true, autoCloseTime = 0 };
+		fsm.Fsm.Enter(text);
+		Assert.True(Nuligine.me.isPaused);
+		var msg = Object.FindObjectOfType<Mis_Message>();
+		Assert.Equal("#[Hello]", msg.msg.text);
+		msg.Yes();
+		EngineLoop.Frame();
+		msg = Object.FindObjectOfType<Mis_Message>();
+		Assert.Equal("#[Go]", msg.msg.text);
+		Assert.Empty(fsm.Fsm.Events);
+		msg.Yes();
+		Assert.Equal(new[] { "FINISHED" }, fsm.Fsm.Events);
+		fsm.Fsm.Exit();
+		Assert.False(Nuligine.me.isPaused);
+
+		fsm.Fsm.Enter(new Mis_Text { showText = new FsmString[] { "#[Quick]" }, autoCloseTime = 0.2f });
+		Assert.Equal("#[Quick]", GameUI.me.popup.txtCenter.text);
+		EngineLoop.Frames(12);
+		Assert.Equal(2, fsm.Fsm.Events.Count);
 	}
 }
