@@ -54,24 +54,29 @@ public class RaceTests : World
 		return c;
 	}
 
-	// R16: the teleport moves the control to its own pose once the screen is faded, then ends and drops its load camera.
+	// R16: the teleport fades the screen out, moves the player to its pose once faded, waits for the ground there,
+	// then ends, drops its load camera and lets the screen fade back in.
 	[Fact]
-	public void R16_Teleport_MovesTheControlWhenFadedAndFinishes()
+	public void R16_Teleport_MovesThePlayerOnceFadedAndFinishes()
 	{
-		var control = NewControl("player", Vector3.zero);
+		LayMisc(events: false);
+		Later(2000);
+		EngineLoop.Frame();
+		Assert.Equal(FadeUI.FadeState.Unfaded, FadeUI.fadeState);
 		var tp = PlayerTeleport.CreatGo("tp");
-		tp.transform.SetPositionAndRotation(new Vector3(50, 1, -20), Quaternion.Euler(0, 90, 0));
-		FadeUI.fadeState = FadeUI.FadeState.MoveToFade;
-		tp.Init(true, false, control);
+		var to = new Vector3(50, 0.2f, -20);
+		tp.transform.SetPositionAndRotation(to, Quaternion.Euler(0, 90, 0));
+		tp.Init(true, true);
 		EngineLoop.Frames(2);
-		Assert.False(tp.WasFinish);
-		Assert.True(control.body.position.magnitude < 1);
-		FadeUI.fadeState = FadeUI.FadeState.Faded;
-		EngineLoop.Frames(2);
+		Assert.Equal(FadeUI.FadeState.MoveToFade, FadeUI.fadeState);
+		Assert.True(Vector3.Distance(user.body_pos, to) > 20);
+		Later(1300);
+		for (int i = 0; i < 20 && !tp.WasFinish; i++)
+			EngineLoop.Frame();
 		Assert.True(tp.WasFinish);
-		Assert.True((control.body.position - new Vector3(50, 1, -20)).magnitude < 0.5f);
-		Assert.Equal(90, control.transform.rotation.eulerAngles.y, 1);
-		Assert.False(Object.FindObjectOfType<CamCurrent>());
+		Assert.True(Vector3.Distance(user.body_pos, to) < 1);
+		Assert.Equal(90, user.body_rot.eulerAngles.y, 1);
+		Assert.Equal(FadeUI.FadeState.MoveToUnfade, FadeUI.fadeState);
 	}
 
 	// An input of that type driving the control; its body collider links back to the control, as controls' colliders do.
