@@ -99,7 +99,7 @@ namespace UnityEngine
 			return r * new Vector3(l.x / i.x, l.y / i.y, l.z / i.z);
 		}
 
-		// Centre and size of the body's colliders in its (unscaled) local frame, kept for the current step.
+		// Centre and size of the body's solid colliders (triggers weigh nothing) in its (unscaled) local frame, kept for the current step.
 		bool Extent(out Vector3 centre, out Vector3 size)
 		{
 			if (extentStep != Physics.steps)
@@ -109,7 +109,7 @@ namespace UnityEngine
 				Vector3 lo = Vector3.zero, hi = Vector3.zero, pos = transform.position;
 				Quaternion inv = Quaternion.Inverse(transform.rotation);
 				foreach (var col in GetComponentsInChildren<Collider>())
-					if (col.enabled && col.attachedRigidbody == this && col.GetShape(out var s)) s.Span(pos, inv, ref hasExtent, ref lo, ref hi);
+					if (col.enabled && !col.isTrigger && col.attachedRigidbody == this && col.GetShape(out var s)) s.Span(pos, inv, ref hasExtent, ref lo, ref hi);
 				extentMid = (lo + hi) * 0.5f; extentSize = hi - lo;
 			}
 			centre = extentMid; size = extentSize;

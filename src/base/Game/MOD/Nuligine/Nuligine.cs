@@ -157,12 +157,13 @@ public class Nuligine : MonoBehaviour
 				player.sound.mUpdate();
 		}
 
-		// Each control whose view the camera may see puts that view (model, wheels, a seated player) on its body.
+		// Each control works out how far the camera is and whether it sees it, and puts its view (model, wheels, a
+		// seated player) on its body: a human's view turns with it, its animator moving it by root motion, seen or not.
 		for (int i = 0; i < Control.controls.Count; i++)
 		{
 			Control control = Control.controls[i];
-			if (control.isNeedUpdateViewPos())
-				control.SetViewPosOnBody();
+			control.isNeedUpdateViewPos();
+			control.SetViewPosOnBody();
 		}
 
 		Loot.UpdateGlobal();
