@@ -52,6 +52,10 @@ static class Traffic
 			Kit.Add<Animator>(star);
 			Kit.Add<PoliceStarUI>(star);
 		}
-		Kit.Add<StarsManager>(go);
+		Kit.Add<StarsManager>(go, m =>
+		{
+			m.FullStarImage = Sprite.Create(new Texture2D(1, 1) { name = "StarFull" }, new Rect(0, 0, 1, 1), Vector2.zero);
+			m.EmptyStarImage = Sprite.Create(new Texture2D(1, 1) { name = "StarEmpty" }, new Rect(0, 0, 1, 1), Vector2.zero);
+		});
 	}
 }
