@@ -16,6 +16,7 @@ static class Misc
 		main.ui.EventIconDead = Hud.EventIcon<UI_EventIcon_Dead>("Dead");
 		main.ui.EventLiveChanget = Hud.EventIcon<UI_EventIcon_LiveChanget>("LiveChanget");
 		Weapons(main.weapones);
+		main.materials.trassa = new Material(Shader.Find("Trassa")) { name = "Trassa" };
 
 		Settings();
 		Kit.Add<Created>(Kit.Obj("Created"));

@@ -58,4 +58,142 @@ public class AiTests : World
 		Assert.True((onFoot.BodyPos - player.body_pos).magnitude < from - 15);
 		NoErrors();
 	}
+
+	// A1: one tick drives every brain: each NPC's AI_Core is in AI_Manager's list and follows its body
+	// (BodyPos); an NPC whose input goes away leaves the list.
+	[Fact]
+	public void A1_TickLoop_EveryBrainIsListedAndFollowsItsBody()
+	{
+		Game();
+		var cores = All<AI_Core>();
+		Assert.NotEmpty(cores);
+		Assert.All(cores, c => Assert.Contains(c, AI_Manager.AIs));
+		var walker = All<AI_Human_Traffic>().First(h => !h.Input.ai.isPolice);
+		var from = walker.BodyPos;
+		EngineLoop.Frames(30);
+		Assert.Equal(walker.Input.currentPlayer.body_pos, walker.BodyPos);
+		Assert.NotEqual(from, walker.BodyPos);
+		UnityEngine.Object.Destroy(walker.Input.gameObject);
+		EngineLoop.Frame();
+		Assert.DoesNotContain(walker, AI_Manager.AIs);
+		NoErrors();
+	}
+
+	// A2: an NPC's brain is switched by its AI: a walker's, a driver's (the walker's goes), a police officer's;
+	// taking it out of every body clears it; a hit is passed on to its brains (the walker runs off or fights).
+	[Fact]
+	public void A2_BrainSwitch_WalkerDriverPoliceAndHitsPassedOn()
+	{
+		var player = Game();
+		var man = (PlayerControl)ControlArray.byType(ControlArray.Type.Human).GetOrCreateByName("Male").control;
+		man.SetPosAndRot(player.body_pos + new Vector3(3, 0, 0), Quaternion.identity);
+		var input = InputControl.Create("Test AI", InputControl.Type.Ai, man);
+		var walker = input.ai.InitAiHumanTraffic();
+		Assert.True(input.ai.isHumanTraffic());
+		input.ai.InitAiCarTraffic();
+		EngineLoop.Frame();
+		Assert.True(input.ai.isCarTraffic());
+		Assert.False(walker);
+		input.ai.DeInitAll();
+		walker = input.ai.InitAiHumanTraffic();
+		Assert.NotNull(input.ai.InitAiPoliceTraffic(Weapone.Type.Player_Pistol));
+		Assert.True(input.ai.isPolice);
+		EngineLoop.Frames(2);
+
+		var other = All<AI_Human_Traffic>().First(h => h.enabled && !h.Input.ai.isPolice);
+		Hit(other.Input.currentPlayer, player, 10);
+		Assert.True(other.isPanic || other.AiTarget.Trfm == player.transform, "panic " + other.isPanic + " live " + other.Input.currentPlayer.live + " target " + other.AiTarget.Trfm + " cores " + other.Input.GetComponents<AI_Core>().Length);
+		NoErrors();
+	}
+
+	// A3: the spawners keep their traffic around the camera: walkers on the pavements and cars with a driver
+	// on the roads, placed on the ground; each item counts for its spawner.
+	[Fact]
+	public void A3_SpawnQueue_WalkersAndDrivenCarsAppearAroundTheCamera()
+	{
+		Game();
+		var walkers = All<AI_Human_Traffic>().Where(h => !h.Input.ai.isPolice).ToArray();
+		var drivers = All<AI_Car_Traffic>().Where(c => !c.Input.ai.isPolice).ToArray();
+		var human = TrafficSpawner.GetByType(ControlArray.Type.Human);
+		var car = TrafficSpawner.GetByType(ControlArray.Type.Car);
+		Assert.Equal(human.useMaxCount, walkers.Length);
+		Assert.Equal(car.useMaxCount, drivers.Length);
+		Assert.Equal(human.useMaxCount, human.count);
+		foreach (var w in walkers)
+			Assert.InRange(w.BodyPos.y, -0.1f, 0.3f);
+		foreach (var d in drivers)
+			Assert.IsType<CarControl>(d.Input.current.parent_control);
+		Assert.Equal(0, AI_TrafficCreator.me.GetCountInQueueByType(ControlArray.Type.Human));
+		NoErrors();
+	}
+
+	// A6: the road graph (Resources AI/CityRoads) is built into lane blocks; the city's squares hold the car and
+	// pavement blocks near a point; the roads draw their mesh for the minimap.
+	[Fact]
+	public void A6_RoadGraph_BlocksInSquaresAndTheMinimapMesh()
+	{
+		var player = Game(5);
+		var roads = TrafficSpawner.GetByType(ControlArray.Type.Car).blocks;
+		Assert.True(roads.blocks.Count >= 32);
+		var near = SectorsXZ.me.GetSectorsByPosAndRadius(player.body_pos, 30);
+		Assert.Contains(near, s => s.carBlocksSector.Count > 0);
+		Assert.Contains(near, s => s.humanBlocksSector.Count > 0);
+		Assert.Empty(SectorsXZ.me.GetSectorsByPosAndRadius(new Vector3(5000, 0, 5000), 30));
+		var traffic = AI_Trassa.trasses.First(t => t && t.type == AI_Trassa.Type.Traffic);
+		traffic.ShowMeshForMiniMap();
+		Assert.Equal(LayerMask.NameToLayer("MiniMap"), traffic.gameObject.layer);
+		Assert.NotEmpty(traffic.GetComponent<MeshFilter>().sharedMesh.vertices);
+		NoErrors();
+	}
+
+	// A10: a crime raises a star: the star panel shows, the first icon full; with no officer near the player for
+	// the hide time the stars go and the panel fades away; the player's death takes them all.
+	[Fact]
+	public void A10_WantedLevel_StarsShowFadeWhenHiddenAndResetOnDeath()
+	{
+		var player = Game(10);
+		PoliceManager.me.hidePoliceCurve = AnimationCurve.Linear(0, 1, 10, 1);
+		PoliceManager.me.AddPointsToStar();
+		Assert.Equal(1, PoliceManager.me.Stars);
+		EngineLoop.Frame();
+		var panel = StarsManager.me.GetComponent<UnityEngine.UI.Image>();
+		Assert.True(panel.enabled);
+		var first = StarsManager.me.transform.GetChild(0).GetComponent<PoliceStarUI>();
+		Assert.True(first.gameObject.activeSelf);
+		Assert.Same(StarsManager.me.FullStarImage, first.image.sprite);
+		ControlArray.RemovePoliceTrafficNear(player.body_pos, 1000);
+		EngineLoop.Frames(70);
+		Assert.Equal(0, PoliceManager.me.Stars);
+		EngineLoop.Frames(100);
+		Assert.False(panel.enabled);
+
+		PoliceManager.me.AddPointsToStar();
+		PoliceManager.me.AddPointsToStar();
+		player.SetLive(0);
+		EngineLoop.Frame();
+		Assert.Equal(0, PoliceManager.me.Stars);
+		Assert.Equal(0, PoliceManager.me.LastStars);
+	}
+
+	// A11: without stars the police still patrol: an officer on foot in police clothes and an
+	// officer at the wheel of a police car (PoliceCarSkins); at 4 stars more police come; the weapon table
+	// gives pistol, uzi, ak47, famas.
+	[Fact]
+	public void A11_PoliceSpawn_PatrolsAtNoStarsAndMoreWithStars()
+	{
+		Game();
+		var cops = All<AI_Police>();
+		var walking = cops.First(c => !c.IsPoliceInCar()).Input.currentPlayer;
+		Assert.Equal("police_shirt", walking.saveLoad.GetCurSkinByType(PlayerSkin.Type.TShort).skin.name);
+		var driving = cops.First(c => c.IsPoliceInCar()).Input.currentPlayer;
+		Assert.Equal("Sedan", driving.parent_control.name);
+		Assert.Same(driving, ((CarControl)driving.parent_control).hadnle_sit.who_sit_here);
+		int before = PoliceManager.me.GetCountPolices();
+		PoliceManager.me.Stars = 4;
+		EngineLoop.Frames(400);
+		Assert.True(PoliceManager.me.GetCountPolices() > before);
+		var spawner = (PoliceSpawner)TrafficSpawner.GetByType(ControlArray.Type.Policeman);
+		Assert.Equal(new[] { Weapone.Type.Player_Pistol, Weapone.Type.Player_Uzi, Weapone.Type.Player_Ak47, Weapone.Type.Player_Famas },
+			Enumerable.Range(0, 4).Select(spawner.GetWeaponByIndex));
+	}
 }
