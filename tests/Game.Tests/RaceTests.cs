@@ -305,13 +305,20 @@ public class RaceTests : World
 	public void R1_MissionMenu_CarParkingLoadsItsOwnCatalogue()
 	{
 		GameType._curType = GameType.Type.MadOut_CarParking;
-		var menu = LayEventsMenu();
-		EngineLoop.Frames(2);
-		Assert.Equal(GameType.Type.MadOut_CarParking, EventsData.me.gameType);
-		Assert.Equal(new[] { "Sprint_1", "Time_1" }, EventsData.me.eventsInfo.ConvertAll(e => e.LevelName));
-		Assert.True(Tiles(menu)[1].closed.activeSelf);
-		Assert.Equal("Missions_CarParking/Textures/time", EventsData.me.eventsInfo[1].GetPathToFonImage());
-		Assert.True(Resources.Load<Race2>("Missions_CarParking/Events/Sprint_1"));
+		try
+		{
+			var menu = LayEventsMenu();
+			EngineLoop.Frames(2);
+			Assert.Equal(GameType.Type.MadOut_CarParking, EventsData.me.gameType);
+			Assert.Equal(new[] { "Sprint_1", "Time_1" }, EventsData.me.eventsInfo.ConvertAll(e => e.LevelName));
+			Assert.True(Tiles(menu)[1].closed.activeSelf);
+			Assert.Equal("Missions_CarParking/Textures/time", EventsData.me.eventsInfo[1].GetPathToFonImage());
+			Assert.True(Resources.Load<Race2>("Missions_CarParking/Events/Sprint_1"));
+		}
+		finally
+		{
+			GameType._curType = GameType.Type.Unknow;	// the app's own type (its identifier) for the tests after
+		}
 	}
 
 	// R1: thirteen events make two chapters of twelve tiles; the second opens once six of the first are complete, and
