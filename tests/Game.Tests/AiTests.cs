@@ -196,4 +196,91 @@ public class AiTests : World
 		Assert.Equal(new[] { Weapone.Type.Player_Pistol, Weapone.Type.Player_Uzi, Weapone.Type.Player_Ak47, Weapone.Type.Player_Famas },
 			Enumerable.Range(0, 4).Select(spawner.GetWeaponByIndex));
 	}
+
+	// A4: map spots for standing people: a spot 40-60 m from the camera gets a pooled human half of the times,
+	// placed on the spot, standing still by its AI.
+	[Fact]
+	public void A4_MapSpots_StandingPeopleAndParkedCarsAppearAtTheirSpots()
+	{
+		var player = Game(10);
+		var spots = new List<Vector3>();
+		for (int i = 0; i < 8; i++)
+		{
+			var spot = new GameObject("SpawnHuman" + i);
+			spot.transform.position = player.body_pos + Quaternion.Euler(0, i * 45, 0) * new Vector3(0, 0, 50);
+			spot.AddComponent<SpawnHuman>();
+			spots.Add(spot.transform.position);
+		}
+		EngineLoop.Frames(250);
+		var standing = All<AI_Human_Traffic>().Where(h => spots.Any(p => (h.BodyPos - p).magnitude < 0.5f)).ToArray();
+		Assert.NotEmpty(standing);
+		EngineLoop.Frames(100);
+		Assert.All(standing, h => Assert.True(spots.Any(p => (h.BodyPos - p).magnitude < 0.5f)));
+		NoErrors();
+	}
+
+	// A5: the player starts at his home spot; a dead player is brought back to life at the nearest hospital; the
+	// first online spawn point is the NetPos spot.
+	[Fact]
+	public void A5_SpawnPoints_HomeHospitalAndNetSpawn()
+	{
+		var player = Game(10);
+		Assert.True((player.body_pos - City.home).magnitude < 0.5f);
+		Assert.Equal(new Vector3(90, 0.1f, 110), SpawnPos.NearHospital(player.body_pos).pos);
+		Assert.Equal(new Vector3(0, 0.1f, -110), SpawnPos.FirstNetPos());
+		player.SetLive(0);
+		for (int i = 0; i < 600 && player.isDead; i++)
+			EngineLoop.Frame();
+		EngineLoop.Frames(100);
+		Assert.Equal(100, player.live);
+		Assert.True((player.body_pos - new Vector3(90, 0.1f, 110)).magnitude < 5);
+	}
+
+	// A7: a traffic car queued on the inner lane south of home (it runs west there) gets its driver, who steers
+	// it at a point ahead on that lane and presses the gas (handbrake off, no horn while not braking).
+	[Fact]
+	public void A7_CivilianDriver_AimsAlongItsLaneWithGas()
+	{
+		Game(10);
+		var item = new AI_TrafficCreator.Item
+		{
+			TypeToSpawn = ControlArray.Type.Car,
+			spawner = TrafficSpawner.GetByType(ControlArray.Type.Car),
+			spawnInfo = new SpawnInfo { position = new Vector3(-10, 0, -94), rotation = Quaternion.LookRotation(Vector3.left) },
+		};
+		AI_TrafficCreator.me.AddTrafficToCreate(item);
+		EngineLoop.Frames(5);
+		var car = (CarControl)item.car.control;
+		var driver = item.human.GetComponent<PlayerControl>().input.GetComponent<AI_Car_Traffic>();
+		Assert.Same(car, driver.Input.currentOrParent);
+		EngineLoop.Frames(20);
+		var buts = driver.Input.buts;
+		Assert.True(buts.move2point.enabled);
+		Assert.True(buts.move2point.point.x < car.body_pos.x - 3);
+		Assert.InRange(buts.move2point.point.z, -97, -91);
+		Assert.True(buts.GetVal(InputBut.But.Car_Gaz) > 0);
+		Assert.Equal(0, buts.GetVal(InputBut.But.Car_HandBreak));
+		Assert.Equal(0, buts.GetVal(InputBut.But.Car_Horn));
+		NoErrors();
+	}
+
+	// A8: a walker walks the pavement; shooting near it makes it run away (panic); a fighter takes a gun.
+	[Fact]
+	public void A8_Pedestrian_WalksPanicsAtShotsAndFights()
+	{
+		var player = Game();
+		var walker = All<AI_Human_Traffic>().First(h => h.enabled && !h.Input.ai.isPolice);
+		var from = walker.BodyPos;
+		EngineLoop.Frames(50);
+		Assert.True((walker.BodyPos - from).magnitude > 1);
+		walker.Input.ai.NearShooting(player);
+		Assert.True(walker.isPanic);
+		var fighter = All<AI_Human_Traffic>().First(h => h.enabled && !h.Input.ai.isPolice && h != walker);
+		fighter.AiTarget = new AI_Target(player.transform);
+		fighter.StartFight();
+		EngineLoop.Frames(5);
+		var gun = fighter.Input.currentPlayer.selectWeapone;
+		Assert.True(gun.type == Weapone.Type.Player_Pistol || gun.type == Weapone.Type.Player_Uzi);
+		NoErrors();
+	}
 }

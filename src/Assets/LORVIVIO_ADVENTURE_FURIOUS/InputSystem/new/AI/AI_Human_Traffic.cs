@@ -122,7 +122,7 @@ class AI_Human_Traffic : AI_Core {
             }
             return;
         }
-        Input.buts.SetMoveSpeed(this.moveSpeed);
+        Input.buts.SetMoveSpeed(justStay ? 0 : this.moveSpeed);
     }
 
     void HandleAttackingTarget() {
