@@ -215,7 +215,7 @@ public class AiTests : World
 		var standing = All<AI_Human_Traffic>().Where(h => spots.Any(p => (h.BodyPos - p).magnitude < 0.5f)).ToArray();
 		Assert.NotEmpty(standing);
 		EngineLoop.Frames(100);
-		Assert.All(standing, h => Assert.True(spots.Any(p => (h.BodyPos - p).magnitude < 0.5f)));
+		Assert.All(standing, h => Assert.Contains(spots, p => (h.BodyPos - p).magnitude < 0.5f));
 		NoErrors();
 	}
 
@@ -282,5 +282,51 @@ public class AiTests : World
 		var gun = fighter.Input.currentPlayer.selectWeapone;
 		Assert.True(gun.type == Weapone.Type.Player_Pistol || gun.type == Weapone.Type.Player_Uzi);
 		NoErrors();
+	}
+
+	// A9: a passer-by made to fight the player is armed by the attack system (pistol or uzi, with that gun's
+	// shooting distance), turns to the player and presses fire.
+	[Fact]
+	public void A9_AttackSystem_FighterArmsAimsAndFires()
+	{
+		var player = Game();
+		var fighter = All<AI_Human_Traffic>().First(h => h.enabled && !h.Input.ai.isPolice);
+		var man = fighter.Input.currentPlayer;
+		man.SetPosAndRot(player.body_pos + new Vector3(0, 0, 8), Quaternion.identity);
+		fighter.AiTarget = new AI_Target(player.transform);
+		fighter.StartFight();
+		Assert.Contains(man.selectWeapone.type, new[] { Weapone.Type.Player_Pistol, Weapone.Type.Player_Uzi });
+		Assert.InRange(fighter.GetAttackSystem().distToShoot, 12, 22);
+		bool fired = false;
+		for (int i = 0; i < 300 && !fired; i++)
+		{
+			EngineLoop.Frame();
+			fired = fighter.Input.buts.isPressed(InputBut.But.Human_Fire);
+		}
+		Assert.True(fired);
+		Assert.True(Vector3.Angle(man.cur_cam_dir * Vector3.forward, player.body_pos - man.body_pos) < 20);
+		NoErrors();
+	}
+
+	// A16: the AI debug overlay cycles off, stats, stats with lines; with lines each hunting officer's path
+	// to the player is drawn.
+	[Fact]
+	public void A16_DebugOverlay_CyclesAndDrawsTheOfficersPaths()
+	{
+		var player = Game();
+		var manager = AI_Manager.me;
+		Assert.False(manager.isNeedOnGUI());
+		manager.TurnAIDebug();
+		manager.TurnAIDebug();
+		Assert.Equal(DebugState.MSAndLines, manager.debugState);
+		PoliceManager.me.Stars = 1;
+		EngineLoop.Frames(30);
+		manager.OnGUI_Manual();
+		var cop = All<AI_Police>().First(c => c.CurrentState == PoliceState.MoveToTarget);
+		var line = cop.GetComponent<LineRenderer>();
+		Assert.True(line.enabled && line.positionCount >= 2);
+		manager.TurnAIDebug();
+		Assert.False(manager.isNeedOnGUI());
+		Assert.False(line.enabled);
 	}
 }

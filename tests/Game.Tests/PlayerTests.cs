@@ -420,4 +420,46 @@ public class PlayerTests : World
 		Assert.True((player.body_pos - start).magnitude > 1);
 		Input.SetKey(KeyCode.W, false);
 	}
+
+	// P16: with a gun in hand the camera's player slot blends to the weapon slot (closer, narrower), with the
+	// fists back to the base slot.
+	[Fact]
+	public void P16_CamSlot_BlendsToTheWeaponSlotWithAGun()
+	{
+		var player = Game();
+		var limits = Cam.me.GetComponent<CamPlayerLimits>();
+		EngineLoop.Frames(60);
+		Assert.Equal(limits.baseSlot.fovy, limits.curSlot.fovy);
+		player.TakeGun(Weapone.Type.Player_Pistol);
+		EngineLoop.Frames(30);
+		Assert.Equal(limits.weaponeSlot.fovy, limits.curSlot.fovy);
+		player.SetSelectWeapone(Weapone.Type.Player_Hand);
+		EngineLoop.Frames(10);
+		Assert.InRange(limits.curSlot.fovy, limits.weaponeSlot.fovy + 0.1f, limits.baseSlot.fovy - 0.1f);
+		EngineLoop.Frames(60);
+		Assert.Equal(limits.baseSlot.fovy, limits.curSlot.fovy);
+		NoErrors();
+	}
+
+	// P17: the animator's helpers: states that set a bool or an int on entering (as the controller enters
+	// them); the clips' events: the jump's landing event ends the jump, the knock-down event drops the
+	// player into the ragdoll.
+	[Fact]
+	public void P17_AnimHelpers_StateParametersAndClipEvents()
+	{
+		var player = Game();
+		player.animator.SetBool("CarPeresadca", true);
+		new AnimDisableParametr { Param = "CarPeresadca", setVal = false }.OnStateEnter(player.animator, default, 0);
+		Assert.False(player.animator.GetBool("CarPeresadca"));
+		var setInt = new AnimSetIntParametr { Param = "idl_Type", setValue = 7 };
+		setInt.OnStateEnter(player.animator, default, 0);
+		Assert.Equal(7, player.animator.GetInteger("idl_Type"));
+
+		player.player_Jump.SetStartAnim(true);
+		player.anims.gameObject.SendMessage("AddPhysicsEvent", null, SendMessageOptions.RequireReceiver);
+		Assert.False(player.player_Jump.isJumping);
+		player.anims.gameObject.SendMessage("AnimEvent_Player_ToRagdoll", null, SendMessageOptions.RequireReceiver);
+		Assert.True(player.ragdoll.isRagdolled);
+		NoErrors();
+	}
 }
