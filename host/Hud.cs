@@ -24,6 +24,25 @@ static class Hud
 		});
 	}
 
+	// The purchase window (Nuligine's menuBuy): its title, and the line that each item's line is copied from
+	// (name, icon loaded by name, tick to keep it in the purchase).
+	internal static MenuBuy MenuBuy()
+	{
+		return Kit.Prefab<MenuBuy>("MenuBuy", (go, m) =>
+		{
+			go.AddComponent<RectTransform>();
+			m.window_txt = Kit.UI<Text>(go, "Title");
+			var line = Kit.UI(go, "Item");
+			m.itemSample = Kit.Add<MenuBuy_Item>(line, i =>
+			{
+				i.txt_name = Kit.UI<Text>(line, "Name");
+				i.icon = Kit.UI<Image>(line, "Icon");
+				i.textureFromResource = Kit.Add<LoadTextureFromResource>(Kit.UI<RawImage>(line, "Texture").gameObject);
+				i.tick = Kit.UI(line, "Tick");
+			});
+		});
+	}
+
 	// The floating icons over a human the player hit (its life lost) or killed.
 	internal static T EventIcon<T>(string name) where T : UI_EventIcon
 	{

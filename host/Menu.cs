@@ -166,6 +166,7 @@ static class Menu
 			p.gunSprite = Kit.Add<SpriteRenderer>(Kit.Child(p.sprites, "Gun"));
 			p.bodyCover = Kit.Child(go, "BodyCover");
 			Kit.Add<EditCar_Preview>(go);
+			Kit.Add<EditPlayer_Preview>(go);
 		});
 	}
 

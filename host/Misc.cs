@@ -13,6 +13,7 @@ static class Misc
 		Kit.Add<CreateUserInput>(nuligine, c => c.enabled = false);
 		main.ui.PupuMessage = Hud.Popup();
 		main.ui.ParkMessage = Hud.Parking();
+		main.ui.menuBuy = Hud.MenuBuy();
 		main.ui.EventIconDead = Hud.EventIcon<UI_EventIcon_Dead>("Dead");
 		main.ui.EventLiveChanget = Hud.EventIcon<UI_EventIcon_LiveChanget>("LiveChanget");
 		Weapons(main.weapones);
