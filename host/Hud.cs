@@ -43,6 +43,35 @@ static class Hud
 		});
 	}
 
+	// The off-screen pointer (Nuligine's targetPointerData): the icon in the centre, an arrow line for each of
+	// the eight screen edges and corners (each with its inner image), scaled with the distance.
+	internal static TargetPointerData TargetPointer()
+	{
+		return Kit.Prefab<TargetPointerData>("TargetPointer", (go, d) =>
+		{
+			var rect = go.AddComponent<RectTransform>();
+			var scale = Kit.UI(go, "Scale");
+			GameObject Side(string name)
+			{
+				var side = Kit.UI<Image>(scale, name).gameObject;
+				Kit.UI<Image>(side, "Icon");
+				return side;
+			}
+			Kit.Set(d, "ourTransform", rect);
+			Kit.Set(d, "scaleByDistance", scale.transform);
+			Kit.Set(d, "center", Kit.UI<Image>(scale, "Center").gameObject);
+			Kit.Set(d, "left", Side("Left"));
+			Kit.Set(d, "rigth", Side("Right"));
+			Kit.Set(d, "up", Side("Up"));
+			Kit.Set(d, "down", Side("Down"));
+			Kit.Set(d, "left_up", Side("LeftUp"));
+			Kit.Set(d, "left_down", Side("LeftDown"));
+			Kit.Set(d, "right_up", Side("RightUp"));
+			Kit.Set(d, "right_down", Side("RightDown"));
+			d.opactiy_near = AnimationCurve.Linear(0, 0, 30, 1);
+		});
+	}
+
 	// The floating icons over a human the player hit (its life lost) or killed.
 	internal static T EventIcon<T>(string name) where T : UI_EventIcon
 	{

@@ -14,6 +14,7 @@ static class Misc
 		main.ui.PupuMessage = Hud.Popup();
 		main.ui.ParkMessage = Hud.Parking();
 		main.ui.menuBuy = Hud.MenuBuy();
+		main.ui.targetPointerData = Hud.TargetPointer();
 		main.ui.EventIconDead = Hud.EventIcon<UI_EventIcon_Dead>("Dead");
 		main.ui.EventLiveChanget = Hud.EventIcon<UI_EventIcon_LiveChanget>("LiveChanget");
 		Weapons(main.weapones);

@@ -329,4 +329,31 @@ public class AiTests : World
 		Assert.False(manager.isNeedOnGUI());
 		Assert.False(line.enabled);
 	}
+
+	// A14: a target 100 m ahead of the camera is marked by the pointer in the middle of the screen's picture
+	// (smaller with the distance); a target behind the camera puts the pointer on the bottom edge with its arrow.
+	[Fact]
+	public void A14_TargetPointer_MarksTheTargetOnScreenOrAtTheEdge()
+	{
+		var player = Game(5);
+		var cam = Cam.me.unityCam.transform;
+		var ahead = new GameObject("Ahead");
+		ahead.transform.position = cam.position + cam.forward * 100;
+		ahead.AddComponent<TargetPointer>();
+		var behind = new GameObject("Behind");
+		behind.transform.position = cam.position - cam.forward * 50;
+		behind.AddComponent<TargetPointer>();
+		EngineLoop.Frames(2);
+		var pointers = GameUI.me.rectUI.GetComponentsInChildren<TargetPointerData>();
+		var front = pointers.Single(p => p.target.name == "Ahead");
+		var back = pointers.Single(p => p.target.name == "Behind");
+		var screen = GameUI.me.rectUI.sizeDelta;
+		Assert.True(front.transform.Find("Scale/Center").gameObject.activeSelf);
+		Assert.InRange(front.uiPos.x, 0, screen.x);
+		Assert.True(front.transform.Find("Scale").localScale.x < 1);
+		Assert.True(back.transform.Find("Scale/Down").gameObject.activeSelf);
+		Assert.False(back.transform.Find("Scale/Center").gameObject.activeSelf);
+		Assert.Equal(0, back.GetComponent<RectTransform>().anchoredPosition.y);
+		NoErrors();
+	}
 }
