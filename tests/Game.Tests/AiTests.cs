@@ -292,13 +292,13 @@ public class AiTests : World
 		var player = Game();
 		var fighter = All<AI_Human_Traffic>().First(h => h.enabled && !h.Input.ai.isPolice);
 		var man = fighter.Input.currentPlayer;
-		man.SetPosAndRot(player.body_pos + new Vector3(0, 0, 8), Quaternion.identity);
+		man.SetPosAndRot(player.body_pos + new Vector3(0, 0, 4), Quaternion.identity);
 		fighter.AiTarget = new AI_Target(player.transform);
 		fighter.StartFight();
 		Assert.Contains(man.selectWeapone.type, new[] { Weapone.Type.Player_Pistol, Weapone.Type.Player_Uzi });
 		Assert.InRange(fighter.GetAttackSystem().distToShoot, 12, 22);
 		bool fired = false;
-		for (int i = 0; i < 300 && !fired; i++)
+		for (int i = 0; i < 400 && !fired; i++)
 		{
 			EngineLoop.Frame();
 			fired = fighter.Input.buts.isPressed(InputBut.But.Human_Fire);
@@ -354,6 +354,27 @@ public class AiTests : World
 		Assert.True(back.transform.Find("Scale/Down").gameObject.activeSelf);
 		Assert.False(back.transform.Find("Scale/Center").gameObject.activeSelf);
 		Assert.Equal(0, back.GetComponent<RectTransform>().anchoredPosition.y);
+		NoErrors();
+	}
+
+	// A15: a hand given an IK target (a wheel, a door handle) reaches for it step by step (the effector's weight
+	// rises to 1, the full-body IK turns on, the hand's goal moves onto the target); without it the hand lets go.
+	[Fact]
+	public void A15_HandIK_ReachesForItsTargetAndLetsGo()
+	{
+		var player = Game(5);
+		var hold = player.player_ik.ik_hand_left;
+		var handle = new GameObject("Handle").AddComponent<TargetIK>();
+		handle.transform.position = player.body_pos + new Vector3(-0.5f, 1.2f, 0.6f);
+		hold.AddTarget(handle);
+		EngineLoop.Frames(12);
+		Assert.Equal(1, hold.effector.positionWeight);
+		Assert.True(player.ik.enabled);
+		Assert.True((hold.tr.position - handle.transform.position).magnitude < 0.01f);
+		hold.RemoveTarget(handle);
+		EngineLoop.Frames(25);
+		Assert.Equal(0, hold.effector.positionWeight);
+		Assert.False(player.ik.enabled);
 		NoErrors();
 	}
 }

@@ -183,6 +183,9 @@ public class Nuligine : MonoBehaviour
 	{
 		Cam.FixedUpdate();
 		FixedUpForControls(false);
+		// then the humans' hands and bodies reach for their IK targets (wheel, door handle)
+		for (int i = 0; i < PlayerIK.arr.Count; i++)
+			PlayerIK.arr[i].FixedUpAfterControls();
 	}
 
 	// Every root control steps its physics; the children are stepped by their parents.
