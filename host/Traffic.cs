@@ -1,5 +1,6 @@
 // The city's traffic and police: the AI tick loop and NavMesh, the spawn queue with its spawners (cars,
-// pedestrians, patrolling officers, police cars), the wanted level with its star icons, the police radio.
+// pedestrians, patrolling officers, police cars), the wanted level with its star icons, the police radio, the
+// road barricades (barriers and cones).
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -27,6 +28,14 @@ static class Traffic
 		Spawner<PoliceSpawner>(creator, ControlArray.Type.Policeman, -1);
 		Spawner<PoliceSpawner>(creator, ControlArray.Type.PoliceCar, -1);
 		Stars();
+		Kit.Add<PoliceRoadBarricade>(Kit.Obj("PoliceRoadBarricade"), b =>
+		{
+			b.minDist = 60;
+			b.maxDist = 120;
+			b.spawnTimeByStarsCurve = AnimationCurve.Linear(0, 8, 4, 1);
+			b.roadBarrage = Kit.Prefab("RoadBarrage", g => Kit.Add<BoxCollider>(g, c => c.size = new Vector3(2, 1, 0.5f)));
+			b.cone = Kit.Prefab("Cone", g => Kit.Add<BoxCollider>(g, c => c.size = new Vector3(0.4f, 0.7f, 0.4f)));
+		});
 	}
 
 	static void Spawner<T>(GameObject creator, ControlArray.Type type, int maxCount) where T : TrafficSpawner

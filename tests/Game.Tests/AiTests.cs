@@ -377,4 +377,30 @@ public class AiTests : World
 		Assert.False(player.ik.enabled);
 		NoErrors();
 	}
+
+	// A13: at 3 stars the barricade timer runs; the player speeding along the road then gets a barricade on the
+	// road ahead: barriers and cones across it, police cars and guarding officers queued there, a minimap mark.
+	[Fact]
+	public void A13_Barricade_AheadOfASpeedingWantedDriver()
+	{
+		var player = Game(5);
+		var car = CarWorld.Car(new Vector3(-90, 0, -94), 90);
+		EngineLoop.Frames(5);
+		player.SetParentControl(car);
+		EngineLoop.Frames(5);
+		PoliceManager.me.Stars = 3;
+		Input.SetKey(KeyCode.W, true);
+		var barricade = PoliceRoadBarricade.me;
+		for (int i = 0; i < 400 && barricade.barricadePoints.Count == 0; i++)
+			EngineLoop.Frame();
+		Input.SetKey(KeyCode.W, false);
+		var mark = Assert.Single(barricade.barricadePoints);
+		Assert.True(mark.GetComponent<MiniMap_Icon>());
+		Assert.True(mark.transform.position.x > car.body_pos.x + 20);
+		Assert.False(PoliceManager.me.CanSpawnBarricade);
+		Assert.Contains(All<BoxCollider>(), c => c.name.StartsWith("Cone"));
+		Assert.Contains(All<BoxCollider>(), c => c.name.StartsWith("RoadBarrage"));
+		EngineLoop.Frames(30);
+		Assert.Contains(All<AI_Police>(), p => p.CurrentState == PoliceState.GuardBarricade);
+	}
 }
