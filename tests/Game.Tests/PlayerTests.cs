@@ -546,4 +546,21 @@ public class PlayerTests : World
 		Assert.Same(texture, preview.cam.targetTexture);
 		NoErrors();
 	}
+
+	// P15: the worn head is a skinned mesh on the model; in first person the head is hidden (its renderer off),
+	// back in third person it shows again.
+	[Fact]
+	public void P15_Head_HiddenInFirstPerson()
+	{
+		var player = Game();
+		EngineLoop.Frames(3);
+		var head = player.tr_view.GetComponentsInChildren<MeshRenderer>().Single(r => r.name == "head_01");
+		Assert.True(head.enabled);
+		Assert.True(head.GetComponent<Anim2Shader>());
+		player.head.SetVisibleHead(false);
+		Assert.False(head.enabled);
+		player.head.SetVisibleHead(true);
+		Assert.True(head.enabled);
+		NoErrors();
+	}
 }
