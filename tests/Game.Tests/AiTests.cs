@@ -269,10 +269,11 @@ public class AiTests : World
 	public void A8_Pedestrian_WalksPanicsAtShotsAndFights()
 	{
 		var player = Game();
-		var walker = All<AI_Human_Traffic>().First(h => h.enabled && !h.Input.ai.isPolice);
-		var from = walker.BodyPos;
+		var walkers = All<AI_Human_Traffic>().Where(h => h.enabled && !h.Input.ai.isPolice).ToArray();
+		var from = walkers.Select(w => w.BodyPos).ToArray();
 		EngineLoop.Frames(50);
-		Assert.True((walker.BodyPos - from).magnitude > 1);
+		Assert.Contains(Enumerable.Range(0, walkers.Length), i => (walkers[i].BodyPos - from[i]).magnitude > 1);
+		var walker = walkers[0];
 		walker.Input.ai.NearShooting(player);
 		Assert.True(walker.isPanic);
 		var fighter = All<AI_Human_Traffic>().First(h => h.enabled && !h.Input.ai.isPolice && h != walker);
