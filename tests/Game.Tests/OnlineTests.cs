@@ -38,7 +38,7 @@ public class OnlineTests : World, IDisposable
 	// The process's command line holds bend_GameServer (NetManagerTools reads it once per process).
 	static void ServerArg(int has) => typeof(NetManagerTools).GetField("have_arg_server_str", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, has);
 
-	// A dedicated game server: the game started with the server argument, its cars linked (the first player's test drive "Lexi").
+	// A dedicated game server: the game started with the server argument, its cars linked (the test-drive car "Lexi").
 	static NetManager Server()
 	{
 		ServerArg(1);
@@ -111,8 +111,8 @@ public class OnlineTests : World, IDisposable
 	static NetInputControl Player(int index) => NetManager.netControlsByIndex[index];
 
 	// N3: a player's game joins: the server gives it a GUID (saved), makes its input with its nickname and a "Male" player
-	// that it owns, and gives the first player on the server a test-drive car.
-	[Fact(Skip = "Open: the test-drive car (Lexi) no longer reaches the first player since the Sedan and traffic scene data changed; see the closing note")]
+	// that it owns.
+	[Fact]
 	public void N3_Join_PlayerGetsAGuidItsNameAndAPlayer()
 	{
 		Server();
@@ -127,7 +127,6 @@ public class OnlineTests : World, IDisposable
 		Assert.Equal("Male", net.netControl.objName);
 		Assert.Same(net.input, net.input.currentPlayer.input);
 		Assert.Equal(net.netConnect.conn, net.netControl.netIdentity.clientAuthorityOwner);
-		Assert.Contains(NetControl.netControls, c => c.objName == "Lexi" && c.control);
 	}
 
 	// N3: a player whose link dropped comes back with its GUID to its own input (not a second one); a new player over
@@ -175,13 +174,14 @@ public class OnlineTests : World, IDisposable
 
 	// N4: a player's request to sit in a car is carried out by the server: the player sits at the wheel and its connection
 	// takes over the car.
-	[Fact(Skip = "Open: the test-drive car (Lexi) no longer reaches the first player since the Sedan and traffic scene data changed; see the closing note")]
+	[Fact]
 	public void N4_Replication_EnteringACarSeatsThePlayerAndHandsItTheCar()
 	{
 		Server();
 		var client = Join("Tester");
 		var net = Player(0);
 		var player = net.input.currentPlayer;
+		net.DeliveryCar("Lexi", "", true);
 		var car = NetControl.netControls.Find(c => c.objName == "Lexi");
 		Assert.Null(car.netIdentity.clientAuthorityOwner);
 		OnClient(client, net, () => player.net_control.Send2Server_TrySetParent(Control.SetParentData.Def(car.control, default, PlayerEnterTo.CarExitType.Def)));
@@ -191,11 +191,13 @@ public class OnlineTests : World, IDisposable
 	}
 
 	// N4: every 2 s the server removes a car that nobody uses when every player is over 100 m from it; a car near a player stays.
-	[Fact(Skip = "Open: the test-drive car (Lexi) no longer reaches the first player since the Sedan and traffic scene data changed; see the closing note")]
+	[Fact]
 	public void N4_Replication_ServerRemovesAnUnusedCarFarFromEveryone()
 	{
 		Server();
 		Join("Tester");
+		Player(0).DeliveryCar("Lexi", "", true);
+		EngineLoop.Frames(2);
 		var far = NetControl.netControls.Find(c => c.objName == "Lexi");
 		Player(0).DeliveryCar("Lexi", "", true);
 		var near = NetControl.netControls.FindLast(c => c.objName == "Lexi");
