@@ -8,13 +8,6 @@ using Xunit;
 // the city lays (host Traffic) spawn around the player at home and live by their own brains.
 public class AiTests : World
 {
-	readonly List<string> errors = new List<string>();
-
-	public AiTests()
-	{
-		Debug.Logged += (text, type) => { if (type == LogType.Exception) errors.Add(text); };
-	}
-
 	PlayerControl Game(int frames = 150)
 	{
 		var player = CarWorld.Game();
@@ -265,7 +258,7 @@ public class AiTests : World
 	}
 
 	// A8: a walker walks the pavement; shooting near it makes it run away (panic); a fighter takes a gun.
-	[Fact(Skip = "Open: passes alone, fails in some full runs (static state left by earlier tests); see the closing note")]
+	[Fact]
 	public void A8_Pedestrian_WalksPanicsAtShotsAndFights()
 	{
 		var player = Game();

@@ -5,27 +5,13 @@ using UnityEngine;
 using Xunit;
 using Xunit.Abstractions;
 
-public class CarTests : World, IDisposable
+public class CarTests : World
 {
 	readonly ITestOutputHelper output;
-	readonly List<string> errors = new List<string>();
 
 	public CarTests(ITestOutputHelper output)
 	{
 		this.output = output;
-		Debug.Logged += Log;
-	}
-
-	void Log(string m, LogType t)
-	{
-		if (t == LogType.Exception || t == LogType.Error)
-			errors.Add(m);
-	}
-
-	public new void Dispose()
-	{
-		Debug.Logged -= Log;
-		base.Dispose();
 	}
 
 	// C1: the player at the wheel drives: gas speeds the car up along its nose as the engine starts, its rpm

@@ -8,13 +8,6 @@ using Xunit;
 // stands at home in the city; other humans come from the same pool.
 public class PlayerTests : World
 {
-	readonly List<string> errors = new List<string>();
-
-	public PlayerTests()
-	{
-		Debug.Logged += (text, type) => { if (type == LogType.Exception) errors.Add(text); };
-	}
-
 	// The game started as the player starts it (with what CarWorld completes of the scene data); what went wrong
 	// before the player stood in the city is not ours.
 	PlayerControl Game()

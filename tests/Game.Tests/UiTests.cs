@@ -503,7 +503,7 @@ public class UiTests : World
 
 	// The minimap's camera looks down on the player from above and turns with the game camera; a click on
 	// the minimap opens the menu.
-	[Fact(Skip = "Open: passes alone, fails in some full runs (static state left by earlier tests); see the closing note")]
+	[Fact]
 	public void U9_MiniMap_FollowsThePlayerAndOpensTheMenuOnClick()
 	{
 		var player = Play();

@@ -5,32 +5,18 @@ using UnityEngine;
 using Xunit;
 using Xunit.Abstractions;
 
-public class WeaponTests : World, IDisposable
+public class WeaponTests : World
 {
 	readonly ITestOutputHelper output;
-	readonly List<string> errors = new List<string>();
 
 	public WeaponTests(ITestOutputHelper output)
 	{
 		this.output = output;
-		Debug.Logged += Log;
-	}
-
-	void Log(string m, LogType t)
-	{
-		if (t == LogType.Exception || t == LogType.Error)
-			errors.Add(m);
-	}
-
-	public new void Dispose()
-	{
-		Debug.Logged -= Log;
-		base.Dispose();
 	}
 
 	// W1: with a Deagle in hand, holding the fire button shoots: each shot spends a bullet and kicks the camera;
 	// an empty magazine reloads by itself from the bullets left; a gun shot dry gives way to the best gun left.
-	[Fact(Skip = "Open: passes alone, fails in some full runs (static state left by earlier tests); see the closing note")]
+	[Fact]
 	public void W1_Firearms_FireSpendsAmmoKicksAndReloads()
 	{
 		var player = CarWorld.Game();

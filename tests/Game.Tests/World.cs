@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 using UnityEngine.Networking;
@@ -9,6 +10,9 @@ using Xunit;
 // Each test starts from an empty engine and its own saved data, as a fresh start of the player.
 public abstract class World : IDisposable
 {
+	// The exceptions that the game logs during the test.
+	protected readonly List<string> errors = new List<string>();
+
 	protected World()
 	{
 		EngineLoop.Reset();
@@ -18,10 +22,18 @@ public abstract class World : IDisposable
 		Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(Application.persistentDataPath);
 		PlayerPrefs.DeleteAll();
+		Debug.Logged += Keep;
+	}
+
+	void Keep(string text, LogType type)
+	{
+		if (type == LogType.Exception)
+			errors.Add(text);
 	}
 
 	public void Dispose()
 	{
+		Debug.Logged -= Keep;
 		EngineLoop.Reset();
 		NetworkTransport.Shutdown();
 	}
