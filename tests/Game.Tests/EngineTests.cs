@@ -147,7 +147,7 @@ public class EngineTests : World, System.IDisposable
 		FramesUntil(() => Instances("Pole").Length == 3);
 		var poles = Instances("Pole");
 		Assert.Equal(3, poles.Length);
-		Assert.Contains(poles, p => p.position == new Vector3(-80, 0, -100));
+		Assert.Contains(poles, p => p.position == new Vector3(-80, 0, -104));
 	}
 
 	[Fact]
