@@ -236,8 +236,9 @@ public class AiTests : World
 		Assert.True((player.body_pos - new Vector3(90, 0.1f, 110)).magnitude < 5);
 	}
 
-	// A7: a traffic car queued on the inner lane south of home (it runs west there) gets its driver, who steers
-	// it at a point ahead on that lane and presses the gas (handbrake off, no horn while not braking).
+	// A7: a traffic car queued on the inner lane north of home, in the camera's view (it runs west there), gets
+	// its driver, who steers it at a point ahead on that lane and presses the gas (handbrake off, no horn while
+	// not braking), and drives off along the lane. (A car far out of view steps its physics every 4th frame only.)
 	[Fact]
 	public void A7_CivilianDriver_AimsAlongItsLaneWithGas()
 	{
@@ -246,7 +247,7 @@ public class AiTests : World
 		{
 			TypeToSpawn = ControlArray.Type.Car,
 			spawner = TrafficSpawner.GetByType(ControlArray.Type.Car),
-			spawnInfo = new SpawnInfo { position = new Vector3(-10, 0, -94), rotation = Quaternion.LookRotation(Vector3.left) },
+			spawnInfo = new SpawnInfo { position = new Vector3(-76, 0, -94), rotation = Quaternion.LookRotation(Vector3.left) },
 		};
 		AI_TrafficCreator.me.AddTrafficToCreate(item);
 		EngineLoop.Frames(5);
@@ -261,6 +262,9 @@ public class AiTests : World
 		Assert.True(buts.GetVal(InputBut.But.Car_Gaz) > 0);
 		Assert.Equal(0, buts.GetVal(InputBut.But.Car_HandBreak));
 		Assert.Equal(0, buts.GetVal(InputBut.But.Car_Horn));
+		EngineLoop.Frames(150);
+		Assert.InRange(car.body_pos.x, -90, -80);
+		Assert.InRange(car.body_pos.z, -95, -93);
 		NoErrors();
 	}
 
