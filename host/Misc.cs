@@ -34,6 +34,7 @@ static class Misc
 		var music = Kit.Obj("MusicPlayer");
 		Kit.Add<AudioSource>(music);
 		Kit.Add<MusicPlayer>(music, m => m.musicsList = new[] { AudioClip.Create("Music1", 44100 * 60, 2, 44100, false), AudioClip.Create("Music2", 44100 * 60, 2, 44100, false) });
+		Sounds.Radio();
 		Kit.Add<PlayerSkins>(Kit.Obj("PlayerSkins"), s =>
 		{
 			s.male.sexType = PlayerSkins.Sex.Male;
@@ -81,6 +82,7 @@ static class Misc
 		main.ui.gamePhone = Menu.Phone();
 		foreach (var part in City.Parts)
 			Kit.Add<Scenes>(Kit.Obj("Scene " + part), s => s.sceneName = part);
+		Sounds.Streamer();
 	}
 
 	// Settings with the localization file and the audio mixer's groups that the volume settings drive.

@@ -7,8 +7,8 @@ using UnityEngine.SceneManagement;
 
 static class HostScenes
 {
-	// The build's scenes: the first scene, the main scene and the city's streamed parts.
-	internal static readonly string[] Names = new[] { "First", "Misc" }.Concat(City.Parts).ToArray();
+	// The build's scenes: the first scene, the main scene, the city's streamed parts and the ambient sounds.
+	internal static readonly string[] Names = new[] { "First", "Misc" }.Concat(City.Parts).Append(Sounds.Scene).ToArray();
 
 	// The player starts: the build's scenes are known, the host lays each scene that the code loads, and
 	// scene 0 opens.
@@ -35,6 +35,8 @@ static class HostScenes
 			Misc.Lay();
 		else if (City.Parts.Contains(scene))
 			City.Lay(scene);
+		else if (scene == Sounds.Scene)
+			Sounds.Lay();
 		else
 			return false;
 		Wake(SceneManager.GetSceneByName(scene));

@@ -49,15 +49,6 @@ public class OnlineTests : World, IDisposable
 		ground.layer = LayerMask.NameToLayer("Static");
 		ground.AddComponent<BoxCollider>().size = new Vector3(1000, 1, 1000);
 		ground.transform.position = new Vector3(0, -0.5f, 0);
-		if (!Radio.me)
-		{
-			// the car radio of scene "Misc" (a station that plays one tune)
-			var radio = Kit.Obj("Radio");
-			Kit.Add<AudioSource>(radio);
-			Kit.Add<RadioStation>(Kit.Child(radio, "Rock"), r => r.musics = new[] { new RadioStation.Item { clip = AudioClip.Create("tune", 44100, 1, 44100, false) } });
-			Kit.Add<Radio>(radio);
-			radio.SetActive(true);
-		}
 		// the city's cars hold the one that the first player test-drives, "Lexi"; cars without an engine of their own get the default
 		var sedan = Resources.Load<GameObject>("Cars/Sedan").GetComponent<CarControl>();
 		var cars = ControlArray.byType(ControlArray.Type.Car);

@@ -518,32 +518,15 @@ public class UiTests : World
 		Assert.True(MenuEsc.me);
 	}
 
-	// The car radio of the main scene: its speaker and two stations, each a list of songs.
-	static Radio LayRadio()
-	{
-		var go = Kit.Obj("Radio");
-		Kit.Add<AudioSource>(go);
-		foreach (var name in new[] { "Rock", "Pop" })
-			Kit.Add<RadioStation>(Kit.Child(go, name), st => st.musics = new[]
-			{
-				new RadioStation.Item { clip = AudioClip.Create(name + "1", 44100 * 180, 2, 44100, false) },
-				new RadioStation.Item { clip = AudioClip.Create(name + "2", 44100 * 200, 2, 44100, false) },
-			});
-		var radio = Kit.Add<Radio>(go);
-		go.SetActive(true);
-		return radio;
-	}
-
 	[Fact]
 	public void U11_Radio_PlaysAStationInTheCarAndFadesOutOnLeaving()
 	{
 		var player = Play();
-		var radio = LayRadio();
 		var car = CarWorld.Car(player.body_pos + new Vector3(3, 0, 0));
 		EngineLoop.Frames(5);
 		player.SetParentControl(car);
 		EngineLoop.Frames(20);
-		var speaker = radio.GetComponent<AudioSource>();
+		var speaker = Radio.me.GetComponent<AudioSource>();
 		Assert.True(speaker.isPlaying);
 		Assert.Contains(speaker.clip.name, new[] { "Rock1", "Rock2", "Pop1", "Pop2" });
 		Assert.Equal(car.curRadio.name, speaker.clip.name.TrimEnd('1', '2'));
