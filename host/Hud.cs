@@ -192,6 +192,73 @@ static class Hud
 		});
 	}
 
+	// The touch HUD (Nuligine's menuTouchs, made on the first touch or by the Esc menu's "edit touches"): the walk
+	// button, the D-pad and the layout editor, with the default layouts of the game's Resources.
+	internal static Touchs Touchs()
+	{
+		return Kit.Prefab<Touchs>("Touchs", (go, t) =>
+		{
+			go.AddComponent<RectTransform>();
+			Kit.Add<Canvas>(go);
+			t.prefsFile = Resources.Load<TextAsset>("Touchs");
+			t.RotateCamSpeed = AnimationCurve.Linear(0, 0, 1, 1);
+			var walk = Kit.UI<RawImage>(go, "Walk").gameObject;
+			TopLeft(walk);
+			Kit.Add<TouchBut>(walk, b => b.but = InputBut.But.Human_Walk);
+			var pad = Kit.UI<Image>(go, "DPad").gameObject;
+			TopLeft(pad);
+			Kit.Add<TouchDpad>(pad, d =>
+			{
+				d.CursorRoot = Kit.UI(pad, "CursorRoot").GetComponent<RectTransform>();
+				d.Cursor = Kit.UI<Image>(d.CursorRoot.gameObject, "Cursor").rectTransform;
+			});
+			var edit = Kit.UI(go, "Edit");
+			Kit.Add<TouchsEdit>(edit, e =>
+			{
+				e.showImg = Kit.UI<Image>(edit, "Show");
+				e.EditUnder = Kit.UI<Image>(edit, "Under");
+				e.rootButtons = Kit.UI(edit, "Buttons").GetComponent<RectTransform>();
+				var size = Kit.UI(edit, "Size");
+				e.size = Kit.Add<MenuSliderPanel>(size, sl =>
+				{
+					sl.panel = Kit.UI<Image>(size, "Panel");
+					sl.hRoot = Kit.UI<RawImage>(size, "Root");
+					sl.hPoint = Kit.UI<RawImage>(size, "Point");
+					sl.text = Kit.Add<Localize>(Kit.UI<Text>(size, "Text").gameObject);
+					sl.value = Kit.UI<Text>(size, "Value");
+					sl.L = Kit.UI<Text>(size, "L");
+					sl.R = Kit.UI<Text>(size, "R");
+				});
+				e.CarMode = Kit.Add<MenuButtonEvent>(Kit.UI<Image>(edit, "Car").gameObject);
+				e.PlayerMode = Kit.Add<MenuButtonEvent>(Kit.UI<Image>(edit, "Player").gameObject);
+			});
+		});
+	}
+
+	static void TopLeft(GameObject go)
+	{
+		var r = go.GetComponent<RectTransform>();
+		r.anchorMin = r.anchorMax = new Vector2(0, 1);
+		r.sizeDelta = new Vector2(100, 100);
+	}
+
+	// The wires' look (WireData of "Misc"): the material of the wire meshes drawn between the map's poles and
+	// their sag, down to the wire's length times mulValue at its middle.
+	internal static void Wires()
+	{
+		Kit.Add<WireData>(Kit.Obj("WireData"), w =>
+		{
+			w.Material = new Material(Shader.Find("Standard")) { name = "Wire" };
+			w.curve = AnimationCurve.Linear(0, 0, 0.5f, -1);
+		});
+	}
+
+	// The tuning garage's vinyl catalogue (CarPaintSprites of "Misc"): no vinyl textures ship, so its folders are empty.
+	internal static void PaintSprites()
+	{
+		Kit.Add<CarPaintSprites>(Kit.Obj("CarPaintSprites"));
+	}
+
 	// A localized text: a Text with the Localize that sets it.
 	internal static Localize Text(GameObject parent, string name)
 	{

@@ -17,6 +17,8 @@ static class Misc
 		main.ui.targetPointerData = Hud.TargetPointer();
 		main.ui.EventIconDead = Hud.EventIcon<UI_EventIcon_Dead>("Dead");
 		main.ui.EventLiveChanget = Hud.EventIcon<UI_EventIcon_LiveChanget>("LiveChanget");
+		main.ui.menuTouchs = Hud.Touchs();
+		main.ui.netPalyersList = Net.PlayersList();
 		Weapons(main.weapones);
 		main.materials.trassa = new Material(Shader.Find("Trassa")) { name = "Trassa" };
 
@@ -27,6 +29,7 @@ static class Misc
 		Home();
 		Ground();
 		Kit.Add<MapProLoader>(Kit.Obj("Map"), m => main.map = m);
+		Hud.Wires();
 		Weathers();
 		Net.Lay();
 		Kit.Add<PlayerWeaponesOwn>(Kit.Obj("PlayerWeaponesOwn"));
@@ -61,6 +64,7 @@ static class Misc
 		});
 		Kit.Add<Mis_Data>(Kit.Obj("Mis_Data"), d => Kit.Sounds(d.mis_sound));
 		Cars();
+		Hud.PaintSprites();
 		Services();
 		Kit.Add<DownloadAssetBundle>(Kit.Obj("DownloadAssetBundle"));
 		Kit.Add<ResourceLoading>(Kit.Obj("ResourceLoading"));

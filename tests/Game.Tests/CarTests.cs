@@ -368,8 +368,6 @@ public class CarTests : World, IDisposable
 		car.inputOwner = player.input;
 		car.SetLive(40);
 		Money.Add(2000, "test");
-		var catalogue = new GameObject("CarPaintSprites");
-		catalogue.AddComponent<CarPaintSprites>();
 		var garage = GaragePanel(car);
 		EngineLoop.Frames(3);
 

@@ -350,6 +350,8 @@ public class EngineTests : World, System.IDisposable
 	[Fact]
 	public void E10_Wires_MapPolesConnectWithASaggingWireMesh()
 	{
+		// a fresh player: no wire meshes pooled by an earlier game (their objects went with its scene)
+		((System.Collections.IList)typeof(Wire).GetField("free_meshses", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();
 		var pole = Prefab("Pole", go => go.AddComponent<Wire>().points.Add(new Vector3(0, 8, 0)));
 		WriteMap((pole, new Vector3(0, 0, 0), WireData(1, 2)), (pole, new Vector3(20, 0, 0), WireData(2)));
 		var main = Inactive("Nuligine");

@@ -393,8 +393,6 @@ public class OnlineTests : World, IDisposable
 		Assert.True(tag.chat_message_root.gameObject.activeSelf);
 		Assert.Equal("hello", Text(tag.chat_message_root.transform, "TextPro"));
 
-		if (!Nuligine.me.ui.netPalyersList)
-			Nuligine.me.ui.netPalyersList = Net.PlayersList();
 		NetUI_PlayersList.Show(true);
 		var rows = NetUI_PlayersList.me.GetComponentsInChildren<NetUI_PlayerListItem>();
 		Assert.Single(rows);

@@ -186,56 +186,6 @@ public class UiTests : World
 		Assert.Same(gunsButton, menu.GetComponent<MenuFocusManager>().curActive);
 	}
 
-	// The touch HUD prefab (Nuligine.ui.menuTouchs): the walk button, the D-pad and the layout editor, with the
-	// default layouts of the game's Resources.
-	static Touchs TouchsPrefab()
-	{
-		return Kit.Prefab<Touchs>("Touchs", (go, t) =>
-		{
-			go.AddComponent<RectTransform>();
-			Kit.Add<Canvas>(go);
-			t.prefsFile = Resources.Load<TextAsset>("Touchs");
-			t.RotateCamSpeed = AnimationCurve.Linear(0, 0, 1, 1);
-			var walk = Kit.UI<RawImage>(go, "Walk").gameObject;
-			TopLeft(walk);
-			Kit.Add<TouchBut>(walk, b => b.but = InputBut.But.Human_Walk);
-			var pad = Kit.UI<Image>(go, "DPad").gameObject;
-			TopLeft(pad);
-			Kit.Add<TouchDpad>(pad, d =>
-			{
-				d.CursorRoot = Kit.UI(pad, "CursorRoot").GetComponent<RectTransform>();
-				d.Cursor = Kit.UI<Image>(d.CursorRoot.gameObject, "Cursor").rectTransform;
-			});
-			var edit = Kit.UI(go, "Edit");
-			Kit.Add<TouchsEdit>(edit, e =>
-			{
-				e.showImg = Kit.UI<Image>(edit, "Show");
-				e.EditUnder = Kit.UI<Image>(edit, "Under");
-				e.rootButtons = Kit.UI(edit, "Buttons").GetComponent<RectTransform>();
-				var size = Kit.UI(edit, "Size");
-				e.size = Kit.Add<MenuSliderPanel>(size, sl =>
-				{
-					sl.panel = Kit.UI<Image>(size, "Panel");
-					sl.hRoot = Kit.UI<RawImage>(size, "Root");
-					sl.hPoint = Kit.UI<RawImage>(size, "Point");
-					sl.text = Kit.Add<Localize>(Kit.UI<Text>(size, "Text").gameObject);
-					sl.value = Kit.UI<Text>(size, "Value");
-					sl.L = Kit.UI<Text>(size, "L");
-					sl.R = Kit.UI<Text>(size, "R");
-				});
-				e.CarMode = Kit.Add<MenuButtonEvent>(Kit.UI<Image>(edit, "Car").gameObject);
-				e.PlayerMode = Kit.Add<MenuButtonEvent>(Kit.UI<Image>(edit, "Player").gameObject);
-			});
-		});
-	}
-
-	static void TopLeft(GameObject go)
-	{
-		var r = go.GetComponent<RectTransform>();
-		r.anchorMin = r.anchorMax = new Vector2(0, 1);
-		r.sizeDelta = new Vector2(100, 100);
-	}
-
 	static void Touch(Vector2 at, TouchPhase phase, int tapCount = 1)
 	{
 		Input.SetTouches(new Touch { fingerId = 1, position = at, phase = phase, tapCount = tapCount });
@@ -246,7 +196,6 @@ public class UiTests : World
 	public void U6_Touchs_FirstTouchShowsTheHudAndItsButtonPressesTheButton()
 	{
 		var player = Play();
-		Nuligine.me.ui.menuTouchs = TouchsPrefab();
 		Touch(new Vector2(10, 10), TouchPhase.Began);
 		Touch(new Vector2(10, 10), TouchPhase.Ended);
 		var touchs = GameUI.me.touchs;
@@ -267,7 +216,6 @@ public class UiTests : World
 	public void U6_TouchsEdit_LayoutIsSavedAndLoadsBack()
 	{
 		Play();
-		Nuligine.me.ui.menuTouchs = TouchsPrefab();
 		GameUI.me.UpTouchsIfNeed(true);
 		var touchs = GameUI.me.touchs;
 		var edit = touchs.GetComponentInChildren<TouchsEdit>(true);
