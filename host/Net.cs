@@ -60,6 +60,8 @@ static class Net
 			n.unet_settings = Prefab<UNet_Settings>("UNet_Settings");
 			n.loadEventsMap = EventsMap(go);
 		});
+		// the backend's client (kept across scenes): hand-shake, token, login, session and stats with the backend at server_ip
+		Kit.Add<bend_Client>(Kit.Obj("bend_Client"));
 	}
 
 	static T Prefab<T>(string name, System.Action<GameObject, T> more = null) where T : NetworkBehaviour
