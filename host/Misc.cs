@@ -17,6 +17,8 @@ static class Misc
 		main.ui.targetPointerData = Hud.TargetPointer();
 		main.ui.EventIconDead = Hud.EventIcon<UI_EventIcon_Dead>("Dead");
 		main.ui.EventLiveChanget = Hud.EventIcon<UI_EventIcon_LiveChanget>("LiveChanget");
+		main.ui.menuTouchs = Hud.Touchs();
+		main.ui.netPalyersList = Net.PlayersList();
 		Weapons(main.weapones);
 		main.materials.trassa = new Material(Shader.Find("Trassa")) { name = "Trassa" };
 
@@ -27,6 +29,7 @@ static class Misc
 		Home();
 		Ground();
 		Kit.Add<MapProLoader>(Kit.Obj("Map"), m => main.map = m);
+		Hud.Wires();
 		Weathers();
 		Net.Lay();
 		Kit.Add<PlayerWeaponesOwn>(Kit.Obj("PlayerWeaponesOwn"));
@@ -34,6 +37,7 @@ static class Misc
 		var music = Kit.Obj("MusicPlayer");
 		Kit.Add<AudioSource>(music);
 		Kit.Add<MusicPlayer>(music, m => m.musicsList = new[] { AudioClip.Create("Music1", 44100 * 60, 2, 44100, false), AudioClip.Create("Music2", 44100 * 60, 2, 44100, false) });
+		Sounds.Radio();
 		Kit.Add<PlayerSkins>(Kit.Obj("PlayerSkins"), s =>
 		{
 			s.male.sexType = PlayerSkins.Sex.Male;
@@ -60,6 +64,7 @@ static class Misc
 		});
 		Kit.Add<Mis_Data>(Kit.Obj("Mis_Data"), d => Kit.Sounds(d.mis_sound));
 		Cars();
+		Hud.PaintSprites();
 		Services();
 		Kit.Add<DownloadAssetBundle>(Kit.Obj("DownloadAssetBundle"));
 		Kit.Add<ResourceLoading>(Kit.Obj("ResourceLoading"));
@@ -81,6 +86,7 @@ static class Misc
 		main.ui.gamePhone = Menu.Phone();
 		foreach (var part in City.Parts)
 			Kit.Add<Scenes>(Kit.Obj("Scene " + part), s => s.sceneName = part);
+		Sounds.Streamer();
 	}
 
 	// Settings with the localization file and the audio mixer's groups that the volume settings drive.

@@ -354,8 +354,6 @@ public class CarTests : World
 		car.inputOwner = player.input;
 		car.SetLive(40);
 		Money.Add(2000, "test");
-		var catalogue = new GameObject("CarPaintSprites");
-		catalogue.AddComponent<CarPaintSprites>();
 		var garage = GaragePanel(car);
 		EngineLoop.Frames(3);
 

@@ -186,56 +186,6 @@ public class UiTests : World
 		Assert.Same(gunsButton, menu.GetComponent<MenuFocusManager>().curActive);
 	}
 
-	// The touch HUD prefab (Nuligine.ui.menuTouchs): the walk button, the D-pad and the layout editor, with the
-	// default layouts of the game's Resources.
-	static Touchs TouchsPrefab()
-	{
-		return Kit.Prefab<Touchs>("Touchs", (go, t) =>
-		{
-			go.AddComponent<RectTransform>();
-			Kit.Add<Canvas>(go);
-			t.prefsFile = Resources.Load<TextAsset>("Touchs");
-			t.RotateCamSpeed = AnimationCurve.Linear(0, 0, 1, 1);
-			var walk = Kit.UI<RawImage>(go, "Walk").gameObject;
-			TopLeft(walk);
-			Kit.Add<TouchBut>(walk, b => b.but = InputBut.But.Human_Walk);
-			var pad = Kit.UI<Image>(go, "DPad").gameObject;
-			TopLeft(pad);
-			Kit.Add<TouchDpad>(pad, d =>
-			{
-				d.CursorRoot = Kit.UI(pad, "CursorRoot").GetComponent<RectTransform>();
-				d.Cursor = Kit.UI<Image>(d.CursorRoot.gameObject, "Cursor").rectTransform;
-			});
-			var edit = Kit.UI(go, "Edit");
-			Kit.Add<TouchsEdit>(edit, e =>
-			{
-				e.showImg = Kit.UI<Image>(edit, "Show");
-				e.EditUnder = Kit.UI<Image>(edit, "Under");
-				e.rootButtons = Kit.UI(edit, "Buttons").GetComponent<RectTransform>();
-				var size = Kit.UI(edit, "Size");
-				e.size = Kit.Add<MenuSliderPanel>(size, sl =>
-				{
-					sl.panel = Kit.UI<Image>(size, "Panel");
-					sl.hRoot = Kit.UI<RawImage>(size, "Root");
-					sl.hPoint = Kit.UI<RawImage>(size, "Point");
-					sl.text = Kit.Add<Localize>(Kit.UI<Text>(size, "Text").gameObject);
-					sl.value = Kit.UI<Text>(size, "Value");
-					sl.L = Kit.UI<Text>(size, "L");
-					sl.R = Kit.UI<Text>(size, "R");
-				});
-				e.CarMode = Kit.Add<MenuButtonEvent>(Kit.UI<Image>(edit, "Car").gameObject);
-				e.PlayerMode = Kit.Add<MenuButtonEvent>(Kit.UI<Image>(edit, "Player").gameObject);
-			});
-		});
-	}
-
-	static void TopLeft(GameObject go)
-	{
-		var r = go.GetComponent<RectTransform>();
-		r.anchorMin = r.anchorMax = new Vector2(0, 1);
-		r.sizeDelta = new Vector2(100, 100);
-	}
-
 	static void Touch(Vector2 at, TouchPhase phase, int tapCount = 1)
 	{
 		Input.SetTouches(new Touch { fingerId = 1, position = at, phase = phase, tapCount = tapCount });
@@ -246,7 +196,6 @@ public class UiTests : World
 	public void U6_Touchs_FirstTouchShowsTheHudAndItsButtonPressesTheButton()
 	{
 		var player = Play();
-		Nuligine.me.ui.menuTouchs = TouchsPrefab();
 		Touch(new Vector2(10, 10), TouchPhase.Began);
 		Touch(new Vector2(10, 10), TouchPhase.Ended);
 		var touchs = GameUI.me.touchs;
@@ -267,7 +216,6 @@ public class UiTests : World
 	public void U6_TouchsEdit_LayoutIsSavedAndLoadsBack()
 	{
 		Play();
-		Nuligine.me.ui.menuTouchs = TouchsPrefab();
 		GameUI.me.UpTouchsIfNeed(true);
 		var touchs = GameUI.me.touchs;
 		var edit = touchs.GetComponentInChildren<TouchsEdit>(true);
@@ -518,32 +466,15 @@ public class UiTests : World
 		Assert.True(MenuEsc.me);
 	}
 
-	// The car radio of the main scene: its speaker and two stations, each a list of songs.
-	static Radio LayRadio()
-	{
-		var go = Kit.Obj("Radio");
-		Kit.Add<AudioSource>(go);
-		foreach (var name in new[] { "Rock", "Pop" })
-			Kit.Add<RadioStation>(Kit.Child(go, name), st => st.musics = new[]
-			{
-				new RadioStation.Item { clip = AudioClip.Create(name + "1", 44100 * 180, 2, 44100, false) },
-				new RadioStation.Item { clip = AudioClip.Create(name + "2", 44100 * 200, 2, 44100, false) },
-			});
-		var radio = Kit.Add<Radio>(go);
-		go.SetActive(true);
-		return radio;
-	}
-
 	[Fact]
 	public void U11_Radio_PlaysAStationInTheCarAndFadesOutOnLeaving()
 	{
 		var player = Play();
-		var radio = LayRadio();
 		var car = CarWorld.Car(player.body_pos + new Vector3(3, 0, 0));
 		EngineLoop.Frames(5);
 		player.SetParentControl(car);
 		EngineLoop.Frames(20);
-		var speaker = radio.GetComponent<AudioSource>();
+		var speaker = Radio.me.GetComponent<AudioSource>();
 		Assert.True(speaker.isPlaying);
 		Assert.Contains(speaker.clip.name, new[] { "Rock1", "Rock2", "Pop1", "Pop2" });
 		Assert.Equal(car.curRadio.name, speaker.clip.name.TrimEnd('1', '2'));
