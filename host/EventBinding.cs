@@ -10,6 +10,8 @@ class EventBinding : MonoBehaviour
 	public string eventName;
 	public Object target;
 	public string method;
+	public Object objectArg;	// the argument, where the method takes one: an object, or a bool
+	public bool boolArg;
 
 	void Awake()
 	{
@@ -19,6 +21,8 @@ class EventBinding : MonoBehaviour
 
 	void Call()
 	{
-		target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Invoke(target, null);
+		var m = target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+		var p = m.GetParameters();
+		m.Invoke(target, p.Length == 0 ? null : new[] { p[0].ParameterType == typeof(bool) ? boolArg : (object)objectArg });
 	}
 }

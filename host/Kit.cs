@@ -95,8 +95,9 @@ static class Kit
 		throw new MissingFieldException(obj.GetType().Name, field);
 	}
 
-	// Binds a UnityEvent field of a component to a method of the target, as a scene's event binding does.
-	internal static EventBinding Bind(Component source, string eventName, UnityEngine.Object target, string method)
+	// Binds a UnityEvent field of a component to a method of the target (with its argument, an object or a
+	// bool, if it takes one), as a scene's event binding does.
+	internal static EventBinding Bind(Component source, string eventName, UnityEngine.Object target, string method, object arg = null)
 	{
 		return Add<EventBinding>(source.gameObject, b =>
 		{
@@ -104,6 +105,8 @@ static class Kit
 			b.eventName = eventName;
 			b.target = target;
 			b.method = method;
+			b.objectArg = arg as UnityEngine.Object;
+			b.boolArg = arg is bool on && on;
 		});
 	}
 

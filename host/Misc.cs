@@ -62,7 +62,7 @@ static class Misc
 			d.jumpData = new PlayerGlobalData.JumpData { capsuleSize_Hide = capsule, capsuleSize_Over = capsule, capsuleSize_Low = capsule, capsuleSize_VeryLow = capsule, capsuleSize_None = capsule };
 			d.speedCurve = AnimationCurve.Linear(0, 0, 4, 1);
 		});
-		Kit.Add<Mis_Data>(Kit.Obj("Mis_Data"), d => Kit.Sounds(d.mis_sound));
+		var misData = Kit.Add<Mis_Data>(Kit.Obj("Mis_Data"), d => Kit.Sounds(d.mis_sound));
 		Cars();
 		Hud.PaintSprites();
 		Services();
@@ -72,7 +72,7 @@ static class Misc
 		Traffic.Lay();
 		Loots.Lay(main.weapones);
 
-		Kit.Add<GameUI>(Kit.Obj("GameUI"), g =>
+		var gameUI = Kit.Add<GameUI>(Kit.Obj("GameUI"), g =>
 		{
 			g.SplitScreenUI = Hud.SplitScreenUI();
 			g.miniMap = Hud.MiniMap();
@@ -87,6 +87,7 @@ static class Misc
 		foreach (var part in City.Parts)
 			Kit.Add<Scenes>(Kit.Obj("Scene " + part), s => s.sceneName = part);
 		Sounds.Streamer();
+		Races.Lay(main, misData, gameUI);
 	}
 
 	// Settings with the localization file and the audio mixer's groups that the volume settings drive.
