@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using HutongGames.PlayMaker;
 using HutongGames.PlayMaker.Actions;
 using UnityEngine.Playables;
@@ -12,7 +13,7 @@ public class RaceTests : World
 	[Fact]
 	public void R15_Funnels_StepsInOrderAreSavedOthersIgnored()
 	{
-		new GameObject("Funnels").AddComponent<Funnels>();
+		Boot();
 		Assert.Equal(1, PlayerPrefs.GetInt("funnel_mis_step"));
 		Funnels.SetMisStep(Funnels.StepsMis.st3_Play_Mis0);
 		Assert.Equal(1, PlayerPrefs.GetInt("funnel_mis_step"));
@@ -212,44 +213,12 @@ public class RaceTests : World
 		return c;
 	}
 
-	// The mission menu as the Esc menu holds it: the grid's template tile, chapter circles, closed-chapter panel, loading spinner.
-	static UI_Events LayEventsMenu()
+	// The mission menu: the Esc menu's Events button opens it.
+	static UI_Events OpenEvents()
 	{
-		var menu = new GameObject("Events");
-		menu.SetActive(false);
-		menu.AddComponent<RectTransform>().sizeDelta = new Vector2(800, 450);
-		menu.AddComponent<MenuFocusManager>();
-		new GameObject("ResourceLoading").AddComponent<ResourceLoading>();
-		var circles = new GameObject("Circles").AddComponent<RectTransform>();
-		circles.SetParent(menu.transform, false);
-		circles.sizeDelta = new Vector2(200, 20);
-		var count = circles.gameObject.AddComponent<MenuCircleCount>();
-		count.imgCurGroup = Child<Image>(circles.gameObject, "Circle");
-		count.imgCurGroupSelect = Child<Image>(circles.gameObject, "Select");
-		var tile = Child<UI_Event_Item>(menu, "Tile");
-		tile.gameObject.AddComponent<RectTransform>().sizeDelta = new Vector2(180, 130);
-		tile.txt = Label(tile.gameObject, "Txt");
-		tile.txt2 = Label(tile.gameObject, "Txt2");
-		tile.txt_index = Child<Text>(tile.gameObject, "Index");
-		tile.internalEventName = Child<Text>(tile.gameObject, "Name");
-		tile.reward = Child<Text>(tile.gameObject, "Reward");
-		tile.fon_img_res = Child<LoadTextureFromResource>(tile.gameObject, "Fon");
-		tile.backGround = Child<Image>(tile.gameObject, "Back");
-		tile.pressScale = tile.backGround.transform;
-		tile.we_as_button_full = Child<MenuButton>(tile.gameObject, "Button");
-		tile.compliteImg = Child<Image>(tile.gameObject, "Complite");
-		tile.nowActive = Child<RectTransform>(tile.gameObject, "Active");
-		tile.closed = new GameObject("Closed");
-		tile.closed.transform.SetParent(tile.transform, false);
-		tile.tipFirstPress = Child<Image>(tile.gameObject, "Tip");
-		tile.MulColor = Color.white;
-		var events = menu.AddComponent<UI_Events>();
-		events.set_text = "Missions";
-		events.chapterClosed = Child<Image>(menu, "ChapterClosed");
-		events.chapterClosedTxt = Label(menu, "ChapterTxt");
-		events.loading = Child<RectTransform>(Child<RectTransform>(menu, "Loading").gameObject, "Spinner");
-		menu.SetActive(true);
-		return events;
+		MenuEsc.OpenIt();
+		Click("Events");
+		return Object.FindObjectOfType<UI_Events>();
 	}
 
 	static T Child<T>(GameObject parent, string name) where T : Component
@@ -259,11 +228,11 @@ public class RaceTests : World
 		return go.AddComponent<T>();
 	}
 
+	// The grid's tiles row by row (the first one's tip draws it last), the template left out.
 	static List<UI_Event_Item> Tiles(UI_Events menu)
 	{
-		var tiles = new List<UI_Event_Item>(menu.GetComponentsInChildren<UI_Event_Item>(true));
-		tiles.RemoveAt(0);	// the template
-		return tiles;
+		Vector2 At(UI_Event_Item t) => t.GetComponent<RectTransform>().anchoredPosition;
+		return menu.GetComponentsInChildren<UI_Event_Item>(true).Skip(1).OrderBy(t => -At(t).y).ThenBy(t => At(t).x).ToList();
 	}
 
 	// R1: the menu loads the game type's catalogue, lays its events on the grid and starts the one pressed; a tile
@@ -272,8 +241,7 @@ public class RaceTests : World
 	public void R1_MissionMenu_ListsTheCatalogueAndStartsThePressedEvent()
 	{
 		LayMisc(events: false);
-		new GameObject("Funnels").AddComponent<Funnels>();
-		var menu = LayEventsMenu();
+		var menu = OpenEvents();
 		EngineLoop.Frames(2);
 		Assert.Equal(2, PlayerPrefs.GetInt("funnel_mis_step"));
 		var tiles = Tiles(menu);
@@ -307,7 +275,8 @@ public class RaceTests : World
 		GameType._curType = GameType.Type.MadOut_CarParking;
 		try
 		{
-			var menu = LayEventsMenu();
+			Boot();
+			var menu = OpenEvents();
 			EngineLoop.Frames(2);
 			Assert.Equal(GameType.Type.MadOut_CarParking, EventsData.me.gameType);
 			Assert.Equal(new[] { "Sprint_1", "Time_1" }, EventsData.me.eventsInfo.ConvertAll(e => e.LevelName));
@@ -327,6 +296,7 @@ public class RaceTests : World
 	public void R1_MissionMenu_ChapterOpensAfterSixCompleteEvents()
 	{
 		GameType._curType = GameType.Type.MadOut2_BCO;
+		Boot();
 		var data = new GameObject("EventsData");
 		data.SetActive(false);
 		var events = data.AddComponent<EventsData>();
@@ -334,7 +304,7 @@ public class RaceTests : World
 		for (int i = 0; i < 13; i++)
 			events.eventsInfo.Add(new EventDataItem { LevelName = "Ev" + i, txt = "Ev" + i, WinCoins = 100 });
 		data.SetActive(true);
-		var menu = LayEventsMenu();
+		var menu = OpenEvents();
 		EngineLoop.Frames(2);
 		menu.NextGroup();
 		Assert.False(PlayerPrefs.HasKey("select_chapter_idx"));
@@ -357,62 +327,18 @@ public class RaceTests : World
 		Assert.Equal(1, PlayerPrefs.GetInt("select_chapter_idx"));
 	}
 
-	// ---- The race world: scene "Misc" as the host lays it, with the race and mission parts it holds (the result window,
-	// HUD icons, message and delivery prefabs, the race settings with their prefabs), the mission catalogue, and the
-	// user driving a car.
+	// ---- The race world: the game as the host starts it (scene "Misc" holds the race and mission parts), the
+	// mission catalogue that the events menu loads, and the user.
 
 	static CarControl userCar;
 	static PlayerControl user;
 
-	static void LayMisc(GameType.Type type = GameType.Type.MadOut2_BCO, bool events = true)
+	static void LayMisc(bool events = true)
 	{
-		GameType._curType = type;
+		GameType._curType = GameType.Type.MadOut2_BCO;
 		user = CarWorld.Game();
-		if (ControlLinks.car.links.Length == 0)
-		{
-			ControlLinks.car.links = new[] { new ControlLinks.Link { name = "Sedan", GUID = "Sedan", file = Resources.Load<CarControl>("Cars/Sedan") } };
-			ControlArray.InitControlItems();
-		}
-		if (!Nuligine.me.materials.trassa)
-			Nuligine.me.materials.trassa = new Material(Shader.Find("Standard"));
-		var ui = Nuligine.me.ui;
-		ui.missionResutUI = ResultWindow();
-		ui.EventIconDead = Kit.Prefab<UI_EventIcon_Dead>("EventIconDead", (go, i) => Icon(go, i));
-		ui.EventLiveChanget = Kit.Prefab<UI_EventIcon_LiveChanget>("EventLiveChanget", (go, i) => { Icon(go, i); i.live = Kit.UI<TMPro.TextMeshProUGUI>(go, "Live"); });
-		Mis_Data.me.ui_message = Kit.Prefab<Mis_Message>("Mis_Message", (go, m) =>
-		{
-			Canvas(go);
-			m.panel = Kit.UI(go, "Panel").GetComponent<RectTransform>();
-			m.msg = Hud.Text(m.panel.gameObject, "Msg");
-			m.firstBut = Kit.UI<MenuButton>(m.panel.gameObject, "Ok");
-		});
-		var race = new GameObject("RaceSettings");
-		race.SetActive(false);
-		Kit.Add<RaceSettings>(race, r =>
-		{
-			r.raceUi = Kit.Prefab<RaceUI>("RaceUI", (go, u) =>
-			{
-				Canvas(go);
-				u.PosLapsRoot = Kit.UI(go, "PosLaps").GetComponent<RectTransform>();
-				u.Position = Kit.UI<Text>(u.PosLapsRoot.gameObject, "Position");
-				u.Laps = Kit.UI<Text>(u.PosLapsRoot.gameObject, "Laps");
-				u.Back2RaceRoot = Kit.UI(go, "Back2Race").GetComponent<RectTransform>();
-				u.Back2RaceTxt = Kit.UI<Text>(u.Back2RaceRoot.gameObject, "Text");
-			});
-			r.raceTimeUI = Kit.Prefab<RaceTimeUI>("RaceTimeUI", (go, u) =>
-			{
-				Canvas(go);
-				u.time = Kit.UI<Text>(go, "Time");
-				u.time_ms = Kit.UI<Text>(go, "Ms");
-			});
-			r.RespauMaterial = new Material(Shader.Find("Standard"));
-			r.enginesForRace = new[] { Resources.Load<CarControl>("Cars/Sedan").GetComponentInChildren<CarEngine>(true) };
-			r.startRace = RaceAnimPrefab("StartRace");
-			r.finishRace = RaceAnimPrefab("FinishRace");
-		});
-		race.SetActive(true);
 		if (events)
-			Object.Instantiate(Resources.Load<GameObject>(type == GameType.Type.MadOut2_BCO ? "Missions_BCO/EventsData" : "Missions_CarParking/EventsData"));
+			Object.Instantiate(Resources.Load<GameObject>("Missions_BCO/EventsData"));
 		EngineLoop.Frames(2);
 	}
 
@@ -423,50 +349,6 @@ public class RaceTests : World
 		EngineLoop.Frame();
 		user.SetParentControl(userCar);
 		EngineLoop.Frames(5);
-	}
-
-	static void Icon(GameObject go, UI_EventIcon icon)
-	{
-		icon.rect = go.AddComponent<RectTransform>();
-		icon.canvas = Kit.Add<Canvas>(go);
-		icon.text = Kit.UI<Text>(go, "Text");
-	}
-
-	static void Canvas(GameObject go)
-	{
-		go.AddComponent<RectTransform>();
-		Kit.Add<Canvas>(go);
-	}
-
-	static Animator RaceAnimPrefab(string name)
-	{
-		return Kit.Prefab<Animator>(name, (go, a) =>
-		{
-			Canvas(go);
-			Kit.Add<RaceAnim>(go, r =>
-			{
-				r.winText = Hud.Text(go, "Win");
-				r.loseText = Hud.Text(go, "Lose");
-			});
-		});
-	}
-
-	// The result window: the win/fail animations (their last frame calls Mis_Anim.Complite) and the main window.
-	static MissionResultUI ResultWindow()
-	{
-		return Kit.Prefab<MissionResultUI>("MissionResultUI", (go, r) =>
-		{
-			Canvas(go);
-			r.raceAnim = Kit.UI<RaceAnim>(go, "RaceAnim");
-			r.misComplite = Kit.UI<Mis_Anim>(go, "Complite");
-			r.misFail = Kit.UI<Mis_Anim>(go, "Fail");
-			r.MainWin = Kit.UI(go, "MainWin");
-			r.nextEventButton = Kit.UI<MenuButton>(r.MainWin, "Next");
-			r.can_next = Kit.UI(r.MainWin, "CanNext");
-			r.complite_txt = Kit.UI(r.MainWin, "CompliteTxt");
-			r.moneyRoot = Kit.UI(r.MainWin, "MoneyRoot");
-			r.money = Kit.UI<Text>(r.moneyRoot, "Money");
-		});
 	}
 
 	// The game's timers in milliseconds read the real clock (nTime.Ms): the test moves that clock on instead of waiting.
@@ -730,27 +612,13 @@ public class RaceTests : World
 		Assert.True(ai.complite > wasComplite + 1);
 	}
 
-	// The HUD's radial progress items (the respawn hold among them).
-	static UI_EventProgressCenter LayProgressCenter()
-	{
-		var go = Kit.UI(GameUI.me.rectUI.gameObject, "ProgressCenter", false);
-		return Kit.Add<UI_EventProgressCenter>(go, c =>
-		{
-			c.baseItem = Kit.UI(go, "Item");
-			Kit.UI<RawImage>(c.baseItem, "img", r => r.material = new Material(Shader.Find("UI/Default")));
-			Hud.Text(c.baseItem, "txt");
-			c.items.Add(new UI_EventProgressCenter.Item { name = "#[Respawn]", type = UI_EventProgressCenter.Type.Respaum, time = 1000 });
-			go.SetActive(true);
-		});
-	}
-
 	// R6: holding the respawn button in a checkpoint race fills the progress item for a second, then puts the car
 	// back on the last gate taken.
 	[Fact]
 	public void R6_Respawn_HoldingTheButtonPutsTheCarBackAtTheLastGate()
 	{
 		LayMisc();
-		var center = LayProgressCenter();
+		var center = UI_EventProgressCenter.me;
 		var race = (Race2)StartEvent("Sprint_1");
 		var gate = race.racePoints.basePoints[0].transform;
 		DriveTo(gate);
@@ -767,45 +635,6 @@ public class RaceTests : World
 		Assert.True(Vector3.Angle(car.body.rotation * Vector3.up, Vector3.up) < 5);
 	}
 
-	// The phone's car delivery app: the owned cars' list, the delivery options, the progress bar, the closed panel;
-	// and the delivery progress window that Nuligine holds.
-	static App_DeliveryCar LayDeliveryApp()
-	{
-		Nuligine.me.ui.deliveryUI = Kit.Prefab<DeliveryCarUI>("DeliveryUI", (go, d) =>
-		{
-			Canvas(go);
-			Kit.Set(d, "_percent", Kit.UI<Text>(go, "Percent"));
-			Kit.Set(d, "_progressRect", Kit.UI<RectTransform>(Kit.UI(go, "Bar"), "Fill"));
-		});
-		var go = Kit.UI(GameUI.me.rectUI.gameObject, "App_DeliveryCar", false);
-		return Kit.Add<App_DeliveryCar>(go, a =>
-		{
-			var list = Kit.UI(go, "Cars");
-			a.carScrollList = Kit.Add<CarUI_ScrollList>(list, l =>
-			{
-				l.baseCarItem = Kit.UI<CarUI_ScrollList_Item>(list, "Car", i =>
-				{
-					i.carNameTxt = Hud.Text(i.gameObject, "Name");
-					i.idx = Kit.UI<Text>(i.gameObject, "Idx");
-					i.carImg = Kit.UI<LoadTextureFromResource>(i.gameObject, "Img");
-					i.nowSelected = Kit.UI<Image>(i.gameObject, "Selected");
-				});
-			});
-			a.delivery_slow = Kit.UI<MenuButton>(go, "Slow");
-			a.delivery_normal = Kit.UI<MenuButton>(go, "Normal");
-			a.delivery_fast = Kit.UI<MenuButton>(go, "Fast");
-			a.watchLoading = Kit.UI<Image>(go, "WatchLoading");
-			a.watch = Kit.UI<MenuButton>(go, "Watch");
-			a.delivering = Kit.UI<RectTransform>(go, "Delivering");
-			a.progress = Kit.UI<RectTransform>(a.delivering.gameObject, "Progress", r => r.sizeDelta = new Vector2(300, 20));
-			a.selectCarName = Kit.UI<Text>(go, "CarName");
-			a.selectCarImg = Kit.UI<LoadTextureFromResource>(go, "CarImg");
-			var closed = Kit.UI(go, "Closed");
-			Kit.Set(a, "delivery_closed", closed);
-			Kit.Set(a, "delivery_closed_progress", Kit.UI<RectTransform>(closed, "Progress"));
-		});
-	}
-
 	// R14: the phone lists the owned cars; the slow delivery costs 800 coins, fills its bar over 30 s and brings the
 	// car beside the player; the delivery buttons stay closed for a minute after.
 	[Fact]
@@ -814,8 +643,9 @@ public class RaceTests : World
 		LayMisc(events: false);
 		CarSell.BuyCar("Sedan");
 		Money.Add(1000, "test");
-		var app = LayDeliveryApp();
-		app.gameObject.SetActive(true);
+		GamePhone.Show();
+		Click("DeliveryCar");
+		var app = App_DeliveryCar.me;
 		EngineLoop.Frame();
 		var item = app.carScrollList.GetComponentsInChildren<CarUI_ScrollList_Item>()[0];
 		Assert.Equal("Sedan", item.carName);
@@ -945,7 +775,7 @@ public class RaceTests : World
 			m.DelayBeforeLoseWhenSpeedIsNormal = 0.5f;
 			m.SpeedMeterUi = Kit.Prefab<SpeedMeterUI>("SpeedMeter", (p, u) =>
 			{
-				Canvas(p);
+				Races.Canvas(p);
 				Kit.Set(u, "_text", Hud.Text(p, "Text"));
 				Kit.Set(u, "_speedText", Kit.UI<Text>(p, "Speed"));
 				Kit.Set(u, "_progressRect", Kit.UI<Image>(Kit.UI(p, "Bar"), "Fill").rectTransform);

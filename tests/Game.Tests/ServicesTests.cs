@@ -77,16 +77,10 @@ public class ServicesTests : World
 		Assert.True(Ads.adsNotDisabled);
 	}
 
+	// The events' catalogue as the events menu loads it (Sprint_1, Circuit_1, ...).
 	static EventsData LayEvents()
 	{
-		var go = Kit.Obj("EventsData");
-		var data = Kit.Add<EventsData>(go, d =>
-		{
-			d.gameType = GameType.curType;
-			d.eventsInfo = new[] { "Race1", "Race2", "Park1" }.Select(n => new EventDataItem { LevelName = n }).ToList();
-		});
-		go.SetActive(true);
-		return data;
+		return UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Missions_BCO/EventsData")).GetComponent<EventsData>();
 	}
 
 	[Fact]
@@ -97,7 +91,7 @@ public class ServicesTests : World
 
 		data.CompliteEvent(data.eventsInfo[0]);
 
-		Assert.Contains("Race1", PlayerPrefs.GetString("Events_new"));
+		Assert.Contains("Sprint_1", PlayerPrefs.GetString("Events_new"));
 		EngineLoop.Reset();
 		data = LayEvents();
 		Assert.True(data.eventsInfo[0].isComplite);
@@ -109,11 +103,11 @@ public class ServicesTests : World
 	[Fact]
 	public void V3_EventsData_OldSavesMoveToTheNewKey()
 	{
-		PlayerPrefs.SetString("EventsRaces", "<Complited><Event Name=\"Race2\" /></Complited>");
+		PlayerPrefs.SetString("EventsRaces", "<Complited><Event Name=\"Circuit_1\" /></Complited>");
 		var data = LayEvents();
 		Assert.True(data.eventsInfo[1].isComplite);
 		Assert.False(PlayerPrefs.HasKey("EventsRaces"));
-		Assert.Contains("Race2", PlayerPrefs.GetString("Events_new"));
+		Assert.Contains("Circuit_1", PlayerPrefs.GetString("Events_new"));
 	}
 
 	static string StreamingFile(string name, byte[] bytes)
