@@ -157,7 +157,8 @@ static class Hud
 		});
 	}
 
-	// The weapon wheel: a canvas, its root, and the sub-group button that each group is copied from.
+	// The weapon wheel: a canvas, its root, and the sub-group button (its image, ring and label) that each group is
+	// copied from.
 	internal static WeaponeSelect WeaponeSelect()
 	{
 		return Kit.Prefab<WeaponeSelect>("WeaponeSelect", (go, w) =>
@@ -171,8 +172,7 @@ static class Hud
 			var group = Kit.UI(root, "SubGroup");
 			Kit.Add<Image>(group);
 			Kit.UI<Image>(group, "round");
-			var button = Kit.UI<Image>(group, "Button").gameObject;
-			Kit.Add<MenuButtonEvent>(button, b => b.text = Text(button, "Text"));
+			Kit.Add<MenuButtonEvent>(group, b => b.text = Text(group, "Text"));
 			w.subGroup = group.GetComponent<RectTransform>();
 		});
 	}

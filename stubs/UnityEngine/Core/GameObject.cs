@@ -110,13 +110,15 @@ namespace UnityEngine
 			return default;
 		}
 
-		// Depth-first: this object, then its children (skipping inactive ones unless asked).
-		internal IEnumerable<GameObject> Tree(bool includeInactive)
+		// Depth-first: this object, then its children. As Unity documents it, the object called on is always searched,
+		// active or not; includeInactive decides which children: without it, a child switched off is skipped with all
+		// below it.
+		internal IEnumerable<GameObject> Tree(bool includeInactive, bool root = true)
 		{
-			if (destroyed || !includeInactive && !activeInHierarchy) yield break;
+			if (destroyed || !root && !includeInactive && !activeSelf) yield break;
 			yield return this;
 			foreach (var child in tr.children.ToArray())
-				foreach (var g in child.gameObject.Tree(includeInactive)) yield return g;
+				foreach (var g in child.gameObject.Tree(includeInactive, false)) yield return g;
 		}
 
 		// ---- messages ----
