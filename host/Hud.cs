@@ -17,6 +17,7 @@ static class Hud
 			Kit.UI<Image>(screen, "Blood");
 			Kit.UI<Image>(screen, "Bonus");
 			Kit.UI<Image>(screen, "Fade");
+			Arms.Pointer(screen);
 			var hits = Kit.UI(go, "HitDirection");
 			var hit = Kit.UI(hits, "Hit");
 			Kit.UI<Image>(hit, "Arrow");

@@ -61,9 +61,11 @@ static class Misc
 			var capsule = AnimationCurve.Linear(0, 0, 1, 0);
 			d.jumpData = new PlayerGlobalData.JumpData { capsuleSize_Hide = capsule, capsuleSize_Over = capsule, capsuleSize_Low = capsule, capsuleSize_VeryLow = capsule, capsuleSize_None = capsule };
 			d.speedCurve = AnimationCurve.Linear(0, 0, 4, 1);
+			Arms.Models(d.weapones, main.weapones);
 		});
 		Kit.Add<Mis_Data>(Kit.Obj("Mis_Data"), d => Kit.Sounds(d.mis_sound));
-		Cars();
+		Cars.Lay();
+		Arms.Lay(main.weapones);
 		Hud.PaintSprites();
 		Services();
 		Kit.Add<DownloadAssetBundle>(Kit.Obj("DownloadAssetBundle"));
@@ -147,25 +149,9 @@ static class Misc
 		});
 	}
 
-	// The cars' shared data: their sounds, damage smoke, door and seat timing curves.
-	static void Cars()
-	{
-		ParticleSystem Smoke(string name) => Kit.Prefab(name, g => Kit.Add<ParticleSystem>(g)).GetComponent<ParticleSystem>();
-		Kit.Add<CarData>(Kit.Obj("CarData"), d =>
-		{
-			Kit.Sounds(d.car_sound);
-			d.percent_50 = Smoke("Smoke50");
-			d.percent_30 = Smoke("Smoke30");
-			d.percent_15 = Smoke("Smoke15");
-			d.speed_open_door = d.speed_open_door_when_jump = AnimationCurve.Linear(0, 0, 1, 1);
-			d.exitFromCarAlpha = d.Enter2CarAlpha = AnimationCurve.Linear(0, 0, 1, 1);
-			d.EngineNoiseSoundCar = AnimationCurve.Linear(0, 1, 1, 1);
-		});
-	}
-
 	// The pools of humans and cars, and the links to their prefabs (the player is the human "Male"; the cars
 	// ship in Resources "Cars/").
-	static void Controls()
+	internal static GameObject Controls()
 	{
 		var go = Kit.Obj("Controls");
 		foreach (var type in new[] { ControlArray.Type.Human, ControlArray.Type.Car, ControlArray.Type.Policeman, ControlArray.Type.PoliceCar })
@@ -176,6 +162,7 @@ static class Misc
 			l.isCars = true;
 			l.links = new[] { Link("Sedan", Resources.Load<CarControl>("Cars/Sedan")) };
 		});
+		return go;
 	}
 
 	static ControlLinks.Link Link(string name, Control prefab)
@@ -208,6 +195,8 @@ static class Misc
 		w.m4a1 = Info("M4A1", Weapone.Type.Player_M4A1, WeaponeInfo.Group.Hi, 4000, 28);
 		w.famas = Info("Famas", Weapone.Type.Player_Famas, WeaponeInfo.Group.Hi, 4500, 28);
 		w.bomb = Info("Bomb", Weapone.Type.Player_BombMagnet, WeaponeInfo.Group.Bomb, 3000, 100);
+		Arms.Bomb(w.bomb.gameObject);
+		Arms.Car(w);
 	}
 
 	// The player's home: where the player first appears, with the camera that looks at it while the city loads.
@@ -282,6 +271,7 @@ static class Misc
 		var camera = Kit.Add<Camera>(view);
 		Kit.Add<UnityStandardAssets.ImageEffects.GlobalFog>(view);
 		Kit.Add<UnityEngine.PostProcessing.PostProcessingBehaviour>(view, p => p.profile = new UnityEngine.PostProcessing.PostProcessingProfile());
+		Kit.Add<Anim2ShadersCam>(view);	// before each render: the GPU-skinned meshes and the guns in hand follow the animation
 		var player = Kit.Child(root, "PlayerView");
 		var current = Kit.Add<CamCurrent>(player, c =>
 		{

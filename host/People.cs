@@ -27,6 +27,7 @@ static class People
 			{
 				a.rootSpeedParameter = "move_y";
 				a.rootSpeed = 1.5f;
+				GunStates(a);
 			});
 			p.ik = Kit.Add<FullBodyBipedIK>(model);
 			var hips = Skeleton(model);
@@ -46,7 +47,7 @@ static class People
 				k.ik_hand_right = Hold(go, "IK Hand Right", p);
 				k.ik_body = Hold(go, "IK Body", p);
 				k.door_ik = Kit.Add<PlayerDoorIK>(go, d => d.player = p);
-				k.Aim = Kit.Add<AimIK>(model);
+				k.Aim = Kit.Add<AimIK>(model, a => a.solver.target = Kit.Child(model, "AimTarget").transform);
 			});
 			p.physics = Kit.Add<PlayerPhysics>(body, f => f.player = p);
 			Kit.Add<PlayerJump>(go, j => j.player = p);
@@ -66,7 +67,11 @@ static class People
 				h.headTr = Bone(HumanBodyBones.Head);
 				h.SpineTr = Bone(HumanBodyBones.Spine);
 			});
-			p.ShotBones = Kit.Add<PlayerShotsBones>(go, s => s.playerControl = p);
+			p.ShotBones = Kit.Add<PlayerShotsBones>(go, s =>
+			{
+				s.playerControl = p;
+				s.bones = ShotBones(Bone);
+			});
 			p.anims = Kit.Add<PlyaerAnimEventsReciver>(model, a =>
 			{
 				a.player = p;
@@ -87,6 +92,28 @@ static class People
 			p.view.isMan = true;
 			p.view.Vitality = 100;
 		});
+	}
+
+	// The hit spheres on the skeleton's bones that a shot is tested against.
+	static PlayerShotsBones.Bone[] ShotBones(System.Func<HumanBodyBones, Transform> bone)
+	{
+		PlayerShotsBones.Bone Sphere(HumanBodyBones b, float radius) => new PlayerShotsBones.Bone { bone = b, radius = radius, tr = bone(b), offsets = new[] { Vector3.zero } };
+		return new[]
+		{
+			Sphere(HumanBodyBones.Head, 0.12f), Sphere(HumanBodyBones.Chest, 0.18f), Sphere(HumanBodyBones.Spine, 0.16f),
+			Sphere(HumanBodyBones.Hips, 0.16f), Sphere(HumanBodyBones.LeftUpperLeg, 0.1f), Sphere(HumanBodyBones.RightUpperLeg, 0.1f),
+			Sphere(HumanBodyBones.LeftLowerLeg, 0.08f), Sphere(HumanBodyBones.RightLowerLeg, 0.08f),
+			Sphere(HumanBodyBones.LeftUpperArm, 0.07f), Sphere(HumanBodyBones.RightUpperArm, 0.07f),
+		};
+	}
+
+	// The controller's states that fire and reload a gun: "Weapone_Shot" while its bool is set (its behaviour
+	// fires the shot), "Weapone_Reload" for a second (its behaviours unset the bool and run the gun's reload).
+	static void GunStates(Animator a)
+	{
+		var unset = new AnimDisableParametr { Param = "Weapone_Reload" };
+		a.controllerStates.Add(new Animator.State { whileBool = "Weapone_Shot", length = 0.1f, behaviours = new StateMachineBehaviour[] { new AnimWeaponeShot() } });
+		a.controllerStates.Add(new Animator.State { whileBool = "Weapone_Reload", length = 1f, exitAtEnd = true, behaviours = new StateMachineBehaviour[] { unset, new AnimWeaponeReload() } });
 	}
 
 	// The ragdoll that PlayerGlobalData instantiates for a knocked-down human: one body for the hips that the

@@ -10,9 +10,9 @@ public class AiTests : World
 {
 	PlayerControl Game(int frames = 150)
 	{
-		var player = CarWorld.Game();
+		var player = Play();
 		errors.Clear();
-		EngineLoop.Frames(frames);
+		EngineLoop.Frames(frames + 2);
 		return player;
 	}
 

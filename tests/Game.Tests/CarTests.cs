@@ -19,7 +19,7 @@ public class CarTests : World
 	[Fact]
 	public void C1_Drive_GasSpeedsUpSteeringTurnsBrakeSlows()
 	{
-		var player = CarWorld.Game();
+		var player = Play();
 		var car = CarWorld.Car(player.body_pos + new Vector3(3, 0, 0));
 		EngineLoop.Frames(5);
 		player.SetParentControl(car);
@@ -48,7 +48,7 @@ public class CarTests : World
 	[Fact]
 	public void C8_BuyCar_DealerSellsTheCarForCoinsAndUnlocksIt()
 	{
-		var player = CarWorld.Game();
+		var player = Play();
 		CarSell.alreadyBuy.Clear();
 		Money.Add(6000, "test");
 		var spot = Dealer(player.body_pos + new Vector3(0, 0, 30), "Sedan");
@@ -102,7 +102,7 @@ public class CarTests : World
 	[Fact]
 	public void C9_Delivery_CarComesToThePlayerAndToHisGarage()
 	{
-		var player = CarWorld.Game();
+		var player = Play();
 		var tuned = CarWorld.Car(player.body_pos + new Vector3(40, 0, 0));
 		tuned.carMaterial.body.color = new Color(0.1f, 0.2f, 0.9f, 1);
 		tuned.GetComponent<CarSaveLoad>().Save();
@@ -162,7 +162,7 @@ public class CarTests : World
 	[Fact]
 	public void C10_EnterExit_PlayerTakesTheWheelAndGetsOutWithE()
 	{
-		var player = CarWorld.Game();
+		var player = Play();
 		var car = CarWorld.Car(player.body_pos + new Vector3(3, 0, 0));
 		EngineLoop.Frames(5);
 		player.SetParentControl(car);
@@ -189,7 +189,7 @@ public class CarTests : World
 	[Fact]
 	public void C11_ForkLift_MouseWheelLiftsAndTiltsTheForks()
 	{
-		var player = CarWorld.Game();
+		var player = Play();
 		var car = CarWorld.Car(player.body_pos + new Vector3(3, 0, 0));
 		var rig = new GameObject("ForkLift");
 		rig.SetActive(false);
@@ -221,7 +221,7 @@ public class CarTests : World
 	[Fact]
 	public void C12_Parking_StandingStraightInTheSpotWinsAndLeavingIsTold()
 	{
-		var player = CarWorld.Game();
+		var player = Play();
 		var car = CarWorld.Car(player.body_pos + new Vector3(3, 0, 0));
 		EngineLoop.Frames(5);
 		player.SetParentControl(car);
@@ -347,7 +347,7 @@ public class CarTests : World
 	[Fact]
 	public void C6_Garage_PaidRepairAndPaintSavedOnLeaving()
 	{
-		var player = CarWorld.Game();
+		var player = Play();
 		var car = CarWorld.Car(player.body_pos + new Vector3(3, 0, 0));
 		EngineLoop.Frames(3);
 		player.SetParentControl(car);

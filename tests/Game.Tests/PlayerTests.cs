@@ -8,11 +8,10 @@ using Xunit;
 // stands at home in the city; other humans come from the same pool.
 public class PlayerTests : World
 {
-	// The game started as the player starts it (with what CarWorld completes of the scene data); what went wrong
-	// before the player stood in the city is not ours.
+	// The game started as the player starts it; what went wrong before the player stood in the city is not ours.
 	PlayerControl Game()
 	{
-		var player = CarWorld.Game();
+		var player = Play();
 		errors.Clear();
 		return player;
 	}

@@ -19,7 +19,7 @@ public class WeaponTests : World
 	[Fact]
 	public void W1_Firearms_FireSpendsAmmoKicksAndReloads()
 	{
-		var player = CarWorld.Game();
+		var player = Play();
 		var uzi = player.TakeGun(Weapone.Type.Player_Uzi, 30, false);
 		var gun = player.TakeGun(Weapone.Type.Player_Deagle, 20, false);
 		player.SetSelectWeapone(gun);
@@ -56,7 +56,7 @@ public class WeaponTests : World
 	[Fact]
 	public void W2_HitResolution_BodyPartAndVestSetTheDamageAndTheShooterIsKnown()
 	{
-		var player = CarWorld.Game();
+		var player = Play();
 		var shooter = (PlayerControl)ControlArray.byType(ControlArray.Type.Human).GetOrCreateByName("Male").control;
 		shooter.SetPosAndRot(player.body_pos + player.body_rot * new Vector3(0, 0, 10), Quaternion.identity);
 		EngineLoop.Frames(2);
@@ -82,7 +82,7 @@ public class WeaponTests : World
 	[Fact]
 	public void W3_MagnetBomb_SticksToTheCarAndTheDetonatorBlowsItUp()
 	{
-		var player = CarWorld.Game();
+		var player = Play();
 		var bomb = player.TakeGun(Weapone.Type.Player_BombMagnet, 2, false);
 		player.SetSelectWeapone(bomb);
 		EngineLoop.Frames(20);
@@ -111,7 +111,7 @@ public class WeaponTests : World
 	[Fact]
 	public void W5_Bonuses_DrivingThroughGivesHealthAndARocket()
 	{
-		var player = CarWorld.Game();
+		var player = Play();
 		var car = CarWorld.Car(player.body_pos + new Vector3(3, 0, 0));
 		var rockets = CarWorld.Weapone<WeaponeRocket1>(car, "Weapone_Rocket");
 		EngineLoop.Frames(5);
@@ -148,11 +148,7 @@ public class WeaponTests : World
 	[Fact]
 	public void W6_Loot_DeadManDropsHisGunThePlayerPicksItUpAspirinHeals()
 	{
-		var player = CarWorld.Game();
-		var data = new GameObject("LootGlobalData");
-		data.SetActive(false);
-		data.AddComponent<LootGlobalData>().loots = new[] { LootPrefab(Loot.Type.Weapone, Weapone.Type.Player_Uzi), LootPrefab(Loot.Type.Aspirine, Weapone.Type.Unknow) };
-		data.SetActive(true);
+		var player = Play();
 		var man = (PlayerControl)ControlArray.byType(ControlArray.Type.Human).GetOrCreateByName("Male").control;
 		man.SetPosAndRot(player.body_pos + new Vector3(0, 0, 6), Quaternion.identity);
 		var uzi = man.TakeGun(Weapone.Type.Player_Uzi, 40, false);
@@ -174,29 +170,12 @@ public class WeaponTests : World
 		Assert.Equal(55, player.live);
 	}
 
-	static Loot LootPrefab(Loot.Type type, Weapone.Type gun)
-	{
-		return CarWorld.Asset("Loot_" + type, g =>
-		{
-			g.AddComponent<BoxCollider>().isTrigger = true;
-			var loot = g.AddComponent<Loot>();
-			loot.type = type;
-			loot.weponeType = gun;
-			loot.mesh = new GameObject("Mesh").transform;
-			loot.plane = new GameObject("Plane").transform;
-			loot.mesh.SetParent(g.transform, false);
-			loot.plane.SetParent(g.transform, false);
-			loot.moveCurve = g.AddComponent<MoveUpDown>();
-			loot.moveCurve.curve = AnimationCurve.Linear(0, 0, 1, 0.2f);
-		}).GetComponent<Loot>();
-	}
-
 	// W10: the HUD's weapon button shows the gun in hand with its magazine and the bullets left; shots widen
 	// the crosshair.
 	[Fact]
 	public void W10_WeaponeHud_ShowsTheAmmoAndShotsWidenTheCrosshair()
 	{
-		var player = CarWorld.Game();
+		var player = Play();
 		var uzi = player.TakeGun(Weapone.Type.Player_Uzi, 30, false);
 		var gun = player.TakeGun(Weapone.Type.Player_Deagle, 20, false);
 		player.SetSelectWeapone(gun);
@@ -219,7 +198,7 @@ public class WeaponTests : World
 	[Fact]
 	public void W8_GunShop_TakePaysAndArmsThePlayer()
 	{
-		var player = CarWorld.Game();
+		var player = Play();
 		var ak = Nuligine.me.weapones.ak47;
 		var uzi = Nuligine.me.weapones.uzi;
 		ak.isCoins = true;
@@ -278,7 +257,7 @@ public class WeaponTests : World
 	[Fact]
 	public void W9_RadialMenu_HoldingTheWeaponButtonPausesTheGame()
 	{
-		var player = CarWorld.Game();
+		var player = Play();
 		Input.SetKey(KeyCode.Mouse1, true);
 		EngineLoop.Frames(3);
 		Assert.True(WeaponeSelect.isStartSelect);
@@ -294,7 +273,7 @@ public class WeaponTests : World
 	[Fact]
 	public void W7_OwnedWeapones_SavedAndGivenBackNextGame()
 	{
-		var player = CarWorld.Game();
+		var player = Play();
 		var uzi = player.TakeGun(Weapone.Type.Player_Uzi, 50, false);
 		player.SetSelectWeapone(uzi);
 		var xml = System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(PlayerPrefs.GetString("ownWeapone")));
@@ -302,7 +281,7 @@ public class WeaponTests : World
 		Assert.Contains("type=\"Player_Uzi\" bulletsCount=\"50\"", xml);
 
 		EngineLoop.Reset();
-		player = CarWorld.Game();
+		player = Play();
 		var again = player.GetWeapone(Weapone.Type.Player_Uzi);
 		Assert.Equal(50, again.totalBulletsCount);
 		Assert.Same(again, player.selectWeapone);
@@ -378,7 +357,7 @@ public class WeaponTests : World
 
 	static Destruction Prop(string name, Vector3 pos)
 	{
-		var broken = CarWorld.Asset(name + "_Broken", g =>
+		var broken = Kit.Prefab(name + "_Broken", g =>
 		{
 			g.AddComponent<BoxCollider>();
 			g.AddComponent<Rigidbody>().mass = 20;
