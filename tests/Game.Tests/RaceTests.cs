@@ -363,6 +363,9 @@ public class RaceTests : World
 	// Starts an event as the menu does, through the fade, and runs frames until the mission is there.
 	static MissionBase StartEvent(string name)
 	{
+		// a police car half made by the traffic (made, then placed next frame) would take the car the mission hands the user
+		for (int i = 0; i < 100 && AI_TrafficCreator.me.GetCountInQueueByType(ControlArray.Type.PoliceCar) > 0; i++)
+			EngineLoop.Frame();
 		EventsData.me.NeedStartEvent(Event(name));
 		for (int i = 0; i < 20 && !MissionBase.me; i++)
 		{
