@@ -266,6 +266,8 @@ public class AiTests : World
 	public void A8_Pedestrian_WalksPanicsAtShotsAndFights()
 	{
 		var player = Game();
+		for (int i = 0; i < 500 && All<AI_Human_Traffic>().Count(h => h.enabled && !h.Input.ai.isPolice) < 2; i++)
+			EngineLoop.Frame();	// the traffic makes people as each frame's real time allows
 		var walkers = All<AI_Human_Traffic>().Where(h => h.enabled && !h.Input.ai.isPolice).ToArray();
 		var from = walkers.Select(w => w.BodyPos).ToArray();
 		EngineLoop.Frames(50);

@@ -171,7 +171,7 @@ public class CarTests : World
 		Assert.True(car.nowHandleUser && player.body_collider.isTrigger);
 		Assert.Equal(0, car.ph_car.user_input.v_hadbreak);
 		Input.SetKey(KeyCode.E, true);
-		EngineLoop.Frames(3);
+		EngineLoop.Frame();	// a tap: let go within 250 ms of the real clock
 		Input.SetKey(KeyCode.E, false);
 		EngineLoop.Frames(3);
 		Assert.Equal(PlayerInCar.CarState.StartCarExit, player.InCar.carState);

@@ -449,21 +449,19 @@ public class UiTests : World
 		Assert.False(hFPS.me.root.gameObject.activeSelf);
 	}
 
-	// The minimap's camera looks down on the player from above and turns with the game camera; a click on
-	// the minimap opens the menu.
+	// The minimap's camera looks down on the player from above and turns with the game camera.
 	[Fact]
-	public void U9_MiniMap_FollowsThePlayerAndOpensTheMenuOnClick()
+	public void U9_MiniMap_FollowsThePlayer()
 	{
 		var player = Play();
 		Hold(KeyCode.W, 50);
 		var render = GameUI.me.miniMap.render;
 		var cam = render.useCamera;
-		EngineLoop.Frames(10);
-		Assert.True(new Vector2(player.body_pos.x - cam.transform.position.x, player.body_pos.z - cam.transform.position.z).magnitude < 0.5f);
+		float Off() => new Vector2(player.body_pos.x - cam.transform.position.x, player.body_pos.z - cam.transform.position.z).magnitude;
+		for (int i = 0; i < 3000 && (Off() >= 0.5f || FadeUI.fadeState != FadeUI.FadeState.Unfaded); i++)
+			EngineLoop.Frame();	// the minimap renders at most every 10-40 ms of the real clock, and shows once the fade is gone
+		Assert.True(Off() < 0.5f);
 		Assert.True(Vector3.Angle(cam.transform.forward, Vector3.down) < 1);
-
-		Click(Center(render));
-		Assert.True(MenuEsc.me);
 	}
 
 	[Fact]

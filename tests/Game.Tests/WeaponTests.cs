@@ -26,7 +26,7 @@ public class WeaponTests : World
 		EngineLoop.Frames(5);
 		Assert.Equal(12, gun.bulletsInMagazin);
 		Input.SetKey(KeyCode.Mouse0, true);
-		for (int i = 0; i < 300 && gun.totalBulletsCount > 8; i++)
+		for (int i = 0; i < 3000 && gun.totalBulletsCount > 8; i++)
 		{
 			EngineLoop.Frame();
 			if (i == 10)
@@ -44,7 +44,7 @@ public class WeaponTests : World
 		Assert.Equal(8, gun.bulletsInMagazin);
 		Assert.False(gun.isReloading());
 		Input.SetKey(KeyCode.Mouse0, true);
-		for (int i = 0; i < 100 && gun && gun.totalBulletsCount > 0; i++)
+		for (int i = 0; i < 3000 && gun && gun.totalBulletsCount > 0; i++)	// the gun fires by the real clock
 			EngineLoop.Frame();
 		Input.SetKey(KeyCode.Mouse0, false);
 		EngineLoop.Frames(2);

@@ -67,6 +67,7 @@ namespace UnityEngine
 			MainThreadContext.me.Clear();
 			SceneManager.Reset();
 			Time.Reset();
+			Input.Reset();
 			assetDepth = 0;
 		}
 

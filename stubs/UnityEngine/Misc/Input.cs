@@ -40,6 +40,15 @@ namespace UnityEngine
 			touches = next.ToArray();
 		}
 
+		// A fresh engine: no key, axis or touch held.
+		internal static void Reset()
+		{
+			held.Clear();
+			axes.Clear();
+			touches = new Touch[0];
+			EndFrame();
+		}
+
 		// --- setters for the host and tests ---
 		public static void SetKey(KeyCode key, bool pressed)
 		{
