@@ -40,12 +40,13 @@ namespace UnityEngine
 			touches = next.ToArray();
 		}
 
-		// A fresh engine: no key, axis or touch held.
+		// A fresh engine: no key, axis or touch held, the mouse at the corner.
 		internal static void Reset()
 		{
 			held.Clear();
 			axes.Clear();
 			touches = new Touch[0];
+			mousePosition = default;
 			EndFrame();
 		}
 
