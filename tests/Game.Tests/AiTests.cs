@@ -275,7 +275,9 @@ public class AiTests : World
 		var walker = walkers[0];
 		walker.Input.ai.NearShooting(player);
 		Assert.True(walker.isPanic);
-		var fighter = All<AI_Human_Traffic>().First(h => h.enabled && !h.Input.ai.isPolice && h != walker);
+		AI_Human_Traffic fighter = null;
+		for (int i = 0; i < 500 && !(fighter = All<AI_Human_Traffic>().FirstOrDefault(h => h.enabled && !h.Input.ai.isPolice && h != walker)); i++)
+			EngineLoop.Frame();
 		fighter.AiTarget = new AI_Target(player.transform);
 		fighter.StartFight();
 		EngineLoop.Frames(5);
