@@ -266,7 +266,7 @@ public class PlayerTests : World
 		Assert.Equal(PlayerInCar.CarState.InCar, player.InCar.carState);
 		Assert.Same(player, wheel.who_sit_here);
 
-		Hold(KeyCode.E, 3);
+		Hold(KeyCode.E, 1);	// a tap: let go within 250 ms of the real clock
 		Assert.Equal(PlayerInCar.CarState.StartCarExit, player.InCar.carState);
 		player.animator.gameObject.SendMessage("car_start_exit", null, SendMessageOptions.RequireReceiver);
 		player.animator.gameObject.SendMessage("car_end_exit", null, SendMessageOptions.RequireReceiver);
