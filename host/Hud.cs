@@ -10,8 +10,7 @@ static class Hud
 	{
 		return Kit.Prefab("SplitScreenUI", go =>
 		{
-			go.AddComponent<RectTransform>();
-			Kit.Add<Canvas>(go);
+			Kit.Canvas(go);
 			Kit.Add<MenuFocusManager>(go);
 			var screen = Kit.UI<RawImage>(go, "RawImage").gameObject;
 			Kit.UI<Image>(screen, "Blood");
@@ -90,8 +89,7 @@ static class Hud
 	{
 		return Kit.Prefab<PopupMessage>("PopupMessage", (go, p) =>
 		{
-			go.AddComponent<RectTransform>();
-			Kit.Add<Canvas>(go);
+			Kit.Canvas(go);
 			p.centerRoot = Kit.UI(go, "Center");
 			p.txtCenter = Text(p.centerRoot, "Text");
 			p.bottomRoot = Kit.UI(go, "Bottom");
@@ -103,8 +101,7 @@ static class Hud
 	{
 		return Kit.Prefab<ParkingMessage>("ParkingMessage", (go, p) =>
 		{
-			go.AddComponent<RectTransform>();
-			Kit.Add<Canvas>(go);
+			Kit.Canvas(go);
 			p.txt = Text(go, "Text");
 		});
 	}
@@ -114,8 +111,7 @@ static class Hud
 	{
 		return Kit.Prefab<MiniMap>("MiniMap", (go, m) =>
 		{
-			go.AddComponent<RectTransform>();
-			Kit.Add<Canvas>(go);
+			Kit.Canvas(go);
 			var root = Kit.UI(go, "Root");
 			m.liveBar = Kit.UI(root, "LiveBar").GetComponent<RectTransform>();
 			m.rightPanel = Kit.UI<Image>(root, "RightPanel");
@@ -164,8 +160,7 @@ static class Hud
 	{
 		return Kit.Prefab<WeaponeSelect>("WeaponeSelect", (go, w) =>
 		{
-			go.AddComponent<RectTransform>();
-			Kit.Add<Canvas>(go);
+			Kit.Canvas(go);
 			var root = Kit.UI(go, "Root");
 			w.tempCursor = Kit.UI(root, "Cursor").GetComponent<RectTransform>();
 			w.txt = Text(root, "Text");
@@ -183,8 +178,7 @@ static class Hud
 	{
 		return Kit.Prefab<UI_SitSelect>("UI_SitSelect", (go, s) =>
 		{
-			go.AddComponent<RectTransform>();
-			Kit.Add<Canvas>(go);
+			Kit.Canvas(go);
 			var root = Kit.UI(go, "Root");
 			s.tempCursor = Kit.UI(root, "Cursor").GetComponent<RectTransform>();
 			s.txt = Text(root, "Text");
@@ -199,8 +193,7 @@ static class Hud
 	{
 		return Kit.Prefab<Touchs>("Touchs", (go, t) =>
 		{
-			go.AddComponent<RectTransform>();
-			Kit.Add<Canvas>(go);
+			Kit.Canvas(go);
 			t.prefsFile = Resources.Load<TextAsset>("Touchs");
 			t.RotateCamSpeed = AnimationCurve.Linear(0, 0, 1, 1);
 			var walk = Kit.UI<RawImage>(go, "Walk").gameObject;

@@ -59,6 +59,13 @@ static class Kit
 		return go;
 	}
 
+	// A canvas (a UI root) on the object.
+	internal static void Canvas(GameObject go)
+	{
+		go.AddComponent<RectTransform>();
+		Add<Canvas>(go);
+	}
+
 	internal static T Add<T>(GameObject go, Action<T> set = null) where T : Component
 	{
 		var c = go.GetComponent<T>() ?? go.AddComponent<T>();

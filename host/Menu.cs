@@ -11,8 +11,7 @@ static class Menu
 	internal static MenuEsc Lay()
 	{
 		var go = Kit.Obj("MenuEsc");
-		go.AddComponent<RectTransform>();
-		Kit.Add<Canvas>(go);
+		Kit.Canvas(go);
 		Kit.Add<MenuFocusManager>(go);
 		Kit.Add<MenuGroup>(go);
 		Kit.Add<AudioSource>(go);
@@ -51,8 +50,7 @@ static class Menu
 	{
 		return Kit.Prefab<AskBoxUI>("AskBoxUI", (go, a) =>
 		{
-			go.AddComponent<RectTransform>();
-			Kit.Add<Canvas>(go);
+			Kit.Canvas(go);
 			Kit.Add<MenuFocusManager>(go);
 			a.panel = Kit.UI(go, "Panel").GetComponent<RectTransform>();
 			a.msg = Hud.Text(a.panel.gameObject, "Msg");
@@ -67,8 +65,7 @@ static class Menu
 	{
 		return Kit.Prefab<GamePhone>("GamePhone", (go, p) =>
 		{
-			go.AddComponent<RectTransform>();
-			Kit.Add<Canvas>(go);
+			Kit.Canvas(go);
 			Kit.Add<MenuFocusManager>(go);
 			var phone = Kit.UI(go, "Phone");
 			p.rectSize = Kit.Add<RectTransformSize>(phone, r => { r.target = new Vector2(600, 1000); r.mulScale = 1; });

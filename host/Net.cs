@@ -198,8 +198,7 @@ static class Net
 	// The chat's canvas: the message line template, the input line and the name tag template shown over each player.
 	static void Chat(GameObject go, NetChat chat)
 	{
-		go.AddComponent<RectTransform>();
-		Kit.Add<Canvas>(go);
+		Kit.Canvas(go);
 		chat.itemTemplate = Kit.UI<NetUI_ChatItem>(go, "Message", i =>
 		{
 			i.incomingBackGround = Kit.UI<Image>(i.gameObject, "Back");

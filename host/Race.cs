@@ -29,7 +29,7 @@ static class Races
 		{
 			r.raceUi = Kit.Prefab<RaceUI>("RaceUI", (go, u) =>
 			{
-				Canvas(go);
+				Kit.Canvas(go);
 				u.PosLapsRoot = Kit.UI(go, "PosLaps").GetComponent<RectTransform>();
 				u.Position = Kit.UI<Text>(u.PosLapsRoot.gameObject, "Position");
 				u.Laps = Kit.UI<Text>(u.PosLapsRoot.gameObject, "Laps");
@@ -38,7 +38,7 @@ static class Races
 			});
 			r.raceTimeUI = Kit.Prefab<RaceTimeUI>("RaceTimeUI", (go, u) =>
 			{
-				Canvas(go);
+				Kit.Canvas(go);
 				u.time = Kit.UI<Text>(go, "Time");
 				u.time_ms = Kit.UI<Text>(go, "Ms");
 			});
@@ -54,7 +54,7 @@ static class Races
 	{
 		return Kit.Prefab<Animator>(name, (go, a) =>
 		{
-			Canvas(go);
+			Kit.Canvas(go);
 			Kit.Add<RaceAnim>(go, r =>
 			{
 				r.winText = Hud.Text(go, "Win");
@@ -70,7 +70,7 @@ static class Races
 	{
 		return Kit.Prefab<MissionResultUI>("MissionResultUI", (go, r) =>
 		{
-			Canvas(go);
+			Kit.Canvas(go);
 			Kit.Add<MenuFocusManager>(go);
 			r.raceAnim = Kit.UI<RaceAnim>(go, "RaceAnim");
 			Mis_Anim Anim(string name)
@@ -97,7 +97,7 @@ static class Races
 	{
 		return Kit.Prefab<Mis_Message>("Mis_Message", (go, m) =>
 		{
-			Canvas(go);
+			Kit.Canvas(go);
 			m.panel = Kit.UI(go, "Panel").GetComponent<RectTransform>();
 			m.msg = Hud.Text(m.panel.gameObject, "Msg");
 			m.firstBut = Menu.Button(m.panel.gameObject, "Ok", m, "Yes");
@@ -170,7 +170,7 @@ static class Races
 	{
 		main.ui.deliveryUI = Kit.Prefab<DeliveryCarUI>("DeliveryUI", (go, d) =>
 		{
-			Canvas(go);
+			Kit.Canvas(go);
 			Kit.Set(d, "_percent", Kit.UI<Text>(go, "Percent"));
 			Kit.Set(d, "_progressRect", Kit.UI<RectTransform>(Kit.UI(go, "Bar"), "Fill"));
 		});
@@ -202,11 +202,5 @@ static class Races
 			Kit.Set(a, "delivery_closed_progress", Kit.UI<RectTransform>(closed, "Progress"));
 		});
 		Kit.Bind(Menu.Button(phone.homeRoot, "DeliveryCar"), "OnClickEvent", phone, "AppPressed", app);
-	}
-
-	internal static void Canvas(GameObject go)
-	{
-		go.AddComponent<RectTransform>();
-		Kit.Add<Canvas>(go);
 	}
 }

@@ -778,7 +778,7 @@ public class RaceTests : World
 			m.DelayBeforeLoseWhenSpeedIsNormal = 0.5f;
 			m.SpeedMeterUi = Kit.Prefab<SpeedMeterUI>("SpeedMeter", (p, u) =>
 			{
-				Races.Canvas(p);
+				Kit.Canvas(p);
 				Kit.Set(u, "_text", Hud.Text(p, "Text"));
 				Kit.Set(u, "_speedText", Kit.UI<Text>(p, "Speed"));
 				Kit.Set(u, "_progressRect", Kit.UI<Image>(Kit.UI(p, "Bar"), "Fill").rectTransform);
