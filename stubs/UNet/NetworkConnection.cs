@@ -112,4 +112,11 @@ namespace UnityEngine.Networking
 	{
 		ULocalConnectionToServer() : base(-1, 0, "localServer") { }
 	}
+
+	// The server end of a host's local link in UNet: a TargetRpc to it runs at once on the host's own objects. The stand-in
+	// has no host mode, so none is ever made; its clients share the server's objects, which a TargetRpc's body must not change.
+	public class ULocalConnectionToClient : NetworkConnection
+	{
+		ULocalConnectionToClient() : base(-1, 0, "localClient") { }
+	}
 }

@@ -101,23 +101,27 @@ public class OnlineTests : World, IDisposable
 
 	static NetInputControl Player(int index) => NetManager.netControlsByIndex[index];
 
-	// N3: a player's game joins: the server gives it a GUID (saved), makes its input with its nickname and a "Male" player
-	// that it owns.
+	// N3: a player's game joins: the server gives it a GUID (saved), makes its input with its nickname (rich text stripped,
+	// also when a second player joins) and a "Male" player that it owns.
 	[Fact]
 	public void N3_Join_PlayerGetsAGuidItsNameAndAPlayer()
 	{
 		Server();
-		Join("Tester");
+		Join("<b>Tester</b>");
 		string guid = PlayerPrefs.GetString(NetConnect.private_id);
 		Assert.NotEmpty(guid);
 		Assert.Equal(1, NetManager.curCount);
 		var net = Player(0);
-		Assert.Equal("Tester", net.nikName);
+		Assert.Equal("b>Tester/b>", net.nikName);
 		Assert.Equal(guid, net.pirvateConnectID);
 		Assert.True(net.isConnected);
 		Assert.Equal("Male", net.netControl.objName);
 		Assert.Same(net.input, net.input.currentPlayer.input);
 		Assert.Equal(net.netConnect.conn, net.netControl.netIdentity.clientAuthorityOwner);
+		PlayerPrefs.SetString(NetConnect.private_id, "another-player");
+		Join("<i>Other</i>");
+		Assert.Equal("i>Other/i>", Player(1).nikName);
+		Assert.Equal("b>Tester/b>", net.nikName);
 	}
 
 	// N3: a player whose link dropped comes back with its GUID to its own input (not a second one); a new player over

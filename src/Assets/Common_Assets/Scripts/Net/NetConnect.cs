@@ -311,7 +311,7 @@ public class NetConnect : NetworkBehaviour {
         for (int i = 0; i < InputControl.inputs.Count; i++)
         {
             InputControl input = InputControl.inputs[i];
-            if (input.netInput && input.netInput.isConnected)
+            if (input.netInput && input.netInput.isConnected && input.netInput.connect2player is ULocalConnectionToClient)
             {
                 netInput.Target_ReStore(input.netInput.connect2player, storeData);
             }

@@ -590,7 +590,7 @@ public class NetManager : NetworkManager, OnGuiGlobal.IOnGuiNeed
 
         foreach( var c2 in NetControl.netControls )
         {
-            if( c2.control )
+            if( c2.control && conn is ULocalConnectionToClient )	// a TargetRpc: a remote client's copy is not this object
             {
                 NetControl.StoreData b = default( NetControl.StoreData );
                 c2.Store( conn, ref b );
@@ -601,7 +601,7 @@ public class NetManager : NetworkManager, OnGuiGlobal.IOnGuiNeed
         for( int i = 0; i < InputControl.inputs.Count; i++ )
         {
             InputControl inpu = InputControl.inputs[i];
-            if( inpu && inpu.netInput )
+            if( inpu && inpu.netInput && conn is ULocalConnectionToClient )
             {
                 NetInputControl.StoreData n = default( NetInputControl.StoreData );
                 inpu.netInput.Store( ref n );
@@ -706,7 +706,7 @@ public class NetManager : NetworkManager, OnGuiGlobal.IOnGuiNeed
         for( int i = 0; i < InputControl.inputs.Count; i++ )
         {
             NetInputControl nInp = InputControl.inputs[i].netInput;
-            if( nInp )
+            if( nInp && to.connect2player is ULocalConnectionToClient )
             {
                 nInp.Target_Rtt( to.connect2player, nInp.rtt );
             }
@@ -718,14 +718,15 @@ public class NetManager : NetworkManager, OnGuiGlobal.IOnGuiNeed
         NetUI_ServerInfo.InfoData datainfo = new NetUI_ServerInfo.InfoData();
         datainfo.Init();
 
-        to.Target_ServerInfo( to.connect2player, datainfo );
+        if( to.connect2player is ULocalConnectionToClient )
+            to.Target_ServerInfo( to.connect2player, datainfo );
 
         NetUI_ServerInfoPlayerItem.InfoData datainfoPlayer = new NetUI_ServerInfoPlayerItem.InfoData();
 
         for( int i = 0; i < InputControl.inputs.Count; i++ )
         {
             NetInputControl nInp = InputControl.inputs[i].netInput;
-            if( nInp )
+            if( nInp && to.connect2player is ULocalConnectionToClient )
             {
                 datainfoPlayer.Init( nInp );
                 nInp.Target_ServerInfoPlayer( to.connect2player, datainfoPlayer );
