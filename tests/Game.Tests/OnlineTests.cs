@@ -380,14 +380,27 @@ public class OnlineTests : World, IDisposable
 		Assert.Equal(Net_CS.commandID_cops, a.data.commandID);
 	}
 
-	// N9: a chat message goes to everyone: a chat line with the sender's name, and a bubble over the sender's name tag;
-	// the players list shows each player with its index.
+	// N9: the server's menu is closed, so Enter opens the chat line, and a blank line is refused; a chat message goes to
+	// everyone: a chat line with the sender's name, and a bubble over the sender's name tag; the players list shows each
+	// player with its index.
 	[Fact]
 	public void N9_Hud_ChatLineNameTagBubbleAndPlayersList()
 	{
 		Server();
 		var client = Join("Tester");
 		var net = Player(0);
+		for (int i = 0; i < 500 && MenuEsc.me; i++)
+			EngineLoop.Frame();	// the loading screen's fades on the real clock
+		Assert.False(MenuEsc.me);
+		Assert.Equal(1, Time.timeScale);
+		Hold(KeyCode.Return, 1);
+		Assert.True(NetChat.nowTyping);
+		Assert.True(NetChat.me.inputLine.gameObject.activeSelf);
+		NetChat.me.inputLine.text = "  ";
+		Hold(KeyCode.Return, 1);
+		Assert.False(NetChat.nowTyping);
+		EngineLoop.Frames(2);
+		Assert.DoesNotContain(NetChat.me.GetComponentsInChildren<NetUI_ChatItem>(), i => i.gameObject.activeSelf);
 		OnClient(client, net, () => net.Cmd_AddMessage("hello"));
 		var line = Array.Find(NetChat.me.GetComponentsInChildren<NetUI_ChatItem>(), i => i.msg.message == "hello");
 		Assert.NotNull(line);

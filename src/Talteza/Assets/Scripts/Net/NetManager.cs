@@ -375,6 +375,7 @@ public class NetManager : NetworkManager, OnGuiGlobal.IOnGuiNeed
 
                 server_lobby_upd = new SimpleUDP( networkPort + 1, false );
 
+                MenuEsc.needSelectWhere = false;    // a server asks no "where to play": its menu closes
                 if( MenuEsc.me )
                     MenuEsc.me.BackToGame();
 
