@@ -60,6 +60,13 @@ static class Net
 			n.unet_settings = Prefab<UNet_Settings>("UNet_Settings");
 			n.loadEventsMap = EventsMap(go);
 		});
+		// the online spawn zone that a game server reads at its start (SpawnPos.InitSpawnZoneName): its children are the
+		// spawn points, the city's NetPos
+		var zone = Kit.Obj("NetZone");
+		Kit.Add<SpawnPos>(zone, s => s.type = SpawnPos.Type.NetZone);
+		var netPos = Kit.Child(zone, "NetPos");
+		netPos.transform.position = new Vector3(0, 0.1f, -110);
+		Kit.Add<SpawnPos>(netPos, s => s.type = SpawnPos.Type.NetPos);
 		// the backend's client (kept across scenes): hand-shake, token, login, session and stats with the backend at server_ip
 		Kit.Add<bend_Client>(Kit.Obj("bend_Client"));
 	}

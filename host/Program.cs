@@ -64,6 +64,9 @@ static class Program
 			case "gui": GUI.Press(string.Join(" ", w.Skip(1))); break;
 			case "click": HostScenes.Click(string.Join(" ", w.Skip(1))); break;
 			case "scene": HostScenes.Print(); return;
+			case "join": Online.Join(arg, true); break;
+			case "say": Online.Say(int.Parse(arg), string.Join(" ", w.Skip(2))); break;
+			case "players": Online.Print(); return;
 			default: Console.WriteLine("host: unknown input line: " + line); return;
 		}
 		Run(1);

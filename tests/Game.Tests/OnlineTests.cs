@@ -67,11 +67,7 @@ public class OnlineTests : World, IDisposable
 	// A player's game joining the server (another process's client, as its NetManager connects: ready, add player).
 	static NetworkClient Join(string nik)
 	{
-		PlayerPrefs.SetString("OnlineNikName", nik);
-		var client = new NetworkClient();
-		client.RegisterHandler(MsgType.Connect, m => { ClientScene.Ready(m.conn); ClientScene.AddPlayer(m.conn, 0); });
-		client.RegisterHandler(Smooth.MsgType.SmoothSyncFromServerToNonOwners, Smooth.SmoothSync.HandleSyncFromServerToNonOwners);
-		client.Connect("127.0.0.1", NetManager.me.networkPort);
+		var client = Online.Join(nik);
 		EngineLoop.Frames(5);
 		return client;
 	}
@@ -204,8 +200,8 @@ public class OnlineTests : World, IDisposable
 
 	static string Text(Transform parent, string name) => parent.Find(name).GetComponent<TMPro.TextMeshProUGUI>().text;
 
-	// N5: a dead player is spawned again 2.6 s after death, alive, at a spawn point, held there until its game has
-	// loaded the ground under it.
+	// N5: a dead player is spawned again 2.6 s after death, alive, at the spawn zone's point (the city's NetPos), held
+	// there until its game has loaded the ground under it.
 	[Fact]
 	public void N5_Respawn_DeadPlayerComesBackAfter2600ms()
 	{
@@ -222,7 +218,7 @@ public class OnlineTests : World, IDisposable
 		EngineLoop.Frames(15);
 		Assert.Equal(100, player.live);
 		Assert.True(net.spawn.nowRespawn);
-		Assert.True((player.body_pos - new Vector3(30, 0, 30)).magnitude > 5);
+		Assert.True((player.body_pos - new Vector3(0, 0.1f, -110)).magnitude < 1);
 		OnClient(client, net, () => net.spawn.Cmd_GroundUnderSpawnLoadedCanRemoveHold());
 		Assert.False(net.spawn.nowRespawn);
 	}
@@ -389,7 +385,7 @@ public class OnlineTests : World, IDisposable
 		Server();
 		var client = Join("Tester");
 		var net = Player(0);
-		for (int i = 0; i < 500 && MenuEsc.me; i++)
+		for (int i = 0; i < 500 && !NetChat.canVisibleOnGUI(); i++)
 			EngineLoop.Frame();	// the loading screen's fades on the real clock
 		Assert.False(MenuEsc.me);
 		Assert.Equal(1, Time.timeScale);
