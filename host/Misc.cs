@@ -113,10 +113,12 @@ static class Misc
 	}
 
 	// The store, the ads with their two panels (the countdown before an interstitial, the offer to turn ads
-	// off), and the FPS counter.
+	// off), the FPS counter, the analytics (crash mark, "Where2" reports) and the rate box (on Nuligine's ask box).
 	static void Services()
 	{
 		Kit.Add<InApp>(Kit.Obj("InApp"));
+		Kit.Add<Analitics>(Kit.Obj("Analitics"));
+		Kit.Add<RateApp>(Kit.Obj("RateApp"));
 		Kit.Add<Ads>(Kit.Obj("Ads"), a =>
 		{
 			a.time2Ads = Kit.Prefab("Time2Ads", go =>

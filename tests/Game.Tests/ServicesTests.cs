@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using LiteNetLib.Utils;
 using UnityEngine;
 using Xunit;
@@ -16,35 +17,42 @@ public class ServicesTests : World
 		go.SetActive(true);
 	}
 
+	// The wall clock moves on by that many milliseconds (the game's timers read nTime.Ms, the time since the start).
+	static void Clock(float ms)
+	{
+		var start = typeof(nTime).GetField("initMs", BindingFlags.NonPublic | BindingFlags.Static);
+		start.SetValue(null, (long)start.GetValue(null) - (long)(ms * 10000));
+	}
+
+	// V1: the game marks its run (CrashDetect) and finds the mark of a run that died without quitting.
 	[Fact]
 	public void V1_Analitics_MarksTheRunAndFindsTheCrashOfTheLastRun()
 	{
-		var go = Kit.Obj("Analitics");
-		Kit.Add<Analitics>(go);
-		go.SetActive(true);
+		Boot();
 		Assert.False(Analitics.isRunAfterCrash);
 		Assert.Equal(1, PlayerPrefs.GetInt("CrashDetect"));
 
 		EngineLoop.Reset();	// the game dies without quitting: the mark stays
-		go = Kit.Obj("Analitics");
-		Kit.Add<Analitics>(go);
-		go.SetActive(true);
+		Boot();
 		Assert.True(Analitics.isRunAfterCrash);
 
 		EngineLoop.SendMessageToAll("OnApplicationQuit");
 		Assert.Equal(0, PlayerPrefs.GetInt("CrashDetect"));
 	}
 
-	// RateApp asks once; a player who rated is never asked again.
+	// V1: after 15 minutes of single play the rate box asks once; "Yes" opens the store page and marks the game rated.
 	[Fact]
-	public void V1_RateApp_OffOnceRated()
+	public void V1_RateApp_AsksAfter15MinutesOnceRatedNeverAgain()
 	{
-		PlayerPrefs.SetInt("WasRated", 1);
-		var go = Kit.Obj("RateApp");
-		var rate = Kit.Add<RateApp>(go);
-		go.SetActive(true);
-		EngineLoop.Frame();
-		Assert.False(rate.enabled);
+		Play();
+		Clock(15 * 60 * 1000 + 1000);
+		for (int i = 0; i < 300 && AskBoxUI.createdCount == 0; i++)
+			EngineLoop.Frame();
+		var box = UnityEngine.Object.FindObjectOfType<AskBoxUI>();
+		Assert.Equal("rate_txt", box.msg.text);
+		Click("Yes");
+		Assert.Equal(1, PlayerPrefs.GetInt("WasRated"));
+		Assert.False(UnityEngine.Object.FindObjectOfType<RateApp>().enabled);
 	}
 
 	[Fact]
