@@ -69,6 +69,12 @@ static class Net
 		Kit.Add<SpawnPos>(netPos, s => s.type = SpawnPos.Type.NetPos);
 		// the backend's client (kept across scenes): hand-shake, token, login, session and stats with the backend at server_ip
 		Kit.Add<bend_Client>(Kit.Obj("bend_Client"));
+		// the backend's test tools, off until their inspector switch (the TCP test server's object is inactive; the TCP
+		// clients and the request flood wait for addNewList), their remote IP the backend's (server_ip)
+		var tools = Kit.Obj("bend_Tests");
+		Kit.Add<bend_TestTCP>(Kit.Child(tools, "TestTCP", false));
+		Kit.Add<bend_TestClientsTCP>(tools, c => c.remoteIP = RemoteSettings.GetString("server_ip"));
+		Kit.Add<bend_TestManyREQ>(tools, r => r.remoteIP = RemoteSettings.GetString("server_ip"));
 	}
 
 	static T Prefab<T>(string name, System.Action<GameObject, T> more = null) where T : NetworkBehaviour

@@ -67,6 +67,7 @@ static class Program
 			case "join": Online.Join(arg, true); break;
 			case "say": Online.Say(int.Parse(arg), string.Join(" ", w.Skip(2))); break;
 			case "players": Online.Print(); return;
+			case "set": Inspector.Set(arg, w.Length > 2 ? w[2] : "", w.Length > 3 ? w[3] : ""); break;
 			default: Console.WriteLine("host: unknown input line: " + line); return;
 		}
 		Run(1);

@@ -131,8 +131,8 @@ public class BackendTests : World, IDisposable
 		Assert.Equal((int)RequestUDP.ErrorCodes.TimeOut, Done(lost).isError);
 	}
 
-	// B4: the test tools: the TCP test server greets each client that the client tool opens (on this machine), and
-	// the request flood sends its /test/ requests to the main server, which answers each.
+	// B4: the test tools of "Misc", switched on in their inspector: the TCP test server greets each client that the client
+	// tool opens (on this machine), and the request flood sends its /test/ requests to the main server, which answers each.
 	[Fact]
 	public void B4_TestTools_TcpGreetingAndRequestFlood()
 	{
@@ -140,13 +140,16 @@ public class BackendTests : World, IDisposable
 		Action<string, LogType> keep = (m, t) => { lock (log) log.Add(m); };
 		Debug.Logged += keep;
 		backend = new Backend(null);
-		new GameObject("TestTCP").AddComponent<bend_TestTCP>();
+		Boot();
+		var tools = UnityEngine.Object.FindObjectOfType<bend_TestManyREQ>().gameObject;
+		Assert.Equal("127.0.0.1", tools.GetComponent<bend_TestManyREQ>().remoteIP);
+		tools.transform.Find("TestTCP").gameObject.SetActive(true);
 		var listeners = System.Net.NetworkInformation.IPGlobalProperties.GetIPGlobalProperties();
 		Assert.True(Run(() => Array.Exists(listeners.GetActiveTcpListeners(), e => e.Port == 8070), 2000));
-		var clients = new GameObject("TestClients").AddComponent<bend_TestClientsTCP>();
+		var clients = tools.GetComponent<bend_TestClientsTCP>();
 		clients.addCount = 2;
 		clients.addNewList = true;
-		var flood = new GameObject("TestManyREQ").AddComponent<bend_TestManyREQ>();
+		var flood = tools.GetComponent<bend_TestManyREQ>();
 		flood.addCount = 3;
 		flood.addNewList = true;
 		bool Logged(string s) { lock (log) return log.Contains(s); }
