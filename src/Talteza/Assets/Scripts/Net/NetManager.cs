@@ -591,7 +591,7 @@ public class NetManager : NetworkManager, OnGuiGlobal.IOnGuiNeed
 
         foreach( var c2 in NetControl.netControls )
         {
-            if( c2.control && conn is ULocalConnectionToClient )	// a TargetRpc: a remote client's copy is not this object
+            if( c2.control && conn is ULocalConnectionToClient )    // a TargetRpc: a remote client's copy is not this object
             {
                 NetControl.StoreData b = default( NetControl.StoreData );
                 c2.Store( conn, ref b );
