@@ -45,6 +45,9 @@ public class ServicesTests : World
 	public void V1_RateApp_AsksAfter15MinutesOnceRatedNeverAgain()
 	{
 		Play();
+		// the FPS the game measured: on a busy test machine the frames' real pace is no player's, so the game's start value
+		UnityEngine.Object.FindObjectOfType<Analitics>().enabled = false;
+		AnaliticsFps.avarageFps = 30;
 		Clock(15 * 60 * 1000 + 1000);
 		for (int i = 0; i < 300 && AskBoxUI.createdCount == 0; i++)
 			EngineLoop.Frame();
