@@ -40,6 +40,8 @@ static class Hud
 				i.textureFromResource = Kit.Add<LoadTextureFromResource>(Kit.UI<RawImage>(line, "Texture").gameObject);
 				i.tick = Kit.UI(line, "Tick");
 			});
+			Menu.Button(go, "Buy", m, "Buy");
+			Menu.Button(go, "Close", m, "Close");
 		});
 	}
 

@@ -42,6 +42,7 @@ static class Menu
 		Kit.Add<MenuSetTopGroup>(menu.playWhere, g => g.set_text = "play_where");
 		Button(menu.playWhere, "Single", menu, "Where_PlaySingle");
 		menu.podiumObj = Podium();
+		EscPages.Lay(menu);
 		return menu;
 	}
 

@@ -42,32 +42,36 @@ public class CarTests : World
 		Assert.True(car.body_linear.z < speed - 2);
 	}
 
-	// C8: at a car dealer the cars for sale stand locked once the player comes into the lot; stepping to one
-	// opens "Buy Car" at its price; buying pays the coins, records the car as his (PlayerPrefs "CarSell") and
-	// unlocks it.
+	// C8: the Esc menu's car page shows the car at its price; with too little money Buy opens the shop, with
+	// enough it pays the coins, records the car as his (PlayerPrefs "CarSell") and unlocks it.
 	[Fact]
-	public void C8_BuyCar_DealerSellsTheCarForCoinsAndUnlocksIt()
+	public void C8_BuyCar_CarPageSellsTheCarForCoins()
 	{
-		var player = Play();
+		Play();
 		CarSell.alreadyBuy.Clear();
+		Hold(KeyCode.Escape, 1);
+		Click("But_Car");
+		EngineLoop.Frame();
+		Assert.Equal("Lada Sedan", EditCar_UI.me.shopItem.car_name.text);
+		Click("BuyCar");
+		EngineLoop.Frame();
+		Click("Buy");
+		EngineLoop.Frame();
+		Assert.False(CarSell.isBuyIt("Sedan"));
+		Assert.True(MenuShop.me && MenuShop.me.isActiveAndEnabled);
+
 		Money.Add(6000, "test");
-		var spot = Dealer(player.body_pos + new Vector3(0, 0, 30), "Sedan");
-		player.SetPosAndRot(spot.transform.position + new Vector3(8, 0, 0), player.body_rot);
-		EngineLoop.Frames(5);
-		var place = spot.transform.Find("CarPos").position;
-		var car = UnityEngine.Object.FindObjectsOfType<CarControl>().OrderBy(c => (c.body_pos - place).magnitude).First();
-		Assert.InRange((car.body_pos - place).magnitude, 0, 1.5f);
-		Assert.True(car.isLocked);
-		player.SetPosAndRot(spot.transform.position, player.body_rot);
-		EngineLoop.Frames(3);
+		Click("Back");
+		Click("But_Car");
+		Click("BuyCar");
+		EngineLoop.Frame();
 		var buy = UnityEngine.Object.FindObjectOfType<MenuBuy>();
-		Assert.Equal("Buy Car", buy.window_txt.text);
 		Assert.Equal(5000, buy.items.Single().cost);
-		buy.Buy();
+		Click("Buy");
 		Assert.Equal(1000, Money.Count);
 		Assert.Equal("Sedan", PlayerPrefs.GetString("CarSell"));
-		Assert.True(CarSell.isBuyIt("Sedan"));
-		Assert.False(car.isLocked);
+		Assert.False(EditCar_Preview.me.car.isLocked);
+		Assert.Empty(errors);
 	}
 
 	// A car dealer's lot (scene data): the area that shows its cars to a player who comes in, one sale spot
