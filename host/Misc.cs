@@ -64,7 +64,7 @@ static class Misc
 			Arms.Models(d.weapones, main.weapones);
 		});
 		var misData = Kit.Add<Mis_Data>(Kit.Obj("Mis_Data"), d => Kit.Sounds(d.mis_sound));
-		Cars.Lay();
+		Cars.Lay().GetComponent<CarData>().carLockedUI = Shops.CarLocked(main.ui.menuBuy);
 		Arms.Lay(main.weapones);
 		Hud.PaintSprites();
 		Services();

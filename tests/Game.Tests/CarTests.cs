@@ -74,30 +74,34 @@ public class CarTests : World
 		Assert.Empty(errors);
 	}
 
-	// A car dealer's lot (scene data): the area that shows its cars to a player who comes in, one sale spot
-	// with the place of the car.
-	static CarSell Dealer(Vector3 at, string carName)
+	// C8: at the city's car lot the car for sale stands locked once the player comes in; stepping to it opens
+	// "Buy Car" at its price; buying pays the coins and unlocks it.
+	[Fact]
+	public void C8_BuyCar_TheLotSellsItsCarAndUnlocksIt()
 	{
-		var lot = new GameObject("CarSellArea");
-		lot.SetActive(false);
-		lot.transform.position = at;
-		lot.AddComponent<BoxCollider>().size = new Vector3(40, 4, 40);
-		lot.GetComponent<BoxCollider>().isTrigger = true;
-		lot.AddComponent<MiniMap_Icon>();
-		lot.AddComponent<CarSellArea>();
-		var spot = new GameObject("CarSell_" + carName);
-		spot.transform.SetParent(lot.transform, false);
-		spot.AddComponent<BoxCollider>().isTrigger = true;
-		var place = new GameObject("CarPos");
-		place.transform.SetParent(spot.transform, false);
-		place.transform.localPosition = new Vector3(0, 0, 4);
-		place.AddComponent<MeshFilter>();
-		place.AddComponent<MeshRenderer>();
-		new GameObject("mesh").transform.SetParent(spot.transform, false);
-		var sell = spot.AddComponent<CarSell>();
-		sell.file_name = carName;
-		lot.SetActive(true);
-		return sell;
+		var player = Play();
+		CarSell.alreadyBuy.Clear();
+		Money.Add(6000, "test");
+		var spot = UnityEngine.Object.FindObjectOfType<CarSellArea>().GetComponentInChildren<CarSell>(true);
+		player.SetPosAndRot(spot.transform.position + new Vector3(8, 0, 0), player.body_rot);
+		for (int i = 0; i < 100 && !spot.CreatedItem && !FindCar(spot); i++)
+			EngineLoop.Frame();
+		var car = FindCar(spot);
+		Assert.True(car.isLocked);
+		player.SetPosAndRot(spot.transform.position, player.body_rot);
+		EngineLoop.Frames(3);
+		var buy = UnityEngine.Object.FindObjectOfType<MenuBuy>();
+		Assert.Equal("Buy Car", buy.window_txt.text);
+		Click("Buy");
+		Assert.Equal(1000, Money.Count);
+		Assert.True(CarSell.isBuyIt("Sedan"));
+		Assert.False(car.isLocked);
+	}
+
+	static CarControl FindCar(CarSell spot)
+	{
+		var place = spot.transform.Find("CarPos").position;
+		return UnityEngine.Object.FindObjectsOfType<CarControl>().FirstOrDefault(c => (c.body_pos - place).magnitude < 1.5f);
 	}
 
 	// C9: a car delivered to the player stands beside him, his, with its saved tuning; at a home garage the

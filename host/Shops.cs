@@ -1,0 +1,46 @@
+// The city's shops (scene "City"): the car dealer's lot, whose cars stand locked for sale once a player
+// comes in; and the window that a locked car shows (CarData's carLockedUI).
+using UnityEngine;
+using UnityEngine.UI;
+
+static class Shops
+{
+	// The lot: its area (a trigger with its minimap icon) and one sale spot for each car, with the place of
+	// the car and the sign (mesh) taken away once the car is bought.
+	internal static void CarLot(Vector3 at, params string[] cars)
+	{
+		var lot = Kit.Obj("CarSellArea");
+		lot.transform.position = at;
+		Kit.Add<BoxCollider>(lot, b => { b.size = new Vector3(40, 4, 40); b.isTrigger = true; });
+		Kit.Add<MiniMap_Icon>(lot);
+		Kit.Add<CarSellArea>(lot);
+		for (int i = 0; i < cars.Length; i++)
+		{
+			var spot = Kit.Child(lot, "CarSell_" + cars[i]);
+			spot.transform.localPosition = new Vector3(i * 8 - 4, 0, 0);
+			Kit.Add<BoxCollider>(spot, b => b.isTrigger = true);
+			var place = Kit.Child(spot, "CarPos");
+			place.transform.localPosition = new Vector3(0, 0, 4);
+			Kit.Add<MeshFilter>(place);
+			Kit.Add<MeshRenderer>(place);
+			Kit.Child(spot, "mesh");
+			Kit.Add<CarSell>(spot, s => s.file_name = cars[i]);
+		}
+	}
+
+	// "This car is locked": its cost text and the button that opens the purchase of unlocking any car.
+	internal static CarLockedUI CarLocked(MenuBuy buyMenu)
+	{
+		return Kit.Prefab<CarLockedUI>("CarLockedUI", (go, c) =>
+		{
+			go.AddComponent<RectTransform>();
+			c.buyMenu = buyMenu;
+			c.cost = 50;
+			c.costTxt = Kit.UI<Text>(go, "Cost");
+			var panel = Kit.UI(go, "Panel");
+			c.but = Menu.Button(panel, "UnlockAnyCar");
+			Kit.Bind(c.but, "OnClickEvent", c, "PressUnlockAnyCar", c.but);
+			c.unlockSprite = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
+		});
+	}
+}
