@@ -9,6 +9,7 @@ static class EscPages
 	{
 		Page(esc.buttonCars, Cars(esc.gameObject));
 		Page(esc.shop, Shop(esc));
+		Page(esc.GarageUI_Esc, GarageEsc(esc.gameObject));
 	}
 
 	// The button's click opens the page.
@@ -37,9 +38,115 @@ static class EscPages
 				c.imgCurGroup = Kit.UI<Image>(dots, "Dot");
 				c.imgCurGroupSelect = Kit.UI<Image>(dots, "DotSelect");
 			});
-			p.garateUI = Kit.Prefab<CarGarageUI>("CarGarageUI");
+			p.garateUI = Garage();
 		});
 		return go;
+	}
+
+	// The page of a car tuned in a city garage (GarageUI_Esc: the menu opens it for the car in the garage
+	// zone): it makes the tuning garage for that car.
+	static GameObject GarageEsc(GameObject menu)
+	{
+		var go = Kit.UI(menu, "GarageUI_Esc", false);
+		Kit.Add<GarageUI_Esc>(go, g =>
+		{
+			g.set_text = "Garage";
+			g.garateUI = Garage();
+		});
+		return go;
+	}
+
+	// The tuning garage (CarGarageUI, made for the car when tuning starts): the body and wheel colour
+	// swatches and their colour picker, the vinyls' tiles, the paid repair, the orbit camera round the car.
+	// Back asks to pay for and save the changes.
+	static CarGarageUI Garage()
+	{
+		return Kit.Prefab<CarGarageUI>("CarGarageUI", (go, g) =>
+		{
+			go.AddComponent<RectTransform>();
+			Kit.Add<MenuFocusManager>(go);
+			Kit.Add<MenuGroup>(go);
+			g.root = Kit.UI<RectTransform>(go, "Root");
+			var picker = Picker(go);
+			g.bodyColor = Swatch(g.root.gameObject, "BodyColor", picker);
+			g.wheelColor = Swatch(g.root.gameObject, "WheelColor", picker);
+			g.paintLayerText = Kit.UI<Text>(go, "Layer");
+			g.paintSprites = Kit.UI<RectTransform>(go, "Sprites");
+			g.paintSpriteSrc = Vinyl(g.paintSprites.gameObject);
+			Kit.Set(g, "fixCar", Menu.Button(g.root.gameObject, "FixCar", g, "FixCar"));
+			var orbit = Kit.UI(go, "Menu_RotCamControl");
+			Kit.Add<Image>(orbit);
+			Kit.Add<Menu_RotCamUI>(orbit, r =>
+			{
+				r.mainRect = orbit.GetComponent<RectTransform>();
+				var cam = Kit.Child(orbit, "Camera");
+				r.cam = Kit.Add<CamCurrent>(cam, c => c.unityCam = Kit.Add<Camera>(cam));
+			});
+		});
+	}
+
+	// A vinyl's tile: its picture (a sprite, or a texture loaded by name), its price in coins or diamonds.
+	static CarPaintSprite Vinyl(GameObject parent)
+	{
+		var go = Kit.UI(parent, "Sprite");
+		return Kit.Add<CarPaintSprite>(go, v =>
+		{
+			v.panel = Kit.Add<RawImage>(go);
+			v.image = Kit.UI<Image>(go, "Image");
+			v.rawImage = Kit.UI<RawImage>(go, "Texture");
+			Kit.Add<LoadTextureFromResource>(v.rawImage.gameObject);
+			v.costPanel = Kit.UI(go, "Cost");
+			v.img_coin = Kit.UI<Image>(v.costPanel, "Coin");
+			v.img_diamond = Kit.UI<Image>(v.costPanel, "Diamond");
+			v.txt_cost = Kit.UI<Text>(v.costPanel, "Price");
+		});
+	}
+
+	// A colour swatch whose press opens the picker on its colour.
+	static MenuColor Swatch(GameObject parent, string name, MenuColorPicker picker)
+	{
+		var go = Kit.UI(parent, name);
+		Kit.Add<Image>(go);
+		return Kit.Add<MenuColor>(go, c =>
+		{
+			c.picker = picker;
+			c.colorView = Kit.UI<Image>(go, "Color");
+		});
+	}
+
+	// The colour picker (MenuColorPicker): hue strip, saturation-value square, the opacity, gloss and metal
+	// sliders, Close. Arrows and the keypad move it, as the mouse and the pad do.
+	internal static MenuColorPicker Picker(GameObject parent)
+	{
+		var go = Kit.UI(parent, "MenuColorPicker", false);
+		return Kit.Add<MenuColorPicker>(go, p =>
+		{
+			p.set_text = "Color";
+			p.panel = Kit.UI<Image>(go, "Panel", i => i.rectTransform.sizeDelta = new Vector2(300, 300));
+			p.hRoot = Kit.UI<RawImage>(go, "H", i => i.rectTransform.sizeDelta = new Vector2(64, 8));
+			p.hPoint = Kit.UI<RawImage>(p.hRoot.gameObject, "Point");
+			p.svRoot = Kit.UI<RawImage>(go, "SV", i => i.rectTransform.sizeDelta = new Vector2(64, 64));
+			p.svPoint = Kit.UI<RawImage>(p.svRoot.gameObject, "Point");
+			p.opacity = Slider(go, "Opacity");
+			p.gloss = Slider(go, "Gloss");
+			p.mettalic = Slider(go, "Mettalic");
+			Menu.Button(go, "CloseColor", p, "PressedClosse");
+		});
+	}
+
+	static MenuSliderPanel Slider(GameObject parent, string name)
+	{
+		var go = Kit.UI(parent, name);
+		return Kit.Add<MenuSliderPanel>(go, s =>
+		{
+			s.panel = Kit.UI<Image>(go, "Panel", i => i.rectTransform.sizeDelta = new Vector2(300, 40));
+			s.hRoot = Kit.UI<RawImage>(go, "Line");
+			s.hPoint = Kit.UI<RawImage>(s.hRoot.gameObject, "Point");
+			s.text = Hud.Text(go, "Text");
+			s.value = Kit.UI<Text>(go, "Value");
+			s.L = Kit.UI<Text>(go, "L");
+			s.R = Kit.UI<Text>(go, "R");
+		});
 	}
 
 	// The shop (MenuShop): coins and diamonds, the store's state (the stand-in store is never ready), and

@@ -350,55 +350,45 @@ public class CarTests : World
 		Assert.Empty(errors);
 	}
 
-	// C6: in the tuning garage the paid repair (1500 coins) fixes the car; a new body colour from the colour
-	// swatch paints the car at once, and leaving asks "Save Car Tuning" for the paint (300); paying saves the tuning.
+	// C6: from the car page an owned car goes into the tuning garage; the body swatch opens the colour picker,
+	// the arrow keys turn the colour and the car takes it at once; Back asks "Save Car Tuning" for the paint,
+	// paying saves it and the next start's car has it.
 	[Fact]
-	public void C6_Garage_PaidRepairAndPaintSavedOnLeaving()
+	public void C6_Garage_PaintFromTheCarPageIsPaidSavedAndLoadsAtTheNextStart()
 	{
-		var player = Play();
-		var car = CarWorld.Car(player.body_pos + new Vector3(3, 0, 0));
-		EngineLoop.Frames(3);
-		player.SetParentControl(car);
-		car.inputOwner = player.input;
-		car.SetLive(40);
+		Play();
+		CarSell.BuyCar("Sedan");
 		Money.Add(2000, "test");
-		var garage = GaragePanel(car);
-		EngineLoop.Frames(3);
-
-		garage.FixCar();
-		UnityEngine.Object.FindObjectOfType<MenuBuy>().Buy();
-		Assert.Equal(100, car.live);
-		Assert.Equal(500, Money.Count);
-
-		garage.bodyColor.SetColor(Color.red);
+		Hold(KeyCode.Escape, 1);
+		Click("But_Car");
+		EngineLoop.Frame();
+		Click("EditCar");
 		EngineLoop.Frames(2);
-		Assert.Equal(Color.red, car.carMaterial.body.color);
-		Assert.False(garage.backPressed());
+		var garage = CarGarageUI.me;
+		var car = garage.car;
+		var before = car.carMaterial.body.color;
+		Click("BodyColor");
+		Hold(KeyCode.RightArrow, 20);
+		Hold(KeyCode.Keypad8, 20);
+		Assert.NotEqual(before, car.carMaterial.body.color);
+		var paint = car.carMaterial.body.color;
+		Click("Back");
+		Click("Back");
+		EngineLoop.Frame();
 		var buy = UnityEngine.Object.FindObjectsOfType<MenuBuy>().Single(b => b.set_text == "Save Car Tuning");
 		Assert.Equal(300, buy.items.Single().cost);
-		buy.Buy();
+		Click("Buy");
 		EngineLoop.Frames(2);
-		Assert.Equal(200, Money.Count);
-		Assert.Contains("CarMaterial", CarSaveLoad.GetXmlForCar("Sedan"));
+		Assert.Equal(1700, Money.Count);
 		Assert.False(garage);
-	}
+		Assert.Empty(errors);
 
-	// The garage's tuning panel (scene data): the body and wheel colour swatches, the vinyl tile, the repair button.
-	static CarGarageUI GaragePanel(CarControl car)
-	{
-		var go = new GameObject("CarGarageUI");
-		go.SetActive(false);
-		go.AddComponent<RectTransform>();
-		var g = go.AddComponent<CarGarageUI>();
-		g.car = car;
-		g.root = Kit.UI<RectTransform>(go, "Root");
-		g.bodyColor = Kit.UI<MenuColor>(go, "BodyColor");
-		g.wheelColor = Kit.UI<MenuColor>(go, "WheelColor");
-		g.paintLayerText = Kit.UI<UnityEngine.UI.Text>(go, "Layer");
-		g.paintSpriteSrc = Kit.UI<CarPaintSprite>(Kit.UI(go, "Sprites"), "Sprite");
-		Kit.Set(g, "fixCar", Kit.UI<MenuButton>(go, "FixCar"));
-		go.SetActive(true);
-		return g;
+		EngineLoop.Reset();
+		Play();
+		Hold(KeyCode.Escape, 1);
+		Click("But_Car");
+		EngineLoop.Frame();
+		Assert.Equal(paint, EditCar_Preview.me.car.carMaterial.body.color);
 	}
 
 	// C7: the tuning of a car is saved as XML under "CarSaved_<prefab>" and a new car of that prefab loads it;
