@@ -16,6 +16,7 @@ static class City
 		Spawn("Hospital", SpawnPos.Type.Hospital, new Vector3(90, 0.1f, 110));
 		Spawn("NetPos", SpawnPos.Type.NetPos, new Vector3(0, 0.1f, -110));
 		Shops.CarLot(home + new Vector3(0, 0, 30), "Sedan");
+		Shops.Garage(home + new Vector3(20, 0, 0));
 	}
 
 	static void Spawn(string name, SpawnPos.Type type, Vector3 pos)

@@ -28,6 +28,17 @@ static class Shops
 		}
 	}
 
+	// A tuning garage of the city (EventCarGarage): a car driven onto its spot (its sign is the first
+	// child) opens the menu's garage page for it.
+	internal static void Garage(Vector3 at)
+	{
+		var go = Kit.Obj("EventCarGarage");
+		go.transform.position = at;
+		Kit.Add<BoxCollider>(go, b => { b.size = new Vector3(6, 4, 6); b.isTrigger = true; });
+		Kit.Child(go, "Sign");
+		Kit.Add<EventCarGarage>(go);
+	}
+
 	// "This car is locked": its cost text and the button that opens the purchase of unlocking any car.
 	internal static CarLockedUI CarLocked(MenuBuy buyMenu)
 	{

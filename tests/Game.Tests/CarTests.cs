@@ -391,6 +391,28 @@ public class CarTests : World
 		Assert.Equal(paint, EditCar_Preview.me.car.carMaterial.body.color);
 	}
 
+	// C6: a car driven into the city's garage opens the menu's garage page for it; its paid repair (1500
+	// coins) fixes the car.
+	[Fact]
+	public void C6_Garage_CityGarageRepairsTheCarForCoins()
+	{
+		var player = Play();
+		var spot = UnityEngine.Object.FindObjectOfType<EventCarGarage>().transform.position;
+		var car = CarWorld.Car(spot + new Vector3(10, 0, 0));
+		EngineLoop.Frames(3);
+		player.SetParentControl(car);
+		car.SetLive(40);
+		Money.Add(2000, "test");
+		car.SetPosAndRot(spot, car.body_rot);
+		for (int i = 0; i < 20 && !CarGarageUI.me; i++)
+			EngineLoop.Frame();
+		Assert.Same(car, CarGarageUI.me.car);
+		Click("FixCar");
+		Click("Buy");
+		Assert.Equal(100, car.live);
+		Assert.Equal(500, Money.Count);
+	}
+
 	// C7: the tuning of a car is saved as XML under "CarSaved_<prefab>" and a new car of that prefab loads it;
 	// broken XML gives the car its menu colour back.
 	[Fact]
