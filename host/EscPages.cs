@@ -5,11 +5,12 @@ using UnityEngine.UI;
 
 static class EscPages
 {
-	internal static void Lay(MenuEsc esc)
+	internal static void Lay(MenuEsc esc, Nuligine.Weapones guns)
 	{
 		Page(esc.buttonCars, Cars(esc.gameObject));
 		Page(esc.shop, Shop(esc));
 		Page(esc.GarageUI_Esc, GarageEsc(esc.gameObject));
+		Page(esc.buttonGuns, Guns(esc.gameObject, guns));
 	}
 
 	// The button's click opens the page.
@@ -147,6 +148,38 @@ static class EscPages
 			s.L = Kit.UI<Text>(go, "L");
 			s.R = Kit.UI<Text>(go, "R");
 		});
+	}
+
+	// The gun shop (GunShop): a grid made from its one item for the player's guns; an item's Take buys the gun
+	// (diamonds or coins), a gun owned is taken in hand by its picture.
+	static GameObject Guns(GameObject menu, Nuligine.Weapones w)
+	{
+		var go = Kit.UI(menu, "GunShop", false);
+		go.GetComponent<RectTransform>().sizeDelta = new Vector2(1200, 600);
+		var item = Kit.UI(go, "GunShop_Item");
+		Kit.Add<Image>(item);
+		Kit.Add<GunShop_Item>(item, i =>
+		{
+			i.car_name = Kit.UI<Text>(item, "Name");
+			i.cost = Kit.UI<Text>(item, "Cost");
+			i.gun_info = Kit.UI<Text>(item, "Info");
+			i.car_img = Kit.UI<Image>(item, "Icon");
+			i.select_img = Kit.UI<RawImage>(item, "Select");
+			i.selectIcon = Kit.UI<Image>(item, "Selected");
+			i.coin_img = Kit.UI<Image>(item, "Coin");
+			i.diamond_img = Kit.UI<Image>(item, "Diamond");
+			i.watchLoading = Kit.UI<Image>(item, "WatchLoading");
+			i.we_as_button_top = Menu.Button(item, "Top", i, "PressWeAsButtonTop");
+			i.we_as_button_full = Menu.Button(item, "Gun", i, "PressWeAsButtonFull");
+			i.take = Menu.Button(item, "Take", i, "Take");
+			i.watch = Menu.Button(item, "Watch", i, "PressWatchAds");
+		});
+		Kit.Add<GunShop>(go, g =>
+		{
+			g.set_text = "Guns";
+			g.show_guns.AddRange(new[] { w.hand, w.gun, w.usp, w.deagle, w.uzi, w.mp5, w.bison, w.ak47, w.m4a1, w.famas, w.bomb });
+		});
+		return go;
 	}
 
 	// The shop (MenuShop): coins and diamonds, the store's state (the stand-in store is never ready), and

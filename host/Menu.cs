@@ -8,7 +8,7 @@ static class Menu
 {
 	// The menu object, woken with the scene: its top panel (Play, Back), money, the main buttons, the
 	// "play where" choice (single or online) and the settings it shows.
-	internal static MenuEsc Lay()
+	internal static MenuEsc Lay(Nuligine.Weapones guns)
 	{
 		var go = Kit.Obj("MenuEsc");
 		Kit.Canvas(go);
@@ -42,7 +42,7 @@ static class Menu
 		Kit.Add<MenuSetTopGroup>(menu.playWhere, g => g.set_text = "play_where");
 		Button(menu.playWhere, "Single", menu, "Where_PlaySingle");
 		menu.podiumObj = Podium();
-		EscPages.Lay(menu);
+		EscPages.Lay(menu, guns);
 		return menu;
 	}
 

@@ -83,7 +83,7 @@ static class Misc
 			g.sitSelect = Hud.SitSelect();
 		});
 		Menu.Loading();
-		main.ui.menuEsc = Menu.Lay().gameObject;
+		main.ui.menuEsc = Menu.Lay(main.weapones).gameObject;
 		main.ui.askBoxUI = Menu.AskBox();
 		main.ui.gamePhone = Menu.Phone();
 		foreach (var part in City.Parts)

@@ -51,10 +51,12 @@ static class HostScenes
 				go.SetActive(true);
 	}
 
-	// Presses the game's menu button of that name, as a click on it would.
+	// Presses the game's menu button of that name, as a click on it would ("Take#3": the third of that name).
 	internal static void Click(string name)
 	{
-		var button = UnityEngine.Object.FindObjectsOfType<MenuPress>().FirstOrDefault(b => b.name == name);
+		int n = name.Contains('#') ? int.Parse(name.Substring(name.IndexOf('#') + 1)) : 1;
+		name = name.Split('#')[0];
+		var button = UnityEngine.Object.FindObjectsOfType<MenuPress>().Where(b => b.name == name).Skip(n - 1).FirstOrDefault();
 		if (button)
 			button.MakeActive(true);
 		else

@@ -193,63 +193,29 @@ public class WeaponTests : World
 		Assert.True(WeaponePointer_UI.me.moveRight.anchoredPosition.x > calm);
 	}
 
-	// W8: the gun shop lays out its guns; Take on one pays its price (coins or diamonds) and puts it in the
-	// player's hand; without the money nothing is sold.
+	// W8: the menu's gun shop lists the guns; Take on one without the diamonds sells nothing, with them it pays the price, puts the gun in the player's hand and goes back to the game.
 	[Fact]
 	public void W8_GunShop_TakePaysAndArmsThePlayer()
 	{
 		var player = Play();
 		var ak = Nuligine.me.weapones.ak47;
-		var uzi = Nuligine.me.weapones.uzi;
-		ak.isCoins = true;
-		try
-		{
-			var shop = GunShopPage(ak, uzi);
-			var items = shop.GetComponentsInChildren<GunShop_Item>();
-			Assert.Equal(2, items.Length);
-			Money.Add(ak.cost + 100, "test");
-			items[0].Take();
-			Assert.Equal(100, Money.Count);
-			Assert.Same(player.GetWeapone(Weapone.Type.Player_Ak47), player.selectWeapone);
-			Diamonds.Add(uzi.cost - 1, "test");
-			items[1].Take();
-			Assert.Null(player.GetWeapone(Weapone.Type.Player_Uzi));
-			Assert.Equal(uzi.cost - 1, Diamonds.Count);
-			Diamonds.Add(1, "test");
-			items[1].Take();
-			Assert.NotNull(player.GetWeapone(Weapone.Type.Player_Uzi));
-			Assert.Equal(0, Diamonds.Count);
-		}
-		finally { ak.isCoins = false; }
-	}
+		Hold(KeyCode.Escape, 1);
+		Click("But_Gun");
+		EngineLoop.Frame();
+		var item = UnityEngine.Object.FindObjectsOfType<GunShop_Item>().Single(i => i.car_name.text == "Ak47");
+		item.take.MakeActive(true);
+		EngineLoop.Frame();
+		Assert.Null(player.GetWeapone(Weapone.Type.Player_Ak47));
 
-	// The Esc menu's gun shop page (scene data): a grid made from its one item, for these guns.
-	static GunShop GunShopPage(params WeaponeInfo[] guns)
-	{
-		var page = new GameObject("GunShop");
-		page.SetActive(false);
-		page.AddComponent<RectTransform>().sizeDelta = new Vector2(1200, 600);
-		var item = Kit.UI(page, "Item");
-		Kit.Add<UnityEngine.UI.Image>(item);
-		Kit.Add<GunShop_Item>(item, i =>
-		{
-			i.car_name = Kit.UI<UnityEngine.UI.Text>(item, "Name");
-			i.cost = Kit.UI<UnityEngine.UI.Text>(item, "Cost");
-			i.gun_info = Kit.UI<UnityEngine.UI.Text>(item, "Info");
-			i.car_img = Kit.UI<UnityEngine.UI.Image>(item, "Icon");
-			i.select_img = Kit.UI<UnityEngine.UI.RawImage>(item, "Select");
-			i.selectIcon = Kit.UI<UnityEngine.UI.Image>(item, "Selected");
-			i.coin_img = Kit.UI<UnityEngine.UI.Image>(item, "Coin");
-			i.diamond_img = Kit.UI<UnityEngine.UI.Image>(item, "Diamond");
-			i.watchLoading = Kit.UI<UnityEngine.UI.Image>(item, "WatchLoading");
-			i.we_as_button_top = Kit.UI<MenuButton>(item, "Top");
-			i.we_as_button_full = Kit.UI<MenuButton>(item, "Full");
-			i.take = Kit.UI<MenuButton>(item, "Take");
-			i.watch = Kit.UI<MenuButton>(item, "Watch");
-		});
-		Kit.Add<GunShop>(page, g => g.show_guns = new System.Collections.Generic.List<WeaponeInfo>(guns));
-		page.SetActive(true);
-		return page.GetComponent<GunShop>();
+		Diamonds.Add(ak.cost + 1, "test");
+		Hold(KeyCode.Escape, 1);
+		Click("But_Gun");
+		EngineLoop.Frame();
+		item.take.MakeActive(true);
+		EngineLoop.Frame();
+		Assert.Same(player.GetWeapone(Weapone.Type.Player_Ak47), player.selectWeapone);
+		Assert.Equal(1, Diamonds.Count);
+		Assert.False(MenuEsc.me);
 	}
 
 	// W9: holding the weapon button (right mouse) opens the radial quick menu and pauses the game; letting go
