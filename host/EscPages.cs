@@ -1,5 +1,6 @@
 // The Esc menu's pages behind its main buttons (scene "Misc"): each is an inactive child of the menu with
 // its MenuSetTopGroup, opened by its button's click as the scene's event binding does.
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -11,6 +12,7 @@ static class EscPages
 		Page(esc.shop, Shop(esc));
 		Page(esc.GarageUI_Esc, GarageEsc(esc.gameObject));
 		Page(esc.buttonGuns, Guns(esc.gameObject, guns));
+		Page(esc.transform.Find("But_Player").GetComponent<MenuButton>(), Player(esc.gameObject));
 	}
 
 	// The button's click opens the page.
@@ -178,6 +180,43 @@ static class EscPages
 		{
 			g.set_text = "Guns";
 			g.show_guns.AddRange(new[] { w.hand, w.gun, w.usp, w.deagle, w.uzi, w.mp5, w.bison, w.ak47, w.m4a1, w.famas, w.bomb });
+		});
+		return go;
+	}
+
+	// The edit-player page (EditPlayer_UI, its preview is the podium's human): a button for each group of
+	// clothes, the group's icons made from one base icon (a press dresses the preview), the male and female
+	// buttons. Back asks to buy what is not owned and saves the look.
+	static GameObject Player(GameObject menu)
+	{
+		var go = Kit.UI(menu, "EditPlayer_UI", false);
+		Kit.Add<EditPlayer_UI>(go, p =>
+		{
+			p.set_text = "Edit Player";
+			p.root = Kit.UI(go, "Root");
+			var grid = Kit.UI(Kit.UI(p.root, "Scroll"), "Grid");
+			var icon = Kit.UI(grid, "Icon");
+			icon.GetComponent<RectTransform>().sizeDelta = new Vector2(60, 60);
+			p.baseSkinIcons = new[] { Kit.Add<EditPlayer_SkinIcon>(icon, i =>
+			{
+				i.forType = PlayerSkin.Type.Count;
+				i.panel = Kit.UI<RawImage>(icon, "Panel");
+				i.image = Kit.UI<Image>(icon, "Image");
+				i.costPanel = Kit.UI(icon, "Cost");
+				i.img_coin = Kit.UI<Image>(i.costPanel, "Coin");
+				i.img_diamond = Kit.UI<Image>(i.costPanel, "Diamond");
+				i.txt_cost = Kit.UI<Text>(i.costPanel, "Text");
+			}) };
+			foreach (var type in new[] { PlayerSkin.Type.Head, PlayerSkin.Type.Hat, PlayerSkin.Type.TShort, PlayerSkin.Type.Pants, PlayerSkin.Type.Shoes, PlayerSkin.Type.BodyArmor })
+			{
+				var group = Kit.UI(p.root, type.ToString());
+				var item = Kit.Add<EditPlayer_ItemUI>(group, g => g.curTypes = new List<PlayerSkin.Type> { type });
+				Menu.Button(group, "Group" + type, item, "MakeGroupSelect");
+			}
+			p.curSkinType = Hud.Text(p.root, "Type");
+			p.curSkinIndex = Kit.UI<Text>(p.root, "Index");
+			p.maleBut = Menu.Button(p.root, "Male", p, "PressOn_Male").gameObject;
+			p.feMaleBut = Menu.Button(p.root, "Female", p, "PressOn_Female").gameObject;
 		});
 		return go;
 	}

@@ -145,6 +145,8 @@ static class Menu
 	{
 		return Kit.Prefab<MenuPodium>("MenuPodium", (go, p) =>
 		{
+			go.AddComponent<RectTransform>().sizeDelta = new Vector2(512, 512);	// the edit-player preview's image
+			Kit.Add<RawImage>(go);
 			p.pos_human = Kit.Child(go, "Human").transform;
 			p.pos_car = Kit.Child(go, "Car").transform;
 			var cam = Kit.Child(go, "Camera");
@@ -164,7 +166,7 @@ static class Menu
 			p.gunSprite = Kit.Add<SpriteRenderer>(Kit.Child(p.sprites, "Gun"));
 			p.bodyCover = Kit.Child(go, "BodyCover");
 			Kit.Add<EditCar_Preview>(go);
-			Kit.Add<EditPlayer_Preview>(go);
+			Kit.Add<EditPlayer_Preview>(go, e => e.cam = Kit.Add<Camera>(Kit.Child(go, "PlayerCamera")));
 		});
 	}
 

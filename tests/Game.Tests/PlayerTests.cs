@@ -455,60 +455,31 @@ public class PlayerTests : World
 		NoErrors();
 	}
 
-	// The Esc menu's edit-player page, as its prefab holds it (its preview is the menu podium's): one base skin
-	// icon that the grid is copied from, a group button for the shirts,
-	// the labels and the male/female buttons.
-	static EditPlayer_UI EditPlayerPage()
-	{
-		var go = Kit.UI(GameUI.me.rectUI.gameObject, "EditPlayer", false);
-		var page = Kit.Add<EditPlayer_UI>(go);
-		page.root = Kit.UI(go, "Root");
-		var grid = Kit.UI(Kit.UI(page.root, "Scroll"), "Grid");
-		var icon = Kit.UI(grid, "Icon");
-		icon.GetComponent<RectTransform>().sizeDelta = new Vector2(60, 60);
-		page.baseSkinIcons = new[] { Kit.Add<EditPlayer_SkinIcon>(icon, i =>
-		{
-			i.forType = PlayerSkin.Type.Count;
-			i.panel = Kit.UI<UnityEngine.UI.RawImage>(icon, "Panel");
-			i.image = Kit.UI<UnityEngine.UI.Image>(icon, "Image");
-			i.costPanel = Kit.UI(icon, "Cost");
-			i.img_coin = Kit.UI<UnityEngine.UI.Image>(i.costPanel, "Coin");
-			i.img_diamond = Kit.UI<UnityEngine.UI.Image>(i.costPanel, "Diamond");
-			i.txt_cost = Kit.UI<UnityEngine.UI.Text>(i.costPanel, "Text");
-		}) };
-		Kit.Add<EditPlayer_ItemUI>(Kit.UI(page.root, "Shirts"), g => g.curTypes = new List<PlayerSkin.Type> { PlayerSkin.Type.TShort });
-		page.curSkinType = Hud.Text(page.root, "Type");
-		page.curSkinIndex = Kit.UI<UnityEngine.UI.Text>(page.root, "Index");
-		page.maleBut = Kit.UI(page.root, "Male");
-		page.feMaleBut = Kit.UI(page.root, "Female");
-		go.SetActive(true);
-		return page;
-	}
-
-	// P10: the edit-player page dresses the menu podium's human; the shirts' icons show their prices; picking the red shirt dresses the preview; Back asks to buy what is not owned
-	// ("Save Player"), and buying it pays the coins, makes it owned and dresses the player in the city.
+	// P10: the menu's edit-player page dresses the podium's human; the shirts' icons show their prices; picking the
+	// red shirt dresses the preview; Back asks to buy what is not owned ("Save Player"), and buying it pays the
+	// coins, makes it owned and dresses the player in the city; the podium's preview renders into its image.
 	[Fact]
 	public void P10_EditPlayerShop_PickAShirtAndBuyItThroughMenuBuy()
 	{
 		var player = Game();
 		Money.Add(1000, "test");
-		MenuEsc.OpenIt();
-		EngineLoop.Frames(2);
-		var page = EditPlayerPage();
+		Hold(KeyCode.Escape, 1);
+		Click("But_Player");
 		EngineLoop.Frame();
-		NoErrors();
+		var page = EditPlayer_UI.me;
 		var preview = page.preview;
 		Assert.NotSame(player, preview.player);
-		page.groupButtons.Single().MakeGroupSelect();
+		Assert.Same(preview.cam.targetTexture, preview.GetComponent<UnityEngine.UI.RawImage>().texture);
+		Click("GroupTShort");
 		var red = page.createdIcons.Single(i => i.skinItem.name == "tshirt_red");
 		Assert.Equal("300", red.txt_cost.text);
 		red.MakeActive(true);
 		Assert.Equal("tshirt_red", preview.player.saveLoad.GetCurSkinByType(PlayerSkin.Type.TShort).skin.name);
-		Assert.False(page.backPressed());
+		Click("Back");
 		var buy = UnityEngine.Object.FindObjectsOfType<MenuBuy>().Single(b => b.gameObject.activeSelf);
 		Assert.Equal("Save Player", buy.set_text);
 		Assert.Single(buy.items);
-		buy.Buy();
+		Click("Buy");
 		EngineLoop.Frame();
 		Assert.Equal(700, Money.Count);
 		Assert.True(PlayerSkinsOwn.isOwn("tshirt_red", PlayerSkins.Sex.Male));
