@@ -13,6 +13,10 @@ static class EscPages
 		Page(esc.GarageUI_Esc, GarageEsc(esc.gameObject));
 		Page(esc.buttonGuns, Guns(esc.gameObject, guns));
 		Page(esc.transform.Find("But_Player").GetComponent<MenuButton>(), Player(esc.gameObject));
+		var settings = Settings(esc.gameObject);
+		Page(Menu.Button(esc.gameObject, "Settings"), settings);
+		Page(Menu.Button(settings, "Keys"), Keys(esc.gameObject, "Keyboard"));
+		Page(Menu.Button(settings, "Pad"), Keys(esc.gameObject, "JoyGroup"));
 	}
 
 	// The button's click opens the page.
@@ -217,6 +221,42 @@ static class EscPages
 			p.curSkinIndex = Kit.UI<Text>(p.root, "Index");
 			p.maleBut = Menu.Button(p.root, "Male", p, "PressOn_Male").gameObject;
 			p.feMaleBut = Menu.Button(p.root, "Female", p, "PressOn_Female").gameObject;
+		});
+		return go;
+	}
+
+	// The settings page: widgets named after the saved settings (SettingsValues) in a group; a change is
+	// applied and saved at once. Keys and Pad open the key and the gamepad bindings.
+	static GameObject Settings(GameObject menu)
+	{
+		var go = Kit.UI(menu, "Settings", false);
+		Kit.Add<MenuSetTopGroup>(go, g => g.set_text = "Settings");
+		Kit.Add<MenuGroup>(go);
+		Menu.Switch(go, "Sound_Enabled", false);
+		Menu.Switch(go, "AutoFire", false);
+		Menu.Switch(go, "InvMouseY", false);
+		Menu.Switch(go, "ShowFPS", false);
+		Menu.Choice(go, "HardLevel", false);
+		Menu.Choice(go, "Language", false);
+		Menu.Choice(go, "Quality", false);
+		return go;
+	}
+
+	// A page of bindings (MenuGroup "Keyboard" or "JoyGroup"): its button template is copied for each input
+	// button; pressing one waits for the key or pad button to bind.
+	static GameObject Keys(GameObject menu, string name)
+	{
+		var go = Kit.UI(menu, name, false);
+		go.GetComponent<RectTransform>().sizeDelta = new Vector2(800, 2000);
+		Kit.Add<MenuSetTopGroup>(go, g => g.set_text = name);
+		Kit.Add<MenuGroup>(go);
+		var but = Kit.UI<Image>(go, "But").gameObject;
+		but.GetComponent<RectTransform>().sizeDelta = new Vector2(600, 40);
+		Kit.Add<MenuSettingBut>(but, b =>
+		{
+			b.text = Hud.Text(but, "Text");
+			b.value = Hud.Text(but, "Value");
+			b.valueImg = Kit.UI<Image>(but, "Img");
 		});
 		return go;
 	}

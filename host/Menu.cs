@@ -112,27 +112,27 @@ static class Menu
 		return button;
 	}
 
-	// Settings that the menu itself keeps (not among the saved settings): a switch and a list of values.
-	static MenuSettingBool Switch(GameObject parent, string name)
+	// Settings widgets: a switch and a list of values (saved under their names, unless the menu keeps them).
+	internal static MenuSettingBool Switch(GameObject parent, string name, bool skipSaves = true)
 	{
 		var go = Kit.UI(parent, name);
 		Kit.Add<Image>(go);
 		return Kit.Add<MenuSettingBool>(go, s =>
 		{
-			s.isSkipSaves = true;
+			s.isSkipSaves = skipSaves;
 			s.text = Hud.Text(go, "Text");
 			s.value = Hud.Text(go, "Value");
 			s.OnOff = Kit.UI<Image>(go, "OnOff");
 		});
 	}
 
-	static MenuSettingText Choice(GameObject parent, string name)
+	internal static MenuSettingText Choice(GameObject parent, string name, bool skipSaves = true)
 	{
 		var go = Kit.UI(parent, name);
 		Kit.Add<Image>(go);
 		return Kit.Add<MenuSettingText>(go, s =>
 		{
-			s.isSkipSaves = true;
+			s.isSkipSaves = skipSaves;
 			s.text = Hud.Text(go, "Text");
 			s.value = Hud.Text(go, "Value");
 			s.L = Kit.UI<Text>(go, "L");

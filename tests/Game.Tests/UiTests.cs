@@ -36,38 +36,29 @@ public class UiTests : World
 		return db;
 	}
 
-	// A settings page: a focus manager that saves into SettingsValues (as MenuEsc.Start sets it) and a group of widgets.
-	static T LayWidget<T>(string value) where T : MenuButton
-	{
-		var menu = Kit.Obj("Menu");
-		menu.AddComponent<RectTransform>();
-		Kit.Add<MenuFocusManager>(menu, f => f.saveSettingsTo = SettingsValues.me);
-		Kit.Add<MenuGroup>(menu);
-		var w = Kit.Child(menu, value);
-		w.AddComponent<RectTransform>();
-		w.AddComponent<Image>();
-		var b = Kit.Add<T>(w);
-		menu.SetActive(true);
-		return b;
-	}
-
+	// U3: on the menu's settings page, turning the sound off mutes the mixer, a second press on the difficulty
+	// steps it; both are saved (XML in PlayerPrefs "Settings") and are there again at the next start.
 	[Fact]
 	public void U3_Settings_ChangedValueAppliesIsSavedAsXmlAndLoadsBack()
 	{
-		LaySettings();
-		var sound = LayWidget<MenuSettingBool>("Sound_Enabled");
-		EngineLoop.Frames(2);
-		Assert.True(sound.GetBool());
-		Assert.Equal(0f, MasterDb());
-
-		sound.MakeActive(true);
-
-		Assert.Equal(-80f, MasterDb());
-		Assert.Contains("Sound_Enabled=\"false\"", PlayerPrefs.GetString("Settings"));
-		EngineLoop.Reset();
-		LaySettings();
+		Play();
+		Hold(KeyCode.Escape, 1);
+		Click("Settings");
 		EngineLoop.Frame();
+		Assert.Equal(0f, MasterDb());
+		Click("Sound_Enabled");
+		var level = SettingsValues.User.curHardLevel.GetValue();
+		Click("HardLevel");
+		Click("HardLevel");
+		Assert.Equal(-80f, MasterDb());
+		Assert.NotEqual(level, SettingsValues.User.curHardLevel.GetValue());
+		level = SettingsValues.User.curHardLevel.GetValue();
+		Assert.Contains("Sound_Enabled=\"false\"", PlayerPrefs.GetString("Settings"));
+
+		EngineLoop.Reset();
+		Boot();
 		Assert.Equal("false", SettingsValues.me.sound.enabled.GetValue());
+		Assert.Equal(level, SettingsValues.User.curHardLevel.GetValue());
 		Assert.Equal(-80f, MasterDb());
 	}
 
@@ -287,40 +278,24 @@ public class UiTests : World
 		Assert.Equal(0f, input.buts.GetVertical());
 	}
 
-	// The keyboard page of the settings: a group named "Keyboard" whose button template is copied for each key.
-	static GameObject LayKeyboardPage()
-	{
-		var page = Kit.Obj("Keyboard");
-		page.AddComponent<RectTransform>().sizeDelta = new Vector2(800, 2000);
-		page.AddComponent<Canvas>();
-		Kit.Add<MenuFocusManager>(page);
-		Kit.Add<MenuGroup>(page);
-		var but = Kit.UI<Image>(page, "But").gameObject;
-		but.GetComponent<RectTransform>().sizeDelta = new Vector2(600, 40);
-		Kit.Add<MenuSettingBut>(but, b =>
-		{
-			b.text = Hud.Text(but, "Text");
-			b.value = Hud.Text(but, "Value");
-			b.valueImg = Kit.UI<Image>(but, "Img");
-		});
-		page.SetActive(true);
-		return page;
-	}
-
 	[Fact]
 	public void U4_Rebind_PressedKeyIsSavedAndDrivesTheButtonAfterARestart()
 	{
 		Play();
-		var page = LayKeyboardPage();
+		Hold(KeyCode.Escape, 1);
+		Click("Settings");
+		Click("Keys");
 		EngineLoop.Frame();
-		var camera = page.GetComponentsInChildren<MenuSettingBut>().First(b => b.name == "Camera");
-		camera.MakeActive(true);
-		camera.MakeActive(true);	// "Press Button"
+		Click("Camera");
+		Click("Camera");	// "Press Button"
 		EngineLoop.Frames(7);
 		Hold(KeyCode.V, 1);
+		var camera = Object.FindObjectsOfType<MenuSettingBut>().First(b => b.name == "Camera");
 		Assert.Equal("V", camera.GetValue());
 		Assert.Contains("Camera=\"V\"", PlayerPrefs.GetString("Settings"));
-		Object.Destroy(page);
+		Click("Back");
+		Click("Play");
+		EngineLoop.Frame();
 		var slot = Cam.me.cur_slot.type;
 		Hold(KeyCode.V, 1);
 		Assert.NotEqual(slot, Cam.me.cur_slot.type);
