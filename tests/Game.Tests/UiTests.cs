@@ -309,6 +309,22 @@ public class UiTests : World
 		Assert.NotEqual(slot, Cam.me.cur_slot.type);
 	}
 
+	// U4: a pad attached is found by name (the game looks every three seconds); its left stick walks the player.
+	[Fact]
+	public void U4_Pad_AttachedPadsStickWalksThePlayer()
+	{
+		var player = Play();
+		Input.SetJoysticks("Pad");
+		for (int i = 0; i < 500 && JoyStick.instances.Count == 0; i++)
+			EngineLoop.Frame();
+		Assert.Equal("Pad", JoyStick.instances.Single().name);
+		var from = player.body_pos;
+		Input.SetAxis("J1_Axis_2", -1);
+		EngineLoop.Frames(50);
+		Input.SetAxis("J1_Axis_2", 0);
+		Assert.True((player.body_pos - from).magnitude > 2);
+	}
+
 	[Fact]
 	public void U7_Cam_FollowsThePlayerTurnsWithTheMouseAndGoesFirstPerson()
 	{

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's Input: key, axis, mouse and touch state set by the host or a test.
+// Stand-in for UnityEngine's Input: key, axis, mouse, touch and gamepad state set by the host or a test.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -20,6 +20,7 @@ namespace UnityEngine
 		static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>();
 		static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
 		static Touch[] touches = new Touch[0];
+		static string[] joysticks = new string[0];
 
 		// Down/Up states last one frame; touches that ended go, new ones turn stationary.
 		static Input() { EngineLoop.FrameEnded += EndFrame; }
@@ -46,6 +47,7 @@ namespace UnityEngine
 			held.Clear();
 			axes.Clear();
 			touches = new Touch[0];
+			joysticks = new string[0];
 			mousePosition = default;
 			EndFrame();
 		}
@@ -63,6 +65,9 @@ namespace UnityEngine
 			mouseScrollDelta = scrollDelta;
 		}
 		public static void SetTouches(params Touch[] current) => touches = current ?? new Touch[0];
+		// The gamepads attached, by name (none: all taken away). Pad n's axes are "Jn_Axis_i", its buttons
+		// KeyCode.JoystickNButtonI, set as the other axes and keys.
+		public static void SetJoysticks(params string[] names) => joysticks = names ?? new string[0];
 
 		// --- what the game reads ---
 		public static bool GetKey(KeyCode key) => held.Contains(key);
@@ -77,6 +82,6 @@ namespace UnityEngine
 		public static int touchCount => touches.Length;
 		public static Touch GetTouch(int index) => touches[index];
 		public static bool touchPressureSupported => false;
-		public static string[] GetJoystickNames() => new string[0];
+		public static string[] GetJoystickNames() => (string[])joysticks.Clone();
 	}
 }
