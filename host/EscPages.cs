@@ -13,6 +13,7 @@ static class EscPages
 		Page(esc.GarageUI_Esc, GarageEsc(esc.gameObject));
 		Page(esc.buttonGuns, Guns(esc.gameObject, guns));
 		Page(esc.transform.Find("But_Player").GetComponent<MenuButton>(), Player(esc.gameObject));
+		Page(esc.buttonMap, Map(esc.gameObject));
 		var settings = Settings(esc.gameObject);
 		Page(Menu.Button(esc.gameObject, "Settings"), settings);
 		Page(Menu.Button(settings, "Keys"), Keys(esc.gameObject, "Keyboard"));
@@ -221,6 +222,25 @@ static class EscPages
 			p.curSkinIndex = Kit.UI<Text>(p.root, "Index");
 			p.maleBut = Menu.Button(p.root, "Male", p, "PressOn_Male").gameObject;
 			p.feMaleBut = Menu.Button(p.root, "Female", p, "PressOn_Female").gameObject;
+		});
+		return go;
+	}
+
+	// The full map (EscMapRender over a map view; keys, mouse and pad move and zoom it) and the map's shop
+	// (MiniMapShop: health and nitro for 2 diamonds each).
+	static GameObject Map(GameObject menu)
+	{
+		var go = Kit.UI(menu, "EscMap", false);
+		Kit.Add<MenuSetTopGroup>(go, g => g.set_text = "Map");
+		var map = Kit.UI(go, "EscMapRender");
+		map.GetComponent<RectTransform>().sizeDelta = new Vector2(1000, 600);
+		Hud.MapRender(map);
+		Kit.Add<EscMapRender>(map);
+		var shop = Kit.UI(go, "MiniMapShop");
+		Kit.Add<MiniMapShop>(shop, m =>
+		{
+			m.live = Menu.Button(shop, "Live", m, "DoLive").GetComponent<RectTransform>();
+			m.azot = Menu.Button(shop, "Azot", m, "DoAzot").GetComponent<RectTransform>();
 		});
 		return go;
 	}

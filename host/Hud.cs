@@ -117,16 +117,22 @@ static class Hud
 			var root = Kit.UI(go, "Root");
 			m.liveBar = Kit.UI(root, "LiveBar").GetComponent<RectTransform>();
 			m.rightPanel = Kit.UI<Image>(root, "RightPanel");
-			var render = Kit.UI(root, "Render");
-			Kit.Add<Image>(render);
-			Kit.Add<MiniMap_Render>(render, r =>
-			{
-				r.rawImage = Kit.UI<RawImage>(render, "Map");
-				r.useCamera = Kit.Add<Camera>(Kit.Child(render, "MiniMap Camera"));
-				r.PlayerImg = Kit.UI<Image>(render, "Player");
-				Kit.UI<Image>(r.PlayerImg.gameObject, "Arrow");
-				r.imgNoShadow = Kit.UI<Image>(render, "NoShadow");
-			});
+			MapRender(root);
+		});
+	}
+
+	// A map view (MiniMap_Render): the button with its camera, image and player marker.
+	internal static MiniMap_Render MapRender(GameObject parent)
+	{
+		var render = Kit.UI(parent, "Render");
+		Kit.Add<Image>(render);
+		return Kit.Add<MiniMap_Render>(render, r =>
+		{
+			r.rawImage = Kit.UI<RawImage>(render, "Map");
+			r.useCamera = Kit.Add<Camera>(Kit.Child(render, "MiniMap Camera"));
+			r.PlayerImg = Kit.UI<Image>(render, "Player");
+			Kit.UI<Image>(r.PlayerImg.gameObject, "Arrow");
+			r.imgNoShadow = Kit.UI<Image>(render, "NoShadow");
 		});
 	}
 

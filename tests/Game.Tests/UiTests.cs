@@ -455,6 +455,31 @@ public class UiTests : World
 		Assert.True(Vector3.Angle(cam.transform.forward, Vector3.down) < 1);
 	}
 
+	// U9: a click on the minimap opens the menu on the full map, centred on the player; W moves the map north;
+	// the menu's Map button opens it too.
+	[Fact]
+	public void U9_FullMap_OpensFromTheMinimapAndMovesWithTheKeys()
+	{
+		var player = Play();
+		for (int i = 0; i < 3000 && !GameUI.me.miniMap.render.isActiveAndEnabled; i++)
+			EngineLoop.Frame();	// the minimap shows once the fade is gone (on the real clock)
+		Click("Render");
+		EngineLoop.Frames(2);
+		var map = Object.FindObjectOfType<EscMapRender>();
+		var cam = map.GetComponentInChildren<MiniMap_Render>().useCamera.transform;
+		Assert.Equal(player.body_pos.x, cam.position.x, 1);
+		float z = cam.position.z;
+		Hold(KeyCode.W, 10);
+		Assert.True(cam.position.z > z + 10);
+		Click("Back");
+		EngineLoop.Frame();
+		Assert.False(map.isActiveAndEnabled);
+		Click("Map");
+		EngineLoop.Frame();
+		Assert.True(map.isActiveAndEnabled);
+		Assert.Empty(errors);
+	}
+
 	[Fact]
 	public void U11_Radio_PlaysAStationInTheCarAndFadesOutOnLeaving()
 	{

@@ -389,6 +389,7 @@ public class MiniMap_Render : MenuButton
                 return;
             }
             Nuligine.me.Esc(false);
+            MenuEsc.OpenIt().needShowMap = true;
         }
     }
 

@@ -49,7 +49,7 @@ public class MenuEsc : MonoBehaviour {
     internal bool needShowShop;
     bool needShowEvents;
     internal bool needShowOnline;
-    bool needShowMap;
+    internal bool needShowMap;
     bool wasStart = false;
     internal bool IgnoreBackButton;
     public MenuPodium podiumObj;
@@ -182,8 +182,8 @@ public class MenuEsc : MonoBehaviour {
 
         if (needShowGunsOnStart) buttonGuns.MakeActive(true);
         if (needShowShop) shop.MakeActive(true);
-        if (needShowOnline) onlineButton.MakeActive(false);
-        if (needShowMap) buttonMap.MakeActive(false);
+        if (needShowOnline) onlineButton.MakeActive(true);
+        if (needShowMap) buttonMap.MakeActive(true);
         ResetAllShowAs();
         UpMoneyCount();
     }
