@@ -14,6 +14,9 @@ static class EscPages
 		Page(esc.buttonGuns, Guns(esc.gameObject, guns));
 		Page(esc.transform.Find("But_Player").GetComponent<MenuButton>(), Player(esc.gameObject));
 		Page(esc.buttonMap, Map(esc.gameObject));
+		var online = Online(esc.gameObject);
+		Page(esc.onlineButton, online);
+		Page(Menu.Button(esc.playWhere, "PlayOnline"), online);
 		var settings = Settings(esc.gameObject);
 		Page(Menu.Button(esc.gameObject, "Settings"), settings);
 		Page(Menu.Button(settings, "Keys"), Keys(esc.gameObject, "Keyboard"));
@@ -242,6 +245,58 @@ static class EscPages
 			m.live = Menu.Button(shop, "Live", m, "DoLive").GetComponent<RectTransform>();
 			m.azot = Menu.Button(shop, "Azot", m, "DoAzot").GetComponent<RectTransform>();
 		});
+		return go;
+	}
+
+	// The online page: the server browser (NetUI_ClinetChoiseServer: mode tabs, the server row template with
+	// Join, Connect to any server, Disconnect) and the player's online name (NetUI_NikName).
+	static GameObject Online(GameObject menu)
+	{
+		var go = Kit.UI(menu, "NetUI_ClinetChoiseServer", false);
+		Kit.Add<MenuSetTopGroup>(go, g => g.set_text = "Online");
+		var modes = Kit.UI(go, "Modes");
+		foreach (NetUI_OnlineModeGroup.ModeGroup mode in System.Enum.GetValues(typeof(NetUI_OnlineModeGroup.ModeGroup)))
+		{
+			var tab = Kit.UI<NetUI_OnlineModeGroup>(modes, mode.ToString(), m =>
+			{
+				m.mode = mode;
+				m.countTxt = Kit.UI<Text>(m.gameObject, "Count");
+				m.selected = Kit.UI(m.gameObject, "Selected");
+			});
+			Menu.Button(tab.gameObject, "Mode" + mode, tab, "Pressed");
+		}
+		var content = Kit.UI(go, "Content");
+		var browser = Kit.Add<NetUI_ClinetChoiseServer>(go, b =>
+		{
+			b.modes = modes;
+			b.disconnectButton = Menu.Button(go, "Disconnect", b, "DisconectPressed");
+			b.connectButton = Menu.Button(go, "Connect", b, "Press_ConnectToServer");
+			b.connectingToServer = Kit.UI(go, "Connecting");
+			b.updateList = Kit.UI(go, "Updating");
+			b.onlineVersion = Kit.UI<Text>(go, "Version");
+			b.totalPlayersTxt = Kit.UI<Text>(go, "Players");
+			b.contentRect = content.GetComponent<RectTransform>();
+			b.baseItem = Kit.UI<NetUI_ServerItem>(content, "Server", i =>
+			{
+				var row = i.gameObject;
+				i.txt_index = Kit.UI<Text>(row, "Index");
+				i.txt_player_count = Hud.Text(row, "PlayersCount");
+				i.txt_conn_count = Hud.Text(row, "Connects");
+				i.txt_ip = Hud.Text(row, "Port");
+				i.txt_ping = Hud.Text(row, "Ping");
+				i.txt_desk = Hud.Text(row, "Desc");
+				i.waitInfo = Kit.UI<Image>(row, "Wait");
+				i.canReConnect = Kit.UI(row, "CanReConnect");
+				i.alredyConnected = Kit.UI(row, "Connected");
+				i.lang = Kit.UI<Text>(row, "Lang");
+				i.lang_ru = Kit.UI<Image>(row, "Ru");
+				i.lang_en = Kit.UI<Image>(row, "En");
+				i.lang_ch = Kit.UI<Image>(row, "Ch");
+				Menu.Button(row, "Join", i, "UIPressed");
+			});
+		});
+		var nik = Kit.UI(go, "NetUI_NikName");
+		Kit.Add<NetUI_NikName>(nik, n => n.nikName = Kit.UI<InputField>(nik, "Name"));
 		return go;
 	}
 

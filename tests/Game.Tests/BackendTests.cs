@@ -156,52 +156,12 @@ public class BackendTests : World, IDisposable
 		Debug.Logged -= keep;
 	}
 
-	// The online page's server browser as the menu holds it: mode tabs, the server row template, buttons and texts.
+	// The menu's online page, opened from the Online button.
 	static NetUI_ClinetChoiseServer Browser()
 	{
-		var go = Kit.Obj("ServerBrowser");
-		go.AddComponent<RectTransform>();
-		Kit.Add<MenuFocusManager>(go);
-		var modes = Kit.UI(go, "Modes");
-		foreach (var mode in new[] { NetUI_OnlineModeGroup.ModeGroup.FreeRoam, NetUI_OnlineModeGroup.ModeGroup.Race })
-			Kit.UI<NetUI_OnlineModeGroup>(modes, mode.ToString(), m =>
-			{
-				m.mode = mode;
-				m.countTxt = Kit.UI<UnityEngine.UI.Text>(m.gameObject, "Count");
-				m.selected = Kit.UI(m.gameObject, "Selected");
-			});
-		var content = Kit.UI(go, "Content");
-		var browser = Kit.Add<NetUI_ClinetChoiseServer>(go, b =>
-		{
-			b.modes = modes;
-			b.disconnectButton = Kit.UI<MenuButton>(go, "Disconnect");
-			b.connectButton = Kit.UI<MenuButton>(go, "Connect");
-			b.connectingToServer = Kit.UI(go, "Connecting");
-			b.updateList = Kit.UI(go, "Updating");
-			b.onlineVersion = Kit.UI<UnityEngine.UI.Text>(go, "Version");
-			b.totalPlayersTxt = Kit.UI<UnityEngine.UI.Text>(go, "Players");
-			b.contentRect = content.GetComponent<RectTransform>();
-			b.baseItem = Kit.UI<NetUI_ServerItem>(content, "Server", i =>
-			{
-				var row = i.gameObject;
-				Localize Field(string name) => Kit.Add<Localize>(Kit.UI<UnityEngine.UI.Text>(row, name).gameObject);
-				i.txt_index = Kit.UI<UnityEngine.UI.Text>(row, "Index");
-				i.txt_player_count = Field("Players");
-				i.txt_conn_count = Field("Connects");
-				i.txt_ip = Field("Port");
-				i.txt_ping = Field("Ping");
-				i.txt_desk = Field("Desc");
-				i.waitInfo = Kit.UI<UnityEngine.UI.Image>(row, "Wait");
-				i.canReConnect = Kit.UI(row, "CanReConnect");
-				i.alredyConnected = Kit.UI(row, "Connected");
-				i.lang = Kit.UI<UnityEngine.UI.Text>(row, "Lang");
-				i.lang_ru = Kit.UI<UnityEngine.UI.Image>(row, "Ru");
-				i.lang_en = Kit.UI<UnityEngine.UI.Image>(row, "En");
-				i.lang_ch = Kit.UI<UnityEngine.UI.Image>(row, "Ch");
-			});
-		});
-		go.SetActive(true);
-		return browser;
+		Click("Online");
+		EngineLoop.Frame();
+		return UnityEngine.Object.FindObjectOfType<NetUI_ClinetChoiseServer>();
 	}
 
 	static NetUI_ServerItem Row(NetUI_ClinetChoiseServer browser, int port)
@@ -232,7 +192,7 @@ public class BackendTests : World, IDisposable
 			Assert.Equal(new Color(0f, 1f, 0f, 0.85f), row.txt_index.color);
 			Assert.Equal("1 / 0", Tab(browser, "FreeRoam"));
 			Assert.Equal("1 / 0", Tab(browser, "Race"));
-			row.UIPressed();
+			row.transform.Find("Join").GetComponent<MenuButton>().MakeActive(true);
 			Assert.True(Run(() => NetManager.me.networkPort == 7840));
 			Assert.Equal("127.0.0.1", NetManager.me.networkAddress);
 		}
@@ -252,7 +212,7 @@ public class BackendTests : World, IDisposable
 		Assert.NotEqual(new Color(0f, 1f, 0f, 0.85f), row.txt_index.color);
 		row.UIPressed();
 		Assert.False(row.waitInfo.enabled);
-		browser.Press_ConnectToServer();
+		Click("Connect");
 		Assert.True(browser.connectingToServer.activeSelf);
 		Assert.True(Run(() => !browser.connectingToServer.activeSelf));
 		Assert.NotEqual(7850, NetManager.me.networkPort);
