@@ -18,6 +18,8 @@ static class EscPages
 		Page(esc.onlineButton, online);
 		Page(Menu.Button(esc.playWhere, "PlayOnline"), online);
 		var settings = Settings(esc.gameObject);
+		Menu.Button(settings, "ResourcesInfo", esc, "ShowResourcesInfo");
+		ResourcesInfo();
 		Page(Menu.Button(esc.gameObject, "Settings"), settings);
 		Page(Menu.Button(settings, "Keys"), Keys(esc.gameObject, "Keyboard"));
 		Page(Menu.Button(settings, "Pad"), Keys(esc.gameObject, "JoyGroup"));
@@ -298,6 +300,24 @@ static class EscPages
 		var nik = Kit.UI(go, "NetUI_NikName");
 		Kit.Add<NetUI_NikName>(nik, n => n.nikName = Kit.UI<InputField>(nik, "Name"));
 		return go;
+	}
+
+	// The textures overlay (hResourcesInfo, off till the settings page's ResourcesInfo shows it): its canvas,
+	// the memory text, the texture tile that each texture's tile is copied from, the preview under the mouse.
+	static void ResourcesInfo()
+	{
+		var go = Kit.Obj("hResourcesInfo");
+		go.AddComponent<RectTransform>();
+		Kit.Add<hResourcesInfo>(go, r =>
+		{
+			r.canvas = Kit.UI<Canvas>(go, "Canvas");
+			r.textures = Kit.UI<Text>(r.canvas.gameObject, "Textures");
+			var zone = Kit.UI(r.canvas.gameObject, "Zone");
+			zone.GetComponent<RectTransform>().sizeDelta = new Vector2(1000, 600);
+			r.textureData = Kit.UI<RawImage>(zone, "Texture", i => i.rectTransform.sizeDelta = new Vector2(64, 64));
+			r.preview = Kit.UI<RawImage>(r.canvas.gameObject, "Preview");
+			Kit.UI<Text>(r.preview.gameObject, "Name");
+		});
 	}
 
 	// The settings page: widgets named after the saved settings (SettingsValues) in a group; a change is

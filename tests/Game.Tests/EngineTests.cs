@@ -442,6 +442,23 @@ public class EngineTests : World, System.IDisposable
 		Assert.Empty(links.items);
 	}
 
+	// E16: the settings page's ResourcesInfo goes back to the game with the textures overlay on, counting the
+	// loaded textures.
+	[Fact]
+	public void E16_DebugOverlays_TheMenuShowsTheTexturesOverlay()
+	{
+		Play();
+		Hold(KeyCode.Escape, 1);
+		Click("Settings");
+		Click("ResourcesInfo");
+		EngineLoop.Frame();
+		Assert.False(MenuEsc.me);
+		Assert.True(hResourcesInfo.me.isActiveAndEnabled);
+		Assert.Contains(" mb C:", hResourcesInfo.me.textures.text);
+		Assert.Empty(errors);
+		hResourcesInfo.isVisible = false;	// a static of the game's, off as at a fresh start
+	}
+
 	[Fact]
 	public void E16_DebugOverlays_TheMapButtonSwitchesTheMapOffAndOn()
 	{
