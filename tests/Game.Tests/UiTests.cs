@@ -99,6 +99,21 @@ public class UiTests : World
 		Assert.Equal("Починить машину", LocalizationManager.me.KeyToString("FixCar"));
 	}
 
+	// U12: the menu's own texts have their keys: in Russian the question before leaving and a page's title are translated.
+	[Fact]
+	public void U12_Localization_TheMenusTextsAreTranslated()
+	{
+		Boot();
+		SettingsValues.me.user.language.SetValue("ru");
+		Click("Exit");
+		EngineLoop.Frame();
+		Assert.Equal("Выйти из игры", Object.FindObjectOfType<AskBoxUI>().msg.ui.text);
+		Click("No");
+		Click("Settings");
+		EngineLoop.Frame();
+		Assert.Equal("Настройки", MenuTopPanel.me.cur_gruop_txt.ui.text);
+	}
+
 	// Keys the table lacks show as the bare key; a whole text is a key; a language the table lacks falls back to the first.
 	[Fact]
 	public void U12_Localization_UnknownKeysAndLanguages()
