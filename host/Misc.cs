@@ -86,6 +86,7 @@ static class Misc
 		main.ui.menuEsc = Menu.Lay(main.weapones).gameObject;
 		main.ui.askBoxUI = Menu.AskBox();
 		main.ui.gamePhone = Menu.Phone();
+		Shops.CarShopApp(main.ui.gamePhone);
 		foreach (var part in City.Parts)
 			Kit.Add<Scenes>(Kit.Obj("Scene " + part), s => s.sceneName = part);
 		Sounds.Streamer();

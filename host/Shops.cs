@@ -39,6 +39,52 @@ static class Shops
 		Kit.Add<EventCarGarage>(go);
 	}
 
+	// The phone's car shop app (its home screen button "CarShop"): the groups' buttons, the group's car list,
+	// the car's screen with its price and Buy.
+	internal static void CarShopApp(GamePhone phone)
+	{
+		var go = Kit.UI(phone.appsRoot, "App_CarShop", false);
+		var app = Kit.Add<App_CarShop>(go);
+		var main = Kit.UI(go, "Groups");
+		app.mainScreen = Kit.Add<GamePhone_AppScreen>(main);
+		Menu.Button(main, "CarsUsual", app, "OpenCars_Usual");
+		Menu.Button(main, "CarsJip", app, "OpenCars_Jip");
+		Menu.Button(main, "CarsKamaz", app, "OpenCars_Kamaz");
+		Menu.Button(main, "CarsAll", app, "OpenCars_All");
+		var car = Kit.UI(go, "Car", false);
+		var carScreen = Kit.Add<App_CarShop_Car>(car, c =>
+		{
+			c.carImg = Kit.UI<LoadTextureFromResource>(car, "Img");
+			c.carNameTxt = Kit.UI<Text>(car, "Name");
+			c.priceUI = Kit.UI<PriceUI>(car, "Price", p =>
+			{
+				p.imgCoins = Kit.UI(p.gameObject, "Coins");
+				p.imgDiamond = Kit.UI(p.gameObject, "Diamond");
+				p.txtPrice = Kit.UI<Text>(p.gameObject, "Text");
+			});
+			c.buyButton = Menu.Button(car, "BuyInPhone", c, "Buy").gameObject;
+		});
+		var cars = Kit.UI(go, "Cars", false);
+		app.cars = Kit.Add<App_CarShop_Cars>(cars, c =>
+		{
+			c.car = carScreen;
+			var list = Kit.UI(cars, "List");
+			c.carScrollList = Kit.Add<CarUI_ScrollList>(list, l =>
+			{
+				l.baseCarItem = Kit.UI<CarUI_ScrollList_Item>(list, "CarItem", i =>
+				{
+					Kit.Add<Image>(i.gameObject);
+					i.carNameTxt = Hud.Text(i.gameObject, "Name");
+					i.idx = Kit.UI<Text>(i.gameObject, "Idx");
+					i.carImg = Kit.UI<LoadTextureFromResource>(i.gameObject, "Img");
+					i.nowSelected = Kit.UI<Image>(i.gameObject, "Selected");
+					Kit.Bind(i, "OnClickEvent", i, "PressEvent");
+				});
+			});
+		});
+		Kit.Bind(Menu.Button(phone.homeRoot, "CarShop"), "OnClickEvent", phone, "AppPressed", app);
+	}
+
 	// "This car is locked": its cost text and the button that opens the purchase of unlocking any car.
 	internal static CarLockedUI CarLocked(MenuBuy buyMenu)
 	{

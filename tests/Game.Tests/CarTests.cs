@@ -98,6 +98,29 @@ public class CarTests : World
 		Assert.False(car.isLocked);
 	}
 
+	// C8: the phone's car shop lists the cars; a car's Buy opens "Buy Car" at its price and buying records it.
+	[Fact]
+	public void C8_BuyCar_ThePhonesCarShopSellsTheCar()
+	{
+		Play();
+		CarSell.alreadyBuy.Clear();
+		Money.Add(5000, "test");
+		Hold(KeyCode.Tab, 1);
+		Click("CarShop");
+		Click("CarsAll");
+		EngineLoop.Frame();
+		Click("CarItem(Clone)");
+		EngineLoop.Frame();
+		var shopCar = UnityEngine.Object.FindObjectOfType<App_CarShop_Car>();
+		Assert.Equal("Lada Sedan", shopCar.carNameTxt.text);
+		Click("BuyInPhone");
+		EngineLoop.Frame();
+		Assert.Equal(5000, UnityEngine.Object.FindObjectOfType<MenuBuy>().items.Single().cost);
+		Click("Buy");
+		Assert.Equal(0, Money.Count);
+		Assert.True(CarSell.isBuyIt("Sedan"));
+	}
+
 	static CarControl FindCar(CarSell spot)
 	{
 		var place = spot.transform.Find("CarPos").position;

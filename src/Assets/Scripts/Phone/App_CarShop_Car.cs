@@ -21,11 +21,11 @@ public class App_CarShop_Car : GamePhone_AppScreen
         CarControl i = it?.control as CarControl;
         if (!i)
             return;
-        this.cost = i.view.useSafeCost;
+        this.cost = i.view.Cost; // the prefab's view: useSafeCost is set in an instance's Awake
         this.useCoins = i.view.useCoins;
         carImg.SetTextureName(i.view.getSellTextureFullPath);
 
-        priceUI.SetPrice(i.view.useSafeCost, !i.view.useCoins);
+        priceUI.SetPrice(i.view.Cost, !i.view.useCoins);
         buyButton.gameObject.SetActive(!CarSell.isBuyIt(carName));
         priceUI.gameObject.SetActive(!CarSell.isBuyIt(carName));
     }
