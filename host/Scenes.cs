@@ -73,6 +73,7 @@ static class HostScenes
 		}
 		var player = PlayerControl.curPlyaer;
 		Console.WriteLine("host: player " + (player ? player.name + " at " + player.body_pos + ", live " + player.live : "none")
-			+ (MenuEsc.me ? ", menu open" : "") + ", time scale " + Time.timeScale);
+			+ (MenuEsc.me ? ", menu open" + (MenuTopPanel.me && MenuTopPanel.me.cur ? " at " + MenuTopPanel.me.cur.name : "") : "")
+			+ ", time scale " + Time.timeScale + ", coins " + Money.Count + ", diamonds " + Diamonds.Count);
 	}
 }
