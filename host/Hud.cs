@@ -24,8 +24,8 @@ static class Hud
 		});
 	}
 
-	// The purchase window (Nuligine's menuBuy): its title, and the line that each item's line is copied from
-	// (name, icon loaded by name, tick to keep it in the purchase).
+	// The purchase window (Nuligine's menuBuy): its title, the line that each item's line is copied from
+	// (name, icon loaded by name, tick to keep it in the purchase, price), the totals, Buy and Close.
 	internal static MenuBuy MenuBuy()
 	{
 		return Kit.Prefab<MenuBuy>("MenuBuy", (go, m) =>
@@ -39,7 +39,10 @@ static class Hud
 				i.icon = Kit.UI<Image>(line, "Icon");
 				i.textureFromResource = Kit.Add<LoadTextureFromResource>(Kit.UI<RawImage>(line, "Texture").gameObject);
 				i.tick = Kit.UI(line, "Tick");
+				i.price = Shops.Price(line, "Price");
 			});
+			m.totalCoins = Shops.Price(go, "TotalCoins");
+			m.totalDiamonds = Shops.Price(go, "TotalDiamonds");
 			Menu.Button(go, "Buy", m, "Buy");
 			Menu.Button(go, "Close", m, "Close");
 		});

@@ -56,12 +56,7 @@ static class Shops
 		{
 			c.carImg = Kit.UI<LoadTextureFromResource>(car, "Img");
 			c.carNameTxt = Kit.UI<Text>(car, "Name");
-			c.priceUI = Kit.UI<PriceUI>(car, "Price", p =>
-			{
-				p.imgCoins = Kit.UI(p.gameObject, "Coins");
-				p.imgDiamond = Kit.UI(p.gameObject, "Diamond");
-				p.txtPrice = Kit.UI<Text>(p.gameObject, "Text");
-			});
+			c.priceUI = Price(car, "Price");
 			c.buyButton = Menu.Button(car, "BuyInPhone", c, "Buy").gameObject;
 		});
 		var cars = Kit.UI(go, "Cars", false);
@@ -83,6 +78,17 @@ static class Shops
 			});
 		});
 		Kit.Bind(Menu.Button(phone.homeRoot, "CarShop"), "OnClickEvent", phone, "AppPressed", app);
+	}
+
+	// A price (PriceUI): its text and the coin or diamond sign.
+	internal static PriceUI Price(GameObject parent, string name)
+	{
+		return Kit.UI<PriceUI>(parent, name, p =>
+		{
+			p.imgCoins = Kit.UI(p.gameObject, "Coins");
+			p.imgDiamond = Kit.UI(p.gameObject, "Diamond");
+			p.txtPrice = Kit.UI<Text>(p.gameObject, "Text");
+		});
 	}
 
 	// "This car is locked": its cost text and the button that opens the purchase of unlocking any car.

@@ -67,6 +67,7 @@ public class CarTests : World
 		EngineLoop.Frame();
 		var buy = UnityEngine.Object.FindObjectOfType<MenuBuy>();
 		Assert.Equal(5000, buy.items.Single().cost);
+		Assert.Equal("5 000", buy.totalCoins.txtPrice.text);
 		Click("Buy");
 		Assert.Equal(1000, Money.Count);
 		Assert.Equal("Sedan", PlayerPrefs.GetString("CarSell"));
