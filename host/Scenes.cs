@@ -58,7 +58,10 @@ static class HostScenes
 		name = name.Split('#')[0];
 		var button = UnityEngine.Object.FindObjectsOfType<MenuPress>().Where(b => b.name == name).Skip(n - 1).FirstOrDefault();
 		if (button)
-			button.MakeActive(true);
+		{
+			try { button.MakeActive(true); }
+			catch (Exception e) { Debug.LogException(e is System.Reflection.TargetInvocationException ? e.InnerException : e); }	// as the player loop logs a UI callback's exception
+		}
 		else
 			Console.WriteLine("host: no menu button " + name);
 	}

@@ -53,7 +53,7 @@ public class CarGarageUI : MenuSetTopGroup
             return false;
         }
         else
-            return wasState.ShowBuy();
+            return wasState == null || wasState.ShowBuy(); //no car was given: nothing to buy
     }
     internal override string GetText()
     {
