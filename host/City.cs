@@ -14,6 +14,8 @@ static class City
 		Kit.Add<SceneLoaded>(Kit.Obj(part));
 		Object.Instantiate(Resources.Load<GameObject>("AI/CityRoads")).name = "CityRoads";
 		Spawn("Hospital", SpawnPos.Type.Hospital, new Vector3(90, 0.1f, 110));
+		Shops.CarLot(home + new Vector3(0, 0, 30), "Sedan");
+		Shops.Garage(home + new Vector3(20, 0, 0));
 	}
 
 	static void Spawn(string name, SpawnPos.Type type, Vector3 pos)

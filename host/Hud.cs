@@ -24,8 +24,8 @@ static class Hud
 		});
 	}
 
-	// The purchase window (Nuligine's menuBuy): its title, and the line that each item's line is copied from
-	// (name, icon loaded by name, tick to keep it in the purchase).
+	// The purchase window (Nuligine's menuBuy): its title, the line that each item's line is copied from
+	// (name, icon loaded by name, tick to keep it in the purchase, price), the totals, Buy and Close.
 	internal static MenuBuy MenuBuy()
 	{
 		return Kit.Prefab<MenuBuy>("MenuBuy", (go, m) =>
@@ -39,7 +39,12 @@ static class Hud
 				i.icon = Kit.UI<Image>(line, "Icon");
 				i.textureFromResource = Kit.Add<LoadTextureFromResource>(Kit.UI<RawImage>(line, "Texture").gameObject);
 				i.tick = Kit.UI(line, "Tick");
+				i.price = Shops.Price(line, "Price");
 			});
+			m.totalCoins = Shops.Price(go, "TotalCoins");
+			m.totalDiamonds = Shops.Price(go, "TotalDiamonds");
+			Menu.Button(go, "Buy", m, "Buy");
+			Menu.Button(go, "Close", m, "Close");
 		});
 	}
 
@@ -115,16 +120,22 @@ static class Hud
 			var root = Kit.UI(go, "Root");
 			m.liveBar = Kit.UI(root, "LiveBar").GetComponent<RectTransform>();
 			m.rightPanel = Kit.UI<Image>(root, "RightPanel");
-			var render = Kit.UI(root, "Render");
-			Kit.Add<Image>(render);
-			Kit.Add<MiniMap_Render>(render, r =>
-			{
-				r.rawImage = Kit.UI<RawImage>(render, "Map");
-				r.useCamera = Kit.Add<Camera>(Kit.Child(render, "MiniMap Camera"));
-				r.PlayerImg = Kit.UI<Image>(render, "Player");
-				Kit.UI<Image>(r.PlayerImg.gameObject, "Arrow");
-				r.imgNoShadow = Kit.UI<Image>(render, "NoShadow");
-			});
+			MapRender(root);
+		});
+	}
+
+	// A map view (MiniMap_Render): the button with its camera, image and player marker.
+	internal static MiniMap_Render MapRender(GameObject parent)
+	{
+		var render = Kit.UI(parent, "Render");
+		Kit.Add<Image>(render);
+		return Kit.Add<MiniMap_Render>(render, r =>
+		{
+			r.rawImage = Kit.UI<RawImage>(render, "Map");
+			r.useCamera = Kit.Add<Camera>(Kit.Child(render, "MiniMap Camera"));
+			r.PlayerImg = Kit.UI<Image>(render, "Player");
+			Kit.UI<Image>(r.PlayerImg.gameObject, "Arrow");
+			r.imgNoShadow = Kit.UI<Image>(render, "NoShadow");
 		});
 	}
 

@@ -8,7 +8,7 @@ static class Menu
 {
 	// The menu object, woken with the scene: its top panel (Play, Back), money, the main buttons, the
 	// "play where" choice (single or online) and the settings it shows.
-	internal static MenuEsc Lay()
+	internal static MenuEsc Lay(Nuligine.Weapones guns)
 	{
 		var go = Kit.Obj("MenuEsc");
 		Kit.Canvas(go);
@@ -42,6 +42,7 @@ static class Menu
 		Kit.Add<MenuSetTopGroup>(menu.playWhere, g => g.set_text = "play_where");
 		Button(menu.playWhere, "Single", menu, "Where_PlaySingle");
 		menu.podiumObj = Podium();
+		EscPages.Lay(menu, guns);
 		return menu;
 	}
 
@@ -111,27 +112,27 @@ static class Menu
 		return button;
 	}
 
-	// Settings that the menu itself keeps (not among the saved settings): a switch and a list of values.
-	static MenuSettingBool Switch(GameObject parent, string name)
+	// Settings widgets: a switch and a list of values (saved under their names, unless the menu keeps them).
+	internal static MenuSettingBool Switch(GameObject parent, string name, bool skipSaves = true)
 	{
 		var go = Kit.UI(parent, name);
 		Kit.Add<Image>(go);
 		return Kit.Add<MenuSettingBool>(go, s =>
 		{
-			s.isSkipSaves = true;
+			s.isSkipSaves = skipSaves;
 			s.text = Hud.Text(go, "Text");
 			s.value = Hud.Text(go, "Value");
 			s.OnOff = Kit.UI<Image>(go, "OnOff");
 		});
 	}
 
-	static MenuSettingText Choice(GameObject parent, string name)
+	internal static MenuSettingText Choice(GameObject parent, string name, bool skipSaves = true)
 	{
 		var go = Kit.UI(parent, name);
 		Kit.Add<Image>(go);
 		return Kit.Add<MenuSettingText>(go, s =>
 		{
-			s.isSkipSaves = true;
+			s.isSkipSaves = skipSaves;
 			s.text = Hud.Text(go, "Text");
 			s.value = Hud.Text(go, "Value");
 			s.L = Kit.UI<Text>(go, "L");
@@ -144,6 +145,8 @@ static class Menu
 	{
 		return Kit.Prefab<MenuPodium>("MenuPodium", (go, p) =>
 		{
+			go.AddComponent<RectTransform>().sizeDelta = new Vector2(512, 512);	// the edit-player preview's image
+			Kit.Add<RawImage>(go);
 			p.pos_human = Kit.Child(go, "Human").transform;
 			p.pos_car = Kit.Child(go, "Car").transform;
 			var cam = Kit.Child(go, "Camera");
@@ -163,7 +166,7 @@ static class Menu
 			p.gunSprite = Kit.Add<SpriteRenderer>(Kit.Child(p.sprites, "Gun"));
 			p.bodyCover = Kit.Child(go, "BodyCover");
 			Kit.Add<EditCar_Preview>(go);
-			Kit.Add<EditPlayer_Preview>(go);
+			Kit.Add<EditPlayer_Preview>(go, e => e.cam = Kit.Add<Camera>(Kit.Child(go, "PlayerCamera")));
 		});
 	}
 

@@ -64,7 +64,7 @@ static class Misc
 			Arms.Models(d.weapones, main.weapones);
 		});
 		var misData = Kit.Add<Mis_Data>(Kit.Obj("Mis_Data"), d => Kit.Sounds(d.mis_sound));
-		Cars.Lay();
+		Cars.Lay().GetComponent<CarData>().carLockedUI = Shops.CarLocked(main.ui.menuBuy);
 		Arms.Lay(main.weapones);
 		Hud.PaintSprites();
 		Services();
@@ -83,9 +83,10 @@ static class Misc
 			g.sitSelect = Hud.SitSelect();
 		});
 		Menu.Loading();
-		main.ui.menuEsc = Menu.Lay().gameObject;
+		main.ui.menuEsc = Menu.Lay(main.weapones).gameObject;
 		main.ui.askBoxUI = Menu.AskBox();
 		main.ui.gamePhone = Menu.Phone();
+		Shops.CarShopApp(main.ui.gamePhone);
 		foreach (var part in City.Parts)
 			Kit.Add<Scenes>(Kit.Obj("Scene " + part), s => s.sceneName = part);
 		Sounds.Streamer();

@@ -51,12 +51,17 @@ static class HostScenes
 				go.SetActive(true);
 	}
 
-	// Presses the game's menu button of that name, as a click on it would.
+	// Presses the game's menu button of that name, as a click on it would ("Take#3": the third of that name).
 	internal static void Click(string name)
 	{
-		var button = UnityEngine.Object.FindObjectsOfType<MenuPress>().FirstOrDefault(b => b.name == name);
+		int n = name.Contains('#') ? int.Parse(name.Substring(name.IndexOf('#') + 1)) : 1;
+		name = name.Split('#')[0];
+		var button = UnityEngine.Object.FindObjectsOfType<MenuPress>().Where(b => b.name == name).Skip(n - 1).FirstOrDefault();
 		if (button)
-			button.MakeActive(true);
+		{
+			try { button.MakeActive(true); }
+			catch (Exception e) { Debug.LogException(e is System.Reflection.TargetInvocationException ? e.InnerException : e); }	// as the player loop logs a UI callback's exception
+		}
 		else
 			Console.WriteLine("host: no menu button " + name);
 	}
@@ -71,6 +76,7 @@ static class HostScenes
 		}
 		var player = PlayerControl.curPlyaer;
 		Console.WriteLine("host: player " + (player ? player.name + " at " + player.body_pos + ", live " + player.live : "none")
-			+ (MenuEsc.me ? ", menu open" : "") + ", time scale " + Time.timeScale);
+			+ (MenuEsc.me ? ", menu open" + (MenuTopPanel.me && MenuTopPanel.me.cur ? " at " + MenuTopPanel.me.cur.name : "") : "")
+			+ ", time scale " + Time.timeScale + ", coins " + Money.Count + ", diamonds " + Diamonds.Count);
 	}
 }

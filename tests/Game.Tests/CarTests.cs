@@ -42,58 +42,90 @@ public class CarTests : World
 		Assert.True(car.body_linear.z < speed - 2);
 	}
 
-	// C8: at a car dealer the cars for sale stand locked once the player comes into the lot; stepping to one
-	// opens "Buy Car" at its price; buying pays the coins, records the car as his (PlayerPrefs "CarSell") and
-	// unlocks it.
+	// C8: the Esc menu's car page shows the car at its price; with too little money Buy opens the shop, with
+	// enough it pays the coins, records the car as his (PlayerPrefs "CarSell") and unlocks it.
 	[Fact]
-	public void C8_BuyCar_DealerSellsTheCarForCoinsAndUnlocksIt()
+	public void C8_BuyCar_CarPageSellsTheCarForCoins()
+	{
+		Play();
+		CarSell.alreadyBuy.Clear();
+		Hold(KeyCode.Escape, 1);
+		Click("But_Car");
+		EngineLoop.Frame();
+		Assert.Equal("Lada Sedan", EditCar_UI.me.shopItem.car_name.text);
+		Click("BuyCar");
+		EngineLoop.Frame();
+		Click("Buy");
+		EngineLoop.Frame();
+		Assert.False(CarSell.isBuyIt("Sedan"));
+		Assert.True(MenuShop.me && MenuShop.me.isActiveAndEnabled);
+
+		Money.Add(6000, "test");
+		Click("Back");
+		Click("But_Car");
+		Click("BuyCar");
+		EngineLoop.Frame();
+		var buy = UnityEngine.Object.FindObjectOfType<MenuBuy>();
+		Assert.Equal(5000, buy.items.Single().cost);
+		Assert.Equal("5 000", buy.totalCoins.txtPrice.text);
+		Click("Buy");
+		Assert.Equal(1000, Money.Count);
+		Assert.Equal("Sedan", PlayerPrefs.GetString("CarSell"));
+		Assert.False(EditCar_Preview.me.car.isLocked);
+		Assert.Empty(errors);
+	}
+
+	// C8: at the city's car lot the car for sale stands locked once the player comes in; stepping to it opens
+	// "Buy Car" at its price; buying pays the coins and unlocks it.
+	[Fact]
+	public void C8_BuyCar_TheLotSellsItsCarAndUnlocksIt()
 	{
 		var player = Play();
 		CarSell.alreadyBuy.Clear();
 		Money.Add(6000, "test");
-		var spot = Dealer(player.body_pos + new Vector3(0, 0, 30), "Sedan");
+		var spot = UnityEngine.Object.FindObjectOfType<CarSellArea>().GetComponentInChildren<CarSell>(true);
 		player.SetPosAndRot(spot.transform.position + new Vector3(8, 0, 0), player.body_rot);
-		EngineLoop.Frames(5);
-		var place = spot.transform.Find("CarPos").position;
-		var car = UnityEngine.Object.FindObjectsOfType<CarControl>().OrderBy(c => (c.body_pos - place).magnitude).First();
-		Assert.InRange((car.body_pos - place).magnitude, 0, 1.5f);
+		for (int i = 0; i < 100 && !spot.CreatedItem && !FindCar(spot); i++)
+			EngineLoop.Frame();
+		var car = FindCar(spot);
 		Assert.True(car.isLocked);
 		player.SetPosAndRot(spot.transform.position, player.body_rot);
 		EngineLoop.Frames(3);
 		var buy = UnityEngine.Object.FindObjectOfType<MenuBuy>();
 		Assert.Equal("Buy Car", buy.window_txt.text);
-		Assert.Equal(5000, buy.items.Single().cost);
-		buy.Buy();
+		Click("Buy");
 		Assert.Equal(1000, Money.Count);
-		Assert.Equal("Sedan", PlayerPrefs.GetString("CarSell"));
 		Assert.True(CarSell.isBuyIt("Sedan"));
 		Assert.False(car.isLocked);
 	}
 
-	// A car dealer's lot (scene data): the area that shows its cars to a player who comes in, one sale spot
-	// with the place of the car.
-	static CarSell Dealer(Vector3 at, string carName)
+	// C8: the phone's car shop lists the cars; a car's Buy opens "Buy Car" at its price and buying records it.
+	[Fact]
+	public void C8_BuyCar_ThePhonesCarShopSellsTheCar()
 	{
-		var lot = new GameObject("CarSellArea");
-		lot.SetActive(false);
-		lot.transform.position = at;
-		lot.AddComponent<BoxCollider>().size = new Vector3(40, 4, 40);
-		lot.GetComponent<BoxCollider>().isTrigger = true;
-		lot.AddComponent<MiniMap_Icon>();
-		lot.AddComponent<CarSellArea>();
-		var spot = new GameObject("CarSell_" + carName);
-		spot.transform.SetParent(lot.transform, false);
-		spot.AddComponent<BoxCollider>().isTrigger = true;
-		var place = new GameObject("CarPos");
-		place.transform.SetParent(spot.transform, false);
-		place.transform.localPosition = new Vector3(0, 0, 4);
-		place.AddComponent<MeshFilter>();
-		place.AddComponent<MeshRenderer>();
-		new GameObject("mesh").transform.SetParent(spot.transform, false);
-		var sell = spot.AddComponent<CarSell>();
-		sell.file_name = carName;
-		lot.SetActive(true);
-		return sell;
+		Play();
+		CarSell.alreadyBuy.Clear();
+		Money.Add(5000, "test");
+		Hold(KeyCode.Tab, 1);
+		Click("CarShop");
+		Click("CarsAll");
+		EngineLoop.Frame();
+		Click("CarItem(Clone)");
+		EngineLoop.Frame();
+		var shopCar = UnityEngine.Object.FindObjectOfType<App_CarShop_Car>();
+		Assert.Equal("Lada Sedan", shopCar.carNameTxt.text);
+		Click("BuyInPhone");
+		EngineLoop.Frame();
+		Assert.Equal(5000, UnityEngine.Object.FindObjectOfType<MenuBuy>().items.Single().cost);
+		Click("Buy");
+		Assert.Equal(0, Money.Count);
+		Assert.True(CarSell.isBuyIt("Sedan"));
+	}
+
+	static CarControl FindCar(CarSell spot)
+	{
+		var place = spot.transform.Find("CarPos").position;
+		return UnityEngine.Object.FindObjectsOfType<CarControl>().FirstOrDefault(c => (c.body_pos - place).magnitude < 1.5f);
 	}
 
 	// C9: a car delivered to the player stands beside him, his, with its saved tuning; at a home garage the
@@ -342,55 +374,67 @@ public class CarTests : World
 		Assert.Empty(errors);
 	}
 
-	// C6: in the tuning garage the paid repair (1500 coins) fixes the car; a new body colour from the colour
-	// swatch paints the car at once, and leaving asks "Save Car Tuning" for the paint (300); paying saves the tuning.
+	// C6: from the car page an owned car goes into the tuning garage; the body swatch opens the colour picker,
+	// the arrow keys turn the colour and the car takes it at once; Back asks "Save Car Tuning" for the paint,
+	// paying saves it and the next start's car has it.
 	[Fact]
-	public void C6_Garage_PaidRepairAndPaintSavedOnLeaving()
+	public void C6_Garage_PaintFromTheCarPageIsPaidSavedAndLoadsAtTheNextStart()
 	{
-		var player = Play();
-		var car = CarWorld.Car(player.body_pos + new Vector3(3, 0, 0));
-		EngineLoop.Frames(3);
-		player.SetParentControl(car);
-		car.inputOwner = player.input;
-		car.SetLive(40);
+		Play();
+		CarSell.BuyCar("Sedan");
 		Money.Add(2000, "test");
-		var garage = GaragePanel(car);
-		EngineLoop.Frames(3);
-
-		garage.FixCar();
-		UnityEngine.Object.FindObjectOfType<MenuBuy>().Buy();
-		Assert.Equal(100, car.live);
-		Assert.Equal(500, Money.Count);
-
-		garage.bodyColor.SetColor(Color.red);
+		Hold(KeyCode.Escape, 1);
+		Click("But_Car");
+		EngineLoop.Frame();
+		Click("EditCar");
 		EngineLoop.Frames(2);
-		Assert.Equal(Color.red, car.carMaterial.body.color);
-		Assert.False(garage.backPressed());
+		var garage = CarGarageUI.me;
+		var car = garage.car;
+		var before = car.carMaterial.body.color;
+		Click("BodyColor");
+		Hold(KeyCode.RightArrow, 20);
+		Hold(KeyCode.Keypad8, 20);
+		Assert.NotEqual(before, car.carMaterial.body.color);
+		var paint = car.carMaterial.body.color;
+		Click("Back");
+		Click("Back");
+		EngineLoop.Frame();
 		var buy = UnityEngine.Object.FindObjectsOfType<MenuBuy>().Single(b => b.set_text == "Save Car Tuning");
 		Assert.Equal(300, buy.items.Single().cost);
-		buy.Buy();
+		Click("Buy");
 		EngineLoop.Frames(2);
-		Assert.Equal(200, Money.Count);
-		Assert.Contains("CarMaterial", CarSaveLoad.GetXmlForCar("Sedan"));
+		Assert.Equal(1700, Money.Count);
 		Assert.False(garage);
+		Assert.Empty(errors);
+
+		EngineLoop.Reset();
+		Play();
+		Hold(KeyCode.Escape, 1);
+		Click("But_Car");
+		EngineLoop.Frame();
+		Assert.Equal(paint, EditCar_Preview.me.car.carMaterial.body.color);
 	}
 
-	// The garage's tuning panel (scene data): the body and wheel colour swatches, the vinyl tile, the repair button.
-	static CarGarageUI GaragePanel(CarControl car)
+	// C6: a car driven into the city's garage opens the menu's garage page for it; its paid repair (1500
+	// coins) fixes the car.
+	[Fact]
+	public void C6_Garage_CityGarageRepairsTheCarForCoins()
 	{
-		var go = new GameObject("CarGarageUI");
-		go.SetActive(false);
-		go.AddComponent<RectTransform>();
-		var g = go.AddComponent<CarGarageUI>();
-		g.car = car;
-		g.root = Kit.UI<RectTransform>(go, "Root");
-		g.bodyColor = Kit.UI<MenuColor>(go, "BodyColor");
-		g.wheelColor = Kit.UI<MenuColor>(go, "WheelColor");
-		g.paintLayerText = Kit.UI<UnityEngine.UI.Text>(go, "Layer");
-		g.paintSpriteSrc = Kit.UI<CarPaintSprite>(Kit.UI(go, "Sprites"), "Sprite");
-		Kit.Set(g, "fixCar", Kit.UI<MenuButton>(go, "FixCar"));
-		go.SetActive(true);
-		return g;
+		var player = Play();
+		var spot = UnityEngine.Object.FindObjectOfType<EventCarGarage>().transform.position;
+		var car = CarWorld.Car(spot + new Vector3(10, 0, 0));
+		EngineLoop.Frames(3);
+		player.SetParentControl(car);
+		car.SetLive(40);
+		Money.Add(2000, "test");
+		car.SetPosAndRot(spot, car.body_rot);
+		for (int i = 0; i < 20 && !CarGarageUI.me; i++)
+			EngineLoop.Frame();
+		Assert.Same(car, CarGarageUI.me.car);
+		Click("FixCar");
+		Click("Buy");
+		Assert.Equal(100, car.live);
+		Assert.Equal(500, Money.Count);
 	}
 
 	// C7: the tuning of a car is saved as XML under "CarSaved_<prefab>" and a new car of that prefab loads it;

@@ -36,38 +36,29 @@ public class UiTests : World
 		return db;
 	}
 
-	// A settings page: a focus manager that saves into SettingsValues (as MenuEsc.Start sets it) and a group of widgets.
-	static T LayWidget<T>(string value) where T : MenuButton
-	{
-		var menu = Kit.Obj("Menu");
-		menu.AddComponent<RectTransform>();
-		Kit.Add<MenuFocusManager>(menu, f => f.saveSettingsTo = SettingsValues.me);
-		Kit.Add<MenuGroup>(menu);
-		var w = Kit.Child(menu, value);
-		w.AddComponent<RectTransform>();
-		w.AddComponent<Image>();
-		var b = Kit.Add<T>(w);
-		menu.SetActive(true);
-		return b;
-	}
-
+	// U3: on the menu's settings page, turning the sound off mutes the mixer, a second press on the difficulty
+	// steps it; both are saved (XML in PlayerPrefs "Settings") and are there again at the next start.
 	[Fact]
 	public void U3_Settings_ChangedValueAppliesIsSavedAsXmlAndLoadsBack()
 	{
-		LaySettings();
-		var sound = LayWidget<MenuSettingBool>("Sound_Enabled");
-		EngineLoop.Frames(2);
-		Assert.True(sound.GetBool());
-		Assert.Equal(0f, MasterDb());
-
-		sound.MakeActive(true);
-
-		Assert.Equal(-80f, MasterDb());
-		Assert.Contains("Sound_Enabled=\"false\"", PlayerPrefs.GetString("Settings"));
-		EngineLoop.Reset();
-		LaySettings();
+		Play();
+		Hold(KeyCode.Escape, 1);
+		Click("Settings");
 		EngineLoop.Frame();
+		Assert.Equal(0f, MasterDb());
+		Click("Sound_Enabled");
+		var level = SettingsValues.User.curHardLevel.GetValue();
+		Click("HardLevel");
+		Click("HardLevel");
+		Assert.Equal(-80f, MasterDb());
+		Assert.NotEqual(level, SettingsValues.User.curHardLevel.GetValue());
+		level = SettingsValues.User.curHardLevel.GetValue();
+		Assert.Contains("Sound_Enabled=\"false\"", PlayerPrefs.GetString("Settings"));
+
+		EngineLoop.Reset();
+		Boot();
 		Assert.Equal("false", SettingsValues.me.sound.enabled.GetValue());
+		Assert.Equal(level, SettingsValues.User.curHardLevel.GetValue());
 		Assert.Equal(-80f, MasterDb());
 	}
 
@@ -106,6 +97,21 @@ public class UiTests : World
 		SettingsValues.me.user.language.SetValue("ru");
 		Assert.Equal("Магазин: 5 Монеты", label.text);
 		Assert.Equal("Починить машину", LocalizationManager.me.KeyToString("FixCar"));
+	}
+
+	// U12: the menu's own texts have their keys: in Russian the question before leaving and a page's title are translated.
+	[Fact]
+	public void U12_Localization_TheMenusTextsAreTranslated()
+	{
+		Boot();
+		SettingsValues.me.user.language.SetValue("ru");
+		Click("Exit");
+		EngineLoop.Frame();
+		Assert.Equal("Выйти из игры", Object.FindObjectOfType<AskBoxUI>().msg.ui.text);
+		Click("No");
+		Click("Settings");
+		EngineLoop.Frame();
+		Assert.Equal("Настройки", MenuTopPanel.me.cur_gruop_txt.ui.text);
 	}
 
 	// Keys the table lacks show as the bare key; a whole text is a key; a language the table lacks falls back to the first.
@@ -287,40 +293,24 @@ public class UiTests : World
 		Assert.Equal(0f, input.buts.GetVertical());
 	}
 
-	// The keyboard page of the settings: a group named "Keyboard" whose button template is copied for each key.
-	static GameObject LayKeyboardPage()
-	{
-		var page = Kit.Obj("Keyboard");
-		page.AddComponent<RectTransform>().sizeDelta = new Vector2(800, 2000);
-		page.AddComponent<Canvas>();
-		Kit.Add<MenuFocusManager>(page);
-		Kit.Add<MenuGroup>(page);
-		var but = Kit.UI<Image>(page, "But").gameObject;
-		but.GetComponent<RectTransform>().sizeDelta = new Vector2(600, 40);
-		Kit.Add<MenuSettingBut>(but, b =>
-		{
-			b.text = Hud.Text(but, "Text");
-			b.value = Hud.Text(but, "Value");
-			b.valueImg = Kit.UI<Image>(but, "Img");
-		});
-		page.SetActive(true);
-		return page;
-	}
-
 	[Fact]
 	public void U4_Rebind_PressedKeyIsSavedAndDrivesTheButtonAfterARestart()
 	{
 		Play();
-		var page = LayKeyboardPage();
+		Hold(KeyCode.Escape, 1);
+		Click("Settings");
+		Click("Keys");
 		EngineLoop.Frame();
-		var camera = page.GetComponentsInChildren<MenuSettingBut>().First(b => b.name == "Camera");
-		camera.MakeActive(true);
-		camera.MakeActive(true);	// "Press Button"
+		Click("Camera");
+		Click("Camera");	// "Press Button"
 		EngineLoop.Frames(7);
 		Hold(KeyCode.V, 1);
+		var camera = Object.FindObjectsOfType<MenuSettingBut>().First(b => b.name == "Camera");
 		Assert.Equal("V", camera.GetValue());
 		Assert.Contains("Camera=\"V\"", PlayerPrefs.GetString("Settings"));
-		Object.Destroy(page);
+		Click("Back");
+		Click("Play");
+		EngineLoop.Frame();
 		var slot = Cam.me.cur_slot.type;
 		Hold(KeyCode.V, 1);
 		Assert.NotEqual(slot, Cam.me.cur_slot.type);
@@ -332,6 +322,22 @@ public class UiTests : World
 		Assert.Equal(slot, Cam.me.cur_slot.type);
 		Hold(KeyCode.V, 1);
 		Assert.NotEqual(slot, Cam.me.cur_slot.type);
+	}
+
+	// U4: a pad attached is found by name (the game looks every three seconds); its left stick walks the player.
+	[Fact]
+	public void U4_Pad_AttachedPadsStickWalksThePlayer()
+	{
+		var player = Play();
+		Input.SetJoysticks("Pad");
+		for (int i = 0; i < 500 && JoyStick.instances.Count == 0; i++)
+			EngineLoop.Frame();
+		Assert.Equal("Pad", JoyStick.instances.Single().name);
+		var from = player.body_pos;
+		Input.SetAxis("J1_Axis_2", -1);
+		EngineLoop.Frames(50);
+		Input.SetAxis("J1_Axis_2", 0);
+		Assert.True((player.body_pos - from).magnitude > 2);
 	}
 
 	[Fact]
@@ -462,6 +468,31 @@ public class UiTests : World
 			EngineLoop.Frame();	// the minimap renders at most every 10-40 ms of the real clock, and shows once the fade is gone
 		Assert.True(Off() < 0.5f);
 		Assert.True(Vector3.Angle(cam.transform.forward, Vector3.down) < 1);
+	}
+
+	// U9: a click on the minimap opens the menu on the full map, centred on the player; W moves the map north;
+	// the menu's Map button opens it too.
+	[Fact]
+	public void U9_FullMap_OpensFromTheMinimapAndMovesWithTheKeys()
+	{
+		var player = Play();
+		for (int i = 0; i < 3000 && !GameUI.me.miniMap.render.isActiveAndEnabled; i++)
+			EngineLoop.Frame();	// the minimap shows once the fade is gone (on the real clock)
+		Click("Render");
+		EngineLoop.Frames(2);
+		var map = Object.FindObjectOfType<EscMapRender>();
+		var cam = map.GetComponentInChildren<MiniMap_Render>().useCamera.transform;
+		Assert.Equal(player.body_pos.x, cam.position.x, 1);
+		float z = cam.position.z;
+		Hold(KeyCode.W, 10);
+		Assert.True(cam.position.z > z + 10);
+		Click("Back");
+		EngineLoop.Frame();
+		Assert.False(map.isActiveAndEnabled);
+		Click("Map");
+		EngineLoop.Frame();
+		Assert.True(map.isActiveAndEnabled);
+		Assert.Empty(errors);
 	}
 
 	[Fact]
