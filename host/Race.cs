@@ -22,7 +22,7 @@ static class Races
 	}
 
 	// RaceSettings: the race HUD (position and laps, the "back to race" countdown), the time trial's clock,
-	// the start and finish animations, the engines that race (the city's car, Resources "Cars/Sedan").
+	// the start and finish animations, the engines that race (the city's car, Resources "Cars/Sedan"), the bonus boxes.
 	static void Settings()
 	{
 		Kit.Add<RaceSettings>(Kit.Obj("RaceSettings"), r =>
@@ -46,6 +46,21 @@ static class Races
 			r.enginesForRace = new[] { Resources.Load<CarControl>("Cars/Sedan").GetComponentInChildren<CarEngine>(true) };
 			r.startRace = RaceAnim("StartRace");
 			r.finishRace = RaceAnim("FinishRace");
+			r.bonuses.mine = BonusBox(Bonus.BonusType.BonusMine);
+			r.bonuses.bullet = BonusBox(Bonus.BonusType.BonusBullet);
+			r.bonuses.roket = BonusBox(Bonus.BonusType.BonusRoket);
+			r.bonuses.azot = BonusBox(Bonus.BonusType.BonusAzot);
+		});
+	}
+
+	// A bonus box that a car killed in a combat race drops (a small body that a racer's car takes by hitting it).
+	static BonusBox BonusBox(Bonus.BonusType type)
+	{
+		return Kit.Prefab<BonusBox>("BonusBox_" + type, (go, b) =>
+		{
+			Kit.Add<Rigidbody>(go);
+			Kit.Add<BoxCollider>(go);
+			b.type = type;
 		});
 	}
 

@@ -824,6 +824,31 @@ public class RaceTests : World
 		Assert.True(botCar.GetComponent<Race_CarRespaum>());
 	}
 
+	// W5: the combat race's pickups show once the fire zone opens; driving through the rocket pickup gives a car that
+	// spent its rockets one rocket, the key 30 health; a pickup hides once taken.
+	[Fact]
+	public void W5_RacePickups_ShowAfterTheFireZoneAndArmTheCar()
+	{
+		LayMisc();
+		var race = (Race)StartEvent("Fire_1");
+		GoAfterLoading();
+		var rocket = System.Array.Find(race.bonuses, b => b.type == Bonus.BonusType.BonusRoket);
+		var key = System.Array.Find(race.bonuses, b => b.type == Bonus.BonusType.BonusKey);
+		Assert.False(rocket.gameObject.activeSelf);
+		DriveTo(Object.FindObjectOfType<RaceFireZone>().transform);
+		var car = (CarControl)user.parent_control;
+		var rockets = car.GetWeapone(Weapone.Type.CarRocket);
+		rockets.totalBulletsCount = 0;	// spent
+		for (int i = 0; i < 100 && !rocket.GetComponent<Collider>().enabled; i++)
+			EngineLoop.Frame();
+		DriveTo(rocket.transform);
+		Assert.Equal(1, rockets.totalBulletsCount);
+		Assert.False(rocket.GetComponent<Collider>().enabled);
+		car.SetLive(50);
+		DriveTo(key.transform);
+		Assert.Equal(80, car.live);
+	}
+
 	// R2: a player who dies in a mission fails it: the fail window, no money, the event stays open; a second result is
 	// not shown over the first; restart asks for the same event again.
 	[Fact]

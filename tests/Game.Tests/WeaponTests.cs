@@ -106,43 +106,6 @@ public class WeaponTests : World
 		Assert.Empty(Bomb.ListActiveBombs);
 	}
 
-	// W5: driving through race pickups: the key gives the car 30 health, the rocket pickup one rocket for its
-	// launcher; each pickup hides once taken.
-	[Fact]
-	public void W5_Bonuses_DrivingThroughGivesHealthAndARocket()
-	{
-		var player = Play();
-		var car = CarWorld.Car(player.body_pos + new Vector3(3, 0, 0));
-		var rockets = CarWorld.Weapone<WeaponeRocket1>(car, "Weapone_Rocket");
-		EngineLoop.Frames(5);
-		player.SetParentControl(car);
-		car.SetLive(50);
-		var key = Pickup(Bonus.BonusType.BonusKey, car.body.position + new Vector3(0, 0.6f, 8));
-		var rocket = Pickup(Bonus.BonusType.BonusRoket, car.body.position + new Vector3(0, 0.6f, 14));
-		Input.SetKey(KeyCode.W, true);
-		for (int i = 0; i < 300 && car.body.position.z < rocket.transform.position.z + 5; i++)
-			EngineLoop.Frame();
-		Input.SetKey(KeyCode.W, false);
-		Assert.Equal(80, car.live);
-		Assert.Equal(1, rockets.totalBulletsCount);
-		Assert.False(key.GetComponent<Collider>().enabled || rocket.GetComponent<Collider>().enabled);
-	}
-
-	static Bonus Pickup(Bonus.BonusType type, Vector3 pos)
-	{
-		var go = new GameObject(type.ToString());
-		go.SetActive(false);
-		go.transform.position = pos;
-		go.AddComponent<BoxCollider>().isTrigger = true;
-		go.AddComponent<Light>();
-		go.AddComponent<DistanceViewLight>();
-		go.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Bonus"));
-		var bonus = go.AddComponent<Bonus>();
-		bonus.type = type;
-		go.SetActive(true);
-		return bonus;
-	}
-
 	// W6: an armed passer-by who dies drops his gun as loot with his bullets; the player who walks onto it
 	// takes the gun, and the loot goes; an aspirin loot heals.
 	[Fact]
