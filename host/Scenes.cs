@@ -51,10 +51,11 @@ static class HostScenes
 				go.SetActive(true);
 	}
 
-	// Presses the game's menu button of that name, as a click on it would.
+	// Presses the game's menu button of that name (its n-th of that name with "name#n"), as a click on it would.
 	internal static void Click(string name)
 	{
-		var button = UnityEngine.Object.FindObjectsOfType<MenuPress>().FirstOrDefault(b => b.name == name);
+		var n = name.Split('#');
+		var button = UnityEngine.Object.FindObjectsOfType<MenuPress>().Where(b => b.name == n[0]).Skip(n.Length > 1 ? int.Parse(n[1]) - 1 : 0).FirstOrDefault();
 		if (button)
 			button.MakeActive(true);
 		else

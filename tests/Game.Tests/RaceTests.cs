@@ -25,24 +25,23 @@ public class RaceTests : World
 		Assert.Equal(1, PlayerPrefs.GetInt("funnel_level_complite_idx_v0"));
 	}
 
-	// R9: the obstacles follow the game clock, so every client shows the same pose.
+	// R9, E13: the combat race's moving obstacles follow the game clock, so every client shows the same pose; its
+	// prefab links place the race's objects (cones, a ramp) when the race comes.
 	[Fact]
 	public void R9_DynamicObstacles_FollowTheGameClock()
 	{
-		var rot = new GameObject("rot").AddComponent<Race_Dynamic_Rotate>();
-		rot.speed = new Vector3(0, 1, 0);
-		var move = new GameObject("move").AddComponent<Race_Dynamic_Move>();
-		move.offset = new Vector3(0, 0, 10);
-		move.speed = 2;
-		var swing = new GameObject("swing").AddComponent<Race_Dynamic_RotateLoopBack>();
-		swing.ange = 30;
-		swing.speed = 1;
+		LayMisc();
+		var race = StartEvent("Fire_1");
+		var rot = race.GetComponentInChildren<Race_Dynamic_Rotate>();
+		var move = race.GetComponentInChildren<Race_Dynamic_Move>();
+		var swing = race.GetComponentInChildren<Race_Dynamic_RotateLoopBack>();
+		Assert.Equal(3, race.GetComponentInChildren<PrefabLinks>().transform.childCount);
+		Assert.StartsWith("Cone", race.GetComponentInChildren<PrefabLinks>().transform.GetChild(0).name);
 		EngineLoop.Frames(30);
-		float t = Time.time;
-		Assert.True(t > 0.2f);
-		Assert.Equal(t * Mathf.Rad2Deg, rot.transform.localRotation.eulerAngles.y, 1);
-		Assert.Equal(Mathf.Sin(2 * t) * 10, move.transform.localPosition.z, 2);
-		Assert.Equal(Mathf.Sin(t) * 30, swing.transform.localRotation.eulerAngles.z, 1);
+		float t = nTime.Game / 1000f;
+		Assert.True(Quaternion.Angle(Quaternion.EulerRotation(rot.speed * t), rot.transform.localRotation) < 1);
+		Assert.Equal(100 + Mathf.Sin(move.speed * t) * move.offset.z, move.transform.localPosition.z, 1);
+		Assert.True(Quaternion.Angle(Quaternion.Euler(0, 0, Mathf.Sin(swing.speed * t) * swing.ange), swing.transform.localRotation) < 1);
 	}
 
 	// A bare Control with its body, as a scene lays one.
@@ -794,8 +793,8 @@ public class RaceTests : World
 	}
 
 	// R5: in a combat race the fire zone opens when the user drives through it: its wall goes, the user's car weapons
-	// are made and filled, and aiming is on; a car killed in this race flies up, comes back to 70 health after
-	// 2.5 s and respawns on the track a second later.
+	// are made and filled, and aiming is on; the car-weapon key opens the weapon wheel on the car's group; a car killed
+	// in this race flies up, comes back to 70 health after 2.5 s and respawns on the track a second later.
 	[Fact]
 	public void R5_CombatRace_FireZoneArmsTheCarsAndAKilledCarRespawns()
 	{
@@ -812,6 +811,12 @@ public class RaceTests : World
 		var car = (CarControl)user.parent_control;
 		Assert.True(user.input.ai.GetAiRacing().fire_to.enabled);
 		Assert.Contains(car.weapones, w => w.type == Weapone.Type.CarRocket && w.totalBulletsCount > 0);
+		Input.SetKey(KeyCode.Mouse1, true);	// the car-weapon key opens the weapon wheel on the car's group
+		EngineLoop.Frames(2);
+		Assert.True(GameUI.me.weaponeSelect.gameObject.activeSelf);
+		Assert.Equal(WeaponeSelect.SubType.Car, GameUI.me.weaponeSelect.subType);
+		Input.SetKey(KeyCode.Mouse1, false);
+		EngineLoop.Frame();
 
 		var botCar = (CarControl)bot.currentOrParent;
 		botCar.SetLive(0);

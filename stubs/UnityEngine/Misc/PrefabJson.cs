@@ -82,7 +82,13 @@ namespace UnityEngine
 				return new Mesh { vertices = mesh["vertices"].ToObject<Vector3[]>(serializer), triangles = mesh["triangles"].ToObject<int[]>() };
 			if (typeof(Object).IsAssignableFrom(type)) return Reference((string)value, type, root);
 			Type element = type.IsArray ? type.GetElementType() : type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) ? type.GetGenericArguments()[0] : null;
-			if (element != null && typeof(Object).IsAssignableFrom(element))
+			if (value is JObject o && HoldsReferences(type))
+			{
+				object made = Activator.CreateInstance(type);
+				foreach (var p in o.Properties()) type.GetField(p.Name, Members)?.SetValue(made, Convert(p.Value, type.GetField(p.Name, Members).FieldType, root));
+				return made;
+			}
+			if (element != null && (typeof(Object).IsAssignableFrom(element) || HoldsReferences(element)))
 			{
 				var items = value.Select(v => Convert(v, element, root)).ToList();
 				IList list = type.IsArray ? Array.CreateInstance(element, items.Count) : (IList)Activator.CreateInstance(type);
@@ -91,6 +97,11 @@ namespace UnityEngine
 			}
 			return value.ToObject(type, serializer);
 		}
+
+		// A [Serializable] class of the project's that holds engine objects (PrefabLinks.Item's prefab): its fields are read one by one.
+		static bool HoldsReferences(Type type) =>
+			type.IsClass && type.IsDefined(typeof(SerializableAttribute), false) && type.GetConstructor(Type.EmptyTypes) != null
+			&& type.GetFields(Members).Any(f => typeof(Object).IsAssignableFrom(f.FieldType));
 
 		static Object Reference(string text, Type type, GameObject root)
 		{
