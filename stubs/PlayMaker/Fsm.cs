@@ -1,4 +1,5 @@
-// Stand-in for PlayMaker's Fsm: keeps the events sent to it; a test or the host enters states made of the project's actions.
+// Stand-in for PlayMaker's Fsm: keeps the events sent to it and follows its owner's graph (the state's transition on
+// that event); a test may also enter states made of the project's actions.
 using System.Collections.Generic;
 
 namespace HutongGames.PlayMaker
@@ -13,7 +14,24 @@ namespace HutongGames.PlayMaker
 
 		public Fsm(PlayMakerFSM owner) { Owner = owner; }
 
-		public void Event(string eventName) => Events.Add(eventName);
+		// The graph's current state (null when it has none).
+		public FsmState ActiveState { get; private set; }
+
+		public void Event(string eventName)
+		{
+			Events.Add(eventName);
+			var to = ActiveState?.transitions.Find(t => t.fsmEvent == eventName);
+			if (to != null)
+				Go(to.toState);
+		}
+
+		// Goes to the graph's state of that name: leaves the current one and enters it.
+		public void Go(string stateName)
+		{
+			var state = Owner.states.Find(s => s.name == stateName);
+			ActiveState = state;
+			Enter(state.actions.ToArray());
+		}
 
 		// Leaves the current state, then enters one made of these actions (OnEnter each); "FINISHED" is sent when all finish.
 		public void Enter(params FsmStateAction[] actions)

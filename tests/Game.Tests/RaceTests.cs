@@ -245,7 +245,9 @@ public class RaceTests : World
 		Assert.Equal(2, PlayerPrefs.GetInt("funnel_mis_step"));
 		var tiles = Tiles(menu);
 		Assert.Equal(12, tiles.Count);
-		Assert.Equal(new[] { true, true, true, true, false }, tiles.GetRange(0, 5).ConvertAll(t => t.gameObject.activeSelf));
+		int n = EventsData.me.eventsInfo.Count;
+		Assert.Equal(n, tiles.FindAll(t => t.gameObject.activeSelf).Count);
+		Assert.False(tiles[n].gameObject.activeSelf);
 		Assert.Equal("Circuit_1", tiles[1].internalEventName.text);
 		Assert.Equal("5000", tiles[1].reward.text);
 		Assert.False(tiles[0].closed.activeSelf);
@@ -675,43 +677,45 @@ public class RaceTests : World
 		Assert.Empty(DeliveryCarUI.deliverys);
 	}
 
-	// R10: a mission car is taken from the car pool when the camera comes within its spawn distance, set on its point,
-	// and tells its FSM when it is loaded, when the user gets in and out and when it dies; far away it goes back.
+	// R10, R11: the shipped car mission: its car comes from the car pool near the camera, with the target pointer on it;
+	// getting in starts the timer and driving it into the end point wins the event's money; a second run lets the timer
+	// run out and fails.
 	[Fact]
-	public void R10_MissionCar_SpawnsNearTheCameraAndReportsToItsFsm()
+	public void R10_MissionCar_GetInDriveToThePointWinsTimeOutFails()
 	{
-		LayMisc(events: false);
-		var go = new GameObject("MissionCar");
-		go.SetActive(false);
-		go.transform.position = user.body_pos + new Vector3(6, 0, 0);
-		var fsm = go.AddComponent<PlayMakerFSM>();
-		var mis = go.AddComponent<Mis_Car>();
-		mis.file_guid = "Sedan";
-		go.SetActive(true);
-		EngineLoop.Frame();
+		LayMisc();
+		var mission = StartEvent("Drive_1");
+		var fsm = mission.GetComponent<PlayMakerFSM>();
+		var mis = mission.GetComponentInChildren<Mis_Car>();
+		for (int i = 0; i < 20 && !mis.GetCreatedCar(); i++)
+			EngineLoop.Frame();
 		var car = mis.GetCreatedCar();
-		Assert.True(Vector3.Distance(car.body_pos, go.transform.position) < 1.5f);
-		Assert.Equal(new[] { "CarLoaded" }, fsm.Fsm.Events);
-
+		Assert.Contains("CarLoaded", fsm.Fsm.Events);
+		Assert.Equal(car.body.transform, mission.GetComponentInChildren<TargetPointer>().customTarget);
+		Assert.Equal("Start", fsm.Fsm.ActiveState.name);
 		user.SetParentControl(car);
 		EngineLoop.Frames(2);
-		Assert.Contains("UserEnter2Car", fsm.Fsm.Events);
-		user.SetParentControl(null);
-		EngineLoop.Frames(2);
-		Assert.Contains("UserLeaveCar", fsm.Fsm.Events);
-		mis.Kill();
-		EngineLoop.Frames(2);
-		Assert.Contains("CarDead", fsm.Fsm.Events);
+		Assert.Equal("Drive", fsm.Fsm.ActiveState.name);
+		Assert.True(mission.GetComponentInChildren<TimerUI>().gameObject.activeSelf);
+		int money = Money.Count;
+		car.SetPosAndRot(mission.transform.Find("End").position + new Vector3(0, 0.6f, 0), Quaternion.identity);
+		EngineLoop.Frames(3);
+		Assert.Equal("Win", fsm.Fsm.ActiveState.name);
+		Assert.Equal(money + 2000, Money.Count);
+		MissionResultUI.me.misComplite.Complite();
+		EngineLoop.Frame();
+		Object.Destroy(MissionResultUI.me.gameObject);
+		EngineLoop.Frame();
 
-		var far = new GameObject("FarCar");
-		far.SetActive(false);
-		far.transform.position = user.body_pos + new Vector3(300, 0, 0);
-		far.AddComponent<PlayMakerFSM>();
-		var farMis = far.AddComponent<Mis_Car>();
-		farMis.file_guid = "Sedan";
-		far.SetActive(true);
-		EngineLoop.Frames(2);
-		Assert.Null(farMis.GetCreatedCar());
+		mission = StartEvent("Drive_1");
+		fsm = mission.GetComponent<PlayMakerFSM>();
+		for (int i = 0; i < 20 && !mission.GetComponentInChildren<Mis_Car>().GetCreatedCar(); i++)
+			EngineLoop.Frame();
+		fsm.Fsm.Event("UserEnter2Car");
+		mission.GetComponentInChildren<TimerUI>().timeForTimer = 100;	// a minute is long for a test: the time left is short
+		EngineLoop.Frames(10);
+		Assert.Equal("Fail", fsm.Fsm.ActiveState.name);
+		Assert.True(MissionResultUI.me.misFail.gameObject.activeSelf);
 	}
 
 	// R12: the defence mission spawns its targets wave by wave at its spawn points, tells the player between waves,

@@ -104,7 +104,7 @@ namespace UnityEngine
 		// [Serializable] classes and structs (the project's and the engine's): copied by value.
 		static bool Deep(Type t) =>
 			!t.IsAbstract && !t.IsArray && t.IsDefined(typeof(SerializableAttribute), false) && !typeof(Delegate).IsAssignableFrom(t)
-			&& !(t.Namespace ?? "").StartsWith("System");
+			&& !(t.Namespace ?? "").StartsWith("System") || typeof(HutongGames.PlayMaker.FsmStateAction).IsAssignableFrom(t);	// PlayMaker serializes its actions itself
 		static bool Plain(Type t) => t.IsPrimitive || t.IsEnum || t == typeof(string) || t.IsValueType && (t.Namespace ?? "").StartsWith("UnityEngine");
 		static bool IsList(Type t) => t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>);
 

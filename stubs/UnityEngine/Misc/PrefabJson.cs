@@ -82,26 +82,36 @@ namespace UnityEngine
 				return new Mesh { vertices = mesh["vertices"].ToObject<Vector3[]>(serializer), triangles = mesh["triangles"].ToObject<int[]>() };
 			if (typeof(Object).IsAssignableFrom(type)) return Reference((string)value, type, root);
 			Type element = type.IsArray ? type.GetElementType() : type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) ? type.GetGenericArguments()[0] : null;
-			if (value is JObject o && HoldsReferences(type))
+			if (value is JObject o && (HoldsReferences(type) || type.IsAbstract && o["type"] != null))
 			{
+				if (type.IsAbstract) { type = Derived(type, (string)o["type"]); o = o["fields"] as JObject ?? new JObject(); }
 				object made = Activator.CreateInstance(type);
 				foreach (var p in o.Properties()) type.GetField(p.Name, Members)?.SetValue(made, Convert(p.Value, type.GetField(p.Name, Members).FieldType, root));
 				return made;
 			}
-			if (element != null && (typeof(Object).IsAssignableFrom(element) || HoldsReferences(element)))
+			if (element != null && (typeof(Object).IsAssignableFrom(element) || HoldsReferences(element) || element.IsAbstract))
 			{
 				var items = value.Select(v => Convert(v, element, root)).ToList();
 				IList list = type.IsArray ? Array.CreateInstance(element, items.Count) : (IList)Activator.CreateInstance(type);
 				for (int i = 0; i < items.Count; i++) { if (type.IsArray) list[i] = items[i]; else list.Add(items[i]); }
 				return list;
 			}
+			// a PlayMaker variable (FsmString, FsmBool, FsmFloat) from its plain value
+			var implicitOp = value is JValue ? type.GetMethods(BindingFlags.Static | BindingFlags.Public).FirstOrDefault(m => m.Name == "op_Implicit" && m.ReturnType == type && m.GetParameters()[0].ParameterType.IsPrimitive | m.GetParameters()[0].ParameterType == typeof(string)) : null;
+			if (implicitOp != null) return implicitOp.Invoke(null, new[] { value.ToObject(implicitOp.GetParameters()[0].ParameterType) });
 			return value.ToObject(type, serializer);
 		}
 
-		// A [Serializable] class of the project's that holds engine objects (PrefabLinks.Item's prefab): its fields are read one by one.
-		static bool HoldsReferences(Type type) =>
-			type.IsClass && type.IsDefined(typeof(SerializableAttribute), false) && type.GetConstructor(Type.EmptyTypes) != null
-			&& type.GetFields(Members).Any(f => typeof(Object).IsAssignableFrom(f.FieldType));
+		// A concrete class of an abstract one by name ({"type": "Mis_Text", "fields": {...}} for a PlayMaker action).
+		static Type Derived(Type baseType, string name) => AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(x => x != null).ToArray(); } })
+			.First(x => baseType.IsAssignableFrom(x) && !x.IsAbstract && (x.Name == name || x.FullName == name));
+
+		// A [Serializable] class that holds engine objects (PrefabLinks.Item's prefab) or actions (a PlayMaker state), itself
+		// or in its lists: its fields are read one by one.
+		static bool HoldsReferences(Type type, int depth = 0) =>
+			depth < 4 && type.IsClass && type.IsDefined(typeof(SerializableAttribute), false) && type.GetConstructor(Type.EmptyTypes) != null
+			&& type.GetFields(Members).Select(f => f.FieldType).Select(t => t.IsArray ? t.GetElementType() : t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>) ? t.GetGenericArguments()[0] : t)
+				.Any(t => typeof(Object).IsAssignableFrom(t) || t.IsAbstract && t.IsClass || HoldsReferences(t, depth + 1));
 
 		static Object Reference(string text, Type type, GameObject root)
 		{
