@@ -677,9 +677,9 @@ public class RaceTests : World
 		Assert.Empty(DeliveryCarUI.deliverys);
 	}
 
-	// R10, R11: the shipped car mission: its car comes from the car pool near the camera, with the target pointer on it;
-	// getting in starts the timer and driving it into the end point wins the event's money; a second run lets the timer
-	// run out and fails.
+	// R10, R11: the shipped car mission: its car comes from the car pool near the camera, with the target pointer on it,
+	// and its timer starts; getting in leads the graph on, and driving the car into the end point wins the event's money;
+	// a second run lets the timer run out and fails.
 	[Fact]
 	public void R10_MissionCar_GetInDriveToThePointWinsTimeOutFails()
 	{
@@ -705,14 +705,14 @@ public class RaceTests : World
 		MissionResultUI.me.misComplite.Complite();
 		EngineLoop.Frame();
 		Object.Destroy(MissionResultUI.me.gameObject);
+		user.SetParentControl(null);	// on foot: the end point wants a car
 		EngineLoop.Frame();
 
 		mission = StartEvent("Drive_1");
 		fsm = mission.GetComponent<PlayMakerFSM>();
-		for (int i = 0; i < 20 && !mission.GetComponentInChildren<Mis_Car>().GetCreatedCar(); i++)
+		for (int i = 0; i < 20 && !mission.GetComponentInChildren<TimerUI>(); i++)
 			EngineLoop.Frame();
-		fsm.Fsm.Event("UserEnter2Car");
-		mission.GetComponentInChildren<TimerUI>().timeForTimer = 100;	// a minute is long for a test: the time left is short
+		mission.GetComponentInChildren<TimerUI>().timeForTimer = 100;	// half a minute is long for a test: the time left is short
 		EngineLoop.Frames(10);
 		Assert.Equal("Fail", fsm.Fsm.ActiveState.name);
 		Assert.True(MissionResultUI.me.misFail.gameObject.activeSelf);
