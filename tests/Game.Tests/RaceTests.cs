@@ -762,38 +762,46 @@ public class RaceTests : World
 		Assert.Equal(new[] { "Win" }, fsm.Fsm.Events);
 	}
 
-	// R12: in the hold-speed mission the car must keep its speed between the limits; standing still past the delay
-	// kills the car.
+	// R12: the shipped hold-speed mission: getting into its car shows the speed meter; reaching the end point wins; a
+	// second run standing still past the delay (too slow) kills the car and fails.
 	[Fact]
-	public void R12_HoldSpeed_TooSlowPastTheDelayKillsTheCar()
+	public void R12_HoldSpeed_ReachingThePointWinsTooSlowKillsTheCar()
 	{
-		LayMisc(events: false);
-		var go = new GameObject("HoldSpeed");
-		go.SetActive(false);
-		go.transform.position = user.body_pos + new Vector3(6, 0, 0);
-		go.AddComponent<PlayMakerFSM>();
-		var car = Kit.Add<Mis_Car>(go, c => c.file_guid = "Sedan");
-		var mis = Kit.Add<Mis_HoldSpeed>(go, m =>
-		{
-			m.Car = car;
-			m.MinSpeed = 20;
-			m.MaxSpeed = 90;
-			m.DelayBeforeLoseWhenSpeedIsNormal = 0.5f;
-			m.SpeedMeterUi = Kit.Prefab<SpeedMeterUI>("SpeedMeter", (p, u) =>
-			{
-				Kit.Canvas(p);
-				Kit.Set(u, "_text", Hud.Text(p, "Text"));
-				Kit.Set(u, "_speedText", Kit.UI<Text>(p, "Speed"));
-				Kit.Set(u, "_progressRect", Kit.UI<Image>(Kit.UI(p, "Bar"), "Fill").rectTransform);
-			});
-		});
-		go.SetActive(true);
+		LayMisc();
+		var mission = StartEvent("Speed_1");
+		var fsm = mission.GetComponent<PlayMakerFSM>();
+		var mis = mission.GetComponentInChildren<Mis_Car>();
+		for (int i = 0; i < 20 && !mis.GetCreatedCar(); i++)
+			EngineLoop.Frame();
+		var car = mis.GetCreatedCar();
+		user.SetParentControl(car);
+		EngineLoop.Frames(2);
+		Assert.Equal("Hold", fsm.Fsm.ActiveState.name);
+		Assert.True(mission.GetComponentInChildren<SpeedMeterUI>().gameObject.activeSelf);
+		car.SetPosAndRot(mission.transform.Find("End").position + new Vector3(0, 0.6f, 0), Quaternion.identity);
+		EngineLoop.Frames(3);
+		Assert.Equal("Win", fsm.Fsm.ActiveState.name);
+		Assert.True(MissionResultUI.me.misComplite.gameObject.activeSelf);
+		MissionResultUI.me.misComplite.Complite();
 		EngineLoop.Frame();
-		mis.Init();
-		EngineLoop.Frames(15);
-		Assert.True(car.GetCreatedCar().isAlive);
-		EngineLoop.Frames(15);
-		Assert.True(car.GetCreatedCar().isDead);
+		Object.Destroy(MissionResultUI.me.gameObject);
+		user.SetParentControl(null);
+		EngineLoop.Frame();
+		user.SetPosAndRot(mis.transform.position + new Vector3(-4, 0, 0), Quaternion.identity);	// back at the start, by the car's point
+
+		mission = StartEvent("Speed_1");
+		fsm = mission.GetComponent<PlayMakerFSM>();
+		mis = mission.GetComponentInChildren<Mis_Car>();
+		for (int i = 0; i < 20 && !mis.GetCreatedCar(); i++)
+			EngineLoop.Frame();
+		car = mis.GetCreatedCar();
+		user.SetParentControl(car);
+		for (int i = 0; i < 300 && car.isAlive; i++)
+			EngineLoop.Frame();
+		Assert.True(car.isDead);
+		EngineLoop.Frames(2);
+		Assert.Equal("Fail", fsm.Fsm.ActiveState.name);
+		Assert.True(MissionResultUI.me.misFail.gameObject.activeSelf);
 	}
 
 	// R5: in a combat race the fire zone opens when the user drives through it: its wall goes, the user's car weapons
