@@ -16,6 +16,8 @@ static class Program
 		for (int i = 0; i < args.Length - 1; i++)
 			if (args[i] == "--frames")
 				boot = int.Parse(args[i + 1]);
+			else if (args[i] == "--identifier")	// the build's bundle id: com.MadOut.CarParking builds the Car Parking game
+				Application.identifier = args[i + 1];
 		Application.persistentDataPath = Path.Combine(Directory.GetCurrentDirectory(), "PlayerData");
 		Directory.CreateDirectory(Application.persistentDataPath);
 		Application.quitting += () => quit = true;

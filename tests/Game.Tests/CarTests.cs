@@ -216,32 +216,38 @@ public class CarTests : World
 		Assert.Equal(351f, fork.rootPitch.localRotation.eulerAngles.x, 1);
 	}
 
-	// C12: a parking mission's spot tells the driver how to park (turn, come closer, stop) and, once the car
-	// stands still in it straight and centred, sends its mission graph "UserEnter"; driving off sends "UserExit".
+	// C12: the Car Parking game's parking mission: its spot tells the driver of the mission's car how to park (turn,
+	// come closer, stop); once the car stands still in it straight and centred, the mission is won.
 	[Fact]
-	public void C12_Parking_StandingStraightInTheSpotWinsAndLeavingIsTold()
+	public void C12_Parking_StandingStraightInTheSpotWins()
 	{
-		var player = Play();
-		var car = CarWorld.Car(player.body_pos + new Vector3(3, 0, 0));
-		EngineLoop.Frames(5);
-		player.SetParentControl(car);
-		var mission = new GameObject("ParkingMission").AddComponent<PlayMakerFSM>();
-		var spot = new GameObject("Spot");
-		spot.transform.SetParent(mission.transform, false);
-		spot.transform.SetPositionAndRotation(car.body.position, Quaternion.Euler(0, 20, 0));
-		spot.AddComponent<BoxCollider>().isTrigger = true;
-		spot.AddComponent<ParkingPoint>();
-		EngineLoop.Frames(60);
-		Assert.Equal("park_turn_right", GameUI.me.parkingInfo.txt.text);
-		Assert.Empty(mission.Fsm.Events);
-		spot.transform.rotation = car.body.rotation;
-		EngineLoop.Frames(20);
-		Assert.Equal("park_stop", GameUI.me.parkingInfo.txt.text);
-		Assert.Contains("UserEnter", mission.Fsm.Events);
-		Input.SetKey(KeyCode.W, true);
-		EngineLoop.Frames(150);
-		Input.SetKey(KeyCode.W, false);
-		Assert.Equal("UserExit", mission.Fsm.Events.Last());
+		GameType._curType = GameType.Type.MadOut_CarParking;
+		try
+		{
+			var player = Play();
+			UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Missions_CarParking/EventsData"));
+			EngineLoop.Frames(2);
+			var mission = RaceTests.StartEvent("Park_1");
+			var mis = mission.GetComponentInChildren<Mis_Car>();
+			for (int i = 0; i < 20 && !mis.GetCreatedCar(); i++)
+				EngineLoop.Frame();
+			var car = mis.GetCreatedCar();
+			player.SetParentControl(car);
+			var spot = mission.GetComponentInChildren<ParkingPoint>().transform;
+			car.SetPosAndRot(spot.position + new Vector3(0, 0.6f, 0), spot.rotation * Quaternion.Euler(0, 20, 0));
+			EngineLoop.Frames(10);
+			Assert.Equal("park_turn_right", GameUI.me.parkingInfo.txt.text);
+			Assert.Null(MissionResultUI.me);
+			car.SetPosAndRot(spot.position + new Vector3(0, 0.6f, 0), spot.rotation);
+			for (int i = 0; i < 100 && !MissionResultUI.me; i++)
+				EngineLoop.Frame();
+			Assert.Equal("park_stop", GameUI.me.parkingInfo.txt.text);
+			Assert.True(MissionResultUI.me.misComplite.gameObject.activeSelf);
+		}
+		finally
+		{
+			GameType._curType = GameType.Type.Unknow;
+		}
 	}
 
 	// Turns the mouse wheel by this much each frame for some frames.

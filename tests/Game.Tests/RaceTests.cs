@@ -280,7 +280,7 @@ public class RaceTests : World
 			var menu = OpenEvents();
 			EngineLoop.Frames(2);
 			Assert.Equal(GameType.Type.MadOut_CarParking, EventsData.me.gameType);
-			Assert.Equal(new[] { "Sprint_1", "Time_1" }, EventsData.me.eventsInfo.ConvertAll(e => e.LevelName));
+			Assert.Equal(new[] { "Sprint_1", "Time_1", "Park_1" }, EventsData.me.eventsInfo.ConvertAll(e => e.LevelName));
 			Assert.True(Tiles(menu)[1].closed.activeSelf);
 			Assert.Equal("Missions_CarParking/Textures/time", EventsData.me.eventsInfo[1].GetPathToFonImage());
 			Assert.True(Resources.Load<Race2>("Missions_CarParking/Events/Sprint_1"));
@@ -353,7 +353,7 @@ public class RaceTests : World
 	}
 
 	// The game's timers in milliseconds read the real clock (nTime.Ms): the test moves that clock on instead of waiting.
-	static void Later(float ms)
+	internal static void Later(float ms)
 	{
 		var f = typeof(nTime).GetField("initMs", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
 		f.SetValue(null, (long)f.GetValue(null) - (long)(ms * 10000));
@@ -362,7 +362,7 @@ public class RaceTests : World
 	static EventDataItem Event(string name) => EventsData.me.eventsInfo.Find(e => e.LevelName == name);
 
 	// Starts an event as the menu does, through the fade, and runs frames until the mission is there.
-	static MissionBase StartEvent(string name)
+	internal static MissionBase StartEvent(string name)
 	{
 		// a police car half made by the traffic (made, then placed next frame) would take the car the mission hands the user
 		for (int i = 0; i < 100 && AI_TrafficCreator.me.GetCountInQueueByType(ControlArray.Type.PoliceCar) > 0; i++)
