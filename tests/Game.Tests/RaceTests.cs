@@ -677,8 +677,8 @@ public class RaceTests : World
 		Assert.Empty(DeliveryCarUI.deliverys);
 	}
 
-	// R10, R11: the shipped car mission: its car comes from the car pool near the camera, with the target pointer on it,
-	// and its timer starts; getting in leads the graph on, and driving the car into the end point wins the event's money;
+	// R10, R11, P19: the shipped car mission: its cut-scene blocks the player's input while it plays; its car comes from
+	// the car pool near the camera, with the target pointer on it, and its timer starts; getting in leads the graph on, and driving the car into the end point wins the event's money;
 	// a second run lets the timer run out and fails.
 	[Fact]
 	public void R10_MissionCar_GetInDriveToThePointWinsTimeOutFails()
@@ -687,8 +687,12 @@ public class RaceTests : World
 		var mission = StartEvent("Drive_1");
 		var fsm = mission.GetComponent<PlayMakerFSM>();
 		var mis = mission.GetComponentInChildren<Mis_Car>();
-		for (int i = 0; i < 20 && !mis.GetCreatedCar(); i++)
+		EngineLoop.Frame();
+		Assert.Equal("Intro", fsm.Fsm.ActiveState.name);	// the cut-scene blocks the player's input while it plays
+		Assert.Equal(1, DisablePlayerInput.CountCreated);
+		for (int i = 0; i < 150 && fsm.Fsm.ActiveState.name == "Intro"; i++)
 			EngineLoop.Frame();
+		Assert.Equal(0, DisablePlayerInput.CountCreated);
 		var car = mis.GetCreatedCar();
 		Assert.Contains("CarLoaded", fsm.Fsm.Events);
 		Assert.Equal(car.body.transform, mission.GetComponentInChildren<TargetPointer>().customTarget);
@@ -710,7 +714,7 @@ public class RaceTests : World
 
 		mission = StartEvent("Drive_1");
 		fsm = mission.GetComponent<PlayMakerFSM>();
-		for (int i = 0; i < 20 && !mission.GetComponentInChildren<TimerUI>(); i++)
+		for (int i = 0; i < 200 && !mission.GetComponentInChildren<TimerUI>(); i++)
 			EngineLoop.Frame();
 		mission.GetComponentInChildren<TimerUI>().timeForTimer = 100;	// half a minute is long for a test: the time left is short
 		EngineLoop.Frames(10);
