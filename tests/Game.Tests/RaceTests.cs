@@ -722,6 +722,27 @@ public class RaceTests : World
 		Assert.True(MissionResultUI.me.misFail.gameObject.activeSelf);
 	}
 
+	// R10, R11: the shipped hunt mission: its two men come from the human pool near the camera, with the target pointer;
+	// the counter counts each one killed, and the second wins the event.
+	[Fact]
+	public void R10_MissionBots_KillingBothWins()
+	{
+		LayMisc();
+		var mission = StartEvent("Bots_1");
+		var bots = mission.GetComponentsInChildren<Mis_Bot>();
+		for (int i = 0; i < 20 && !System.Array.TrueForAll(bots, b => b.created); i++)
+			EngineLoop.Frame();
+		EngineLoop.Frames(2);
+		Assert.Equal(bots[0].created.body.transform, bots[0].GetComponent<TargetPointer>().customTarget);
+		bots[0].created.SetLive(0);
+		EngineLoop.Frames(3);
+		Assert.Equal("#[Killed] 1/2", GameUI.me.popup.txtCenter.text);
+		Assert.Null(MissionResultUI.me);
+		bots[1].created.SetLive(0);
+		EngineLoop.Frames(3);
+		Assert.True(MissionResultUI.me.misComplite.gameObject.activeSelf);
+	}
+
 	// R12: the defence mission spawns its targets wave by wave at its spawn points, tells the player between waves,
 	// and sends its FSM the win event once every target of the last wave is killed.
 	[Fact]
