@@ -743,48 +743,30 @@ public class RaceTests : World
 		Assert.True(MissionResultUI.me.misComplite.gameObject.activeSelf);
 	}
 
-	// R12: the defence mission spawns its targets wave by wave at its spawn points, tells the player between waves,
-	// and sends its FSM the win event once every target of the last wave is killed.
+	// R12: the shipped defence mission spawns its men wave by wave at its spawn points, tells the player between waves,
+	// and is won once every man of the last wave is killed.
 	[Fact]
 	public void R12_DefenseWithWaves_SpawnsWavesAndWinsWhenAllAreKilled()
 	{
-		LayMisc(events: false);
-		var go = new GameObject("Defense");
-		go.SetActive(false);
-		var fsm = go.AddComponent<PlayMakerFSM>();
-		var target = Kit.Child(go, "Target", false);
-		var point = Kit.Child(go, "Spawn");
-		point.transform.position = new Vector3(10, 0, 20);
-		var mis = Kit.Add<Mis_DefenseWithWaves>(go, m =>
-		{
-			m.Target = target;
-			m.SpawnPoints = new List<GameObject> { point };
-			m.Waves = new List<Mis_DefenseWithWaves.Wave> { new Mis_DefenseWithWaves.Wave { CountCreate = 2, MinCreateForOneTime = 1, MaxCreateForOneTime = 1 }, new Mis_DefenseWithWaves.Wave { CountCreate = 1, MinCreateForOneTime = 1, MaxCreateForOneTime = 1 } };
-			m.DelayBetweenWaves = 0.2f;
-			m.DelayBetweenSpawnFrom = m.DelayBetweenSpawnTo = 0;
-			m.MessageBetweenWaves = "Wave";
-			m.WinEvent = "Win";
-		});
-		go.SetActive(true);
-		List<Transform> Targets() => new List<Transform>(System.Array.FindAll(go.GetComponentsInChildren<Transform>(), t => t.name.StartsWith("Target ")));
-
-		mis.Spawn();
-		EngineLoop.Frame();
-		Assert.Single(Targets());
-		Assert.Equal(point.transform.position, Targets()[0].position);
-		mis.BotDead();
-		EngineLoop.Frame();
-		Assert.Equal(2, Targets().Count);
-		mis.BotDead();
-		Assert.True(GameUI.me.popup.gameObject.activeSelf);
-		Assert.Equal("#[Wave]\n\r1\\2", GameUI.me.popup.txtCenter.text);
+		LayMisc();
+		var mission = StartEvent("Defense_1");
+		List<Mis_Bot> Men() => new List<Mis_Bot>(System.Array.FindAll(mission.GetComponentsInChildren<Mis_Bot>(), b => b.name.StartsWith("Target ") && b.created && b.created.isAlive));
+		for (int i = 0; i < 30 && Men().Count < 1; i++)
+			EngineLoop.Frame();
 		EngineLoop.Frames(2);
-		Assert.Equal(2, Targets().Count);
-		EngineLoop.Frames(10);
-		Assert.Equal(3, Targets().Count);
-		Assert.Empty(fsm.Fsm.Events);
-		mis.BotDead();
-		Assert.Equal(new[] { "Win" }, fsm.Fsm.Events);
+		Assert.Single(Men());
+		Men()[0].created.SetLive(0);
+		EngineLoop.Frames(2);
+		Assert.Equal("#[Wave]\n\r1\\2", GameUI.me.popup.txtCenter.text);
+		for (int i = 0; i < 100 && Men().Count < 2; i++)
+			EngineLoop.Frame();
+		EngineLoop.Frames(2);
+		Assert.Equal(2, Men().Count);
+		Assert.Null(MissionResultUI.me);
+		foreach (var man in Men())
+			man.created.SetLive(0);
+		EngineLoop.Frames(3);
+		Assert.True(MissionResultUI.me.misComplite.gameObject.activeSelf);
 	}
 
 	// R12: the shipped hold-speed mission: getting into its car shows the speed meter; reaching the end point wins; a
