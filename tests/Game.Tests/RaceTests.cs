@@ -743,6 +743,29 @@ public class RaceTests : World
 		Assert.True(MissionResultUI.me.misComplite.gameObject.activeSelf);
 	}
 
+	// R12, A14: the shipped get-your-car-back mission points at the car (target pointer, map icon) while the user is on
+	// foot and shows the end point once the user is at its wheel; driving it there wins.
+	[Fact]
+	public void R12_DriveBackMyCar_PointerLeadsToTheCarThenHome()
+	{
+		LayMisc();
+		var mission = StartEvent("Back_1");
+		var mis = mission.GetComponentInChildren<Mis_Car>();
+		var end = mission.transform.Find("End").gameObject;
+		for (int i = 0; i < 20 && !mis.GetCreatedCar(); i++)
+			EngineLoop.Frame();
+		EngineLoop.Frame();
+		Assert.True(mis.GetComponent<TargetPointer>().enabled);
+		Assert.False(end.activeSelf);
+		user.SetParentControl(mis.GetCreatedCar());
+		EngineLoop.Frames(2);
+		Assert.False(mis.GetComponent<TargetPointer>().enabled);
+		Assert.True(end.activeSelf);
+		mis.GetCreatedCar().SetPosAndRot(end.transform.position + new Vector3(0, 0.6f, 0), Quaternion.identity);
+		EngineLoop.Frames(3);
+		Assert.True(MissionResultUI.me.misComplite.gameObject.activeSelf);
+	}
+
 	// R12: the shipped defence mission spawns its men wave by wave at its spawn points, tells the player between waves,
 	// and is won once every man of the last wave is killed.
 	[Fact]
