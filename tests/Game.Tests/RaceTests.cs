@@ -722,17 +722,19 @@ public class RaceTests : World
 		Assert.True(MissionResultUI.me.misFail.gameObject.activeSelf);
 	}
 
-	// R10, R11: the shipped hunt mission: its two men come from the human pool near the camera, with the target pointer;
+	// R10, R11: the shipped hunt mission: its man is cloned at its two points; each comes from the human pool near the
+	// camera, with the target pointer;
 	// the counter counts each one killed, and the second wins the event.
 	[Fact]
 	public void R10_MissionBots_KillingBothWins()
 	{
 		LayMisc();
 		var mission = StartEvent("Bots_1");
-		var bots = mission.GetComponentsInChildren<Mis_Bot>();
-		for (int i = 0; i < 20 && !System.Array.TrueForAll(bots, b => b.created); i++)
+		Mis_Bot[] bots = null;
+		for (int i = 0; i < 20 && (bots = mission.GetComponentsInChildren<Mis_Bot>()).Length == 0 || !System.Array.TrueForAll(bots, b => b.created); i++)
 			EngineLoop.Frame();
 		EngineLoop.Frames(2);
+		Assert.Equal(new[] { "cloned Man 0", "cloned Man 1" }, System.Array.ConvertAll(bots, b => b.name));
 		Assert.Equal(bots[0].created.body.transform, bots[0].GetComponent<TargetPointer>().customTarget);
 		bots[0].created.SetLive(0);
 		EngineLoop.Frames(3);
