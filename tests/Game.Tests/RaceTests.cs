@@ -25,24 +25,23 @@ public class RaceTests : World
 		Assert.Equal(1, PlayerPrefs.GetInt("funnel_level_complite_idx_v0"));
 	}
 
-	// R9: the obstacles follow the game clock, so every client shows the same pose.
+	// R9, E13: the combat race's moving obstacles follow the game clock, so every client shows the same pose; its
+	// prefab links place the race's objects (cones, a ramp) when the race comes.
 	[Fact]
 	public void R9_DynamicObstacles_FollowTheGameClock()
 	{
-		var rot = new GameObject("rot").AddComponent<Race_Dynamic_Rotate>();
-		rot.speed = new Vector3(0, 1, 0);
-		var move = new GameObject("move").AddComponent<Race_Dynamic_Move>();
-		move.offset = new Vector3(0, 0, 10);
-		move.speed = 2;
-		var swing = new GameObject("swing").AddComponent<Race_Dynamic_RotateLoopBack>();
-		swing.ange = 30;
-		swing.speed = 1;
+		LayMisc();
+		var race = StartEvent("Fire_1");
+		var rot = race.GetComponentInChildren<Race_Dynamic_Rotate>();
+		var move = race.GetComponentInChildren<Race_Dynamic_Move>();
+		var swing = race.GetComponentInChildren<Race_Dynamic_RotateLoopBack>();
+		Assert.Equal(3, race.GetComponentInChildren<PrefabLinks>().transform.childCount);
+		Assert.StartsWith("Cone", race.GetComponentInChildren<PrefabLinks>().transform.GetChild(0).name);
 		EngineLoop.Frames(30);
-		float t = Time.time;
-		Assert.True(t > 0.2f);
-		Assert.Equal(t * Mathf.Rad2Deg, rot.transform.localRotation.eulerAngles.y, 1);
-		Assert.Equal(Mathf.Sin(2 * t) * 10, move.transform.localPosition.z, 2);
-		Assert.Equal(Mathf.Sin(t) * 30, swing.transform.localRotation.eulerAngles.z, 1);
+		float t = nTime.Game / 1000f;
+		Assert.True(Quaternion.Angle(Quaternion.EulerRotation(rot.speed * t), rot.transform.localRotation) < 1);
+		Assert.Equal(100 + Mathf.Sin(move.speed * t) * move.offset.z, move.transform.localPosition.z, 1);
+		Assert.True(Quaternion.Angle(Quaternion.Euler(0, 0, Mathf.Sin(swing.speed * t) * swing.ange), swing.transform.localRotation) < 1);
 	}
 
 	// A bare Control with its body, as a scene lays one.
@@ -246,7 +245,9 @@ public class RaceTests : World
 		Assert.Equal(2, PlayerPrefs.GetInt("funnel_mis_step"));
 		var tiles = Tiles(menu);
 		Assert.Equal(12, tiles.Count);
-		Assert.Equal(new[] { true, true, true, true, false }, tiles.GetRange(0, 5).ConvertAll(t => t.gameObject.activeSelf));
+		int n = EventsData.me.eventsInfo.Count;
+		Assert.Equal(n, tiles.FindAll(t => t.gameObject.activeSelf).Count);
+		Assert.False(tiles[n].gameObject.activeSelf);
 		Assert.Equal("Circuit_1", tiles[1].internalEventName.text);
 		Assert.Equal("5000", tiles[1].reward.text);
 		Assert.False(tiles[0].closed.activeSelf);
@@ -279,7 +280,7 @@ public class RaceTests : World
 			var menu = OpenEvents();
 			EngineLoop.Frames(2);
 			Assert.Equal(GameType.Type.MadOut_CarParking, EventsData.me.gameType);
-			Assert.Equal(new[] { "Sprint_1", "Time_1" }, EventsData.me.eventsInfo.ConvertAll(e => e.LevelName));
+			Assert.Equal(new[] { "Sprint_1", "Time_1", "Park_1" }, EventsData.me.eventsInfo.ConvertAll(e => e.LevelName));
 			Assert.True(Tiles(menu)[1].closed.activeSelf);
 			Assert.Equal("Missions_CarParking/Textures/time", EventsData.me.eventsInfo[1].GetPathToFonImage());
 			Assert.True(Resources.Load<Race2>("Missions_CarParking/Events/Sprint_1"));
@@ -352,7 +353,7 @@ public class RaceTests : World
 	}
 
 	// The game's timers in milliseconds read the real clock (nTime.Ms): the test moves that clock on instead of waiting.
-	static void Later(float ms)
+	internal static void Later(float ms)
 	{
 		var f = typeof(nTime).GetField("initMs", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
 		f.SetValue(null, (long)f.GetValue(null) - (long)(ms * 10000));
@@ -361,7 +362,7 @@ public class RaceTests : World
 	static EventDataItem Event(string name) => EventsData.me.eventsInfo.Find(e => e.LevelName == name);
 
 	// Starts an event as the menu does, through the fade, and runs frames until the mission is there.
-	static MissionBase StartEvent(string name)
+	internal static MissionBase StartEvent(string name)
 	{
 		// a police car half made by the traffic (made, then placed next frame) would take the car the mission hands the user
 		for (int i = 0; i < 100 && AI_TrafficCreator.me.GetCountInQueueByType(ControlArray.Type.PoliceCar) > 0; i++)
@@ -676,126 +677,168 @@ public class RaceTests : World
 		Assert.Empty(DeliveryCarUI.deliverys);
 	}
 
-	// R10: a mission car is taken from the car pool when the camera comes within its spawn distance, set on its point,
-	// and tells its FSM when it is loaded, when the user gets in and out and when it dies; far away it goes back.
+	// R10, R11, P19: the shipped car mission: its cut-scene blocks the player's input while it plays; its car comes from
+	// the car pool near the camera, with the target pointer on it, and its timer starts; getting in leads the graph on, and driving the car into the end point wins the event's money;
+	// a second run lets the timer run out and fails.
 	[Fact]
-	public void R10_MissionCar_SpawnsNearTheCameraAndReportsToItsFsm()
+	public void R10_MissionCar_GetInDriveToThePointWinsTimeOutFails()
 	{
-		LayMisc(events: false);
-		var go = new GameObject("MissionCar");
-		go.SetActive(false);
-		go.transform.position = user.body_pos + new Vector3(6, 0, 0);
-		var fsm = go.AddComponent<PlayMakerFSM>();
-		var mis = go.AddComponent<Mis_Car>();
-		mis.file_guid = "Sedan";
-		go.SetActive(true);
+		LayMisc();
+		var mission = StartEvent("Drive_1");
+		var fsm = mission.GetComponent<PlayMakerFSM>();
+		var mis = mission.GetComponentInChildren<Mis_Car>();
 		EngineLoop.Frame();
+		Assert.Equal("Intro", fsm.Fsm.ActiveState.name);	// the cut-scene blocks the player's input while it plays
+		Assert.Equal(1, DisablePlayerInput.CountCreated);
+		for (int i = 0; i < 150 && fsm.Fsm.ActiveState.name == "Intro"; i++)
+			EngineLoop.Frame();
+		Assert.Equal(0, DisablePlayerInput.CountCreated);
 		var car = mis.GetCreatedCar();
-		Assert.True(Vector3.Distance(car.body_pos, go.transform.position) < 1.5f);
-		Assert.Equal(new[] { "CarLoaded" }, fsm.Fsm.Events);
-
+		Assert.Contains("CarLoaded", fsm.Fsm.Events);
+		Assert.Equal(car.body.transform, mission.GetComponentInChildren<TargetPointer>().customTarget);
+		Assert.Equal("Start", fsm.Fsm.ActiveState.name);
 		user.SetParentControl(car);
 		EngineLoop.Frames(2);
-		Assert.Contains("UserEnter2Car", fsm.Fsm.Events);
-		user.SetParentControl(null);
-		EngineLoop.Frames(2);
-		Assert.Contains("UserLeaveCar", fsm.Fsm.Events);
-		mis.Kill();
-		EngineLoop.Frames(2);
-		Assert.Contains("CarDead", fsm.Fsm.Events);
+		Assert.Equal("Drive", fsm.Fsm.ActiveState.name);
+		Assert.True(mission.GetComponentInChildren<TimerUI>().gameObject.activeSelf);
+		int money = Money.Count;
+		car.SetPosAndRot(mission.transform.Find("End").position + new Vector3(0, 0.6f, 0), Quaternion.identity);
+		EngineLoop.Frames(3);
+		Assert.Equal("Win", fsm.Fsm.ActiveState.name);
+		Assert.Equal(money + 2000, Money.Count);
+		MissionResultUI.me.misComplite.Complite();
+		EngineLoop.Frame();
+		Object.Destroy(MissionResultUI.me.gameObject);
+		user.SetParentControl(null);	// on foot: the end point wants a car
+		EngineLoop.Frame();
 
-		var far = new GameObject("FarCar");
-		far.SetActive(false);
-		far.transform.position = user.body_pos + new Vector3(300, 0, 0);
-		far.AddComponent<PlayMakerFSM>();
-		var farMis = far.AddComponent<Mis_Car>();
-		farMis.file_guid = "Sedan";
-		far.SetActive(true);
-		EngineLoop.Frames(2);
-		Assert.Null(farMis.GetCreatedCar());
+		mission = StartEvent("Drive_1");
+		fsm = mission.GetComponent<PlayMakerFSM>();
+		for (int i = 0; i < 200 && !mission.GetComponentInChildren<TimerUI>(); i++)
+			EngineLoop.Frame();
+		mission.GetComponentInChildren<TimerUI>().timeForTimer = 100;	// half a minute is long for a test: the time left is short
+		EngineLoop.Frames(10);
+		Assert.Equal("Fail", fsm.Fsm.ActiveState.name);
+		Assert.True(MissionResultUI.me.misFail.gameObject.activeSelf);
 	}
 
-	// R12: the defence mission spawns its targets wave by wave at its spawn points, tells the player between waves,
-	// and sends its FSM the win event once every target of the last wave is killed.
+	// R10, R11: the shipped hunt mission: its man is cloned at its two points; each comes from the human pool near the
+	// camera, with the target pointer;
+	// the counter counts each one killed, and the second wins the event.
+	[Fact]
+	public void R10_MissionBots_KillingBothWins()
+	{
+		LayMisc();
+		var mission = StartEvent("Bots_1");
+		Mis_Bot[] bots = null;
+		for (int i = 0; i < 20 && (bots = mission.GetComponentsInChildren<Mis_Bot>()).Length == 0 || !System.Array.TrueForAll(bots, b => b.created); i++)
+			EngineLoop.Frame();
+		EngineLoop.Frames(2);
+		Assert.Equal(new[] { "cloned Man 0", "cloned Man 1" }, System.Array.ConvertAll(bots, b => b.name));
+		Assert.Equal(bots[0].created.body.transform, bots[0].GetComponent<TargetPointer>().customTarget);
+		bots[0].created.SetLive(0);
+		EngineLoop.Frames(3);
+		Assert.Equal("#[Killed] 1/2", GameUI.me.popup.txtCenter.text);
+		Assert.Null(MissionResultUI.me);
+		bots[1].created.SetLive(0);
+		EngineLoop.Frames(3);
+		Assert.True(MissionResultUI.me.misComplite.gameObject.activeSelf);
+	}
+
+	// R12, A14: the shipped get-your-car-back mission points at the car (target pointer, map icon) while the user is on
+	// foot and shows the end point once the user is at its wheel; driving it there wins.
+	[Fact]
+	public void R12_DriveBackMyCar_PointerLeadsToTheCarThenHome()
+	{
+		LayMisc();
+		var mission = StartEvent("Back_1");
+		var mis = mission.GetComponentInChildren<Mis_Car>();
+		var end = mission.transform.Find("End").gameObject;
+		for (int i = 0; i < 20 && !mis.GetCreatedCar(); i++)
+			EngineLoop.Frame();
+		EngineLoop.Frame();
+		Assert.True(mis.GetComponent<TargetPointer>().enabled);
+		Assert.False(end.activeSelf);
+		user.SetParentControl(mis.GetCreatedCar());
+		EngineLoop.Frames(2);
+		Assert.False(mis.GetComponent<TargetPointer>().enabled);
+		Assert.True(end.activeSelf);
+		mis.GetCreatedCar().SetPosAndRot(end.transform.position + new Vector3(0, 0.6f, 0), Quaternion.identity);
+		EngineLoop.Frames(3);
+		Assert.True(MissionResultUI.me.misComplite.gameObject.activeSelf);
+	}
+
+	// R12: the shipped defence mission spawns its men wave by wave at its spawn points, tells the player between waves,
+	// and is won once every man of the last wave is killed.
 	[Fact]
 	public void R12_DefenseWithWaves_SpawnsWavesAndWinsWhenAllAreKilled()
 	{
-		LayMisc(events: false);
-		var go = new GameObject("Defense");
-		go.SetActive(false);
-		var fsm = go.AddComponent<PlayMakerFSM>();
-		var target = Kit.Child(go, "Target", false);
-		var point = Kit.Child(go, "Spawn");
-		point.transform.position = new Vector3(10, 0, 20);
-		var mis = Kit.Add<Mis_DefenseWithWaves>(go, m =>
-		{
-			m.Target = target;
-			m.SpawnPoints = new List<GameObject> { point };
-			m.Waves = new List<Mis_DefenseWithWaves.Wave> { new Mis_DefenseWithWaves.Wave { CountCreate = 2, MinCreateForOneTime = 1, MaxCreateForOneTime = 1 }, new Mis_DefenseWithWaves.Wave { CountCreate = 1, MinCreateForOneTime = 1, MaxCreateForOneTime = 1 } };
-			m.DelayBetweenWaves = 0.2f;
-			m.DelayBetweenSpawnFrom = m.DelayBetweenSpawnTo = 0;
-			m.MessageBetweenWaves = "Wave";
-			m.WinEvent = "Win";
-		});
-		go.SetActive(true);
-		List<Transform> Targets() => new List<Transform>(System.Array.FindAll(go.GetComponentsInChildren<Transform>(), t => t.name.StartsWith("Target ")));
-
-		mis.Spawn();
-		EngineLoop.Frame();
-		Assert.Single(Targets());
-		Assert.Equal(point.transform.position, Targets()[0].position);
-		mis.BotDead();
-		EngineLoop.Frame();
-		Assert.Equal(2, Targets().Count);
-		mis.BotDead();
-		Assert.True(GameUI.me.popup.gameObject.activeSelf);
-		Assert.Equal("#[Wave]\n\r1\\2", GameUI.me.popup.txtCenter.text);
+		LayMisc();
+		var mission = StartEvent("Defense_1");
+		List<Mis_Bot> Men() => new List<Mis_Bot>(System.Array.FindAll(mission.GetComponentsInChildren<Mis_Bot>(), b => b.name.StartsWith("Target ") && b.created && b.created.isAlive));
+		for (int i = 0; i < 30 && Men().Count < 1; i++)
+			EngineLoop.Frame();
 		EngineLoop.Frames(2);
-		Assert.Equal(2, Targets().Count);
-		EngineLoop.Frames(10);
-		Assert.Equal(3, Targets().Count);
-		Assert.Empty(fsm.Fsm.Events);
-		mis.BotDead();
-		Assert.Equal(new[] { "Win" }, fsm.Fsm.Events);
+		Assert.Single(Men());
+		Men()[0].created.SetLive(0);
+		EngineLoop.Frames(2);
+		Assert.Equal("#[Wave]\n\r1\\2", GameUI.me.popup.txtCenter.text);
+		for (int i = 0; i < 100 && Men().Count < 2; i++)
+			EngineLoop.Frame();
+		EngineLoop.Frames(2);
+		Assert.Equal(2, Men().Count);
+		Assert.Null(MissionResultUI.me);
+		foreach (var man in Men())
+			man.created.SetLive(0);
+		EngineLoop.Frames(3);
+		Assert.True(MissionResultUI.me.misComplite.gameObject.activeSelf);
 	}
 
-	// R12: in the hold-speed mission the car must keep its speed between the limits; standing still past the delay
-	// kills the car.
+	// R12: the shipped hold-speed mission: getting into its car shows the speed meter; reaching the end point wins; a
+	// second run standing still past the delay (too slow) kills the car and fails.
 	[Fact]
-	public void R12_HoldSpeed_TooSlowPastTheDelayKillsTheCar()
+	public void R12_HoldSpeed_ReachingThePointWinsTooSlowKillsTheCar()
 	{
-		LayMisc(events: false);
-		var go = new GameObject("HoldSpeed");
-		go.SetActive(false);
-		go.transform.position = user.body_pos + new Vector3(6, 0, 0);
-		go.AddComponent<PlayMakerFSM>();
-		var car = Kit.Add<Mis_Car>(go, c => c.file_guid = "Sedan");
-		var mis = Kit.Add<Mis_HoldSpeed>(go, m =>
-		{
-			m.Car = car;
-			m.MinSpeed = 20;
-			m.MaxSpeed = 90;
-			m.DelayBeforeLoseWhenSpeedIsNormal = 0.5f;
-			m.SpeedMeterUi = Kit.Prefab<SpeedMeterUI>("SpeedMeter", (p, u) =>
-			{
-				Kit.Canvas(p);
-				Kit.Set(u, "_text", Hud.Text(p, "Text"));
-				Kit.Set(u, "_speedText", Kit.UI<Text>(p, "Speed"));
-				Kit.Set(u, "_progressRect", Kit.UI<Image>(Kit.UI(p, "Bar"), "Fill").rectTransform);
-			});
-		});
-		go.SetActive(true);
+		LayMisc();
+		var mission = StartEvent("Speed_1");
+		var fsm = mission.GetComponent<PlayMakerFSM>();
+		var mis = mission.GetComponentInChildren<Mis_Car>();
+		for (int i = 0; i < 20 && !mis.GetCreatedCar(); i++)
+			EngineLoop.Frame();
+		var car = mis.GetCreatedCar();
+		user.SetParentControl(car);
+		EngineLoop.Frames(2);
+		Assert.Equal("Hold", fsm.Fsm.ActiveState.name);
+		Assert.True(mission.GetComponentInChildren<SpeedMeterUI>().gameObject.activeSelf);
+		car.SetPosAndRot(mission.transform.Find("End").position + new Vector3(0, 0.6f, 0), Quaternion.identity);
+		EngineLoop.Frames(3);
+		Assert.Equal("Win", fsm.Fsm.ActiveState.name);
+		Assert.True(MissionResultUI.me.misComplite.gameObject.activeSelf);
+		MissionResultUI.me.misComplite.Complite();
 		EngineLoop.Frame();
-		mis.Init();
-		EngineLoop.Frames(15);
-		Assert.True(car.GetCreatedCar().isAlive);
-		EngineLoop.Frames(15);
-		Assert.True(car.GetCreatedCar().isDead);
+		Object.Destroy(MissionResultUI.me.gameObject);
+		user.SetParentControl(null);
+		EngineLoop.Frame();
+		user.SetPosAndRot(mis.transform.position + new Vector3(-4, 0, 0), Quaternion.identity);	// back at the start, by the car's point
+
+		mission = StartEvent("Speed_1");
+		fsm = mission.GetComponent<PlayMakerFSM>();
+		mis = mission.GetComponentInChildren<Mis_Car>();
+		for (int i = 0; i < 20 && !mis.GetCreatedCar(); i++)
+			EngineLoop.Frame();
+		car = mis.GetCreatedCar();
+		user.SetParentControl(car);
+		for (int i = 0; i < 300 && car.isAlive; i++)
+			EngineLoop.Frame();
+		Assert.True(car.isDead);
+		EngineLoop.Frames(2);
+		Assert.Equal("Fail", fsm.Fsm.ActiveState.name);
+		Assert.True(MissionResultUI.me.misFail.gameObject.activeSelf);
 	}
 
 	// R5: in a combat race the fire zone opens when the user drives through it: its wall goes, the user's car weapons
-	// are made and filled, and aiming is on; a car killed in this race flies up, comes back to 70 health after
-	// 2.5 s and respawns on the track a second later.
+	// are made and filled, and aiming is on; the car-weapon key opens the weapon wheel on the car's group; a car killed
+	// in this race flies up, comes back to 70 health after 2.5 s and respawns on the track a second later.
 	[Fact]
 	public void R5_CombatRace_FireZoneArmsTheCarsAndAKilledCarRespawns()
 	{
@@ -812,6 +855,12 @@ public class RaceTests : World
 		var car = (CarControl)user.parent_control;
 		Assert.True(user.input.ai.GetAiRacing().fire_to.enabled);
 		Assert.Contains(car.weapones, w => w.type == Weapone.Type.CarRocket && w.totalBulletsCount > 0);
+		Input.SetKey(KeyCode.Mouse1, true);	// the car-weapon key opens the weapon wheel on the car's group
+		EngineLoop.Frames(2);
+		Assert.True(GameUI.me.weaponeSelect.gameObject.activeSelf);
+		Assert.Equal(WeaponeSelect.SubType.Car, GameUI.me.weaponeSelect.subType);
+		Input.SetKey(KeyCode.Mouse1, false);
+		EngineLoop.Frame();
 
 		var botCar = (CarControl)bot.currentOrParent;
 		botCar.SetLive(0);
@@ -822,6 +871,31 @@ public class RaceTests : World
 		EngineLoop.Frames(55);
 		Assert.False(botCar.GetComponent<Race_CarKill>());
 		Assert.True(botCar.GetComponent<Race_CarRespaum>());
+	}
+
+	// W5: the combat race's pickups show once the fire zone opens; driving through the rocket pickup gives a car that
+	// spent its rockets one rocket, the key 30 health; a pickup hides once taken.
+	[Fact]
+	public void W5_RacePickups_ShowAfterTheFireZoneAndArmTheCar()
+	{
+		LayMisc();
+		var race = (Race)StartEvent("Fire_1");
+		GoAfterLoading();
+		var rocket = System.Array.Find(race.bonuses, b => b.type == Bonus.BonusType.BonusRoket);
+		var key = System.Array.Find(race.bonuses, b => b.type == Bonus.BonusType.BonusKey);
+		Assert.False(rocket.gameObject.activeSelf);
+		DriveTo(Object.FindObjectOfType<RaceFireZone>().transform);
+		var car = (CarControl)user.parent_control;
+		var rockets = car.GetWeapone(Weapone.Type.CarRocket);
+		rockets.totalBulletsCount = 0;	// spent
+		for (int i = 0; i < 100 && !rocket.GetComponent<Collider>().enabled; i++)
+			EngineLoop.Frame();
+		DriveTo(rocket.transform);
+		Assert.Equal(1, rockets.totalBulletsCount);
+		Assert.False(rocket.GetComponent<Collider>().enabled);
+		car.SetLive(50);
+		DriveTo(key.transform);
+		Assert.Equal(80, car.live);
 	}
 
 	// R2: a player who dies in a mission fails it: the fail window, no money, the event stays open; a second result is
