@@ -28,7 +28,9 @@ static class People
 				a.rootSpeedParameter = "move_y";
 				a.rootSpeed = 1.5f;
 				GunStates(a);
+				a.controllerStates.Add(new Animator.State { whileBool = "CarPeresadca", length = 1f, exitAtEnd = true, behaviours = new StateMachineBehaviour[] { new AnimDisableParametr { Param = "CarPeresadca" }, new AnimCarPeresadka() } });
 			});
+			Clips(model);
 			p.ik = Kit.Add<FullBodyBipedIK>(model);
 			var hips = Skeleton(model);
 			Transform Bone(HumanBodyBones b) => Find(hips, b.ToString());
@@ -114,6 +116,27 @@ static class People
 		var unset = new AnimDisableParametr { Param = "Weapone_Reload" };
 		a.controllerStates.Add(new Animator.State { whileBool = "Weapone_Shot", length = 0.1f, behaviours = new StateMachineBehaviour[] { new AnimWeaponeShot() } });
 		a.controllerStates.Add(new Animator.State { whileBool = "Weapone_Reload", length = 1f, exitAtEnd = true, behaviours = new StateMachineBehaviour[] { unset, new AnimWeaponeReload() } });
+	}
+
+	// The clips whose events move the human on (PlyaerAnimEventsReciver), by PlayerInCar's state "Car": getting in
+	// (1.5 s), pulling out the one who sits there first (2 s), getting out (the door at 0.2 s, on foot at 2.5 s);
+	// and the magnet bomb's throw ("Bomb" drawn, "Weapone_Shot"), played to its end once the fire key took it up.
+	static void Clips(GameObject model)
+	{
+		void Clip(float time, string method, bool toEnd, params string[] state)
+		{
+			var e = model.AddComponent<ClipEvent>();
+			e.time = time;
+			e.method = method;
+			e.toEnd = toEnd;
+			e.state = state;
+		}
+		string Car(PlayerInCar.CarState s) => "Car=" + (int)s;
+		Clip(1.5f, "car_end_enter", false, Car(PlayerInCar.CarState.CarStartEnter));
+		Clip(2f, "car_end_out", false, Car(PlayerInCar.CarState.OutOfCar));
+		Clip(0.2f, "car_start_exit", false, Car(PlayerInCar.CarState.StartCarExit));
+		Clip(2.5f, "car_end_exit", false, Car(PlayerInCar.CarState.StartCarExit));
+		Clip(0.3f, "AnimEvent_Shot", true, "Bomb=1", "Weapone_Shot=1");
 	}
 
 	// The ragdoll that PlayerGlobalData instantiates for a knocked-down human: one body for the hips that the

@@ -261,16 +261,15 @@ public class PlayerTests : World
 		Assert.Same(car, player.parent_control);
 		Assert.Equal(PlayerInCar.CarState.CarStartEnter, player.InCar.carState);
 		Assert.True(player.body_collider.isTrigger);
-		player.animator.gameObject.SendMessage("car_end_enter", null, SendMessageOptions.RequireReceiver);
-		EngineLoop.Frames(3);
+		for (int i = 0; i < 100 && player.InCar.carState == PlayerInCar.CarState.CarStartEnter; i++)
+			EngineLoop.Frame();
 		Assert.Equal(PlayerInCar.CarState.InCar, player.InCar.carState);
 		Assert.Same(player, wheel.who_sit_here);
 
 		Hold(KeyCode.E, 1);	// a tap: let go within 250 ms of the real clock
 		Assert.Equal(PlayerInCar.CarState.StartCarExit, player.InCar.carState);
-		player.animator.gameObject.SendMessage("car_start_exit", null, SendMessageOptions.RequireReceiver);
-		player.animator.gameObject.SendMessage("car_end_exit", null, SendMessageOptions.RequireReceiver);
-		EngineLoop.Frames(3);
+		for (int i = 0; i < 150 && player.parent_control; i++)
+			EngineLoop.Frame();
 		Assert.False(player.parent_control);
 		Assert.Equal(PlayerInCar.CarState.None, player.InCar.carState);
 		Assert.True((player.body_pos - car.body_pos).magnitude < 4);
