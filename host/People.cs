@@ -96,6 +96,28 @@ static class People
 		});
 	}
 
+	// The host's "near [metres]" line: the player's seat state and each car within 30 m or as asked (its distance, its bearing from the
+	// camera's forward, clockwise, its speed and who sits at its wheel), so that a user can walk to one.
+	internal static void Near(float metres)
+	{
+		var player = PlayerControl.curPlyaer;
+		if (!player)
+			return;
+		System.Console.WriteLine("host: player at " + player.body_pos + ", " + player.InCar.carState + (player.parent_control ? " in " + player.parent_control.name : ""));
+		var ahead = Cam.me.unityCam.transform.forward;
+		foreach (var c in Control.controls)
+		{
+			var to = c.body_pos - player.body_pos;
+			if (!c.ToCar() || !c.isActiveAndEnabled || to.magnitude > metres)
+				continue;
+			var seat = System.Array.Find(c.sitdowns, s => s.steering_wheel);
+			System.Console.WriteLine("host:   " + c.name + " " + to.magnitude.ToString("0.0") + " m at " + ((Yaw(to) - Yaw(ahead) + 540) % 360 - 180).ToString("0")
+				+ " deg, " + (c.body_linearW.magnitude * 3.6f).ToString("0") + " km/h" + (seat && seat.who_sit_here ? ", driven by " + seat.who_sit_here.name : ""));
+		}
+	}
+
+	static float Yaw(Vector3 v) => (float)System.Math.Atan2(v.x, v.z) * Mathf.Rad2Deg;
+
 	// The hit spheres on the skeleton's bones that a shot is tested against.
 	static PlayerShotsBones.Bone[] ShotBones(System.Func<HumanBodyBones, Transform> bone)
 	{

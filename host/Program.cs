@@ -64,6 +64,7 @@ static class Program
 			case "gui": GUI.Press(string.Join(" ", w.Skip(1))); break;
 			case "click": HostScenes.Click(string.Join(" ", w.Skip(1))); break;
 			case "scene": HostScenes.Print(); return;
+			case "near": People.Near(arg == "" ? 30 : float.Parse(arg)); return;
 			default: Console.WriteLine("host: unknown input line: " + line); return;
 		}
 		Run(1);

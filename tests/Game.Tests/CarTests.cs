@@ -157,26 +157,26 @@ public class CarTests : World
 		return door;
 	}
 
-	// C10: the player sits at the wheel (the car is handled by the user, handbrake off); E asks to get out, the
-	// exit clip's events (sent as the clip sends them) finish it: the seat is free and the empty car holds its handbrake.
+	// C10: beside a car, a tap of E takes the player to its wheel (the enter clip's end seats him: the car is
+	// handled by the user, handbrake off); another tap gets him out (the exit clip's events): the seat is free and
+	// the empty car holds its handbrake.
 	[Fact]
 	public void C10_EnterExit_PlayerTakesTheWheelAndGetsOutWithE()
 	{
 		var player = Play();
 		var car = CarWorld.Car(player.body_pos + new Vector3(3, 0, 0));
 		EngineLoop.Frames(5);
-		player.SetParentControl(car);
-		EngineLoop.Frames(5);
+		Hold(KeyCode.E, 1);	// a tap: let go within 250 ms of the real clock
+		for (int i = 0; i < 300 && player.InCar.carState != PlayerInCar.CarState.InCar; i++)
+			EngineLoop.Frame();
 		Assert.Same(player, car.hadnle_sit.who_sit_here);
+		EngineLoop.Frames(2);
 		Assert.True(car.nowHandleUser && player.body_collider.isTrigger);
 		Assert.Equal(0, car.ph_car.user_input.v_hadbreak);
-		Input.SetKey(KeyCode.E, true);
-		EngineLoop.Frame();	// a tap: let go within 250 ms of the real clock
-		Input.SetKey(KeyCode.E, false);
-		EngineLoop.Frames(3);
+		Hold(KeyCode.E, 1);
 		Assert.Equal(PlayerInCar.CarState.StartCarExit, player.InCar.carState);
-		player.animator.gameObject.SendMessage("car_start_exit", null, SendMessageOptions.RequireReceiver);
-		player.animator.gameObject.SendMessage("car_end_exit", null, SendMessageOptions.RequireReceiver);
+		for (int i = 0; i < 200 && player.parent_control; i++)
+			EngineLoop.Frame();
 		EngineLoop.Frames(3);
 		Assert.False(player.parent_control);
 		Assert.Null(car.hadnle_sit.who_sit_here);

@@ -77,7 +77,7 @@ public class WeaponTests : World
 		Assert.True(shooter.isMarkAsAnamyForCurUser > 0);
 	}
 
-	// W3: the magnet bomb thrown at a car (the throw clip's event sent as the clip sends it) sticks to it, the
+	// W3: the magnet bomb thrown at a car with the fire key (the throw clip's event) sticks to it, the
 	// detonator button (Q) shows, and pressing it from a safe distance blows the bomb up with the car.
 	[Fact]
 	public void W3_MagnetBomb_SticksToTheCarAndTheDetonatorBlowsItUp()
@@ -90,7 +90,9 @@ public class WeaponTests : World
 		ahead.y = 0;
 		var car = CarWorld.Car(player.body_pos + ahead.normalized * 3.5f, Quaternion.LookRotation(ahead).eulerAngles.y + 90);
 		EngineLoop.Frames(5);
-		player.animator.gameObject.SendMessage("AnimEvent_Shot", null, SendMessageOptions.RequireReceiver);
+		Hold(KeyCode.Mouse0, 1);
+		for (int i = 0; i < 100 && Bomb.ListActiveBombs.Count == 0; i++)
+			EngineLoop.Frame();
 		Assert.Equal(1, bomb.totalBulletsCount);
 		EngineLoop.Frames(30);
 		var thrown = Bomb.ListActiveBombs.Single();
