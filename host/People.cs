@@ -47,6 +47,8 @@ static class People
 				k.ik = p.ik;
 				k.ik_hand_left = Hold(go, "IK Hand Left", p);
 				k.ik_hand_right = Hold(go, "IK Hand Right", p);
+				k.ik_hand_left.handPoser = Kit.Add<HandPoser>(Bone(HumanBodyBones.LeftHand).gameObject);
+				k.ik_hand_right.handPoser = Kit.Add<HandPoser>(Bone(HumanBodyBones.RightHand).gameObject);
 				k.ik_body = Hold(go, "IK Body", p);
 				k.door_ik = Kit.Add<PlayerDoorIK>(go, d => d.player = p);
 				k.Aim = Kit.Add<AimIK>(model, a => a.solver.target = Kit.Child(model, "AimTarget").transform);

@@ -359,24 +359,36 @@ public class AiTests : World
 		NoErrors();
 	}
 
-	// A15: a hand given an IK target (a wheel, a door handle) reaches for it step by step (the effector's weight
-	// rises to 1, the full-body IK turns on, the hand's goal moves onto the target); without it the hand lets go.
+	// A15: getting into a car with E, the hands reach for their IK targets (the door's handle, then the wheel)
+	// step by step: an effector's weight rises to 1 with the full-body IK on; out of the car the hands let go.
 	[Fact]
-	public void A15_HandIK_ReachesForItsTargetAndLetsGo()
+	public void A15_HandIK_ReachesForTheDoorAndTheWheelWhileEntering()
 	{
 		var player = Game(5);
-		var hold = player.player_ik.ik_hand_left;
-		var handle = new GameObject("Handle").AddComponent<TargetIK>();
-		handle.transform.position = player.body_pos + new Vector3(-0.5f, 1.2f, 0.6f);
-		hold.AddTarget(handle);
-		EngineLoop.Frames(12);
-		Assert.Equal(1, hold.effector.positionWeight);
+		var car = CarWorld.Car(player.body_pos + new Vector3(3, 0, 0));
+		EngineLoop.Frames(5);
+		var hands = new[] { player.player_ik.ik_hand_left, player.player_ik.ik_hand_right };
+		Hold(KeyCode.E, 1);
+		float door = 0;
+		for (int i = 0; i < 300 && player.InCar.carState != PlayerInCar.CarState.InCar; i++)
+		{
+			EngineLoop.Frame();
+			door = Mathf.Max(door, hands.Where(h => h.targets.Contains(player.player_ik.door_ik)).Select(h => h.effector.positionWeight).DefaultIfEmpty().Max());
+		}
+		Assert.True(door > 0.5f, "door " + door);
+		var wheel = car.steringWheel.data;
+		float Off() => (hands[0].tr.position - wheel.ik_left.transform.position).magnitude;
+		for (int i = 0; i < 150 && (Off() >= 0.01f || hands[0].effector.positionWeight < 1); i++)
+			EngineLoop.Frame();	// the door is closed first, then the hand takes the wheel
+		Assert.Same(wheel.ik_left, hands[0].targets.Last());
+		Assert.Equal(1, hands[0].effector.positionWeight);
+		Assert.True(Off() < 0.01f, "off " + Off());
 		Assert.True(player.ik.enabled);
-		Assert.True((hold.tr.position - handle.transform.position).magnitude < 0.01f);
-		hold.RemoveTarget(handle);
-		EngineLoop.Frames(25);
-		Assert.Equal(0, hold.effector.positionWeight);
-		Assert.False(player.ik.enabled);
+		Hold(KeyCode.E, 1);
+		for (int i = 0; i < 300 && (player.parent_control || hands.Max(h => h.effector.positionWeight) > 0); i++)
+			EngineLoop.Frame();
+		Assert.False(player.parent_control);
+		Assert.Equal(0, hands.Max(h => h.effector.positionWeight));
 		NoErrors();
 	}
 
@@ -388,8 +400,10 @@ public class AiTests : World
 		var player = Game(5);
 		var car = CarWorld.Car(new Vector3(-90, 0, -94), 90);
 		EngineLoop.Frames(5);
-		player.SetParentControl(car);
-		EngineLoop.Frames(5);
+		player.SetPosAndRot(car.body_pos + new Vector3(0, 0, 3), player.body_rot);
+		Hold(KeyCode.E, 1);
+		for (int i = 0; i < 300 && player.InCar.carState != PlayerInCar.CarState.InCar; i++)
+			EngineLoop.Frame();
 		PoliceManager.me.Stars = 3;
 		Input.SetKey(KeyCode.W, true);
 		var barricade = PoliceRoadBarricade.me;
