@@ -173,7 +173,8 @@ static class Hud
 		});
 	}
 
-	// The seat selector: a canvas with one image for each seat and exit.
+	// The seat selector: a canvas with one image for each seat and exit, placed as the car's seats around the cursor
+	// (front seats up, back seats down, exits at the sides) for the mouse to point at, each with its select point.
 	internal static UI_SitSelect SitSelect()
 	{
 		return Kit.Prefab<UI_SitSelect>("UI_SitSelect", (go, s) =>
@@ -182,8 +183,13 @@ static class Hud
 			var root = Kit.UI(go, "Root");
 			s.tempCursor = Kit.UI(root, "Cursor").GetComponent<RectTransform>();
 			s.txt = Text(root, "Text");
+			var at = new[] { new Vector2(-70, 70), new Vector2(70, 70), new Vector2(-70, -70), new Vector2(70, -70), new Vector2(-100, 0), new Vector2(100, 0) };
 			for (var t = UI_SitSelect.Type.Sit_f_l; t < UI_SitSelect.Type.Count; t++)
-				Kit.UI<Image>(root, t.ToString());
+			{
+				var item = Kit.UI<Image>(root, t.ToString());
+				item.rectTransform.anchoredPosition = at[(int)t];
+				Kit.UI<Image>(item.gameObject, "selectPoint");
+			}
 		});
 	}
 

@@ -90,6 +90,7 @@ static class People
 				a.lShoulder = Bone(HumanBodyBones.LeftShoulder);
 				a.rShoulder = Bone(HumanBodyBones.RightShoulder);
 			});
+			Kit.Add<ClipMove>(model, m => m.hips = hips);
 			p.log = Kit.Add<ControlLog>(body, l => l.control = p);
 			p.meshes_loader = Kit.Add<MeshesLoader>(go, m => { m.control = p; m.res_name = "Male"; });
 			p.prefabName = "Male";
@@ -105,7 +106,7 @@ static class People
 		var player = PlayerControl.curPlyaer;
 		if (!player)
 			return;
-		System.Console.WriteLine("host: player at " + player.body_pos + ", " + player.InCar.carState + (player.parent_control ? " in " + player.parent_control.name : ""));
+		System.Console.WriteLine("host: player at " + player.body_pos + ", " + player.InCar.carState + (player.parent_control ? " in " + player.parent_control.name + ", seat " + (player.enterTo.sit_data ? player.enterTo.sit_data.name : "none") : ""));
 		var ahead = Cam.me.unityCam.transform.forward;
 		foreach (var c in Control.controls)
 		{

@@ -60,7 +60,7 @@ static class Program
 			case "quit": quit = true; return;
 			case "wait": Run(int.Parse(arg)); return;
 			case "key": Input.SetKey((KeyCode)Enum.Parse(typeof(KeyCode), arg, true), on); break;
-			case "axis": Input.SetAxis(arg, float.Parse(w[2], System.Globalization.CultureInfo.InvariantCulture)); break;
+			case "axis": Input.SetAxis(string.Join(" ", w.Skip(1).Take(w.Length - 2)), float.Parse(w[w.Length - 1], System.Globalization.CultureInfo.InvariantCulture)); break;
 			case "gui": GUI.Press(string.Join(" ", w.Skip(1))); break;
 			case "click": HostScenes.Click(string.Join(" ", w.Skip(1))); break;
 			case "scene": HostScenes.Print(); return;

@@ -102,7 +102,9 @@ public class PlayerEnterTo : MonoBehaviour
             this.player.InCar.stopEnterCar_WhenWeDropOutComplite = this.stopEnterCar_WhenWeDropOut_WhoSitHere;
             Control.SetParentData setParentData = Control.SetParentData.Def(this.enter_to_control, this.sitID, this._exitType);
             setParentData.needAnimEnter = this.MinusOneIfRightSit();
+            Sitdown.SitID peresadkaAfterSitID = this.needPeresadkaAfterSitID;
             this.ResetInterTo(this.exitType);
+            this.needPeresadkaAfterSitID = peresadkaAfterSitID;
             if ((bool)(UnityEngine.Object)this.player.net_control)
                 this.player.net_control.Send2Server_TrySetParent(setParentData);
             else

@@ -244,7 +244,8 @@ public class PlayerTests : World
 
 	// P4: asked to sit at the Sedan's wheel, the player walks to the driver's door on his own (the enter path
 	// presses forward in each physics step), takes the seat (the car is his parent, his body a trigger), the enter clip's end seats him;
-	// E gets him out again and the exit clip's end puts him back on foot beside the car.
+	// E gets him out again and the exit clip's end puts him back on foot beside the car. Held, E opens the seat
+	// selector: pointed at the passenger seat he gets in there, pointed at the driver's seat he moves over.
 	[Fact]
 	public void P4_EnterTo_WalksToTheDoorSitsAtTheWheelAndGetsOut()
 	{
@@ -272,8 +273,38 @@ public class PlayerTests : World
 			EngineLoop.Frame();
 		Assert.False(player.parent_control);
 		Assert.Equal(PlayerInCar.CarState.None, player.InCar.carState);
-		Assert.True((player.body_pos - car.body_pos).magnitude < 4);
+		Assert.InRange((player.body_pos - car.body_pos).magnitude, 1, 4);	// out through the door
+
+		var passenger = car.sitdowns.First(s => !s.steering_wheel);
+		for (int i = 0; i < 200 && player.player_ik.door_ik.GetCurState() != PlayerDoorIK.State.Unused; i++)
+			EngineLoop.Frame();	// the door closed behind him
+		Pick(UI_SitSelect.Type.Sit_f_r, 1);
+		for (int i = 0; i < 500 && !passenger.who_sit_here; i++)
+			EngineLoop.Frame();	// in by the near door, then over to the seat picked
+		Assert.Same(player, passenger.who_sit_here);
+		Pick(UI_SitSelect.Type.Sit_f_l, -1);
+		for (int i = 0; i < 100 && !wheel.who_sit_here; i++)
+			EngineLoop.Frame();
+		Assert.Same(player, wheel.who_sit_here);
+		Assert.Null(passenger.who_sit_here);
 		NoErrors();
+	}
+
+	// Holds E until the seat selector (shown after 250 ms of the real clock) points at the seat, the mouse moved
+	// up and to the side, then lets go.
+	static void Pick(UI_SitSelect.Type seat, float side)
+	{
+		Input.SetKey(KeyCode.E, true);
+		Input.SetAxis("Mouse X", side);
+		Input.SetAxis("Mouse Y", 1);
+		for (int i = 0; i < 200 && GameUI.me.sitSelect.txt.text != seat.ToString(); i++)
+		{
+			EngineLoop.Frame();
+			System.Threading.Thread.Sleep(5);
+		}
+		Input.SetAxis("Mouse X", 0);
+		Input.SetAxis("Mouse Y", 0);
+		Hold(KeyCode.E, 0);
 	}
 
 	static PlayerSkins.Item Skin(PlayerSkin.Type type, string name, PlayerSkins.Sex sex = PlayerSkins.Sex.Male) => PlayerSkins.me.GetGroup(type, sex).TryFindByName(name);
