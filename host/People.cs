@@ -99,8 +99,9 @@ static class People
 		});
 	}
 
-	// The host's "near [metres]" line: the player's seat state and each car within 30 m or as asked (its distance, its bearing from the
-	// camera's forward, clockwise, its speed and who sits at its wheel), so that a user can walk to one.
+	// The host's "near [metres]" line: the player's seat state and each car within 30 m or as asked (its distance,
+	// its bearing from the camera's forward, clockwise, its speed and who sits at its wheel), so that a user can
+	// walk to one.
 	internal static void Near(float metres)
 	{
 		var player = PlayerControl.curPlyaer;
