@@ -28,7 +28,9 @@ static class People
 				a.rootSpeedParameter = "move_y";
 				a.rootSpeed = 1.5f;
 				GunStates(a);
+				a.controllerStates.Add(new Animator.State { whileBool = "CarPeresadca", length = 1f, exitAtEnd = true, behaviours = new StateMachineBehaviour[] { new AnimDisableParametr { Param = "CarPeresadca" }, new AnimCarPeresadka() } });
 			});
+			Clips(model);
 			p.ik = Kit.Add<FullBodyBipedIK>(model);
 			var hips = Skeleton(model);
 			Transform Bone(HumanBodyBones b) => Find(hips, b.ToString());
@@ -45,6 +47,8 @@ static class People
 				k.ik = p.ik;
 				k.ik_hand_left = Hold(go, "IK Hand Left", p);
 				k.ik_hand_right = Hold(go, "IK Hand Right", p);
+				k.ik_hand_left.handPoser = Kit.Add<HandPoser>(Bone(HumanBodyBones.LeftHand).gameObject);
+				k.ik_hand_right.handPoser = Kit.Add<HandPoser>(Bone(HumanBodyBones.RightHand).gameObject);
 				k.ik_body = Hold(go, "IK Body", p);
 				k.door_ik = Kit.Add<PlayerDoorIK>(go, d => d.player = p);
 				k.Aim = Kit.Add<AimIK>(model, a => a.solver.target = Kit.Child(model, "AimTarget").transform);
@@ -86,6 +90,7 @@ static class People
 				a.lShoulder = Bone(HumanBodyBones.LeftShoulder);
 				a.rShoulder = Bone(HumanBodyBones.RightShoulder);
 			});
+			Kit.Add<ClipMove>(model, m => m.hips = hips);
 			p.log = Kit.Add<ControlLog>(body, l => l.control = p);
 			p.meshes_loader = Kit.Add<MeshesLoader>(go, m => { m.control = p; m.res_name = "Male"; });
 			p.prefabName = "Male";
@@ -93,6 +98,29 @@ static class People
 			p.view.Vitality = 100;
 		});
 	}
+
+	// The host's "near [metres]" line: the player's seat state and each car within 30 m or as asked (its distance,
+	// its bearing from the camera's forward, clockwise, its speed and who sits at its wheel), so that a user can
+	// walk to one.
+	internal static void Near(float metres)
+	{
+		var player = PlayerControl.curPlyaer;
+		if (!player)
+			return;
+		System.Console.WriteLine("host: player at " + player.body_pos + ", " + player.InCar.carState + (player.parent_control ? " in " + player.parent_control.name + ", seat " + (player.enterTo.sit_data ? player.enterTo.sit_data.name : "none") : ""));
+		var ahead = Cam.me.unityCam.transform.forward;
+		foreach (var c in Control.controls)
+		{
+			var to = c.body_pos - player.body_pos;
+			if (!c.ToCar() || !c.isActiveAndEnabled || to.magnitude > metres)
+				continue;
+			var seat = System.Array.Find(c.sitdowns, s => s.steering_wheel);
+			System.Console.WriteLine("host:   " + c.name + " " + to.magnitude.ToString("0.0") + " m at " + ((Yaw(to) - Yaw(ahead) + 540) % 360 - 180).ToString("0")
+				+ " deg, " + (c.body_linearW.magnitude * 3.6f).ToString("0") + " km/h" + (seat && seat.who_sit_here ? ", driven by " + seat.who_sit_here.name : ""));
+		}
+	}
+
+	static float Yaw(Vector3 v) => (float)System.Math.Atan2(v.x, v.z) * Mathf.Rad2Deg;
 
 	// The hit spheres on the skeleton's bones that a shot is tested against.
 	static PlayerShotsBones.Bone[] ShotBones(System.Func<HumanBodyBones, Transform> bone)
@@ -114,6 +142,27 @@ static class People
 		var unset = new AnimDisableParametr { Param = "Weapone_Reload" };
 		a.controllerStates.Add(new Animator.State { whileBool = "Weapone_Shot", length = 0.1f, behaviours = new StateMachineBehaviour[] { new AnimWeaponeShot() } });
 		a.controllerStates.Add(new Animator.State { whileBool = "Weapone_Reload", length = 1f, exitAtEnd = true, behaviours = new StateMachineBehaviour[] { unset, new AnimWeaponeReload() } });
+	}
+
+	// The clips whose events move the human on (PlyaerAnimEventsReciver), by PlayerInCar's state "Car": getting in
+	// (1.5 s), pulling out the one who sits there first (2 s), getting out (the door at 0.2 s, on foot at 2.5 s);
+	// and the magnet bomb's throw ("Bomb" drawn, "Weapone_Shot"), played to its end once the fire key took it up.
+	static void Clips(GameObject model)
+	{
+		void Clip(float time, string method, bool toEnd, params string[] state)
+		{
+			var e = model.AddComponent<ClipEvent>();
+			e.time = time;
+			e.method = method;
+			e.toEnd = toEnd;
+			e.state = state;
+		}
+		string Car(PlayerInCar.CarState s) => "Car=" + (int)s;
+		Clip(1.5f, "car_end_enter", false, Car(PlayerInCar.CarState.CarStartEnter));
+		Clip(2f, "car_end_out", false, Car(PlayerInCar.CarState.OutOfCar));
+		Clip(0.2f, "car_start_exit", false, Car(PlayerInCar.CarState.StartCarExit));
+		Clip(2.5f, "car_end_exit", false, Car(PlayerInCar.CarState.StartCarExit));
+		Clip(0.3f, "AnimEvent_Shot", true, "Bomb=1", "Weapone_Shot=1");
 	}
 
 	// The ragdoll that PlayerGlobalData instantiates for a knocked-down human: one body for the hips that the

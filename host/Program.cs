@@ -63,7 +63,7 @@ static class Program
 			case "wait": Run(int.Parse(arg)); return;
 			case "key": Input.SetKey((KeyCode)Enum.Parse(typeof(KeyCode), arg, true), on); break;
 			case "pad": Input.SetJoysticks(w.Skip(1).ToArray()); break;
-			case "axis": Input.SetAxis(arg, float.Parse(w[2], System.Globalization.CultureInfo.InvariantCulture)); break;
+			case "axis": Input.SetAxis(string.Join(" ", w.Skip(1).Take(w.Length - 2)), float.Parse(w[w.Length - 1], System.Globalization.CultureInfo.InvariantCulture)); break;
 			case "gui": GUI.Press(string.Join(" ", w.Skip(1))); break;
 			case "click": HostScenes.Click(string.Join(" ", w.Skip(1))); break;
 			case "scene": HostScenes.Print(); return;
@@ -71,6 +71,7 @@ static class Program
 			case "say": Online.Say(int.Parse(arg), string.Join(" ", w.Skip(2))); break;
 			case "players": Online.Print(); return;
 			case "set": Inspector.Set(arg, w.Length > 2 ? w[2] : "", w.Length > 3 ? w[3] : ""); break;
+			case "near": People.Near(arg == "" ? 30 : float.Parse(arg)); return;
 			default: Console.WriteLine("host: unknown input line: " + line); return;
 		}
 		Run(1);
