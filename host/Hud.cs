@@ -187,8 +187,9 @@ static class Hud
 		});
 	}
 
-	// The touch HUD (Nuligine's menuTouchs, made on the first touch or by the Esc menu's "edit touches"): the walk
-	// button, the D-pad and the layout editor, with the default layouts of the game's Resources.
+	// The touch HUD (Nuligine's menuTouchs, made on the first touch or by the Esc menu's "edit touches"): the buttons
+	// of the default layouts of the game's Resources, the D-pad and the layout editor (its Show button shows Done,
+	// Default and Cancel).
 	internal static Touchs Touchs()
 	{
 		return Kit.Prefab<Touchs>("Touchs", (go, t) =>
@@ -196,22 +197,31 @@ static class Hud
 			Kit.Canvas(go);
 			t.prefsFile = Resources.Load<TextAsset>("Touchs");
 			t.RotateCamSpeed = AnimationCurve.Linear(0, 0, 1, 1);
-			var walk = Kit.UI<RawImage>(go, "Walk").gameObject;
-			TopLeft(walk);
-			Kit.Add<TouchBut>(walk, b => b.but = InputBut.But.Human_Walk);
+			foreach (var but in new[] { InputBut.But.Human_Walk, InputBut.But.Human_Jump, InputBut.But.Human_Fire, InputBut.But.EnterToVehice,
+				InputBut.But.Car_Gaz, InputBut.But.Car_Tormoz, InputBut.But.Car_Left, InputBut.But.Car_Right })
+			{
+				var b = Kit.UI<RawImage>(go, but.ToString()).gameObject;
+				TopLeft(b);
+				Kit.Add<TouchBut>(b, x => x.but = but);
+			}
 			var pad = Kit.UI<Image>(go, "DPad").gameObject;
 			TopLeft(pad);
 			Kit.Add<TouchDpad>(pad, d =>
 			{
 				d.CursorRoot = Kit.UI(pad, "CursorRoot").GetComponent<RectTransform>();
 				d.Cursor = Kit.UI<Image>(d.CursorRoot.gameObject, "Cursor").rectTransform;
+				d.test_canUpdatePos = true;
 			});
 			var edit = Kit.UI(go, "Edit");
 			Kit.Add<TouchsEdit>(edit, e =>
 			{
 				e.showImg = Kit.UI<Image>(edit, "Show");
 				e.EditUnder = Kit.UI<Image>(edit, "Under");
+				Kit.Bind(Kit.Add<MenuButtonEvent>(e.showImg.gameObject), "OnClickEvent", e, "ShowEditButtons");
 				e.rootButtons = Kit.UI(edit, "Buttons").GetComponent<RectTransform>();
+				Menu.Button(e.rootButtons.gameObject, "Done", e, "EditFinish");
+				Menu.Button(e.rootButtons.gameObject, "Default", e, "ToDef");
+				Menu.Button(e.rootButtons.gameObject, "Cancel", e, "Cansel");
 				var size = Kit.UI(edit, "Size");
 				e.size = Kit.Add<MenuSliderPanel>(size, sl =>
 				{

@@ -47,6 +47,8 @@ static class Program
 		}
 	}
 
+	static float F(string s) => float.Parse(s, System.Globalization.CultureInfo.InvariantCulture);
+
 	// One input line, then one frame (or the frames asked for).
 	static void Do(string line)
 	{
@@ -61,6 +63,9 @@ static class Program
 			case "wait": Run(int.Parse(arg)); return;
 			case "key": Input.SetKey((KeyCode)Enum.Parse(typeof(KeyCode), arg, true), on); break;
 			case "axis": Input.SetAxis(arg, float.Parse(w[2], System.Globalization.CultureInfo.InvariantCulture)); break;
+			case "touch": Input.SetTouches(w.Length < 3 ? null : new[] { new Touch { fingerId = 1, position = new Vector2(F(w[1]), F(w[2])),
+				phase = w.Length > 3 ? (TouchPhase)Enum.Parse(typeof(TouchPhase), w[3], true) : TouchPhase.Began, tapCount = w.Length > 4 ? int.Parse(w[4]) : 1 } }); break;
+			case "mouse": Input.SetMouse(new Vector2(F(w[1]), F(w[2]))); break;
 			case "gui": GUI.Press(string.Join(" ", w.Skip(1))); break;
 			case "click": HostScenes.Click(string.Join(" ", w.Skip(1))); break;
 			case "scene": HostScenes.Print(); return;

@@ -193,7 +193,7 @@ public class UiTests : World
 	}
 
 	[Fact]
-	public void U6_Touchs_FirstTouchShowsTheHudAndItsButtonPressesTheButton()
+	public void U6_Touchs_FirstTouchShowsTheHudItsButtonAndDpadMoveThePlayer()
 	{
 		var player = Play();
 		Touch(new Vector2(10, 10), TouchPhase.Began);
@@ -208,17 +208,27 @@ public class UiTests : World
 		Touch(Center(walk), TouchPhase.Ended);
 		EngineLoop.Frame();
 		Assert.False(player.input.buts.isPressed(InputBut.But.Human_Walk));
+
+		var at = Center(touchs.dPad);	// the D-pad pushed up walks the player
+		var from = player.body_pos;
+		Touch(at, TouchPhase.Began);
+		Touch(at + new Vector2(0, 40), TouchPhase.Moved);
+		for (int i = 0; i < 100 && (player.body_pos - from).magnitude < 1; i++)
+			EngineLoop.Frame();
+		Assert.True(player.input.buts.dPadValue.y > 0.5f);
+		Assert.True((player.body_pos - from).magnitude > 1);
+		Touch(at, TouchPhase.Ended);
+		Assert.Equal(Vector2.zero, player.input.buts.dPadValue);
 	}
 
-	// A triple tap at the top centre opens the layout editor; a button dragged there and "done" is saved and
-	// the next HUD lays it there; "default" goes back to the shipped layout.
+	// A triple tap at the top centre opens the layout editor; a button dragged there and "Done" is saved and
+	// the next HUD lays it there; "Cancel" puts back a move; "Default" goes back to the shipped layout.
 	[Fact]
 	public void U6_TouchsEdit_LayoutIsSavedAndLoadsBack()
 	{
 		Play();
 		GameUI.me.UpTouchsIfNeed(true);
 		var touchs = GameUI.me.touchs;
-		var edit = touchs.GetComponentInChildren<TouchsEdit>(true);
 		var top = new Vector2(Screen.width / 2, Screen.height * 0.9f);
 		Touch(top, TouchPhase.Began, 3);
 		Touch(top, TouchPhase.Ended, 3);
@@ -226,14 +236,9 @@ public class UiTests : World
 		Assert.Equal(0f, Time.timeScale);
 
 		var walk = touchs.buts.First(b => b.but == InputBut.But.Human_Walk);
-		Input.SetMouse(Center(walk));
-		Input.SetKey(KeyCode.Mouse0, true);
-		EngineLoop.Frame();
-		Input.SetMouse(new Vector2(Screen.width * 0.5f, Screen.height * 0.5f));
-		EngineLoop.Frame();
-		Input.SetKey(KeyCode.Mouse0, false);
-		EngineLoop.Frame();
-		edit.EditFinish();
+		Drag(Center(walk), new Vector2(Screen.width * 0.5f, Screen.height * 0.5f));
+		Click("Show");
+		Click("Done");
 		Assert.False(TouchsEdit.isOpen);
 		Assert.Equal(0.5f, walk.pos.x, 2);
 		Assert.Contains("Human_Walk x=\"0.5", PlayerPrefs.GetString("Touchs"));
@@ -243,9 +248,29 @@ public class UiTests : World
 		GameUI.me.UpTouchsIfNeed(true);
 		walk = GameUI.me.touchs.buts.First(b => b.but == InputBut.But.Human_Walk);
 		Assert.Equal(0.5f, walk.pos.x, 2);
-		GameUI.me.touchs.GetComponentInChildren<TouchsEdit>(true).ToDef();
+		GameUI.me.touchs.StartEdit();
+		Drag(Center(walk), new Vector2(Screen.width * 0.3f, Screen.height * 0.5f));
+		Assert.Equal(0.3f, walk.pos.x, 2);
+		Click("Show");
+		Click("Cancel");
+		Assert.Equal(0.5f, walk.pos.x, 2);
+		GameUI.me.touchs.StartEdit();
+		Click("Show");
+		Click("Default");
+		Assert.False(TouchsEdit.isOpen);
 		Assert.Equal(0.89f, walk.pos.x, 2);
 		Assert.False(PlayerPrefs.HasKey("Touchs"));
+	}
+
+	static void Drag(Vector2 from, Vector2 to)
+	{
+		Input.SetMouse(from);
+		Input.SetKey(KeyCode.Mouse0, true);
+		EngineLoop.Frame();
+		Input.SetMouse(to);
+		EngineLoop.Frame();
+		Input.SetKey(KeyCode.Mouse0, false);
+		EngineLoop.Frame();
 	}
 
 	[Fact]

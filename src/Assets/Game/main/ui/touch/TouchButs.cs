@@ -277,6 +277,8 @@ public class TouchBut :TouchItem{
 
             if (but == InputBut.But.CarShop)
                 return !copy_tr_from.gameObject.activeSelf;
+            if (but > InputBut.But.VehicleBegin && but < InputBut.But.HumanBegin)
+                return false;
            }
 
 		if (but < InputBut.But.Human_Fire || but > InputBut.But.Human_Jump)
