@@ -154,10 +154,13 @@ static class Hud
 		});
 	}
 
-	// The weapon wheel: a canvas, its root, and the sub-group button (its image, ring and label) that each group is
-	// copied from.
-	internal static WeaponeSelect WeaponeSelect()
+	// The weapon wheel: a canvas, its root, the ring of slots (each with its hit area) and the items on them: the
+	// player's weapons and the gun shop, and the car radio's stations (known by their sprites); the sub-group
+	// button (its image, ring and label) that each group is copied from.
+	internal static WeaponeSelect WeaponeSelect(RadioStation[] stations)
 	{
+		string[] weapones = { "Player_Hand", "Player_Gun", "Player_Uzi", "Player_Ak47", "Player_Bomb", "Player_M4A1", "Player_MP5",
+			"Player_Deagle", "Player_Famas", "Player_Bison", "Player_Usp", "Player_Chainsaw", "Player_GunShop" };
 		return Kit.Prefab<WeaponeSelect>("WeaponeSelect", (go, w) =>
 		{
 			Kit.Canvas(go);
@@ -170,6 +173,30 @@ static class Hud
 			Kit.UI<Image>(group, "round");
 			Kit.Add<MenuButtonEvent>(group, b => b.text = Text(group, "Text"));
 			w.subGroup = group.GetComponent<RectTransform>();
+			w.baseImages = new Image[weapones.Length];
+			for (int i = 0; i < weapones.Length; i++)
+			{
+				var at = Quaternion.Euler(0, 0, -360f * i / weapones.Length) * new Vector3(0, 200);
+				w.baseImages[i] = Kit.UI<Image>(root, "Slot" + i, img => img.rectTransform.anchoredPosition = at);
+				Kit.UI<Image>(w.baseImages[i].gameObject, "Hit");
+				SelectItem(root, weapones[i], weapones[i], at, null);
+				if (i < stations.Length)
+					SelectItem(root, stations[i].name, "Car_Radio", at, stations[i].sprite);
+			}
+		});
+	}
+
+	static void SelectItem(GameObject root, string name, string subType, Vector2 at, Sprite sprite)
+	{
+		var go = Kit.UI<Image>(root, name, img =>
+		{
+			img.sprite = sprite;
+			img.rectTransform.anchoredPosition = at;
+		}).gameObject;
+		Kit.Add<WeaponeSelectItem>(go, i =>
+		{
+			i.SubTypeStr = subType;
+			i.txt = name;
 		});
 	}
 

@@ -37,7 +37,7 @@ static class Misc
 		var music = Kit.Obj("MusicPlayer");
 		Kit.Add<AudioSource>(music);
 		Kit.Add<MusicPlayer>(music, m => m.musicsList = new[] { AudioClip.Create("Music1", 44100 * 60, 2, 44100, false), AudioClip.Create("Music2", 44100 * 60, 2, 44100, false) });
-		Sounds.Radio();
+		var stations = Sounds.Radio();
 		Kit.Add<PlayerSkins>(Kit.Obj("PlayerSkins"), s =>
 		{
 			s.male.sexType = PlayerSkins.Sex.Male;
@@ -79,7 +79,7 @@ static class Misc
 			g.SplitScreenUI = Hud.SplitScreenUI();
 			g.miniMap = Hud.MiniMap();
 			g.WeaponeUiTool = Hud.WeaponeTool();
-			g.weaponeSelect = Hud.WeaponeSelect();
+			g.weaponeSelect = Hud.WeaponeSelect(stations);
 			g.sitSelect = Hud.SitSelect();
 		});
 		Menu.Loading();

@@ -62,7 +62,7 @@ static class Program
 			case "quit": quit = true; return;
 			case "wait": Run(int.Parse(arg)); return;
 			case "key": Input.SetKey((KeyCode)Enum.Parse(typeof(KeyCode), arg, true), on); break;
-			case "axis": Input.SetAxis(arg, float.Parse(w[2], System.Globalization.CultureInfo.InvariantCulture)); break;
+			case "axis": Input.SetAxis(string.Join(" ", w.Skip(1).Take(w.Length - 2)), F(w[w.Length - 1])); break;
 			case "touch": Input.SetTouches(w.Length < 3 ? null : new[] { new Touch { fingerId = 1, position = new Vector2(F(w[1]), F(w[2])),
 				phase = w.Length > 3 ? (TouchPhase)Enum.Parse(typeof(TouchPhase), w[3], true) : TouchPhase.Began, tapCount = w.Length > 4 ? int.Parse(w[4]) : 1 } }); break;
 			case "mouse": Input.SetMouse(new Vector2(F(w[1]), F(w[2]))); break;

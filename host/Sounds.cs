@@ -6,18 +6,24 @@ static class Sounds
 {
 	internal const string Scene = "Sound";
 
-	// The car radio: its speaker and two stations, each a list of songs (blank clips of a song's length).
-	internal static void Radio()
+	// The car radio: its speaker and two stations, each a list of songs (blank clips of a song's length) and the
+	// sprite that the weapon wheel's radio items pick it by.
+	internal static RadioStation[] Radio()
 	{
 		var go = Kit.Obj("Radio");
 		Kit.Add<AudioSource>(go);
 		foreach (var name in new[] { "Rock", "Pop" })
-			Kit.Add<RadioStation>(Kit.Child(go, name), st => st.musics = new[]
+			Kit.Add<RadioStation>(Kit.Child(go, name), st =>
 			{
-				new RadioStation.Item { clip = AudioClip.Create(name + "1", 44100 * 180, 2, 44100, false) },
-				new RadioStation.Item { clip = AudioClip.Create(name + "2", 44100 * 200, 2, 44100, false) },
+				st.musics = new[]
+				{
+					new RadioStation.Item { clip = AudioClip.Create(name + "1", 44100 * 180, 2, 44100, false) },
+					new RadioStation.Item { clip = AudioClip.Create(name + "2", 44100 * 200, 2, 44100, false) },
+				};
+				st.sprite = Sprite.Create(new Texture2D(1, 1) { name = name }, new Rect(0, 0, 1, 1), Vector2.zero);
 			});
 		Kit.Add<global::Radio>(go);
+		return go.GetComponentsInChildren<RadioStation>(true);
 	}
 
 	// The Scenes object of "Misc" that streams scene "Sound" in (a game server leaves it out: it plays no sound).

@@ -252,20 +252,33 @@ public class WeaponTests : World
 		return page.GetComponent<GunShop>();
 	}
 
-	// W9: holding the weapon button (right mouse) opens the radial quick menu and pauses the game; letting go
-	// closes it and the game runs on.
+	// W9: holding the weapon button (right mouse) opens the radial quick menu and pauses the game; the mouse
+	// moved towards an owned gun's slot picks it, and letting go closes the menu with that gun in hand.
 	[Fact]
-	public void W9_RadialMenu_HoldingTheWeaponButtonPausesTheGame()
+	public void W9_RadialMenu_HoldingTheWeaponButtonPausesTheGameAndSwitchesTheGun()
 	{
 		var player = Play();
+		player.SetSelectWeapone(player.TakeGun(Weapone.Type.Player_Uzi, 50, false));
+		var deagle = player.TakeGun(Weapone.Type.Player_Deagle, 10, false);
+		Assert.NotSame(deagle, player.selectWeapone);
 		Input.SetKey(KeyCode.Mouse1, true);
 		EngineLoop.Frames(3);
 		Assert.True(WeaponeSelect.isStartSelect);
 		Assert.Equal(0, Time.timeScale);
+		var wheel = GameUI.me.weaponeSelect;
+		var item = wheel.GetComponentsInChildren<WeaponeSelectItem>().Single(i => i.name == "Player_Deagle");
+		var to = item.rect.anchoredPosition.normalized;
+		Input.SetAxis("Mouse X", to.x);
+		Input.SetAxis("Mouse Y", to.y);
+		for (int i = 0; i < 100 && wheel.lastSelectImage != item.NearImg; i++)
+			EngineLoop.Frame();
+		Input.SetAxis("Mouse X", 0);
+		Input.SetAxis("Mouse Y", 0);
 		Input.SetKey(KeyCode.Mouse1, false);
 		EngineLoop.Frames(3);
 		Assert.False(WeaponeSelect.isStartSelect);
 		Assert.Equal(1, Time.timeScale);
+		Assert.Same(deagle, player.selectWeapone);
 	}
 
 	// W7: the guns the player owns are saved (PlayerPrefs "ownWeapone", Base64 XML) when one is taken, and the
