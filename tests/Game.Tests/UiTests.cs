@@ -490,7 +490,7 @@ public class UiTests : World
 	}
 
 	[Fact]
-	public void U11_Radio_PlaysAStationInTheCarAndFadesOutOnLeaving()
+	public void U11_Radio_PlaysAStationInTheCarTheWheelPicksAnotherAndFadesOutOnLeaving()
 	{
 		var player = Play();
 		var car = CarWorld.Car(player.body_pos + new Vector3(3, 0, 0));
@@ -502,6 +502,24 @@ public class UiTests : World
 		Assert.Contains(speaker.clip.name, new[] { "Rock1", "Rock2", "Pop1", "Pop2" });
 		Assert.Equal(car.curRadio.name, speaker.clip.name.TrimEnd('1', '2'));
 		Assert.Equal(1f, speaker.volume, 2);
+
+		var other = car.curRadio.name == "Rock" ? "Pop" : "Rock";	// the weapon wheel's radio group picks the other station
+		Input.SetKey(KeyCode.Mouse1, true);
+		EngineLoop.Frames(3);
+		var wheel = GameUI.me.weaponeSelect;
+		Hold(KeyCode.UpArrow, 1);
+		var item = wheel.GetComponentsInChildren<WeaponeSelectItem>().Single(i => i.name == other);
+		var to = item.rect.anchoredPosition.normalized;
+		Input.SetAxis("Mouse X", to.x);
+		Input.SetAxis("Mouse Y", to.y);
+		for (int i = 0; i < 100 && wheel.lastSelectImage != item.NearImg; i++)
+			EngineLoop.Frame();
+		Input.SetAxis("Mouse X", 0);
+		Input.SetAxis("Mouse Y", 0);
+		Input.SetKey(KeyCode.Mouse1, false);
+		EngineLoop.Frames(3);
+		Assert.Equal(other, car.curRadio.name);
+		Assert.Equal(other, speaker.clip.name.TrimEnd('1', '2'));
 
 		player.SetParentControl(null);
 		EngineLoop.Frames(20);

@@ -504,7 +504,7 @@ public class Control : MonoBehaviour, InputBut.IEvent {
 			}
 		} else if(but == butWeaponeSelect) {
 			if(canShowSomeMenu())
-				GameUI.me.weaponeSelect.SetVisible(isStart && !FlyCamera.me, input);
+				GameUI.me.weaponeSelect.SetVisible(isStart && !FlyCamera.me, GetHandleInput());
 		} else if(but == InputBut.But.EnterToVehice) {
 			if(canShowSomeMenu())
 				GameUI.me.sitSelect.SetVisible(isStart && !FlyCamera.me, input);
