@@ -1,5 +1,5 @@
-// The city's scenes, streamed in by the Scenes objects of "Misc" when the camera comes near: the road graph
-// and the spawn points (hospital, online spawn). The ground is GroundLoader's tiles (Resources "Ground/").
+// The city's scenes, streamed in by the Scenes objects of "Misc" when the camera comes near: the road graph,
+// the spawn points (hospital, online spawn) and the home garage. The ground is GroundLoader's tiles (Resources "Ground/").
 using UnityEngine;
 
 static class City
@@ -15,6 +15,7 @@ static class City
 		Object.Instantiate(Resources.Load<GameObject>("AI/CityRoads")).name = "CityRoads";
 		Spawn("Hospital", SpawnPos.Type.Hospital, new Vector3(90, 0.1f, 110));
 		Spawn("NetPos", SpawnPos.Type.NetPos, new Vector3(0, 0.1f, -110));
+		Garages.Lay(home + new Vector3(0, -0.1f, 31));
 	}
 
 	static void Spawn(string name, SpawnPos.Type type, Vector3 pos)

@@ -182,17 +182,19 @@ static class Races
 			{
 				l.baseCarItem = Kit.UI<CarUI_ScrollList_Item>(list, "Car", i =>
 				{
+					Kit.Add<Image>(i.gameObject);
 					i.carNameTxt = Hud.Text(i.gameObject, "Name");
 					i.idx = Kit.UI<Text>(i.gameObject, "Idx");
 					i.carImg = Kit.UI<LoadTextureFromResource>(i.gameObject, "Img");
 					i.nowSelected = Kit.UI<Image>(i.gameObject, "Selected");
 				});
+				Kit.Bind(l.baseCarItem, "OnClickEvent", l.baseCarItem, "PressEvent");
 			});
-			a.delivery_slow = Kit.UI<MenuButton>(go, "Slow");
-			a.delivery_normal = Kit.UI<MenuButton>(go, "Normal");
-			a.delivery_fast = Kit.UI<MenuButton>(go, "Fast");
+			a.delivery_slow = Delivery(go, "Slow", a);
+			a.delivery_normal = Delivery(go, "Normal", a);
+			a.delivery_fast = Delivery(go, "Fast", a);
 			a.watchLoading = Kit.UI<Image>(go, "WatchLoading");
-			a.watch = Kit.UI<MenuButton>(go, "Watch");
+			a.watch = Delivery(go, "Watch", a);
 			a.delivering = Kit.UI<RectTransform>(go, "Delivering");
 			a.progress = Kit.UI<RectTransform>(a.delivering.gameObject, "Progress", r => r.sizeDelta = new Vector2(300, 20));
 			a.selectCarName = Kit.UI<Text>(go, "CarName");
@@ -202,5 +204,13 @@ static class Races
 			Kit.Set(a, "delivery_closed_progress", Kit.UI<RectTransform>(closed, "Progress"));
 		});
 		Kit.Bind(Menu.Button(phone.homeRoot, "DeliveryCar"), "OnClickEvent", phone, "AppPressed", app);
+	}
+
+	// A delivery option: its click hands the button to App_DeliveryCar.Delivery.
+	static MenuButton Delivery(GameObject app, string name, App_DeliveryCar target)
+	{
+		var button = Menu.Button(app, name);
+		Kit.Bind(button, "OnClickEvent", target, "Delivery", button);
+		return button;
 	}
 }

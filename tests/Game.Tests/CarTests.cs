@@ -112,7 +112,7 @@ public class CarTests : World
 		Assert.Same(player.input, car.inputOwner);
 		Assert.Equal(tuned.carMaterial.body.color, car.carMaterial.body.color);
 
-		var door = Garage(player.body_pos + new Vector3(0, 0, 20));
+		var door = GarageDoor.arr.Single();	// the home garage that the city lays
 		player.SetPosAndRot(door.sphere.transform.position, player.body_rot);
 		EngineLoop.Frames(3);
 		Assert.Same(door, MenuEsc.me.nowSelectCarForGarage);
@@ -122,39 +122,6 @@ public class CarTests : World
 		player.SetPosAndRot(door.transform.position, player.body_rot);
 		EngineLoop.Frames(3);
 		Assert.True(door.doorAnimator.GetBool("open"));
-	}
-
-	// A home garage (scene data): its door zone, the sphere before it that opens the car menu, the place where
-	// the car appears and the box checked for cars left inside.
-	static GarageDoor Garage(Vector3 at)
-	{
-		var go = new GameObject("Garage");
-		go.SetActive(false);
-		go.transform.position = at;
-		go.AddComponent<BoxCollider>().isTrigger = true;
-		var door = go.AddComponent<GarageDoor>();
-		door.door = new GameObject("Door").transform;
-		door.door.SetParent(go.transform, false);
-		door.doorAnimator = door.door.gameObject.AddComponent<Animator>();
-		door.openSound = go.AddComponent<AudioSource>();
-		door.closeSound = go.AddComponent<AudioSource>();
-		door.spawnCarPos = new GameObject("SpawnCar").transform;
-		door.spawnCarPos.SetParent(go.transform, false);
-		door.spawnCarPos.localPosition = new Vector3(0, 0, 6);
-		door.removeWhoInsideBox = new GameObject("Inside").transform;
-		door.removeWhoInsideBox.SetParent(go.transform, false);
-		door.removeWhoInsideBox.localPosition = new Vector3(0, 1, 6);
-		door.removeWhoInsideBox.localScale = new Vector3(4, 2, 7);
-		var sphere = new GameObject("Sphere");
-		sphere.transform.SetParent(go.transform, false);
-		sphere.transform.localPosition = new Vector3(0, 0, -6);
-		sphere.AddComponent<BoxCollider>().isTrigger = true;
-		door.sphere = sphere.AddComponent<GarageDoorSphere>();
-		door.sphere.door = door;
-		door.sphere.viewObj = new GameObject("View");
-		door.sphere.viewObj.transform.SetParent(sphere.transform, false);
-		go.SetActive(true);
-		return door;
 	}
 
 	// C10: the player sits at the wheel (the car is handled by the user, handbrake off); E asks to get out, the

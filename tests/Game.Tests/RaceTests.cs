@@ -638,25 +638,35 @@ public class RaceTests : World
 		Assert.True(Vector3.Angle(car.body.rotation * Vector3.up, Vector3.up) < 5);
 	}
 
-	// R14: the phone lists the owned cars; the slow delivery costs 800 coins, fills its bar over 30 s and brings the
-	// car beside the player; the delivery buttons stay closed for a minute after.
+	// R14: the phone lists the owned cars; the slow delivery costs 800 coins (refused with less), fills its bar over
+	// 30 s and brings the car beside the player; the delivery buttons stay closed for a minute after.
 	[Fact]
 	public void R14_CarDelivery_PaysWaitsAndBringsTheCarBesideThePlayer()
 	{
 		LayMisc(events: false);
 		CarSell.BuyCar("Sedan");
-		Money.Add(1000, "test");
+		Money.Add(700, "test");
 		GamePhone.Show();
 		Click("DeliveryCar");
 		var app = App_DeliveryCar.me;
 		EngineLoop.Frame();
 		var item = app.carScrollList.GetComponentsInChildren<CarUI_ScrollList_Item>()[0];
 		Assert.Equal("Sedan", item.carName);
-		item.PressEvent();
+		Click(item.name);
 		EngineLoop.Frame();
 		Assert.True(app.delivery_slow.gameObject.activeSelf);
+		Click("Slow");
+		Assert.Equal(700, Money.Count);
+		Assert.Empty(DeliveryCarUI.deliverys);
+		Assert.True(MenuEsc.me);	// the shop, to buy coins
+		MenuEsc.me.BackToGame();
+		EngineLoop.Frame();
 
-		app.Delivery(app.delivery_slow);
+		Money.Add(300, "test");
+		GamePhone.Show();
+		Click("DeliveryCar");
+		EngineLoop.Frame();
+		Click("Slow");
 		Assert.Equal(200, Money.Count);
 		EngineLoop.Frame();
 		Assert.True(app.delivering.gameObject.activeSelf);

@@ -1,0 +1,42 @@
+// The player's home garage in the city (scene data): the door's zone, the sphere before it where the user's step
+// opens the car menu for this garage, the place where the chosen or delivered car appears and the box checked
+// for cars left inside when the door shuts.
+using UnityEngine;
+
+static class Garages
+{
+	internal static GarageDoor Lay(Vector3 at)
+	{
+		var go = Kit.Obj("Garage");
+		go.transform.position = at;
+		Kit.Add<BoxCollider>(go, b =>
+		{
+			b.isTrigger = true;
+			b.size = new Vector3(4, 3, 2);
+		});
+		return Kit.Add<GarageDoor>(go, d =>
+		{
+			d.door = Kit.Child(go, "Door").transform;
+			d.doorAnimator = Kit.Add<Animator>(d.door.gameObject);
+			d.openSound = Kit.Add<AudioSource>(go);
+			d.closeSound = go.AddComponent<AudioSource>();
+			d.spawnCarPos = Kit.Child(go, "SpawnCar").transform;
+			d.spawnCarPos.localPosition = new Vector3(0, 0, 6);
+			d.removeWhoInsideBox = Kit.Child(go, "Inside").transform;
+			d.removeWhoInsideBox.localPosition = new Vector3(0, 1, 6);
+			d.removeWhoInsideBox.localScale = new Vector3(4, 2, 7);
+			var sphere = Kit.Child(go, "Sphere");
+			sphere.transform.localPosition = new Vector3(0, 0, -6);
+			Kit.Add<BoxCollider>(sphere, b =>
+			{
+				b.isTrigger = true;
+				b.size = new Vector3(4, 3, 2);
+			});
+			d.sphere = Kit.Add<GarageDoorSphere>(sphere, s =>
+			{
+				s.door = d;
+				s.viewObj = Kit.Child(sphere, "View");
+			});
+		});
+	}
+}
