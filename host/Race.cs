@@ -175,6 +175,7 @@ static class Races
 			Kit.Set(d, "_progressRect", Kit.UI<RectTransform>(Kit.UI(go, "Bar"), "Fill"));
 		});
 		var go = Kit.UI(phone.appsRoot, "App_DeliveryCar", false);
+		Kit.Add<MenuGroup>(go, g => g.alighContent = MenuGroup.AlignType.None);	// the arrows move among its buttons
 		var app = Kit.Add<App_DeliveryCar>(go, a =>
 		{
 			var list = Kit.UI(go, "Cars");
