@@ -139,26 +139,36 @@ public class AiTests : World
 		NoErrors();
 	}
 
-	// A10: a crime raises a star: the star panel shows, the first icon full; with no officer near the player for
-	// the hide time the stars go and the panel fades away; the player's death takes them all.
+	// A10: a crime near an officer raises a star: the star panel shows, the first icon full; once the police are
+	// gone (back to the pool, with their AI) no officer sees the player for the hide time, the stars go and the
+	// panel fades away; the player's death takes them all.
 	[Fact]
 	public void A10_WantedLevel_StarsShowFadeWhenHiddenAndResetOnDeath()
 	{
-		var player = Game(10);
+		var player = Game();
 		PoliceManager.me.hidePoliceCurve = AnimationCurve.Linear(0, 1, 10, 1);
-		PoliceManager.me.AddPointsToStar();
-		Assert.Equal(1, PoliceManager.me.Stars);
+		var cop = All<AI_Police>().First(c => !c.IsPoliceInCar());
+		var walker = Walker();
+		player.SetPosAndRot(cop.BodyPos + new Vector3(3, 0, 0), Quaternion.identity);
+		walker.SetPosAndRot(cop.BodyPos + new Vector3(5, 0, 0), Quaternion.identity);
 		EngineLoop.Frame();
+		Hit(walker, player, 20);
+		Assert.Equal(1, PoliceManager.me.Stars);
+		EngineLoop.Frames(3);
 		var panel = StarsManager.me.GetComponent<UnityEngine.UI.Image>();
 		Assert.True(panel.enabled);
 		var first = StarsManager.me.transform.GetChild(0).GetComponent<PoliceStarUI>();
 		Assert.True(first.gameObject.activeSelf);
 		Assert.Same(StarsManager.me.FullStarImage, first.image.sprite);
-		ControlArray.RemovePoliceTrafficNear(player.body_pos, 1000);
-		EngineLoop.Frames(70);
+		for (int i = 0; i < 40 && PoliceManager.me.Stars > 0; i++)
+		{
+			ControlArray.RemovePoliceTrafficNear(player.body_pos, 1000);
+			EngineLoop.Frames(10);
+		}
 		Assert.Equal(0, PoliceManager.me.Stars);
 		EngineLoop.Frames(100);
 		Assert.False(panel.enabled);
+		NoErrors();
 
 		PoliceManager.me.AddPointsToStar();
 		PoliceManager.me.AddPointsToStar();
@@ -183,7 +193,8 @@ public class AiTests : World
 		Assert.Same(driving, ((CarControl)driving.parent_control).hadnle_sit.who_sit_here);
 		int before = PoliceManager.me.GetCountPolices();
 		PoliceManager.me.Stars = 4;
-		EngineLoop.Frames(400);
+		for (int i = 0; i < 400 && PoliceManager.me.GetCountPolices() <= before; i++)
+			EngineLoop.Frame();
 		Assert.True(PoliceManager.me.GetCountPolices() > before);
 		var spawner = (PoliceSpawner)TrafficSpawner.GetByType(ControlArray.Type.Policeman);
 		Assert.Equal(new[] { Weapone.Type.Player_Pistol, Weapone.Type.Player_Uzi, Weapone.Type.Player_Ak47, Weapone.Type.Player_Famas },

@@ -53,6 +53,9 @@ public class TrafficItem : MonoBehaviour
 
 	void OnDisable()
 	{
+		// its AI goes with it (an officer's AI left ticking kept hunting and counted as a policeman near the user)
+		if (control && control.input && control.input.type == InputControl.Type.Ai)
+			Destroy(control.input.gameObject);
 		holdNotBackToCach = false;
 		if (traffic_spawner)
 			traffic_spawner.count--;
