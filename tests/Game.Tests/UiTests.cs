@@ -384,6 +384,7 @@ public class UiTests : World
 		Assert.Equal(player.body_pos.x, cam.position.x, 1);
 		Assert.Equal(player.body_pos.z, cam.position.z, 1);
 		Assert.InRange(cam.position.y - player.body_pos.y, 1.2f, 2f);
+		Assert.Empty(errors);
 	}
 
 	static float Db(string group)

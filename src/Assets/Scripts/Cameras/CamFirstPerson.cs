@@ -51,6 +51,7 @@ public class CamFirstPerson : MonoBehaviour
 
     private void OnEnable()
     {
+        player = PlayerControl.curPlyaer;
         CheckObjects();
 
         unityCam.transform.localPosition = new Vector3(0, 0.1f, 0);
