@@ -387,6 +387,24 @@ public class UiTests : World
 		Assert.Empty(errors);
 	}
 
+	// U7: the Esc menu's photo mode: a free camera with the game paused; Escape leaves it, back to the game
+	// (not to the menu).
+	[Fact]
+	public void U7_PhotoMode_EscapeLeavesItToTheGame()
+	{
+		Play();
+		Hold(KeyCode.Escape, 1);
+		Assert.True(MenuEsc.me);
+		Click("PhotoMode");
+		EngineLoop.Frames(2);
+		Assert.True(FlyCamera.me);
+		Assert.False(MenuEsc.me);
+		Hold(KeyCode.Escape, 1);
+		EngineLoop.Frame();
+		Assert.False(FlyCamera.me);
+		Assert.False(MenuEsc.me);
+	}
+
 	static float Db(string group)
 	{
 		Settings.me.links.master.audioMixer.GetFloat(group, out float db);

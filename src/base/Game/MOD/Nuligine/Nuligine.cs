@@ -169,7 +169,7 @@ public class Nuligine : MonoBehaviour
 		Loot.UpdateGlobal();
 		DistanceView.UpdateAllInstances();
 
-		if (Input.GetKeyDown(KeyCode.Escape) && !ui.isEscSkipped)
+		if (Input.GetKeyDown(KeyCode.Escape) && !ui.isEscSkipped && !FlyCamera.me)	// photo mode takes its own Escape
 			Esc(true);
 	}
 
