@@ -822,6 +822,8 @@ public class RaceTests : World
 		var car = (CarControl)user.parent_control;
 		Assert.True(user.input.ai.GetAiRacing().fire_to.enabled);
 		Assert.Contains(car.weapones, w => w.type == Weapone.Type.CarRocket && w.totalBulletsCount > 0);
+		EngineLoop.Frames(31);	// the minimap lists the car's weapons
+		Assert.DoesNotContain(errors, e => e.Contains("ArgumentNullException"));
 
 		var botCar = (CarControl)bot.currentOrParent;
 		botCar.SetLive(0);
