@@ -1,5 +1,6 @@
-// The city's scenes, streamed in by the Scenes objects of "Misc" when the camera comes near: the road graph
-// and the spawn points (the hospital; the online spawn is in "Misc", Net.cs). The ground is GroundLoader's tiles (Resources "Ground/").
+// The city's scenes, streamed in by the Scenes objects of "Misc" when the camera comes near: the road graph,
+// the spawn points (the hospital; the online spawn is in "Misc", Net.cs), the car lot, the tuning garage and the
+// home garage. The ground is GroundLoader's tiles (Resources "Ground/").
 using UnityEngine;
 
 static class City
@@ -16,6 +17,7 @@ static class City
 		Spawn("Hospital", SpawnPos.Type.Hospital, new Vector3(90, 0.1f, 110));
 		Shops.CarLot(home + new Vector3(0, 0, 30), "Sedan");
 		Shops.Garage(home + new Vector3(20, 0, 0));
+		Garages.Lay(home + new Vector3(0, -0.1f, 31));
 	}
 
 	static void Spawn(string name, SpawnPos.Type type, Vector3 pos)

@@ -165,10 +165,13 @@ static class Hud
 		});
 	}
 
-	// The weapon wheel: a canvas, its root, and the sub-group button (its image, ring and label) that each group is
-	// copied from.
-	internal static WeaponeSelect WeaponeSelect()
+	// The weapon wheel: a canvas, its root, the ring of slots (each with its hit area) and the items on them: the
+	// player's weapons and the gun shop, and the car radio's stations (known by their sprites); the sub-group
+	// button (its image, ring and label) that each group is copied from.
+	internal static WeaponeSelect WeaponeSelect(RadioStation[] stations)
 	{
+		string[] weapones = { "Player_Hand", "Player_Gun", "Player_Uzi", "Player_Ak47", "Player_Bomb", "Player_M4A1", "Player_MP5",
+			"Player_Deagle", "Player_Famas", "Player_Bison", "Player_Usp", "Player_Chainsaw", "Player_GunShop" };
 		return Kit.Prefab<WeaponeSelect>("WeaponeSelect", (go, w) =>
 		{
 			Kit.Canvas(go);
@@ -181,6 +184,30 @@ static class Hud
 			Kit.UI<Image>(group, "round");
 			Kit.Add<MenuButtonEvent>(group, b => b.text = Text(group, "Text"));
 			w.subGroup = group.GetComponent<RectTransform>();
+			w.baseImages = new Image[weapones.Length];
+			for (int i = 0; i < weapones.Length; i++)
+			{
+				var at = Quaternion.Euler(0, 0, -360f * i / weapones.Length) * new Vector3(0, 200);
+				w.baseImages[i] = Kit.UI<Image>(root, "Slot" + i, img => img.rectTransform.anchoredPosition = at);
+				Kit.UI<Image>(w.baseImages[i].gameObject, "Hit");
+				SelectItem(root, weapones[i], weapones[i], at, null);
+				if (i < stations.Length)
+					SelectItem(root, stations[i].name, "Car_Radio", at, stations[i].sprite);
+			}
+		});
+	}
+
+	static void SelectItem(GameObject root, string name, string subType, Vector2 at, Sprite sprite)
+	{
+		var go = Kit.UI<Image>(root, name, img =>
+		{
+			img.sprite = sprite;
+			img.rectTransform.anchoredPosition = at;
+		}).gameObject;
+		Kit.Add<WeaponeSelectItem>(go, i =>
+		{
+			i.SubTypeStr = subType;
+			i.txt = name;
 		});
 	}
 
@@ -204,8 +231,9 @@ static class Hud
 		});
 	}
 
-	// The touch HUD (Nuligine's menuTouchs, made on the first touch or by the Esc menu's "edit touches"): the walk
-	// button, the D-pad and the layout editor, with the default layouts of the game's Resources.
+	// The touch HUD (Nuligine's menuTouchs, made on the first touch or by the Esc menu's "edit touches"): the buttons
+	// of the default layouts of the game's Resources, the D-pad and the layout editor (its Show button shows Done,
+	// Default and Cancel).
 	internal static Touchs Touchs()
 	{
 		return Kit.Prefab<Touchs>("Touchs", (go, t) =>
@@ -213,22 +241,31 @@ static class Hud
 			Kit.Canvas(go);
 			t.prefsFile = Resources.Load<TextAsset>("Touchs");
 			t.RotateCamSpeed = AnimationCurve.Linear(0, 0, 1, 1);
-			var walk = Kit.UI<RawImage>(go, "Walk").gameObject;
-			TopLeft(walk);
-			Kit.Add<TouchBut>(walk, b => b.but = InputBut.But.Human_Walk);
+			foreach (var but in new[] { InputBut.But.Human_Walk, InputBut.But.Human_Jump, InputBut.But.Human_Fire, InputBut.But.EnterToVehice,
+				InputBut.But.Car_Gaz, InputBut.But.Car_Tormoz, InputBut.But.Car_Left, InputBut.But.Car_Right })
+			{
+				var b = Kit.UI<RawImage>(go, but.ToString()).gameObject;
+				TopLeft(b);
+				Kit.Add<TouchBut>(b, x => x.but = but);
+			}
 			var pad = Kit.UI<Image>(go, "DPad").gameObject;
 			TopLeft(pad);
 			Kit.Add<TouchDpad>(pad, d =>
 			{
 				d.CursorRoot = Kit.UI(pad, "CursorRoot").GetComponent<RectTransform>();
 				d.Cursor = Kit.UI<Image>(d.CursorRoot.gameObject, "Cursor").rectTransform;
+				d.test_canUpdatePos = true;
 			});
 			var edit = Kit.UI(go, "Edit");
 			Kit.Add<TouchsEdit>(edit, e =>
 			{
 				e.showImg = Kit.UI<Image>(edit, "Show");
 				e.EditUnder = Kit.UI<Image>(edit, "Under");
+				Kit.Bind(Kit.Add<MenuButtonEvent>(e.showImg.gameObject), "OnClickEvent", e, "ShowEditButtons");
 				e.rootButtons = Kit.UI(edit, "Buttons").GetComponent<RectTransform>();
+				Menu.Button(e.rootButtons.gameObject, "Done", e, "EditFinish");
+				Menu.Button(e.rootButtons.gameObject, "Default", e, "ToDef");
+				Menu.Button(e.rootButtons.gameObject, "Cancel", e, "Cansel");
 				var size = Kit.UI(edit, "Size");
 				e.size = Kit.Add<MenuSliderPanel>(size, sl =>
 				{
