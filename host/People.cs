@@ -88,6 +88,11 @@ static class People
 			});
 			p.log = Kit.Add<ControlLog>(body, l => l.control = p);
 			p.meshes_loader = Kit.Add<MeshesLoader>(go, m => { m.control = p; m.res_name = "Male"; });
+			// the body's mesh, loaded from Resources "Characters/Male" when the man comes into view
+			var mesh = Kit.Child(model, "BodyMesh");
+			Kit.Add<MeshFilter>(mesh);
+			Kit.Add<MeshRenderer>(mesh);
+			Kit.Add<MeshLoadFromResources>(mesh, m => m.mesh_guid = "male_body");
 			p.prefabName = "Male";
 			p.view.isMan = true;
 			p.view.Vitality = 100;

@@ -494,37 +494,19 @@ public class EngineTests : World, System.IDisposable
 	}
 
 	[Fact]
-	public void E3_Meshes_AControlInViewGetsItsMeshesFromItsResourceFile()
+	public void E3_Meshes_TheManAndTheCarInViewGetTheirMeshesFromTheirResourceFiles()
 	{
-		var main = Inactive("Nuligine");
-		main.AddComponent<Nuligine>();
-		main.AddComponent<Initializer>();
-		main.AddComponent<PlayerWeaponesOwn>();
-		main.SetActive(true);
-		var human = Inactive("Human");
-		human.transform.position = new Vector3(0, 0, 10);
-		var control = human.AddComponent<Control>();
-		control.body = human.AddComponent<Rigidbody>();
-		control.tr_view = human.transform;
-		var loader = control.meshes_loader = human.AddComponent<MeshesLoader>();
-		loader.control = control;
-		loader.res_name = "Male";
-		var body = new GameObject("Body");
-		body.transform.SetParent(human.transform, false);
-		var filter = body.AddComponent<MeshFilter>();
-		body.AddComponent<MeshRenderer>();
-		var part = body.AddComponent<MeshLoadFromResources>();
-		part.mesh_guid = "male_body";
-		part.mats_guids = new string[0];
-		CameraAt(Vector3.zero);
-		human.SetActive(true);
-		EngineLoop.Frames(3);
-		Assert.NotNull(filter.sharedMesh);
-		Assert.Equal(8, filter.sharedMesh.vertexCount);
-		Assert.True(loader.isAllInited());
+		var player = Play();
+		var car = Object.Instantiate(Resources.Load<GameObject>("Cars/Sedan"), player.body_pos + new Vector3(0, 0.1f, 8), Quaternion.identity).GetComponent<CarControl>();
+		for (int i = 0; i < 50 && !(player.meshes_loader.isAllInited() && car.meshes_loader.isAllInited()); i++)
+			EngineLoop.Frame();
+		var body = player.tr_view.Find("BodyMesh").GetComponent<MeshFilter>();
+		var carBody = car.tr_view.Find("Body").GetComponent<MeshFilter>();
+		Assert.Equal(8, body.sharedMesh.vertexCount);
+		Assert.Equal(8, carBody.sharedMesh.vertexCount);
 
-		human.SetActive(false);
-		Assert.Null(filter.sharedMesh);
+		car.gameObject.SetActive(false);
+		Assert.Null(carBody.sharedMesh);
 	}
 
 	[Fact]
