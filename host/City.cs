@@ -15,6 +15,7 @@ static class City
 		Object.Instantiate(Resources.Load<GameObject>("AI/CityRoads")).name = "CityRoads";
 		Spawn("Hospital", SpawnPos.Type.Hospital, new Vector3(90, 0.1f, 110));
 		Spawn("NetPos", SpawnPos.Type.NetPos, new Vector3(0, 0.1f, -110));
+		Engine.City();
 	}
 
 	static void Spawn(string name, SpawnPos.Type type, Vector3 pos)

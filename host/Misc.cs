@@ -245,22 +245,32 @@ static class Misc
 		});
 	}
 
-	// The weather presets (render settings, sun, sky): "Main" is the current one.
+	// The weather presets (render settings, sun, sky) that the code names: "Main" is the current one, "Day" and
+	// "Night" are what the missions switch to; the Esc menu lists them all.
 	static void Weathers()
 	{
 		var go = Kit.Obj("WeatherManager");
-		var main = Kit.Child(go, "Main");
-		main.transform.rotation = Quaternion.Euler(50, -30, 0);
-		Kit.Add<Light>(main);
-		Kit.Add<Weather>(main, w =>
+		Weather(go, "Main", false, new Color(0.6f, 0.65f, 0.7f), new Color(0.7f, 0.75f, 0.8f));
+		Weather(go, "Day", false, new Color(0.7f, 0.7f, 0.7f), new Color(0.8f, 0.85f, 0.9f)).SetActive(false);
+		Weather(go, "Night", true, new Color(0.1f, 0.1f, 0.2f), new Color(0.05f, 0.05f, 0.1f)).SetActive(false);
+		Kit.Add<WeatherManager>(go);
+	}
+
+	static GameObject Weather(GameObject manager, string name, bool night, Color ambient, Color fog)
+	{
+		var go = Kit.Child(manager, name);
+		go.transform.rotation = Quaternion.Euler(night ? 20 : 50, -30, 0);
+		Kit.Add<Light>(go);
+		Kit.Add<global::Weather>(go, w =>
 		{
+			w.IsNight = night;
 			w.skyBoxPath = "Skyboxes/Day";
 			w.postProcces = new UnityEngine.PostProcessing.PostProcessingProfile();
-			w.ambientLight = w.ambientSkyColor = new Color(0.6f, 0.65f, 0.7f);
-			w.fogColor = new Color(0.7f, 0.75f, 0.8f);
+			w.ambientLight = w.ambientSkyColor = ambient;
+			w.fogColor = fog;
 			w.miniMapColor = w.groundLodColor = Color.white;
 		});
-		Kit.Add<WeatherManager>(go);
+		return go;
 	}
 
 	// The game camera: Cam on the root; the rendering camera on a child that follows the current view; the

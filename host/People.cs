@@ -93,6 +93,7 @@ static class People
 			Kit.Add<MeshFilter>(mesh);
 			Kit.Add<MeshRenderer>(mesh);
 			Kit.Add<MeshLoadFromResources>(mesh, m => m.mesh_guid = "male_body");
+			Engine.BlobShadow(go, p);
 			p.prefabName = "Male";
 			p.view.isMan = true;
 			p.view.Vitality = 100;

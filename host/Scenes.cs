@@ -71,6 +71,6 @@ static class HostScenes
 		}
 		var player = PlayerControl.curPlyaer;
 		Console.WriteLine("host: player " + (player ? player.name + " at " + player.body_pos + ", live " + player.live : "none")
-			+ (MenuEsc.me ? ", menu open" : "") + ", time scale " + Time.timeScale);
+			+ (MenuEsc.me ? ", menu open" : "") + ", time scale " + Time.timeScale + (WeatherManager.me ? ", weather " + WeatherManager.me.cur.name + (DayNight.isNowDay ? " (day)" : " (night)") : ""));
 	}
 }

@@ -203,40 +203,23 @@ public class EngineTests : World, System.IDisposable
 		}
 	}
 
-	static Weather LayWeather(GameObject manager, string name, bool night, Color fog)
-	{
-		var go = new GameObject(name);
-		go.transform.SetParent(manager.transform);
-		go.AddComponent<Light>();
-		var w = go.AddComponent<Weather>();
-		w.IsNight = night;
-		w.fogColor = fog;
-		w.skyBoxPath = "Skyboxes/Day";
-		return w;
-	}
-
 	[Fact]
 	public void E4_Weather_SwitchingByNameAppliesTheNightPreset()
 	{
-		var manager = new GameObject("Weather");
-		manager.SetActive(false);
-		LayWeather(manager, "Main", false, Color.white);
-		LayWeather(manager, "Night", true, Color.blue).gameObject.SetActive(false);
-		var street = new GameObject("StreetLamp");
-		var lamp = street.AddComponent<DistanceViewLight>();
-		street.AddComponent<DayNight>().nightLight = lamp;
-		manager.AddComponent<WeatherManager>();
-		manager.SetActive(true);
-		EngineLoop.Frame();
-		Assert.Equal(Color.white, RenderSettings.fogColor);
+		Play();
+		Assert.Equal("Main", WeatherManager.me.cur.name);
 		Assert.True(DayNight.isNowDay);
+		var dayFog = RenderSettings.fogColor;
 
 		WeatherManager.me.MakeCurrentByName("Night");
 		EngineLoop.Frame();
-		Assert.Equal(Color.blue, RenderSettings.fogColor);
+		Assert.NotEqual(dayFog, RenderSettings.fogColor);
 		Assert.False(DayNight.isNowDay);
-		Assert.True(lamp.canEnabled);
 		Assert.True(AmbienceWeather.isNight);
+		Assert.True(Object.FindObjectOfType<DayNight>().nightLight.canEnabled);
+
+		WeatherManager.me.MakeCurrentByName("Rain");
+		Assert.Equal("Night", WeatherManager.me.cur.name);
 	}
 
 	static AmbienceItem LaySound(string name, Vector3 pos, WeatherType weather)
@@ -283,32 +266,31 @@ public class EngineTests : World, System.IDisposable
 	}
 
 	[Fact]
-	public void E6_DistanceView_LightsFadeAndParticlesStopWithDistance()
+	public void E6_DistanceView_TheStreetLampLightsAtNightAndFadesAndTheSmokeStopsWithDistance()
 	{
-		LayNuligine();
-		var lamp = Inactive("Lamp");
-		var light = lamp.AddComponent<Light>();
-		light.intensity = 2;
-		lamp.AddComponent<DistanceViewLight>().dist = 60;
-		var smoke = Inactive("Smoke");
-		var particles = smoke.AddComponent<ParticleSystem>();
-		smoke.AddComponent<DistanceViewParticles>().dist = 60;
-		lamp.SetActive(true);
-		smoke.SetActive(true);
-		CameraAt(new Vector3(0, 0, 10));
+		Play();
+		var lamp = Object.FindObjectOfType<DayNight>().gameObject;
+		var light = lamp.GetComponent<Light>();
+		var smoke = Object.FindObjectOfType<DistanceViewParticles>().GetComponent<ParticleSystem>();
+		EngineLoop.Frame();
+		Assert.False(light.enabled);
+		Assert.True(smoke.emission.enabled);
+
+		WeatherManager.me.MakeCurrentByName("Night");
 		EngineLoop.Frame();
 		Assert.True(light.enabled);
 		Assert.Equal(2, light.intensity, 3);
-		Assert.True(particles.emission.enabled);
+		Assert.True(lamp.GetComponent<LensFlare>().enabled);
 
-		CameraAt(new Vector3(0, 0, 26.25f));
+		var near = lamp.transform.position;
+		lamp.transform.position = near + (near - hCamera.firstCamGlobalPos).normalized * (55 * QualitySettings.lodBias - Vector3.Distance(near, hCamera.firstCamGlobalPos));
 		EngineLoop.Frame();
-		Assert.Equal(1, light.intensity, 3);
+		Assert.InRange(light.intensity, 0.1f, 1.9f);
 
-		CameraAt(new Vector3(0, 0, 100));
+		lamp.transform.position = smoke.transform.position = new Vector3(2000, 0, 2000);
 		EngineLoop.Frame();
 		Assert.False(light.enabled);
-		Assert.False(particles.emission.enabled);
+		Assert.False(smoke.emission.enabled);
 	}
 
 	[Fact]

@@ -1,0 +1,41 @@
+// The world's engine parts (the engine area): in the city, a street lamp whose light and flare fade with the
+// camera's distance and light up at night, and a chimney's smoke that stops far away.
+using UnityEngine;
+
+static class Engine
+{
+	// The parts of the city's scene.
+	internal static void City()
+	{
+		var lamp = Kit.Obj("StreetLamp");
+		lamp.transform.position = new Vector3(-85, 6, -100);
+		Kit.Add<Light>(lamp, l => { l.range = 15; l.intensity = 2; });
+		var light = Kit.Add<DistanceViewLight>(lamp, d => d.dist = 120);
+		Kit.Add<LensFlare>(lamp);
+		Kit.Add<DistanceViewFlare>(lamp, d => d.dist = 200);
+		Kit.Add<DayNight>(lamp, d => d.nightLight = light);
+
+		var smoke = Kit.Obj("ChimneySmoke");
+		smoke.transform.position = new Vector3(-70, 12, -60);
+		Kit.Add<ParticleSystem>(smoke);
+		Kit.Add<DistanceViewParticles>(smoke, d => d.dist = 300);
+	}
+
+	// A blob shadow under a man (ProjectorCulling fades it with distance).
+	internal static void BlobShadow(GameObject man, PlayerControl p)
+	{
+		var shadow = Kit.Child(man, "BlobShadow");
+		shadow.transform.localPosition = new Vector3(0, 3, 0);
+		shadow.transform.localRotation = Quaternion.Euler(90, 0, 0);
+		Kit.Add<ProjectorCulling>(shadow, c =>
+		{
+			c.playerControl = p;
+			c.pr = Kit.Add<Projector>(shadow, r =>
+			{
+				r.material = Resources.Load<Material>("Materials/BlobShadow");
+				r.orthographicSize = 0.6f;
+				r.farClipPlane = 4;
+			});
+		});
+	}
+}
