@@ -1,9 +1,18 @@
-// The world's engine parts (the engine area): in the city, a street lamp whose light and flare fade with the
+// The world's engine parts (the engine area): in "Misc", the imposters; in the city, a street lamp whose light and flare fade with the
 // camera's distance and light up at night, and a chimney's smoke that stops far away.
 using UnityEngine;
 
 static class Engine
 {
+	// The parts of scene "Misc": the imposter atlas with its manager and the mesh that draws from it.
+	internal static void Misc()
+	{
+		var imposters = Kit.Obj("Imposters");
+		Kit.Add<ImposterMesh>(imposters, m => m.material = new Material(Shader.Find("Imposter")) { name = "Imposter" });
+		Kit.Add<ImposterManager>(imposters);
+		Kit.Add<ImposterAtlas>(imposters);
+	}
+
 	// The parts of the city's scene.
 	internal static void City()
 	{

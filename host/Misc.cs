@@ -90,6 +90,7 @@ static class Misc
 			Kit.Add<Scenes>(Kit.Obj("Scene " + part), s => s.sceneName = part);
 		Sounds.Streamer();
 		Races.Lay(main, misData, gameUI);
+		Engine.Misc();
 	}
 
 	// Settings with the localization file and the audio mixer's groups that the volume settings drive.

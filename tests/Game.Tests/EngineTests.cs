@@ -578,24 +578,12 @@ public class EngineTests : World, System.IDisposable
 		Assert.NotNull(surface.navMeshData);
 	}
 
-	static ImposterAtlas LayImposters()
-	{
-		var cam = Inactive("Cam");
-		cam.AddComponent<Cam>().unityCam = cam.AddComponent<Camera>();
-		var go = Inactive("Imposters");
-		go.AddComponent<ImposterMesh>().material = new Material(Shader.Find("Imposter"));
-		go.AddComponent<ImposterManager>();
-		var atlas = go.AddComponent<ImposterAtlas>();
-		cam.SetActive(true);
-		go.SetActive(true);
-		return atlas;
-	}
-
 	[Fact]
 	public void E11_ImposterAtlas_TheImposterMeshDrawsFromTheAtlasTexture()
 	{
-		var atlas = LayImposters();
-		Assert.Same(atlas.texture, ImposterMesh.instance.material.mainTexture);
+		Boot();
+		Assert.True(ImposterManager.instance);
+		Assert.Same(ImposterAtlas.instance.texture, ImposterMesh.instance.material.mainTexture);
 	}
 
 	static ImposterJob Job(float size)
@@ -611,8 +599,8 @@ public class EngineTests : World, System.IDisposable
 	public void E11_ImposterAtlas_VisibleImpostersGetSlotsThatHiddenOnesGiveBack()
 	{
 		ImposterManager.jobs.Clear();
-		ImposterManager.texelsPerMeter = 8;
-		LayImposters();
+		Boot();
+		ImposterManager.texelsPerMeter = 8;	// the quality's (the settings set it at the start)
 		var tower = Job(8);
 		var house = Job(4);
 		EngineLoop.Frame();
