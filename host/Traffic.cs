@@ -10,7 +10,9 @@ static class Traffic
 	{
 		Kit.Add<AI_Manager>(Kit.Obj("AI_Manager"));
 		var nav = Kit.Obj("AI_NavMesh");
-		Kit.Add<UnityEngine.AI.NavMeshSurface>(Kit.Child(nav, "NavMeshSurface"));
+		var surface = Kit.Child(nav, "NavMeshSurface");
+		Kit.Add<UnityEngine.AI.NavMeshSurface>(surface);
+		Kit.Add<NavigationBaker>(surface, b => Kit.Set(b, "_timeBetweenBakes", 5f));	// rebaked around the player every 5 s
 		Kit.Add<AI_NavMesh>(nav);
 		Kit.Add<TrafficSounds>(Kit.Obj("TrafficSounds"), Kit.Sounds);
 		Kit.Add<PoliceManager>(Kit.Obj("PoliceManager"), p =>

@@ -569,13 +569,17 @@ public class EngineTests : World, System.IDisposable
 	public void E14_NavMesh_TheBakerFollowsThePlayerAndBakesAroundIt()
 	{
 		var player = Play();
-		var baker = Inactive("NavMesh");
-		var surface = baker.AddComponent<UnityEngine.AI.NavMeshSurface>();
-		baker.AddComponent<NavigationBaker>();
-		baker.SetActive(true);
-		EngineLoop.Frames(2);
+		var baker = Object.FindObjectOfType<NavigationBaker>();
+		EngineLoop.Frame();
 		Assert.True(Vector3.Distance(player.body.position, baker.transform.position) < 0.1f);
-		Assert.NotNull(surface.navMeshData);
+		Assert.NotNull(baker.GetComponent<UnityEngine.AI.NavMeshSurface>().navMeshData);
+
+		player.body.position += new Vector3(0, 0, 20);
+		EngineLoop.Frames(10);
+		Assert.True(Vector3.Distance(player.body.position, baker.transform.position) > 10);
+		for (int i = 0; i < 300 && Vector3.Distance(player.body.position, baker.transform.position) > 1; i++)
+			EngineLoop.Frame();
+		Assert.True(Vector3.Distance(player.body.position, baker.transform.position) < 1);
 	}
 
 	[Fact]
