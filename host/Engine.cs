@@ -4,13 +4,21 @@ using UnityEngine;
 
 static class Engine
 {
-	// The parts of scene "Misc": the imposter atlas with its manager and the mesh that draws from it.
+	// The parts of scene "Misc": the imposter atlas with its manager and the mesh that draws from it; the decals'
+	// renderer (the map's decals, drawn into the camera's buffer).
 	internal static void Misc()
 	{
 		var imposters = Kit.Obj("Imposters");
 		Kit.Add<ImposterMesh>(imposters, m => m.material = new Material(Shader.Find("Imposter")) { name = "Imposter" });
 		Kit.Add<ImposterManager>(imposters);
 		Kit.Add<ImposterAtlas>(imposters);
+		Kit.Add<DecalRendererSystem>(Kit.Obj("DecalRendererSystem"), d =>
+		{
+			d.diffuse_fd = Shader.Find("Decal/Diffuse_FD");
+			Kit.Set(d, "diffuse_ds", Shader.Find("Decal/Diffuse_DS"));
+			Kit.Set(d, "diffuse_ds_es30", Shader.Find("Decal/Diffuse_DS_es30"));
+			d.ds_TextureStream = Shader.Find("Decal/TextureStream");
+		});
 	}
 
 	// The parts of the city's scene.

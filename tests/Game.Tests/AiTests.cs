@@ -190,25 +190,32 @@ public class AiTests : World
 			Enumerable.Range(0, 4).Select(spawner.GetWeaponByIndex));
 	}
 
-	// A4: map spots for standing people: a spot 40-60 m from the camera gets a pooled human half of the times,
-	// placed on the spot, standing still by its AI.
+	// A4: the city map's spots for standing people and parked cars (Map.bytes): a spot 40-60 m (a car's 50-70 m)
+	// from the camera gets a pooled human (car) half of the times, placed on the spot, the human standing still by
+	// its AI. The test lets each spot's half fall for making.
 	[Fact]
 	public void A4_MapSpots_StandingPeopleAndParkedCarsAppearAtTheirSpots()
 	{
-		var player = Game(10);
-		var spots = new List<Vector3>();
-		for (int i = 0; i < 8; i++)
+		Game(10);
+		for (int i = 0; i < 300 && (All<SpawnHuman>().Length < 3 || All<SpawnCar>().Length < 3); i++)
+			EngineLoop.Frame();
+		var flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+		System.Array.ForEach(All<SpawnHuman>(), h => typeof(SpawnHuman).GetField("state", flags).SetValue(h, SpawnHuman.State.WillCreate));
+		System.Array.ForEach(All<SpawnCar>(), c => typeof(SpawnCar).GetField("state", flags).SetValue(c, SpawnCar.State.WillCreate));
+		var people = All<SpawnHuman>().Select(h => h.transform.position).ToArray();
+		var parking = All<SpawnCar>().Select(c => c.transform.position).ToArray();
+		AI_Human_Traffic[] standing = null;
+		CarControl[] parked = null;
+		for (int i = 0; i < 400 && !(standing?.Length > 0 && parked?.Length > 0); i++)
 		{
-			var spot = new GameObject("SpawnHuman" + i);
-			spot.transform.position = player.body_pos + Quaternion.Euler(0, i * 45, 0) * new Vector3(0, 0, 50);
-			spot.AddComponent<SpawnHuman>();
-			spots.Add(spot.transform.position);
+			EngineLoop.Frame();
+			standing = All<AI_Human_Traffic>().Where(h => people.Any(p => (h.BodyPos - p).magnitude < 0.5f)).ToArray();
+			parked = All<CarControl>().Where(c => parking.Any(p => (c.body.position - p).magnitude < 2)).ToArray();
 		}
-		EngineLoop.Frames(250);
-		var standing = All<AI_Human_Traffic>().Where(h => spots.Any(p => (h.BodyPos - p).magnitude < 0.5f)).ToArray();
 		Assert.NotEmpty(standing);
+		Assert.NotEmpty(parked);
 		EngineLoop.Frames(100);
-		Assert.All(standing, h => Assert.Contains(spots, p => (h.BodyPos - p).magnitude < 0.5f));
+		Assert.All(standing, h => Assert.Contains(people, p => (h.BodyPos - p).magnitude < 0.5f));
 		NoErrors();
 	}
 

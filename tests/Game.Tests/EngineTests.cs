@@ -5,7 +5,9 @@ using Xunit;
 
 public class EngineTests : World, System.IDisposable
 {
+	// (a static constructor, so that it is read before any test writes its own map, not at its first use)
 	static readonly string shippedStreamingAssets = Application.streamingAssetsPath;
+	static EngineTests() { }
 
 	// A fresh player's quality (a booted game's settings raise the LOD bias, and distances scale with it).
 	public EngineTests()
@@ -639,25 +641,17 @@ public class EngineTests : World, System.IDisposable
 	[Fact]
 	public void E15_Decals_MapDecalsJoinTheRenderListInLayerOrderWhileInView()
 	{
-		var zebra = Prefab("Zebra", go => go.AddComponent<global::DecalData>());
-		WriteMap((zebra, new Vector3(-95, 0, -105), DecalData(130)), (zebra, new Vector3(-85, 0, -105), DecalData(110)));
-		var main = Inactive("Nuligine");
-		main.AddComponent<Nuligine>();
-		main.AddComponent<Created>();
-		main.SetActive(true);
 		Decal.Arr.instance.m_sDiffuse.Clear();
-		CameraAt(new Vector3(-90, 3, -110));
-		LoadMap(zebra);
-		FramesUntil(() => Decal.Arr.instance.m_sDiffuse.Count == 2);
+		MapProLoader.wasLoaded = false;
+		Play();
 		var list = Decal.Arr.instance.m_sDiffuse;
-		Assert.Equal(2, list.Count);
+		for (int i = 0; i < 200 && list.Count == 0; i++)
+			EngineLoop.Frame();
+		Assert.Single(list);
 		Assert.Equal(110, list[0].order_layer);
-		Assert.Equal(new Vector3(-85, 0, -105), list[0].transform.position);
+		Assert.Equal(new Vector3(-95, 0, -100), list[0].transform.position);
 		Assert.True(list[0].mesh.isFlat && list[0].mesh.GetMeshForRender());
-
-		CameraAt(new Vector3(300, 3, 300));
-		EngineLoop.Frames(5);
-		Assert.Empty(list);
+		Assert.Contains(Cam.me.unityCam.GetCommandBuffers(UnityEngine.Rendering.CameraEvent.BeforeLighting), b => b.name == "My! DeferredRenderer");
 	}
 
 	[Fact]

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine's Camera and GeometryUtility: settings kept, real projection maths, nothing drawn
-// (each frame the enabled cameras "render": their scripts get OnPreRender).
+// (each frame the enabled cameras "render": their scripts get OnPreRender, the scripts of the renderers in view OnWillRenderObject).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -140,6 +140,7 @@ namespace UnityEngine
 			if (!buffers.TryGetValue(evt, out var list)) buffers[evt] = list = new List<CommandBuffer>();
 			list.Add(buffer);
 		}
+		public CommandBuffer[] GetCommandBuffers(CameraEvent evt) => buffers.TryGetValue(evt, out var list) ? list.ToArray() : new CommandBuffer[0];
 		public void RemoveCommandBuffer(CameraEvent evt, CommandBuffer buffer)
 		{
 			if (buffers.TryGetValue(evt, out var list)) list.Remove(buffer);
@@ -148,7 +149,15 @@ namespace UnityEngine
 		public void Render()
 		{
 			current = this;
-			try { gameObject.SendMessage("OnPreRender", null, SendMessageOptions.DontRequireReceiver); }
+			try
+			{
+				gameObject.SendMessage("OnPreRender", null, SendMessageOptions.DontRequireReceiver);
+				// the scripts on each renderer in view
+				var planes = GeometryUtility.CalculateFrustumPlanes(this);
+				foreach (var mb in EngineLoop.behaviours.ToArray())
+					if (mb.running && EngineLoop.Method(mb.GetType(), "OnWillRenderObject") != null && mb.GetComponent<Renderer>() is Renderer r && r.enabled && GeometryUtility.TestPlanesAABB(planes, r.bounds))
+						EngineLoop.Call(mb, "OnWillRenderObject", null);
+			}
 			finally { current = null; }
 		}
 
