@@ -16,6 +16,7 @@ static class Program
 		for (int i = 0; i < args.Length - 1; i++)
 			if (args[i] == "--frames")
 				boot = int.Parse(args[i + 1]);
+		EngineLoop.DevelopmentBuild = args.Contains("--development");
 		Application.persistentDataPath = Path.Combine(Directory.GetCurrentDirectory(), "PlayerData");
 		Directory.CreateDirectory(Application.persistentDataPath);
 		Application.quitting += () => quit = true;

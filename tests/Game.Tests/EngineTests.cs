@@ -427,42 +427,42 @@ public class EngineTests : World, System.IDisposable
 	}
 
 	[Fact]
-	public void E16_DebugOverlays_TheMapButtonSwitchesTheMapOffAndOn()
+	public void E16_DebugOverlays_ADevelopmentBuildsMapButtonSwitchesTheMapOffAndOn()
 	{
-		WriteMap();
-		var map = LoadMap();
-		var debug = Inactive("Debug");
-		debug.AddComponent<DisablePhysics>().type = DisablePhysics.Type.Map;
-		debug.SetActive(true);
+		EngineLoop.DevelopmentBuild = true;
+		try
+		{
+			Boot();
+		}
+		finally
+		{
+			EngineLoop.DevelopmentBuild = false;
+		}
+		Assert.True(hFPS.isActualyVisible);
 		GUI.Press("Disable Map");
 		EngineLoop.Frame();
-		Assert.False(map.gameObject.activeSelf);
+		Assert.False(Nuligine.me.map.gameObject.activeSelf);
 		GUI.Press("Enable Map");
 		EngineLoop.Frame();
-		Assert.True(map.gameObject.activeSelf);
+		Assert.True(Nuligine.me.map.gameObject.activeSelf);
 	}
 
 	[Fact]
-	public void E16_DebugOverlays_TheGlobalOverlayOffersWhatIsSwitchedOff()
+	public void E16_DebugOverlays_TheGlobalOverlayOffersWhatIsSwitchedOffAndTheTexturesShow()
 	{
-		WriteMap();
-		var main = Inactive("Nuligine");
-		var nuligine = main.AddComponent<Nuligine>();
-		nuligine.map = LoadMap();
-		var traffic = Inactive("Traffic");
-		main.AddComponent<OnGuiGlobal>().traffic = traffic;
-		main.SetActive(true);
-		EngineLoop.Frames(2);
-		GUI.Press("Enable Traffic");
-		EngineLoop.Frame();
-		Assert.True(traffic.activeSelf);
-
+		var nuligine = Boot();
+		Assert.Null(Object.FindObjectOfType<DisablePhysics>());
 		nuligine.map.Remove();
 		Assert.False(nuligine.map.gameObject.activeSelf);
 		EngineLoop.Frames(2);
 		GUI.Press("Enable Map");
 		EngineLoop.Frame();
 		Assert.True(nuligine.map.gameObject.activeSelf);
+
+		hResourcesInfo.isVisible = true;
+		EngineLoop.Frame();
+		hResourcesInfo.isVisible = false;
+		Assert.Contains(" mb C:", hResourcesInfo.me.textures.text);
 	}
 
 	[Fact]

@@ -15,6 +15,8 @@ namespace UnityEngine
 		public static Func<string, bool> LayScene;
 		// The scenes in the build, by build index (set by the host); others cannot be loaded. Empty: any name loads.
 		public static List<string> SceneNames = new List<string>();
+		// Set by the host: the player is a development build (Debug.isDebugBuild).
+		public static bool DevelopmentBuild;
 
 		internal static int assetDepth;
 		internal static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();

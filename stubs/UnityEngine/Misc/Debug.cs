@@ -10,7 +10,8 @@ namespace UnityEngine
 		// Every message, for the host and tests.
 		public static event Action<string, LogType> Logged;
 
-		public static bool isDebugBuild => false;
+		// A development build when the host starts as one (EngineLoop.DevelopmentBuild); a release build by default.
+		public static bool isDebugBuild => EngineLoop.DevelopmentBuild;
 
 		public static void Log(object message) => Write(message, LogType.Log);
 		public static void Log(object message, Object context) => Write(message, LogType.Log);
