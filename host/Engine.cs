@@ -1,4 +1,5 @@
-// The world's engine parts (the engine area): in "Misc", the imposters, the decals' renderer, the debug overlays; in the city, a street lamp whose light and flare fade with the
+// The world's engine parts (the engine area): in "Misc", the imposters, the decals' renderer, the debug overlays; in the city
+// a breakable hydrant, a fence, the scene's switches by game type and game, a street lamp whose light and flare fade with the
 // camera's distance and light up at night, and a chimney's smoke that stops far away.
 using System.Linq;
 using UnityEngine;
@@ -71,6 +72,52 @@ static class Engine
 		smoke.transform.position = new Vector3(-70, 12, -60);
 		Kit.Add<ParticleSystem>(smoke);
 		Kit.Add<DistanceViewParticles>(smoke, d => d.dist = 300);
+		Kit.Add<DisableInVr>(smoke);
+
+		Hydrant(new Vector3(-100, 0, -103));
+		// a fence that sparks when hit, and that the debug overlay can hide (Fence)
+		var fence = Kit.Obj("Fence");
+		fence.transform.position = new Vector3(-110, 0, -108);
+		Kit.Add<MeshFilter>(fence, f => f.sharedMesh = new Mesh { vertices = new[] { new Vector3(-5, 0, 0), new Vector3(-5, 1, 0), new Vector3(5, 1, 0), new Vector3(5, 0, 0) }, triangles = new[] { 0, 1, 2, 0, 2, 3 } });
+		Kit.Add<MeshRenderer>(fence);
+		Kit.Add<BoxCollider>(fence, c => { c.size = new Vector3(10, 1, 0.1f); Kit.Set(c, "center", new Vector3(0, 0.5f, 0)); });
+		Kit.Add<Fence>(fence);
+		Kit.Add<CollisionParticles>(fence, c => c.Particles = Kit.Prefab("Sparks", g => Kit.Add<ParticleSystem>(g)).GetComponent<ParticleSystem>());
+
+		// the scene's switches: a lot for the parking game only, a poster that the BCO game shows, the editor's helpers
+		var parking = Kit.Obj("ParkingLot");
+		Kit.Add<DisableByGameType>(parking, d => { d.type = GameType.Type.MadOut_CarParking; d.method = DisableByGameType.Method.DisableIfNotEqual; });
+		var billboard = Kit.Obj("Billboard");
+		var poster = Kit.Child(billboard, "Poster", false);
+		Kit.Add<EnableByGameType>(billboard, e => { e.type = GameType.Type.MadOut2_BCO; e.customeTarget = poster; });
+		Kit.Add<RemoveInGame>(Kit.Obj("EditorHelpers"));
+		Kit.Add<DisableInGame>(Kit.Obj("EditorGizmos"));
+	}
+
+	// A fire hydrant that a car breaks (Destruction): a splash, and the broken hydrant in its place, whose parts go
+	// after 8 s (DestroyByTime) and whose fountain stops after 5 s (DisableByTime).
+	static void Hydrant(Vector3 pos)
+	{
+		var broken = Kit.Prefab("HydrantBroken", go =>
+		{
+			Kit.Add<DisableByTime>(Kit.Add<ParticleSystem>(Kit.Child(go, "Fountain")).gameObject, d => d.sec = 5);
+			for (int i = 0; i < 2; i++)
+			{
+				var part = Kit.Child(go, "Part" + i);
+				part.transform.localPosition = new Vector3(0, 0.2f + i * 0.4f, 0);
+				Kit.Add<Rigidbody>(part, b => b.mass = 20);
+				Kit.Add<BoxCollider>(part, c => c.size = new Vector3(0.3f, 0.4f, 0.3f));
+				Kit.Add<DestroyByTime>(part, d => d.sec = 8);
+			}
+		});
+		var hydrant = Kit.Obj("Hydrant");
+		hydrant.transform.position = pos;
+		Kit.Add<BoxCollider>(hydrant, c => { c.size = new Vector3(0.4f, 0.8f, 0.4f); Kit.Set(c, "center", new Vector3(0, 0.4f, 0)); });
+		Kit.Add<Destruction>(hydrant, d =>
+		{
+			d.Particles = Kit.Prefab("Splash", g => Kit.Add<ParticleSystem>(g)).GetComponent<ParticleSystem>();
+			d.DestroedObject = broken;
+		});
 	}
 
 	// A blob shadow under a man (ProjectorCulling fades it with distance).

@@ -363,50 +363,33 @@ public class EngineTests : World, System.IDisposable
 	[Fact]
 	public void E12_Switches_SceneObjectsFollowTheGameTypeAndTheGame()
 	{
-		var parkingOnly = Inactive("ParkingOnly");
-		var disable = parkingOnly.AddComponent<DisableByGameType>();
-		disable.type = GameType.Type.MadOut_CarParking;
-		disable.method = DisableByGameType.Method.DisableIfNotEqual;
-		var notParking = Inactive("NotInParking");
-		notParking.AddComponent<DisableByGameType>().type = GameType.Type.MadOut_CarParking;
-		var shop = Inactive("ShopButton");
-		var bcoShop = Inactive("BcoShop");
-		var enable = bcoShop.AddComponent<EnableByGameType>();
-		enable.type = GameType.Type.MadOut2_BCO;
-		enable.customeTarget = shop;
-		var editorOnly = Inactive("EditorOnly");
-		editorOnly.AddComponent<RemoveInGame>();
-		var hidden = Inactive("Hidden");
-		hidden.AddComponent<DisableInGame>();
-		foreach (var go in new[] { parkingOnly, notParking, bcoShop, editorOnly, hidden })
-			go.SetActive(true);
-		EngineLoop.Frame();
+		Play();
+		var roots = UnityEngine.SceneManagement.SceneManager.GetSceneByName("City").GetRootGameObjects();
+		GameObject Root(string name) => System.Array.Find(roots, g => g && g.name == name);
 		Assert.Equal(GameType.Type.MadOut2_BCO, GameType.curType);
-		Assert.False(parkingOnly.activeSelf);
-		Assert.True(notParking.activeSelf);
-		Assert.True(shop.activeSelf);
-		Assert.True(editorOnly == null);
-		Assert.False(hidden.activeSelf);
+		Assert.False(Root("ParkingLot").activeSelf);
+		Assert.True(Root("Billboard").transform.Find("Poster").gameObject.activeSelf);
+		Assert.Null(Root("EditorHelpers"));
+		Assert.False(Root("EditorGizmos").activeSelf);
+		Assert.True(Root("ChimneySmoke").activeSelf);
 	}
 
 	[Fact]
 	public void E12_Switches_TimedObjectsGoAfterTheirSecondsOfGameTime()
 	{
-		LayNuligine();
-		EngineLoop.Frame();
-		var smoke = Inactive("Smoke");
-		smoke.AddComponent<DestroyByTime>().sec = 1;
-		var hint = Inactive("Hint");
-		hint.AddComponent<DisableByTime>().sec = 2;
-		smoke.SetActive(true);
-		hint.SetActive(true);
-		EngineLoop.Frames(45);
-		Assert.True(smoke != null);
-		EngineLoop.Frames(10);
-		Assert.True(smoke == null);
-		Assert.True(hint.activeSelf);
-		EngineLoop.Frames(55);
-		Assert.False(hint.activeSelf);
+		Play();
+		var broken = Object.FindObjectOfType<Destruction>().DestractIt(Vector3.zero);
+		var fountain = broken.transform.Find("Fountain").gameObject;
+		var part = broken.transform.Find("Part0").gameObject;
+		EngineLoop.Frames(240);
+		Assert.True(fountain.activeSelf);
+		for (int i = 0; i < 30 && fountain.activeSelf; i++)
+			EngineLoop.Frame();
+		Assert.False(fountain.activeSelf);
+		Assert.True(part != null);
+		for (int i = 0; i < 200 && part != null; i++)
+			EngineLoop.Frame();
+		Assert.True(part == null);
 	}
 
 	[Fact]

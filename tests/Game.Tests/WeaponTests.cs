@@ -328,32 +328,38 @@ public class WeaponTests : World
 		Assert.Empty(errors);
 	}
 
-	// W11: a car that runs into a breakable prop breaks it: the prop goes, its broken pieces take its place,
+	// W11: a car that runs into the city's hydrant breaks it: the hydrant goes, its broken parts take its place,
 	// and the car loses some health for the hit; a blast breaks a prop and throws its pieces; a light knock does not.
 	[Fact]
 	public void W11_Destruction_CarBreaksThePropAndABlastThrowsThePieces()
 	{
-		var car = CarWorld.Car();
-		var fence = Prop("Fence", new Vector3(0, 0.5f, 4));
+		CarWorld.Game();
+		var hydrant = UnityEngine.Object.FindObjectOfType<Destruction>();
+		var car = CarWorld.Car(hydrant.transform.position + new Vector3(-8, 0.1f, 0), 90);
 		EngineLoop.Frames(10);
-		car.body.velocity = new Vector3(0, 0, 10);
-		EngineLoop.Frames(30);
-		Assert.False(fence);
-		var pieces = Created.me.destructed.GetComponentsInChildren<Rigidbody>();
-		Assert.Single(pieces);
+		car.body.velocity = new Vector3(10, 0, 0);
+		for (int i = 0; i < 60 && hydrant; i++)
+			EngineLoop.Frame();
+		Assert.False(hydrant);
+		var pieces = Broken("Hydrant").GetComponentsInChildren<Rigidbody>();
+		Assert.Equal(2, pieces.Length);
 		Assert.True(car.live < 85);
 
-		var box = Prop("Box", new Vector3(30, 0.5f, 0));
-		var hit = new ImpactHandler.Data { impVal = 20, pos = new Vector3(30, 0, 0) };
+		var at = car.body.position + new Vector3(0, 0.4f, 10);
+		var box = Prop("Box", at);
+		var hit = new ImpactHandler.Data { impVal = 20, pos = at };
 		box.Impact(ref hit);
 		Assert.True(box);
-		hPhysics.Explosion(new Vector3(31, 0, 0), 10, default(WhoKill));
+		hPhysics.Explosion(at + new Vector3(1, 0, 0), 10, default(WhoKill));
 		EngineLoop.Frames(2);
 		Assert.False(box);
-		var thrown = Created.me.destructed.GetComponentsInChildren<Rigidbody>().Except(pieces).Single();
+		var thrown = Broken("Box").GetComponent<Rigidbody>();
 		Assert.True(thrown.velocity.x < -0.1f);
 		Assert.Empty(errors);
 	}
+
+	// The broken pieces that took the prop's place.
+	static Transform Broken(string prop) => UnityEngine.Object.FindObjectsOfType<Transform>().Single(t => t.name == prop + "Broken(Clone)" || t.name == prop + "_Broken(Clone)");
 
 	static Destruction Prop(string name, Vector3 pos)
 	{
