@@ -117,10 +117,10 @@ static class Kit
 		});
 	}
 
-	// A sound effect prefab: an AudioSource with a blank clip.
+	// A sound effect prefab: an AudioSource with a blank clip, and its AudioInfo (the volume a pooled play takes, at random).
 	internal static GameObject Sound(string name)
 	{
-		return Prefab(name, go => Add<AudioSource>(go, a => a.clip = AudioClip.Create(name, 44100, 1, 44100, false)));
+		return Prefab(name, go => { Add<AudioSource>(go, a => a.clip = AudioClip.Create(name, 44100, 1, 44100, false)); Add<AudioInfo>(go); });
 	}
 
 	// Fills each sound field of a data holder (GameObject, or an array of them) with a blank sound prefab.

@@ -298,27 +298,17 @@ public class EngineTests : World, System.IDisposable
 	[Fact]
 	public void E7_Pools_AnEffectPlaysAtItsPlaceAndItsInstanceIsReusedWhenDone()
 	{
-		LayNuligine();
-		GameObject sparks;
-		using (EngineLoop.AssetScope())
-		{
-			sparks = new GameObject("Sparks");
-			sparks.AddComponent<ParticleSystem>();
-			sparks.AddComponent<AudioSource>().clip = AudioClip.Create("hit", 4410, 1, 44100, false);
-			var info = sparks.AddComponent<AudioInfo>();
-			info.MinVolume = info.MaxVolume = 0.5f;
-		}
-		var first = CachParticles.me.GetAndPlayAll(new GameObject("At").transform, sparks);
-		var second = CachParticles.me.GetAndPlayAll(first.transform, sparks);
-		Assert.NotSame(first, second);
-		Assert.True(first.systesm[0].IsAlive());
-		Assert.True(first.sound.isPlaying);
-		Assert.Equal(0.5f, first.sound.volume);
+		var player = Play();
+		var hurt = PlayerGlobalData.me.player_sound.HumanDamageSound;
+		Assert.True(player.MinusLive(Vector3.zero, 20, default(WhoKill)));
+		var played = System.Array.Find(CachParticles.me.GetComponentsInChildren<AudioSource>(), a => a.name == hurt.name + "(Clone)" && a.isPlaying);
+		Assert.InRange(played.volume, 0.8f, 0.9999f);
+		Assert.Equal(player.body_pos, played.transform.position);
 		Assert.Same(Nuligine.me.transform, CachParticles.me.transform.parent);
 
 		EngineLoop.Frames(300);
-		var third = CachParticles.me.GetAndPlayAll(first.transform, sparks);
-		Assert.True(third == first || third == second);
+		var again = CachParticles.me.Get(hurt);
+		Assert.Equal(played.gameObject, again.obj);
 	}
 
 	static NetDataWriter WireData(int id, params int[] connectTo)
