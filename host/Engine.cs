@@ -1,6 +1,6 @@
-// The world's engine parts (the engine area): in "Misc", the imposters, the decals' renderer, the debug overlays; in the city
-// a breakable hydrant, a fence, the scene's switches by game type and game, a street lamp whose light and flare fade with the
-// camera's distance and light up at night, and a chimney's smoke that stops far away.
+// The world's engine parts (the engine area). In "Misc": the imposters, the decals' renderer, the debug overlays, the
+// traffic cars' colours. In the city: a breakable hydrant, a fence, the scene's switches by game type and game, a street
+// lamp whose light and flare fade with the camera's distance and light up at night, a chimney's smoke that stops far away.
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
@@ -16,6 +16,15 @@ static class Engine
 		Kit.Add<ImposterManager>(imposters);
 		Kit.Add<ImposterAtlas>(imposters);
 		Overlays();
+		// the traffic cars' colours, each as likely as its percent
+		Kit.Add<CarColorGenerator>(Kit.Obj("CarColorGenerator"), g => g.colors = new[]
+		{
+			new CarColorGenerator.ColorVal { color = Color.white, percent = 30 },
+			new CarColorGenerator.ColorVal { color = new Color(0.1f, 0.1f, 0.1f), percent = 25 },
+			new CarColorGenerator.ColorVal { color = new Color(0.6f, 0.6f, 0.65f), percent = 20 },
+			new CarColorGenerator.ColorVal { color = new Color(0.7f, 0.1f, 0.1f), percent = 10 },
+			new CarColorGenerator.ColorVal { color = new Color(0.1f, 0.2f, 0.6f), percent = 10 },
+		});
 		Kit.Add<DecalRendererSystem>(Kit.Obj("DecalRendererSystem"), d =>
 		{
 			d.diffuse_fd = Shader.Find("Decal/Diffuse_FD");

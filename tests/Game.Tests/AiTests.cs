@@ -196,6 +196,7 @@ public class AiTests : World
 	[Fact]
 	public void A4_MapSpots_StandingPeopleAndParkedCarsAppearAtTheirSpots()
 	{
+		MapProLoader.wasLoaded = false;
 		Game(10);
 		for (int i = 0; i < 300 && (All<SpawnHuman>().Length < 3 || All<SpawnCar>().Length < 3); i++)
 			EngineLoop.Frame();

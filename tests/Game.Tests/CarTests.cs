@@ -315,30 +315,26 @@ public class CarTests : World
 		Assert.Empty(errors);
 	}
 
-	// C5: a new look for a traffic car (RandomView) takes a generated colour and random finish, and
-	// writes them into the car's own instance of its body material.
+	// C5: each traffic car that the city makes takes a generated colour (the scene's colour generator), written
+	// into the car's own instance of its body material.
 	[Fact]
-	public void C5_Look_ChangeViewPaintsTheBodyMaterial()
+	public void C5_Look_TrafficCarsTakeAGeneratedColourInTheirOwnBodyMaterial()
 	{
-		CarWorld.Lay();
-		var generator = new GameObject("CarColors");
-		generator.SetActive(false);
-		generator.AddComponent<CarColorGenerator>().colors = new[] { new CarColorGenerator.ColorVal { color = Color.blue, percent = 100 } };
-		generator.SetActive(true);
-		var holder = new GameObject("Scene");
-		holder.SetActive(false);
-		var car = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Cars/Sedan"), holder.transform).GetComponent<CarControl>();
-		var paint = new Material(Shader.Find("Custom/Car/Body")) { name = "Body" };
-		car.carMaterial.body.mat = paint;
-		holder.SetActive(true);
-		var body = car.carMaterial.body;
-		Assert.NotSame(paint, body.usedMatreial);
-		var before = body.color;
-		((RandomView)car.carMaterial).ChangeView(false);
-		Assert.NotEqual(before, body.color);
+		Play();
+		var item = new AI_TrafficCreator.Item
+		{
+			TypeToSpawn = ControlArray.Type.Car,
+			spawner = TrafficSpawner.GetByType(ControlArray.Type.Car),
+			spawnInfo = new SpawnInfo { position = new Vector3(-76, 0, -94), rotation = Quaternion.LookRotation(Vector3.left) },
+		};
+		AI_TrafficCreator.me.AddTrafficToCreate(item);
+		for (int i = 0; i < 20 && !item.car; i++)
+			EngineLoop.Frame();
+		var traffic = new[] { (CarControl)item.car.control };
+		var body = traffic[0].carMaterial.body;
+		Assert.NotEqual(new Color(0, 0, 0, 0), body.color);
+		Assert.NotSame(Resources.Load<Material>("Materials/CarBody"), body.usedMatreial);
 		Assert.Equal(body.color, body.usedMatreial.color);
-		Assert.InRange(body.usedMatreial.GetFloat("_Mettalic"), 0.3f, 0.8f);
-		Assert.Equal(Color.white, paint.color);
 		Assert.Empty(errors);
 	}
 

@@ -304,7 +304,7 @@ public class AI_TrafficCreator : MonoBehaviour
         {
             traffic.isCarSpawned = true;
 
-            TrafficItem tItem = CreateCar(traffic);
+            TrafficItem tItem = CreateCar(traffic, null, true);
             traffic.car = tItem;
             
             return;

@@ -81,6 +81,13 @@ namespace UnityEngine
 			if (type == typeof(Mesh) && value is JObject mesh)
 				return new Mesh { vertices = mesh["vertices"].ToObject<Vector3[]>(serializer), triangles = mesh["triangles"].ToObject<int[]>() };
 			if (typeof(Object).IsAssignableFrom(type)) return Reference((string)value, type, root);
+			// a serialized class that holds engine objects (a material by its Resources path): field by field
+			if (value is JObject o && type.IsClass && o.Properties().Any(p => Field(type, p.Name) is FieldInfo f && typeof(Object).IsAssignableFrom(f.FieldType)))
+			{
+				object made = Activator.CreateInstance(type, true);
+				foreach (var p in o.Properties()) Field(type, p.Name)?.SetValue(made, Convert(p.Value, Field(type, p.Name).FieldType, root));
+				return made;
+			}
 			Type element = type.IsArray ? type.GetElementType() : type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) ? type.GetGenericArguments()[0] : null;
 			if (element != null && typeof(Object).IsAssignableFrom(element))
 			{
@@ -90,6 +97,13 @@ namespace UnityEngine
 				return list;
 			}
 			return value.ToObject(type, serializer);
+		}
+
+		static FieldInfo Field(Type type, string name)
+		{
+			for (Type t = type; t != null; t = t.BaseType)
+				if (t.GetField(name, Members | BindingFlags.DeclaredOnly) is FieldInfo f) return f;
+			return null;
 		}
 
 		static Object Reference(string text, Type type, GameObject root)

@@ -55,12 +55,16 @@ public class TrafficSpawner : MonoBehaviour
 		return spawner ? spawner.MinDist : 0f;
 	}
 
-	// A new traffic car gets random extras (CarUpgrade items by their popularity).
+	// A new traffic car gets random extras (CarUpgrade items by their popularity) and a random paint, as the game
+	// gives a spawned car (a texture if it has some, else a generated colour).
 	public static void UpgradeCar(CarControl car)
 	{
 		if (!car) return;
 		foreach (CarUpgrade upgrade in car.GetComponentsInChildren<CarUpgrade>(true))
 			upgrade.Fix(true);
+		CarMaterial cm = car.GetComponent<CarMaterial>();
+		if (cm)
+			cm.RandomTextureIfPossible();
 	}
 
 	protected virtual void Start()
