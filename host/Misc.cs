@@ -151,8 +151,8 @@ static class Misc
 		});
 	}
 
-	// The pools of humans and cars, and the links to their prefabs (the player is the human "Male"; the cars
-	// ship in Resources "Cars/").
+	// The pools of humans and cars, and the links to their prefabs (the player is the human "Male"; the cars,
+	// Sedan and Lexi, ship in Resources "Cars/").
 	internal static GameObject Controls()
 	{
 		var go = Kit.Obj("Controls");
@@ -162,7 +162,7 @@ static class Misc
 		Kit.Add<ControlLinks>(Kit.Child(go, "CarLinks"), l =>
 		{
 			l.isCars = true;
-			l.links = new[] { Link("Sedan", Resources.Load<CarControl>("Cars/Sedan")) };
+			l.links = new[] { Link("Sedan", Resources.Load<CarControl>("Cars/Sedan")), Link("Lexi", Resources.Load<CarControl>("Cars/Lexi")) };
 		});
 		return go;
 	}

@@ -451,19 +451,24 @@ public class EngineTests : World, System.IDisposable
 	}
 
 	[Fact]
-	public void E3_Meshes_TheManAndTheCarInViewGetTheirMeshesFromTheirResourceFiles()
+	public void E3_Meshes_TheManAndTheCarsInViewGetTheirMeshesFromTheirResourceFiles()
 	{
 		var player = Play();
-		var car = Object.Instantiate(Resources.Load<GameObject>("Cars/Sedan"), player.body_pos + new Vector3(0, 0.1f, 8), Quaternion.identity).GetComponent<CarControl>();
-		for (int i = 0; i < 50 && !(player.meshes_loader.isAllInited() && car.meshes_loader.isAllInited()); i++)
+		CarControl Car(string name, float x) => Object.Instantiate(Resources.Load<GameObject>("Cars/" + name), player.body_pos + new Vector3(x, 0.1f, 8), Quaternion.identity).GetComponent<CarControl>();
+		var sedan = Car("Sedan", -3);
+		var lexi = Car("Lexi", 3);
+		for (int i = 0; i < 50 && !(player.meshes_loader.isAllInited() && sedan.meshes_loader.isAllInited() && lexi.meshes_loader.isAllInited()); i++)
 			EngineLoop.Frame();
 		var body = player.tr_view.Find("BodyMesh").GetComponent<MeshFilter>();
-		var carBody = car.tr_view.Find("Body").GetComponent<MeshFilter>();
+		var sedanBody = sedan.tr_view.Find("Body").GetComponent<MeshFilter>();
 		Assert.Equal(8, body.sharedMesh.vertexCount);
-		Assert.Equal(8, carBody.sharedMesh.vertexCount);
+		Assert.Equal(8, sedanBody.sharedMesh.vertexCount);
+		var lexiMesh = lexi.tr_view.Find("Body").GetComponent<MeshFilter>().sharedMesh;
+		Assert.Equal(8, lexiMesh.vertexCount);
+		Assert.NotSame(sedanBody.sharedMesh, lexiMesh);
 
-		car.gameObject.SetActive(false);
-		Assert.Null(carBody.sharedMesh);
+		sedan.gameObject.SetActive(false);
+		Assert.Null(sedanBody.sharedMesh);
 	}
 
 	[Fact]

@@ -38,7 +38,8 @@ public class OnlineTests : World, IDisposable
 	// The process's command line holds bend_GameServer (NetManagerTools reads it once per process).
 	static void ServerArg(int has) => typeof(NetManagerTools).GetField("have_arg_server_str", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, has);
 
-	// A dedicated game server: the game started with the server argument, its cars linked (the test-drive car "Lexi").
+	// A dedicated game server: the game started with the server argument, its cars linked (the host's, with the
+	// test-drive car "Lexi").
 	static NetManager Server()
 	{
 		ServerArg(1);
@@ -49,17 +50,6 @@ public class OnlineTests : World, IDisposable
 		ground.layer = LayerMask.NameToLayer("Static");
 		ground.AddComponent<BoxCollider>().size = new Vector3(1000, 1, 1000);
 		ground.transform.position = new Vector3(0, -0.5f, 0);
-		// the city's cars hold the one that the first player test-drives, "Lexi"; cars without an engine of their own get the default
-		var sedan = Resources.Load<GameObject>("Cars/Sedan").GetComponent<CarControl>();
-		var cars = ControlArray.byType(ControlArray.Type.Car);
-		if (cars.GetByName("Lexi") == null)
-		{
-			var lexi = new ControlArray.ControlItem { name = "Lexi", fileGUID = "lexi", parent = cars };
-			lexi.SetLoadedControl(sedan);
-			cars.controls.Add(lexi);
-		}
-		if (!CarData.me.DefEngine)
-			CarData.me.DefEngine = sedan.ph_car.engine;
 		EngineLoop.Frames(2);
 		return NetManager.me;
 	}
