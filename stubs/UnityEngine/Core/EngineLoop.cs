@@ -2,6 +2,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using UnityEngine.SceneManagement;
 
@@ -51,8 +52,10 @@ namespace UnityEngine
 			Camera.RenderAll();
 			Broadcast("OnGUI");
 			Resume(true);
-			for (int i = 0; i < pendingDestroys.Count; i++) Object.DestroyNow(pendingDestroys[i]);
+			var gos = pendingDestroys.OfType<GameObject>().ToList();
+			foreach (var obj in pendingDestroys.ToArray()) if (!(obj is GameObject)) Object.DestroyNow(obj);
 			pendingDestroys.Clear();
+			GameObject.DestroyTrees(gos);
 			try { FrameEnded?.Invoke(); }
 			catch (Exception e) { Debug.LogException(e); }
 		}
@@ -60,8 +63,7 @@ namespace UnityEngine
 		// Destroys every live object and forgets pending work; assets (prefabs) stay. Time starts again.
 		public static void Reset()
 		{
-			foreach (var go in GameObject.all.ToArray())
-				if (!go.isAsset && go.transform.parent == null) Object.DestroyNow(go);
+			GameObject.DestroyTrees(GameObject.all.Where(go => !go.isAsset && go.transform.parent == null).ToList());
 			pendingStarts.Clear();
 			pendingDestroys.Clear();
 			foreach (var c in coroutines) c.done = true;

@@ -138,20 +138,37 @@ namespace UnityEngine
 			foreach (var g in Tree(true)) { g.sceneData = s; g.isAsset = asset; }
 		}
 
-		internal void DestroyTree()
+		internal void DestroyTree() => DestroyTrees(new[] { this });
+
+		static bool Under(GameObject g, GameObject root)
 		{
-			if (destroyed) return;
-			var tree = Tree(true).ToList();
-			if (live) { selfActive = false; Activate(); selfActive = true; }
-			foreach (var g in tree)
-				foreach (var c in g.components.ToArray())
-					if (c is MonoBehaviour mb && mb.awoken && !mb.destroyed) EngineLoop.Call(mb, "OnDestroy", null);
-			if (tr.parent != null) tr.parent.children.Remove(tr);
-			foreach (var g in tree)
+			for (var t = g.tr.parent; t != null; t = t.parent)
+				if (t == root.tr) return true;
+			return false;
+		}
+
+		// Objects destroyed together (a scene unloaded, the frame's Destroy calls): as Unity, every OnDisable is sent
+		// before any OnDestroy, and a script is gone (null) once its OnDestroy has run.
+		internal static void DestroyTrees(IEnumerable<GameObject> gos)
+		{
+			var batch = gos.Where(g => !g.destroyed).Distinct().ToList();
+			var roots = batch.Where(g => !batch.Any(r => r != g && Under(g, r))).ToList();
+			foreach (var g in roots)
+				if (g.live) { g.selfActive = false; g.Activate(); g.selfActive = true; }
+			var trees = roots.Select(g => g.Tree(true).ToList()).ToList();
+			foreach (var tree in trees)
+				foreach (var g in tree)
+					foreach (var c in g.components.ToArray())
+						if (c is MonoBehaviour mb && mb.awoken && !mb.destroyed) { EngineLoop.Call(mb, "OnDestroy", null); mb.Forget(); }
+			for (int i = 0; i < roots.Count; i++)
 			{
-				all.Remove(g);
-				foreach (var c in g.components) c.Forget();
-				g.destroyed = true;
+				if (roots[i].tr.parent != null) roots[i].tr.parent.children.Remove(roots[i].tr);
+				foreach (var g in trees[i])
+				{
+					all.Remove(g);
+					foreach (var c in g.components) c.Forget();
+					g.destroyed = true;
+				}
 			}
 		}
 	}

@@ -70,9 +70,7 @@ namespace UnityEngine.SceneManagement
 			{
 				if (mode == LoadSceneMode.Single)
 				{
-					foreach (var go in GameObject.all.ToArray())
-						if (go.transform.parent == null && !go.isAsset && go.sceneData != DontDestroyScene && (go.hideFlags & HideFlags.DontSaveInBuild) == 0)
-							Object.DestroyNow(go);
+					GameObject.DestroyTrees(GameObject.all.Where(go => go.transform.parent == null && !go.isAsset && go.sceneData != DontDestroyScene && (go.hideFlags & HideFlags.DontSaveInBuild) == 0).ToList());
 					scenes.Clear();
 				}
 				var s = new SceneData { name = name };
