@@ -47,7 +47,7 @@ namespace UnityEngine
 
 	public static class Graphics
 	{
-		public static void ExecuteCommandBuffer(CommandBuffer buffer) { }
+		public static void ExecuteCommandBuffer(CommandBuffer buffer) { foreach (var a in buffer.run) a(); }
 		public static void DrawTexture(Rect screenRect, Texture texture, Material mat, int pass) { }
 		public static void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material, int layer) { }
 	}

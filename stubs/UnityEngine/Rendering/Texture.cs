@@ -48,8 +48,14 @@ namespace UnityEngine
 		public void SetPixels32(Color32[] colors) => Array.Copy(colors, pixels, Math.Min(colors.Length, pixels.Length));
 		public void Apply() { }
 		public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
-		// Reads from the (blank) active render target: the pixels stay as they are.
-		public void ReadPixels(Rect source, int destX, int destY) { }
+		// Reads from the active render target: the colour it was last cleared to (nothing else is drawn).
+		public void ReadPixels(Rect source, int destX, int destY)
+		{
+			if (RenderTexture.active == null) return;
+			for (int y = 0; y < (int)source.height; y++)
+				for (int x = 0; x < (int)source.width; x++)
+					SetPixel(destX + x, destY + y, RenderTexture.active.color);
+		}
 	}
 
 	public class Cubemap : Texture { }
@@ -74,8 +80,10 @@ namespace UnityEngine
 		public bool Create() => true;
 		public void Release() { }
 		public void DiscardContents(bool discardColor, bool discardDepth) { }
-		public RenderBuffer colorBuffer => new RenderBuffer();
-		public RenderBuffer depthBuffer => new RenderBuffer();
+		public RenderBuffer colorBuffer => new RenderBuffer { rt = this };
+		public RenderBuffer depthBuffer => new RenderBuffer { rt = this };
+		// The colour it was last cleared to.
+		internal Color color;
 	}
 
 	public class Sprite : Object
