@@ -241,7 +241,7 @@ public class GroundLoader : MonoBehaviour
                 {
                     if ( !it.isLoaded )
                     {
-                        items.RemoveAt( i );
+                        items.RemoveAt( i-- );
                         itemsMap.Remove( it.id );
                         itemsCount = items.Count;
                         mEditorUtility.SetDirty( this );
