@@ -10,7 +10,8 @@ public class AI_Trassa : MonoBehaviour
 	{
 		Race,
 		Traffic,
-		Pedestrian
+		Pedestrian,
+		Max
 	}
 
 	private class GeneratedMesh

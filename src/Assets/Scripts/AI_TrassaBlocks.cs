@@ -16,7 +16,7 @@ public class AI_TrassaBlocks
 	}
 	internal void Init(AI_Trassa trassa){
 		Clear();
-		use_offset_for_bloks = trassa.type == AI_Trassa.Type.Race ? 2.0f : trassa.type == AI_Trassa.Type.Traffic ? 1.0f : 0.5f;
+		use_offset_for_bloks = trassa.type == AI_Trassa.Type.Max ? 2.0f : trassa.type == AI_Trassa.Type.Traffic ? 1.0f : 0.5f;
 		if (trassa.type == AI_Trassa.Type.Traffic || trassa.type == AI_Trassa.Type.Pedestrian)
 		{
 			for (int i = 0; i < trassa.traffic_ids.Count; i++)
