@@ -69,7 +69,7 @@ public class PlayerWeaponesOwn : MonoBehaviour {
     
     public void Save()
     {
-        if (!isCanSaveLoad()) return;
+        if (!isCanSaveLoad() || skipSaves) return;
         try
         {
             RemoveNullOrEmptyWeapones();
