@@ -243,7 +243,7 @@ public class AI_Movement_System
             _agent.enabled = false;
             _agent.enabled = true;
 
-            if (!_agent.isOnNavMesh)
+            if (!_agent.isOnNavMesh && NavMeshObject.activeInHierarchy)	// a seated officer's body is off (at the pool's origin) till he gets out
                 Debug.LogError("Создали агента не на навмеше. Кооридинаты: " + hit.position);
         }
     }
