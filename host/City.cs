@@ -18,6 +18,7 @@ static class City
 		Shops.CarLot(home + new Vector3(0, 0, 30), "Sedan");
 		Shops.Garage(home + new Vector3(20, 0, 0));
 		Garages.Lay(home + new Vector3(0, -0.1f, 31));
+		Engine.City();
 	}
 
 	static void Spawn(string name, SpawnPos.Type type, Vector3 pos)

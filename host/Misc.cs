@@ -91,6 +91,7 @@ static class Misc
 			Kit.Add<Scenes>(Kit.Obj("Scene " + part), s => s.sceneName = part);
 		Sounds.Streamer();
 		Races.Lay(main, misData, gameUI);
+		Engine.Misc();
 	}
 
 	// Settings with the localization file and the audio mixer's groups that the volume settings drive.
@@ -153,8 +154,8 @@ static class Misc
 		});
 	}
 
-	// The pools of humans and cars, and the links to their prefabs (the player is the human "Male"; the cars
-	// ship in Resources "Cars/").
+	// The pools of humans and cars, and the links to their prefabs (the player is the human "Male"; the cars,
+	// Sedan and Lexi, ship in Resources "Cars/").
 	internal static GameObject Controls()
 	{
 		var go = Kit.Obj("Controls");
@@ -164,7 +165,7 @@ static class Misc
 		Kit.Add<ControlLinks>(Kit.Child(go, "CarLinks"), l =>
 		{
 			l.isCars = true;
-			l.links = new[] { Link("Sedan", Resources.Load<CarControl>("Cars/Sedan")) };
+			l.links = new[] { Link("Sedan", Resources.Load<CarControl>("Cars/Sedan")), Link("Lexi", Resources.Load<CarControl>("Cars/Lexi")) };
 		});
 		return go;
 	}
@@ -248,22 +249,32 @@ static class Misc
 		});
 	}
 
-	// The weather presets (render settings, sun, sky): "Main" is the current one.
+	// The weather presets (render settings, sun, sky) that the code names: "Main" is the current one, "Day" and
+	// "Night" are what the missions switch to; the Esc menu lists them all.
 	static void Weathers()
 	{
 		var go = Kit.Obj("WeatherManager");
-		var main = Kit.Child(go, "Main");
-		main.transform.rotation = Quaternion.Euler(50, -30, 0);
-		Kit.Add<Light>(main);
-		Kit.Add<Weather>(main, w =>
+		Weather(go, "Main", false, new Color(0.6f, 0.65f, 0.7f), new Color(0.7f, 0.75f, 0.8f));
+		Weather(go, "Day", false, new Color(0.7f, 0.7f, 0.7f), new Color(0.8f, 0.85f, 0.9f)).SetActive(false);
+		Weather(go, "Night", true, new Color(0.1f, 0.1f, 0.2f), new Color(0.05f, 0.05f, 0.1f)).SetActive(false);
+		Kit.Add<WeatherManager>(go);
+	}
+
+	static GameObject Weather(GameObject manager, string name, bool night, Color ambient, Color fog)
+	{
+		var go = Kit.Child(manager, name);
+		go.transform.rotation = Quaternion.Euler(night ? 20 : 50, -30, 0);
+		Kit.Add<Light>(go);
+		Kit.Add<global::Weather>(go, w =>
 		{
+			w.IsNight = night;
 			w.skyBoxPath = "Skyboxes/Day";
 			w.postProcces = new UnityEngine.PostProcessing.PostProcessingProfile();
-			w.ambientLight = w.ambientSkyColor = new Color(0.6f, 0.65f, 0.7f);
-			w.fogColor = new Color(0.7f, 0.75f, 0.8f);
+			w.ambientLight = w.ambientSkyColor = ambient;
+			w.fogColor = fog;
 			w.miniMapColor = w.groundLodColor = Color.white;
 		});
-		Kit.Add<WeatherManager>(go);
+		return go;
 	}
 
 	// The game camera: Cam on the root; the rendering camera on a child that follows the current view; the

@@ -18,6 +18,7 @@ static class Program
 				boot = int.Parse(args[i + 1]);
 			else if (args[i] == "--identifier")	// the build's bundle id: com.MadOut.CarParking builds the Car Parking game
 				Application.identifier = args[i + 1];
+		EngineLoop.DevelopmentBuild = args.Contains("--development");
 		Application.persistentDataPath = Path.Combine(Directory.GetCurrentDirectory(), "PlayerData");
 		Directory.CreateDirectory(Application.persistentDataPath);
 		Application.quitting += () => quit = true;

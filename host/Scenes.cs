@@ -77,6 +77,7 @@ static class HostScenes
 		var player = PlayerControl.curPlyaer;
 		Console.WriteLine("host: player " + (player ? player.name + " at " + player.body_pos + ", live " + player.live : "none")
 			+ (MenuEsc.me ? ", menu open" + (MenuTopPanel.me && MenuTopPanel.me.cur ? " at " + MenuTopPanel.me.cur.name : "") : "")
-			+ ", time scale " + Time.timeScale + ", coins " + Money.Count + ", diamonds " + Diamonds.Count);
+			+ ", time scale " + Time.timeScale + ", coins " + Money.Count + ", diamonds " + Diamonds.Count
+			+ (WeatherManager.me ? ", weather " + WeatherManager.me.cur.name + (DayNight.isNowDay ? " (day)" : " (night)") : ""));
 	}
 }

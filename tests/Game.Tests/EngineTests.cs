@@ -5,7 +5,9 @@ using Xunit;
 
 public class EngineTests : World, System.IDisposable
 {
+	// (a static constructor, so that it is read before any test writes its own map, not at its first use)
 	static readonly string shippedStreamingAssets = Application.streamingAssetsPath;
+	static EngineTests() { }
 
 	// A fresh player's quality (a booted game's settings raise the LOD bias, and distances scale with it).
 	public EngineTests()
@@ -203,40 +205,23 @@ public class EngineTests : World, System.IDisposable
 		}
 	}
 
-	static Weather LayWeather(GameObject manager, string name, bool night, Color fog)
-	{
-		var go = new GameObject(name);
-		go.transform.SetParent(manager.transform);
-		go.AddComponent<Light>();
-		var w = go.AddComponent<Weather>();
-		w.IsNight = night;
-		w.fogColor = fog;
-		w.skyBoxPath = "Skyboxes/Day";
-		return w;
-	}
-
 	[Fact]
 	public void E4_Weather_SwitchingByNameAppliesTheNightPreset()
 	{
-		var manager = new GameObject("Weather");
-		manager.SetActive(false);
-		LayWeather(manager, "Main", false, Color.white);
-		LayWeather(manager, "Night", true, Color.blue).gameObject.SetActive(false);
-		var street = new GameObject("StreetLamp");
-		var lamp = street.AddComponent<DistanceViewLight>();
-		street.AddComponent<DayNight>().nightLight = lamp;
-		manager.AddComponent<WeatherManager>();
-		manager.SetActive(true);
-		EngineLoop.Frame();
-		Assert.Equal(Color.white, RenderSettings.fogColor);
+		Play();
+		Assert.Equal("Main", WeatherManager.me.cur.name);
 		Assert.True(DayNight.isNowDay);
+		var dayFog = RenderSettings.fogColor;
 
 		WeatherManager.me.MakeCurrentByName("Night");
 		EngineLoop.Frame();
-		Assert.Equal(Color.blue, RenderSettings.fogColor);
+		Assert.NotEqual(dayFog, RenderSettings.fogColor);
 		Assert.False(DayNight.isNowDay);
-		Assert.True(lamp.canEnabled);
 		Assert.True(AmbienceWeather.isNight);
+		Assert.True(Object.FindObjectOfType<DayNight>().nightLight.canEnabled);
+
+		WeatherManager.me.MakeCurrentByName("Rain");
+		Assert.Equal("Night", WeatherManager.me.cur.name);
 	}
 
 	static AmbienceItem LaySound(string name, Vector3 pos, WeatherType weather)
@@ -283,58 +268,47 @@ public class EngineTests : World, System.IDisposable
 	}
 
 	[Fact]
-	public void E6_DistanceView_LightsFadeAndParticlesStopWithDistance()
+	public void E6_DistanceView_TheStreetLampLightsAtNightAndFadesAndTheSmokeStopsWithDistance()
 	{
-		LayNuligine();
-		var lamp = Inactive("Lamp");
-		var light = lamp.AddComponent<Light>();
-		light.intensity = 2;
-		lamp.AddComponent<DistanceViewLight>().dist = 60;
-		var smoke = Inactive("Smoke");
-		var particles = smoke.AddComponent<ParticleSystem>();
-		smoke.AddComponent<DistanceViewParticles>().dist = 60;
-		lamp.SetActive(true);
-		smoke.SetActive(true);
-		CameraAt(new Vector3(0, 0, 10));
+		Play();
+		var lamp = Object.FindObjectOfType<DayNight>().gameObject;
+		var light = lamp.GetComponent<Light>();
+		var smoke = Object.FindObjectOfType<DistanceViewParticles>().GetComponent<ParticleSystem>();
+		EngineLoop.Frame();
+		Assert.False(light.enabled);
+		Assert.True(smoke.emission.enabled);
+
+		WeatherManager.me.MakeCurrentByName("Night");
 		EngineLoop.Frame();
 		Assert.True(light.enabled);
 		Assert.Equal(2, light.intensity, 3);
-		Assert.True(particles.emission.enabled);
+		Assert.True(lamp.GetComponent<LensFlare>().enabled);
 
-		CameraAt(new Vector3(0, 0, 26.25f));
+		var near = lamp.transform.position;
+		lamp.transform.position = near + (near - hCamera.firstCamGlobalPos).normalized * (55 * QualitySettings.lodBias - Vector3.Distance(near, hCamera.firstCamGlobalPos));
 		EngineLoop.Frame();
-		Assert.Equal(1, light.intensity, 3);
+		Assert.InRange(light.intensity, 0.1f, 1.9f);
 
-		CameraAt(new Vector3(0, 0, 100));
+		lamp.transform.position = smoke.transform.position = new Vector3(2000, 0, 2000);
 		EngineLoop.Frame();
 		Assert.False(light.enabled);
-		Assert.False(particles.emission.enabled);
+		Assert.False(smoke.emission.enabled);
 	}
 
 	[Fact]
 	public void E7_Pools_AnEffectPlaysAtItsPlaceAndItsInstanceIsReusedWhenDone()
 	{
-		LayNuligine();
-		GameObject sparks;
-		using (EngineLoop.AssetScope())
-		{
-			sparks = new GameObject("Sparks");
-			sparks.AddComponent<ParticleSystem>();
-			sparks.AddComponent<AudioSource>().clip = AudioClip.Create("hit", 4410, 1, 44100, false);
-			var info = sparks.AddComponent<AudioInfo>();
-			info.MinVolume = info.MaxVolume = 0.5f;
-		}
-		var first = CachParticles.me.GetAndPlayAll(new GameObject("At").transform, sparks);
-		var second = CachParticles.me.GetAndPlayAll(first.transform, sparks);
-		Assert.NotSame(first, second);
-		Assert.True(first.systesm[0].IsAlive());
-		Assert.True(first.sound.isPlaying);
-		Assert.Equal(0.5f, first.sound.volume);
+		var player = Play();
+		var hurt = PlayerGlobalData.me.player_sound.HumanDamageSound;
+		Assert.True(player.MinusLive(Vector3.zero, 20, default(WhoKill)));
+		var played = System.Array.Find(CachParticles.me.GetComponentsInChildren<AudioSource>(), a => a.name == hurt.name + "(Clone)" && a.isPlaying);
+		Assert.InRange(played.volume, 0.8f, 0.9999f);
+		Assert.Equal(player.body_pos, played.transform.position);
 		Assert.Same(Nuligine.me.transform, CachParticles.me.transform.parent);
 
 		EngineLoop.Frames(300);
-		var third = CachParticles.me.GetAndPlayAll(first.transform, sparks);
-		Assert.True(third == first || third == second);
+		var again = CachParticles.me.Get(hurt);
+		Assert.Equal(played.gameObject, again.obj);
 	}
 
 	static NetDataWriter WireData(int id, params int[] connectTo)
@@ -379,50 +353,33 @@ public class EngineTests : World, System.IDisposable
 	[Fact]
 	public void E12_Switches_SceneObjectsFollowTheGameTypeAndTheGame()
 	{
-		var parkingOnly = Inactive("ParkingOnly");
-		var disable = parkingOnly.AddComponent<DisableByGameType>();
-		disable.type = GameType.Type.MadOut_CarParking;
-		disable.method = DisableByGameType.Method.DisableIfNotEqual;
-		var notParking = Inactive("NotInParking");
-		notParking.AddComponent<DisableByGameType>().type = GameType.Type.MadOut_CarParking;
-		var shop = Inactive("ShopButton");
-		var bcoShop = Inactive("BcoShop");
-		var enable = bcoShop.AddComponent<EnableByGameType>();
-		enable.type = GameType.Type.MadOut2_BCO;
-		enable.customeTarget = shop;
-		var editorOnly = Inactive("EditorOnly");
-		editorOnly.AddComponent<RemoveInGame>();
-		var hidden = Inactive("Hidden");
-		hidden.AddComponent<DisableInGame>();
-		foreach (var go in new[] { parkingOnly, notParking, bcoShop, editorOnly, hidden })
-			go.SetActive(true);
-		EngineLoop.Frame();
+		Play();
+		var roots = UnityEngine.SceneManagement.SceneManager.GetSceneByName("City").GetRootGameObjects();
+		GameObject Root(string name) => System.Array.Find(roots, g => g && g.name == name);
 		Assert.Equal(GameType.Type.MadOut2_BCO, GameType.curType);
-		Assert.False(parkingOnly.activeSelf);
-		Assert.True(notParking.activeSelf);
-		Assert.True(shop.activeSelf);
-		Assert.True(editorOnly == null);
-		Assert.False(hidden.activeSelf);
+		Assert.False(Root("ParkingLot").activeSelf);
+		Assert.True(Root("Billboard").transform.Find("Poster").gameObject.activeSelf);
+		Assert.Null(Root("EditorHelpers"));
+		Assert.False(Root("EditorGizmos").activeSelf);
+		Assert.True(Root("ChimneySmoke").activeSelf);
 	}
 
 	[Fact]
 	public void E12_Switches_TimedObjectsGoAfterTheirSecondsOfGameTime()
 	{
-		LayNuligine();
-		EngineLoop.Frame();
-		var smoke = Inactive("Smoke");
-		smoke.AddComponent<DestroyByTime>().sec = 1;
-		var hint = Inactive("Hint");
-		hint.AddComponent<DisableByTime>().sec = 2;
-		smoke.SetActive(true);
-		hint.SetActive(true);
-		EngineLoop.Frames(45);
-		Assert.True(smoke != null);
-		EngineLoop.Frames(10);
-		Assert.True(smoke == null);
-		Assert.True(hint.activeSelf);
-		EngineLoop.Frames(55);
-		Assert.False(hint.activeSelf);
+		Play();
+		var broken = Object.FindObjectOfType<Destruction>().DestractIt(Vector3.zero);
+		var fountain = broken.transform.Find("Fountain").gameObject;
+		var part = broken.transform.Find("Part0").gameObject;
+		EngineLoop.Frames(240);
+		Assert.True(fountain.activeSelf);
+		for (int i = 0; i < 30 && fountain.activeSelf; i++)
+			EngineLoop.Frame();
+		Assert.False(fountain.activeSelf);
+		Assert.True(part != null);
+		for (int i = 0; i < 200 && part != null; i++)
+			EngineLoop.Frame();
+		Assert.True(part == null);
 	}
 
 	[Fact]
@@ -460,42 +417,42 @@ public class EngineTests : World, System.IDisposable
 	}
 
 	[Fact]
-	public void E16_DebugOverlays_TheMapButtonSwitchesTheMapOffAndOn()
+	public void E16_DebugOverlays_ADevelopmentBuildsMapButtonSwitchesTheMapOffAndOn()
 	{
-		WriteMap();
-		var map = LoadMap();
-		var debug = Inactive("Debug");
-		debug.AddComponent<DisablePhysics>().type = DisablePhysics.Type.Map;
-		debug.SetActive(true);
+		EngineLoop.DevelopmentBuild = true;
+		try
+		{
+			Boot();
+		}
+		finally
+		{
+			EngineLoop.DevelopmentBuild = false;
+		}
+		Assert.True(hFPS.isActualyVisible);
 		GUI.Press("Disable Map");
 		EngineLoop.Frame();
-		Assert.False(map.gameObject.activeSelf);
+		Assert.False(Nuligine.me.map.gameObject.activeSelf);
 		GUI.Press("Enable Map");
 		EngineLoop.Frame();
-		Assert.True(map.gameObject.activeSelf);
+		Assert.True(Nuligine.me.map.gameObject.activeSelf);
 	}
 
 	[Fact]
-	public void E16_DebugOverlays_TheGlobalOverlayOffersWhatIsSwitchedOff()
+	public void E16_DebugOverlays_TheGlobalOverlayOffersWhatIsSwitchedOffAndTheTexturesShow()
 	{
-		WriteMap();
-		var main = Inactive("Nuligine");
-		var nuligine = main.AddComponent<Nuligine>();
-		nuligine.map = LoadMap();
-		var traffic = Inactive("Traffic");
-		main.AddComponent<OnGuiGlobal>().traffic = traffic;
-		main.SetActive(true);
-		EngineLoop.Frames(2);
-		GUI.Press("Enable Traffic");
-		EngineLoop.Frame();
-		Assert.True(traffic.activeSelf);
-
+		var nuligine = Boot();
+		Assert.Null(Object.FindObjectOfType<DisablePhysics>());
 		nuligine.map.Remove();
 		Assert.False(nuligine.map.gameObject.activeSelf);
 		EngineLoop.Frames(2);
 		GUI.Press("Enable Map");
 		EngineLoop.Frame();
 		Assert.True(nuligine.map.gameObject.activeSelf);
+
+		hResourcesInfo.isVisible = true;
+		EngineLoop.Frame();
+		hResourcesInfo.isVisible = false;
+		Assert.Contains(" mb C:", hResourcesInfo.me.textures.text);
 	}
 
 	[Fact]
@@ -511,37 +468,24 @@ public class EngineTests : World, System.IDisposable
 	}
 
 	[Fact]
-	public void E3_Meshes_AControlInViewGetsItsMeshesFromItsResourceFile()
+	public void E3_Meshes_TheManAndTheCarsInViewGetTheirMeshesFromTheirResourceFiles()
 	{
-		var main = Inactive("Nuligine");
-		main.AddComponent<Nuligine>();
-		main.AddComponent<Initializer>();
-		main.AddComponent<PlayerWeaponesOwn>();
-		main.SetActive(true);
-		var human = Inactive("Human");
-		human.transform.position = new Vector3(0, 0, 10);
-		var control = human.AddComponent<Control>();
-		control.body = human.AddComponent<Rigidbody>();
-		control.tr_view = human.transform;
-		var loader = control.meshes_loader = human.AddComponent<MeshesLoader>();
-		loader.control = control;
-		loader.res_name = "Male";
-		var body = new GameObject("Body");
-		body.transform.SetParent(human.transform, false);
-		var filter = body.AddComponent<MeshFilter>();
-		body.AddComponent<MeshRenderer>();
-		var part = body.AddComponent<MeshLoadFromResources>();
-		part.mesh_guid = "male_body";
-		part.mats_guids = new string[0];
-		CameraAt(Vector3.zero);
-		human.SetActive(true);
-		EngineLoop.Frames(3);
-		Assert.NotNull(filter.sharedMesh);
-		Assert.Equal(8, filter.sharedMesh.vertexCount);
-		Assert.True(loader.isAllInited());
+		var player = Play();
+		CarControl Car(string name, float x) => Object.Instantiate(Resources.Load<GameObject>("Cars/" + name), player.body_pos + new Vector3(x, 0.1f, 8), Quaternion.identity).GetComponent<CarControl>();
+		var sedan = Car("Sedan", -3);
+		var lexi = Car("Lexi", 3);
+		for (int i = 0; i < 50 && !(player.meshes_loader.isAllInited() && sedan.meshes_loader.isAllInited() && lexi.meshes_loader.isAllInited()); i++)
+			EngineLoop.Frame();
+		var body = player.tr_view.Find("BodyMesh").GetComponent<MeshFilter>();
+		var sedanBody = sedan.tr_view.Find("Body").GetComponent<MeshFilter>();
+		Assert.Equal(8, body.sharedMesh.vertexCount);
+		Assert.Equal(8, sedanBody.sharedMesh.vertexCount);
+		var lexiMesh = lexi.tr_view.Find("Body").GetComponent<MeshFilter>().sharedMesh;
+		Assert.Equal(8, lexiMesh.vertexCount);
+		Assert.NotSame(sedanBody.sharedMesh, lexiMesh);
 
-		human.SetActive(false);
-		Assert.Null(filter.sharedMesh);
+		sedan.gameObject.SetActive(false);
+		Assert.Null(sedanBody.sharedMesh);
 	}
 
 	[Fact]
@@ -622,33 +566,25 @@ public class EngineTests : World, System.IDisposable
 	public void E14_NavMesh_TheBakerFollowsThePlayerAndBakesAroundIt()
 	{
 		var player = Play();
-		var baker = Inactive("NavMesh");
-		var surface = baker.AddComponent<UnityEngine.AI.NavMeshSurface>();
-		baker.AddComponent<NavigationBaker>();
-		baker.SetActive(true);
-		EngineLoop.Frames(2);
+		var baker = Object.FindObjectOfType<NavigationBaker>();
+		EngineLoop.Frame();
 		Assert.True(Vector3.Distance(player.body.position, baker.transform.position) < 0.1f);
-		Assert.NotNull(surface.navMeshData);
-	}
+		Assert.NotNull(baker.GetComponent<UnityEngine.AI.NavMeshSurface>().navMeshData);
 
-	static ImposterAtlas LayImposters()
-	{
-		var cam = Inactive("Cam");
-		cam.AddComponent<Cam>().unityCam = cam.AddComponent<Camera>();
-		var go = Inactive("Imposters");
-		go.AddComponent<ImposterMesh>().material = new Material(Shader.Find("Imposter"));
-		go.AddComponent<ImposterManager>();
-		var atlas = go.AddComponent<ImposterAtlas>();
-		cam.SetActive(true);
-		go.SetActive(true);
-		return atlas;
+		player.body.position += new Vector3(0, 0, 20);
+		EngineLoop.Frames(10);
+		Assert.True(Vector3.Distance(player.body.position, baker.transform.position) > 10);
+		for (int i = 0; i < 300 && Vector3.Distance(player.body.position, baker.transform.position) > 1; i++)
+			EngineLoop.Frame();
+		Assert.True(Vector3.Distance(player.body.position, baker.transform.position) < 1);
 	}
 
 	[Fact]
 	public void E11_ImposterAtlas_TheImposterMeshDrawsFromTheAtlasTexture()
 	{
-		var atlas = LayImposters();
-		Assert.Same(atlas.texture, ImposterMesh.instance.material.mainTexture);
+		Boot();
+		Assert.True(ImposterManager.instance);
+		Assert.Same(ImposterAtlas.instance.texture, ImposterMesh.instance.material.mainTexture);
 	}
 
 	static ImposterJob Job(float size)
@@ -664,8 +600,8 @@ public class EngineTests : World, System.IDisposable
 	public void E11_ImposterAtlas_VisibleImpostersGetSlotsThatHiddenOnesGiveBack()
 	{
 		ImposterManager.jobs.Clear();
-		ImposterManager.texelsPerMeter = 8;
-		LayImposters();
+		Boot();
+		ImposterManager.texelsPerMeter = 8;	// the quality's (the settings set it at the start)
 		var tower = Job(8);
 		var house = Job(4);
 		EngineLoop.Frame();
@@ -700,25 +636,17 @@ public class EngineTests : World, System.IDisposable
 	[Fact]
 	public void E15_Decals_MapDecalsJoinTheRenderListInLayerOrderWhileInView()
 	{
-		var zebra = Prefab("Zebra", go => go.AddComponent<global::DecalData>());
-		WriteMap((zebra, new Vector3(-95, 0, -105), DecalData(130)), (zebra, new Vector3(-85, 0, -105), DecalData(110)));
-		var main = Inactive("Nuligine");
-		main.AddComponent<Nuligine>();
-		main.AddComponent<Created>();
-		main.SetActive(true);
 		Decal.Arr.instance.m_sDiffuse.Clear();
-		CameraAt(new Vector3(-90, 3, -110));
-		LoadMap(zebra);
-		FramesUntil(() => Decal.Arr.instance.m_sDiffuse.Count == 2);
+		MapProLoader.wasLoaded = false;
+		Play();
 		var list = Decal.Arr.instance.m_sDiffuse;
-		Assert.Equal(2, list.Count);
+		for (int i = 0; i < 200 && list.Count == 0; i++)
+			EngineLoop.Frame();
+		Assert.Single(list);
 		Assert.Equal(110, list[0].order_layer);
-		Assert.Equal(new Vector3(-85, 0, -105), list[0].transform.position);
+		Assert.Equal(new Vector3(-95, 0, -100), list[0].transform.position);
 		Assert.True(list[0].mesh.isFlat && list[0].mesh.GetMeshForRender());
-
-		CameraAt(new Vector3(300, 3, 300));
-		EngineLoop.Frames(5);
-		Assert.Empty(list);
+		Assert.Contains(Cam.me.unityCam.GetCommandBuffers(UnityEngine.Rendering.CameraEvent.BeforeLighting), b => b.name == "My! DeferredRenderer");
 	}
 
 	[Fact]

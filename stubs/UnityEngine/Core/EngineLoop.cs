@@ -2,6 +2,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using UnityEngine.SceneManagement;
 
@@ -15,6 +16,8 @@ namespace UnityEngine
 		public static Func<string, bool> LayScene;
 		// The scenes in the build, by build index (set by the host); others cannot be loaded. Empty: any name loads.
 		public static List<string> SceneNames = new List<string>();
+		// Set by the host: the player is a development build (Debug.isDebugBuild).
+		public static bool DevelopmentBuild;
 
 		internal static int assetDepth;
 		internal static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
@@ -49,8 +52,10 @@ namespace UnityEngine
 			Camera.RenderAll();
 			Broadcast("OnGUI");
 			Resume(true);
-			for (int i = 0; i < pendingDestroys.Count; i++) Object.DestroyNow(pendingDestroys[i]);
+			var gos = pendingDestroys.OfType<GameObject>().ToList();
+			foreach (var obj in pendingDestroys.ToArray()) if (!(obj is GameObject)) Object.DestroyNow(obj);
 			pendingDestroys.Clear();
+			GameObject.DestroyTrees(gos);
 			try { FrameEnded?.Invoke(); }
 			catch (Exception e) { Debug.LogException(e); }
 		}
@@ -58,8 +63,7 @@ namespace UnityEngine
 		// Destroys every live object and forgets pending work; assets (prefabs) stay. Time starts again.
 		public static void Reset()
 		{
-			foreach (var go in GameObject.all.ToArray())
-				if (!go.isAsset && go.transform.parent == null) Object.DestroyNow(go);
+			GameObject.DestroyTrees(GameObject.all.Where(go => !go.isAsset && go.transform.parent == null).ToList());
 			pendingStarts.Clear();
 			pendingDestroys.Clear();
 			foreach (var c in coroutines) c.done = true;

@@ -82,11 +82,13 @@ namespace UnityEngine
 				return new Mesh { vertices = mesh["vertices"].ToObject<Vector3[]>(serializer), triangles = mesh["triangles"].ToObject<int[]>() };
 			if (typeof(Object).IsAssignableFrom(type)) return Reference((string)value, type, root);
 			Type element = type.IsArray ? type.GetElementType() : type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) ? type.GetGenericArguments()[0] : null;
-			if (value is JObject o && (HoldsReferences(type) || type.IsAbstract && o["type"] != null))
+			// a serialized class that holds engine objects (a material by its Resources path) or actions: field by field
+			if (value is JObject o && (HoldsReferences(type) || type.IsAbstract && o["type"] != null
+				|| type.IsClass && o.Properties().Any(p => Field(type, p.Name) is FieldInfo f && typeof(Object).IsAssignableFrom(f.FieldType))))
 			{
 				if (type.IsAbstract) { type = Derived(type, (string)o["type"]); o = o["fields"] as JObject ?? new JObject(); }
-				object made = Activator.CreateInstance(type);
-				foreach (var p in o.Properties()) type.GetField(p.Name, Members)?.SetValue(made, Convert(p.Value, type.GetField(p.Name, Members).FieldType, root));
+				object made = Activator.CreateInstance(type, true);
+				foreach (var p in o.Properties()) Field(type, p.Name)?.SetValue(made, Convert(p.Value, Field(type, p.Name).FieldType, root));
 				return made;
 			}
 			if (element != null && (typeof(Object).IsAssignableFrom(element) || HoldsReferences(element) || element.IsAbstract))
@@ -112,6 +114,13 @@ namespace UnityEngine
 			depth < 4 && type.IsClass && type.IsDefined(typeof(SerializableAttribute), false) && type.GetConstructor(Type.EmptyTypes) != null
 			&& type.GetFields(Members).Select(f => f.FieldType).Select(t => t.IsArray ? t.GetElementType() : t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>) ? t.GetGenericArguments()[0] : t)
 				.Any(t => typeof(Object).IsAssignableFrom(t) || t.IsAbstract && t.IsClass || HoldsReferences(t, depth + 1));
+
+		static FieldInfo Field(Type type, string name)
+		{
+			for (Type t = type; t != null; t = t.BaseType)
+				if (t.GetField(name, Members | BindingFlags.DeclaredOnly) is FieldInfo f) return f;
+			return null;
+		}
 
 		static Object Reference(string text, Type type, GameObject root)
 		{
