@@ -571,7 +571,7 @@ public class EngineTests : World, System.IDisposable
 		Assert.True(Vector3.Distance(player.body.position, baker.transform.position) < 0.1f);
 		Assert.NotNull(baker.GetComponent<UnityEngine.AI.NavMeshSurface>().navMeshData);
 
-		player.body.position += new Vector3(0, 0, 20);
+		player.body.position += new Vector3(-20, 0, 0);	// west, away from the garages and the car lot
 		EngineLoop.Frames(10);
 		Assert.True(Vector3.Distance(player.body.position, baker.transform.position) > 10);
 		for (int i = 0; i < 300 && Vector3.Distance(player.body.position, baker.transform.position) > 1; i++)
