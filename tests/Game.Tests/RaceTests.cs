@@ -778,6 +778,35 @@ public class RaceTests : World
 		Assert.True(MissionResultUI.me.misComplite.gameObject.activeSelf);
 	}
 
+	// R10: the shipped police mission: its officer comes from the human pool near the camera, with the target pointer,
+	// and reaching him wins; a second run lets the timer run out and fails.
+	[Fact]
+	public void R10_MissionPolice_ReachingTheOfficerWinsTimeOutFails()
+	{
+		LayMisc();
+		var mission = StartEvent("Police_1");
+		var fsm = mission.GetComponent<PlayMakerFSM>();
+		var officer = mission.GetComponentInChildren<Mis_Bot_Police>();
+		for (int i = 0; i < 20 && !officer.created; i++)
+			EngineLoop.Frame();
+		EngineLoop.Frame();
+		Assert.Equal("Meet", fsm.Fsm.ActiveState.name);
+		Assert.Equal(officer.created.body.transform, officer.GetComponent<TargetPointer>().customTarget);
+		user.SetPosAndRot(officer.transform.position, Quaternion.identity);
+		EngineLoop.Frames(3);
+		Assert.True(MissionResultUI.me.misComplite.gameObject.activeSelf);
+		MissionResultUI.me.misComplite.Complite();
+		EngineLoop.Frame();
+		Object.Destroy(MissionResultUI.me.gameObject);
+		user.SetPosAndRot(user.body_pos + new Vector3(0, 0, 30), Quaternion.identity);
+		EngineLoop.Frame();
+
+		mission = StartEvent("Police_1");
+		mission.GetComponentInChildren<TimerUI>().timeForTimer = 100;	// a minute is long for a test: the time left is short
+		EngineLoop.Frames(10);
+		Assert.Equal("Fail", mission.GetComponent<PlayMakerFSM>().Fsm.ActiveState.name);
+	}
+
 	// R12: the shipped defence mission spawns its men wave by wave at its spawn points, tells the player between waves,
 	// and is won once every man of the last wave is killed.
 	[Fact]
