@@ -807,6 +807,55 @@ public class RaceTests : World
 		Assert.Equal("Fail", mission.GetComponent<PlayMakerFSM>().Fsm.ActiveState.name);
 	}
 
+	// R12: the shipped bomb mission, at night: the car taken into the garage gets its bomb behind a fade, then wants to be
+	// put back where it stood, turned round; that done, the user is put out and running to the end point wins by day.
+	// A second run: a bombed car hit hard blows up, and the mission fails.
+	[Fact]
+	public void R12_BombOnCar_GarageBackAndAwayWinsAHitFails()
+	{
+		LayMisc();
+		var mission = (Mis_BombOnCar)StartEvent("Bomb_1");
+		for (int i = 0; i < 20 && !mission.car.GetCreatedCar(); i++)
+			EngineLoop.Frame();
+		var car = mission.car.GetCreatedCar();
+		user.SetParentControl(car);
+		EngineLoop.Frames(2);
+		Assert.True(mission.garage.activeSelf);
+		Assert.True(mission.timer_ui.gameObject.activeSelf);
+		car.SetPosAndRot(mission.garage.transform.position + new Vector3(0, 0.6f, 0), Quaternion.identity);
+		for (int i = 0; i < 300 && mission.fade_state != 10; i++)
+			EngineLoop.Frame();
+		Assert.True(mission.bomb_setuped);
+		Assert.Equal(1, Mis_Message.createdCount);
+		EngineLoop.Frame();
+		Assert.True(mission.moveBackPoint.gameObject.activeSelf);
+		car.SetPosAndRot(mission.moveBackPoint.position, mission.moveBackPoint.rotation);
+		EngineLoop.Frames(3);
+		Assert.True(mission.car_returned_back);
+		for (int i = 0; i < 200 && user.parent_control; i++)
+			EngineLoop.Frame();
+		EngineLoop.Frame();
+		Assert.True(mission.pointEnd.gameObject.activeSelf);
+		user.SetPosAndRot(mission.pointEnd.position, Quaternion.identity);
+		EngineLoop.Frames(3);
+		Assert.True(MissionResultUI.me.misComplite.gameObject.activeSelf);
+		MissionResultUI.me.misComplite.Complite();
+		EngineLoop.Frame();
+		Object.Destroy(MissionResultUI.me.gameObject);
+		user.SetPosAndRot(user.body_pos + new Vector3(0, 0, 30), Quaternion.identity);
+		EngineLoop.Frame();
+
+		mission = (Mis_BombOnCar)StartEvent("Bomb_1");
+		for (int i = 0; i < 20 && !mission.car.GetCreatedCar(); i++)
+			EngineLoop.Frame();
+		mission.bomb_setuped = true;
+		EngineLoop.Frame();
+		mission.car.GetCreatedCar().SetLive(mission.car.GetCreatedCar().live - 20);
+		for (int i = 0; i < 100 && !MissionResultUI.me; i++)
+			EngineLoop.Frame();
+		Assert.True(MissionResultUI.me.misFail.gameObject.activeSelf);
+	}
+
 	// R12: the shipped defence mission spawns its men wave by wave at its spawn points, tells the player between waves,
 	// and is won once every man of the last wave is killed.
 	[Fact]
