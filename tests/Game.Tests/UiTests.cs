@@ -556,18 +556,8 @@ public class UiTests : World
 		var other = car.curRadio.name == "Rock" ? "Pop" : "Rock";	// the weapon wheel's radio group picks the other station
 		Input.SetKey(KeyCode.Mouse1, true);
 		EngineLoop.Frames(3);
-		var wheel = GameUI.me.weaponeSelect;
 		Hold(KeyCode.UpArrow, 1);
-		var item = wheel.GetComponentsInChildren<WeaponeSelectItem>().Single(i => i.name == other);
-		var to = item.rect.anchoredPosition.normalized;
-		Input.SetAxis("Mouse X", to.x);
-		Input.SetAxis("Mouse Y", to.y);
-		for (int i = 0; i < 100 && wheel.lastSelectImage != item.NearImg; i++)
-			EngineLoop.Frame();
-		Input.SetAxis("Mouse X", 0);
-		Input.SetAxis("Mouse Y", 0);
-		Input.SetKey(KeyCode.Mouse1, false);
-		EngineLoop.Frames(3);
+		PickOnWheel(other);
 		Assert.Equal(other, car.curRadio.name);
 		Assert.Equal(other, speaker.clip.name.TrimEnd('1', '2'));
 

@@ -196,17 +196,7 @@ public class WeaponTests : World
 		EngineLoop.Frames(3);
 		Assert.True(WeaponeSelect.isStartSelect);
 		Assert.Equal(0, Time.timeScale);
-		var wheel = GameUI.me.weaponeSelect;
-		var item = wheel.GetComponentsInChildren<WeaponeSelectItem>().Single(i => i.name == "Player_Deagle");
-		var to = item.rect.anchoredPosition.normalized;
-		Input.SetAxis("Mouse X", to.x);
-		Input.SetAxis("Mouse Y", to.y);
-		for (int i = 0; i < 100 && wheel.lastSelectImage != item.NearImg; i++)
-			EngineLoop.Frame();
-		Input.SetAxis("Mouse X", 0);
-		Input.SetAxis("Mouse Y", 0);
-		Input.SetKey(KeyCode.Mouse1, false);
-		EngineLoop.Frames(3);
+		PickOnWheel("Player_Deagle");
 		Assert.False(WeaponeSelect.isStartSelect);
 		Assert.Equal(1, Time.timeScale);
 		Assert.Same(deagle, player.selectWeapone);

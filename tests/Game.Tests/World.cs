@@ -68,6 +68,22 @@ public abstract class World : IDisposable
 	// Presses the game's menu button of that name (as the host's "click" line).
 	internal static void Click(string button) => HostScenes.Click(button);
 
+	// On the open weapon wheel (Mouse1 held), the mouse turns to the item of that name and Mouse1 is let go.
+	internal static void PickOnWheel(string name)
+	{
+		var wheel = GameUI.me.weaponeSelect;
+		var item = System.Linq.Enumerable.Single(wheel.GetComponentsInChildren<WeaponeSelectItem>(), i => i.name == name);
+		var to = item.rect.anchoredPosition.normalized;
+		Input.SetAxis("Mouse X", to.x);
+		Input.SetAxis("Mouse Y", to.y);
+		for (int i = 0; i < 100 && wheel.lastSelectImage != item.NearImg; i++)
+			EngineLoop.Frame();
+		Input.SetAxis("Mouse X", 0);
+		Input.SetAxis("Mouse Y", 0);
+		Input.SetKey(KeyCode.Mouse1, false);
+		EngineLoop.Frames(3);
+	}
+
 	// Holds a key down for some frames, then lets it go (as the host's "key" lines).
 	internal static void Hold(KeyCode key, int frames)
 	{
