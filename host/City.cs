@@ -17,7 +17,7 @@ static class City
 		Spawn("Hospital", SpawnPos.Type.Hospital, new Vector3(90, 0.1f, 110));
 		Shops.CarLot(home + new Vector3(0, 0, 30), "Sedan");
 		Shops.Garage(home + new Vector3(20, 0, 0));
-		Garages.Lay(home + new Vector3(0, -0.1f, 31));
+		Garages.Lay(home + new Vector3(0, -0.1f, -31));
 		Engine.City();
 	}
 

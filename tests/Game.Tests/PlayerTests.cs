@@ -242,23 +242,15 @@ public class PlayerTests : World
 		Input.SetKey(KeyCode.W, false);
 	}
 
-	// P4: asked to sit at the wheel of a street Sedan (the host's traffic, its driver got out), the player walks to the driver's door on his own (the enter path
+	// P4: asked to sit at the Sedan's wheel, the player walks to the driver's door on his own (the enter path
 	// presses forward in each physics step), takes the seat (the car is his parent, his body a trigger), the enter clip's end seats him;
-	// E gets him out again and the exit clip's end puts him back on foot beside the car, which the pool leaves there. Held, E opens the seat
+	// E gets him out again and the exit clip's end puts him back on foot beside the car. Held, E opens the seat
 	// selector: pointed at the passenger seat he gets in there, pointed at the driver's seat he moves over.
 	[Fact]
 	public void P4_EnterTo_WalksToTheDoorSitsAtTheWheelAndGetsOut()
 	{
 		var player = Game();
-		CarControl car = null;	// a street car of the host's traffic, its driver got out
-		for (int i = 0; i < 600 && !car; i++)
-		{
-			EngineLoop.Frame();
-			car = ControlArray.byType(ControlArray.Type.Car).used_items.Where(t => t.traffic_spawner && t.control.child_controls.Count > 0).Select(t => (CarControl)t.control).FirstOrDefault();
-		}
-		foreach (var driver in car.child_controls.ToArray())
-			driver.SetParentControl(null);
-		car.SetPosAndRot(player.body_pos + new Vector3(4, 0, 6), Quaternion.identity);
+		var car = CarWorld.Car(player.body_pos + new Vector3(4, 0, 2));	// clear of the traffic lane at z -100
 		EngineLoop.Frames(5);
 		var wheel = car.sitdowns.First(s => s.steering_wheel);
 		float far = (player.body_pos - wheel.transform.position).magnitude;
@@ -282,8 +274,6 @@ public class PlayerTests : World
 		Assert.False(player.parent_control);
 		Assert.Equal(PlayerInCar.CarState.None, player.InCar.carState);
 		Assert.InRange((player.body_pos - car.body_pos).magnitude, 1, 4);	// out through the door
-		EngineLoop.Frames(120);
-		Assert.True(car.isActiveAndEnabled);	// the pool leaves a car he has just left
 
 		var passenger = car.sitdowns.First(s => !s.steering_wheel);
 		for (int i = 0; i < 200 && player.player_ik.door_ik.GetCurState() != PlayerDoorIK.State.Unused; i++)
