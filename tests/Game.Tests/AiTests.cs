@@ -263,9 +263,11 @@ public class AiTests : World
 			spawnInfo = new SpawnInfo { position = new Vector3(-76, 0, -94), rotation = Quaternion.LookRotation(Vector3.left) },
 		};
 		AI_TrafficCreator.me.AddTrafficToCreate(item);
-		EngineLoop.Frames(5);
+		AI_Car_Traffic Driver() => item.human && item.human.GetComponent<PlayerControl>().input ? item.human.GetComponent<PlayerControl>().input.GetComponent<AI_Car_Traffic>() : null;
+		for (int i = 0; i < 200 && !(item.car && Driver() && Driver().Input); i++)
+			EngineLoop.Frame();	// the queue makes one item a frame, as the real clock allows
 		var car = (CarControl)item.car.control;
-		var driver = item.human.GetComponent<PlayerControl>().input.GetComponent<AI_Car_Traffic>();
+		var driver = Driver();
 		Assert.Same(car, driver.Input.currentOrParent);
 		EngineLoop.Frames(20);
 		var buts = driver.Input.buts;
