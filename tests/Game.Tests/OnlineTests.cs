@@ -375,6 +375,8 @@ public class OnlineTests : World, IDisposable
 		Server();
 		var client = Join("Tester");
 		var net = Player(0);
+		if (FlyCamera.me)
+			UnityEngine.Object.Destroy(FlyCamera.me.gameObject);	// the server's own fly camera over its only player (NetConnect.InitInputControl), not the client's screen
 		for (int i = 0; i < 500 && !NetChat.canVisibleOnGUI(); i++)
 			EngineLoop.Frame();	// the loading screen's fades on the real clock
 		Assert.False(MenuEsc.me);

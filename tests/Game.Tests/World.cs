@@ -22,7 +22,8 @@ public abstract class World : IDisposable
 		Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(Application.persistentDataPath);
 		PlayerPrefs.DeleteAll();
-		SettingsValues.Render.TrafficDencity.alpha = 0.5f;	// a static of the game's, as at a fresh start (a quality test lowers it)
+		SettingsValues.Render.TrafficDencity.alpha = 0.5f;	// statics of the game's, as at a fresh start (a quality test lowers it,
+		Settings.hardLevel = Settings.HardLevel.Normal;		// a settings test may change the difficulty)
 		Debug.Logged += Keep;
 	}
 

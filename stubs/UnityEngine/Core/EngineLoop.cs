@@ -60,10 +60,12 @@ namespace UnityEngine
 			catch (Exception e) { Debug.LogException(e); }
 		}
 
-		// Destroys every live object and forgets pending work; assets (prefabs) stay. Time starts again.
+		// Destroys every live object, and the assets that a scene laid, and forgets pending work; the prefabs that
+		// Resources loaded stay. Time starts again.
 		public static void Reset()
 		{
-			GameObject.DestroyTrees(GameObject.all.Where(go => !go.isAsset && go.transform.parent == null).ToList());
+			var loaded = Resources.Loaded();
+			GameObject.DestroyTrees(GameObject.all.Where(go => go.transform.parent == null && !loaded.Contains(go)).ToList());
 			pendingStarts.Clear();
 			pendingDestroys.Clear();
 			foreach (var c in coroutines) c.done = true;

@@ -140,10 +140,10 @@ namespace UnityEngine
 
 		internal void DestroyTree() => DestroyTrees(new[] { this });
 
-		static bool Under(GameObject g, GameObject root)
+		static bool Under(GameObject g, HashSet<GameObject> roots)
 		{
 			for (var t = g.tr.parent; t != null; t = t.parent)
-				if (t == root.tr) return true;
+				if (roots.Contains(t.gameObject)) return true;
 			return false;
 		}
 
@@ -152,7 +152,8 @@ namespace UnityEngine
 		internal static void DestroyTrees(IEnumerable<GameObject> gos)
 		{
 			var batch = gos.Where(g => !g.destroyed).Distinct().ToList();
-			var roots = batch.Where(g => !batch.Any(r => r != g && Under(g, r))).ToList();
+			var inBatch = new HashSet<GameObject>(batch);
+			var roots = batch.Where(g => !Under(g, inBatch)).ToList();
 			foreach (var g in roots)
 				if (g.live) { g.selfActive = false; g.Activate(); g.selfActive = true; }
 			var trees = roots.Select(g => g.Tree(true).ToList()).ToList();
@@ -165,11 +166,11 @@ namespace UnityEngine
 				if (roots[i].tr.parent != null) roots[i].tr.parent.children.Remove(roots[i].tr);
 				foreach (var g in trees[i])
 				{
-					all.Remove(g);
 					foreach (var c in g.components) c.Forget();
 					g.destroyed = true;
 				}
 			}
+			all.RemoveAll(g => g.destroyed);
 		}
 	}
 }

@@ -67,6 +67,9 @@ namespace UnityEngine
 			return request;
 		}
 
+		// The loaded prefabs and files, which outlive a scene's own assets.
+		internal static HashSet<Object> Loaded() => new HashSet<Object>(cache.Values);
+
 		public static void UnloadAsset(Object assetToUnload)
 		{
 			foreach (var kv in cache.Where(kv => ReferenceEquals(kv.Value, assetToUnload)).ToList()) cache.Remove(kv.Key);
