@@ -68,7 +68,7 @@ static class Misc
 		Arms.Lay(main.weapones);
 		Hud.PaintSprites();
 		Services();
-		Kit.Add<DownloadAssetBundle>(Kit.Obj("DownloadAssetBundle"));
+		Kit.Add<DownloadAssetBundle>(Kit.Obj("DownloadAssetBundle"), d => d.depsFile = Resources.Load<TextAsset>("Bundles"));
 		Kit.Add<ResourceLoading>(Kit.Obj("ResourceLoading"));
 		Controls();
 		Traffic.Lay();

@@ -151,26 +151,24 @@ public class ServicesTests : World
 		finally { File.Delete(path); }
 	}
 
+	// The host's DownloadAssetBundle reads the shipped Bundles.xml: the car pool's cars, preloaded at the menu by their
+	// GUIDs (one a second of the real clock), come from their bundle files, not from the prefabs of Resources; a mission
+	// asks the pool for its car by GUID; a GUID that no bundle holds answers an empty bundle.
 	[Fact]
-	public void V4_AssetBundle_LoadsByGuidFromItsFile()
+	public void V4_AssetBundle_TheCarsComeByGuidFromTheShippedBundles()
 	{
-		string fname = "bundle-" + Guid.NewGuid().ToString("N");
-		string deps = "deps-" + Guid.NewGuid().ToString("N");
-		string depsPath = Path.Combine(AppContext.BaseDirectory, "Resources", deps + ".xml");
-		File.WriteAllText(depsPath, "<Root><Data><Cars /><Players /><RenderSettings /></Data><Items><I GUID=\"g1\" guid=\"" + fname + "\" /></Items></Root>");
-		string path = DownloadAssetBundle.pathToSreamAssets + fname;
-		Directory.CreateDirectory(Path.GetDirectoryName(path));
-		File.WriteAllText(path, "{\"name\":\"Links\",\"components\":[{\"type\":\"AudioMixerLinks\",\"fields\":{\"musicMulVolume\":0.25}}]}");
-		try
-		{
-			var go = Kit.Obj("DownloadAssetBundle");
-			Kit.Add<DownloadAssetBundle>(go, d => d.depsFile = Resources.Load<TextAsset>(deps));
-			go.SetActive(true);
-			AudioMixerLinks found = null;
-			DownloadAssetBundle.DownloadByGUID("g1", bundle => found = bundle.FindByType<AudioMixerLinks>());
-			Assert.Equal(0.25f, found.musicMulVolume);
-		}
-		finally { File.Delete(path); File.Delete(depsPath); }
+		HostScenes.Open();
+		ControlArray Pool() => ControlArray.byType(ControlArray.Type.Car);
+		var clock = System.Diagnostics.Stopwatch.StartNew();
+		while (clock.ElapsedMilliseconds < 10000 && !(Pool() && Pool().controls.Count > 0 && Pool().controls.TrueForAll(c => c.isLoaded())))
+			EngineLoop.Frame();
+		Assert.Equal(new[] { "Sedan", "Lexi" }, Pool().controls.Select(c => c.name));
+		Assert.True(Pool().GetByName("Sedan").control is CarControl);
+		Assert.NotSame(Resources.Load<CarControl>("Cars/Sedan"), Pool().GetByName("Sedan").control);
+		Assert.Equal("Lexi", Pool().GetOrCreateByGUID("Lexi").name);
+		DownloadAssetBundle.Bundle unknown = null;
+		DownloadAssetBundle.DownloadByGUID("NoSuchGuid", bundle => unknown = bundle);
+		Assert.Null(unknown.mainAsset);
 	}
 
 	// The links of the scene fill the pools, whichever of them wakes first.

@@ -47,6 +47,8 @@ public abstract class World : IDisposable
 		HostScenes.Open();
 		for (int i = 0; i < 20 && !MenuEsc.me; i++)
 			EngineLoop.Frame();
+		// the car pool's cars come from their bundles (Bundles.xml), preloaded one a second of the real clock: loaded at once, as asked for
+		ControlArray.byType(ControlArray.Type.Car).controls.ForEach(c => c.LoadControl());
 		return Nuligine.me;
 	}
 
