@@ -20,8 +20,8 @@ static class Cars
 			d.speed_open_door = d.speed_open_door_when_jump = AnimationCurve.Linear(0, 0, 1, 1);
 			d.exitFromCarAlpha = d.Enter2CarAlpha = AnimationCurve.Linear(0, 0, 1, 1);
 			d.EngineNoiseSoundCar = AnimationCurve.Linear(0, 1, 1, 1);
-			// the engine of a car that has none: the Sedan's (the one car that ships)
-			d.DefEngine = Resources.Load<GameObject>("Cars/Sedan").GetComponentInChildren<CarEngine>(true);
+			// the engine of a car that has none (each shipped car has its own, loaded from its bundle): no race is run on it
+			d.DefEngine = Kit.Prefab<CarEngine>("DefEngine", (g, e) => e.canUseInRace = false);
 		});
 		// two crash sounds, each an AudioSource with its CarSoundCollision
 		for (int i = 0; i < 2; i++)

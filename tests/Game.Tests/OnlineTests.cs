@@ -227,9 +227,9 @@ public class OnlineTests : World, IDisposable
 	// A game server of an event mode (its -Mode argument) with the players on it; the server opens the mode's event at once.
 	T EventServer<T>(UNet_Settings.Mode mode, params string[] players) where T : Net_BaseEvent
 	{
-		Server();
 		foreach (var list in new[] { "engines", "enginesForRace" })
 			((List<CarEngine>)typeof(CarEngine).GetField(list, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+		Server();
 		UNet_Settings.me.lockMode = mode;
 		Net_EventStartManager.lastTimeStartEvent = -100000;
 		foreach (var nik in players)
