@@ -242,7 +242,7 @@ public class PlayerTests : World
 		Input.SetKey(KeyCode.W, false);
 	}
 
-	// P4: asked to sit at the Sedan's wheel, the player walks to the driver's door on his own (the enter path
+	// P4: asked to sit at the wheel of a Lexi (a car of the street traffic), the player walks to the driver's door on his own (the enter path
 	// presses forward in each physics step), takes the seat (the car is his parent, his body a trigger), the enter clip's end seats him;
 	// E gets him out again and the exit clip's end puts him back on foot beside the car. Held, E opens the seat
 	// selector: pointed at the passenger seat he gets in there, pointed at the driver's seat he moves over.
@@ -250,7 +250,7 @@ public class PlayerTests : World
 	public void P4_EnterTo_WalksToTheDoorSitsAtTheWheelAndGetsOut()
 	{
 		var player = Game();
-		var car = CarWorld.Car(player.body_pos + new Vector3(4, 0, 2));	// clear of the traffic lane at z -100
+		var car = CarWorld.Car(player.body_pos + new Vector3(4, 0, 2), 0, "Lexi");	// a car of the street traffic, clear of its lane at z -100
 		EngineLoop.Frames(5);
 		var wheel = car.sitdowns.First(s => s.steering_wheel);
 		float far = (player.body_pos - wheel.transform.position).magnitude;
