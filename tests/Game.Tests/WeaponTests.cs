@@ -133,6 +133,7 @@ public class WeaponTests : World
 		player.SetPosAndRot(aspirin.transform.position, player.body_rot);
 		EngineLoop.Frames(3);
 		Assert.Equal(55, player.live);
+		Assert.Empty(errors);	// the box's take particles played
 	}
 
 	// W10: the HUD's weapon button shows the gun in hand with its magazine and the bullets left; shots widen
