@@ -15,7 +15,7 @@ static class City
 		Kit.Add<SceneLoaded>(Kit.Obj(part));
 		Object.Instantiate(Resources.Load<GameObject>("AI/CityRoads")).name = "CityRoads";
 		Spawn("Hospital", SpawnPos.Type.Hospital, new Vector3(90, 0.1f, 110));
-		Shops.CarLot(home + new Vector3(0, 0, 30), "Sedan");
+		Shops.CarLot(home + new Vector3(20, 0, 30), "Sedan");	// inside the roads' rings, off the lane at x -94
 		Shops.Garage(home + new Vector3(20, 0, 0));
 		Garages.Lay(home + new Vector3(0, -0.1f, -31));
 		Engine.City();
