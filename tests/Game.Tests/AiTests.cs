@@ -74,7 +74,8 @@ public class AiTests : World
 	}
 
 	// A2: an NPC's brain is switched by its AI: a walker's, a driver's (the walker's goes), a police officer's;
-	// taking it out of every body clears it; a hit is passed on to its brains (the walker runs off or fights).
+	// taking it out of every body clears it; a hit is passed on to its brains (the walker runs off or fights). At
+	// tear-down an officer at the wheel leaves his car, his brain switched to the car AI on an object already off.
 	[Fact]
 	public void A2_BrainSwitch_WalkerDriverPoliceAndHitsPassedOn()
 	{
@@ -97,6 +98,8 @@ public class AiTests : World
 		var other = All<AI_Human_Traffic>().First(h => h.enabled && !h.Input.ai.isPolice);
 		Hit(other.Input.currentPlayer, player, 10);
 		Assert.True(other.isPanic || other.AiTarget.Trfm == player.transform, "panic " + other.isPanic + " live " + other.Input.currentPlayer.live + " target " + other.AiTarget.Trfm + " cores " + other.Input.GetComponents<AI_Core>().Length);
+		Assert.Contains(All<AI_Police>(), c => c.IsPoliceInCar());
+		EngineLoop.Reset();
 		NoErrors();
 	}
 

@@ -146,7 +146,7 @@ class AI_Car_Traffic : AI_Core
 
     internal void CurrentChanged()
     {
-        if (input.isUser()) //вышли из своей машины
+        if (input == null || input.isUser()) //вышли из своей машины (input: null while Awake has not run, on an object switched off)
         {
             return;
         }
