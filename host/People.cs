@@ -107,7 +107,7 @@ static class People
 
 	// The host's "near [metres]" line: the player's seat state and each car within 30 m or as asked (its distance,
 	// its bearing from the camera's forward, clockwise, its speed and who sits at its wheel), so that a user can
-	// walk to one.
+	// walk to one; then each police officer within reach, and the wanted stars with the star panel's state.
 	internal static void Near(float metres)
 	{
 		var player = PlayerControl.curPlyaer;
@@ -124,6 +124,15 @@ static class People
 			System.Console.WriteLine("host:   " + c.name + " " + to.magnitude.ToString("0.0") + " m at " + ((Yaw(to) - Yaw(ahead) + 540) % 360 - 180).ToString("0")
 				+ " deg, " + (c.body_linearW.magnitude * 3.6f).ToString("0") + " km/h" + (seat && seat.who_sit_here ? ", driven by " + seat.who_sit_here.name : ""));
 		}
+		foreach (var p in Object.FindObjectsOfType<AI_Police>())
+		{
+			var to = p.BodyPos - player.body_pos;
+			if (to.magnitude <= metres)
+				System.Console.WriteLine("host:   officer " + to.magnitude.ToString("0.0") + " m at " + ((Yaw(to) - Yaw(ahead) + 540) % 360 - 180).ToString("0")
+					+ " deg, " + (p.IsPoliceInCar() ? "in a car" : "on foot") + ", " + p.CurrentState);
+		}
+		if (PoliceManager.me && StarsManager.me)
+			System.Console.WriteLine("host: stars " + PoliceManager.me.Stars + ", star panel " + (StarsManager.me.GetComponent<UnityEngine.UI.Image>().enabled ? "on" : "off"));
 	}
 
 	static float Yaw(Vector3 v) => (float)System.Math.Atan2(v.x, v.z) * Mathf.Rad2Deg;
