@@ -16,7 +16,7 @@ public class MissionBase : MonoBehaviour { //принадлежит шаблон
                 WeatherManager.me.MakeCurrentByName(Weather);//start early for prev bg sound stop
     }
     protected virtual void OnDestroy() {
-        if (GameUI.me.parkingInfo)
+        if (GameUI.me && GameUI.me.parkingInfo) // (GameUI may go first when all is torn down)
             GameUI.me.parkingInfo.IsFinished = true;
         if (me == this)
             me = null;
