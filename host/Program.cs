@@ -29,7 +29,6 @@ static class Program
 			Do(line.Trim());
 		EngineLoop.SendMessageToAll("OnApplicationQuit");
 		Console.WriteLine("host: stopped after " + Time.frameCount + " frames, scene " + UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
-		EngineLoop.Reset();	// as the player quits: every object gets OnDisable, then OnDestroy
 		Console.Out.Flush();
 		Environment.Exit(0);
 		return 0;

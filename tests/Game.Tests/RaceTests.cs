@@ -779,7 +779,7 @@ public class RaceTests : World
 	}
 
 	// R10: the shipped police mission: its officer comes from the human pool near the camera, with the target pointer,
-	// and reaching him wins; a second run lets the timer run out and fails.
+	// and reaching him wins; a second run lets the timer run out and fails; torn down then, it logs no exception.
 	[Fact]
 	public void R10_MissionPolice_ReachingTheOfficerWinsTimeOutFails()
 	{
@@ -805,6 +805,8 @@ public class RaceTests : World
 		mission.GetComponentInChildren<TimerUI>().timeForTimer = 100;	// a minute is long for a test: the time left is short
 		EngineLoop.Frames(10);
 		Assert.Equal("Fail", mission.GetComponent<PlayMakerFSM>().Fsm.ActiveState.name);
+		EngineLoop.Reset();	// all torn down with the mission on, as the player quits
+		Assert.Empty(errors);
 	}
 
 	// R12: the shipped bomb mission, at night: the car taken into the garage gets its bomb behind a fade, then wants to be
