@@ -247,7 +247,6 @@ public class RaceTests : World
 		Assert.Equal(12, tiles.Count);
 		int n = EventsData.me.eventsInfo.Count;
 		Assert.Equal(n, tiles.FindAll(t => t.gameObject.activeSelf).Count);
-		Assert.False(tiles[n].gameObject.activeSelf);
 		Assert.Equal("Circuit_1", tiles[1].internalEventName.text);
 		Assert.Equal("5000", tiles[1].reward.text);
 		Assert.False(tiles[0].closed.activeSelf);
@@ -730,6 +729,45 @@ public class RaceTests : World
 		EngineLoop.Frames(10);
 		Assert.Equal("Fail", fsm.Fsm.ActiveState.name);
 		Assert.True(MissionResultUI.me.misFail.gameObject.activeSelf);
+	}
+
+	// R12, R11: the shipped ammo mission: the timeline of its cut-scene switches on its trigger (TimelineEnableTriggerAction),
+	// which puts up the end point; its car comes with the ammo boxes in its back, and driving them to the point wins;
+	// a second run drives the car off without its boxes and fails.
+	[Fact]
+	public void R12_TransferAmmo_BoxesDrivenToThePointWinLeftBehindFail()
+	{
+		LayMisc();
+		var mission = StartEvent("Transfer_1");
+		var fsm = mission.GetComponent<PlayMakerFSM>();
+		var end = mission.transform.Find("End");
+		Assert.False(end.gameObject.activeSelf);
+		for (int i = 0; i < 150 && fsm.Fsm.ActiveState.name == "Intro"; i++)
+			EngineLoop.Frame();
+		Assert.Equal("Start", fsm.Fsm.ActiveState.name);
+		Assert.True(end.gameObject.activeSelf);
+		user.SetParentControl(mission.GetComponentInChildren<Mis_Car>().GetCreatedCar());
+		EngineLoop.Frames(2);
+		int money = Money.Count;
+		DriveTo(end);
+		Assert.DoesNotContain("LoseBoxes", fsm.Fsm.Events);
+		Assert.Equal("Win", fsm.Fsm.ActiveState.name);
+		Assert.Equal(money + 2500, Money.Count);
+		MissionResultUI.me.misComplite.Complite();
+		EngineLoop.Frame();
+		Object.Destroy(MissionResultUI.me.gameObject);
+		user.SetParentControl(null);
+		EngineLoop.Frame();
+
+		mission = StartEvent("Transfer_1");
+		fsm = mission.GetComponent<PlayMakerFSM>();
+		for (int i = 0; i < 150 && fsm.Fsm.ActiveState.name == "Intro"; i++)
+			EngineLoop.Frame();
+		var car = mission.GetComponentInChildren<Mis_Car>().GetCreatedCar();
+		car.SetPosAndRot(car.body_pos + new Vector3(6, 0, 0), Quaternion.identity);
+		EngineLoop.Frames(2);
+		Assert.Contains("LoseBoxes", fsm.Fsm.Events);
+		Assert.Equal("Fail", fsm.Fsm.ActiveState.name);
 	}
 
 	// R10, R11: the shipped hunt mission: its man is cloned at its two points; each comes from the human pool near the
