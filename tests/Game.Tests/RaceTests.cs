@@ -245,8 +245,7 @@ public class RaceTests : World
 		Assert.Equal(2, PlayerPrefs.GetInt("funnel_mis_step"));
 		var tiles = Tiles(menu);
 		Assert.Equal(12, tiles.Count);
-		int n = EventsData.me.eventsInfo.Count;
-		Assert.Equal(n, tiles.FindAll(t => t.gameObject.activeSelf).Count);
+		Assert.Equal(12, tiles.FindAll(t => t.gameObject.activeSelf).Count);	// the first chapter's twelve events
 		Assert.Equal("Circuit_1", tiles[1].internalEventName.text);
 		Assert.Equal("5000", tiles[1].reward.text);
 		Assert.False(tiles[0].closed.activeSelf);
@@ -768,6 +767,29 @@ public class RaceTests : World
 		EngineLoop.Frames(2);
 		Assert.Contains("LoseBoxes", fsm.Fsm.Events);
 		Assert.Equal("Fail", fsm.Fsm.ActiveState.name);
+	}
+
+	// R12: the shipped early-access mission: its point shows its texts to the user who stops in it, the last one's OK
+	// shows no more, and walking 20 m away ends the mission.
+	[Fact]
+	public void R12_EarlyAccess_PointShowsItsTextsAndWalkingAwayEndsIt()
+	{
+		LayMisc();
+		var mission = StartEvent("Early_1");
+		int shown = Mis_Message.createdCount;
+		user.SetPosAndRot(mission.transform.Find("Point").position, Quaternion.identity);
+		for (int i = 0; i < 50 && Mis_Message.createdCount < shown + 2; i++)
+			EngineLoop.Frame();
+		Assert.Equal(shown + 2, Mis_Message.createdCount);
+		foreach (var message in Object.FindObjectsOfType<Mis_Message>())
+			message.Yes();
+		EngineLoop.Frame();
+		Assert.Equal(shown, Mis_Message.createdCount);
+		Assert.True(MissionBase.me);
+		user.SetPosAndRot(user.body_pos + new Vector3(0, 0, -30), Quaternion.identity);
+		for (int i = 0; i < 50 && MissionBase.me; i++)
+			EngineLoop.Frame();
+		Assert.False(MissionBase.me);
 	}
 
 	// R10, R11: the shipped hunt mission: its man is cloned at its two points; each comes from the human pool near the

@@ -59,7 +59,7 @@ public class EventPoint : MiniMap_Icon
 
     void OnTriggerStay(Collider coll)
     {
-        if (MissionBase.me) return;
+        if (MissionBase.me && MissionBase.me != mission) return;
 
         if (triggerCallBack != null)
             triggerCallBack(this, coll);
