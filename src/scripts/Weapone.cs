@@ -99,7 +99,7 @@ public class Weapone : MonoBehaviour
         foreach (var w in control.weapones)
         {
             var level = WeaponeInfo.GetLevel(w.type);
-            if (w.totalBulletsCount <= 0 || level < bestLevel) continue;
+            if (w.totalBulletsCount <= 0 || level < bestLevel || !w.canBeSelect) continue;
             if (level != bestLevel || w.totalBulletsCount >= best.totalBulletsCount)
             {
                 best = w;

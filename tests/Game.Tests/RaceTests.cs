@@ -1023,6 +1023,38 @@ public class RaceTests : World
 		Assert.True(botCar.GetComponent<Race_CarRespaum>());
 	}
 
+	// R5, W4: the bot fires back: armed by the fire zone, a racer bot drops its mines; with the last one gone it selects
+	// its next weapon with charges that can be selected (its rocket, not its nitro), aims at the user's car ahead and
+	// fires its rocket at it.
+	[Fact]
+	public void R5_CombatRace_BotOutOfMinesSelectsItsRocketAndFiresAtTheUser()
+	{
+		LayMisc();
+		var race = (Race)StartEvent("Fire_1");
+		var bot = race.racers.Find(r => !r.isUser());
+		GoAfterLoading();
+		var zone = Object.FindObjectOfType<RaceFireZone>();
+		DriveTo(zone.transform);
+		var car = (CarControl)user.parent_control;
+		var botCar = (CarControl)bot.currentOrParent;
+		botCar.SetPosAndRot(zone.transform.position + new Vector3(0, 0.6f, 0), zone.transform.rotation);
+		EngineLoop.Frames(3);
+		var mine = botCar.GetWeapone(Weapone.Type.CarMine);
+		var rocket = botCar.GetWeapone(Weapone.Type.CarRocket);
+		Assert.Null(botCar.selectWeapone);
+		mine.totalBulletsCount = 1;
+		mine.Fire();
+		Assert.Same(rocket, botCar.selectWeapone);
+		int rockets = rocket.totalBulletsCount;
+		for (int i = 0; i < 200 && rocket.totalBulletsCount == rockets; i++)
+		{
+			car.SetPosAndRot(botCar.body_pos + botCar.body.transform.forward * 6, botCar.body.transform.rotation);	// the user just ahead
+			EngineLoop.Frame();
+		}
+		Assert.Same(car, bot.ai.GetAiRacing().fire_to.to_fire);
+		Assert.Equal(rockets - 1, rocket.totalBulletsCount);
+	}
+
 	// W5: the combat race's pickups show once the fire zone opens; driving through the rocket pickup gives a car that
 	// spent its rockets one rocket, the key 30 health; a pickup hides once taken.
 	[Fact]
