@@ -245,9 +245,7 @@ public class RaceTests : World
 		Assert.Equal(2, PlayerPrefs.GetInt("funnel_mis_step"));
 		var tiles = Tiles(menu);
 		Assert.Equal(12, tiles.Count);
-		int n = EventsData.me.eventsInfo.Count;
-		Assert.Equal(n, tiles.FindAll(t => t.gameObject.activeSelf).Count);
-		Assert.False(tiles[n].gameObject.activeSelf);
+		Assert.Equal(12, tiles.FindAll(t => t.gameObject.activeSelf).Count);	// the first chapter's twelve events
 		Assert.Equal("Circuit_1", tiles[1].internalEventName.text);
 		Assert.Equal("5000", tiles[1].reward.text);
 		Assert.False(tiles[0].closed.activeSelf);
@@ -732,6 +730,68 @@ public class RaceTests : World
 		Assert.True(MissionResultUI.me.misFail.gameObject.activeSelf);
 	}
 
+	// R12, R11: the shipped ammo mission: the timeline of its cut-scene switches on its trigger (TimelineEnableTriggerAction),
+	// which puts up the end point; its car comes with the ammo boxes in its back, and driving them to the point wins;
+	// a second run drives the car off without its boxes and fails.
+	[Fact]
+	public void R12_TransferAmmo_BoxesDrivenToThePointWinLeftBehindFail()
+	{
+		LayMisc();
+		var mission = StartEvent("Transfer_1");
+		var fsm = mission.GetComponent<PlayMakerFSM>();
+		var end = mission.transform.Find("End");
+		Assert.False(end.gameObject.activeSelf);
+		for (int i = 0; i < 150 && fsm.Fsm.ActiveState.name == "Intro"; i++)
+			EngineLoop.Frame();
+		Assert.Equal("Start", fsm.Fsm.ActiveState.name);
+		Assert.True(end.gameObject.activeSelf);
+		user.SetParentControl(mission.GetComponentInChildren<Mis_Car>().GetCreatedCar());
+		EngineLoop.Frames(2);
+		int money = Money.Count;
+		DriveTo(end);
+		Assert.DoesNotContain("LoseBoxes", fsm.Fsm.Events);
+		Assert.Equal("Win", fsm.Fsm.ActiveState.name);
+		Assert.Equal(money + 2500, Money.Count);
+		MissionResultUI.me.misComplite.Complite();
+		EngineLoop.Frame();
+		Object.Destroy(MissionResultUI.me.gameObject);
+		user.SetParentControl(null);
+		EngineLoop.Frame();
+
+		mission = StartEvent("Transfer_1");
+		fsm = mission.GetComponent<PlayMakerFSM>();
+		for (int i = 0; i < 150 && fsm.Fsm.ActiveState.name == "Intro"; i++)
+			EngineLoop.Frame();
+		var car = mission.GetComponentInChildren<Mis_Car>().GetCreatedCar();
+		car.SetPosAndRot(car.body_pos + new Vector3(6, 0, 0), Quaternion.identity);
+		EngineLoop.Frames(2);
+		Assert.Contains("LoseBoxes", fsm.Fsm.Events);
+		Assert.Equal("Fail", fsm.Fsm.ActiveState.name);
+	}
+
+	// R12: the shipped early-access mission: its point shows its texts to the user who stops in it, the last one's OK
+	// shows no more, and walking 20 m away ends the mission.
+	[Fact]
+	public void R12_EarlyAccess_PointShowsItsTextsAndWalkingAwayEndsIt()
+	{
+		LayMisc();
+		var mission = StartEvent("Early_1");
+		int shown = Mis_Message.createdCount;
+		user.SetPosAndRot(mission.transform.Find("Point").position, Quaternion.identity);
+		for (int i = 0; i < 50 && Mis_Message.createdCount < shown + 2; i++)
+			EngineLoop.Frame();
+		Assert.Equal(shown + 2, Mis_Message.createdCount);
+		foreach (var message in Object.FindObjectsOfType<Mis_Message>())
+			message.Yes();
+		EngineLoop.Frame();
+		Assert.Equal(shown, Mis_Message.createdCount);
+		Assert.True(MissionBase.me);
+		user.SetPosAndRot(user.body_pos + new Vector3(0, 0, -30), Quaternion.identity);
+		for (int i = 0; i < 50 && MissionBase.me; i++)
+			EngineLoop.Frame();
+		Assert.False(MissionBase.me);
+	}
+
 	// R10, R11: the shipped hunt mission: its man is cloned at its two points; each comes from the human pool near the
 	// camera, with the target pointer;
 	// the counter counts each one killed, and the second wins the event.
@@ -963,6 +1023,38 @@ public class RaceTests : World
 		EngineLoop.Frames(55);
 		Assert.False(botCar.GetComponent<Race_CarKill>());
 		Assert.True(botCar.GetComponent<Race_CarRespaum>());
+	}
+
+	// R5, W4: the bot fires back: armed by the fire zone, a racer bot drops its mines; with the last one gone it selects
+	// its next weapon with charges that can be selected (its rocket, not its nitro), aims at the user's car ahead and
+	// fires its rocket at it.
+	[Fact]
+	public void R5_CombatRace_BotOutOfMinesSelectsItsRocketAndFiresAtTheUser()
+	{
+		LayMisc();
+		var race = (Race)StartEvent("Fire_1");
+		var bot = race.racers.Find(r => !r.isUser());
+		GoAfterLoading();
+		var zone = Object.FindObjectOfType<RaceFireZone>();
+		DriveTo(zone.transform);
+		var car = (CarControl)user.parent_control;
+		var botCar = (CarControl)bot.currentOrParent;
+		botCar.SetPosAndRot(zone.transform.position + new Vector3(0, 0.6f, 0), zone.transform.rotation);
+		EngineLoop.Frames(3);
+		var mine = botCar.GetWeapone(Weapone.Type.CarMine);
+		var rocket = botCar.GetWeapone(Weapone.Type.CarRocket);
+		Assert.Null(botCar.selectWeapone);
+		mine.totalBulletsCount = 1;
+		mine.Fire();
+		Assert.Same(rocket, botCar.selectWeapone);
+		int rockets = rocket.totalBulletsCount;
+		for (int i = 0; i < 200 && rocket.totalBulletsCount == rockets; i++)
+		{
+			car.SetPosAndRot(botCar.body_pos + botCar.body.transform.forward * 6, botCar.body.transform.rotation);	// the user just ahead
+			EngineLoop.Frame();
+		}
+		Assert.Same(car, bot.ai.GetAiRacing().fire_to.to_fire);
+		Assert.Equal(rockets - 1, rocket.totalBulletsCount);
 	}
 
 	// W5: the combat race's pickups show once the fire zone opens; driving through the rocket pickup gives a car that
