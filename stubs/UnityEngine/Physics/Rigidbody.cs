@@ -1,5 +1,5 @@
-// Stand-in for UnityEngine's Rigidbody and ForceMode (plain integration each fixed step; the one solver rule:
-// solid static colliders stop the body's solid colliders).
+// Stand-in for UnityEngine's Rigidbody and ForceMode (plain integration each fixed step; the solver's two rules:
+// solid static colliders stop the body's solid colliders, and a body rests on another body's solid collider below it).
 using System;
 using System.Collections.Generic;
 
@@ -148,6 +148,53 @@ namespace UnityEngine
 			return d;
 		}
 
+		// Resting contact, body on body: a solid collider of this body that has sunk into a solid collider of a body no
+		// lighter from above, by less than half its own height, is put back on top of it (still touching), and the body
+		// moves with the other (takes its velocity there and its turn about the vertical, as friction holds it). True
+		// when it rests on one.
+		bool Rest()
+		{
+			if (!detectCollisions) return false;
+			bool rests = false;
+			foreach (var col in GetComponentsInChildren<Collider>())
+			{
+				if (!col.enabled || col.isTrigger || col.attachedRigidbody != this || !col.GetShape(out var s)) continue;
+				foreach (var other in Bodies())
+				{
+					Rigidbody rb = other.attachedRigidbody;
+					if (rb == this || rb.mass < mass || !other.GetShape(out var ts) || !Shape.Overlap(s, ts)) continue;
+					bool any = false;
+					Vector3 lo = Vector3.zero, hi = Vector3.zero;
+					s.Span(Vector3.zero, Quaternion.identity, ref any, ref lo, ref hi);
+					float up = 0, clear = (hi.y - lo.y) * 0.5f;
+					if (Shape.Overlap(s.Moved(Vector3.up * clear), ts)) continue;
+					for (int i = 0; i < 24; i++)
+					{
+						float m = (up + clear) * 0.5f;
+						if (Shape.Overlap(s.Moved(Vector3.up * m), ts)) up = m; else clear = m;
+					}
+					transform.position += Vector3.up * up;
+					s = s.Moved(Vector3.up * up);
+					v = rb.GetPointVelocity(s.c);
+					w = new Vector3(0, rb.angularVelocity.y, 0);
+					rests = true;
+				}
+			}
+			return rests;
+		}
+
+		// The solid colliders on bodies, once a step.
+		static readonly List<Collider> bodyColliders = new List<Collider>();
+		static int bodyStep = -1;
+		static List<Collider> Bodies()
+		{
+			if (bodyStep == Physics.steps) return bodyColliders;
+			bodyStep = Physics.steps;
+			bodyColliders.Clear();
+			bodyColliders.AddRange(Physics.Live<Collider>(c => c.enabled && !c.isTrigger && c.attachedRigidbody != null && c.attachedRigidbody.detectCollisions));
+			return bodyColliders;
+		}
+
 		// The shapes of the solid colliders without a Rigidbody, once a step.
 		static readonly List<Shape> solidShapes = new List<Shape>();
 		static int solidStep = -1;
@@ -165,6 +212,7 @@ namespace UnityEngine
 		internal void Integrate(float dt)
 		{
 			stopped = Vector3.zero;
+			if (sleeping && !isKinematic && Rest()) WakeUp();
 			if (isKinematic || sleeping) { accel = dv = angAccel = angDv = Vector3.zero; return; }
 			v += accel * dt + dv;
 			if (useGravity) v += Physics.gravity * dt;
@@ -183,7 +231,7 @@ namespace UnityEngine
 			t.rotation = rot;
 			t.position = c - rot * lc;
 
-			if (0.5f * (v.sqrMagnitude + w.sqrMagnitude) < sleepThreshold) { lowTime += dt; if (lowTime >= 0.4f) Sleep(); }
+			if (!Rest() && 0.5f * (v.sqrMagnitude + w.sqrMagnitude) < sleepThreshold) { lowTime += dt; if (lowTime >= 0.4f) Sleep(); }
 			else lowTime = 0;
 		}
 	}
