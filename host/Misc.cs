@@ -166,6 +166,8 @@ static class Misc
 		{
 			l.isCars = true;
 			l.links = new[] { Link("Sedan", Resources.Load<CarControl>("Cars/Sedan")), Link("Lexi", Resources.Load<CarControl>("Cars/Lexi")) };
+			if (GameType.curType == GameType.Type.MadOut_CarParking)	// the Car Parking game's cars also hold its forklift (the pallet mission's car)
+				l.links = l.links.Append(Link("ForkLift", Resources.Load<CarControl>("Cars/ForkLift"))).ToArray();
 		});
 		return go;
 	}

@@ -189,17 +189,8 @@ public class CarTests : World
 	public void C11_ForkLift_MouseWheelLiftsAndTiltsTheForks()
 	{
 		var player = Play();
-		var car = CarWorld.Car(player.body_pos + new Vector3(3, 0, 0));
-		var rig = new GameObject("ForkLift");
-		rig.SetActive(false);
-		rig.transform.SetParent(car.tr_view, false);
-		var fork = rig.AddComponent<CarSystem_ForkLift>();
-		fork.rootPitch = new GameObject("Pitch").transform;
-		fork.move = new GameObject("Forks").transform;
-		fork.liftMove = new GameObject("Mast").transform;
-		foreach (var t in new[] { fork.rootPitch, fork.move, fork.liftMove })
-			t.SetParent(rig.transform, false);
-		rig.SetActive(true);
+		var car = CarWorld.Car(player.body_pos + new Vector3(3, 0, 0), 0, "ForkLift");
+		var fork = car.GetComponent<CarSystem_ForkLift>();
 		EngineLoop.Frames(5);
 		player.SetParentControl(car);
 		EngineLoop.Frames(5);
@@ -207,7 +198,8 @@ public class CarTests : World
 		Assert.Equal(0.5f, fork.targetPos, 3);
 		Assert.Equal(0f, fork.targetRot, 3);
 		Scroll(new Vector2(3, 1), 40);
-		EngineLoop.Frames(60);
+		for (int i = 0; i < 400 && fork.curPos < fork.targetPos; i++)
+			EngineLoop.Frame();
 		Assert.Equal(3f, fork.targetPos, 3);
 		Assert.Equal(9f, fork.targetRot, 3);
 		Assert.Equal(3f, fork.move.localPosition.y, 3);
@@ -247,6 +239,63 @@ public class CarTests : World
 		{
 			GameType._curType = GameType.Type.Unknow;
 		}
+	}
+
+	// C11, C12: the Car Parking game's pallet mission hands the user its forklift: forks lowered, he drives them under
+	// the pallet until it touches the forks' backrest, lifts it, carries it to its point and sets it down there: won.
+	[Fact]
+	public void C12_Pallet_ForkLiftCarriesThePalletToItsPoint()
+	{
+		GameType._curType = GameType.Type.MadOut_CarParking;
+		try
+		{
+			var player = Play();
+			UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Missions_CarParking/EventsData"));
+			EngineLoop.Frames(2);
+			var mission = RaceTests.StartEvent("Pallet_1");
+			var mis = mission.GetComponentInChildren<PalletCar>();
+			for (int i = 0; i < 20 && !mis.GetCreatedCar(); i++)
+				EngineLoop.Frame();
+			var car = mis.GetCreatedCar();
+			var fork = car.GetComponent<CarSystem_ForkLift>();
+			var pallet = mission.GetComponentInChildren<PalletInfo>().transform;
+			var point = mission.transform.Find("Point");
+			player.SetParentControl(car);
+			EngineLoop.Frames(5);
+			Scroll(new Vector2(0, -2), 1);
+			Drive(car, () => GameUI.me.parkingInfo.txt.text == "park_pallet_to_point");
+			Scroll(new Vector2(0, 5), 1);
+			for (int i = 0; i < 200 && fork.curPos < fork.targetPos; i++)
+				EngineLoop.Frame();
+			Assert.True(pallet.position.y > 0.2f);
+			Drive(car, () => pallet.position.x > point.position.x - 0.9f);
+			Assert.InRange(pallet.position.x, point.position.x - 0.6f, point.position.x + 0.6f);
+			Scroll(new Vector2(0, -5), 1);
+			for (int i = 0; i < 200 && !MissionResultUI.me; i++)
+				EngineLoop.Frame();
+			Assert.True(MissionResultUI.me.misComplite.gameObject.activeSelf);
+		}
+		finally
+		{
+			GameType._curType = GameType.Type.Unknow;
+		}
+	}
+
+	// Drives the car slowly ahead till the condition holds, then brakes it to a stop.
+	static void Drive(CarControl car, Func<bool> done)
+	{
+		for (int i = 0; i < 1000 && !done(); i++)
+		{
+			Input.SetKey(KeyCode.W, car.body_linear.z < 1.5f);
+			EngineLoop.Frame();
+		}
+		Input.SetKey(KeyCode.W, false);
+		Input.SetKey(KeyCode.S, true);
+		for (int i = 0; i < 200 && car.body_linear.z > 0.05f; i++)
+			EngineLoop.Frame();
+		Input.SetKey(KeyCode.S, false);
+		for (int i = 0; i < 200 && car.body.velocity.magnitude > 0.02f; i++)
+			EngineLoop.Frame();
 	}
 
 	// Turns the mouse wheel by this much each frame for some frames.
