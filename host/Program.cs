@@ -69,7 +69,7 @@ static class Program
 			case "axis": Input.SetAxis(string.Join(" ", w.Skip(1).Take(w.Length - 2)), F(w[w.Length - 1])); break;
 			case "touch": Input.SetTouches(w.Length < 3 ? null : new[] { new Touch { fingerId = 1, position = new Vector2(F(w[1]), F(w[2])),
 				phase = w.Length > 3 ? (TouchPhase)Enum.Parse(typeof(TouchPhase), w[3], true) : TouchPhase.Began, tapCount = w.Length > 4 ? int.Parse(w[4]) : 1 } }); break;
-			case "mouse": Input.SetMouse(new Vector2(F(w[1]), F(w[2]))); break;
+			case "mouse": Input.SetMouse(new Vector2(F(w[1]), F(w[2])), w.Length > 4 ? new Vector2(F(w[3]), F(w[4])) : Vector2.zero); break;
 			case "gui": GUI.Press(string.Join(" ", w.Skip(1))); break;
 			case "click": HostScenes.Click(string.Join(" ", w.Skip(1))); break;
 			case "scene": HostScenes.Print(); return;

@@ -280,7 +280,7 @@ public class RaceTests : World
 			var menu = OpenEvents();
 			EngineLoop.Frames(2);
 			Assert.Equal(GameType.Type.MadOut_CarParking, EventsData.me.gameType);
-			Assert.Equal(new[] { "Sprint_1", "Time_1", "Park_1" }, EventsData.me.eventsInfo.ConvertAll(e => e.LevelName));
+			Assert.Equal(new[] { "Sprint_1", "Time_1", "Park_1", "Pallet_1" }, EventsData.me.eventsInfo.ConvertAll(e => e.LevelName));
 			Assert.True(Tiles(menu)[1].closed.activeSelf);
 			Assert.Equal("Missions_CarParking/Textures/time", EventsData.me.eventsInfo[1].GetPathToFonImage());
 			Assert.True(Resources.Load<Race2>("Missions_CarParking/Events/Sprint_1"));
