@@ -68,7 +68,8 @@ static class Misc
 		Arms.Lay(main.weapones);
 		Hud.PaintSprites();
 		Services();
-		Kit.Add<DownloadAssetBundle>(Kit.Obj("DownloadAssetBundle"), d => d.depsFile = Resources.Load<TextAsset>("Bundles"));
+		// the deps file of the game's build: the Car Parking game's also lists its forklift
+		Kit.Add<DownloadAssetBundle>(Kit.Obj("DownloadAssetBundle"), d => d.depsFile = Resources.Load<TextAsset>(GameType.curType == GameType.Type.MadOut_CarParking ? "Bundles_CarParking" : "Bundles"));
 		Kit.Add<ResourceLoading>(Kit.Obj("ResourceLoading"));
 		Controls();
 		Traffic.Lay();
