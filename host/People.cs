@@ -121,14 +121,14 @@ static class People
 			if (!c.ToCar() || !c.isActiveAndEnabled || to.magnitude > metres)
 				continue;
 			var seat = System.Array.Find(c.sitdowns, s => s.steering_wheel);
-			System.Console.WriteLine("host:   " + c.name + " " + to.magnitude.ToString("0.0") + " m at " + ((Yaw(to) - Yaw(ahead) + 540) % 360 - 180).ToString("0")
+			System.Console.WriteLine("host:   " + c.name + " " + to.magnitude.ToString("0.0") + " m at " + Bearing(to, ahead)
 				+ " deg, " + (c.body_linearW.magnitude * 3.6f).ToString("0") + " km/h" + (seat && seat.who_sit_here ? ", driven by " + seat.who_sit_here.name : ""));
 		}
 		foreach (var p in Object.FindObjectsOfType<AI_Police>())
 		{
 			var to = p.BodyPos - player.body_pos;
 			if (to.magnitude <= metres)
-				System.Console.WriteLine("host:   officer " + to.magnitude.ToString("0.0") + " m at " + ((Yaw(to) - Yaw(ahead) + 540) % 360 - 180).ToString("0")
+				System.Console.WriteLine("host:   officer " + to.magnitude.ToString("0.0") + " m at " + Bearing(to, ahead)
 					+ " deg, " + (p.IsPoliceInCar() ? "in a car" : "on foot") + ", " + p.CurrentState);
 		}
 		if (PoliceManager.me && StarsManager.me)
@@ -136,6 +136,8 @@ static class People
 	}
 
 	static float Yaw(Vector3 v) => (float)System.Math.Atan2(v.x, v.z) * Mathf.Rad2Deg;
+	// The bearing of a direction from the camera's forward, clockwise, in whole degrees (-180 to 180).
+	static string Bearing(Vector3 to, Vector3 ahead) => ((Yaw(to) - Yaw(ahead) + 540) % 360 - 180).ToString("0");
 
 	// The hit spheres on the skeleton's bones that a shot is tested against.
 	static PlayerShotsBones.Bone[] ShotBones(System.Func<HumanBodyBones, Transform> bone)

@@ -216,13 +216,7 @@ public class CarTests : World
 		try
 		{
 			var player = Play();
-			UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Missions_CarParking/EventsData"));
-			EngineLoop.Frames(2);
-			var mission = RaceTests.StartEvent("Park_1");
-			var mis = mission.GetComponentInChildren<Mis_Car>();
-			for (int i = 0; i < 20 && !mis.GetCreatedCar(); i++)
-				EngineLoop.Frame();
-			var car = mis.GetCreatedCar();
+			var car = CarParkingMission("Park_1", out var mission);
 			player.SetParentControl(car);
 			var spot = mission.GetComponentInChildren<ParkingPoint>().transform;
 			car.SetPosAndRot(spot.position + new Vector3(0, 0.6f, 0), spot.rotation * Quaternion.Euler(0, 20, 0));
@@ -250,13 +244,7 @@ public class CarTests : World
 		try
 		{
 			var player = Play();
-			UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Missions_CarParking/EventsData"));
-			EngineLoop.Frames(2);
-			var mission = RaceTests.StartEvent("Pallet_1");
-			var mis = mission.GetComponentInChildren<PalletCar>();
-			for (int i = 0; i < 20 && !mis.GetCreatedCar(); i++)
-				EngineLoop.Frame();
-			var car = mis.GetCreatedCar();
+			var car = CarParkingMission("Pallet_1", out var mission);
 			var fork = car.GetComponent<CarSystem_ForkLift>();
 			var pallet = mission.GetComponentInChildren<PalletInfo>().transform;
 			var point = mission.transform.Find("Point");
@@ -279,6 +267,18 @@ public class CarTests : World
 		{
 			GameType._curType = GameType.Type.Unknow;
 		}
+	}
+
+	// In the Car Parking game: starts its catalogue's mission of that name and waits for the car the mission hands the user.
+	static CarControl CarParkingMission(string name, out MissionBase mission)
+	{
+		UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Missions_CarParking/EventsData"));
+		EngineLoop.Frames(2);
+		mission = RaceTests.StartEvent(name);
+		var mis = mission.GetComponentInChildren<Mis_Car>();
+		for (int i = 0; i < 20 && !mis.GetCreatedCar(); i++)
+			EngineLoop.Frame();
+		return mis.GetCreatedCar();
 	}
 
 	// Drives the car slowly ahead till the condition holds, then brakes it to a stop.
