@@ -39,7 +39,7 @@ static class People
 			{
 				r.Hips = hips;
 				r.Head = Bone(HumanBodyBones.Head);
-				r.rootBodyParts = Kit.Add<PlayerRagDoll_Item>(hips.gameObject, i => { i.player = p; i.tr = hips; i.boneType = HumanBodyBones.Hips; i.boneExits = true; });
+				r.rootBodyParts = RagDollItem(hips, p);
 			});
 			p.player_ik = Kit.Add<PlayerIK>(go, k =>
 			{
@@ -192,6 +192,23 @@ static class People
 			Kit.Add<Rigidbody>(hips, b => { b.mass = 70; Kit.Set(b, "drag", 3f); });
 			Kit.Add<BoxCollider>(hips, c => c.size = new Vector3(0.5f, 0.3f, 1.8f));
 			r.rootBodyParts = Kit.Add<RagDoll_Bone>(hips, b => { b.tr = hips.transform; b.boneType = HumanBodyBones.Hips; });
+		});
+	}
+
+	// The body's parts, one on each bone of the skeleton with the parts of its child bones (a game server keeps the head's,
+	// the hands' and the feet's and the parts up to them, PlayerRagDoll.RemoveUnusedBonesOnServer).
+	static PlayerRagDoll_Item RagDollItem(Transform bone, PlayerControl p)
+	{
+		var childs = new PlayerRagDoll_Item[bone.childCount];
+		for (int c = 0; c < childs.Length; c++)
+			childs[c] = RagDollItem(bone.GetChild(c), p);
+		return Kit.Add<PlayerRagDoll_Item>(bone.gameObject, i =>
+		{
+			i.player = p;
+			i.tr = bone;
+			i.boneType = (HumanBodyBones)System.Enum.Parse(typeof(HumanBodyBones), bone.name);
+			i.boneExits = true;
+			i.childs = childs;
 		});
 	}
 

@@ -211,6 +211,7 @@ public class OnlineTests : World, IDisposable
 		Assert.True((player.body_pos - new Vector3(0, 0.1f, -110)).magnitude < 1);
 		OnClient(client, net, () => net.spawn.Cmd_GroundUnderSpawnLoadedCanRemoveHold());
 		Assert.False(net.spawn.nowRespawn);
+		Assert.Empty(errors);	// the server's ragdoll at the death keeps the bones its clients have (RemoveUnusedBonesOnServer)
 	}
 
 	// The wall clock moves on (the server's network time, nTime.Ms, is the time since the process started).
