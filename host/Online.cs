@@ -31,14 +31,38 @@ static class Online
 			Console.WriteLine("host: no player " + index);
 	}
 
-	// The players on the server of this process (name, life and place) and the chat: its lines and its input line.
+	// The joined player of that index presses Accept in the lobby of the event open (Net_BaseEventLobbiUI.PressClientAcpect,
+	// from its game), or, in its race, reaches the finish (its game sends its finish time, NetRace.PlayerFinished_CallBack).
+	internal static void Event(int index, bool finish)
+	{
+		try
+		{
+			var net = NetManager.netControlsByIndex[index];
+			var ev = Net_BaseEvent.instances.Find(e => e.state == Net_BaseEvent.CurState.Lobbi);
+			if (!net)
+				Console.WriteLine("host: no player " + index);
+			else if (finish && net.curEvent is NetRace && net.curEvent.state == Net_BaseEvent.CurState.Race)
+				net.baseLobby_cmds.Cmd_Finish(net.curEvent.gameObject, NetworkTime.ServerTime);
+			else if (!finish && ev)
+				net.baseLobby_cmds.Cmd_AddMeToEvent(ev.gameObject, "");
+			else
+				Console.WriteLine("host: " + net.nikName + (finish ? " is in no race running" : ": no lobby open"));
+		}
+		catch (Exception e) { Debug.LogException(e); }	// as the server logs a Command's exception
+	}
+
+	// The players on the server of this process (name, place and life, the event each is in: its state and the racer's place)
+	// and the chat: its lines and its input line.
 	internal static void Print()
 	{
 		for (int i = 0; i < NetManager.curCount; i++)
 		{
 			var net = NetManager.netControlsByIndex[i];
 			var player = net ? net.input.currentPlayer : null;
-			Console.WriteLine("host: online player " + i + " " + (net ? net.nikName : "none") + (player ? " at " + player.body_pos + ", live " + player.live : ""));
+			var ev = net ? Net_BaseEvent.instances.Find(e => e.GetPlayerByInput(net) != null) : null;
+			var racer = ev ? ev.GetPlayerByInput(net) as NetRace.Racer : null;
+			Console.WriteLine("host: online player " + i + " " + (net ? net.nikName : "none") + (player ? " at " + player.body_pos + ", live " + player.live : "")
+				+ (ev ? ", " + ev.tipName + " #" + ev.index + " " + ev.state : "") + (racer != null && racer.positionIndex >= 0 ? ", place " + (racer.positionIndex + 1) : ""));
 		}
 		if (!NetChat.me)
 			return;

@@ -343,6 +343,26 @@ public class OnlineTests : World, IDisposable
 		Assert.Equal(money + 1000, Money.Count);
 	}
 
+	// N6, N7: a race server started from its command line, as the host starts it, opens its race once its car pool has loaded;
+	// two joined players accept its lobby (the second twice, counted once), are raced in the pool's car and reach the finish:
+	// the first is paid 1000, the second nothing.
+	[Fact]
+	public void N7_Race_RaceServerRunsItsRaceToPlacesAndPayout()
+	{
+		using (var server = new GameServerProcess("-port:7834 -Mode:Race", 150))
+		{
+			server.Input("join A", "wait 10", "join B", "wait 10", "accept 0", "accept 1", "accept 1");
+			Assert.True(server.RunUntil(", Race #1 Race", 70), server.log.ToString());
+			server.Input("finish 1", "wait 25", "finish 0");
+			Assert.True(server.RunUntil("Money {from=NetRace, count=0}", 20), server.log.ToString());
+			string log = server.log.ToString();
+			Assert.Contains("car 0 Lexi", log);
+			Assert.Contains("You finish pos: 0", log);
+			Assert.Contains("Money {from=NetRace, count=1000}", log);
+			Assert.DoesNotContain("Exception", log);
+		}
+	}
+
 	// N8: cops vs bandits: the lobby deals the players into the two teams by balance; when the lobby closes each is
 	// spawned at its team's side with the start money; a team change that would break the balance is refused.
 	[Fact]
@@ -413,14 +433,14 @@ sealed class GameServerProcess : IDisposable
 	readonly System.Diagnostics.Process process;
 	internal readonly System.Text.StringBuilder log = new System.Text.StringBuilder();
 
-	internal GameServerProcess(string args)
+	internal GameServerProcess(string args, int frames = 100000)
 	{
 		string dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
 		System.IO.Directory.CreateDirectory(dir);
 		string dotnet = Environment.ProcessPath ?? "dotnet";
 		if (!System.IO.Path.GetFileNameWithoutExtension(dotnet).StartsWith("dotnet"))
 			dotnet = "dotnet";
-		var info = new System.Diagnostics.ProcessStartInfo(dotnet, "\"" + System.IO.Path.Combine(AppContext.BaseDirectory, "Host.dll") + "\" bend_GameServer " + args + " --frames 100000")
+		var info = new System.Diagnostics.ProcessStartInfo(dotnet, "\"" + System.IO.Path.Combine(AppContext.BaseDirectory, "Host.dll") + "\" bend_GameServer " + args + " --frames " + frames)
 		{
 			WorkingDirectory = dir,
 			RedirectStandardInput = true,
@@ -433,6 +453,29 @@ sealed class GameServerProcess : IDisposable
 		process.ErrorDataReceived += (s, e) => { lock (log) log.AppendLine(e.Data); };
 		process.BeginOutputReadLine();
 		process.BeginErrorReadLine();
+	}
+
+	// Input lines to the host, as a user types them (read once its first frames have run).
+	internal void Input(params string[] lines)
+	{
+		foreach (var line in lines)
+			process.StandardInput.WriteLine(line);
+		process.StandardInput.Flush();
+	}
+
+	// Lets the game run, printing its players, until its log has that text; false if it has not within the time given.
+	internal bool RunUntil(string text, int seconds)
+	{
+		var time = System.Diagnostics.Stopwatch.StartNew();
+		while (time.Elapsed.TotalSeconds < seconds)
+		{
+			lock (log)
+				if (log.ToString().Contains(text))
+					return true;
+			Input("wait 25", "players");
+			System.Threading.Thread.Sleep(500);
+		}
+		return false;
 	}
 
 	// Asks the server's lobby port (game port + 1) as the backend and the browser do; null if it does not answer in time.

@@ -35,6 +35,10 @@ public class Net_EventStartManager
 						return;
 					}
 				}
+
+			// a race takes its cars from the car pool (CarEngine.GetEnginesForRade keeps what it finds): it opens once the pool has loaded them all
+			if ((UNet_Settings.me.lockMode == UNet_Settings.Mode.Race || UNet_Settings.me.lockMode == UNet_Settings.Mode.RaceParcur) && ControlArray.byType(ControlArray.Type.Car).controls.Exists(c => !c.isLoaded()))
+				return;
 			curEventIndex++;
 
 			UNet_Settings.Mode mode = UNet_Settings.me.lockMode;
