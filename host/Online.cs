@@ -51,8 +51,8 @@ static class Online
 		catch (Exception e) { Debug.LogException(e); }	// as the server logs a Command's exception
 	}
 
-	// The players on the server of this process (name, place and life, the event each is in: its state and the racer's place)
-	// and the chat: its lines and its input line.
+	// The players on the server of this process (name, place and life, the event each is in: its state and the racer's place),
+	// the players list's rows if it is open, and the chat: its lines and its input line.
 	internal static void Print()
 	{
 		for (int i = 0; i < NetManager.curCount; i++)
@@ -64,6 +64,9 @@ static class Online
 			Console.WriteLine("host: online player " + i + " " + (net ? net.nikName : "none") + (player ? " at " + player.body_pos + ", live " + player.live : "")
 				+ (ev ? ", " + ev.tipName + " #" + ev.index + " " + ev.state : "") + (racer != null && racer.positionIndex >= 0 ? ", place " + (racer.positionIndex + 1) : ""));
 		}
+		if (NetUI_PlayersList.me)
+			foreach (var row in NetUI_PlayersList.me.GetComponentsInChildren<NetUI_PlayerListItem>())
+				Console.WriteLine("host: players list " + row.index.text + " " + row.nikName.text + ", ping " + row.ping.text + (row.whereEvent.text != "" ? ", " + row.whereEvent.text : ""));
 		if (!NetChat.me)
 			return;
 		foreach (var item in NetChat.me.GetComponentsInChildren<NetUI_ChatItem>())

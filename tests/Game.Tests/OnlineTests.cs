@@ -387,17 +387,17 @@ public class OnlineTests : World, IDisposable
 		Assert.Equal(Net_CS.commandID_cops, a.data.commandID);
 	}
 
-	// N9: the server's menu is closed, so Enter opens the chat line, and a blank line is refused; a chat message goes to
-	// everyone: a chat line with the sender's name, and a bubble over the sender's name tag; the players list shows each
-	// player with its index.
+	// N9: the server's menu is closed; once its fly camera is left (Backspace), Enter opens the chat line, and a blank line
+	// is refused; a chat message goes to everyone: a chat line with the sender's name, and a bubble over the sender's name
+	// tag; Tab opens the players list, which shows each player with its index, and closes it.
 	[Fact]
 	public void N9_Hud_ChatLineNameTagBubbleAndPlayersList()
 	{
 		Server();
 		var client = Join("Tester");
 		var net = Player(0);
-		if (FlyCamera.me)
-			UnityEngine.Object.Destroy(FlyCamera.me.gameObject);	// the server's own fly camera over its only player (NetConnect.InitInputControl), not the client's screen
+		Hold(KeyCode.Backspace, 1);	// the server's screen flies over its first player (NetConnect.InitInputControl), its HUD hidden
+		Assert.False(FlyCamera.me);
 		for (int i = 0; i < 500 && !NetChat.canVisibleOnGUI(); i++)
 			EngineLoop.Frame();	// the loading screen's fades on the real clock
 		Assert.False(MenuEsc.me);
@@ -419,11 +419,13 @@ public class OnlineTests : World, IDisposable
 		Assert.True(tag.chat_message_root.gameObject.activeSelf);
 		Assert.Equal("hello", Text(tag.chat_message_root.transform, "TextPro"));
 
-		NetUI_PlayersList.Show(true);
+		Hold(KeyCode.Tab, 1);
 		var rows = NetUI_PlayersList.me.GetComponentsInChildren<NetUI_PlayerListItem>();
 		Assert.Single(rows);
 		Assert.Equal("Tester", rows[0].nikName.text);
 		Assert.Equal("1", rows[0].index.text);
+		Hold(KeyCode.Tab, 1);
+		Assert.False(NetUI_PlayersList.me);
 	}
 }
 

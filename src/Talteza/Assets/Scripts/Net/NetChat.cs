@@ -6,7 +6,8 @@ using UnityEngine.UI;
 // The online chat (a net object the server spawns). The server keeps the last messages, sends each new one to every
 // client and the whole list to a client that connects. A client lists them as NetUI_ChatItem lines (newest at the
 // bottom) and shows each one over its sender's head (NetPlayerUI, whose template `playerUI` lives here too).
-// Enter opens the input line (while typing the game ignores keys), Enter sends it, Esc closes it.
+// Enter opens the input line (while typing the game ignores keys), Enter sends it, Esc closes it. The key of the players
+// list (InputBut.But.OnlineListPlayers, Tab) opens and closes NetUI_PlayersList.
 // needSendFps: the server wants the clients' FPS (someone watches the server info).
 public class NetChat : NetworkBehaviour
 {
@@ -72,6 +73,8 @@ public class NetChat : NetworkBehaviour
         }
         else if (enter && canVisibleOnGUI())
             SetTyping(true);
+        else
+            NetUI_PlayersList.Show(Input.GetKeyDown(SettingsValues.me.keyboard.GetCode(InputBut.But.OnlineListPlayers)));
     }
 
     void SetTyping(bool set)

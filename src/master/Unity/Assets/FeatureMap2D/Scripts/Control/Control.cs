@@ -475,7 +475,7 @@ public class Control : MonoBehaviour, InputBut.IEvent {
 		butWeaponeFire = isCar ? InputBut.But.Car_Fire : InputBut.But.Human_Fire;
 		butWeaponeSelect = isCar ? InputBut.But.Car_Weapone : InputBut.But.Human_Weapone;
 		if(but == InputBut.But.OnlineListPlayers) {
-			if(canShowSomeMenu()) {
+			if(canShowSomeMenu() && !NetManager.isOnlineClient) {	// online its key opens the players list (NetChat)
 				GamePhone.Show();
 			}
 		} else if(but == InputBut.But.Car_Mine && !isCar) {
