@@ -7,12 +7,14 @@ class ClipEvent : MonoBehaviour
 {
 	public float time;
 	public string method;
-	// The clip's state: entered while each parameter named has its value (an int, or a bool as 1), as "Car=10";
-	// left when one changes, or, if the clip plays to its end once entered (toEnd), after the event.
+	// The clip's state: entered while each parameter named has its value (an int, or a bool as 1), as "Car=10", or
+	// has not ("Fight_Anim!=0"), and while the animator plays the state named (as "Jump_Low"); entered anew when a
+	// value changes, left when one no longer holds, or, if the clip plays to its end once entered (toEnd), after the event.
 	public string[] state = new string[0];
 	public bool toEnd;
 	float start;
 	bool on, sent;
+	string entered;
 
 	void OnEnable()
 	{
@@ -25,15 +27,17 @@ class ClipEvent : MonoBehaviour
 	{
 		if (state.Length > 0)
 		{
-			bool entered = InState();
-			if (entered && !on)
+			string at = At();
+			if (at != null && at != entered)
 			{
 				on = true;
 				sent = false;
 				start = Time.time;
 			}
-			else if (!entered && on && (!toEnd || sent))
+			else if (at == null && on && (!toEnd || sent))
 				on = false;
+			if (!on || at != null)
+				entered = at;
 		}
 		if (!on || sent || Time.time - start < time)
 			return;
@@ -43,15 +47,25 @@ class ClipEvent : MonoBehaviour
 		gameObject.SendMessage(method, null, SendMessageOptions.RequireReceiver);
 	}
 
-	bool InState()
+	// The state's parameters' values, or null when the animator is not in the state.
+	string At()
 	{
 		var animator = GetComponent<Animator>();
+		string at = "";
 		foreach (var s in state)
 		{
 			var p = s.Split('=');
-			if (animator.GetInteger(p[0]) != int.Parse(p[1]))
-				return false;
+			if (p.Length == 1)
+			{
+				if (!animator.GetCurrentAnimatorStateInfo(0).IsName(s))
+					return null;
+				continue;
+			}
+			int v = animator.GetInteger(p[0].TrimEnd('!'));
+			if (p[0].EndsWith("!") == (v == int.Parse(p[1])))
+				return null;
+			at += v + ";";
 		}
-		return true;
+		return at;
 	}
 }

@@ -1,5 +1,5 @@
 // The world's engine parts (the engine area). In "Misc": the imposters, the decals' renderer, the debug overlays, the
-// traffic cars' colours. In the city: a breakable hydrant, a fence, the scene's switches by game type and game, a street
+// traffic cars' colours. In the city: a breakable hydrant, a fence, walls to jump at, the scene's switches by game type and game, a street
 // lamp whose light and flare fade with the camera's distance and light up at night, a chimney's smoke that stops far away.
 using System.Linq;
 using UnityEngine;
@@ -92,6 +92,16 @@ static class Engine
 		Kit.Add<BoxCollider>(fence, c => { c.size = new Vector3(10, 1, 0.1f); Kit.Set(c, "center", new Vector3(0, 0.5f, 0)); });
 		Kit.Add<Fence>(fence);
 		Kit.Add<CollisionParticles>(fence, c => c.Particles = Kit.Prefab("Sparks", g => Kit.Add<ParticleSystem>(g)).GetComponent<ParticleSystem>());
+
+		// walls to jump at, west of home, their faces to the north at z -114: 0.45, 1.15 and 1.9 m high, and a 2.5 m
+		// block to climb onto
+		var walls = Kit.Obj("Walls");
+		foreach (var (x, h, deep) in new[] { (-112f, 0.45f, 0.3f), (-116f, 1.15f, 0.2f), (-120f, 1.9f, 0.2f), (-124f, 2.5f, 2f) })
+		{
+			var wall = Kit.Child(walls, "Wall " + h);
+			wall.transform.position = new Vector3(x, h / 2, -114 - deep / 2);
+			Kit.Add<BoxCollider>(wall, c => c.size = new Vector3(2, h, deep));
+		}
 
 		// the scene's switches: a lot for the parking game only, a poster that the BCO game shows, the editor's helpers
 		var parking = Kit.Obj("ParkingLot");

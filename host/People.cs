@@ -28,7 +28,8 @@ static class People
 				a.rootSpeedParameter = "move_y";
 				a.rootSpeed = 1.5f;
 				GunStates(a);
-				a.controllerStates.Add(new Animator.State { whileBool = "CarPeresadca", length = 1f, exitAtEnd = true, behaviours = new StateMachineBehaviour[] { new AnimDisableParametr { Param = "CarPeresadca" }, new AnimCarPeresadka() } });
+				JumpStates(a);
+				a.controllerStates.Add(new Animator.State { param = "CarPeresadca", length = 1f, exitAtEnd = true, behaviours = new StateMachineBehaviour[] { new AnimDisableParametr { Param = "CarPeresadca" }, new AnimCarPeresadka() } });
 			});
 			Clips(model);
 			p.ik = Kit.Add<FullBodyBipedIK>(model);
@@ -157,8 +158,26 @@ static class People
 	static void GunStates(Animator a)
 	{
 		var unset = new AnimDisableParametr { Param = "Weapone_Reload" };
-		a.controllerStates.Add(new Animator.State { whileBool = "Weapone_Shot", length = 0.1f, behaviours = new StateMachineBehaviour[] { new AnimWeaponeShot() } });
-		a.controllerStates.Add(new Animator.State { whileBool = "Weapone_Reload", length = 1f, exitAtEnd = true, behaviours = new StateMachineBehaviour[] { unset, new AnimWeaponeReload() } });
+		a.controllerStates.Add(new Animator.State { param = "Weapone_Shot", layer = 1, length = 0.1f, behaviours = new StateMachineBehaviour[] { new AnimWeaponeShot() } });
+		a.controllerStates.Add(new Animator.State { param = "Weapone_Reload", layer = 1, length = 1f, exitAtEnd = true, behaviours = new StateMachineBehaviour[] { unset, new AnimWeaponeReload() } });
+	}
+
+	// The jump's states, one a Jump_Type (None, VeryLow, Low, Over, Hide), each for its clip's length and root
+	// motion (up, across, down; the highest climbs onto the obstacle): AnimJump starts the jump on entering and sizes
+	// the capsule; the state is left at the clip's end. The hit reactions (Body_Hit 1 from the right, 2 from the
+	// left) take the parameter back on entering.
+	static readonly (string name, float length, float up, float ahead, float down)[] jumps =
+		{ ("Jump_None", 1f, 0.5f, 0, 0.5f), ("Jump_Move", 1f, 0.5f, 1.2f, 0.5f), ("Jump_Low", 1.2f, 1.2f, 1.6f, 1.2f), ("Jump_Medium", 1.6f, 1.63f, 2f, 1.63f), ("Jump_High", 2.2f, 2.6f, 0.8f, 0) };
+	static void JumpStates(Animator a)
+	{
+		for (int i = 0; i < jumps.Length; i++)
+		{
+			var j = jumps[i];
+			var moves = new[] { new Vector3(0, j.up, j.ahead / 3), new Vector3(0, 0, j.ahead / 3), new Vector3(0, -j.down, j.ahead / 3) };
+			a.controllerStates.Add(new Animator.State { name = j.name, param = "Jump_Type", value = i + 1, length = j.length, exitAtEnd = true, moves = moves, behaviours = new StateMachineBehaviour[] { new AnimJump() } });
+		}
+		for (int i = 1; i <= 2; i++)
+			a.controllerStates.Add(new Animator.State { name = "Body_Hit_" + i, param = "Body_Hit", value = i, layer = 1, length = 0.5f, exitAtEnd = true, behaviours = new StateMachineBehaviour[] { new AnimSetIntParametr { Param = "Body_Hit" } } });
 	}
 
 	// The clips whose events move the human on (PlyaerAnimEventsReciver), by PlayerInCar's state "Car": getting in
@@ -180,6 +199,12 @@ static class People
 		Clip(0.2f, "car_start_exit", false, Car(PlayerInCar.CarState.StartCarExit));
 		Clip(2.5f, "car_end_exit", false, Car(PlayerInCar.CarState.StartCarExit));
 		Clip(0.3f, "AnimEvent_Shot", true, "Bomb=1", "Weapone_Shot=1");
+		foreach (var j in jumps)
+			Clip(j.length * 0.8f, "AddPhysicsEvent", false, j.name);
+		Clip(0.25f, "hit_begin", false, "Fight_Anim!=0");
+		Clip(0.4f, "hit_end", false, "Fight_Anim!=0");
+		Clip(0.6f, "hit_can_restart", false, "Fight_Anim!=0");
+		Clip(0.5f, "AnimEvent_Player_ToRagdoll", false, "FlyDown=2");
 	}
 
 	// The ragdoll that PlayerGlobalData instantiates for a knocked-down human: one body for the hips that the

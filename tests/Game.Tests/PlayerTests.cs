@@ -58,7 +58,8 @@ public class PlayerTests : World
 	}
 
 	// P2: W runs along the camera (move_y 4), with Shift it walks (move_y 1, slower), D turns the body to the
-	// camera's right; a human dropped from 20 m flies (FlyDown 1, then 2 past -11.5 m/s) and lands on the ground.
+	// camera's right; a human dropped from 20 m flies (FlyDown 1, then 2 past -11.5 m/s, whose clip drops him into
+	// the ragdoll) and lands on the ground.
 	[Fact]
 	public void P2_WalkRunFall_StickMovesTheBodyAndAnimatorAndAFallLands()
 	{
@@ -88,7 +89,9 @@ public class PlayerTests : World
 		Assert.Equal(1, player.animator.GetInteger("FlyDown"));
 		EngineLoop.Frames(35);
 		Assert.Equal(2, player.animator.GetInteger("FlyDown"));
-		EngineLoop.Frames(60);
+		EngineLoop.Frames(25);
+		Assert.True(player.ragdoll.isRagdolled);	// the fall's clip turned him into the ragdoll
+		EngineLoop.Frames(35);
 		Assert.InRange(player.body_pos.y, -1.1f, 0.2f);
 	}
 
@@ -109,17 +112,28 @@ public class PlayerTests : World
 		Assert.Single(UI_PlayerHitDirection.me.used);
 		Assert.True(other.isAnamyForCurUser());
 
-		var blow = Hit(ImpactHandler.Type.HandHit, player, other.body_pos + Vector3.up, 50);
-		other.body.GetComponent<ImpactHandler>().Impact(ref blow);
+		other.SetPosAndRot(player.body_pos + new Vector3(0, 0, 1), Quaternion.Euler(0, 180, 0));	// he comes up to the player
+		Punch(other);
+		Assert.InRange(other.live, 1, 84);
 		Assert.Contains(UI_EventIcon.icons, i => i is UI_EventIcon_LiveChanget);
-		other.body.GetComponent<ImpactHandler>().Impact(ref blow);
-		EngineLoop.Frame();
+		for (int i = 0; i < 5 && !other.isDead; i++)
+			Punch(other);
 		Assert.True(other.isDead);
 		Assert.Contains(UI_EventIcon.icons, i => i is UI_EventIcon_Dead);
 		Assert.Contains(UnityEngine.Object.FindObjectsOfType<MiniMap_Icon>(), i => i.name.StartsWith("PlayerDeadIcon"));
 		Assert.True(other.ragdoll.isRagdolled);
 		Assert.Equal(1, other.animator.GetFloat("isDead"));
 		NoErrors();
+	}
+
+	// Mouse0 with fists at the man before the player, and the time the blow's clip takes to land it (or miss).
+	static void Punch(PlayerControl man)
+	{
+		float life = man.live;
+		Hold(KeyCode.Mouse0, 1);
+		for (int i = 0; i < 40 && man.live == life; i++)
+			EngineLoop.Frame();
+		EngineLoop.Frames(20);
 	}
 
 	// P6: a crash past 1100 throws the player into a ragdoll (the animator stops, the body turns trigger, life is
@@ -173,68 +187,65 @@ public class PlayerTests : World
 		NoErrors();
 	}
 
-	// A wall across the player's way, h metres high, its front face `ahead` metres in front of the body.
-	static GameObject Wall(PlayerControl player, float h, float ahead = 0.9f)
+	// The player stands 0.9 m before the host's wall of that height (west of home, its face to the north), facing it.
+	static Transform AtWall(PlayerControl player, float h)
 	{
-		var wall = new GameObject("Wall");
-		wall.transform.position = player.body_pos + player.body_rot * new Vector3(0, h / 2, ahead + 0.1f);
-		wall.transform.rotation = player.body_rot;
-		wall.AddComponent<BoxCollider>().size = new Vector3(2, h, 0.2f);
+		var wall = UnityEngine.Object.FindObjectsOfType<Transform>().Single(t => t.name == "Wall " + h);
+		player.SetPosAndRot(new Vector3(wall.position.x, 0.1f, -113.1f), Quaternion.Euler(0, 180, 0));
+		EngineLoop.Frames(10);
 		return wall;
 	}
 
-	// The jump state's clip, as the player's animator controller plays it when Jump_Type is set: its behaviour
-	// starts the jump on entering; the controller leaves the state at the clip's end.
-	static void PlayJumpState(PlayerControl player, string state)
-	{
-		player.animator.Play(state);
-		new AnimJump().OnStateEnter(player.animator, player.animator.GetCurrentAnimatorStateInfo(0), 0);
-	}
+	static bool Jumping(PlayerControl player) => player.player_Jump.isJumping || player.animator.GetCurrentAnimatorStateInfo(0).shortNameHash != 0;
 
-	// P3: Space in front of a 1 m wall: the 14 box casts find it low (Jump_Type 3); the jump state lifts the
-	// player with gravity off, steps it up and over the wall's front, and ends with the state (gravity back).
+	// P3: Space before the 1.15 m wall: the 14 box casts find it low (Jump_Low); its state starts the jump (gravity
+	// off), its clip carries the player over the wall, its landing event gives gravity back and he stands beyond it.
+	// Space again in the air does not start another jump.
 	[Fact]
-	public void P3_Jump_BoxCastsFindALowWallAndTheJumpCarriesThePlayerOverIt()
+	public void P3_Jump_SpaceVaultsTheLowWall()
 	{
 		var player = Game();
-		Wall(player, 1f);
-		EngineLoop.Frames(3);
-		var start = player.body_pos;
-		Hold(KeyCode.Space, 2);
-		Assert.Equal(3, player.animator.GetInteger("Jump_Type"));
-		PlayJumpState(player, "Jump_Low");
+		var wall = AtWall(player, 1.15f);
+		Hold(KeyCode.Space, 1);
+		Assert.True(player.animator.GetCurrentAnimatorStateInfo(0).IsName("Jump_Low"));
 		Assert.True(player.player_Jump.isJumping);
 		Assert.False(player.body.useGravity);
-		EngineLoop.Frames(30);
-		Assert.True(Vector3.Dot(player.body_pos - start, player.body_rot * Vector3.forward) > 0.4f);
-		player.animator.Play("Idle");
-		EngineLoop.Frames(2);
-		Assert.False(player.player_Jump.isJumping);
+		float began = player.player_Jump.beginJumpTime;
+		EngineLoop.Frames(10);
+		Hold(KeyCode.Space, 1);
+		Assert.Equal(began, player.player_Jump.beginJumpTime);
+		for (int i = 0; i < 200 && Jumping(player); i++)
+			EngineLoop.Frame();
+		EngineLoop.Frames(20);
 		Assert.True(player.body.useGravity);
+		Assert.True(player.body_pos.z < wall.position.z - 0.4f);
+		Assert.InRange(player.body_pos.y, -0.2f, 0.2f);	// down on the ground
 		NoErrors();
 	}
 
-	// P3's rules: the casts' heights tell a knee-high step (VeryLow), a 1.6 m wall (Over), a 2.2 m wall (Hide);
-	// in the open a standing player jumps in place (None), a running one forward (VeryLow).
+	// P3's rules: the casts' heights tell the 0.45 m wall (VeryLow), the 1.9 m wall (Over), the 2.5 m block (Hide:
+	// climbed onto); in the open a standing player jumps in place (None), a running one forward (VeryLow).
 	[Fact]
 	public void P3_JumpTypes_ByObstacleHeightAndMovement()
 	{
 		var player = Game();
 		int Jump()
 		{
-			Hold(KeyCode.Space, 2);
-			int type = player.animator.GetInteger("Jump_Type");
-			player.animator.SetInteger("Jump_Type", 0);
+			Hold(KeyCode.Space, 1);
+			int type = (int)player.player_Jump.jumpType;
+			for (int i = 0; i < 200 && Jumping(player); i++)
+				EngineLoop.Frame();
 			return type;
 		}
-		foreach (var (h, type) in new[] { (0.6f, 2), (1.6f, 4), (2.2f, 5) })
+		foreach (var (h, type) in new[] { (0.45f, 2), (1.9f, 4), (2.5f, 5) })
 		{
-			var wall = Wall(player, h);
-			EngineLoop.Frame();
+			AtWall(player, h);
 			Assert.Equal(type, Jump());
-			UnityEngine.Object.DestroyImmediate(wall);
 		}
-		EngineLoop.Frame();
+		Assert.InRange(player.body_pos.y, 2.4f, 2.6f);	// on the block
+		AtWall(player, 1.9f);
+		player.SetPosAndRot(player.body_pos + new Vector3(0, 0, 5), player.body_rot);
+		EngineLoop.Frames(10);
 		Assert.Equal(1, Jump());
 		Input.SetKey(KeyCode.W, true);
 		EngineLoop.Frames(10);
@@ -463,25 +474,27 @@ public class PlayerTests : World
 		NoErrors();
 	}
 
-	// P17: the animator's helpers: states that set a bool or an int on entering (as the controller enters
-	// them); the clips' events: the jump's landing event ends the jump, the knock-down event drops the
-	// player into the ragdoll.
+	// P17: the animator's helpers, as the player's controller plays them: the hit reaction of a man punched (Mouse0)
+	// takes Body_Hit back on entering (AnimSetIntParametr), so he is no more stunned; the jump's clip gives gravity
+	// back at its landing (AddPhysicsEvent) while its state still plays. (The long fall's clip drops the player into
+	// the ragdoll: P2.)
 	[Fact]
-	public void P17_AnimHelpers_StateParametersAndClipEvents()
+	public void P17_AnimHelpers_HitReactionAndJumpLanding()
 	{
 		var player = Game();
-		player.animator.SetBool("CarPeresadca", true);
-		new AnimDisableParametr { Param = "CarPeresadca", setVal = false }.OnStateEnter(player.animator, default, 0);
-		Assert.False(player.animator.GetBool("CarPeresadca"));
-		var setInt = new AnimSetIntParametr { Param = "idl_Type", setValue = 7 };
-		setInt.OnStateEnter(player.animator, default, 0);
-		Assert.Equal(7, player.animator.GetInteger("idl_Type"));
+		var man = Human(player.body_pos + new Vector3(0, 0, 1));
+		man.SetPosAndRot(man.body_pos, Quaternion.Euler(0, 180, 0));
+		Punch(man);
+		Assert.Contains(man.animator.GetCurrentAnimatorStateInfo(1).shortNameHash, new[] { Animator.StringToHash("Body_Hit_1"), Animator.StringToHash("Body_Hit_2") });
+		Assert.Equal(0, man.animator.GetInteger("Body_Hit"));
+		Assert.Equal(0, man._TimeHited);
+		man.GetComponent<TrafficItem>().MoveToCache();
 
-		player.player_Jump.SetStartAnim(true);
-		player.anims.gameObject.SendMessage("AddPhysicsEvent", null, SendMessageOptions.RequireReceiver);
+		Hold(KeyCode.Space, 1);
+		for (int i = 0; i < 100 && !player.body.useGravity; i++)
+			EngineLoop.Frame();
 		Assert.False(player.player_Jump.isJumping);
-		player.anims.gameObject.SendMessage("AnimEvent_Player_ToRagdoll", null, SendMessageOptions.RequireReceiver);
-		Assert.True(player.ragdoll.isRagdolled);
+		Assert.True(player.animator.GetCurrentAnimatorStateInfo(0).IsName("Jump_None"));
 		NoErrors();
 	}
 

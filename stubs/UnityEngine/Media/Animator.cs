@@ -44,20 +44,26 @@ namespace UnityEngine
 
 		// The controller's clips are blank placeholders; what they give is root motion: forward along the
 		// animator's transform, the float parameter rootSpeedParameter times rootSpeed metres a second (set where
-		// the prefab is laid). Each fixed step the root moves and OnAnimatorMove is sent to the object's scripts.
+		// the prefab is laid), and a playing state's moves. Each fixed step the root moves and OnAnimatorMove is sent.
 		public string rootSpeedParameter;
 		public float rootSpeed;
 
-		// The controller's states that carry behaviours (set where the prefab is laid): one is entered while its bool
-		// parameter is on, sends OnStateUpdate each step with its clip's normalized time, and is left at the clip's
-		// end (exitAtEnd) or when the bool goes off.
+		// The controller's states that carry behaviours (set where the prefab is laid): one is entered while its
+		// parameter has its value (an int; a bool on is 1), becomes its layer's current state (under its name, else
+		// its parameter's), sends OnStateUpdate each step with its clip's normalized time, and is left at the clip's
+		// end (exitAtEnd) or when the parameter changes.
 		[System.Serializable]
 		public class State
 		{
-			public string whileBool;
+			public string name;
+			public string param;
+			public int value = 1;
+			public int layer;
 			public float length = 1f;
 			public bool exitAtEnd;
 			public StateMachineBehaviour[] behaviours = new StateMachineBehaviour[0];
+			// The clip's root motion: the root's moves over equal parts of the clip, in metres (right, up, forward).
+			public Vector3[] moves = new Vector3[0];
 			internal bool on;
 			internal float startedAt;
 		}
@@ -67,7 +73,7 @@ namespace UnityEngine
 
 		public Animator() => EngineLoop.FixedStepped += Step;
 
-		void StepStates(int layer)
+		void StepStates()
 		{
 			foreach (var st in controllerStates)
 			{
@@ -76,28 +82,36 @@ namespace UnityEngine
 					owners.Add(st, this);
 					st.behaviours = System.Array.ConvertAll(st.behaviours, b => (StateMachineBehaviour)Instantiate(b));
 				}
-				var info = new AnimatorStateInfo { shortNameHash = StringToHash(st.whileBool), length = st.length, normalizedTime = (Time.time - st.startedAt) / st.length };
-				if (!st.on && GetBool(st.whileBool))
+				string name = st.name ?? st.param;
+				var info = new AnimatorStateInfo { shortNameHash = StringToHash(name), length = st.length, startedAt = st.startedAt, normalizedTime = (Time.time - st.startedAt) / st.length };
+				bool at = GetInteger(st.param) == st.value;
+				if (!st.on && at)
 				{
-					st.on = true; st.startedAt = Time.time; info.normalizedTime = 0f;
-					foreach (var b in st.behaviours) b.OnStateEnter(this, info, layer);
+					st.on = true; info.startedAt = st.startedAt = Time.time; info.normalizedTime = 0f;
+					states[st.layer] = info;
+					foreach (var b in st.behaviours) b.OnStateEnter(this, info, st.layer);
 				}
-				else if (st.on && (st.exitAtEnd ? info.normalizedTime >= 1f : !GetBool(st.whileBool)))
+				else if (st.on && (st.exitAtEnd ? info.normalizedTime >= 1f : !at))
 				{
 					st.on = false;
-					foreach (var b in st.behaviours) b.OnStateExit(this, info, layer);
+					if (states.TryGetValue(st.layer, out var cur) && cur.shortNameHash == info.shortNameHash) states.Remove(st.layer);
+					foreach (var b in st.behaviours) b.OnStateExit(this, info, st.layer);
 				}
 				else if (st.on)
-					foreach (var b in st.behaviours) b.OnStateUpdate(this, info, layer);
+					foreach (var b in st.behaviours) b.OnStateUpdate(this, info, st.layer);
 			}
 		}
 
 		void Step(float dt)
 		{
 			if (destroyed) { EngineLoop.FixedStepped -= Step; return; }
-			if (isActiveAndEnabled) StepStates(0);
+			if (isActiveAndEnabled) StepStates();
 			if (!isActiveAndEnabled || !applyRootMotion || rootSpeedParameter == null) return;
-			deltaPosition = transform.rotation * Vector3.forward * (GetFloat(rootSpeedParameter) * rootSpeed * dt);
+			Vector3 v = Vector3.forward * (GetFloat(rootSpeedParameter) * rootSpeed);
+			foreach (var st in controllerStates)
+				if (st.on && st.moves.Length > 0)
+					v += st.moves[Mathf.Clamp((int)((Time.time - st.startedAt) / st.length * st.moves.Length), 0, st.moves.Length - 1)] * (st.moves.Length / st.length);
+			deltaPosition = transform.rotation * v * dt;
 			gameObject.SendMessage("OnAnimatorMove", null, SendMessageOptions.DontRequireReceiver);
 		}
 

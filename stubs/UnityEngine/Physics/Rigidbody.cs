@@ -22,7 +22,9 @@ namespace UnityEngine
 		public float mass { get; set; } = 1f;
 		internal float drag { get; set; }
 		internal float angularDrag { get; set; } = 0.05f;
-		public bool useGravity { get; set; } = true;
+		bool gravityOn = true;
+		// Gravity switched on wakes the body (a body that slept while it floated falls).
+		public bool useGravity { get => gravityOn; set { if (value && !gravityOn) WakeUp(); gravityOn = value; } }
 		public bool isKinematic { get; set; }
 		public bool detectCollisions { get; set; } = true;
 		internal float maxAngularVelocity { get; set; } = 7f;
