@@ -108,7 +108,8 @@ static class People
 
 	// The host's "near [metres]" line: the player's seat state and each car within 30 m or as asked (its distance,
 	// its bearing from the camera's forward, clockwise, its speed and who sits at its wheel), so that a user can
-	// walk to one; then each police officer within reach, and the wanted stars with the star panel's state.
+	// walk to one; the people on foot within reach (their life), each police officer within reach, and the wanted
+	// stars with the star panel's state.
 	internal static void Near(float metres)
 	{
 		var player = PlayerControl.curPlyaer;
@@ -124,6 +125,12 @@ static class People
 			var seat = System.Array.Find(c.sitdowns, s => s.steering_wheel);
 			System.Console.WriteLine("host:   " + c.name + " " + to.magnitude.ToString("0.0") + " m at " + Bearing(to, ahead)
 				+ " deg, " + (c.body_linearW.magnitude * 3.6f).ToString("0") + " km/h" + (seat && seat.who_sit_here ? ", driven by " + seat.who_sit_here.name : ""));
+		}
+		foreach (var c in Control.controls)
+		{
+			var to = c.body_pos - player.body_pos;
+			if (c is PlayerControl && c != player && c.isActiveAndEnabled && !c.parent_control && to.magnitude <= metres)
+				System.Console.WriteLine("host:   " + c.name + " on foot " + to.magnitude.ToString("0.0") + " m at " + Bearing(to, ahead) + " deg, life " + c.live.ToString("0.#"));
 		}
 		foreach (var p in Object.FindObjectsOfType<AI_Police>())
 		{
