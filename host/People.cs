@@ -189,7 +189,9 @@ static class People
 
 	// The clips whose events move the human on (PlyaerAnimEventsReciver), by PlayerInCar's state "Car": getting in
 	// (1.5 s), pulling out the one who sits there first (2 s), getting out (the door at 0.2 s, on foot at 2.5 s);
-	// and the magnet bomb's throw ("Bomb" drawn, "Weapone_Shot"), played to its end once the fire key took it up.
+	// the magnet bomb's throw ("Bomb" drawn, "Weapone_Shot"), played to its end once the fire key took it up; each
+	// jump state's landing (gravity back); the fists' blows, while Fight_Anim is set (a fist lands at 0.25 s, a kick
+	// hits till 0.4 s, the hands are free at 0.6 s); and the long fall (FlyDown 2) turning into the ragdoll.
 	static void Clips(GameObject model)
 	{
 		void Clip(float time, string method, bool toEnd, params string[] state)

@@ -126,13 +126,16 @@ public class PlayerTests : World
 		NoErrors();
 	}
 
-	// Mouse0 with fists at the man before the player, and the time the blow's clip takes to land it (or miss).
+	// Mouse0 with fists at the man before the player till a blow lands (a press may pick no blow).
 	static void Punch(PlayerControl man)
 	{
 		float life = man.live;
-		Hold(KeyCode.Mouse0, 1);
-		for (int i = 0; i < 40 && man.live == life; i++)
-			EngineLoop.Frame();
+		for (int k = 0; k < 5 && man.live == life; k++)
+		{
+			Hold(KeyCode.Mouse0, 1);
+			for (int i = 0; i < 40 && man.live == life; i++)
+				EngineLoop.Frame();
+		}
 		EngineLoop.Frames(20);
 	}
 
