@@ -28,7 +28,8 @@ static class People
 				a.rootSpeedParameter = "move_y";
 				a.rootSpeed = 1.5f;
 				GunStates(a);
-				a.controllerStates.Add(new Animator.State { whileBool = "CarPeresadca", length = 1f, exitAtEnd = true, behaviours = new StateMachineBehaviour[] { new AnimDisableParametr { Param = "CarPeresadca" }, new AnimCarPeresadka() } });
+				JumpStates(a);
+				a.controllerStates.Add(new Animator.State { param = "CarPeresadca", length = 1f, exitAtEnd = true, behaviours = new StateMachineBehaviour[] { new AnimDisableParametr { Param = "CarPeresadca" }, new AnimCarPeresadka() } });
 			});
 			Clips(model);
 			p.ik = Kit.Add<FullBodyBipedIK>(model);
@@ -107,7 +108,8 @@ static class People
 
 	// The host's "near [metres]" line: the player's seat state and each car within 30 m or as asked (its distance,
 	// its bearing from the camera's forward, clockwise, its speed and who sits at its wheel), so that a user can
-	// walk to one; then each police officer within reach, and the wanted stars with the star panel's state.
+	// walk to one; the people on foot within reach (their life), each police officer within reach, and the wanted
+	// stars with the star panel's state.
 	internal static void Near(float metres)
 	{
 		var player = PlayerControl.curPlyaer;
@@ -123,6 +125,12 @@ static class People
 			var seat = System.Array.Find(c.sitdowns, s => s.steering_wheel);
 			System.Console.WriteLine("host:   " + c.name + " " + to.magnitude.ToString("0.0") + " m at " + Bearing(to, ahead)
 				+ " deg, " + (c.body_linearW.magnitude * 3.6f).ToString("0") + " km/h" + (seat && seat.who_sit_here ? ", driven by " + seat.who_sit_here.name : ""));
+		}
+		foreach (var c in Control.controls)
+		{
+			var to = c.body_pos - player.body_pos;
+			if (c is PlayerControl && c != player && c.isActiveAndEnabled && !c.parent_control && to.magnitude <= metres)
+				System.Console.WriteLine("host:   " + c.name + " on foot " + to.magnitude.ToString("0.0") + " m at " + Bearing(to, ahead) + " deg, life " + c.live.ToString("0.#"));
 		}
 		foreach (var p in Object.FindObjectsOfType<AI_Police>())
 		{
@@ -157,13 +165,33 @@ static class People
 	static void GunStates(Animator a)
 	{
 		var unset = new AnimDisableParametr { Param = "Weapone_Reload" };
-		a.controllerStates.Add(new Animator.State { whileBool = "Weapone_Shot", length = 0.1f, behaviours = new StateMachineBehaviour[] { new AnimWeaponeShot() } });
-		a.controllerStates.Add(new Animator.State { whileBool = "Weapone_Reload", length = 1f, exitAtEnd = true, behaviours = new StateMachineBehaviour[] { unset, new AnimWeaponeReload() } });
+		a.controllerStates.Add(new Animator.State { param = "Weapone_Shot", layer = 1, length = 0.1f, behaviours = new StateMachineBehaviour[] { new AnimWeaponeShot() } });
+		a.controllerStates.Add(new Animator.State { param = "Weapone_Reload", layer = 1, length = 1f, exitAtEnd = true, behaviours = new StateMachineBehaviour[] { unset, new AnimWeaponeReload() } });
+	}
+
+	// The jump's states, one a Jump_Type (None, VeryLow, Low, Over, Hide), each for its clip's length and root
+	// motion (up, across, down; the highest climbs onto the obstacle): AnimJump starts the jump on entering and sizes
+	// the capsule; the state is left at the clip's end. The hit reactions (Body_Hit 1 from the right, 2 from the
+	// left) take the parameter back on entering.
+	static readonly (string name, float length, float up, float ahead, float down)[] jumps =
+		{ ("Jump_None", 1f, 0.5f, 0, 0.5f), ("Jump_Move", 1f, 0.5f, 1.2f, 0.5f), ("Jump_Low", 1.2f, 1.2f, 1.6f, 1.2f), ("Jump_Medium", 1.6f, 1.63f, 2f, 1.63f), ("Jump_High", 2.2f, 2.6f, 0.8f, 0) };
+	static void JumpStates(Animator a)
+	{
+		for (int i = 0; i < jumps.Length; i++)
+		{
+			var j = jumps[i];
+			var moves = new[] { new Vector3(0, j.up, j.ahead / 3), new Vector3(0, 0, j.ahead / 3), new Vector3(0, -j.down, j.ahead / 3) };
+			a.controllerStates.Add(new Animator.State { name = j.name, param = "Jump_Type", value = i + 1, length = j.length, exitAtEnd = true, moves = moves, behaviours = new StateMachineBehaviour[] { new AnimJump() } });
+		}
+		for (int i = 1; i <= 2; i++)
+			a.controllerStates.Add(new Animator.State { name = "Body_Hit_" + i, param = "Body_Hit", value = i, layer = 1, length = 0.5f, exitAtEnd = true, behaviours = new StateMachineBehaviour[] { new AnimSetIntParametr { Param = "Body_Hit" } } });
 	}
 
 	// The clips whose events move the human on (PlyaerAnimEventsReciver), by PlayerInCar's state "Car": getting in
 	// (1.5 s), pulling out the one who sits there first (2 s), getting out (the door at 0.2 s, on foot at 2.5 s);
-	// and the magnet bomb's throw ("Bomb" drawn, "Weapone_Shot"), played to its end once the fire key took it up.
+	// the magnet bomb's throw ("Bomb" drawn, "Weapone_Shot"), played to its end once the fire key took it up; each
+	// jump state's landing (gravity back); the fists' blows, while Fight_Anim is set (a fist lands at 0.25 s, a kick
+	// hits till 0.4 s, the hands are free at 0.6 s); and the long fall (FlyDown 2) turning into the ragdoll.
 	static void Clips(GameObject model)
 	{
 		void Clip(float time, string method, bool toEnd, params string[] state)
@@ -180,6 +208,12 @@ static class People
 		Clip(0.2f, "car_start_exit", false, Car(PlayerInCar.CarState.StartCarExit));
 		Clip(2.5f, "car_end_exit", false, Car(PlayerInCar.CarState.StartCarExit));
 		Clip(0.3f, "AnimEvent_Shot", true, "Bomb=1", "Weapone_Shot=1");
+		foreach (var j in jumps)
+			Clip(j.length * 0.8f, "AddPhysicsEvent", false, j.name);
+		Clip(0.25f, "hit_begin", false, "Fight_Anim!=0");
+		Clip(0.4f, "hit_end", false, "Fight_Anim!=0");
+		Clip(0.6f, "hit_can_restart", false, "Fight_Anim!=0");
+		Clip(0.5f, "AnimEvent_Player_ToRagdoll", false, "FlyDown=2");
 	}
 
 	// The ragdoll that PlayerGlobalData instantiates for a knocked-down human: one body for the hips that the
