@@ -75,8 +75,8 @@ static class Program
 			case "scene": HostScenes.Print(); return;
 			case "join": Online.Join(arg, true); break;
 			case "say": Online.Say(int.Parse(arg), string.Join(" ", w.Skip(2))); break;
-			case "accept": Online.Event(int.Parse(arg), false); break;
-			case "finish": Online.Event(int.Parse(arg), true); break;
+			case "accept": case "cancel": case "team": case "finish": case "car": case "bomb": case "blow": case "rejoin":
+				Online.Act(w[0], int.Parse(arg), w.Length > 2 ? w[2] : ""); break;
 			case "players": Online.Print(); return;
 			case "set": Inspector.Set(arg, w.Length > 2 ? w[2] : "", w.Length > 3 ? w[3] : ""); break;
 			case "near": People.Near(arg == "" ? 30 : float.Parse(arg)); return;
