@@ -60,24 +60,23 @@ public class BackendTests : World, IDisposable
 	}
 	TextWriter was;
 
-	// B1: the client hand-shakes, takes a token, registers (the account is saved), logs in, opens a session with its
-	// hardware (saved) and then sends the where-reports and events it queued.
+	// B1: the game's client (the host's bend_Client of "Misc") hand-shakes, takes a token, registers (the account is saved),
+	// logs in, opens a session with its hardware (saved) and then sends the game's where-reports (every 5 s: at first the
+	// loading screen's).
 	[Fact]
 	public void B1_Bend_RegistersLogsInOpensASessionAndSendsStats()
 	{
 		var log = BackendLog();
 		backend = new Backend(null);
-		bend_Client.SendWhereOrCache(new bend_SessionWhere { name = "garage", sec = 5 });
-		var client = new GameObject("bend_Client").AddComponent<bend_Client>();
+		Boot();
 		Assert.True(Run(() => bend_Session.sessionOpenState == bend_Session.SessionState.OpenOk));
-		var user = client.token.user;
+		var user = UnityEngine.Object.FindObjectOfType<bend_Client>().token.user;
 		Assert.True(user.ID > 0);
 		Assert.Equal("Player" + user.ID, user.nik);
 		Assert.Equal(user.login, PlayerPrefs.GetString("auth_l"));
 		Assert.Equal(user.password, PlayerPrefs.GetString("auth_p"));
 		Assert.Contains("\"h_id\"", PlayerPrefs.GetString("hard_json"));
-		bend_Client.SendEvent("Ads", "fail", "no_fill");
-		Assert.True(Run(() => log.ToString().Contains("\"saved\":\"stat_")));
+		Assert.True(Run(() => log.ToString().Contains("\"saved\":\"stat_where\""), 8000));
 	}
 
 	// B1: credentials that the backend does not know (a backend that lost its accounts): login answers not_found_user,
@@ -88,10 +87,10 @@ public class BackendTests : World, IDisposable
 		PlayerPrefs.SetString("auth_l", "user77");
 		PlayerPrefs.SetString("auth_p", "lost");
 		backend = new Backend(null);
-		var client = new GameObject("bend_Client").AddComponent<bend_Client>();
+		Boot();
 		// (the login after registering waits until the game has run 5 s: ResetRequestTime marks it as asked at 0 ms)
 		Assert.True(Run(() => bend_Session.sessionOpenState == bend_Session.SessionState.OpenOk, 8000));
-		Assert.Equal(1, client.token.user.ID);
+		Assert.Equal(1, UnityEngine.Object.FindObjectOfType<bend_Client>().token.user.ID);
 		Assert.Equal("user1", PlayerPrefs.GetString("auth_l"));
 		Assert.NotEqual("lost", PlayerPrefs.GetString("auth_p"));
 	}

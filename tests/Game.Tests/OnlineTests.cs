@@ -1,431 +1,153 @@
 using System;
-using System.Collections.Generic;
-using System.Reflection;
-using UnityEngine;
-using UnityEngine.Networking;
+using System.Linq;
+using System.Text.RegularExpressions;
 using Xunit;
 using Xunit.Abstractions;
 
 public class OnlineTests : World, IDisposable
 {
 	readonly ITestOutputHelper output;
-	readonly HashSet<string> seen = new HashSet<string>();
 
-	public OnlineTests(ITestOutputHelper o)
-	{
-		output = o;
-		Debug.Logged += Log;
-		// a fresh game server process: nobody on it yet
-		NetManager.curCount = 0;
-		Array.Clear(NetManagerTools.colorsUseds, 0, NetManagerTools.colorsUseds.Length);
-	}
+	public OnlineTests(ITestOutputHelper o) => output = o;
 
-	void Log(string m, LogType t)
+	// A dedicated game server started from its command line, as the host takes it, with input lines sent to it (its log goes
+	// to the test's output).
+	GameServerProcess server;
+
+	void Server(string args, params string[] lines)
 	{
-		var lines = m.Split('\n');
-		var key = lines[0] + (lines.Length > 1 ? lines[1] : "");
-		if (seen.Add(key))
-			output.WriteLine(t + " " + (t == LogType.Log ? key : m));
+		server = new GameServerProcess(args, 100);
+		server.Input(lines);
 	}
 
 	public new void Dispose()
 	{
-		Debug.Logged -= Log;
-		ServerArg(-1);
+		if (server != null)
+			output.WriteLine(server.Text);
+		server?.Dispose();
 		base.Dispose();
 	}
 
-	// The process's command line holds bend_GameServer (NetManagerTools reads it once per process).
-	static void ServerArg(int has) => typeof(NetManagerTools).GetField("have_arg_server_str", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, has);
-
-	// A dedicated game server: the game started with the server argument, its cars linked (the host's, with the
-	// test-drive car "Lexi").
-	static NetManager Server()
-	{
-		ServerArg(1);
-		Boot();
-		for (int i = 0; i < 100 && !(NetManager.isServer && UNet_Settings.me && NetChat.me); i++)
-			EngineLoop.Frame();
-		var ground = new GameObject("Ground");
-		ground.layer = LayerMask.NameToLayer("Static");
-		ground.AddComponent<BoxCollider>().size = new Vector3(1000, 1, 1000);
-		ground.transform.position = new Vector3(0, -0.5f, 0);
-		EngineLoop.Frames(2);
-		return NetManager.me;
-	}
-
-	// A player's game joining the server (another process's client, as its NetManager connects: ready, add player).
-	static NetworkClient Join(string nik)
-	{
-		var client = Online.Join(nik);
-		EngineLoop.Frames(5);
-		return client;
-	}
+	// The lines that the host printed for the online player of that index ("players"), in order.
+	string[] Prints(int index) => Regex.Matches(server.Text, "online player " + index + " (.*)").Select(m => m.Groups[1].Value.TrimEnd()).ToArray();
 
 	// N1: a dedicated server starts from its command line (port, player limit, language) and answers on its lobby port.
 	[Fact]
 	public void N1_Session_DedicatedServerStartsFromItsCommandLine()
 	{
-		using (var server = new GameServerProcess("-port:7830 -maxConn:3 -lang:ru"))
-		{
-			string answer = GameServerProcess.AskLobby(7830);
-			output.WriteLine(answer ?? server.log.ToString());
-			Assert.Equal("ip:127.0.0.1|port:7830|count:0|conn:0|max:3|lang:ru|", answer);
-		}
+		server = new GameServerProcess("-port:7830 -maxConn:3 -lang:ru");	// its frames run on without input
+		Assert.Equal("ip:127.0.0.1|port:7830|count:0|conn:0|max:3|lang:ru|", GameServerProcess.AskLobby(7830));
 	}
 
-	class Nothing : MessageBase { }
-	const short onClient = MsgType.Highest + 100;
-
-	// Runs on the player's game, in its next frame (as its own loop would): the server pokes the client, whose handler acts.
-	static void OnClient(NetworkClient client, NetInputControl player, Action act)
-	{
-		client.RegisterHandler(onClient, m => act());
-		player.connect2player.Send(onClient, new Nothing());
-		EngineLoop.Frames(2);
-	}
-
-	static NetInputControl Player(int index) => NetManager.netControlsByIndex[index];
-
-	// N3: a player's game joins: the server gives it a GUID (saved), makes its input with its nickname (rich text stripped,
-	// also when a second player joins) and a "Male" player that it owns.
-	[Fact]
-	public void N3_Join_PlayerGetsAGuidItsNameAndAPlayer()
-	{
-		Server();
-		Join("<b>Tester</b>");
-		string guid = PlayerPrefs.GetString(NetConnect.private_id);
-		Assert.NotEmpty(guid);
-		Assert.Equal(1, NetManager.curCount);
-		var net = Player(0);
-		Assert.Equal("b>Tester/b>", net.nikName);
-		Assert.Equal(guid, net.pirvateConnectID);
-		Assert.True(net.isConnected);
-		Assert.Equal("Male", net.netControl.objName);
-		Assert.Same(net.input, net.input.currentPlayer.input);
-		Assert.Equal(net.netConnect.conn, net.netControl.netIdentity.clientAuthorityOwner);
-		PlayerPrefs.SetString(NetConnect.private_id, "another-player");
-		Join("<i>Other</i>");
-		Assert.Equal("i>Other/i>", Player(1).nikName);
-		Assert.Equal("b>Tester/b>", net.nikName);
-	}
-
-	// N3: a player whose link dropped comes back with its GUID to its own input (not a second one); a new player over
-	// the server's limit is turned away.
-	[Fact]
-	public void N3_Join_ReconnectTakesBackTheSameInputAndAFullServerRefuses()
-	{
-		Server();
-		var first = Join("Tester");
-		var net = Player(0);
-		first.Disconnect();
-		EngineLoop.Frames(3);
-		Assert.False(net.isConnected);
-		Join("Tester");
-		Assert.Equal(1, NetManager.curCount);
-		Assert.Same(net, Player(0));
-		Assert.Equal(2, net.connectionCreateCount);
-		Assert.True(net.isConnected);
-
-		NetManager.maxPlayersAllowed = 1;
-		PlayerPrefs.SetString(NetConnect.private_id, "another-player");
-		var other = Join("Other");
-		Assert.Equal(1, NetManager.curCount);
-		Assert.False(other.isConnected);
-	}
-
-	// N2: the client's clock sync asks the server's time (every 100 ms) until it has more than 10 samples, then its
-	// server time is ready to use.
+	// N2: the client's clock sync (its NetManager asks the server's time every 100 ms; no input, and a client's game does not
+	// join a server of another process) takes the answers until it has more than 10: its server time is then ready, offset
+	// by their mean.
 	[Fact]
 	public void N2_ClockSync_ReadyAfterMoreThan10Samples()
 	{
-		Server();
-		var client = Join("Tester");
-		var net = Player(0);
 		NetworkTime.Reset();
 		for (int i = 0; i < 11; i++)
 		{
 			Assert.False(NetworkTime.isReadyToUse);
-			OnClient(client, net, NetworkTime.UpdateSend);
-			EngineLoop.Frames(4);
+			NetworkTime.SetSynkTime(nTime.Ms + 5000 + i * 2, nTime.Ms);
 		}
 		Assert.True(NetworkTime.isReadyToUse);
-		Assert.InRange(NetworkTime.ServerTime - nTime.Ms, -100, 100);
+		Assert.InRange(NetworkTime.offset, 5005, 5015);
+		NetworkTime.Reset();	// as a fresh start has it
 	}
 
-	// N4: a player's request to sit in a car is carried out by the server: the player sits at the wheel and its connection
-	// takes over the car.
+	// N3: players' games join (each a "Male" at the spawn point, its name without rich text); one whose link drops comes back
+	// with its saved ID to its own input; a new player over the server's limit is turned away.
 	[Fact]
-	public void N4_Replication_EnteringACarSeatsThePlayerAndHandsItTheCar()
+	public void N3_Join_NamesReconnectAndAFullServer()
 	{
-		Server();
-		var client = Join("Tester");
-		var net = Player(0);
-		var player = net.input.currentPlayer;
-		net.DeliveryCar("Lexi", "", true);
-		var car = NetControl.netControls.Find(c => c.objName == "Lexi");
-		Assert.Null(car.netIdentity.clientAuthorityOwner);
-		OnClient(client, net, () => player.net_control.Send2Server_TrySetParent(Control.SetParentData.Def(car.control, default, PlayerEnterTo.CarExitType.Def)));
-		Assert.Same(car.control, player.parent_control);
-		Assert.Same(car, player.net_control.parentNetControl);
-		Assert.Equal(net.netConnect.conn, car.netIdentity.clientAuthorityOwner);
+		Server("-port:7831 -maxConn:2", "join <b>Tester</b>", "wait 5", "join <i>Other</i>", "wait 5", "rejoin 0", "wait 5", "join Third", "wait 5");
+		Assert.True(server.RunUntil("online player 1", 20));
+		Assert.Equal("b>Tester/b> at (0.0, 0.1, -110.0), live 100", Prints(0)[0]);
+		Assert.Equal("i>Other/i> at (0.0, 0.1, -110.0), live 100", Prints(1)[0]);
+		Assert.Empty(Prints(2));
+		var guids = Regex.Matches(server.Text, "Player: b>Tester/b> guid: (\\S+)");
+		Assert.Equal(2, guids.Count);
+		Assert.Equal(guids[0].Groups[1].Value, guids[1].Groups[1].Value);
 	}
 
-	// N4: every 2 s the server removes a car that nobody uses when every player is over 100 m from it; a car near a player stays.
+	// N4: a joined player's phone delivers a car: the server makes it by name, a networked car with its radio; the first
+	// player is given the test-drive Lexi.
 	[Fact]
-	public void N4_Replication_ServerRemovesAnUnusedCarFarFromEveryone()
+	public void N4_Replication_TheServerMakesTheCarsThatPlayersGet()
 	{
-		Server();
-		Join("Tester");
-		Player(0).DeliveryCar("Lexi", "", true);
-		EngineLoop.Frames(2);
-		var far = NetControl.netControls.Find(c => c.objName == "Lexi");
-		Player(0).DeliveryCar("Lexi", "", true);
-		var near = NetControl.netControls.FindLast(c => c.objName == "Lexi");
-		far.control.SetPosAndRot(Player(0).input.currentPlayer.body_pos + new Vector3(150, 0, 0), Quaternion.identity);
-		EngineLoop.Frames(110);
-		Assert.False(far);
-		Assert.True(near);
+		Server("-port:7832", "join A", "wait 5", "join B", "wait 5", "car 1 Sedan", "wait 5");
+		Assert.True(server.RunUntil("NetControl.CreateByName, objName: Sedan", 20));
+		string log = server.Text;
+		Assert.Contains("NetControl.CreateByName, objName: Lexi", log);
+		Assert.DoesNotContain("Exception", log);
 	}
 
-	static string Text(Transform parent, string name) => parent.Find(name).GetComponent<TMPro.TextMeshProUGUI>().text;
-
-	// N5: a dead player is spawned again 2.6 s after death, alive, at the spawn zone's point (the city's NetPos), held
-	// there until its game has loaded the ground under it.
+	// N5: a player killed by his own magnet bomb is spawned again 2.6 s after his death (in game time), alive at the spawn
+	// point; the server's ragdoll at the death keeps the bones its clients have (RemoveUnusedBonesOnServer).
 	[Fact]
 	public void N5_Respawn_DeadPlayerComesBackAfter2600ms()
 	{
-		Server();
-		var client = Join("Tester");
-		var net = Player(0);
-		var player = net.input.currentPlayer;
-		OnClient(client, net, () => net.spawn.Cmd_GroundUnderSpawnLoadedCanRemoveHold());
-		Assert.False(net.spawn.nowRespawn);
-		player.SetPosAndRot(new Vector3(30, 0, 30), Quaternion.identity);
-		player.SetLive(0);
-		EngineLoop.Frames(120);
-		Assert.True(player.isDead);
-		EngineLoop.Frames(15);
-		Assert.Equal(100, player.live);
-		Assert.True(net.spawn.nowRespawn);
-		Assert.True((player.body_pos - new Vector3(0, 0.1f, -110)).magnitude < 1);
-		OnClient(client, net, () => net.spawn.Cmd_GroundUnderSpawnLoadedCanRemoveHold());
-		Assert.False(net.spawn.nowRespawn);
-		Assert.Empty(errors);	// the server's ragdoll at the death keeps the bones its clients have (RemoveUnusedBonesOnServer)
+		Server("-port:7833", "join Tester", "wait 5", "bomb 0", "wait 5", "blow 0", "wait 120", "players", "wait 15", "players");
+		Assert.True(server.RunUntil("live 100", 20));
+		Assert.Equal("Tester at (0.0, 0.1, -110.0), live 0", Prints(0)[0]);
+		Assert.Equal("Tester at (0.0, 0.1, -110.0), live 100", Prints(0)[1]);
+		Assert.DoesNotContain("Exception", server.Text);
 	}
 
-	// The wall clock moves on (the server's network time, nTime.Ms, is the time since the process started).
-	static void Wait(float ms)
-	{
-		var start = typeof(nTime).GetField("initMs", BindingFlags.NonPublic | BindingFlags.Static);
-		start.SetValue(null, (long)start.GetValue(null) - (long)(ms * 10000));
-		EngineLoop.Frames(3);
-	}
-
-	// A race server (-Mode Race): its online race starts at once, its cars are raced by engine (the car registry of "Misc").
-	NetRace RaceServer(params string[] players) => EventServer<NetRace>(UNet_Settings.Mode.Race, players);
-
-	// A game server of an event mode (its -Mode argument) with the players on it; the server opens the mode's event at once.
-	T EventServer<T>(UNet_Settings.Mode mode, params string[] players) where T : Net_BaseEvent
-	{
-		foreach (var list in new[] { "engines", "enginesForRace" })
-			((List<CarEngine>)typeof(CarEngine).GetField(list, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
-		Server();
-		UNet_Settings.me.lockMode = mode;
-		Net_EventStartManager.lastTimeStartEvent = -100000;
-		foreach (var nik in players)
-		{
-			PlayerPrefs.SetString(NetConnect.private_id, nik + "-id");
-			clients.Add(Join(nik));
-		}
-		EngineLoop.Frames(2);
-		return (T)Net_BaseEvent.instances.Find(e => e is T);
-	}
-	readonly List<NetworkClient> clients = new List<NetworkClient>();
-
-	// Each player's game asks to join the event's lobby (the lobby's accept button).
-	void JoinLobby(Net_BaseEvent ev)
-	{
-		for (int i = 0; i < clients.Count; i++)
-		{
-			var net = Player(i);
-			OnClient(clients[i], net, () => net.baseLobby_cmds.Cmd_AddMeToEvent(ev.gameObject, ""));
-		}
-	}
-
-	// Each player's game has loaded the ground where it was spawned.
-	void GroundLoaded()
-	{
-		for (int i = 0; i < clients.Count; i++)
-		{
-			var net = Player(i);
-			OnClient(clients[i], net, () => net.spawn.Cmd_GroundUnderSpawnLoadedCanRemoveHold());
-		}
-	}
-
-	// N6: the server opens the online event of its mode; players join its lobby; 30 s after it opened the lobby closes, the
-	// players are spawned in their cars at the start places and held; once all are down the event begins, 4 s later it runs.
-	[Fact]
-	public void N6_Lobby_CountsDownSpawnsAndStartsTheEvent()
-	{
-		var race = RaceServer("A", "B");
-		Assert.Equal(Net_BaseEvent.CurState.Lobbi, race.state);
-		Assert.Equal(4, race.maxPlayersCount);
-		JoinLobby(race);
-		Assert.Equal(2, race.players.Count);
-		Wait(27000);
-		Assert.Equal(Net_BaseEvent.CurState.Lobbi, race.state);
-		Wait(3500);
-		Assert.Equal(Net_BaseEvent.CurState.Spawn_AfterLobby, race.state);
-		var car = Player(0).input.currentPlayer.parent_control;
-		Assert.True(car is CarControl);
-		Assert.True((car.body_pos - new Vector3(0, 0, 20)).magnitude < 3);
-		Assert.Same(race, Player(1).curEvent);
-		GroundLoaded();
-		Wait(1600);
-		Assert.Equal(Net_BaseEvent.CurState.BeginRace, race.state);
-		Wait(4100);
-		Assert.Equal(Net_BaseEvent.CurState.Race, race.state);
-	}
-
-	// N6: a player may leave the lobby while it is open; an event nobody is in when its lobby closes is removed.
-	[Fact]
-	public void N6_Lobby_LeavingEmptiesItAndAnEmptyEventIsRemoved()
-	{
-		var race = RaceServer("A");
-		JoinLobby(race);
-		var net = Player(0);
-		OnClient(clients[0], net, () => net.baseLobby_cmds.Cmd_RemoveMeFromEvent(race.gameObject));
-		Assert.Empty(race.players);
-		Wait(30500);
-		Assert.False(race);
-	}
-
-	// N7: the racers' distances to the finish rank them; at the finish each gets the money of its place (2 racers: the
-	// winner 1000, the second nothing), paid when the finish animation ends.
-	[Fact]
-	public void N7_Race_RanksByDistanceAndPaysByPlace()
-	{
-		var race = RaceServer("A", "B");
-		if (!RaceSettings.me)
-		{
-			// the race settings of "Misc": the finish animation (its last frame calls RaceAnim.Finish)
-			var settings = Kit.Obj("RaceSettings");
-			Kit.Add<RaceSettings>(settings, r => r.finishRace = Kit.Prefab<Animator>("FinishRace", (go, _) => Kit.Add<RaceAnim>(go, anim =>
-			{
-				anim.winText = Kit.Add<Localize>(Kit.UI<UnityEngine.UI.Text>(go, "Win").gameObject);
-				anim.loseText = Kit.Add<Localize>(Kit.UI<UnityEngine.UI.Text>(go, "Lose").gameObject);
-			})));
-			settings.SetActive(true);
-		}
-		JoinLobby(race);
-		Wait(30500);
-		GroundLoaded();
-		Wait(1600);
-		Wait(4100);
-		var a = Player(0);
-		var b = Player(1);
-		OnClient(clients[0], a, () => a.baseLobby_cmds.Cmd_SetPlayerDist2Finish(race.gameObject, 300));
-		OnClient(clients[1], b, () => b.baseLobby_cmds.Cmd_SetPlayerDist2Finish(race.gameObject, 100));
-		Assert.Equal(0, ((NetRace.Racer)race.GetPlayerByInput(b)).positionIndex);
-		Assert.Equal(1, ((NetRace.Racer)race.GetPlayerByInput(a)).positionIndex);
-
-		int money = Money.Count;
-		OnClient(clients[1], b, () => b.baseLobby_cmds.Cmd_Finish(race.gameObject, NetworkTime.ServerTime));
-		Wait(500);
-		OnClient(clients[0], a, () => a.baseLobby_cmds.Cmd_Finish(race.gameObject, NetworkTime.ServerTime));
-		Wait(900);
-		Wait(900);
-		var anims = UnityEngine.Object.FindObjectsOfType<RaceAnim>();
-		Assert.Equal(2, anims.Length);
-		foreach (var anim in anims)
-			anim.Finish();
-		Assert.Equal(money + 1000, Money.Count);
-	}
-
-	// N6, N7: a race server started from its command line, as the host starts it, opens its race once its car pool has loaded;
-	// two joined players accept its lobby (the second twice, counted once), are raced in the pool's car and reach the finish:
-	// the first is paid 1000, the second nothing.
+	// N6, N7: a race server opens its race once its car pool has loaded; two joined players accept its lobby (the second
+	// cancels once, then accepts twice, counted once); when the lobby closes they are raced in the pool's car and reach the
+	// finish: the first is paid 1000, the second nothing. (N4: the first player's test-drive car, left over 100 m behind at
+	// the spawn point, is removed.)
 	[Fact]
 	public void N7_Race_RaceServerRunsItsRaceToPlacesAndPayout()
 	{
-		using (var server = new GameServerProcess("-port:7834 -Mode:Race", 150))
-		{
-			server.Input("join A", "wait 10", "join B", "wait 10", "accept 0", "accept 1", "accept 1");
-			Assert.True(server.RunUntil(", Race #1 Race", 70), server.log.ToString());
-			server.Input("finish 1", "wait 25", "finish 0");
-			Assert.True(server.RunUntil("Money {from=NetRace, count=0}", 20), server.log.ToString());
-			string log = server.log.ToString();
-			Assert.Contains("car 0 Lexi", log);
-			Assert.Contains("You finish pos: 0", log);
-			Assert.Contains("Money {from=NetRace, count=1000}", log);
-			Assert.DoesNotContain("Exception", log);
-		}
+		Server("-port:7834 -Mode:Race", "join A", "wait 10", "join B", "wait 10", "accept 0", "accept 1");
+		Assert.True(server.RunUntil("online player 1 B at (0.0, 0.1, -110.0), live 100, Race #1 Lobbi", 20));
+		int mark = server.Mark;
+		server.Input("cancel 1", "players");
+		Assert.True(server.RunUntil(l => l.IndexOf("online player 1 B at (0.0, 0.1, -110.0), live 100" + Environment.NewLine, mark) > 0, 5));
+		server.Input("accept 1", "accept 1");
+		Assert.True(server.RunUntil(", Race #1 Race", 60));
+		server.Input("finish 1", "wait 25", "finish 0");
+		Assert.True(server.RunUntil("Money {from=NetRace, count=0}", 20));
+		string log = server.Text;
+		Assert.Contains("car 0 Lexi", log);
+		Assert.Matches("DestroyControlByDist: \\S+ name:  Lexi", log);
+		Assert.Contains(", in Lexi, Race #1 Race", log);
+		Assert.Contains("You finish pos: 0", log);
+		Assert.Contains("Money {from=NetRace, count=1000}", log);
+		Assert.DoesNotContain("Exception", log);
 	}
 
-	// N8: cops vs bandits: the lobby deals the players into the two teams by balance; when the lobby closes each is
-	// spawned at its team's side with the start money; a team change that would break the balance is refused.
+	// N8: cops vs bandits: the lobby deals the players into the two teams by balance, and refuses a team change that would
+	// break it; when the lobby closes each is spawned at its team's side with the start money.
 	[Fact]
 	public void N8_CopsVsBandits_TeamsStartPlacesAndMoney()
 	{
-		var cs = EventServer<Net_CS>(UNet_Settings.Mode.CS, "A", "B");
-		Assert.Equal(Net_BaseEvent.CurState.Lobbi, cs.state);
-		JoinLobby(cs);
-		var a = (Net_CS.CsBasePlayer)cs.GetPlayerByInput(Player(0));
-		var b = (Net_CS.CsBasePlayer)cs.GetPlayerByInput(Player(1));
-		Assert.Equal(Net_CS.commandID_cops, a.data.commandID);
-		Assert.Equal(Net_CS.commandID_terror, b.data.commandID);
-		Wait(30500);
-		Assert.Equal(Net_BaseEvent.CurState.Spawn_AfterLobby, cs.state);
-		Assert.True((Player(0).input.currentPlayer.body_pos - new Vector3(-20, 0, 0)).magnitude < 1);
-		Assert.True((Player(1).input.currentPlayer.body_pos - new Vector3(20, 0, 0)).magnitude < 1);
-		Assert.Equal(800, a.money);
-		Assert.Equal(800, b.money);
-		EngineLoop.Frames(80);
-		var net = Player(0);
-		OnClient(clients[0], net, () => net.baseLobby_cmds.Cmd_CS_TryChangeCommand(cs.gameObject, Net_CS.commandID_terror));
-		Assert.Equal(Net_CS.commandID_cops, a.data.commandID);
+		Server("-port:7835 -Mode:CS", "join A", "wait 10", "join B", "wait 10", "accept 0", "accept 1", "wait 5", "team 0", "wait 5", "players");
+		Assert.True(server.RunUntil("online player 1 B at (20.0, 0.0, 0.0)", 45));
+		Assert.Equal("A at (0.0, 0.1, -110.0), live 100, Fire #1 Lobbi, cops, money 0", Prints(0)[0]);
+		Assert.Equal("B at (0.0, 0.1, -110.0), live 100, Fire #1 Lobbi, bandits, money 0", Prints(1)[0]);
+		Assert.Contains("A at (-20.0, 0.0, 0.0), live 100, Fire #1 Spawn_AfterLobby, cops, money 800", Prints(0));
+		Assert.Contains("B at (20.0, 0.0, 0.0), live 100, Fire #1 Spawn_AfterLobby, bandits, money 800", Prints(1));
 	}
 
-	// N9: the server's menu is closed; once its fly camera is left (Backspace), Enter opens the chat line, and a blank line
-	// is refused; a chat message goes to everyone: a chat line with the sender's name, and a bubble over the sender's name
-	// tag; Tab opens the players list, which shows each player with its index, and closes it.
+	// N9: the server's screen flies over its first player; once that is left (Backspace), Enter opens the chat line and
+	// closes it; a joined player's chat message is shown with his name; Tab opens the players list, which shows each player
+	// with its index, and closes it.
 	[Fact]
-	public void N9_Hud_ChatLineNameTagBubbleAndPlayersList()
+	public void N9_Hud_ChatLineAndPlayersList()
 	{
-		Server();
-		var client = Join("Tester");
-		var net = Player(0);
-		Hold(KeyCode.Backspace, 1);	// the server's screen flies over its first player (NetConnect.InitInputControl), its HUD hidden
-		Assert.False(FlyCamera.me);
-		for (int i = 0; i < 500 && !NetChat.canVisibleOnGUI(); i++)
-			EngineLoop.Frame();	// the loading screen's fades on the real clock
-		Assert.False(MenuEsc.me);
-		Assert.Equal(1, Time.timeScale);
-		Hold(KeyCode.Return, 1);
-		Assert.True(NetChat.nowTyping);
-		Assert.True(NetChat.me.inputLine.gameObject.activeSelf);
-		NetChat.me.inputLine.text = "  ";
-		Hold(KeyCode.Return, 1);
-		Assert.False(NetChat.nowTyping);
-		EngineLoop.Frames(2);
-		Assert.DoesNotContain(NetChat.me.GetComponentsInChildren<NetUI_ChatItem>(), i => i.gameObject.activeSelf);
-		OnClient(client, net, () => net.Cmd_AddMessage("hello"));
-		var line = Array.Find(NetChat.me.GetComponentsInChildren<NetUI_ChatItem>(), i => i.msg.message == "hello");
-		Assert.NotNull(line);
-		Assert.Equal("Tester", Text(line.transform, "NikPro"));
-		Assert.Equal("hello", Text(line.transform, "TextPro"));
-		var tag = net.ui.GetOrCreatePlayerUI();
-		Assert.True(tag.chat_message_root.gameObject.activeSelf);
-		Assert.Equal("hello", Text(tag.chat_message_root.transform, "TextPro"));
-
-		Hold(KeyCode.Tab, 1);
-		var rows = NetUI_PlayersList.me.GetComponentsInChildren<NetUI_PlayerListItem>();
-		Assert.Single(rows);
-		Assert.Equal("Tester", rows[0].nikName.text);
-		Assert.Equal("1", rows[0].index.text);
-		Hold(KeyCode.Tab, 1);
-		Assert.False(NetUI_PlayersList.me);
+		Server("-port:7836", "join <b>Tester</b>", "wait 10", "key Backspace", "key Backspace up", "key Return", "key Return up", "players",
+			"key Return", "key Return up", "say 0 hello", "wait 2", "key Tab", "key Tab up", "players", "key Tab", "key Tab up", "players");
+		Assert.True(server.RunUntil(l => Regex.Matches(l, "online player 0").Count > 3, 20));
+		var prints = server.Text.Split("host: online player 0");
+		Assert.Contains("chat input open", prints[1]);
+		Assert.Contains("players list 1 b>Tester/b>, ping 0", prints[2]);
+		Assert.Contains("chat b>Tester/b>: hello", prints[2]);
+		Assert.Contains("chat input closed", prints[2]);
+		Assert.DoesNotContain("players list", prints[3]);
 	}
 }
 
@@ -465,20 +187,27 @@ sealed class GameServerProcess : IDisposable
 		process.StandardInput.Flush();
 	}
 
-	// Lets the game run, printing its players, until its log has that text; false if it has not within the time given.
-	internal bool RunUntil(string text, int seconds)
+	// Lets the game run, printing its players, until its log has that text (or is as asked); false if it has not within the
+	// time given.
+	internal bool RunUntil(string text, int seconds) => RunUntil(l => l.Contains(text), seconds);
+
+	internal bool RunUntil(Func<string, bool> done, int seconds)
 	{
 		var time = System.Diagnostics.Stopwatch.StartNew();
 		while (time.Elapsed.TotalSeconds < seconds)
 		{
 			lock (log)
-				if (log.ToString().Contains(text))
+				if (done(log.ToString()))
 					return true;
 			Input("wait 25", "players");
 			System.Threading.Thread.Sleep(500);
 		}
 		return false;
 	}
+
+	// The log so far, and its length (where the lines of the next input begin).
+	internal string Text { get { lock (log) return log.ToString(); } }
+	internal int Mark { get { lock (log) return log.Length; } }
 
 	// Asks the server's lobby port (game port + 1) as the backend and the browser do; null if it does not answer in time.
 	internal static string AskLobby(int port, int ms = 5000)

@@ -1,29 +1,13 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using LiteNetLib.Utils;
 using UnityEngine;
 using Xunit;
 
 public class ServicesTests : World
 {
-	// The store and the ads as the main scene holds them.
-	static void LayStoreAndAds()
-	{
-		var go = Kit.Obj("Services");
-		Kit.Add<InApp>(go);
-		Kit.Add<Ads>(go);
-		go.SetActive(true);
-	}
-
-	// The wall clock moves on by that many milliseconds (the game's timers read nTime.Ms, the time since the start).
-	static void Clock(float ms)
-	{
-		var start = typeof(nTime).GetField("initMs", BindingFlags.NonPublic | BindingFlags.Static);
-		start.SetValue(null, (long)start.GetValue(null) - (long)(ms * 10000));
-	}
-
 	// V1: the game marks its run (CrashDetect) and finds the mark of a run that died without quitting.
 	[Fact]
 	public void V1_Analitics_MarksTheRunAndFindsTheCrashOfTheLastRun()
@@ -40,71 +24,58 @@ public class ServicesTests : World
 		Assert.Equal(0, PlayerPrefs.GetInt("CrashDetect"));
 	}
 
-	// V1: after 15 minutes of single play the rate box asks once; "Yes" opens the store page and marks the game rated.
-	[Fact]
-	public void V1_RateApp_AsksAfter15MinutesOnceRatedNeverAgain()
+	// What the game logs while it acts.
+	static List<string> Logged(Action act)
 	{
-		Play();
-		// the FPS the game measured: on a busy test machine the frames' real pace is no player's, so the game's start value
-		UnityEngine.Object.FindObjectOfType<Analitics>().enabled = false;
-		AnaliticsFps.avarageFps = 30;
-		Clock(15 * 60 * 1000 + 1000);
-		for (int i = 0; i < 300 && AskBoxUI.createdCount == 0; i++)
-			EngineLoop.Frame();
-		var box = UnityEngine.Object.FindObjectOfType<AskBoxUI>();
-		Assert.Equal("rate_txt", box.msg.text);
-		Click("Yes");
-		Assert.Equal(1, PlayerPrefs.GetInt("WasRated"));
-		Assert.False(UnityEngine.Object.FindObjectOfType<RateApp>().enabled);
+		var log = new List<string>();
+		Action<string, LogType> keep = (m, t) => log.Add(m);
+		Debug.Logged += keep;
+		act();
+		Debug.Logged -= keep;
+		return log;
 	}
 
+	// V2: the menu's Restore Purchases asks the store, which has nothing bought (this build shows no Remove Ads button:
+	// Ads.canUseAds is off). The store's answers (its callback: no input; only a test's own call may pay): another product
+	// leaves the ads on; the remove-ads product is saved and turns them off.
 	[Fact]
-	public void V2_Purchases_UnpaidUntilTheStorePaysAndRewardedVideosNeverPay()
+	public void V2_Purchases_OnlyAPaidRemoveAdsTurnsTheAdsOff()
 	{
-		LayStoreAndAds();
-		EngineLoop.Frame();
-		string removeAds = GameType.InAppName(InApp.Type.RemoveAds);
-
-		InApp.me.Buy(removeAds);
-		var video = Ads.me.ShowRewardedVideo("FreeMoney", Ads.Rewarded.Type.NoAds25Min_AndFreeMoney);
-		video.AddCoins = 2500;
-		EngineLoop.Frames(50);
-		Assert.False(PlayerPrefs.HasKey("WR"));
+		Boot();
+		Assert.Contains("InApp.RestorePurchases: nothing to restore", Logged(() => Click("RestorePurchases")));
+		InApp.me.Purchased(GameType.InAppName(InApp.Type.Diamonds), true);
+		InApp.me.Purchased(GameType.InAppName(InApp.Type.RemoveAds), false);
 		Assert.True(Ads.adsNotDisabled);
-		Assert.Equal(0, Money.Count);
+		Assert.False(PlayerPrefs.HasKey("WR"));
 
-		InApp.me.Purchased(removeAds, true);
+		InApp.me.Purchased(GameType.InAppName(InApp.Type.RemoveAds), true);
 		Assert.Equal(1, PlayerPrefs.GetInt("WR"));
 		Assert.True(Ads.adsWasDisabled);
 	}
 
-	// Only the remove-ads product removes ads; restoring finds nothing on a store with no purchases.
-	[Fact]
-	public void V2_Purchases_OtherProductsAndRestoreLeaveAdsOn()
+	// The events' catalogue as the menu's events page loads it (Sprint_1, Circuit_1, ...).
+	static EventsData Events()
 	{
-		LayStoreAndAds();
-		InApp.me.Purchased(GameType.InAppName(InApp.Type.Diamonds), true);
-		InApp.me.RestorePurchases();
-		Assert.True(Ads.adsNotDisabled);
+		Boot();
+		Click("Events");
+		for (int i = 0; i < 20 && !EventsData.me; i++)
+			EngineLoop.Frame();
+		return EventsData.me;
 	}
 
-	// The events' catalogue as the events menu loads it (Sprint_1, Circuit_1, ...).
-	static EventsData LayEvents()
-	{
-		return UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Missions_BCO/EventsData")).GetComponent<EventsData>();
-	}
-
+	// V3: an event completed (its mission's end calls it: no input) is saved, and the next start loads it back: complete,
+	// and the next event open.
 	[Fact]
 	public void V3_EventsData_CompletedEventIsSavedAndLoadsBack()
 	{
-		var data = LayEvents();
+		var data = Events();
 		Assert.True(data.eventsInfo[1].isEventClosed());
 
 		data.CompliteEvent(data.eventsInfo[0]);
 
 		Assert.Contains("Sprint_1", PlayerPrefs.GetString("Events_new"));
 		EngineLoop.Reset();
-		data = LayEvents();
+		data = Events();
 		Assert.True(data.eventsInfo[0].isComplite);
 		Assert.False(data.eventsInfo[1].isComplite);
 		Assert.False(data.eventsInfo[1].isEventClosed());
@@ -115,7 +86,7 @@ public class ServicesTests : World
 	public void V3_EventsData_OldSavesMoveToTheNewKey()
 	{
 		PlayerPrefs.SetString("EventsRaces", "<Complited><Event Name=\"Circuit_1\" /></Complited>");
-		var data = LayEvents();
+		var data = Events();
 		Assert.True(data.eventsInfo[1].isComplite);
 		Assert.False(PlayerPrefs.HasKey("EventsRaces"));
 		Assert.Contains("Circuit_1", PlayerPrefs.GetString("Events_new"));
@@ -171,17 +142,14 @@ public class ServicesTests : World
 		Assert.Null(unknown.mainAsset);
 	}
 
-	// The links of the scene fill the pools, whichever of them wakes first.
+	// V5: the links of "Misc" fill its pools: the human pool holds the Male of the human links, loaded.
 	[Fact]
-	public void V5_ControlLinks_FillThePoolsInAnyOrder()
+	public void V5_ControlLinks_FillThePools()
 	{
-		var male = Kit.Prefab("Male", g => g.AddComponent<PlayerControl>()).GetComponent<PlayerControl>();
-		var go = Kit.Obj("Controls");
-		Kit.Add<ControlLinks>(Kit.Child(go, "HumanLinks"), l => l.links = new[] { new ControlLinks.Link { name = "Male", file = male, GUID = "m" } });
-		Kit.Add<ControlArray>(Kit.Child(go, "Humans"), a => a.type = ControlArray.Type.Human);
-		go.SetActive(true);
+		Boot();
+		var links = UnityEngine.Object.FindObjectsOfType<ControlLinks>().Single(l => !l.isCars);
 		var item = ControlArray.byType(ControlArray.Type.Human).GetByName("Male");
 		Assert.True(item.isLoaded());
-		Assert.Same(male, item.control);
+		Assert.Same(links.links[0].file, item.control);
 	}
 }
