@@ -166,7 +166,7 @@ static class Hud
 	}
 
 	// The weapon wheel: a canvas, its root, the ring of slots (each with its hit area) and the items on them: the
-	// player's weapons and the gun shop, and the car radio's stations (known by their sprites); the sub-group
+	// player's weapons and the gun shop, the human group's faint, and the car radio's stations (known by their sprites); the sub-group
 	// button (its image, ring and label) that each group is copied from.
 	internal static WeaponeSelect WeaponeSelect(RadioStation[] stations)
 	{
@@ -193,6 +193,8 @@ static class Hud
 				SelectItem(root, weapones[i], weapones[i], at, null);
 				if (i < stations.Length)
 					SelectItem(root, stations[i].name, "Car_Radio", at, stations[i].sprite);
+				if (i == 0)
+					SelectItem(root, "Human_Faint", "Human_Faint", at, null);
 			}
 		});
 	}

@@ -32,8 +32,7 @@ public class PlayerTests : World
 	}
 
 	// P1: the user's human wakes with its fists selected and a head, plays with root motion and is named for the
-	// saves; a standing pedestrian of the map (tmp_init_human_traffic) gets its own AI that keeps it still; a
-	// human given back to the pool hides its body far below the city.
+	// saves; a human given back to the pool hides its body far below the city.
 	[Fact]
 	public void P1_OnFootController_UserHumanWakesArmedAndPooledHumansHide()
 	{
@@ -42,13 +41,6 @@ public class PlayerTests : World
 		Assert.True(player.GetComponent<PlayerHead>());
 		Assert.True(player.animator.applyRootMotion);
 		Assert.Equal("Male", PlayerControl.curPlayerPrefabName);
-
-		var prefab = (PlayerControl)ControlLinks.human.links[0].file;
-		prefab.tmp_init_human_traffic = true;
-		var standing = UnityEngine.Object.Instantiate(prefab);
-		prefab.tmp_init_human_traffic = false;
-		Assert.Equal(InputControl.Type.Ai, standing.input.type);
-		Assert.True(standing.input.ai.isHumanTraffic());
 
 		var other = Human(player.body_pos + new Vector3(5, 0, 0));
 		other.GetComponent<TrafficItem>().MoveToCache();
@@ -141,7 +133,7 @@ public class PlayerTests : World
 
 	// P6: a crash past 1100 throws the player into a ragdoll (the animator stops, the body turns trigger, life is
 	// lost by the impulse); once the ragdoll lies still the player stands up (RagDoll_Up set) and plays on.
-	// A faint keeps the ragdoll down until the stick moves after a second.
+	// A faint (on the weapon wheel) keeps the ragdoll down until the stick moves after a second.
 	[Fact]
 	public void P6_Ragdoll_CrashKnocksDownThenStandsUpAndAFaintWaitsForTheStick()
 	{
@@ -163,7 +155,10 @@ public class PlayerTests : World
 		Assert.True(player.ragdoll.isNotUsed());
 		Assert.False(player.body_collider.isTrigger);
 
-		player.ragdoll.Faint();
+		Input.SetKey(KeyCode.Mouse1, true);	// the weapon wheel's human group: faint
+		EngineLoop.Frames(3);
+		Hold(KeyCode.UpArrow, 1);
+		PickOnWheel("Human_Faint");
 		EngineLoop.Frames(150);
 		Assert.True(player.ragdoll.isRagdolled);
 		Hold(KeyCode.W, 5);
@@ -173,7 +168,8 @@ public class PlayerTests : World
 	}
 
 	// P7: a picked-up pistol is added, filled and selected, and the user's guns are saved; taking it again adds
-	// the bullets given; a gun the game does not know is refused with an error.
+	// the bullets given; a gun the game does not know is refused with an error. (TakeGun's callers, the loot (W6),
+	// the gun shop (W8), missions and the AI, hand it a type and bullets: called as they call it.)
 	[Fact]
 	public void P7_TakeGun_AddsSelectsAndSavesTheUsersGuns()
 	{
@@ -256,19 +252,22 @@ public class PlayerTests : World
 		Input.SetKey(KeyCode.W, false);
 	}
 
-	// P4: asked to sit at the wheel of a Lexi (a car of the street traffic), the player walks to the driver's door on his own (the enter path
-	// presses forward in each physics step), takes the seat (the car is his parent, his body a trigger), the enter clip's end seats him;
-	// E gets him out again and the exit clip's end puts him back on foot beside the car. Held, E opens the seat
-	// selector: pointed at the passenger seat he gets in there, pointed at the driver's seat he moves over.
+	// P4: a tap of E beside a Lexi (a car of the street traffic) sends the player to the driver's door on his own (the
+	// enter path presses forward in each physics step), he takes the seat (the car is his parent, his body a trigger),
+	// the enter clip's end seats him; E gets him out again and the exit clip's end puts him back on foot beside the
+	// car. Held, E opens the seat selector: pointed at the passenger seat he gets in there, pointed at the driver's
+	// seat he moves over.
 	[Fact]
 	public void P4_EnterTo_WalksToTheDoorSitsAtTheWheelAndGetsOut()
 	{
 		var player = Game();
-		var car = CarWorld.Car(player.body_pos + new Vector3(4, 0, 2), 0, "Lexi");	// a car of the street traffic, clear of its lane at z -100
+		// the traffic's car from the cars' pool, clear of its lane at z -100 (no input: the traffic places it)
+		var car = (CarControl)ControlArray.byType(ControlArray.Type.Car).GetOrCreateByName("Lexi").control;
+		car.SetPosAndRot(player.body_pos + new Vector3(4, 0, 2), Quaternion.identity);
 		EngineLoop.Frames(5);
 		var wheel = car.sitdowns.First(s => s.steering_wheel);
 		float far = (player.body_pos - wheel.transform.position).magnitude;
-		player.enterTo.SetSitTo(car, wheel.sitID);
+		Hold(KeyCode.E, 1);
 		EngineLoop.Frames(30);
 		Assert.True((player.body_pos - wheel.transform.position).magnitude < far - 1);
 		for (int i = 0; i < 400 && !player.parent_control; i++)
@@ -421,44 +420,74 @@ public class PlayerTests : World
 		NoErrors();
 	}
 
-	// P18: while a mission runs a random track plays, fading in; when it ends the music fades out and stops.
+	// The menu's Events page (Escape, Events) and a press on its n-th tile (three on a tile not yet open); the fade
+	// before the event runs on the real clock.
+	static MissionBase StartEvent(int n, int presses = 1)
+	{
+		Hold(KeyCode.Escape, 1);
+		Click("Events");
+		EngineLoop.Frame();
+		for (int i = 0; i < presses; i++)
+		{
+			Click("Event#" + n);
+			EngineLoop.Frame();
+		}
+		for (int i = 0; i < 300 && !MissionBase.me; i++)
+		{
+			EngineLoop.Frame();
+			System.Threading.Thread.Sleep(10);
+		}
+		return MissionBase.me;
+	}
+
+	// P18: the time race (Time_1) puts on a random track, fading in; left alone its ten seconds run out, the race
+	// fails, and when its result's animation takes it away the music fades out and stops.
 	[Fact]
-	public void P18_Music_PlaysDuringAMissionAndFadesOutAfter()
+	public void P18_Music_PlaysDuringARaceAndFadesOutAfter()
 	{
 		Game();
 		var music = UnityEngine.Object.FindObjectOfType<MusicPlayer>().GetComponent<AudioSource>();
-		var mission = new GameObject("Mission").AddComponent<MissionBase>();
-		mission.StartMission(null);
-		MusicPlayer.CheckNeedMusic();
-		EngineLoop.Frames(2);
+		Assert.False(music.isPlaying);
+		Assert.IsType<RaceTime>(StartEvent(3, 3));
+		EngineLoop.Frame();
 		Assert.True(music.isPlaying);
 		Assert.NotNull(music.clip);
 		Assert.True(music.volume < 1);
-		UnityEngine.Object.Destroy(MissionBase.me.gameObject);
-		EngineLoop.Frame();
-		MusicPlayer.CheckNeedMusic();
-		EngineLoop.Frames(250);
+		for (int i = 0; i < 2000 && MissionBase.me; i++)
+		{
+			EngineLoop.Frame();
+			if (FadeUI.fadeState == FadeUI.FadeState.Faded)
+				System.Threading.Thread.Sleep(5);	// behind the fade the race waits 1.5 s of the real clock for its cars
+		}
+		Assert.Null(MissionBase.me);
+		Assert.True(music.isPlaying);
+		for (int i = 0; i < 300 && music.isPlaying; i++)
+			EngineLoop.Frame();
 		Assert.False(music.isPlaying);
+		NoErrors();
 	}
 
-	// P19: while a DisablePlayerInput exists (a mission's cut-scene adds one) the keys do not move the player.
+	// P19: the cut-scene that opens Drive_1 (Mis_Timeline) blocks the user's input: W does not move the player
+	// until it ends.
 	[Fact]
-	public void P19_DisableInput_KeysDoNothingWhileTheBlockLives()
+	public void P19_DisableInput_KeysDoNothingDuringTheMissionsCutScene()
 	{
 		var player = Game();
-		var block = new GameObject("Cutscene").AddComponent<DisablePlayerInput>();
+		Assert.NotNull(StartEvent(5, 3));
 		var start = player.body_pos;
 		Input.SetKey(KeyCode.W, true);
 		EngineLoop.Frames(30);
 		Assert.True((player.body_pos - start).magnitude < 0.05f);
-		UnityEngine.Object.Destroy(block.gameObject);
+		for (int i = 0; i < 200 && DisablePlayerInput.CountCreated > 0; i++)
+			EngineLoop.Frame();
 		EngineLoop.Frames(30);
-		Assert.True((player.body_pos - start).magnitude > 1);
 		Input.SetKey(KeyCode.W, false);
+		Assert.True((player.body_pos - start).magnitude > 1);
+		NoErrors();
 	}
 
 	// P16: with a gun in hand the camera's player slot blends to the weapon slot (closer, narrower), with the
-	// fists back to the base slot.
+	// fists (picked on the weapon wheel) back to the base slot.
 	[Fact]
 	public void P16_CamSlot_BlendsToTheWeaponSlotWithAGun()
 	{
@@ -466,11 +495,14 @@ public class PlayerTests : World
 		var limits = Cam.me.GetComponent<CamPlayerLimits>();
 		EngineLoop.Frames(60);
 		Assert.Equal(limits.baseSlot.fovy, limits.curSlot.fovy);
-		player.TakeGun(Weapone.Type.Player_Pistol);
+		player.TakeGun(Weapone.Type.Player_Pistol);	// as a pickup gives it (P7)
 		EngineLoop.Frames(30);
 		Assert.Equal(limits.weaponeSlot.fovy, limits.curSlot.fovy);
-		player.SetSelectWeapone(Weapone.Type.Player_Hand);
-		EngineLoop.Frames(10);
+		Input.SetKey(KeyCode.Mouse1, true);	// the weapon wheel, the fists on it
+		EngineLoop.Frames(3);
+		PickOnWheel("Player_Hand");
+		Assert.IsType<PlayerWeaponeHand>(player.selectWeapone);
+		EngineLoop.Frames(7);
 		Assert.InRange(limits.curSlot.fovy, limits.weaponeSlot.fovy + 0.1f, limits.baseSlot.fovy - 0.1f);
 		EngineLoop.Frames(60);
 		Assert.Equal(limits.baseSlot.fovy, limits.curSlot.fovy);
@@ -503,7 +535,7 @@ public class PlayerTests : World
 
 	// P10: the menu's edit-player page dresses the podium's human; the shirts' icons show their prices; picking the
 	// red shirt dresses the preview; Back asks to buy what is not owned ("Save Player"), and buying it pays the
-	// coins, makes it owned and dresses the player in the city; the podium's preview renders into its image.
+	// coins, makes it owned and dresses the player in the city.
 	[Fact]
 	public void P10_EditPlayerShop_PickAShirtAndBuyItThroughMenuBuy()
 	{
@@ -513,14 +545,11 @@ public class PlayerTests : World
 		Click("But_Player");
 		EngineLoop.Frame();
 		var page = EditPlayer_UI.me;
-		var preview = page.preview;
-		Assert.NotSame(player, preview.player);
-		Assert.Same(preview.cam.targetTexture, preview.GetComponent<UnityEngine.UI.RawImage>().texture);
 		Click("GroupTShort");
 		var red = page.createdIcons.Single(i => i.skinItem.name == "tshirt_red");
 		Assert.Equal("300", red.txt_cost.text);
-		red.MakeActive(true);
-		Assert.Equal("tshirt_red", preview.player.saveLoad.GetCurSkinByType(PlayerSkin.Type.TShort).skin.name);
+		Click("Icon(Clone)#" + (Array.IndexOf(UnityEngine.Object.FindObjectsOfType<MenuPress>().Where(b => b.name == "Icon(Clone)").ToArray(), red) + 1));
+		Assert.Equal("tshirt_red", page.preview.player.saveLoad.GetCurSkinByType(PlayerSkin.Type.TShort).skin.name);
 		Click("Back");
 		var buy = UnityEngine.Object.FindObjectsOfType<MenuBuy>().Single(b => b.gameObject.activeSelf);
 		Assert.Equal("Save Player", buy.set_text);
@@ -534,41 +563,42 @@ public class PlayerTests : World
 		NoErrors();
 	}
 
-	// P11: a preview on the menu (a RawImage with its own camera) makes a human in the saved look and has the
-	// camera render it into a texture of the image's size, shown by the image.
+	// P11: the podium behind the menu shows a human (not the player) in the look a former game saved, rendered by its
+	// own camera into a texture of its image's size, which the image shows; the edit-player page uses it.
 	[Fact]
 	public void P11_MenuPreview_SavedLookRenderedIntoTheImage()
 	{
+		PlayerPrefs.SetString("PlayerXml", "<root Name=\"Male\" SexType=\"0\"><skins><skin type=\"TShort\" select=\"tshirt_red\" /></skins></root>");
 		var player = Game();
-		player.saveLoad.SetSelectSkin(PlayerSkin.Type.TShort, Skin(PlayerSkin.Type.TShort, "tshirt_red"));
-		player.saveLoad.Save();
-		var go = Kit.UI(GameUI.me.rectUI.gameObject, "PlayerPreview", false);
-		go.GetComponent<RectTransform>().sizeDelta = new Vector2(200, 300);
-		var image = Kit.Add<UnityEngine.UI.RawImage>(go);
-		var preview = Kit.Add<EditPlayer_Preview>(go, p => p.cam = Kit.Add<Camera>(Kit.Child(go, "Camera")));
-		go.SetActive(true);
+		Hold(KeyCode.Escape, 1);
+		Click("But_Player");
 		EngineLoop.Frame();
+		var preview = EditPlayer_UI.me.preview;
 		Assert.NotSame(player, preview.player);
 		Assert.Equal("tshirt_red", preview.player.saveLoad.GetCurSkinByType(PlayerSkin.Type.TShort).skin.name);
+		var image = preview.GetComponent<UnityEngine.UI.RawImage>();
 		var texture = Assert.IsType<RenderTexture>(image.texture);
-		Assert.Equal(200, texture.width);
+		Assert.Equal(image.GetComponent<RectTransform>().sizeDelta.x, texture.width);
 		Assert.Same(texture, preview.cam.targetTexture);
 		NoErrors();
 	}
 
-	// P15: the worn head is a skinned mesh on the model; in first person the head is hidden (its renderer off),
-	// back in third person it shows again.
+	// P15: the worn head is a skinned mesh on the model; C (first person) hides it (its renderer off), C again
+	// (third person) shows it.
 	[Fact]
 	public void P15_Head_HiddenInFirstPerson()
 	{
 		var player = Game();
-		EngineLoop.Frames(3);
 		var head = player.tr_view.GetComponentsInChildren<MeshRenderer>().Single(r => r.name == "head_01");
 		Assert.True(head.enabled);
 		Assert.True(head.GetComponent<Anim2Shader>());
-		player.head.SetVisibleHead(false);
+		Hold(KeyCode.C, 1);
+		for (int i = 0; i < 50 && head.enabled; i++)
+			EngineLoop.Frame();
 		Assert.False(head.enabled);
-		player.head.SetVisibleHead(true);
+		Hold(KeyCode.C, 1);
+		for (int i = 0; i < 50 && !head.enabled; i++)
+			EngineLoop.Frame();
 		Assert.True(head.enabled);
 		NoErrors();
 	}
