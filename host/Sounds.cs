@@ -36,13 +36,14 @@ static class Sounds
 		});
 	}
 
-	// Scene "Sound": birds by day and crickets by night around the city.
+	// Scene "Sound": birds by day and crickets by night around the city, and the waves of the far shore by day.
 	internal static void Lay()
 	{
 		var go = Kit.Obj("Ambience");
 		Kit.Add<AmbienceWeather>(go);
-		Item(go, "Birds", WeatherType.Day, FrequencyType.Often, new Vector3(-60, 5, -80));
 		Item(go, "Crickets", WeatherType.Night, FrequencyType.Often, new Vector3(60, 1, 80));
+		Item(go, "Waves", WeatherType.Day, FrequencyType.Often, new Vector3(600, 0, -600));
+		Item(go, "Birds", WeatherType.Day, FrequencyType.Often, new Vector3(-60, 5, -80));
 	}
 
 	static void Item(GameObject parent, string name, WeatherType weather, FrequencyType frequency, Vector3 pos)
