@@ -4,10 +4,12 @@ using Xunit;
 
 public class EngineTests : World
 {
-	// A fresh player's quality (a booted game's settings raise the LOD bias, and distances scale with it).
+	// A fresh player's quality (a booted game's settings raise the LOD bias, and distances scale with it), and the city
+	// map not yet read.
 	public EngineTests()
 	{
 		QualitySettings.lodBias = 1;
+		MapProLoader.wasLoaded = false;
 	}
 
 	// Frames until done: the map items' data blocks come from FileBlocks' loading thread, in real time.
@@ -36,14 +38,14 @@ public class EngineTests : World
 		Hold(KeyCode.Escape, 1);
 	}
 
-	// A street car of the traffic near home, driving on the lane at x -100.
+	// A street car of the traffic driving near home (on the lane at x -100).
 	static CarControl StreetCar()
 	{
 		CarControl car = null;
 		for (int i = 0; i < 300 && !car; i++)
 		{
 			EngineLoop.Frame();
-			car = Object.FindObjectsOfType<CarControl>().FirstOrDefault(c => Vector3.Distance(c.body_pos, new Vector3(-90, 0, -110)) < 60 && c.body_pos.y > -0.5f);
+			car = Object.FindObjectsOfType<CarControl>().FirstOrDefault(c => Vector3.Distance(c.body_pos, new Vector3(-90, 0, -110)) < 60 && c.body.velocity.magnitude > 1);
 		}
 		return car;
 	}

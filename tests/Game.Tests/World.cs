@@ -26,8 +26,7 @@ public abstract class World : IDisposable
 		Settings.hardLevel = Settings.HardLevel.Normal;		// a settings test may change the difficulty)
 		Debug.Logged += Keep;
 		((System.Collections.IList)typeof(AI_TrafficCreator).GetField("_trafficsToCreate", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();	// the traffic queue, as at a fresh start
-		MapProLoader.wasLoaded = false;	// the city map not yet read, and no wire meshes pooled from an earlier game's scene
-		((System.Collections.IList)typeof(Wire).GetField("free_meshses", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();
+		((System.Collections.IList)typeof(Wire).GetField("free_meshses", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();	// no wire meshes pooled by an earlier game (they went with its scene)
 	}
 
 	void Keep(string text, LogType type)
