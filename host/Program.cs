@@ -64,7 +64,9 @@ static class Program
 		{
 			case "quit": quit = true; return;
 			case "wait": Run(int.Parse(arg)); return;
-			case "key": Input.SetKey((KeyCode)Enum.Parse(typeof(KeyCode), arg, true), on); break;
+			case "key":
+				if (!Enum.TryParse(arg, true, out KeyCode key) || !Enum.IsDefined(key)) { Console.WriteLine("host: no key " + arg); return; }
+				Input.SetKey(key, on); break;
 			case "pad": Input.SetJoysticks(w.Skip(1).ToArray()); break;
 			case "axis": Input.SetAxis(string.Join(" ", w.Skip(1).Take(w.Length - 2)), F(w[w.Length - 1])); break;
 			case "touch": Input.SetTouches(w.Length < 3 ? null : new[] { new Touch { fingerId = 1, position = new Vector2(F(w[1]), F(w[2])),

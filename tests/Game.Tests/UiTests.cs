@@ -349,9 +349,10 @@ public class UiTests : World
 		Assert.NotEqual(slot, Cam.me.cur_slot.type);
 	}
 
-	// U4: a pad attached is found by name (the game looks every three seconds); its left stick walks the player.
+	// U4: a pad attached is found by name (the game looks every three seconds); its left stick walks the player, and
+	// its Y button (Joystick1Button3, as the host's key line names it) gets him into the car beside him.
 	[Fact]
-	public void U4_Pad_AttachedPadsStickWalksThePlayer()
+	public void U4_Pad_AttachedPadsStickWalksThePlayerItsYGetsHimIn()
 	{
 		var player = Play();
 		Input.SetJoysticks("Pad");
@@ -363,6 +364,13 @@ public class UiTests : World
 		EngineLoop.Frames(50);
 		Input.SetAxis("J1_Axis_2", 0);
 		Assert.True((player.body_pos - from).magnitude > 2);
+		var car = CarWorld.Car();
+		car.SetPosAndRot(player.body_pos + new Vector3(3, 0, 0), player.body_rot);
+		EngineLoop.Frames(5);
+		Hold((KeyCode)System.Enum.Parse(typeof(KeyCode), "Joystick1Button3"), 1);
+		for (int i = 0; i < 300 && player.parent_control != car; i++)
+			EngineLoop.Frame();
+		Assert.Same(car, player.parent_control);
 	}
 
 	[Fact]
