@@ -231,17 +231,19 @@ static class EscPages
 		return go;
 	}
 
-	// The full map (EscMapRender over a map view; keys, mouse and pad move and zoom it) and the map's shop
-	// (MiniMapShop: health and nitro for 2 diamonds each).
+	// The full map (EscMapRender over a map view; keys, mouse and pad move and zoom it, a click puts the user's
+	// point) and the map's shop at its right edge (MiniMapShop: health and nitro for 2 diamonds each), where a
+	// click puts no point.
 	static GameObject Map(GameObject menu)
 	{
 		var go = Kit.UI(menu, "EscMap", false);
 		Kit.Add<MenuSetTopGroup>(go, g => g.set_text = "Map");
 		var map = Kit.UI(go, "EscMapRender");
-		map.GetComponent<RectTransform>().sizeDelta = new Vector2(1000, 600);
-		Hud.MapRender(map);
-		Kit.Add<EscMapRender>(map);
+		var render = Hud.MapRender(map);
+		map.GetComponent<RectTransform>().sizeDelta = render.GetComponent<RectTransform>().sizeDelta = render.rawImage.rectTransform.sizeDelta = new Vector2(1000, 600);
 		var shop = Kit.UI(go, "MiniMapShop");
+		shop.GetComponent<RectTransform>().anchoredPosition = new Vector2(430, 0);
+		Kit.Add<EscMapRender>(map, e => e.ingorePastUserPoint = shop.GetComponent<RectTransform>());
 		Kit.Add<MiniMapShop>(shop, m =>
 		{
 			m.live = Menu.Button(shop, "Live", m, "DoLive").GetComponent<RectTransform>();

@@ -77,6 +77,19 @@ static class Hud
 		});
 	}
 
+	// The user's point (MiniMap_Icon.globalUserPoint, off until a click on the full map puts it there): its icon on
+	// the maps and its pointer on the screen.
+	internal static void UserPoint()
+	{
+		var go = Kit.Obj("UserPoint");
+		Kit.Add<MiniMap_Icon>(go, i =>
+		{
+			i.type = MiniMap_Icon.Type.UserPoint;
+			i.spriteTexture = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
+			i.enableDisable = Kit.Add<TargetPointer>(go, t => t.enabled = false);
+		});
+	}
+
 	// The floating icons over a human the player hit (its life lost) or killed.
 	internal static T EventIcon<T>(string name) where T : UI_EventIcon
 	{
@@ -124,13 +137,15 @@ static class Hud
 		});
 	}
 
-	// A map view (MiniMap_Render): the button with its camera, image and player marker.
+	// A map view (MiniMap_Render): the button with its camera, image and player marker. It holds no setting, so
+	// the settings menu does not look it up (isSkipSaves).
 	internal static MiniMap_Render MapRender(GameObject parent)
 	{
 		var render = Kit.UI(parent, "Render");
 		Kit.Add<Image>(render);
 		return Kit.Add<MiniMap_Render>(render, r =>
 		{
+			r.isSkipSaves = true;
 			r.rawImage = Kit.UI<RawImage>(render, "Map");
 			r.useCamera = Kit.Add<Camera>(Kit.Child(render, "MiniMap Camera"));
 			r.PlayerImg = Kit.UI<Image>(render, "Player");

@@ -80,10 +80,12 @@ static class Menu
 		});
 	}
 
-	// The top panel: the current group's name, Back and Play (back to the game), the coins and diamonds.
+	// The top panel, at the top of the screen: the current group's name, Back and Play (back to the game), the
+	// coins and diamonds.
 	static MenuTopPanel Top(GameObject menu, MenuEsc esc)
 	{
 		var go = Kit.UI(menu, "Top");
+		go.GetComponent<RectTransform>().anchoredPosition = new Vector2(0, 480);
 		return Kit.Add<MenuTopPanel>(go, t =>
 		{
 			t.cur_gruop_txt = Hud.Text(go, "Group");

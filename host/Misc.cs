@@ -15,6 +15,7 @@ static class Misc
 		main.ui.ParkMessage = Hud.Parking();
 		main.ui.menuBuy = Hud.MenuBuy();
 		main.ui.targetPointerData = Hud.TargetPointer();
+		Hud.UserPoint();
 		main.ui.EventIconDead = Hud.EventIcon<UI_EventIcon_Dead>("Dead");
 		main.ui.EventLiveChanget = Hud.EventIcon<UI_EventIcon_LiveChanget>("LiveChanget");
 		main.ui.menuTouchs = Hud.Touchs();

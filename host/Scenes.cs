@@ -78,6 +78,7 @@ static class HostScenes
 		Console.WriteLine("host: player " + (player ? player.name + " at " + player.body_pos + ", live " + player.live : "none")
 			+ (MenuEsc.me ? ", menu open" + (MenuTopPanel.me && MenuTopPanel.me.cur ? " at " + MenuTopPanel.me.cur.name : "") : "")
 			+ ", time scale " + Time.timeScale + ", coins " + Money.Count + ", diamonds " + Diamonds.Count
-			+ (WeatherManager.me ? ", weather " + WeatherManager.me.cur.name + (DayNight.isNowDay ? " (day)" : " (night)") : ""));
+			+ (WeatherManager.me ? ", weather " + WeatherManager.me.cur.name + (DayNight.isNowDay ? " (day)" : " (night)") : "")
+			+ (MiniMap_Icon.globalUserPoint && MiniMap_Icon.globalUserPoint.enabled ? ", map point at " + MiniMap_Icon.globalUserPoint.transform.position : ""));
 	}
 }

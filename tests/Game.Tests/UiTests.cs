@@ -523,7 +523,8 @@ public class UiTests : World
 	}
 
 	// U9: a click on the minimap opens the menu on the full map, centred on the player; W moves the map north;
-	// the menu's Map button opens it too.
+	// the menu's Map button opens it too; a click on the map puts the user's point on the ground there, a click on
+	// the map's shop puts none, and a second click on the point takes it away.
 	[Fact]
 	public void U9_FullMap_OpensFromTheMinimapAndMovesWithTheKeys()
 	{
@@ -544,6 +545,15 @@ public class UiTests : World
 		Click("Map");
 		EngineLoop.Frame();
 		Assert.True(map.isActiveAndEnabled);
+		var point = MiniMap_Icon.globalUserPoint;
+		Click(new Vector2(960, 540));
+		Assert.True(point.enabled);
+		Assert.Equal(cam.position.x, point.transform.position.x, 0);
+		Assert.Equal(cam.position.z, point.transform.position.z, 0);
+		Click(Center(map.ingorePastUserPoint));
+		Assert.Equal(cam.position.x, point.transform.position.x, 0);
+		Click(new Vector2(960, 540));
+		Assert.False(point.enabled);
 		Assert.Empty(errors);
 	}
 
