@@ -25,7 +25,8 @@ static class Hud
 	}
 
 	// The purchase window (Nuligine's menuBuy): its title, the line that each item's line is copied from
-	// (name, icon loaded by name, tick to keep it in the purchase, price), the totals, Buy and Close.
+	// (name, icon loaded by name, tick to keep it in the purchase, price), the totals, Buy, Close and Reset (drops
+	// the changes the window asks to pay for).
 	internal static MenuBuy MenuBuy()
 	{
 		return Kit.Prefab<MenuBuy>("MenuBuy", (go, m) =>
@@ -45,6 +46,7 @@ static class Hud
 			m.totalDiamonds = Shops.Price(go, "TotalDiamonds");
 			Menu.Button(go, "Buy", m, "Buy");
 			Menu.Button(go, "Close", m, "Close");
+			Menu.Button(go, "Reset", m, "ResertAndGo2MainMenu");
 		});
 	}
 

@@ -433,6 +433,34 @@ public class CarTests : World
 		Assert.Equal(paint, EditCar_Preview.me.car.carMaterial.body.color);
 	}
 
+	// C6: the purchase window's Reset drops the unpaid paint: the car has its colour back and nothing is paid.
+	[Fact]
+	public void C6_Garage_ResetDropsTheUnpaidPaint()
+	{
+		Play();
+		CarSell.BuyCar("Sedan");
+		Hold(KeyCode.Escape, 1);
+		Click("But_Car");
+		EngineLoop.Frame();
+		Click("EditCar");
+		EngineLoop.Frames(2);
+		var garage = CarGarageUI.me;
+		var car = garage.car;
+		var before = car.carMaterial.body.color;
+		Click("BodyColor");
+		Hold(KeyCode.RightArrow, 20);
+		Assert.NotEqual(before, car.carMaterial.body.color);
+		Click("Back");
+		Click("Back");
+		EngineLoop.Frame();
+		Click("Reset");
+		EngineLoop.Frames(2);
+		Assert.Equal(before, car.carMaterial.body.color);
+		Assert.False(garage);
+		Assert.Equal(0, Money.Count);
+		Assert.Empty(errors);
+	}
+
 	// C6: a car driven into the city's garage opens the menu's garage page for it; its paid repair (1500
 	// coins) fixes the car.
 	[Fact]

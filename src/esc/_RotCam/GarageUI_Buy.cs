@@ -67,7 +67,7 @@ public class CarGarageUI_Buy
         {
             buy.wasBeforeThisGropu = CarGarageUI.me.wasBeforeThisGropu;
             ResetCarTuning();
-            Object.Destroy(CarGarageUI.me.gameObject);
+            CarGarageUI.me.gameObject.SetActive(false);
         };
         return false;
     }
