@@ -156,14 +156,14 @@ static class Misc
 		});
 	}
 
-	// The pools of humans and cars, and the links to their prefabs (the player is the human "Male"; the cars,
-	// Sedan and Lexi, ship in Resources "Cars/").
+	// The pools of humans and cars, and the links to their prefabs (the player is the human "Male", in VR "Girl02";
+	// the cars, Sedan and Lexi, ship in Resources "Cars/").
 	internal static GameObject Controls()
 	{
 		var go = Kit.Obj("Controls");
 		foreach (var type in new[] { ControlArray.Type.Human, ControlArray.Type.Car, ControlArray.Type.Policeman, ControlArray.Type.PoliceCar })
 			Kit.Add<ControlArray>(Kit.Child(go, type + "s"), a => a.type = type);
-		Kit.Add<ControlLinks>(Kit.Child(go, "HumanLinks"), l => l.links = new[] { Link("Male", People.Male()) });
+		Kit.Add<ControlLinks>(Kit.Child(go, "HumanLinks"), l => l.links = new[] { Link("Male", People.Human("Male", true)), Link("Girl02", People.Human("Girl02", false)) });
 		Kit.Add<ControlLinks>(Kit.Child(go, "CarLinks"), l =>
 		{
 			l.isCars = true;

@@ -1,14 +1,14 @@
-// The people's prefabs: the human "Male" that the player and the pedestrians are made from, with the parts
-// that PlayerControl drives, its physics body and a humanoid skeleton (bones named as Unity's HumanBodyBones).
-// Its animations are placeholders whose root motion is move_y (1 walking, 4 running) times 1.5 m/s.
+// The people's prefabs: the human "Male" that the player and the pedestrians are made from (and "Girl02", the user
+// in VR), with the parts that PlayerControl drives, its physics body and a humanoid skeleton (bones named as Unity's
+// HumanBodyBones). Its animations are placeholders whose root motion is move_y (1 walking, 4 running) times 1.5 m/s.
 using RootMotion.FinalIK;
 using UnityEngine;
 
 static class People
 {
-	internal static PlayerControl Male()
+	internal static PlayerControl Human(string name, bool man)
 	{
-		return Kit.Prefab<PlayerControl>("Male", (go, p) =>
+		return Kit.Prefab<PlayerControl>(name, (go, p) =>
 		{
 			var body = Kit.Child(go, "Body");
 			p.body = Kit.Add<Rigidbody>(body, b => b.mass = 70);
@@ -60,7 +60,7 @@ static class People
 			p.saveLoad = Kit.Add<PlayerSaveLoad>(go, s =>
 			{
 				s.player = p;
-				s.prefabName = "Male";
+				s.prefabName = name;
 				s.previewInEditor = Kit.Add<MeshRenderer>(Kit.Child(model, "Preview"));
 			});
 			p.armor.player = p;
@@ -93,14 +93,14 @@ static class People
 			Kit.Add<ClipMove>(model, m => m.hips = hips);
 			p.log = Kit.Add<ControlLog>(body, l => l.control = p);
 			p.meshes_loader = Kit.Add<MeshesLoader>(go, m => { m.control = p; m.res_name = "Male"; });
-			// the body's mesh, loaded from Resources "Characters/Male" when the man comes into view
+			// the body's mesh, loaded from Resources "Characters/Male" (both humans' placeholder) when the human comes into view
 			var mesh = Kit.Child(model, "BodyMesh");
 			Kit.Add<MeshFilter>(mesh);
 			Kit.Add<MeshRenderer>(mesh);
 			Kit.Add<MeshLoadFromResources>(mesh, m => m.mesh_guid = "male_body");
 			Engine.BlobShadow(go, p);
-			p.prefabName = "Male";
-			p.view.isMan = true;
+			p.prefabName = name;
+			p.view.isMan = man;
 			p.view.Vitality = 100;
 		});
 	}

@@ -182,9 +182,9 @@ public class BackendTests : World, IDisposable
 	[Fact]
 	public void B3_ServerBrowser_ListsTheLiveServerAndConnectsToIt()
 	{
-		using (var server = new GameServerProcess("-port:7840 -maxConn:5 -lang:en"))
+		using (var server = HostProcess.GameServer("-port:7840 -maxConn:5 -lang:en"))
 		{
-			Assert.NotNull(GameServerProcess.AskLobby(7840));
+			Assert.NotNull(HostProcess.AskLobby(7840));
 			backend = new Backend("127.0.0.1:7840(FreeRoam),7842(Race)");
 			Boot();
 			var browser = Browser();

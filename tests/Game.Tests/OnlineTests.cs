@@ -66,9 +66,9 @@ public class OnlineTests : World, IDisposable
 	[Fact]
 	public void N1_Session_DedicatedServerStartsFromItsCommandLine()
 	{
-		using (var server = new GameServerProcess("-port:7830 -maxConn:3 -lang:ru"))
+		using (var server = HostProcess.GameServer("-port:7830 -maxConn:3 -lang:ru"))
 		{
-			string answer = GameServerProcess.AskLobby(7830);
+			string answer = HostProcess.AskLobby(7830);
 			output.WriteLine(answer ?? server.log.ToString());
 			Assert.Equal("ip:127.0.0.1|port:7830|count:0|conn:0|max:3|lang:ru|", answer);
 		}
@@ -406,20 +406,23 @@ public class OnlineTests : World, IDisposable
 	}
 }
 
-// A dedicated game server in its own process: the game started with the server's command line. Stopped by Dispose.
-sealed class GameServerProcess : IDisposable
+// The game in its own process, started with its command line (a dedicated game server's, or a player's with -vrmode).
+// Stopped by Dispose.
+sealed class HostProcess : IDisposable
 {
 	readonly System.Diagnostics.Process process;
 	internal readonly System.Text.StringBuilder log = new System.Text.StringBuilder();
 
-	internal GameServerProcess(string args)
+	internal static HostProcess GameServer(string args) => new HostProcess("bend_GameServer " + args + " --frames 100000");
+
+	internal HostProcess(string args)
 	{
 		string dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
 		System.IO.Directory.CreateDirectory(dir);
 		string dotnet = Environment.ProcessPath ?? "dotnet";
 		if (!System.IO.Path.GetFileNameWithoutExtension(dotnet).StartsWith("dotnet"))
 			dotnet = "dotnet";
-		var info = new System.Diagnostics.ProcessStartInfo(dotnet, "\"" + System.IO.Path.Combine(AppContext.BaseDirectory, "Host.dll") + "\" bend_GameServer " + args + " --frames 100000")
+		var info = new System.Diagnostics.ProcessStartInfo(dotnet, "\"" + System.IO.Path.Combine(AppContext.BaseDirectory, "Host.dll") + "\" " + args)
 		{
 			WorkingDirectory = dir,
 			RedirectStandardInput = true,
@@ -452,6 +455,17 @@ sealed class GameServerProcess : IDisposable
 			return null;
 		}
 		finally { udp.Destroy(false); }
+	}
+
+	// The host's input lines, then its log once it stops (or the time is out).
+	internal string Input(params string[] lines)
+	{
+		foreach (var line in lines)
+			process.StandardInput.WriteLine(line);
+		process.StandardInput.Close();
+		if (process.WaitForExit(60000))
+			process.WaitForExit();	// its output read to the end
+		lock (log) return log.ToString();
 	}
 
 	public void Dispose()

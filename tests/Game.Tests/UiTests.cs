@@ -298,6 +298,19 @@ public class UiTests : World
 	}
 
 	// Keys do not reach the player while a menu is open or the input is blocked.
+	// U5: the game started in VR (its command line's -vrmode:Cardboard): Play and Single bring its VR user, the human
+	// Girl02, at home; W walks her.
+	[Fact]
+	public void U5_Input_VrPlayStartsWithItsUser()
+	{
+		using (var game = new HostProcess("-vrmode:Cardboard --frames 30"))
+		{
+			string log = game.Input("click Play", "click Single", "wait 600", "key W", "wait 50", "key W up", "scene", "quit");
+			Assert.Matches(@"host: player Girl02 at \(-90\.0, 0\.0, -10[0-9]\.[0-9]\)", log);
+			Assert.DoesNotContain("Exception", log);
+		}
+	}
+
 	[Fact]
 	public void U5_Input_BlockedUnderTheMenuAndByDisablePlayerInput()
 	{
