@@ -25,7 +25,8 @@ static class Hud
 	}
 
 	// The purchase window (Nuligine's menuBuy): its title, the line that each item's line is copied from
-	// (name, icon loaded by name, tick to keep it in the purchase, price), the totals, Buy and Close.
+	// (name, icon loaded by name, tick to keep it in the purchase, price), the totals, Buy, Close and Reset (drops
+	// the changes the window asks to pay for).
 	internal static MenuBuy MenuBuy()
 	{
 		return Kit.Prefab<MenuBuy>("MenuBuy", (go, m) =>
@@ -45,6 +46,7 @@ static class Hud
 			m.totalDiamonds = Shops.Price(go, "TotalDiamonds");
 			Menu.Button(go, "Buy", m, "Buy");
 			Menu.Button(go, "Close", m, "Close");
+			Menu.Button(go, "Reset", m, "ResertAndGo2MainMenu");
 		});
 	}
 
@@ -74,6 +76,19 @@ static class Hud
 			Kit.Set(d, "right_up", Side("RightUp"));
 			Kit.Set(d, "right_down", Side("RightDown"));
 			d.opactiy_near = AnimationCurve.Linear(0, 0, 30, 1);
+		});
+	}
+
+	// The user's point (MiniMap_Icon.globalUserPoint, off until a click on the full map puts it there): its icon on
+	// the maps and its pointer on the screen.
+	internal static void UserPoint()
+	{
+		var go = Kit.Obj("UserPoint");
+		Kit.Add<MiniMap_Icon>(go, i =>
+		{
+			i.type = MiniMap_Icon.Type.UserPoint;
+			i.spriteTexture = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
+			i.enableDisable = Kit.Add<TargetPointer>(go, t => t.enabled = false);
 		});
 	}
 
@@ -124,13 +139,15 @@ static class Hud
 		});
 	}
 
-	// A map view (MiniMap_Render): the button with its camera, image and player marker.
+	// A map view (MiniMap_Render): the button with its camera, image and player marker. It holds no setting, so
+	// the settings menu does not look it up (isSkipSaves).
 	internal static MiniMap_Render MapRender(GameObject parent)
 	{
 		var render = Kit.UI(parent, "Render");
 		Kit.Add<Image>(render);
 		return Kit.Add<MiniMap_Render>(render, r =>
 		{
+			r.isSkipSaves = true;
 			r.rawImage = Kit.UI<RawImage>(render, "Map");
 			r.useCamera = Kit.Add<Camera>(Kit.Child(render, "MiniMap Camera"));
 			r.PlayerImg = Kit.UI<Image>(render, "Player");

@@ -12,11 +12,11 @@ public class OnlineTests : World, IDisposable
 
 	// A dedicated game server started from its command line, as the host takes it, with input lines sent to it (its log goes
 	// to the test's output).
-	GameServerProcess server;
+	HostProcess server;
 
 	void Server(string args, params string[] lines)
 	{
-		server = new GameServerProcess(args, 100);
+		server = HostProcess.GameServer(args, 100);
 		server.Input(lines);
 	}
 
@@ -35,8 +35,8 @@ public class OnlineTests : World, IDisposable
 	[Fact]
 	public void N1_Session_DedicatedServerStartsFromItsCommandLine()
 	{
-		server = new GameServerProcess("-port:7830 -maxConn:3 -lang:ru");	// its frames run on without input
-		Assert.Equal("ip:127.0.0.1|port:7830|count:0|conn:0|max:3|lang:ru|", GameServerProcess.AskLobby(7830));
+		server = HostProcess.GameServer("-port:7830 -maxConn:3 -lang:ru");	// its frames run on without input
+		Assert.Equal("ip:127.0.0.1|port:7830|count:0|conn:0|max:3|lang:ru|", HostProcess.AskLobby(7830));
 	}
 
 	// N2: the client's clock sync (its NetManager asks the server's time every 100 ms; no input, and a client's game does not
@@ -114,7 +114,7 @@ public class OnlineTests : World, IDisposable
 		string log = server.Text;
 		Assert.Contains("car 0 Lexi", log);
 		Assert.Matches("DestroyControlByDist: \\S+ name:  Lexi", log);
-		Assert.Contains(", in Lexi, Race #1 Race", log);
+		Assert.Matches(", in (Sedan|Lexi), Race #1 Race", log);	// a car of the pool, drawn at random
 		Assert.Contains("You finish pos: 0", log);
 		Assert.Contains("Money {from=NetRace, count=1000}", log);
 		Assert.DoesNotContain("Exception", log);
@@ -151,20 +151,23 @@ public class OnlineTests : World, IDisposable
 	}
 }
 
-// A dedicated game server in its own process: the game started with the server's command line. Stopped by Dispose.
-sealed class GameServerProcess : IDisposable
+// The game in its own process, started with its command line (a dedicated game server's, or a player's with -vrmode).
+// Stopped by Dispose.
+sealed class HostProcess : IDisposable
 {
 	readonly System.Diagnostics.Process process;
 	internal readonly System.Text.StringBuilder log = new System.Text.StringBuilder();
 
-	internal GameServerProcess(string args, int frames = 100000)
+	internal static HostProcess GameServer(string args, int frames = 100000) => new HostProcess("bend_GameServer " + args + " --frames " + frames);
+
+	internal HostProcess(string args)
 	{
 		string dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
 		System.IO.Directory.CreateDirectory(dir);
 		string dotnet = Environment.ProcessPath ?? "dotnet";
 		if (!System.IO.Path.GetFileNameWithoutExtension(dotnet).StartsWith("dotnet"))
 			dotnet = "dotnet";
-		var info = new System.Diagnostics.ProcessStartInfo(dotnet, "\"" + System.IO.Path.Combine(AppContext.BaseDirectory, "Host.dll") + "\" bend_GameServer " + args + " --frames " + frames)
+		var info = new System.Diagnostics.ProcessStartInfo(dotnet, "\"" + System.IO.Path.Combine(AppContext.BaseDirectory, "Host.dll") + "\" " + args)
 		{
 			WorkingDirectory = dir,
 			RedirectStandardInput = true,
@@ -227,6 +230,17 @@ sealed class GameServerProcess : IDisposable
 			return null;
 		}
 		finally { udp.Destroy(false); }
+	}
+
+	// The host's last input lines, then its log once it stops (or the time is out).
+	internal string Stop(params string[] lines)
+	{
+		foreach (var line in lines)
+			process.StandardInput.WriteLine(line);
+		process.StandardInput.Close();
+		if (process.WaitForExit(60000))
+			process.WaitForExit();	// its output read to the end
+		lock (log) return log.ToString();
 	}
 
 	public void Dispose()

@@ -298,6 +298,19 @@ public class UiTests : World
 	}
 
 	// Keys do not reach the player while a menu is open or the input is blocked.
+	// U5: the game started in VR (its command line's -vrmode:Cardboard): Play and Single bring its VR user, the human
+	// Girl02, at home; W walks her.
+	[Fact]
+	public void U5_Input_VrPlayStartsWithItsUser()
+	{
+		using (var game = new HostProcess("-vrmode:Cardboard --frames 30"))
+		{
+			string log = game.Stop("click Play", "click Single", "wait 600", "key W", "wait 50", "key W up", "scene", "quit");
+			Assert.Matches(@"host: player Girl02 at \(-90\.0, 0\.0, -10[0-9]\.[0-9]\)", log);
+			Assert.DoesNotContain("Exception", log);
+		}
+	}
+
 	[Fact]
 	public void U5_Input_BlockedUnderTheMenuAndByDisablePlayerInput()
 	{
@@ -349,9 +362,10 @@ public class UiTests : World
 		Assert.NotEqual(slot, Cam.me.cur_slot.type);
 	}
 
-	// U4: a pad attached is found by name (the game looks every three seconds); its left stick walks the player.
+	// U4: a pad attached is found by name (the game looks every three seconds); its left stick walks the player, and
+	// its Y button (Joystick1Button3, as the host's key line names it) gets him into the car beside him.
 	[Fact]
-	public void U4_Pad_AttachedPadsStickWalksThePlayer()
+	public void U4_Pad_AttachedPadsStickWalksThePlayerItsYGetsHimIn()
 	{
 		var player = Play();
 		Input.SetJoysticks("Pad");
@@ -363,6 +377,13 @@ public class UiTests : World
 		EngineLoop.Frames(50);
 		Input.SetAxis("J1_Axis_2", 0);
 		Assert.True((player.body_pos - from).magnitude > 2);
+		var car = CarWorld.Car();
+		car.SetPosAndRot(player.body_pos + new Vector3(3, 0, 0), player.body_rot);
+		EngineLoop.Frames(5);
+		Hold((KeyCode)System.Enum.Parse(typeof(KeyCode), "Joystick1Button3"), 1);
+		for (int i = 0; i < 300 && player.parent_control != car; i++)
+			EngineLoop.Frame();
+		Assert.Same(car, player.parent_control);
 	}
 
 	[Fact]
@@ -515,7 +536,8 @@ public class UiTests : World
 	}
 
 	// U9: a click on the minimap opens the menu on the full map, centred on the player; W moves the map north;
-	// the menu's Map button opens it too.
+	// the menu's Map button opens it too; a click on the map puts the user's point on the ground there, a click on
+	// the map's shop puts none, and a second click on the point takes it away.
 	[Fact]
 	public void U9_FullMap_OpensFromTheMinimapAndMovesWithTheKeys()
 	{
@@ -536,6 +558,15 @@ public class UiTests : World
 		Click("Map");
 		EngineLoop.Frame();
 		Assert.True(map.isActiveAndEnabled);
+		var point = MiniMap_Icon.globalUserPoint;
+		Click(new Vector2(960, 540));
+		Assert.True(point.enabled);
+		Assert.Equal(cam.position.x, point.transform.position.x, 0);
+		Assert.Equal(cam.position.z, point.transform.position.z, 0);
+		Click(Center(map.ingorePastUserPoint));
+		Assert.Equal(cam.position.x, point.transform.position.x, 0);
+		Click(new Vector2(960, 540));
+		Assert.False(point.enabled);
 		Assert.Empty(errors);
 	}
 
