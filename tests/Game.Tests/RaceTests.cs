@@ -1027,7 +1027,7 @@ public class RaceTests : World
 
 	// R5, W4: the bot fires back: armed by the fire zone, a racer bot drops its mines; with the last one gone it selects
 	// its next weapon with charges that can be selected (its rocket, not its nitro), aims at the user's car ahead and
-	// fires its rocket at it.
+	// fires its rocket at it; when the failed race goes, the bot's race parts go with it.
 	[Fact]
 	public void R5_CombatRace_BotOutOfMinesSelectsItsRocketAndFiresAtTheUser()
 	{
@@ -1055,6 +1055,13 @@ public class RaceTests : World
 		}
 		Assert.Same(car, bot.ai.GetAiRacing().fire_to.to_fire);
 		Assert.Equal(rockets - 1, rocket.totalBulletsCount);
+
+		user.SetLive(0);	// the user dies: the race fails, and the end of its result's clip removes it
+		EngineLoop.Frames(2);
+		MissionResultUI.me.misFail.Complite();
+		EngineLoop.Frames(30);
+		Assert.False(bot.GetComponent<AI_Race_CalcSpeed>());	// the bot's race parts went with the race
+		Assert.Empty(errors);
 	}
 
 	// W5: the combat race's pickups show once the fire zone opens; driving through the rocket pickup gives a car that

@@ -52,10 +52,13 @@ namespace UnityEngine
 			Camera.RenderAll();
 			Broadcast("OnGUI");
 			Resume(true);
-			var gos = pendingDestroys.OfType<GameObject>().ToList();
-			foreach (var obj in pendingDestroys.ToArray()) if (!(obj is GameObject)) Object.DestroyNow(obj);
-			pendingDestroys.Clear();
-			GameObject.DestroyTrees(gos);
+			while (pendingDestroys.Count > 0)	// what an OnDestroy destroys goes too, in the same frame
+			{
+				var destroys = pendingDestroys.ToArray();
+				pendingDestroys.Clear();
+				foreach (var obj in destroys) if (!(obj is GameObject)) Object.DestroyNow(obj);
+				GameObject.DestroyTrees(destroys.OfType<GameObject>().ToList());
+			}
 			try { FrameEnded?.Invoke(); }
 			catch (Exception e) { Debug.LogException(e); }
 		}
