@@ -1,8 +1,6 @@
 // The host's way of laying scene data: objects and prefabs with the real components and the field values
-// that a scene file would hold. Fields left unset get what Unity's serializer gives them: "" for strings,
-// empty arrays and lists, a new instance of each [Serializable] class.
+// that a scene file would hold. Fields left unset get what Unity's serializer gives them (SerializedDefaults).
 using System;
-using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
 
@@ -69,7 +67,7 @@ static class Kit
 	internal static T Add<T>(GameObject go, Action<T> set = null) where T : Component
 	{
 		var c = go.GetComponent<T>() ?? go.AddComponent<T>();
-		Defaults(c, c.GetType(), 0);
+		SerializedDefaults.Fill(c);
 		set?.Invoke(c);
 		return c;
 	}
@@ -131,40 +129,5 @@ static class Kit
 				f.SetValue(data, Sound(f.Name));
 			else if (f.FieldType == typeof(GameObject[]) && ((GameObject[])f.GetValue(data) ?? new GameObject[0]).Length == 0)
 				f.SetValue(data, new[] { Sound(f.Name) });
-	}
-
-	// Unity's serialized defaults for the project's fields left null.
-	static void Defaults(object obj, Type type, int depth)
-	{
-		for (var t = type; t != null && t.Assembly != typeof(GameObject).Assembly && t != typeof(object); t = t.BaseType)
-			foreach (var f in t.GetFields(Fields))
-			{
-				if (f.IsLiteral || f.IsInitOnly || f.IsNotSerialized || !(f.IsPublic || f.IsDefined(typeof(SerializeField), true)))
-					continue;
-				if (f.GetValue(obj) != null)
-					continue;
-				object v = Default(f.FieldType, depth);
-				if (v != null)
-					f.SetValue(obj, v);
-			}
-	}
-
-	static object Default(Type type, int depth)
-	{
-		if (type == typeof(string))
-			return "";
-		if (type.IsArray && type.GetArrayRank() == 1)
-			return Array.CreateInstance(type.GetElementType(), 0);
-		if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
-			return Activator.CreateInstance(type);
-		if (depth < 6 && type.IsClass && !type.IsAbstract && !typeof(UnityEngine.Object).IsAssignableFrom(type)
-			&& type.IsDefined(typeof(SerializableAttribute), false) && !typeof(Delegate).IsAssignableFrom(type)
-			&& !(type.Namespace ?? "").StartsWith("System") && type.GetConstructor(Type.EmptyTypes) != null)
-		{
-			object v = Activator.CreateInstance(type);
-			Defaults(v, type, depth + 1);
-			return v;
-		}
-		return null;
 	}
 }

@@ -964,6 +964,7 @@ public class RaceTests : World
 		EngineLoop.Frames(3);
 		Assert.Equal("Win", fsm.Fsm.ActiveState.name);
 		Assert.True(MissionResultUI.me.misComplite.gameObject.activeSelf);
+		Assert.Empty(errors);	// the end point's event, unset in its prefab, is there as the serializer leaves it
 		MissionResultUI.me.misComplite.Complite();
 		EngineLoop.Frame();
 		Object.Destroy(MissionResultUI.me.gameObject);

@@ -1,4 +1,5 @@
-// Stand-in for Unity's prefab assets: builds a GameObject tree from the JSON files that ship in Resources.
+// Stand-in for Unity's prefab assets: builds a GameObject tree from the JSON files that ship in Resources; the fields
+// that a file leaves unset get Unity's serialized defaults (SerializedDefaults).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -46,6 +47,7 @@ namespace UnityEngine
 				Type type = FindType((string)c["type"]);
 				if (type == null) { Debug.LogError("Prefab " + defaultName + ": no component type " + c["type"]); continue; }
 				Component comp = go.AddComponent(type);
+				SerializedDefaults.Fill(comp);
 				if (c["fields"] is JObject f) fills.Add((comp, f));
 			}
 			foreach (JObject child in node["children"] ?? new JArray()) Node(child, go.transform, "GameObject", fills);
