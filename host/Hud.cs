@@ -111,7 +111,8 @@ static class Hud
 		});
 	}
 
-	// The minimap: a canvas, its root panel, the render button with its camera, image and player marker.
+	// The minimap: a canvas, its root panel, the car weapons' side panel (an image with its text), the render button with
+	// its camera, image and player marker.
 	internal static MiniMap MiniMap()
 	{
 		return Kit.Prefab<MiniMap>("MiniMap", (go, m) =>
@@ -120,6 +121,7 @@ static class Hud
 			var root = Kit.UI(go, "Root");
 			m.liveBar = Kit.UI(root, "LiveBar").GetComponent<RectTransform>();
 			m.rightPanel = Kit.UI<Image>(root, "RightPanel");
+			Kit.UI<Text>(m.rightPanel.gameObject, "Text");	// a car weapon's charges and label
 			MapRender(root);
 		});
 	}

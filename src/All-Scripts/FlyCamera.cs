@@ -60,7 +60,8 @@ public class FlyCamera : MonoBehaviour
         }
 
         Destroy(cam.gameObject);
-        Nuligine.me.isPaused = false;
+        if (Nuligine.me) // (as GameUI, Nuligine may go first when all is torn down)
+            Nuligine.me.isPaused = false;
         if(me == this)
             me = null;
         if (input)

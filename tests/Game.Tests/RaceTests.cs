@@ -988,8 +988,9 @@ public class RaceTests : World
 	}
 
 	// R5: in a combat race the fire zone opens when the user drives through it: its wall goes, the user's car weapons
-	// are made and filled, and aiming is on; the car-weapon key opens the weapon wheel on the car's group; a car killed
-	// in this race flies up, comes back to 70 health after 2.5 s and respawns on the track a second later.
+	// are made and filled, and aiming is on; the car-weapon key opens the weapon wheel on the car's group; the minimap's
+	// side panel lists the weapons; a car killed in this race flies up, comes back to 70 health after 2.5 s and respawns
+	// on the track a second later; torn down with the touch HUD and photo mode on, nothing throws.
 	[Fact]
 	public void R5_CombatRace_FireZoneArmsTheCarsAndAKilledCarRespawns()
 	{
@@ -1012,8 +1013,8 @@ public class RaceTests : World
 		Assert.Equal(WeaponeSelect.SubType.Car, GameUI.me.weaponeSelect.subType);
 		Input.SetKey(KeyCode.Mouse1, false);
 		EngineLoop.Frame();
-		EngineLoop.Frames(31);	// the minimap lists the car's weapons
-		Assert.DoesNotContain(errors, e => e.Contains("ArgumentNullException"));
+		EngineLoop.Frames(31);	// the minimap's side panel lists the car's weapons with their charges
+		Assert.Contains(GameUI.me.miniMap.GetComponentsInChildren<Text>(true), t => t.text.StartsWith(car.GetWeapone(Weapone.Type.CarRocket).totalBulletsCount + " "));
 
 		var botCar = (CarControl)bot.currentOrParent;
 		botCar.SetLive(0);
@@ -1024,6 +1025,14 @@ public class RaceTests : World
 		EngineLoop.Frames(55);
 		Assert.False(botCar.GetComponent<Race_CarKill>());
 		Assert.True(botCar.GetComponent<Race_CarRespaum>());
+		Input.SetTouches(new Touch { fingerId = 1, position = new Vector2(960, 540), phase = TouchPhase.Began });	// the touch HUD
+		EngineLoop.Frame();
+		Hold(KeyCode.Escape, 1);
+		Click("PhotoMode");
+		EngineLoop.Frames(2);
+		Assert.True(FlyCamera.me && Touchs.me);
+		EngineLoop.Reset();	// all torn down with the race, the touch HUD and photo mode on, as the player quits
+		Assert.Empty(errors);
 	}
 
 	// R5, W4: the bot fires back: armed by the fire zone, a racer bot drops its mines; with the last one gone it selects

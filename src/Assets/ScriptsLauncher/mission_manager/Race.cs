@@ -85,7 +85,7 @@ class Race : MissionBase
     {
         base.OnDestroy();
 
-        if (GameUI.me.race)
+        if (GameUI.me && GameUI.me.race) // (GameUI may go first when all is torn down)
         {
             GameObject.Destroy(GameUI.me.race.gameObject);
             GameUI.me.race = null;
@@ -102,7 +102,8 @@ class Race : MissionBase
         racers.Clear();
         trasses.Clear();
 
-        CachObj.me.AllByTypeReturnToCach<BonusBox>();
+        if (Nuligine.me) // (as GameUI, the main object that holds the pool may go first)
+            CachObj.me.AllByTypeReturnToCach<BonusBox>();
 
         trassa_select = null;
 

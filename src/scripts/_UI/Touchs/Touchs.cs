@@ -83,7 +83,7 @@ public class Touchs : MonoBehaviour
 	void OnDestroy()
 	{
 		instanceCount--;
-		if (GameUI.me.touchs == this) GameUI.me.touchs = null;
+		if (GameUI.me && GameUI.me.touchs == this) GameUI.me.touchs = null;	// (GameUI may go first when all is torn down)
 		if (me == this) me = null;
 	}
 
