@@ -122,7 +122,7 @@ static class People
 				continue;
 			var seat = System.Array.Find(c.sitdowns, s => s.steering_wheel);
 			System.Console.WriteLine("host:   " + c.name + " " + to.magnitude.ToString("0.0") + " m at " + Bearing(to, ahead)
-				+ " deg, " + (c.body_linearW.magnitude * 3.6f).ToString("0") + " km/h" + (seat && seat.who_sit_here ? ", driven by " + seat.who_sit_here.name : ""));
+				+ " deg, " + (c.body_linearW.magnitude * 3.6f).ToString("0") + " km/h" + (seat && seat.who_sit_here ? ", driven by " + seat.who_sit_here.name : "") + Weapones(c));
 		}
 		foreach (var p in Object.FindObjectsOfType<AI_Police>())
 		{
@@ -133,6 +133,16 @@ static class People
 		}
 		if (PoliceManager.me && StarsManager.me)
 			System.Console.WriteLine("host: stars " + PoliceManager.me.Stars + ", star panel " + (StarsManager.me.GetComponent<UnityEngine.UI.Image>().enabled ? "on" : "off"));
+	}
+
+	// A car's weapons with their charges, the one selected and the car it aims at (", weapons CarRocket 2 CarMine 4, selected CarRocket at Lexi").
+	static string Weapones(Control c)
+	{
+		if (c.weapones.Count == 0)
+			return "";
+		var w = c.selectWeapone;
+		return ", weapons" + string.Concat(c.weapones.ConvertAll(x => " " + x.type + " " + x.totalBulletsCount))
+			+ (w ? ", selected " + w.type + (w.to_fire ? " at " + w.to_fire.name : "") : "");
 	}
 
 	static float Yaw(Vector3 v) => (float)System.Math.Atan2(v.x, v.z) * Mathf.Rad2Deg;

@@ -1075,7 +1075,7 @@ public class RaceTests : World
 	}
 
 	// W5: the combat race's pickups show once the fire zone opens; driving through the rocket pickup gives a car that
-	// spent its rockets one rocket, the key 30 health; a pickup hides once taken.
+	// has fired a rocket (the fire key) one back, the key 30 health; a pickup hides once taken.
 	[Fact]
 	public void W5_RacePickups_ShowAfterTheFireZoneAndArmTheCar()
 	{
@@ -1088,11 +1088,13 @@ public class RaceTests : World
 		DriveTo(Object.FindObjectOfType<RaceFireZone>().transform);
 		var car = (CarControl)user.parent_control;
 		var rockets = car.GetWeapone(Weapone.Type.CarRocket);
-		rockets.totalBulletsCount = 0;	// spent
+		for (int i = 0; i < 50 && rockets.totalBulletsCount == 2; i++)
+			Hold(KeyCode.Mouse0, 1);	// the fire key fires a rocket (no sooner than 0.8 s of game time after the last)
+		Assert.Equal(1, rockets.totalBulletsCount);
 		for (int i = 0; i < 100 && !rocket.GetComponent<Collider>().enabled; i++)
 			EngineLoop.Frame();
 		DriveTo(rocket.transform);
-		Assert.Equal(1, rockets.totalBulletsCount);
+		Assert.Equal(2, rockets.totalBulletsCount);
 		Assert.False(rocket.GetComponent<Collider>().enabled);
 		car.SetLive(50);
 		DriveTo(key.transform);
