@@ -964,6 +964,7 @@ public class RaceTests : World
 		EngineLoop.Frames(3);
 		Assert.Equal("Win", fsm.Fsm.ActiveState.name);
 		Assert.True(MissionResultUI.me.misComplite.gameObject.activeSelf);
+		Assert.Empty(errors);	// the end point's event, unset in its prefab, is there as the serializer leaves it
 		MissionResultUI.me.misComplite.Complite();
 		EngineLoop.Frame();
 		Object.Destroy(MissionResultUI.me.gameObject);
@@ -987,8 +988,9 @@ public class RaceTests : World
 	}
 
 	// R5: in a combat race the fire zone opens when the user drives through it: its wall goes, the user's car weapons
-	// are made and filled, and aiming is on; the car-weapon key opens the weapon wheel on the car's group; a car killed
-	// in this race flies up, comes back to 70 health after 2.5 s and respawns on the track a second later.
+	// are made and filled, and aiming is on; the car-weapon key opens the weapon wheel on the car's group; the minimap's
+	// side panel lists the weapons; a car killed in this race flies up, comes back to 70 health after 2.5 s and respawns
+	// on the track a second later; torn down with the touch HUD and photo mode on, nothing throws.
 	[Fact]
 	public void R5_CombatRace_FireZoneArmsTheCarsAndAKilledCarRespawns()
 	{
@@ -1011,8 +1013,8 @@ public class RaceTests : World
 		Assert.Equal(WeaponeSelect.SubType.Car, GameUI.me.weaponeSelect.subType);
 		Input.SetKey(KeyCode.Mouse1, false);
 		EngineLoop.Frame();
-		EngineLoop.Frames(31);	// the minimap lists the car's weapons
-		Assert.DoesNotContain(errors, e => e.Contains("ArgumentNullException"));
+		EngineLoop.Frames(31);	// the minimap's side panel lists the car's weapons with their charges
+		Assert.Contains(GameUI.me.miniMap.GetComponentsInChildren<Text>(true), t => t.text.StartsWith(car.GetWeapone(Weapone.Type.CarRocket).totalBulletsCount + " "));
 
 		var botCar = (CarControl)bot.currentOrParent;
 		botCar.SetLive(0);
@@ -1023,11 +1025,19 @@ public class RaceTests : World
 		EngineLoop.Frames(55);
 		Assert.False(botCar.GetComponent<Race_CarKill>());
 		Assert.True(botCar.GetComponent<Race_CarRespaum>());
+		Input.SetTouches(new Touch { fingerId = 1, position = new Vector2(960, 540), phase = TouchPhase.Began });	// the touch HUD
+		EngineLoop.Frame();
+		Hold(KeyCode.Escape, 1);
+		Click("PhotoMode");
+		EngineLoop.Frames(2);
+		Assert.True(FlyCamera.me && Touchs.me);
+		EngineLoop.Reset();	// all torn down with the race, the touch HUD and photo mode on, as the player quits
+		Assert.Empty(errors);
 	}
 
 	// R5, W4: the bot fires back: armed by the fire zone, a racer bot drops its mines; with the last one gone it selects
 	// its next weapon with charges that can be selected (its rocket, not its nitro), aims at the user's car ahead and
-	// fires its rocket at it.
+	// fires its rocket at it; when the failed race goes, the bot's race parts go with it.
 	[Fact]
 	public void R5_CombatRace_BotOutOfMinesSelectsItsRocketAndFiresAtTheUser()
 	{
@@ -1055,10 +1065,17 @@ public class RaceTests : World
 		}
 		Assert.Same(car, bot.ai.GetAiRacing().fire_to.to_fire);
 		Assert.Equal(rockets - 1, rocket.totalBulletsCount);
+
+		user.SetLive(0);	// the user dies: the race fails, and the end of its result's clip removes it
+		EngineLoop.Frames(2);
+		MissionResultUI.me.misFail.Complite();
+		EngineLoop.Frames(30);
+		Assert.False(bot.GetComponent<AI_Race_CalcSpeed>());	// the bot's race parts went with the race
+		Assert.Empty(errors);
 	}
 
 	// W5: the combat race's pickups show once the fire zone opens; driving through the rocket pickup gives a car that
-	// spent its rockets one rocket, the key 30 health; a pickup hides once taken.
+	// has fired a rocket (the fire key) one back, the key 30 health; a pickup hides once taken.
 	[Fact]
 	public void W5_RacePickups_ShowAfterTheFireZoneAndArmTheCar()
 	{
@@ -1071,11 +1088,13 @@ public class RaceTests : World
 		DriveTo(Object.FindObjectOfType<RaceFireZone>().transform);
 		var car = (CarControl)user.parent_control;
 		var rockets = car.GetWeapone(Weapone.Type.CarRocket);
-		rockets.totalBulletsCount = 0;	// spent
+		for (int i = 0; i < 50 && rockets.totalBulletsCount == 2; i++)
+			Hold(KeyCode.Mouse0, 1);	// the fire key fires a rocket (no sooner than 0.8 s of game time after the last)
+		Assert.Equal(1, rockets.totalBulletsCount);
 		for (int i = 0; i < 100 && !rocket.GetComponent<Collider>().enabled; i++)
 			EngineLoop.Frame();
 		DriveTo(rocket.transform);
-		Assert.Equal(1, rockets.totalBulletsCount);
+		Assert.Equal(2, rockets.totalBulletsCount);
 		Assert.False(rocket.GetComponent<Collider>().enabled);
 		car.SetLive(50);
 		DriveTo(key.transform);
