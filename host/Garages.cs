@@ -1,4 +1,4 @@
-// The player's home garage in the city (scene data): the door's zone, the sphere before it where the user's step
+// The player's home garage in the city (scene data): the door's zone (the door and the garage behind it), the sphere before it where the user's step
 // opens the car menu for this garage, the place where the chosen or delivered car appears and the box checked
 // for cars left inside when the door shuts.
 using UnityEngine;
@@ -12,7 +12,8 @@ static class Garages
 		Kit.Add<BoxCollider>(go, b =>
 		{
 			b.isTrigger = true;
-			b.size = new Vector3(4, 3, 2);
+			b.size = new Vector3(4, 3, 11);
+			Kit.Set(b, "center", new Vector3(0, 1.5f, 4.5f));	// the door and the garage behind it: the user inside keeps it open
 		});
 		return Kit.Add<GarageDoor>(go, d =>
 		{

@@ -10,13 +10,16 @@ static class HostScenes
 	// The build's scenes: the first scene, the main scene, the city's streamed parts and the ambient sounds.
 	internal static readonly string[] Names = new[] { "First", "Misc" }.Concat(City.Parts).Append(Sounds.Scene).ToArray();
 
-	// The player starts: the build's scenes are known, the host lays each scene that the code loads, and
-	// scene 0 opens.
+	// The player starts: the build's scenes and physics settings are known, the host lays each scene that the code
+	// loads, and scene 0 opens.
 	internal static void Open()
 	{
 		EngineLoop.SceneNames.Clear();
 		EngineLoop.SceneNames.AddRange(Names);
 		EngineLoop.LayScene = Lay;
+		int near = LayerMask.NameToLayer("Triggers");	// the project's layer collision matrix: the controls' near boxes
+		for (int layer = 0; layer < 32; layer++)		// (ControlTriggers) meet only each other
+			Physics.IgnoreLayerCollision(near, layer, layer != near);
 		LayFirst();
 	}
 

@@ -128,9 +128,10 @@ public class CarTests : World
 		return UnityEngine.Object.FindObjectsOfType<CarControl>().FirstOrDefault(c => (c.body_pos - place).magnitude < 1.5f);
 	}
 
-	// C9: a car delivered to the player stands beside him, his, with its saved tuning; at a home garage the
-	// player's step into its zone opens the car menu for that garage, the car chosen appears inside, and the door
-	// opens as he walks up to it.
+	// C9: a car delivered to the player stands beside him, his, with its saved tuning; at a home garage (31 m
+	// south of home) the user who walks through its shut door into the zone before it gets the car menu for that
+	// garage there, the car chosen appears inside, and the door opens as he walks back up to it and stays open
+	// while he is inside.
 	[Fact]
 	public void C9_Delivery_CarComesToThePlayerAndToHisGarage()
 	{
@@ -145,15 +146,39 @@ public class CarTests : World
 		Assert.Equal(tuned.carMaterial.body.color, car.carMaterial.body.color);
 
 		var door = GarageDoor.arr.Single();	// the home garage that the city lays
-		player.SetPosAndRot(door.sphere.transform.position, player.body_rot);
+		CarSell.alreadyBuy.Add("Lexi");		// the user's own car
+		var zone = door.sphere.transform.position;
+		Assert.True(WalkTo(player, zone, () => MenuEsc.me && MenuEsc.me.nowSelectCarForGarage == door));
+		Assert.InRange((player.body_pos - zone).magnitude, 0, 1.5f);	// the menu opens as he steps into the zone
+		Click("NextCar");
+		EngineLoop.Frame();
+		Click("UseInGarage");
 		EngineLoop.Frames(3);
-		Assert.Same(door, MenuEsc.me.nowSelectCarForGarage);
-		CarShop_Item.CreateDeliveryCar("Sedan");
 		var inGarage = ControlArray.byType(ControlArray.Type.Car).used_items.Last().control as CarControl;
+		Assert.Equal("Lexi", inGarage.name);
 		Assert.InRange((inGarage.body_pos - door.spawnCarPos.position).magnitude, 0, 1.5f);
-		player.SetPosAndRot(door.transform.position, player.body_rot);
-		EngineLoop.Frames(3);
+		Assert.False(door.isOpendedNow);
+		Assert.True(WalkTo(player, door.transform.position, () => door.isOpendedNow));
 		Assert.True(door.doorAnimator.GetBool("open"));
+		WalkTo(player, inGarage.body_pos, () => (player.body_pos - inGarage.body_pos).magnitude < 3);
+		Assert.True(door.isOpendedNow);
+	}
+
+	// Walks the player (W held) towards a point, the mouse turning the camera to it, until the condition holds.
+	static bool WalkTo(PlayerControl player, Vector3 to, Func<bool> until)
+	{
+		Input.SetKey(KeyCode.W, true);
+		for (int i = 0; i < 1000 && !until(); i++)
+		{
+			Vector3 ahead = player.cur_cam_dir * Vector3.forward, way = to - player.body_pos;
+			ahead.y = way.y = 0;
+			Input.SetAxis("Mouse X", Mathf.Clamp(Vector3.SignedAngle(ahead, way, Vector3.up) * 0.2f, -5, 5));
+			EngineLoop.Frame();
+		}
+		Input.SetAxis("Mouse X", 0);
+		Input.SetKey(KeyCode.W, false);
+		EngineLoop.Frame();
+		return until();
 	}
 
 	// C10: beside a car, a tap of E takes the player to its wheel (the enter clip's end seats him: the car is

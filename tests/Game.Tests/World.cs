@@ -24,6 +24,7 @@ public abstract class World : IDisposable
 		PlayerPrefs.DeleteAll();
 		SettingsValues.Render.TrafficDencity.alpha = 0.5f;	// statics of the game's, as at a fresh start (a quality test lowers it,
 		Settings.hardLevel = Settings.HardLevel.Normal;		// a settings test may change the difficulty)
+		CarSell.alreadyBuy.Clear();		// the cars owned, loaded from the saved data
 		Debug.Logged += Keep;
 		((System.Collections.IList)typeof(AI_TrafficCreator).GetField("_trafficsToCreate", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();	// the traffic queue, as at a fresh start
 	}

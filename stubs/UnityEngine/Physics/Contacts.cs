@@ -1,4 +1,5 @@
-// Stand-in for the physics engine's contact reports: OnTrigger/OnCollision Enter, Stay and Exit messages from shape overlaps.
+// Stand-in for the physics engine's contact reports: OnTrigger/OnCollision Enter, Stay and Exit messages from shape overlaps
+// of layers that meet in the layer collision matrix.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -31,6 +32,7 @@ namespace UnityEngine
 					if (ra == rbb || rbb != null && j < i) continue;	// each pair once, seen from a side with a body
 					bool trigger = a.isTrigger || b.isTrigger;
 					if (!trigger && !Dynamic(ra) && !Dynamic(rbb)) continue;
+					if (Physics.GetIgnoreLayerCollision(a.gameObject.layer, b.gameObject.layer)) continue;
 					if (!Shape.Overlap(sa, sb)) continue;
 					var p = new Pair { a = a, b = b, trigger = trigger };
 					now[Key(a, b)] = p;

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's Physics: settings, the fixed step, and ray, box-cast and overlap queries against the scene's colliders.
+// Stand-in for UnityEngine's Physics: settings (with the layer collision matrix), the fixed step, and ray, box-cast and overlap queries against the scene's colliders.
 using System;
 using System.Collections.Generic;
 
@@ -14,6 +14,17 @@ namespace UnityEngine
 		public static bool autoSyncTransforms { get; set; }
 
 		internal static int steps;
+
+		// The layer collision matrix (project settings): bit b of ignored[a] set, layers a and b do not meet.
+		static readonly int[] ignored = new int[32];
+
+		public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
+		{
+			if (ignore) { ignored[layer1] |= 1 << layer2; ignored[layer2] |= 1 << layer1; }
+			else { ignored[layer1] &= ~(1 << layer2); ignored[layer2] &= ~(1 << layer1); }
+		}
+
+		public static bool GetIgnoreLayerCollision(int layer1, int layer2) => (ignored[layer1] & (1 << layer2)) != 0;
 
 		// Makes sure the fixed step is hooked (once) into the player loop.
 		internal static void Hook()
