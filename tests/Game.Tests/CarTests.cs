@@ -232,32 +232,117 @@ public class CarTests : World
 		Assert.Equal(351f, fork.rootPitch.localRotation.eulerAngles.x, 1);
 	}
 
-	// C12: the Car Parking game's parking mission: its spot tells the driver of the mission's car how to park (turn,
-	// come closer, stop); once the car stands still in it straight and centred, the mission is won.
+	// C12: the Car Parking game's parking mission (Events, its third tile): the user walks to its car, gets in with E
+	// and drives it onto its spot 10 m ahead; once it stands there still, straight and centred, the mission is won.
 	[Fact]
-	public void C12_Parking_StandingStraightInTheSpotWins()
+	public void C12_Parking_DrivenOntoItsSpotAndStoppedWins()
 	{
-		GameType._curType = GameType.Type.MadOut_CarParking;
+		var player = PlayCarParking();
 		try
 		{
-			var player = Play();
-			var car = CarParkingMission("Park_1", out var mission);
-			player.SetParentControl(car);
-			var spot = mission.GetComponentInChildren<ParkingPoint>().transform;
-			car.SetPosAndRot(spot.position + new Vector3(0, 0.6f, 0), spot.rotation * Quaternion.Euler(0, 20, 0));
-			EngineLoop.Frames(10);
-			Assert.Equal("park_turn_right", GameUI.me.parkingInfo.txt.text);
-			Assert.Null(MissionResultUI.me);
-			car.SetPosAndRot(spot.position + new Vector3(0, 0.6f, 0), spot.rotation);
-			for (int i = 0; i < 100 && !MissionResultUI.me; i++)
+			var car = ParkingCar(player, out var spot);
+			for (int i = 0; i < 1000 && car.body_pos.x < spot.position.x - 0.4f; i++)
+			{
+				Input.SetKey(KeyCode.W, car.body_linear.z < 1.5f);
+				EngineLoop.Frame();
+			}
+			Input.SetKey(KeyCode.W, false);
+			Input.SetKey(KeyCode.S, true);
+			for (int i = 0; i < 200 && car.body_linear.z > 0.05f; i++)
+				EngineLoop.Frame();
+			Input.SetKey(KeyCode.S, false);
+			for (int i = 0; i < 200 && !MissionResultUI.me; i++)
 				EngineLoop.Frame();
 			Assert.Equal("park_stop", GameUI.me.parkingInfo.txt.text);
 			Assert.True(MissionResultUI.me.misComplite.gameObject.activeSelf);
 		}
 		finally
 		{
-			GameType._curType = GameType.Type.Unknow;
+			CarParkingEnd();
 		}
+	}
+
+	// C12: a crash fails it: the user backs the mission's car into the wire pole behind it.
+	[Fact]
+	public void C12_Parking_ACrashFails()
+	{
+		var player = PlayCarParking();
+		try
+		{
+			ParkingCar(player, out _);
+			Input.SetKey(KeyCode.S, true);
+			for (int i = 0; i < 300 && !MissionResultUI.me; i++)
+				EngineLoop.Frame();
+			Input.SetKey(KeyCode.S, false);
+			Assert.True(MissionResultUI.me.misFail.gameObject.activeSelf);
+		}
+		finally
+		{
+			CarParkingEnd();
+		}
+	}
+
+	// C12, A11: a police car that drove off beyond reach goes back to the car pool with its officer, and the parking
+	// mission that then takes it from the pool hands the user an empty car (the officer used to stay in it).
+	[Fact]
+	public void C12_Parking_ThePooledPoliceCarComesWithoutItsOfficer()
+	{
+		var player = PlayCarParking();
+		try
+		{
+			var cars = ControlArray.byType(ControlArray.Type.Car);
+			for (int i = 0; i < 2000 && cars.free_items.Count == 0; i++)
+				EngineLoop.Frame();
+			var pooled = cars.free_items.Single().control;
+			var car = ParkingCar(player, out _);
+			Assert.Same(pooled, car);
+			Assert.Equal(new Control[] { player }, car.child_controls);
+			Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<AI_Police>(), p => p.Control == car);
+		}
+		finally
+		{
+			CarParkingEnd();
+		}
+	}
+
+	// The Car Parking game, as the host starts it with --identifier com.MadOut.CarParking.
+	static PlayerControl PlayCarParking()
+	{
+		Application.identifier = "com.MadOut.CarParking";
+		GameType._curType = GameType.Type.Unknow;
+		return Play();
+	}
+
+	static void CarParkingEnd()
+	{
+		Application.identifier = "com.MadOut.BIG";
+		GameType._curType = GameType.Type.Unknow;	// the app's own type for the tests after
+	}
+
+	// Esc, Events, three presses on the parking mission's tile; the user walks to the car it hands him and gets in (E).
+	static CarControl ParkingCar(PlayerControl player, out Transform spot)
+	{
+		Hold(KeyCode.Escape, 1);
+		Click("Events");
+		EngineLoop.Frame();
+		for (int i = 0; i < 3; i++)
+			Click("Event#3");
+		for (int i = 0; i < 300 && !MissionBase.me; i++)
+		{
+			EngineLoop.Frame();
+			RaceTests.Later(50);
+		}
+		var mis = MissionBase.me.GetComponentInChildren<Mis_Car>();
+		for (int i = 0; i < 20 && !mis.GetCreatedCar(); i++)
+			EngineLoop.Frame();
+		var car = mis.GetCreatedCar();
+		spot = MissionBase.me.GetComponentInChildren<ParkingPoint>().transform;
+		WalkTo(player, car.body_pos, () => (player.body_pos - car.body_pos).magnitude < 2.5f);
+		Hold(KeyCode.E, 1);
+		for (int i = 0; i < 300 && player.InCar.carState != PlayerInCar.CarState.InCar; i++)
+			EngineLoop.Frame();
+		Assert.Same(car, player.parent_control);
+		return car;
 	}
 
 	// C11, C12: the Car Parking game's pallet mission hands the user its forklift: forks lowered, he drives them under

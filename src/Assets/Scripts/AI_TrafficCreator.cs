@@ -139,7 +139,7 @@ public class AI_TrafficCreator : MonoBehaviour
             }
             else
             {
-                if (!traffic.car)
+                if (!traffic.car || !traffic.car.enabled)
                 {
                     _trafficsToCreate.Remove(traffic);
                     return;
@@ -195,7 +195,7 @@ public class AI_TrafficCreator : MonoBehaviour
         }
         else
         {
-            if (!traffic.car)
+            if (!traffic.car || traffic.car.traffic_spawner != spawner)	// gone, or back in the pool (a race start clears the cars near it) and maybe taken again
             {
                 _trafficsToCreate.Remove(traffic);
                 return;
@@ -322,7 +322,7 @@ public class AI_TrafficCreator : MonoBehaviour
             TrafficItem human = CreateOneByType(ControlArray.Type.Human, null);
 
             if (!human) { return; }
-            if (!traffic.car) { return; }
+            if (!traffic.car || traffic.car.traffic_spawner != traffic.spawner) { return; }
 
             traffic.human = human;
 

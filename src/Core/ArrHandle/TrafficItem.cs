@@ -3,7 +3,8 @@ using UnityEngine;
 // A pooled car or character of a ControlArray. Disabling it (MoveToCache, enabled = false, or its object
 // being switched off) gives it back to the pool's free list; holdNotBackToCach keeps the automatic
 // clean-ups (traffic near a point, garage doors, traffic gone far) from taking an item someone holds.
-// Traffic of a spawner goes back by itself once farther from the camera than the spawner's MaxDist.
+// Traffic of a spawner goes back by itself once farther from the camera than the spawner's MaxDist (once placed
+// within it), a car with the AI sitting in it.
 public class TrafficItem : MonoBehaviour
 {
 	internal Control control;
@@ -12,6 +13,8 @@ public class TrafficItem : MonoBehaviour
 	internal bool holdNotBackToCach;
 	// The spawner that counts this item among its traffic.
 	internal TrafficSpawner traffic_spawner;
+	// It has been within the spawner's reach: AI_TrafficCreator places it there a frame or more after taking it.
+	bool placed;
 
 	internal void Init(ControlArray.Type setType, Control setControl, ControlArray.ControlItem setItem)
 	{
@@ -32,9 +35,10 @@ public class TrafficItem : MonoBehaviour
 		if (!traffic_spawner || holdNotBackToCach || !control)
 			return;
 		Vector3 pos = control.body_pos;
-		if (hCamera.GetMinDist(ref pos) < traffic_spawner.MaxDist * 1.1f || isWithUser())
-			return;
-		MoveToCache();
+		if (hCamera.GetMinDist(ref pos) < traffic_spawner.MaxDist * 1.1f)
+			placed = true;
+		else if (placed && !isWithUser())
+			MoveToCache();
 	}
 
 	// The user drives it or sits in it.
@@ -53,6 +57,12 @@ public class TrafficItem : MonoBehaviour
 
 	void OnDisable()
 	{
+		// the AI sitting in it goes back with it (an officer left in a pooled police car sat in the next taker's car)
+		if (control && type == ControlArray.Type.Car)
+			foreach (Control child in control.child_controls.ToArray())
+				if (child && !child.isInputFromUser() && child.GetComponent<TrafficItem>())
+					child.GetComponent<TrafficItem>().MoveToCache();
+		placed = false;
 		// its AI goes with it (an officer's AI left ticking kept hunting and counted as a policeman near the user)
 		if (control && control.input && control.input.type == InputControl.Type.Ai)
 			Destroy(control.input.gameObject);
