@@ -12,8 +12,8 @@ static class Garages
 		Kit.Add<BoxCollider>(go, b =>
 		{
 			b.isTrigger = true;
-			b.size = new Vector3(4, 3, 11);
-			Kit.Set(b, "center", new Vector3(0, 1.5f, 4.5f));	// the door and the garage behind it: the user inside keeps it open
+			b.size = new Vector3(6, 3, 11);
+			Kit.Set(b, "center", new Vector3(0, 1.5f, 4.5f));	// the door and the garage behind it (a metre past its sides): the user inside keeps it open
 		});
 		return Kit.Add<GarageDoor>(go, d =>
 		{
