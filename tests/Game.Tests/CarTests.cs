@@ -128,9 +128,10 @@ public class CarTests : World
 		return UnityEngine.Object.FindObjectsOfType<CarControl>().FirstOrDefault(c => (c.body_pos - place).magnitude < 1.5f);
 	}
 
-	// C9: a car delivered to the player stands beside him, his, with its saved tuning; at a home garage the
-	// player's step into its zone opens the car menu for that garage, the car chosen appears inside, and the door
-	// opens as he walks up to it.
+	// C9: a car delivered to the player stands beside him, his, with its saved tuning; at a home garage (31 m
+	// south of home) the user who walks through its shut door into the zone before it gets the car menu for that
+	// garage there, the car chosen appears inside, and the door opens as he walks back up to it and stays open
+	// while he is inside.
 	[Fact]
 	public void C9_Delivery_CarComesToThePlayerAndToHisGarage()
 	{
@@ -145,15 +146,39 @@ public class CarTests : World
 		Assert.Equal(tuned.carMaterial.body.color, car.carMaterial.body.color);
 
 		var door = GarageDoor.arr.Single();	// the home garage that the city lays
-		player.SetPosAndRot(door.sphere.transform.position, player.body_rot);
+		CarSell.alreadyBuy.Add("Lexi");		// the user's own car
+		var zone = door.sphere.transform.position;
+		Assert.True(WalkTo(player, zone, () => MenuEsc.me && MenuEsc.me.nowSelectCarForGarage == door));
+		Assert.InRange((player.body_pos - zone).magnitude, 0, 1.5f);	// the menu opens as he steps into the zone
+		Click("NextCar");
+		EngineLoop.Frame();
+		Click("UseInGarage");
 		EngineLoop.Frames(3);
-		Assert.Same(door, MenuEsc.me.nowSelectCarForGarage);
-		CarShop_Item.CreateDeliveryCar("Sedan");
 		var inGarage = ControlArray.byType(ControlArray.Type.Car).used_items.Last().control as CarControl;
+		Assert.Equal("Lexi", inGarage.name);
 		Assert.InRange((inGarage.body_pos - door.spawnCarPos.position).magnitude, 0, 1.5f);
-		player.SetPosAndRot(door.transform.position, player.body_rot);
-		EngineLoop.Frames(3);
+		Assert.False(door.isOpendedNow);
+		Assert.True(WalkTo(player, door.transform.position, () => door.isOpendedNow));
 		Assert.True(door.doorAnimator.GetBool("open"));
+		WalkTo(player, inGarage.body_pos, () => (player.body_pos - inGarage.body_pos).magnitude < 3);
+		Assert.True(door.isOpendedNow);
+	}
+
+	// Walks the player (W held) towards a point, the mouse turning the camera to it, until the condition holds.
+	static bool WalkTo(PlayerControl player, Vector3 to, Func<bool> until)
+	{
+		Input.SetKey(KeyCode.W, true);
+		for (int i = 0; i < 1000 && !until(); i++)
+		{
+			Vector3 ahead = player.cur_cam_dir * Vector3.forward, way = to - player.body_pos;
+			ahead.y = way.y = 0;
+			Input.SetAxis("Mouse X", Mathf.Clamp(Vector3.SignedAngle(ahead, way, Vector3.up) * 0.2f, -5, 5));
+			EngineLoop.Frame();
+		}
+		Input.SetAxis("Mouse X", 0);
+		Input.SetKey(KeyCode.W, false);
+		EngineLoop.Frame();
+		return until();
 	}
 
 	// C10: beside a car, a tap of E takes the player to its wheel (the enter clip's end seats him: the car is
@@ -207,32 +232,117 @@ public class CarTests : World
 		Assert.Equal(351f, fork.rootPitch.localRotation.eulerAngles.x, 1);
 	}
 
-	// C12: the Car Parking game's parking mission: its spot tells the driver of the mission's car how to park (turn,
-	// come closer, stop); once the car stands still in it straight and centred, the mission is won.
+	// C12: the Car Parking game's parking mission (Events, its third tile): the user walks to its car, gets in with E
+	// and drives it onto its spot 10 m ahead; once it stands there still, straight and centred, the mission is won.
 	[Fact]
-	public void C12_Parking_StandingStraightInTheSpotWins()
+	public void C12_Parking_DrivenOntoItsSpotAndStoppedWins()
 	{
-		GameType._curType = GameType.Type.MadOut_CarParking;
+		var player = PlayCarParking();
 		try
 		{
-			var player = Play();
-			var car = CarParkingMission("Park_1", out var mission);
-			player.SetParentControl(car);
-			var spot = mission.GetComponentInChildren<ParkingPoint>().transform;
-			car.SetPosAndRot(spot.position + new Vector3(0, 0.6f, 0), spot.rotation * Quaternion.Euler(0, 20, 0));
-			EngineLoop.Frames(10);
-			Assert.Equal("park_turn_right", GameUI.me.parkingInfo.txt.text);
-			Assert.Null(MissionResultUI.me);
-			car.SetPosAndRot(spot.position + new Vector3(0, 0.6f, 0), spot.rotation);
-			for (int i = 0; i < 100 && !MissionResultUI.me; i++)
+			var car = ParkingCar(player, out var spot);
+			for (int i = 0; i < 1000 && car.body_pos.x < spot.position.x - 0.4f; i++)
+			{
+				Input.SetKey(KeyCode.W, car.body_linear.z < 1.5f);
+				EngineLoop.Frame();
+			}
+			Input.SetKey(KeyCode.W, false);
+			Input.SetKey(KeyCode.S, true);
+			for (int i = 0; i < 200 && car.body_linear.z > 0.05f; i++)
+				EngineLoop.Frame();
+			Input.SetKey(KeyCode.S, false);
+			for (int i = 0; i < 200 && !MissionResultUI.me; i++)
 				EngineLoop.Frame();
 			Assert.Equal("park_stop", GameUI.me.parkingInfo.txt.text);
 			Assert.True(MissionResultUI.me.misComplite.gameObject.activeSelf);
 		}
 		finally
 		{
-			GameType._curType = GameType.Type.Unknow;
+			CarParkingEnd();
 		}
+	}
+
+	// C12: a crash fails it: the user backs the mission's car into the wire pole behind it.
+	[Fact]
+	public void C12_Parking_ACrashFails()
+	{
+		var player = PlayCarParking();
+		try
+		{
+			ParkingCar(player, out _);
+			Input.SetKey(KeyCode.S, true);
+			for (int i = 0; i < 300 && !MissionResultUI.me; i++)
+				EngineLoop.Frame();
+			Input.SetKey(KeyCode.S, false);
+			Assert.True(MissionResultUI.me.misFail.gameObject.activeSelf);
+		}
+		finally
+		{
+			CarParkingEnd();
+		}
+	}
+
+	// C12, A11: a police car that drove off beyond reach goes back to the car pool with its officer, and the parking
+	// mission that then takes it from the pool hands the user an empty car (the officer used to stay in it).
+	[Fact]
+	public void C12_Parking_ThePooledPoliceCarComesWithoutItsOfficer()
+	{
+		var player = PlayCarParking();
+		try
+		{
+			var cars = ControlArray.byType(ControlArray.Type.Car);
+			for (int i = 0; i < 2000 && cars.free_items.Count == 0; i++)
+				EngineLoop.Frame();
+			var pooled = cars.free_items.Single().control;
+			var car = ParkingCar(player, out _);
+			Assert.Same(pooled, car);
+			Assert.Equal(new Control[] { player }, car.child_controls);
+			Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<AI_Police>(), p => p.Control == car);
+		}
+		finally
+		{
+			CarParkingEnd();
+		}
+	}
+
+	// The Car Parking game, as the host starts it with --identifier com.MadOut.CarParking.
+	static PlayerControl PlayCarParking()
+	{
+		Application.identifier = "com.MadOut.CarParking";
+		GameType._curType = GameType.Type.Unknow;
+		return Play();
+	}
+
+	static void CarParkingEnd()
+	{
+		Application.identifier = "com.MadOut.BIG";
+		GameType._curType = GameType.Type.Unknow;	// the app's own type for the tests after
+	}
+
+	// Esc, Events, three presses on the parking mission's tile; the user walks to the car it hands him and gets in (E).
+	static CarControl ParkingCar(PlayerControl player, out Transform spot)
+	{
+		Hold(KeyCode.Escape, 1);
+		Click("Events");
+		EngineLoop.Frame();
+		for (int i = 0; i < 3; i++)
+			Click("Event#3");
+		for (int i = 0; i < 300 && !MissionBase.me; i++)
+		{
+			EngineLoop.Frame();
+			RaceTests.Later(50);
+		}
+		var mis = MissionBase.me.GetComponentInChildren<Mis_Car>();
+		for (int i = 0; i < 20 && !mis.GetCreatedCar(); i++)
+			EngineLoop.Frame();
+		var car = mis.GetCreatedCar();
+		spot = MissionBase.me.GetComponentInChildren<ParkingPoint>().transform;
+		WalkTo(player, car.body_pos, () => (player.body_pos - car.body_pos).magnitude < 2.5f);
+		Hold(KeyCode.E, 1);
+		for (int i = 0; i < 300 && player.InCar.carState != PlayerInCar.CarState.InCar; i++)
+			EngineLoop.Frame();
+		Assert.Same(car, player.parent_control);
+		return car;
 	}
 
 	// C11, C12: the Car Parking game's pallet mission hands the user its forklift: forks lowered, he drives them under
