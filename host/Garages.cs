@@ -1,5 +1,5 @@
-// The player's home garage in the city (scene data): the door's zone (the door and the garage behind it), the sphere before it where the user's step
-// opens the car menu for this garage, the place where the chosen or delivered car appears and the box checked
+// The player's home garage in the city (scene data): the door's animator and its clips' events, the door's zone
+// (the door and the garage behind it), the sphere before it where the user's step opens the car menu for this garage, the place where the chosen or delivered car appears and the box checked
 // for cars left inside when the door shuts.
 using UnityEngine;
 
@@ -18,9 +18,18 @@ static class Garages
 		return Kit.Add<GarageDoor>(go, d =>
 		{
 			d.door = Kit.Child(go, "Door").transform;
-			d.doorAnimator = Kit.Add<Animator>(d.door.gameObject);
-			d.openSound = Kit.Add<AudioSource>(go);
+			d.doorAnimator = Kit.Add<Animator>(go);
+			// the door's clips and their events: opening (its sound, then fully open), closing (its sound, then shut: cars left inside go)
+			foreach (var (state, time, method) in new[] { ("open=1", 0f, "DoorStartOpen"), ("open=1", 1f, "DoorFullOppened"), ("close=1", 0f, "DoorStartClose"), ("close=1", 1f, "DoorFullClosed") })
+			{
+				var e = go.AddComponent<ClipEvent>();
+				e.state = new[] { state };
+				e.time = time;
+				e.method = method;
+			}
+			d.openSound = Kit.Add<AudioSource>(go, a => a.clip = AudioClip.Create("DoorOpen", 44100, 1, 44100, false));
 			d.closeSound = go.AddComponent<AudioSource>();
+			d.closeSound.clip = AudioClip.Create("DoorClose", 44100, 1, 44100, false);
 			d.spawnCarPos = Kit.Child(go, "SpawnCar").transform;
 			d.spawnCarPos.localPosition = new Vector3(0, 0, 6);
 			d.removeWhoInsideBox = Kit.Child(go, "Inside").transform;

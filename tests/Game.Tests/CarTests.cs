@@ -160,6 +160,8 @@ public class CarTests : World
 		Assert.False(door.isOpendedNow);
 		Assert.True(WalkTo(player, door.transform.position, () => door.isOpendedNow));
 		Assert.True(door.doorAnimator.GetBool("open"));
+		EngineLoop.Frame();
+		Assert.True(door.openSound.isPlaying);	// the opening clip's event
 		WalkTo(player, inGarage.body_pos, () => (player.body_pos - inGarage.body_pos).magnitude < 3);
 		Assert.True(door.isOpendedNow);
 	}
