@@ -36,7 +36,8 @@ static class Sounds
 		});
 	}
 
-	// Scene "Sound": birds by day and crickets by night around the city, and the waves of the far shore by day.
+	// Scene "Sound": birds by day and crickets by night around the city, and the waves of the far shore by day;
+	// a dog in a yard by home that barks now and then (TimeSound: every 3 to 6 s of game time), quiet at night.
 	internal static void Lay()
 	{
 		var go = Kit.Obj("Ambience");
@@ -44,6 +45,19 @@ static class Sounds
 		Item(go, "Crickets", WeatherType.Night, FrequencyType.Often, new Vector3(60, 1, 80));
 		Item(go, "Waves", WeatherType.Day, FrequencyType.Often, new Vector3(600, 0, -600));
 		Item(go, "Birds", WeatherType.Day, FrequencyType.Often, new Vector3(-60, 5, -80));
+		var dog = Kit.Obj("Dog");
+		dog.transform.position = City.home + new Vector3(-10, 0, 10);
+		var bark = Kit.Child(dog, "Bark");
+		Kit.Add<TimeSound>(dog, t =>
+		{
+			t.minMaxTime = new Vector2(3000, 6000);
+			t.GameObjectSound = bark;
+			t.SoundSource = Kit.Add<AudioSource>(bark, a =>
+			{
+				a.playOnAwake = false;
+				a.clip = AudioClip.Create("Bark", 44100, 1, 44100, false);
+			});
+		});
 	}
 
 	static void Item(GameObject parent, string name, WeatherType weather, FrequencyType frequency, Vector3 pos)

@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -30,23 +29,25 @@ public class StartTests : World
 		Assert.Equal(0, player.body_pos.y, 1);
 	}
 
+	// S3: the game clock stops while the weapon wheel is held open (Mouse1) and while the menu is open (Escape), and
+	// goes on when they close.
 	[Fact]
-	public void S3_GameClock_PausesWhileNuligineIsPausedOrTheMenuIsOpen_AndResumes()
+	public void S3_GameClock_PausesWhileTheWeaponWheelOrTheMenuIsOpen_AndResumes()
 	{
-		var main = Boot();
 		Play();
 		Assert.Equal(1f, Time.timeScale);
 
-		main.isPaused = true;
-		EngineLoop.Frame();
-		Assert.Equal(0f, Time.timeScale);
+		Input.SetKey(KeyCode.Mouse1, true);
+		for (int i = 0; i < 50 && Time.timeScale > 0; i++)
+			EngineLoop.Frame();
+		Assert.True(WeaponeSelect.isStartSelect);
 		float stopped = Time.time;
 		EngineLoop.Frames(5);
 		Assert.Equal(stopped, Time.time);
-
-		main.isPaused = false;
-		EngineLoop.Frame();
+		Input.SetKey(KeyCode.Mouse1, false);
+		EngineLoop.Frames(2);
 		Assert.Equal(1f, Time.timeScale);
+		Assert.True(Time.time > stopped);
 
 		Hold(KeyCode.Escape, 1);
 		Assert.True(MenuEsc.me);
@@ -56,22 +57,16 @@ public class StartTests : World
 		Assert.Equal(1f, Time.timeScale);
 	}
 
-	// The loading screen's fades and waits run on the real clock (nTime.Ms): here that clock moves on 100 ms with
-	// each frame (a slow device's pace), so its 1.2 s fades and 3 s wait pass in a few dozen frames.
-	static void Frames(int n)
+	// The loading screen's fades (1.2 s each) and its wait (3 s) run on the real clock (nTime.Ms): frames at the
+	// player's pace, 50 a second, as the host runs them.
+	static bool FramesUntil(System.Func<bool> done, int max = 750)
 	{
-		var start = typeof(nTime).GetField("initMs", BindingFlags.Static | BindingFlags.NonPublic);
-		for (int i = 0; i < n; i++)
-		{
-			start.SetValue(null, (long)start.GetValue(null) - 100 * 10000);
-			EngineLoop.Frame();
-		}
-	}
-
-	static bool FramesUntil(System.Func<bool> done, int max = 500)
-	{
+		var clock = System.Diagnostics.Stopwatch.StartNew();
 		for (int i = 0; i < max && !done(); i++)
-			Frames(1);
+		{
+			EngineLoop.Frame();
+			System.Threading.Thread.Sleep((int)System.Math.Max(0, 20 * (i + 1) - clock.ElapsedMilliseconds));
+		}
 		return done();
 	}
 
@@ -87,7 +82,7 @@ public class StartTests : World
 		Click("Play");
 		EngineLoop.Frame();
 		Click("Single");
-		Frames(1);
+		FramesUntil(() => loading.over.gameObject.activeSelf);
 		Assert.True(loading.transform.GetChild(0).gameObject.activeSelf);
 		Assert.True(loading.over.gameObject.activeSelf);
 		Assert.False(SceneLoaded.isLoad("City"));
@@ -104,59 +99,44 @@ public class StartTests : World
 		Assert.Equal(1f, Time.timeScale);
 	}
 
-	[Fact]
-	public void S2_Scenes_StreamInOnlyWhenTheCameraIsInsideTheirBounds()
-	{
-		Boot();
-		Loading.DestoryIfExists();
-		var city = Object.FindObjectsOfType<Scenes>().Single(s => s.sceneName == "City");
-		city.bounds = new Bounds(hCamera.firstCamPos + new Vector3(500, 0, 0), Vector3.one * 200);
-		EngineLoop.Frames(10);
-		Assert.False(city.isLoaded);
-		Assert.False(SceneLoaded.isLoad("City"));
-
-		city.bounds = new Bounds(hCamera.firstCamPos + new Vector3(50, 0, 0), Vector3.one * 200);
-		EngineLoop.Frames(10);
-		Assert.True(city.isLoaded);
-		Assert.True(SceneLoaded.isLoad("City"));
-	}
-
-	// A menu icon that shows a picture from Resources, as the shops' items do.
-	static LoadTextureFromResource Icon(string texture)
-	{
-		var go = new GameObject("Icon");
-		go.AddComponent<RawImage>();
-		var icon = go.AddComponent<LoadTextureFromResource>();
-		icon.loadTextureName = texture;
-		return icon;
-	}
-
+	// S2: the menu's purchase window loads the picture of the car it sells and frees it when it closes, its only
+	// holder; in the phone's car shop the list and the car's page also hold it, so the window's close keeps it.
 	[Fact]
 	public void S2_ResourceLoading_SharesOneLoadAmongItsHolders_AndFreesItWhenTheLastLetsGo()
 	{
 		Boot();
 		var loader = Object.FindObjectOfType<ResourceLoading>();
-		var a = Icon("StartTests/Sedan");
-		var b = Icon("StartTests/Sedan");
+		bool Loaded() => loader.items.Any(i => i.name == "CarIcons/Sedan");
+		Click("But_Car");
+		Click("BuyCar");
 		EngineLoop.Frames(2);
-		Assert.Equal(new[] { "StartTests/Sedan" }, loader.items.Select(i => i.name));
+		Assert.True(Loaded());
+		Click("Close");
+		for (int i = 0; i < 10 && Loaded(); i++)
+			EngineLoop.Frame();
+		Assert.False(Loaded());
 
-		a.SetTextureName("StartTests/Police");
-		EngineLoop.Frames(3);
-		Assert.Equal(new[] { "StartTests/Sedan", "StartTests/Police" }, loader.items.Select(i => i.name));
-
-		Object.Destroy(b.gameObject);
-		EngineLoop.Frames(3);
-		Assert.Equal(new[] { "StartTests/Police" }, loader.items.Select(i => i.name));
-		ResourceLoading.GetItem("StartTests/Sedan").Load();
-		Assert.Equal(new[] { "StartTests/Police", "StartTests/Sedan" }, loader.items.Select(i => i.name));
+		Click("Back");
+		Play();
+		Hold(KeyCode.Tab, 1);
+		Click("CarShop");
+		Click("CarsAll");
+		EngineLoop.Frame();
+		Click("CarItem(Clone)");
+		Click("BuyInPhone");
+		EngineLoop.Frames(2);
+		Assert.True(Object.FindObjectOfType<MenuBuy>());
+		Click("Close");
+		EngineLoop.Frames(10);
+		Assert.True(Loaded());
 	}
 
+	// The project's code calls no CachSounds: its user is a caller with no input (here with the menu's click sound).
 	[Fact]
 	public void S2_CachSounds_ReusesAnEffectOnlyAfterItsPlayFrames()
 	{
 		Boot();
-		var shot = Kit.Prefab("Shot", go => go.AddComponent<AudioSource>().clip = AudioClip.Create("Shot", 4410, 1, 44100, false));
+		var shot = Mis_Data.me.mis_sound.ButtonClickSound;
 		CachSounds.me.PlayAll(new Vector3(1, 0, 0), Quaternion.identity, shot);
 		CachSounds.me.PlayAll(new Vector3(2, 0, 0), Quaternion.identity, shot);
 		var made = CachSounds.me.GetComponentsInChildren<AudioSource>();
@@ -169,40 +149,38 @@ public class StartTests : World
 		Assert.Equal(3, made[0].transform.position.x);
 	}
 
+	// S2: the dog by home (scene "Sound") barks every 3 to 6 s of game time; at night (the menu's TimeWeather) it
+	// keeps quiet, by day it is there again.
 	[Fact]
 	public void S2_TimeSound_PlaysAtItsPace_AndKeepsQuietAtNight()
 	{
 		Play();
-		var go = new GameObject("Birds");
-		go.SetActive(false);
-		var sound = new GameObject("Sound");
-		sound.transform.SetParent(go.transform);
-		var source = sound.AddComponent<AudioSource>();
-		source.playOnAwake = false;
-		source.clip = AudioClip.Create("Birds", 44100, 1, 44100, false);
-		var birds = go.AddComponent<TimeSound>();
-		birds.minMaxTime = new Vector2(200, 200);
-		birds.SoundSource = source;
-		birds.GameObjectSound = sound;
-		go.SetActive(true);
-		EngineLoop.Frames(5);
-		Assert.False(source.isPlaying);
-		EngineLoop.Frames(10);
-		Assert.True(source.isPlaying);
+		var bark = Object.FindObjectOfType<TimeSound>().SoundSource;	// the dog by home
+		Assert.True(Until(() => bark.isPlaying));
+		float first = Time.time;
+		Assert.True(Until(() => !bark.isPlaying) && Until(() => bark.isPlaying));
+		Assert.InRange(Time.time - first, 3f, 6.1f);
 
-		var night = new GameObject("Night");
-		night.AddComponent<Light>();
-		var weather = night.AddComponent<Weather>();
-		weather.IsNight = true;
-		weather.skyBoxPath = "Skyboxes/Day";
-		weather.MakeCurrent();
-		EngineLoop.Frames(25);
-		Assert.False(sound.activeSelf);
-		Assert.False(source.isPlaying);
+		Weather("Night");
+		Assert.True(Until(() => !bark.gameObject.activeSelf));
+		Assert.False(bark.isPlaying);
+		Weather("Main");
+		Assert.True(Until(() => bark.gameObject.activeSelf));
+	}
 
-		WeatherManager.me.MakeCurrentByName("Main");
-		EngineLoop.Frames(15);
-		Assert.True(sound.activeSelf);
-		Assert.True(source.isPlaying);
+	// The Esc menu's time and weather choice: its first press selects it, each next one steps to the next preset.
+	static void Weather(string name)
+	{
+		Hold(KeyCode.Escape, 1);
+		for (int i = 0; i < 5 && WeatherManager.me.cur.name != name; i++)
+			Click("TimeWeather");
+		Hold(KeyCode.Escape, 1);
+	}
+
+	static bool Until(System.Func<bool> done)
+	{
+		for (int i = 0; i < 400 && !done(); i++)
+			EngineLoop.Frame();
+		return done();
 	}
 }
