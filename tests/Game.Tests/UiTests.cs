@@ -1,35 +1,10 @@
 using System.Linq;
 using UnityEngine;
-using UnityEngine.Audio;
 using UnityEngine.UI;
 using Xunit;
 
 public class UiTests : World
 {
-	// Scene "Misc": the main object and the Settings object with its localization table and mixer links.
-	static Settings LaySettings()
-	{
-		var root = Kit.Obj("Nuligine");
-		Kit.Add<Nuligine>(root);
-		Kit.Add<DownloadAssetBundle>(root);
-		var mixer = new AudioMixer();
-		var links = Kit.Add<AudioMixerLinks>(Kit.Child(root, "Links"), l =>
-		{
-			l.master = new AudioMixerGroup { name = "Master", audioMixer = mixer };
-			l.effects = new AudioMixerGroup { name = "Effects", audioMixer = mixer };
-			l.music = new AudioMixerGroup { name = "Music", audioMixer = mixer };
-			l.carEngine = new AudioMixerGroup { name = "CarEngine", audioMixer = mixer };
-			l.menuMusic = new AudioMixerGroup { name = "MenuMusic", audioMixer = mixer };
-		});
-		var s = Kit.Add<Settings>(Kit.Child(root, "Settings"), x =>
-		{
-			x.LocalizationXml = Resources.Load<TextAsset>("Localization");
-			x.links = links;
-		});
-		root.SetActive(true);
-		return s;
-	}
-
 	static float MasterDb()
 	{
 		Settings.me.links.master.audioMixer.GetFloat("Master", out float db);
@@ -66,8 +41,8 @@ public class UiTests : World
 	[Fact]
 	public void U3_Settings_CrashGuardFallsBackToFastest()
 	{
-		PlayerPrefs.SetInt("maybe_bad_settings", 1);
-		LaySettings();
+		PlayerPrefs.SetInt("maybe_bad_settings", 1);	// the mark that a start which crashed left behind
+		Boot();
 		Assert.Equal("Fastest", SettingsValues.me.render.quality.GetValue());
 		Assert.False(QualitySettings.softParticles);
 		Assert.Contains("Quality=\"Fastest\"", PlayerPrefs.GetString("Settings"));
@@ -76,76 +51,42 @@ public class UiTests : World
 		Assert.False(PlayerPrefs.HasKey("maybe_bad_settings"));
 	}
 
-	// A menu text that Localize translates (as the menus' Text objects carry it).
-	static Text LayText(string text)
-	{
-		var go = Kit.Obj("Label");
-		go.AddComponent<RectTransform>();
-		var t = Kit.Add<Text>(go, x => x.text = text);
-		Kit.Add<Localize>(go);
-		go.SetActive(true);
-		return t;
-	}
-
+	// U12: the Settings page's Language, pressed twice, turns the menu to Russian: a page's title, a text of keys
+	// among numbers (the events page's closed chapter) and the question before leaving; a text that the table lacks
+	// (the key page's Camera) stays as it is.
 	[Fact]
-	public void U12_Localization_TranslatesTextsAndFollowsTheLanguageSetting()
-	{
-		LaySettings();
-		var label = LayText("#[Shop]: 5 #[Coins]");
-
-		Assert.Equal("Shop: 5 Coins", label.text);
-		SettingsValues.me.user.language.SetValue("ru");
-		Assert.Equal("Магазин: 5 Монеты", label.text);
-		Assert.Equal("Починить машину", LocalizationManager.me.KeyToString("FixCar"));
-	}
-
-	// U12: the menu's own texts have their keys: in Russian the question before leaving and a page's title are translated.
-	[Fact]
-	public void U12_Localization_TheMenusTextsAreTranslated()
+	public void U12_Localization_TheLanguageSettingTranslatesTheMenusTexts()
 	{
 		Boot();
-		SettingsValues.me.user.language.SetValue("ru");
+		Click("Settings");
+		EngineLoop.Frame();
+		Assert.Equal("Settings", MenuTopPanel.me.cur_gruop_txt.ui.text);
+		Click("Language");
+		Click("Language");
+		Assert.Equal("ru", SettingsValues.me.user.language.GetValue());
+		Assert.Equal("Настройки", MenuTopPanel.me.cur_gruop_txt.ui.text);
+		Click("Keys");
+		EngineLoop.Frame();
+		Assert.Equal("Camera", Object.FindObjectsOfType<MenuSettingBut>().First(b => b.name == "Camera").text.ui.text);
+		Click("Back");
+		Click("Back");
+		Click("Events");
+		EngineLoop.Frame();
+		Click("NextChapter");
+		Assert.Equal("Глава 2 Закрыта", Object.FindObjectOfType<UI_Events>().chapterClosedTxt.ui.text);
+		Click("Back");
 		Click("Exit");
 		EngineLoop.Frame();
 		Assert.Equal("Выйти из игры", Object.FindObjectOfType<AskBoxUI>().msg.ui.text);
-		Click("No");
-		Click("Settings");
-		EngineLoop.Frame();
-		Assert.Equal("Настройки", MenuTopPanel.me.cur_gruop_txt.ui.text);
 	}
 
-	// Keys the table lacks show as the bare key; a whole text is a key; a language the table lacks falls back to the first.
+	// A saved language that the table lacks (settings of another build) falls back to the table's first.
 	[Fact]
-	public void U12_Localization_UnknownKeysAndLanguages()
+	public void U12_Localization_ASavedLanguageTheTableLacksFallsBackToTheFirst()
 	{
-		LaySettings();
-		Assert.Equal("Fix Car / nokey", LayText("#[FixCar] / #[nokey]").text);
-		Assert.Equal("Fix Car", LayText("FixCar").text);
-		Assert.Equal("Unknown", LayText("Unknown").text);
-
-		SettingsValues.me.user.language.SetValue("de");
+		PlayerPrefs.SetString("Settings", "<Settings><User Language=\"de\" /></Settings>");
+		Boot();
 		Assert.Equal("en", SettingsValues.me.user.language.GetValue());
-	}
-
-	// The menu's click sound, as the mission data of the main scene holds it.
-	static AudioSource LayClickSound()
-	{
-		var go = Kit.Obj("Mis_Data");
-		var sound = Kit.Child(go, "ButtonClick");
-		sound.AddComponent<AudioSource>().clip = AudioClip.Create("click", 44100, 1, 44100, false);
-		Kit.Add<Mis_Data>(go, d => d.mis_sound.ButtonClickSound = sound);
-		go.SetActive(true);
-		return sound.GetComponent<AudioSource>();
-	}
-
-	static MenuButtonEvent LayButton(GameObject menu, string name, System.Action onClick)
-	{
-		var go = Kit.Child(menu, name);
-		go.AddComponent<RectTransform>().sizeDelta = new Vector2(300, 60);
-		go.AddComponent<Image>();
-		var b = Kit.Add<MenuButtonEvent>(go, x => x.OnClickEvent = new UnityEngine.Events.UnityEvent());
-		b.OnClickEvent.AddListener(() => onClick());
-		return b;
 	}
 
 	// Where a UI object is on the screen.
@@ -165,31 +106,24 @@ public class UiTests : World
 		EngineLoop.Frame();
 	}
 
+	// U2: on the menu, a mouse click selects the time and weather choice (with the click sound), Return steps it,
+	// UpArrow moves the focus to the button above it (Shop) and Return opens that page.
 	[Fact]
 	public void U2_Menu_MouseClicksAButtonAndKeysMoveTheFocus()
 	{
-		LaySettings();
-		LayClickSound();
-		var menu = Kit.Obj("Menu");
-		menu.AddComponent<RectTransform>();
-		menu.AddComponent<Canvas>();
-		Kit.Add<MenuFocusManager>(menu);
-		Kit.Add<MenuGroup>(menu);
-		int cars = 0, guns = 0;
-		var carsButton = LayButton(menu, "Cars", () => cars++);
-		var gunsButton = LayButton(menu, "Guns", () => guns++);
-		menu.SetActive(true);
-		EngineLoop.Frames(2);
-		Assert.True(Center(gunsButton).y < Center(carsButton).y);
-
-		Click(Center(carsButton));
-		Assert.Equal(1, cars);
+		Boot();
+		var choice = Object.FindObjectsOfType<MenuButton>().Single(b => b.name == "TimeWeather");
+		Click(Center(choice));
+		Assert.Same(choice, MenuEsc.me.GetComponent<MenuFocusManager>().curActive);
 		Assert.Contains(CachParticles.me.GetComponentsInChildren<AudioSource>(), a => a.isPlaying);
+		Assert.Equal("Main", WeatherManager.me.cur.name);
 
-		Hold(KeyCode.DownArrow, 1);
 		Hold(KeyCode.Return, 1);
-		Assert.Equal((1, 1), (cars, guns));
-		Assert.Same(gunsButton, menu.GetComponent<MenuFocusManager>().curActive);
+		Assert.Equal("Day", WeatherManager.me.cur.name);
+		Hold(KeyCode.UpArrow, 1);
+		Assert.Equal("Shop", MenuEsc.me.GetComponent<MenuFocusManager>().curActive.name);
+		Hold(KeyCode.Return, 1);
+		Assert.IsType<MenuShop>(MenuTopPanel.me.cur);
 	}
 
 	static void Touch(Vector2 at, TouchPhase phase, int tapCount = 1)
@@ -228,20 +162,15 @@ public class UiTests : World
 	}
 
 	// A triple tap at the top centre opens the layout editor; a button dragged there and "Done" is saved and
-	// the next HUD lays it there; "Cancel" puts back a move; "Default" goes back to the shipped layout.
+	// the next start's HUD lays it there; "Cancel" puts back a move; "Default" goes back to the shipped layout.
 	[Fact]
 	public void U6_TouchsEdit_LayoutIsSavedAndLoadsBack()
 	{
 		Play();
-		GameUI.me.UpTouchsIfNeed(true);
-		var touchs = GameUI.me.touchs;
-		var top = new Vector2(Screen.width / 2, Screen.height * 0.9f);
-		Touch(top, TouchPhase.Began, 3);
-		Touch(top, TouchPhase.Ended, 3);
+		TripleTapAtTheTop();
 		Assert.True(TouchsEdit.isOpen);
 		Assert.Equal(0f, Time.timeScale);
-
-		var walk = touchs.buts.First(b => b.but == InputBut.But.Human_Walk);
+		var walk = GameUI.me.touchs.buts.First(b => b.but == InputBut.But.Human_Walk);
 		Drag(Center(walk), new Vector2(Screen.width * 0.5f, Screen.height * 0.5f));
 		Click("Show");
 		Click("Done");
@@ -249,23 +178,38 @@ public class UiTests : World
 		Assert.Equal(0.5f, walk.pos.x, 2);
 		Assert.Contains("Human_Walk x=\"0.5", PlayerPrefs.GetString("Touchs"));
 
-		Object.Destroy(touchs.gameObject);
-		EngineLoop.Frame();
-		GameUI.me.UpTouchsIfNeed(true);
+		EngineLoop.Reset();
+		Play();
+		TripleTapAtTheTop();
 		walk = GameUI.me.touchs.buts.First(b => b.but == InputBut.But.Human_Walk);
 		Assert.Equal(0.5f, walk.pos.x, 2);
-		GameUI.me.touchs.StartEdit();
 		Drag(Center(walk), new Vector2(Screen.width * 0.3f, Screen.height * 0.5f));
 		Assert.Equal(0.3f, walk.pos.x, 2);
 		Click("Show");
 		Click("Cancel");
 		Assert.Equal(0.5f, walk.pos.x, 2);
-		GameUI.me.touchs.StartEdit();
+		TripleTapAtTheTop();
+		Assert.True(TouchsEdit.isOpen);
 		Click("Show");
 		Click("Default");
 		Assert.False(TouchsEdit.isOpen);
 		Assert.Equal(0.89f, walk.pos.x, 2);
 		Assert.False(PlayerPrefs.HasKey("Touchs"));
+	}
+
+	// The first touch shows the touch HUD; a triple tap at the top centre opens its layout editor.
+	static void TripleTapAtTheTop()
+	{
+		var top = new Vector2(Screen.width / 2, Screen.height * 0.9f);
+		for (int i = 0; i < 20 && !TouchsEdit.isOpen; i++)
+		{
+			Touch(top, TouchPhase.Began, 3);
+			Touch(top, TouchPhase.Ended, 3);
+			Input.SetTouches();
+			EngineLoop.Frame();
+			if (!TouchsEdit.isOpen)
+				System.Threading.Thread.Sleep(50);	// the HUD takes a triple tap once in half a second of the real clock
+		}
 	}
 
 	static void Drag(Vector2 from, Vector2 to)
@@ -297,7 +241,6 @@ public class UiTests : World
 		Assert.Equal(1f, input.buts.GetVertical());
 	}
 
-	// Keys do not reach the player while a menu is open or the input is blocked.
 	// U5: the game started in VR (its command line's -vrmode:Cardboard): Play and Single bring its VR user, the human
 	// Girl02, at home; W walks her.
 	[Fact]
@@ -311,24 +254,20 @@ public class UiTests : World
 		}
 	}
 
+	// Keys do not reach the player while the menu is open (a mission's input block is P19's).
 	[Fact]
-	public void U5_Input_BlockedUnderTheMenuAndByDisablePlayerInput()
+	public void U5_Input_KeysDoNotReachThePlayerUnderTheMenu()
 	{
 		Play();
-		var input = InputControl.GetFirstUser();
 		var slot = Cam.me.cur_slot.type;
-		MenuEsc.OpenIt();
-		EngineLoop.Frame();
+		Hold(KeyCode.Escape, 1);
+		Assert.True(MenuEsc.me);
 		Hold(KeyCode.C, 1);
+		Hold(KeyCode.Escape, 1);
+		Assert.False(MenuEsc.me);
 		Assert.Equal(slot, Cam.me.cur_slot.type);
-		MenuEsc.me.gameObject.SetActive(false);
-
-		var block = new GameObject("Block").AddComponent<DisablePlayerInput>();
-		EngineLoop.Frame();
-		Input.SetKey(KeyCode.W, true);
-		EngineLoop.Frame();
-		Input.SetKey(KeyCode.W, false);
-		Assert.Equal(0f, input.buts.GetVertical());
+		Hold(KeyCode.C, 1);
+		Assert.NotEqual(slot, Cam.me.cur_slot.type);
 	}
 
 	[Fact]
@@ -341,9 +280,12 @@ public class UiTests : World
 		EngineLoop.Frame();
 		Click("Camera");
 		Click("Camera");	// "Press Button"
-		EngineLoop.Frames(7);
-		Hold(KeyCode.V, 1);
 		var camera = Object.FindObjectsOfType<MenuSettingBut>().First(b => b.name == "Camera");
+		Input.SetKey(KeyCode.V, true);
+		for (int i = 0; i < 30 && camera.GetValue() != "V"; i++)
+			EngineLoop.Frame();
+		Input.SetKey(KeyCode.V, false);
+		EngineLoop.Frame();
 		Assert.Equal("V", camera.GetValue());
 		Assert.Contains("Camera=\"V\"", PlayerPrefs.GetString("Settings"));
 		Click("Back");
@@ -373,13 +315,11 @@ public class UiTests : World
 			EngineLoop.Frame();
 		Assert.Equal("Pad", JoyStick.instances.Single().name);
 		var from = player.body_pos;
-		Input.SetAxis("J1_Axis_2", -1);
+		Input.SetAxis("J1_Axis_2", 1);	// back, away from the street north of home
 		EngineLoop.Frames(50);
 		Input.SetAxis("J1_Axis_2", 0);
 		Assert.True((player.body_pos - from).magnitude > 2);
-		var car = CarWorld.Car();
-		car.SetPosAndRot(player.body_pos + new Vector3(3, 0, 0), player.body_rot);
-		EngineLoop.Frames(5);
+		var car = PoolCar(player.body_pos + new Vector3(3, 0, 0));
 		Hold((KeyCode)System.Enum.Parse(typeof(KeyCode), "Joystick1Button3"), 1);
 		for (int i = 0; i < 300 && player.parent_control != car; i++)
 			EngineLoop.Frame();
@@ -390,8 +330,6 @@ public class UiTests : World
 	public void U7_Cam_FollowsThePlayerTurnsWithTheMouseAndGoesFirstPerson()
 	{
 		var player = Play();
-		if (!Cam.me.GetComponent<CamApply>())
-			Cam.me.gameObject.AddComponent<CamApply>();	// the camera rig's script that puts the view on the real camera
 		var cam = Cam.me.unityCam.transform;
 		Hold(KeyCode.W, 50);
 		Vector3 behind = cam.position - player.body_pos;
@@ -406,7 +344,8 @@ public class UiTests : World
 		Assert.True(Vector3.Angle(look, cam.forward) > 45);
 
 		Hold(KeyCode.C, 1);
-		EngineLoop.Frames(30);
+		for (int i = 0; i < 100 && (cam.position - player.body_pos).y > 2; i++)
+			EngineLoop.Frame();	// the view blends into the head
 		Assert.True(Cam.me.isFirstPerson);
 		Assert.Equal(player.body_pos.x, cam.position.x, 1);
 		Assert.Equal(player.body_pos.z, cam.position.z, 1);
@@ -482,7 +421,8 @@ public class UiTests : World
 		Hold(KeyCode.Tab, 1);
 		Assert.True(GamePhone.me && GamePhone.me.gameObject.activeSelf);
 		Assert.True(GamePhone.me.isHomeScreen);
-		EngineLoop.Frames(60);
+		for (int i = 0; i < 100 && GamePhone.me.rectSize.mulScale < 0.849f; i++)
+			EngineLoop.Frame();
 		Assert.Equal(0.85f, GamePhone.me.rectSize.mulScale, 2);	// zoomed in from 0.3
 
 		Click("Menu");
@@ -498,25 +438,30 @@ public class UiTests : World
 		Assert.False(GamePhone.me.gameObject.activeSelf);
 	}
 
+	// U8: the HUD fills the screen; walked on foot onto the tuning garage east of home, the player is told he needs
+	// a car (the popup); the Settings page's ShowFPS shows and hides the FPS counter. (The blood on damage is P5's.)
 	[Fact]
-	public void U8_Hud_FlashesBloodOnDamageShowsPopupsAndTheFpsCounter()
+	public void U8_Hud_ShowsThePopupOfTheGarageOnFootAndTheFpsCounter()
 	{
 		var player = Play();
 		Assert.Equal(new Vector2(Screen.width, Screen.height), GameUI.me.rectUI.sizeDelta);
-		var blood = GameUI.me.rectUI.Find("Blood").gameObject;
-		player.SetLive(player.live - 20);
-		EngineLoop.Frame();
-		Assert.True(blood.activeSelf);
-		EngineLoop.Frames(40);	// 650 ms of game time
-		Assert.False(blood.activeSelf);
+		var popup = GameUI.me.popup;
+		Input.SetAxis("Mouse X", 0.2f);	// the camera turns east, W walks there
+		for (int i = 0; i < 200 && Vector3.Angle(player.cur_cam_dir * Vector3.forward, Vector3.right) > 8; i++)
+			EngineLoop.Frame();
+		Input.SetAxis("Mouse X", 0);
+		Input.SetKey(KeyCode.W, true);
+		for (int i = 0; i < 600 && !popup.gameObject.activeSelf; i++)
+			EngineLoop.Frame();
+		Input.SetKey(KeyCode.W, false);
+		Assert.True(popup.gameObject.activeSelf && popup.centerRoot.activeSelf);
+		Assert.Equal("You need a car", popup.txtCenter.ui.text);
 
-		Money.Add(2500, "test", true);
-		Assert.True(GameUI.me.popup.gameObject.activeSelf && GameUI.me.popup.bottomRoot.activeSelf);
-		Assert.Equal("+2 500 $", GameUI.me.popup.txtBottom.ui.text);
-
-		SettingsValues.me.dev.showFps.SetValue("true");
+		Hold(KeyCode.Escape, 1);
+		Click("Settings");
+		Click("ShowFPS");
 		Assert.True(hFPS.me.root.gameObject.activeSelf);
-		SettingsValues.me.dev.showFps.SetValue("false");
+		Click("ShowFPS");
 		Assert.False(hFPS.me.root.gameObject.activeSelf);
 	}
 
@@ -574,11 +519,11 @@ public class UiTests : World
 	public void U11_Radio_PlaysAStationInTheCarTheWheelPicksAnotherAndFadesOutOnLeaving()
 	{
 		var player = Play();
-		var car = CarWorld.Car(player.body_pos + new Vector3(3, 0, 0));
-		EngineLoop.Frames(5);
-		player.SetParentControl(car);
-		EngineLoop.Frames(20);
+		var car = PoolCar(player.body_pos + new Vector3(3, 0, 0));
+		GetInOrOut(player, car);
 		var speaker = Radio.me.GetComponent<AudioSource>();
+		for (int i = 0; i < 200 && !(speaker.isPlaying && speaker.volume > 0.995f); i++)
+			EngineLoop.Frame();	// it fades in
 		Assert.True(speaker.isPlaying);
 		Assert.Contains(speaker.clip.name, new[] { "Rock1", "Rock2", "Pop1", "Pop2" });
 		Assert.Equal(car.curRadio.name, speaker.clip.name.TrimEnd('1', '2'));
@@ -592,8 +537,27 @@ public class UiTests : World
 		Assert.Equal(other, car.curRadio.name);
 		Assert.Equal(other, speaker.clip.name.TrimEnd('1', '2'));
 
-		player.SetParentControl(null);
-		EngineLoop.Frames(20);
+		GetInOrOut(player, null);
+		for (int i = 0; i < 100 && speaker.isPlaying; i++)
+			EngineLoop.Frame();	// it fades out
 		Assert.False(speaker.isPlaying);
+	}
+
+	// A car of the cars' pool standing there (no input: the traffic places it).
+	static CarControl PoolCar(Vector3 at)
+	{
+		var car = (CarControl)ControlArray.byType(ControlArray.Type.Car).GetOrCreateByName("Lexi").control;
+		car.SetPosAndRot(at, Quaternion.identity);
+		EngineLoop.Frames(5);
+		return car;
+	}
+
+	// A tap of E gets the player into the car beside him (till he sits in it), or out of his car.
+	static void GetInOrOut(PlayerControl player, CarControl car)
+	{
+		Hold(KeyCode.E, 1);
+		for (int i = 0; i < 400 && (player.parent_control != car || car && player.InCar.carState != PlayerInCar.CarState.InCar); i++)
+			EngineLoop.Frame();
+		Assert.Same(car, player.parent_control);
 	}
 }
