@@ -235,7 +235,8 @@ public class AiTests : World
 		NoErrors();
 	}
 
-	// A5: the player starts at his home spot; a dead player is brought back to life at the nearest hospital; the
+	// A5: the player starts at his home spot; a dead player is brought back to life at the nearest hospital (the
+	// police left at home go back to the pool with their officers: no officer's AI stays on a pooled body); the
 	// first online spawn point is the NetPos spot.
 	[Fact]
 	public void A5_SpawnPoints_HomeHospitalAndNetSpawn()
@@ -250,6 +251,7 @@ public class AiTests : World
 		EngineLoop.Frames(100);
 		Assert.Equal(100, player.live);
 		Assert.True((player.body_pos - new Vector3(90, 0.1f, 110)).magnitude < 5);
+		Assert.DoesNotContain(All<AI_Police>(), p => !p.Input.currentOrParent.gameObject.activeInHierarchy);
 	}
 
 	// A7: a traffic car queued on the inner lane north of home, in the camera's view (it runs west there), gets

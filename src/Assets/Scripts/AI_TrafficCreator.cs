@@ -587,6 +587,12 @@ public class AI_TrafficCreator : MonoBehaviour
         return null;
     }
 
+    // A car or man taken from the pool for an item still in the queue: not placed yet, it stands where it was pooled.
+    internal static bool IsMaking(TrafficItem item)
+    {
+        return _trafficsToCreate.Exists(t => t.car == item || t.human == item);
+    }
+
     public int GetCountInQueueByType(ControlArray.Type type)
     {
         int count = 0;
