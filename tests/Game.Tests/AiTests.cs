@@ -143,33 +143,72 @@ public class AiTests : World
 		NoErrors();
 	}
 
-	// A10: a crime near an officer raises a star: the star panel shows, the first icon full; once the police are
-	// gone (back to the pool, with their AI) no officer sees the player for the hide time, the stars go and the
-	// panel fades away; the player's death takes them all.
+	// A car of the pool parked beside the player, facing along yaw, and E to take its wheel (a street car he takes).
+	static CarControl TakeCar(PlayerControl player, Vector3 at, float yaw)
+	{
+		var car = (CarControl)ControlArray.byType(ControlArray.Type.Car).GetOrCreateByName("Sedan").control;
+		car.SetPosAndRot(at + new Vector3(0, 0.5f, 0), Quaternion.Euler(0, yaw, 0));
+		player.SetPosAndRot(at + Quaternion.Euler(0, yaw, 0) * new Vector3(-2.5f, 0, 0), player.body_rot);
+		EngineLoop.Frames(5);
+		Hold(KeyCode.E, 1);
+		for (int i = 0; i < 300 && player.InCar.carState != PlayerInCar.CarState.InCar; i++)
+			EngineLoop.Frame();
+		return car;
+	}
+
+	// One frame of driving at a point: A or D by the side it lies on (D when it is behind), W up to the speed.
+	static void DriveAt(CarControl car, Vector3 to, float speed)
+	{
+		var way = (to - car.body_pos).normalized;
+		float side = Vector3.Dot(car.body_dir, way) < 0 ? 1 : Vector3.Cross(car.body_dir, way).y;
+		Input.SetKey(KeyCode.A, side < -0.05f);
+		Input.SetKey(KeyCode.D, side > 0.05f);
+		Input.SetKey(KeyCode.W, car.body_linear.z < speed);
+		EngineLoop.Frame();
+	}
+
+	// A10: the player's car hits a walker near an officer: a star, the star panel shows, the first icon full;
+	// he drives out of the city and stops there: with no officer within reach for the hide time the stars go and
+	// the panel fades away; the player's death takes them all.
 	[Fact]
 	public void A10_WantedLevel_StarsShowFadeWhenHiddenAndResetOnDeath()
 	{
 		var player = Game();
-		PoliceManager.me.hidePoliceCurve = AnimationCurve.Linear(0, 1, 10, 1);
-		var cop = All<AI_Police>().First(c => !c.IsPoliceInCar());
+		var car = TakeCar(player, player.body_pos + new Vector3(4, 0, -4), 143);
 		var walker = Walker();
-		player.SetPosAndRot(cop.BodyPos + new Vector3(3, 0, 0), Quaternion.identity);
-		walker.SetPosAndRot(cop.BodyPos + new Vector3(5, 0, 0), Quaternion.identity);
-		EngineLoop.Frame();
-		Hit(walker, player, 20);
+		walker.SetPosAndRot(car.body_pos + car.body_dir * 3, Quaternion.identity);
+		Assert.Contains(All<AI_Police>(), c => (c.BodyPos - walker.body_pos).magnitude < PoliceManager.me.minDistToAddPolicePoints);
+		Hit(walker, car, 20);	// (the car's blow: walkers step out of a slow car's way)
 		Assert.Equal(1, PoliceManager.me.Stars);
+		float starred = Time.time;
 		EngineLoop.Frames(3);
 		var panel = StarsManager.me.GetComponent<UnityEngine.UI.Image>();
 		Assert.True(panel.enabled);
 		var first = StarsManager.me.transform.GetChild(0).GetComponent<PoliceStarUI>();
 		Assert.True(first.gameObject.activeSelf);
 		Assert.Same(StarsManager.me.FullStarImage, first.image.sprite);
-		for (int i = 0; i < 40 && PoliceManager.me.Stars > 0; i++)
+		var hide = new Vector3(30, 0, -250);	// 140 m from the pavements: no police are made there
+		for (int i = 0; i < 1500 && (car.body_pos - hide).magnitude > 15; i++)
+			DriveAt(car, hide, 20);
+		for (int i = 0; i < 3000 && PoliceManager.me.Stars > 0; i++)	// (the hide time grows with the police out: 20 to 60 s)
 		{
-			ControlArray.RemovePoliceTrafficNear(player.body_pos, 1000);
-			EngineLoop.Frames(10);
+			var chaser = All<AI_Police>().Select(c => c.BodyPos).Where(p => (p - car.body_pos).magnitude < 60).ToArray();
+			if (chaser.Length == 0)
+			{
+				Input.SetKey(KeyCode.W, false);
+				Input.SetKey(KeyCode.S, car.body_linear.z > 0.5f);
+				EngineLoop.Frame();
+				continue;
+			}
+			var away = (car.body_pos - chaser[0]).normalized * 40;	// a police car that follows him: on, round the field
+			for (int k = 0; k < 12 && (Mathf.Abs((car.body_pos + away).x) > 250 || Mathf.Abs((car.body_pos + away).z) > 250); k++)
+				away = Quaternion.Euler(0, 30, 0) * away;
+			Input.SetKey(KeyCode.S, false);
+			DriveAt(car, car.body_pos + away, 20);
 		}
+		Input.SetKey(KeyCode.S, false);
 		Assert.Equal(0, PoliceManager.me.Stars);
+		Assert.True(Time.time - starred > PoliceManager.me.hidePoliceCurve.Evaluate(0));
 		EngineLoop.Frames(100);
 		Assert.False(panel.enabled);
 		NoErrors();
@@ -183,13 +222,14 @@ public class AiTests : World
 	}
 
 	// A11: without stars the police still patrol: an officer on foot in police clothes and an
-	// officer at the wheel of a police car (PoliceCarSkins); at 4 stars more police come; the weapon table
-	// gives pistol, uzi, ak47, famas.
+	// officer at the wheel of a police car (PoliceCarSkins), one of each (those still being made count); at 4
+	// stars more police come; the weapon table gives pistol, uzi, ak47, famas.
 	[Fact]
 	public void A11_PoliceSpawn_PatrolsAtNoStarsAndMoreWithStars()
 	{
 		Game();
 		var cops = All<AI_Police>();
+		Assert.Equal(2, cops.Length);
 		var walking = cops.First(c => !c.IsPoliceInCar()).Input.currentPlayer;
 		Assert.Equal("police_shirt", walking.saveLoad.GetCurSkinByType(PlayerSkin.Type.TShort).skin.name);
 		var driving = cops.First(c => c.IsPoliceInCar()).Input.currentPlayer;

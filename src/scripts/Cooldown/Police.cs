@@ -112,10 +112,11 @@ public class PoliceSpawner : TrafficSpawner
 
     private bool CanSpawnPolice()
     {
+        int making = AI_TrafficCreator.me.GetCountInQueueByType(type);
         if (type == ControlArray.Type.Policeman)
-            return PoliceManager.me.GetCountPolicemen() < useMaxCount;
+            return PoliceManager.me.GetCountPolicemen() + making < useMaxCount;
         if (type == ControlArray.Type.PoliceCar)
-            return PoliceManager.me.GetCountPolicesWithCar() < useMaxCount;
+            return PoliceManager.me.GetCountPolicesWithCar() + making < useMaxCount;
         return false;
     }
 
