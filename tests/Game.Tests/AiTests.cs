@@ -460,22 +460,16 @@ public class AiTests : World
 	}
 
 	// A13: at 3 stars the barricade timer runs; the player speeding along the road then gets a barricade on the
-	// road ahead: barriers and cones across it, police cars and guarding officers queued there, a minimap mark.
+	// road ahead: police UAZs of the pool across it, barriers and cones, guarding officers, a minimap mark.
 	[Fact]
 	public void A13_Barricade_AheadOfASpeedingWantedDriver()
 	{
 		var player = Game(5);
-		var car = CarWorld.Car(new Vector3(-90, 0, -94), 90);
-		EngineLoop.Frames(5);
-		player.SetPosAndRot(car.body_pos + new Vector3(0, 0, 3), player.body_rot);
-		Hold(KeyCode.E, 1);
-		for (int i = 0; i < 300 && player.InCar.carState != PlayerInCar.CarState.InCar; i++)
-			EngineLoop.Frame();
-		PoliceManager.me.Stars = 3;
-		Input.SetKey(KeyCode.W, true);
+		var car = TakeCar(player, new Vector3(-90, 0, -100), 90);
+		PoliceManager.me.Stars = 3;	// (the wanted level that crimes earn, A10)
 		var barricade = PoliceRoadBarricade.me;
 		for (int i = 0; i < 400 && barricade.barricadePoints.Count == 0; i++)
-			EngineLoop.Frame();
+			DriveAt(car, new Vector3(car.body_pos.x + 30, 0, -100), 20);
 		Input.SetKey(KeyCode.W, false);
 		var mark = Assert.Single(barricade.barricadePoints);
 		Assert.True(mark.GetComponent<MiniMap_Icon>());
@@ -483,6 +477,9 @@ public class AiTests : World
 		Assert.False(PoliceManager.me.CanSpawnBarricade);
 		Assert.Contains(All<BoxCollider>(), c => c.name.StartsWith("Cone"));
 		Assert.Contains(All<BoxCollider>(), c => c.name.StartsWith("RoadBarrage"));
+		for (int i = 0; i < 100 && !All<CarControl>().Any(c => c.name == "UAZ" && (c.body_pos - mark.transform.position).magnitude < 15); i++)
+			EngineLoop.Frame();
+		Assert.Contains(All<CarControl>(), c => c.name == "UAZ" && (c.body_pos - mark.transform.position).magnitude < 15 && !c.GetHandleInput());
 		EngineLoop.Frames(30);
 		Assert.Contains(All<AI_Police>(), p => p.CurrentState == PoliceState.GuardBarricade);
 	}
