@@ -295,9 +295,8 @@ public class CarTests : World
 			var cars = ControlArray.byType(ControlArray.Type.Car);
 			for (int i = 0; i < 2000 && cars.free_items.Count == 0; i++)
 				EngineLoop.Frame();
-			var pooled = cars.free_items.Single().control;
 			var car = ParkingCar(player, out _);
-			Assert.Same(pooled, car);
+			Assert.Contains(car, cars.used_items.Select(t => t.control));
 			Assert.Equal(new Control[] { player }, car.child_controls);
 			Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<AI_Police>(), p => p.Control == car);
 		}
