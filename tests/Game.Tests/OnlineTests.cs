@@ -102,7 +102,9 @@ public class OnlineTests : World, IDisposable
 	[Fact]
 	public void N7_Race_RaceServerRunsItsRaceToPlacesAndPayout()
 	{
-		Server("-port:7834 -Mode:Race", "join A", "wait 10", "join B", "wait 10", "accept 0", "accept 1");
+		Server("-port:7834 -Mode:Race", "join A", "wait 10", "join B", "wait 10");
+		Assert.True(server.RunUntil("use engine for race", 30));
+		server.Input("accept 0", "accept 1");
 		Assert.True(server.RunUntil("online player 1 B at (0.0, 0.1, -110.0), live 100, Race #1 Lobbi", 20));
 		int mark = server.Mark;
 		server.Input("cancel 1", "players");
@@ -114,7 +116,7 @@ public class OnlineTests : World, IDisposable
 		string log = server.Text;
 		Assert.Contains("car 0 Lexi", log);
 		Assert.Matches("DestroyControlByDist: \\S+ name:  Lexi", log);
-		Assert.Matches(", in (Sedan|Lexi), Race #1 Race", log);	// a car of the pool, drawn at random
+		Assert.Matches(", in (Sedan|Lexi|UAZ), Race #1 Race", log);	// a car of the pool, drawn at random
 		Assert.Contains("You finish pos: 0", log);
 		Assert.Contains("Money {from=NetRace, count=1000}", log);
 		Assert.DoesNotContain("Exception", log);

@@ -133,7 +133,7 @@ public class ServicesTests : World
 		var clock = System.Diagnostics.Stopwatch.StartNew();
 		while (clock.ElapsedMilliseconds < 10000 && !(Pool() && Pool().controls.Count > 0 && Pool().controls.TrueForAll(c => c.isLoaded())))
 			EngineLoop.Frame();
-		Assert.Equal(new[] { "Sedan", "Lexi" }, Pool().controls.Select(c => c.name));
+		Assert.Equal(new[] { "Sedan", "Lexi", "UAZ" }, Pool().controls.Select(c => c.name));
 		Assert.True(Pool().GetByName("Sedan").control is CarControl);
 		Assert.NotSame(Resources.Load<CarControl>("Cars/Sedan"), Pool().GetByName("Sedan").control);
 		Assert.Equal("Lexi", Pool().GetOrCreateByGUID("Lexi").name);
