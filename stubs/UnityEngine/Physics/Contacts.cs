@@ -33,7 +33,7 @@ namespace UnityEngine
 					bool trigger = a.isTrigger || b.isTrigger;
 					if (!trigger && !Dynamic(ra) && !Dynamic(rbb)) continue;
 					if (Physics.GetIgnoreLayerCollision(a.gameObject.layer, b.gameObject.layer)) continue;
-					if (!Shape.Overlap(sa, sb)) continue;
+					if (!Shape.Overlap(trigger ? sa : sa.Grown(Offset), trigger ? sb : sb.Grown(Offset))) continue;
 					var p = new Pair { a = a, b = b, trigger = trigger };
 					now[Key(a, b)] = p;
 					nowOrder.Add(p);
@@ -53,6 +53,10 @@ namespace UnityEngine
 				if (p.a.Live && p.b.Live) Tell(p, "Exit");
 			}
 		}
+
+		// Unity's default contact offset: solid colliders this near each other (each side's) touch, so that a body resting on
+		// one keeps its contact as it bobs; a contact that has not met yet has taken no impulse but what was stopped.
+		const float Offset = 0.01f;
 
 		static bool Dynamic(Rigidbody rb) => rb != null && !rb.isKinematic;
 
@@ -95,7 +99,7 @@ namespace UnityEngine
 			Rigidbody ra = a.attachedRigidbody, rbb = b.attachedRigidbody;
 			Vector3 va = ra != null ? ra.GetPointVelocity(p) + ra.stopped : Vector3.zero, vb = rbb != null ? rbb.GetPointVelocity(p) + rbb.stopped : Vector3.zero;
 			float inv = InverseMass(ra) + InverseMass(rbb);
-			float closing = Mathf.Max(0f, Vector3.Dot(vb - va, n));
+			float closing = Mathf.Max(0f, Vector3.Dot(Shape.Overlap(sa, sb) ? vb - va : (rbb != null ? rbb.stopped : Vector3.zero) - (ra != null ? ra.stopped : Vector3.zero), n));
 			Vector3 imp = inv > 0 ? n * (closing / inv) : Vector3.zero;
 			var ca = new Collision { other = b, relVel = vb - va, imp = imp, points = new[] { new ContactPoint { p = p, n = n, other = b } } };
 			var cb = new Collision { other = a, relVel = va - vb, imp = -imp, points = new[] { new ContactPoint { p = p, n = -n, other = a } } };

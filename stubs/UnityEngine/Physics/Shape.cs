@@ -42,6 +42,7 @@ namespace UnityEngine
 		}
 
 		public Shape Moved(Vector3 d) { var s = this; s.c += d; s.a += d; s.b += d; return s; }
+		public Shape Grown(float e) { var s = this; if (box) s.h += Vector3.one * e; else s.r += e; return s; }
 
 		// Closest point of the solid shape to p (p itself when inside).
 		public Vector3 Closest(Vector3 p)
