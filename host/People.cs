@@ -124,7 +124,7 @@ static class People
 				continue;
 			var seat = System.Array.Find(c.sitdowns, s => s.steering_wheel);
 			System.Console.WriteLine("host:   " + c.name + " " + to.magnitude.ToString("0.0") + " m at " + Bearing(to, ahead)
-				+ " deg, " + (c.body_linearW.magnitude * 3.6f).ToString("0") + " km/h" + (seat && seat.who_sit_here ? ", driven by " + seat.who_sit_here.name : "") + Weapones(c));
+				+ " deg, " + (c.body_linearW.magnitude * 3.6f).ToString("0") + " km/h, life " + c.live.ToString("0.#") + (seat && seat.who_sit_here ? ", driven by " + seat.who_sit_here.name : "") + Weapones(c));
 		}
 		foreach (var c in Control.controls)
 		{

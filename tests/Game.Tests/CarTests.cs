@@ -258,18 +258,9 @@ public class CarTests : World
 		GetIn(player, car);
 		var sounds = UnityEngine.Object.FindObjectsOfType<CarSoundCollision>();
 		CarSoundCollision sound = null;
-		// the street's cars, set down or driving out of view, knock their bodies on the ground and may hold both
-		// sounds at the crash: he backs off (S) and crashes again
-		for (int i = 0; i < 4 && !sound; i++)
-		{
-			Input.SetKey(KeyCode.S, true);
-			Until(() => car.body_pos.x > -116, 200);
-			Input.SetKey(KeyCode.S, false);
-			Until(() => sounds.All(s => !s.sound.isPlaying), 100);
-			Input.SetKey(KeyCode.W, true);
-			Until(() => (sound = sounds.FirstOrDefault(s => s.sound.isPlaying && (s.transform.position - car.body_pos).magnitude < 4)) || car.body_pos.x < -119 && car.body_linear.z < 0.5f, 1000);
-			Input.SetKey(KeyCode.W, false);
-		}
+		Input.SetKey(KeyCode.W, true);
+		Assert.True(Until(() => (sound = sounds.FirstOrDefault(s => s.sound.isPlaying && (s.transform.position - car.body_pos).magnitude < 4)) != null, 1000));
+		Input.SetKey(KeyCode.W, false);
 		Assert.InRange(sound.transform.position.x, -123.5f, -122.5f);	// on the block's east face, x -123
 		Assert.Equal(1f, sound.sound.volume);
 		Assert.Contains(CachParticles.me.GetComponentsInChildren<ParticleSystem>(), p => p.name.StartsWith("ImpactHi") && p.IsAlive());
