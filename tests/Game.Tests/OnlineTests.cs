@@ -76,7 +76,9 @@ public class OnlineTests : World, IDisposable
 	[Fact]
 	public void N4_Replication_TheServerMakesTheCarsThatPlayersGet()
 	{
-		Server("-port:7832", "join A", "wait 5", "join B", "wait 5", "car 1 Sedan", "wait 5");
+		Server("-port:7832", "join A", "wait 5", "join B", "wait 5");
+		Assert.True(server.RunUntil("INIT all objects sedan", 20));	// the pool's bundles load one a second
+		server.Input("car 1 Sedan", "wait 5");
 		Assert.True(server.RunUntil("NetControl.CreateByName, objName: Sedan", 20));
 		string log = server.Text;
 		Assert.Contains("NetControl.CreateByName, objName: Lexi", log);
