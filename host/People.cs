@@ -1,6 +1,7 @@
 // The people's prefabs: the human "Male" that the player and the pedestrians are made from (and "Girl02", the user
 // in VR), with the parts that PlayerControl drives, its physics body and a humanoid skeleton (bones named as Unity's
 // HumanBodyBones). Its animations are placeholders whose root motion is move_y (1 walking, 4 running) times 1.5 m/s.
+using System.Linq;
 using RootMotion.FinalIK;
 using UnityEngine;
 
@@ -115,7 +116,9 @@ static class People
 		var player = PlayerControl.curPlyaer;
 		if (!player)
 			return;
-		System.Console.WriteLine("host: player at " + player.body_pos + ", " + player.InCar.carState + (player.parent_control ? " in " + player.parent_control.name + ", seat " + (player.enterTo.sit_data ? player.enterTo.sit_data.name : "none") : ""));
+		var gun = player.selectWeapone;
+		System.Console.WriteLine("host: player at " + player.body_pos + ", " + player.InCar.carState + (player.parent_control ? " in " + player.parent_control.name + ", seat " + (player.enterTo.sit_data ? player.enterTo.sit_data.name : "none") : "")
+			+ (gun ? ", life " + player.live.ToString("0.#") + ", in hand " + gun.type + " " + gun.bulletsInMagazin + " of " + gun.totalBulletsCount : ""));
 		var ahead = Cam.me.unityCam.transform.forward;
 		foreach (var c in Control.controls)
 		{
@@ -130,7 +133,7 @@ static class People
 		{
 			var to = c.body_pos - player.body_pos;
 			if (c is PlayerControl && c != player && c.isActiveAndEnabled && !c.parent_control && to.magnitude <= metres)
-				System.Console.WriteLine("host:   " + c.name + " on foot " + to.magnitude.ToString("0.0") + " m at " + Bearing(to, ahead) + " deg, life " + c.live.ToString("0.#"));
+				System.Console.WriteLine("host:   " + c.name + " on foot " + to.magnitude.ToString("0.0") + " m at " + Bearing(to, ahead) + " deg, life " + c.live.ToString("0.#") + Aim(((PlayerControl)c).animator.GetBoneTransform(HumanBodyBones.Chest)));
 		}
 		foreach (var p in Object.FindObjectsOfType<AI_Police>())
 		{
@@ -139,6 +142,18 @@ static class People
 				System.Console.WriteLine("host:   officer " + to.magnitude.ToString("0.0") + " m at " + Bearing(to, ahead)
 					+ " deg, " + (p.IsPoliceInCar() ? "in a car" : "on foot") + ", " + p.CurrentState);
 		}
+		foreach (var l in Object.FindObjectsOfType<Loot>())
+		{
+			var to = l.transform.position - player.body_pos;
+			if (to.magnitude <= metres)
+				System.Console.WriteLine("host:   loot " + (l.type == Loot.Type.Weapone ? l.weponeType.ToString() : l.type.ToString()) + " " + to.magnitude.ToString("0.0") + " m at " + Bearing(to, ahead) + " deg");
+		}
+		// what the crosshair is on: the first solid collider along the camera's aim, not the player's own nor his car's
+		var hits = new RaycastHit[16];
+		int n = Physics.RaycastNonAlloc(new Ray(Cam.me.unityCam.transform.position, ahead), hits, metres);
+		var on = hits.Take(n).OrderBy(h => h.distance).FirstOrDefault(h => !h.collider.isTrigger && h.collider.GetComponentInParent<Control>() is var c && c != player && (!c || c != player.parent_control));
+		if (on.collider)
+			System.Console.WriteLine("host: crosshair on " + on.collider.name + " " + on.distance.ToString("0.0") + " m");
 		if (PoliceManager.me && StarsManager.me)
 			System.Console.WriteLine("host: stars " + PoliceManager.me.Stars + ", star panel " + (StarsManager.me.GetComponent<UnityEngine.UI.Image>().enabled ? "on" : "off"));
 	}
@@ -151,6 +166,17 @@ static class People
 		var w = c.selectWeapone;
 		return ", weapons" + string.Concat(c.weapones.ConvertAll(x => " " + x.type + " " + x.totalBulletsCount))
 			+ (w ? ", selected " + w.type + (w.to_fire ? " at " + w.to_fire.name : "") : "");
+	}
+
+	// The turn from the camera's aim to that point, right and up, in degrees (", aim 2.5 -0.4").
+	static string Aim(Transform at)
+	{
+		if (!at)
+			return "";
+		var cam = Cam.me.unityCam.transform;
+		Vector3 to = at.position - cam.position, f = cam.forward;
+		double up = System.Math.Atan2(to.y, new Vector2(to.x, to.z).magnitude) - System.Math.Atan2(f.y, new Vector2(f.x, f.z).magnitude);
+		return ", aim " + ((Yaw(to) - Yaw(f) + 540) % 360 - 180).ToString("0.0") + " " + (up * Mathf.Rad2Deg).ToString("0.0");
 	}
 
 	static float Yaw(Vector3 v) => (float)System.Math.Atan2(v.x, v.z) * Mathf.Rad2Deg;
