@@ -74,7 +74,7 @@ namespace UnityEngine
 				Send(p.b, "OnTrigger" + when, p.a);
 				return;
 			}
-			var (ca, cb) = Describe(p.a, p.b, when == "Enter");
+			var (ca, cb) = Describe(p.a, p.b);
 			Send(p.a, "OnCollision" + when, ca);
 			Send(p.b, "OnCollision" + when, cb);
 		}
@@ -90,14 +90,14 @@ namespace UnityEngine
 		}
 
 		// One contact: the point on the larger shape nearest the smaller one's centre; normals point at each receiver.
-		static (Collision, Collision) Describe(Collider a, Collider b, bool enter)
+		static (Collision, Collision) Describe(Collider a, Collider b)
 		{
 			a.GetShape(out var sa); b.GetShape(out var sb);
 			Vector3 p, n;	// n points from b towards a
 			if (sa.Reach <= sb.Reach) p = sb.Surface(sa.c, out n);
 			else { p = sa.Surface(sb.c, out n); n = -n; }
 			Rigidbody ra = a.attachedRigidbody, rbb = b.attachedRigidbody;
-			Vector3 va = ra != null ? ra.GetPointVelocity(p) + Stopped(ra, enter) : Vector3.zero, vb = rbb != null ? rbb.GetPointVelocity(p) + Stopped(rbb, enter) : Vector3.zero;
+			Vector3 va = ra != null ? ra.GetPointVelocity(p) + ra.stopped : Vector3.zero, vb = rbb != null ? rbb.GetPointVelocity(p) + rbb.stopped : Vector3.zero;
 			float inv = InverseMass(ra) + InverseMass(rbb);
 			float closing = Mathf.Max(0f, Vector3.Dot(Shape.Overlap(sa, sb) ? vb - va : (rbb != null ? rbb.stopped : Vector3.zero) - (ra != null ? ra.stopped : Vector3.zero), n));
 			Vector3 imp = inv > 0 ? n * (closing / inv) : Vector3.zero;
@@ -105,10 +105,6 @@ namespace UnityEngine
 			var cb = new Collision { other = a, relVel = va - vb, imp = -imp, points = new[] { new ContactPoint { p = p, n = -n, other = a } } };
 			return (ca, cb);
 		}
-
-		// The velocity that static colliders took from the body; for a new contact, the step before's if larger: a sweep
-		// stops a body at the first touch and its turn may part it again, so that the contact begins a step later.
-		static Vector3 Stopped(Rigidbody rb, bool enter) => enter && rb.stoppedBefore.sqrMagnitude > rb.stopped.sqrMagnitude ? rb.stoppedBefore : rb.stopped;
 
 		static float InverseMass(Rigidbody rb) => rb != null && !rb.isKinematic && rb.mass > 0 ? 1f / rb.mass : 0f;
 	}

@@ -118,8 +118,8 @@ namespace UnityEngine
 			return hasExtent;
 		}
 
-		// The velocity that static colliders took away this step and the step before (the collision reports the impulse of it).
-		internal Vector3 stopped, stoppedBefore;
+		// The velocity that static colliders took away this step (the collision reports the impulse of it).
+		internal Vector3 stopped;
 
 		// The move d as far as solid static colliders (no Rigidbody) let the body's solid colliders go: up to the
 		// first touch; along a surface it already touches, not into it. The velocity into the surface is lost.
@@ -213,7 +213,6 @@ namespace UnityEngine
 		// One fixed step: forces, gravity, drag, then velocity into the transform.
 		internal void Integrate(float dt)
 		{
-			stoppedBefore = stopped;
 			stopped = Vector3.zero;
 			if (sleeping && !isKinematic && Rest()) WakeUp();
 			if (isKinematic || sleeping) { accel = dv = angAccel = angDv = Vector3.zero; return; }
