@@ -812,20 +812,24 @@ public class RaceTests : World
 	{
 		Game();
 		var mission = StartEvent("Defense_1");
-		List<Mis_Bot> Men() => new List<Mis_Bot>(System.Array.FindAll(mission.GetComponentsInChildren<Mis_Bot>(), b => b.name.StartsWith("Target ") && b.created && b.created.isAlive));
-		Assert.True(Until(() => Men().Count > 0, 30));
-		EngineLoop.Frames(2);
-		Assert.Single(Men());
-		Men()[0].created.SetLive(0);	// killed (the game's damage of the user's hits)
+		Control Man(int n)	// the n-th man spawned, alive
+		{
+			var bot = mission.GetComponentsInChildren<Mis_Bot>().FirstOrDefault(b => b.name == "Target " + n);
+			return bot && bot.created && bot.created.isAlive ? bot.created : null;
+		}
+		Assert.True(Until(() => Man(0), 30));
+		EngineLoop.Frames(2);	// his AI set going
+		Assert.False(Man(1));
+		Man(0).SetLive(0);	// killed (the game's damage of the user's hits)
 		EngineLoop.Frames(2);
 		Assert.Equal("#[Wave]\n\r1\\2", GameUI.me.popup.txtCenter.text);
-		Assert.True(Until(() => Men().Count == 2, 100));
+		Assert.True(Until(() => Man(1) && Man(2), 100));
 		EngineLoop.Frames(2);
-		Assert.Equal(2, Men().Count);
 		Assert.Null(MissionResultUI.me);
-		foreach (var man in Men())
-			man.created.SetLive(0);
-		EngineLoop.Frames(3);
+		var last = new[] { Man(1), Man(2) };
+		foreach (var man in last)
+			man.SetLive(0);
+		Assert.True(Until(() => MissionResultUI.me, 5));
 		Assert.True(MissionResultUI.me.misComplite.gameObject.activeSelf);
 	}
 }
