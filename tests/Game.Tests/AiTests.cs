@@ -294,37 +294,24 @@ public class AiTests : World
 		Assert.DoesNotContain(All<AI_Police>(), p => !p.Input.currentOrParent.gameObject.activeInHierarchy);
 	}
 
-	// A7: a traffic car queued on the inner lane north of home, in the camera's view (it runs west there), gets
-	// its driver, who steers it at a point ahead on that lane and presses the gas (handbrake off, no horn while
-	// not braking), and drives off along the lane. (A car far out of view steps its physics every 4th frame only.)
+	// A7: the player walks from home onto the street's lane, just past the corner (the spot): a street car
+	// comes round it, its driver finds him ahead, brakes and stands behind him (handbrake on), and he is unhurt.
 	[Fact]
-	public void A7_CivilianDriver_AimsAlongItsLaneWithGas()
+	public void A7_CivilianDriver_BrakesForAPersonOnItsLane()
 	{
-		Game(10);
-		var item = new AI_TrafficCreator.Item
+		var player = Game(10);
+		Hold(KeyCode.W, 80);
+		Assert.InRange(player.body_pos.z, -102, -100);
+		float life = player.live;
+		AI_Car_Traffic driver = null;
+		for (int i = 0; i < 1000 && !driver && player.live == life; i++)
 		{
-			TypeToSpawn = ControlArray.Type.Car,
-			spawner = TrafficSpawner.GetByType(ControlArray.Type.Car),
-			spawnInfo = new SpawnInfo { position = new Vector3(-76, 0, -94), rotation = Quaternion.LookRotation(Vector3.left) },
-		};
-		AI_TrafficCreator.me.AddTrafficToCreate(item);
-		AI_Car_Traffic Driver() => item.human && item.human.GetComponent<PlayerControl>().input ? item.human.GetComponent<PlayerControl>().input.GetComponent<AI_Car_Traffic>() : null;
-		for (int i = 0; i < 200 && !(item.car && Driver() && Driver().Input); i++)
-			EngineLoop.Frame();	// the queue makes one item a frame, as the real clock allows
-		var car = (CarControl)item.car.control;
-		var driver = Driver();
-		Assert.Same(car, driver.Input.currentOrParent);
-		EngineLoop.Frames(20);
-		var buts = driver.Input.buts;
-		Assert.True(buts.move2point.enabled);
-		Assert.True(buts.move2point.point.x < car.body_pos.x - 3);
-		Assert.InRange(buts.move2point.point.z, -97, -91);
-		Assert.True(buts.GetVal(InputBut.But.Car_Gaz) > 0);
-		Assert.Equal(0, buts.GetVal(InputBut.But.Car_HandBreak));
-		Assert.Equal(0, buts.GetVal(InputBut.But.Car_Horn));
-		EngineLoop.Frames(150);
-		Assert.InRange(car.body_pos.x, -90, -80);
-		Assert.InRange(car.body_pos.z, -95, -93);
+			EngineLoop.Frame();
+			driver = All<AI_Car_Traffic>().FirstOrDefault(d => d.Input && d.Input.currentOrParent is CarControl car && car.body_linearW.magnitude < 0.05f
+				&& (player.body_pos - car.body_pos).magnitude < 8 && Vector3.Dot(car.body_dir, player.body_pos - car.body_pos) > 0);
+		}
+		Assert.Equal(life, player.live);
+		Assert.Equal(1, driver.Input.buts.GetVal(InputBut.But.Car_HandBreak));
 		NoErrors();
 	}
 
