@@ -472,7 +472,7 @@ public class Control : MonoBehaviour, InputBut.IEvent {
 	internal virtual void CheckWeapone(InputBut.But but, bool isStart) {
 		bool isCar = !parent_control;
 		InputBut.But butWeaponeFire, butWeaponeSelect;
-		butWeaponeFire = isCar ? InputBut.But.Car_Fire : InputBut.But.Human_Fire;
+		butWeaponeFire = this is CarControl ? InputBut.But.Car_Fire : InputBut.But.Human_Fire;
 		butWeaponeSelect = isCar ? InputBut.But.Car_Weapone : InputBut.But.Human_Weapone;
 		if(but == InputBut.But.OnlineListPlayers) {
 			if(canShowSomeMenu() && !NetManager.isOnlineClient) {	// online its key opens the players list (NetChat)
