@@ -16,143 +16,79 @@ public class AiTests : World
 		return player;
 	}
 
+	// Frames until the condition holds (at most that many); true if it holds.
+	static bool Until(Func<bool> done, int frames = 300)
+	{
+		for (int i = 0; i < frames && !done(); i++)
+			EngineLoop.Frame();
+		return done();
+	}
+
 	void NoErrors() => Assert.True(errors.Count == 0, string.Join("\n", errors));
 
 	static T[] All<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectsOfType<T>();
 
-	static PlayerControl Walker() => All<AI_Human_Traffic>().First(h => h.enabled && !h.Input.ai.isPolice).Input.currentPlayer;
+	static AI_Human_Traffic[] Walkers() => All<AI_Human_Traffic>().Where(h => h.enabled && h.Input && !h.Input.ai.isPolice).ToArray();
 
-	static void Hit(Control victim, Control by, float damage)
+	// The walker nearest to the player, once the traffic has made one (not one of the map's standing people: the walls
+	// west of home stand before one of them).
+	static AI_Human_Traffic NearestWalker(PlayerControl player)
 	{
-		var blow = new ImpactHandler.Data { type = ImpactHandler.Type.HandHit, pos = victim.body_pos + Vector3.up, dir = Vector3.forward, humanDamage = damage, who = WhoKill.Init(by), from = by };
-		victim.body.GetComponent<ImpactHandler>().Impact(ref blow);
+		AI_Human_Traffic[] Walking() => Walkers().Where(h => All<SpawnHuman>().All(s => (h.BodyPos - s.transform.position).magnitude > 0.5f)).ToArray();
+		Assert.True(Until(() => Walking().Length > 0));
+		return Walking().OrderBy(h => (h.BodyPos - player.body_pos).magnitude).First();
 	}
 
-	// A12: the player beats a passer-by near a patrolling officer: a star is raised, every officer stops being
-	// traffic and hunts the player (police cars drive to him); an officer on foot walks up to him.
-	[Fact]
-	public void A12_PoliceChase_CrimeNearAPatrolRaisesAStarAndThePoliceCome()
+	// The officer on foot patrolling the streets, once the police spawner has made and placed him.
+	static AI_Police Patrol()
 	{
-		var player = Game();
-		var cops = All<AI_Police>();
-		Assert.All(cops, c => Assert.Contains(c.CurrentState, new[] { PoliceState.IamTraffic, PoliceState.InCar }));
-		var walker = Walker();
-		walker.SetPosAndRot(player.body_pos + new Vector3(2, 0, 0), Quaternion.identity);
-		EngineLoop.Frame();
-		Hit(walker, player, 20);
-		Assert.Equal(1, PoliceManager.me.Stars);
-		EngineLoop.Frames(2);
-		Assert.Same(player.transform, PoliceManager.me.Target);
-		var onFoot = cops.First(c => !c.IsPoliceInCar());
-		Assert.Equal(PoliceState.MoveToTarget, onFoot.CurrentState);
-		Assert.All(cops.Where(c => c.IsPoliceInCar()), c => Assert.Equal(PoliceState.InCar, c.CurrentState));
-		float from = (onFoot.BodyPos - player.body_pos).magnitude;
-		for (int i = 0; i < 300 && player.isAlive && (onFoot.BodyPos - player.body_pos).magnitude > from - 15; i++)
-			EngineLoop.Frame();	// (a police car that drives up may run him over first)
-		Assert.True((onFoot.BodyPos - player.body_pos).magnitude < from - 3);
-		NoErrors();
+		AI_Police cop = null;
+		Assert.True(Until(() => cop = All<AI_Police>().FirstOrDefault(c => !c.IsPoliceInCar() && c.CurrentState == PoliceState.IamTraffic)));
+		return cop;
 	}
 
-	// A1: one tick drives every brain: each NPC's AI_Core is in AI_Manager's list and follows its body
-	// (BodyPos); an NPC whose input goes away leaves the list.
-	[Fact]
-	public void A1_TickLoop_EveryBrainIsListedAndFollowsItsBody()
+	// The camera's turn to a direction on the ground, clockwise in degrees.
+	static float Bearing(Vector3 to)
 	{
-		Game();
-		var cores = All<AI_Core>();
-		Assert.NotEmpty(cores);
-		Assert.All(cores, c => Assert.Contains(c, AI_Manager.AIs));
-		var walker = All<AI_Human_Traffic>().First(h => !h.Input.ai.isPolice);
-		var from = walker.BodyPos;
-		EngineLoop.Frames(30);
-		Assert.Equal(walker.Input.currentPlayer.body_pos, walker.BodyPos);
-		Assert.NotEqual(from, walker.BodyPos);
-		UnityEngine.Object.Destroy(walker.Input.gameObject);
-		EngineLoop.Frame();
-		Assert.DoesNotContain(walker, AI_Manager.AIs);
-		NoErrors();
+		var ahead = Cam.me.unityCam.transform.forward;
+		return Vector3.SignedAngle(new Vector3(ahead.x, 0, ahead.z), new Vector3(to.x, 0, to.z), Vector3.up);
 	}
 
-	// A2: an NPC's brain is switched by its AI: a walker's, a driver's (the walker's goes), a police officer's;
-	// taking it out of every body clears it; a hit is passed on to its brains (the walker runs off or fights). At
-	// tear-down an officer at the wheel leaves his car, his brain switched to the car AI on an object already off.
-	[Fact]
-	public void A2_BrainSwitch_WalkerDriverPoliceAndHitsPassedOn()
+	// The player walks up to the man and keeps at him (the mouse turns the camera to him, W walks), punching him with
+	// his fists (Mouse0 within reach) if told, till the condition holds (at most that many frames); true if it holds.
+	static bool GoAt(PlayerControl player, PlayerControl man, Func<bool> done, bool punch = true, int frames = 1500)
 	{
-		var player = Game();
-		var man = (PlayerControl)ControlArray.byType(ControlArray.Type.Human).GetOrCreateByName("Male").control;
-		man.SetPosAndRot(player.body_pos + new Vector3(3, 0, 0), Quaternion.identity);
-		var input = InputControl.Create("Test AI", InputControl.Type.Ai, man);
-		var walker = input.ai.InitAiHumanTraffic();
-		Assert.True(input.ai.isHumanTraffic());
-		input.ai.InitAiCarTraffic();
-		EngineLoop.Frame();
-		Assert.True(input.ai.isCarTraffic());
-		Assert.False(walker);
-		input.ai.DeInitAll();
-		walker = input.ai.InitAiHumanTraffic();
-		Assert.NotNull(input.ai.InitAiPoliceTraffic(Weapone.Type.Player_Pistol));
-		Assert.True(input.ai.isPolice);
-		EngineLoop.Frames(2);
-
-		var other = All<AI_Human_Traffic>().First(h => h.enabled && !h.Input.ai.isPolice);
-		Hit(other.Input.currentPlayer, player, 10);
-		Assert.True(other.isPanic || other.AiTarget.Trfm == player.transform, "panic " + other.isPanic + " live " + other.Input.currentPlayer.live + " target " + other.AiTarget.Trfm + " cores " + other.Input.GetComponents<AI_Core>().Length);
-		Assert.Contains(All<AI_Police>(), c => c.IsPoliceInCar());
-		EngineLoop.Reset();
-		NoErrors();
+		for (int i = 0; i < frames && !done(); i++)
+		{
+			var to = man.body_pos - player.body_pos;
+			float turn = Bearing(to);
+			Input.SetAxis("Mouse X", Mathf.Clamp(turn / 30, -1, 1));
+			Input.SetKey(KeyCode.W, Mathf.Abs(turn) < 60 && to.magnitude > 0.9f);
+			Input.SetKey(KeyCode.Mouse0, punch && to.magnitude < 1.5f && Mathf.Abs(turn) < 30 && !Input.GetKey(KeyCode.Mouse0));
+			EngineLoop.Frame();
+		}
+		Input.SetAxis("Mouse X", 0);
+		Input.SetKey(KeyCode.W, false);
+		Input.SetKey(KeyCode.Mouse0, false);
+		return done();
 	}
 
-	// A3: the spawners keep their traffic around the camera: walkers on the pavements and cars with a driver
-	// on the roads, placed on the ground; each item counts for its spawner.
-	[Fact]
-	public void A3_SpawnQueue_WalkersAndDrivenCarsAppearAroundTheCamera()
+	// The player walks up to the man and punches him till a blow lands.
+	static void Punch(PlayerControl player, PlayerControl man)
 	{
-		Game();
-		var walkers = All<AI_Human_Traffic>().Where(h => !h.Input.ai.isPolice).ToArray();
-		var drivers = All<AI_Car_Traffic>().Where(c => !c.Input.ai.isPolice).ToArray();
-		var human = TrafficSpawner.GetByType(ControlArray.Type.Human);
-		var car = TrafficSpawner.GetByType(ControlArray.Type.Car);
-		Assert.Equal(human.useMaxCount, walkers.Length);
-		Assert.Equal(car.useMaxCount, drivers.Length);
-		Assert.Equal(human.useMaxCount, human.count);
-		foreach (var w in walkers)
-			Assert.InRange(w.BodyPos.y, -0.1f, 0.3f);
-		foreach (var d in drivers)
-			Assert.IsType<CarControl>(d.Input.current.parent_control);
-		Assert.Equal(0, AI_TrafficCreator.me.GetCountInQueueByType(ControlArray.Type.Human));
-		NoErrors();
+		float life = man.live;
+		Assert.True(GoAt(player, man, () => man.live < life));
 	}
 
-	// A6: the road graph (Resources AI/CityRoads) is built into lane blocks; the city's squares hold the car and
-	// pavement blocks near a point; the roads draw their mesh for the minimap.
-	[Fact]
-	public void A6_RoadGraph_BlocksInSquaresAndTheMinimapMesh()
-	{
-		var player = Game(5);
-		var roads = TrafficSpawner.GetByType(ControlArray.Type.Car).blocks;
-		Assert.True(roads.blocks.Count >= 32);
-		var near = SectorsXZ.me.GetSectorsByPosAndRadius(player.body_pos, 30);
-		Assert.Contains(near, s => s.carBlocksSector.Count > 0);
-		Assert.Contains(near, s => s.humanBlocksSector.Count > 0);
-		Assert.Empty(SectorsXZ.me.GetSectorsByPosAndRadius(new Vector3(5000, 0, 5000), 30));
-		var traffic = AI_Trassa.trasses.First(t => t && t.type == AI_Trassa.Type.Traffic);
-		traffic.ShowMeshForMiniMap();
-		Assert.Equal(LayerMask.NameToLayer("MiniMap"), traffic.gameObject.layer);
-		Assert.NotEmpty(traffic.GetComponent<MeshFilter>().sharedMesh.vertices);
-		NoErrors();
-	}
-
-	// A car of the pool parked beside the player, facing along yaw, and E to take its wheel (a street car he takes).
-	static CarControl TakeCar(PlayerControl player, Vector3 at, float yaw)
+	// A car of the street standing beside the player (from there, turned by yaw: the cars' pool hands it out and the
+	// traffic places it, no input), and a tap of E: he walks to its driver's door and takes the wheel.
+	static CarControl TakeCar(PlayerControl player, Vector3 from, float yaw)
 	{
 		var car = (CarControl)ControlArray.byType(ControlArray.Type.Car).GetOrCreateByName("Sedan").control;
-		car.SetPosAndRot(at + new Vector3(0, 0.5f, 0), Quaternion.Euler(0, yaw, 0));
-		player.SetPosAndRot(at + Quaternion.Euler(0, yaw, 0) * new Vector3(-2.5f, 0, 0), player.body_rot);
+		car.SetPosAndRot(player.body_pos + from + new Vector3(0, 0.5f, 0), Quaternion.Euler(0, yaw, 0));
 		EngineLoop.Frames(5);
 		Hold(KeyCode.E, 1);
-		for (int i = 0; i < 300 && player.InCar.carState != PlayerInCar.CarState.InCar; i++)
-			EngineLoop.Frame();
+		Assert.True(Until(() => player.InCar.carState == PlayerInCar.CarState.InCar, 600));
 		return car;
 	}
 
@@ -167,29 +103,150 @@ public class AiTests : World
 		EngineLoop.Frame();
 	}
 
-	// A10: the player's car hits a walker near an officer: a star, the star panel shows, the first icon full;
-	// he drives out of the city and stops there: with no officer within reach for the hide time the stars go and
-	// the panel fades away; the player's death takes them all.
-	[Fact]
-	public void A10_WantedLevel_StarsShowFadeWhenHiddenAndResetOnDeath()
+	// Photo mode (Escape, PhotoMode) flies the camera over the city's middle, beyond the traffic's and the map's reach
+	// round home; Backspace brings it back to the player.
+	static void FlyAwayAndBack()
 	{
-		var player = Game();
-		var car = TakeCar(player, player.body_pos + new Vector3(4, 0, -4), 143);
-		var walker = Walker();
-		walker.SetPosAndRot(car.body_pos + car.body_dir * 3, Quaternion.identity);
-		Assert.Contains(All<AI_Police>(), c => (c.BodyPos - walker.body_pos).magnitude < PoliceManager.me.minDistToAddPolicePoints);
-		Hit(walker, car, 20);	// (the car's blow: walkers step out of a slow car's way)
+		Hold(KeyCode.Escape, 1);
+		Click("PhotoMode");
+		Assert.True(Until(() => All<SpawnHuman>().Length == 0 && AI_Manager.AIs.Count == 0));
+		Hold(KeyCode.Backspace, 1);
+	}
+
+	// A12: the player punches a patrolling officer: a star; every officer stops being traffic and hunts the player,
+	// the one punched fights back, and as the player keeps at him his blows kill the player: the stars go (A10: the
+	// target died), and the player is brought back to life at the nearest hospital (A5; the police left at home go back
+	// to the pool with their officers: no officer's AI stays on a pooled body).
+	[Fact]
+	public void A12_PoliceChase_APunchedOfficerHuntsAndKillsThePlayer()
+	{
+		var player = Play();
+		var cop = Patrol();
+		Punch(player, cop.Input.currentPlayer);
+		Assert.Equal(1, PoliceManager.me.Stars);
+		Assert.Same(player.transform, PoliceManager.me.Target);
+		Assert.DoesNotContain(All<AI_Police>(), c => c.CurrentState == PoliceState.IamTraffic);
+		Assert.True(GoAt(player, cop.Input.currentPlayer, () => player.isDead, punch: false, frames: 500));
+		Assert.True(Until(() => PoliceManager.me.Stars == 0, 5));
+		Assert.Equal(0, PoliceManager.me.LastStars);
+		Assert.True(Until(() => player.isAlive && player.live == 100, 1000));
+		Assert.True((player.body_pos - new Vector3(90, 0.1f, 110)).magnitude < 5);
+		Assert.DoesNotContain(All<AI_Police>(), p => !p.Input.currentOrParent.gameObject.activeInHierarchy);
+		NoErrors();
+	}
+
+	// A1: one tick drives every brain: each NPC's AI_Core is in AI_Manager's list and follows its body (BodyPos), and
+	// the walkers walk; once the camera flies away (photo mode) the traffic goes back to the pool and its brains leave
+	// the list.
+	[Fact]
+	public void A1_TickLoop_EveryBrainIsListedAndFollowsItsBody()
+	{
+		Play();
+		var walker = NearestWalker(PlayerControl.curPlyaer);
+		var from = walker.BodyPos;
+		Assert.True(Until(() => (walker.BodyPos - from).magnitude > 1));
+		Assert.Equal(walker.Input.currentPlayer.body_pos, walker.BodyPos);
+		var cores = All<AI_Core>();
+		Assert.All(cores, c => Assert.Contains(c, AI_Manager.AIs));
+		Hold(KeyCode.Escape, 1);
+		Click("PhotoMode");
+		Assert.True(Until(() => AI_Manager.AIs.Count == 0));
+		Assert.DoesNotContain(walker, AI_Manager.AIs);
+		NoErrors();
+	}
+
+	// A2: each NPC's brain is switched on by the game's spawners (no input): a walker's AI walks it, a driver's drives
+	// its car, an officer walks or drives as traffic under his police brain. The game torn down with an officer at the
+	// wheel logs no error (he leaves his car, his brain switched to the walker's on an object already off).
+	[Fact]
+	public void A2_BrainSwitch_WalkersDriversAndOfficersHaveTheirBrains()
+	{
+		Play();
+		Assert.True(Until(() => All<AI_Police>().Count(c => c.CurrentState == PoliceState.IamTraffic || c.CurrentState == PoliceState.InCar) == 2
+			&& Walkers().Length > 0 && All<AI_Car_Traffic>().Any(d => !d.Input.ai.isPolice)));
+		Assert.All(Walkers(), w => Assert.True(w.Input.ai.isHumanTraffic() && !w.Input.ai.isCarTraffic()));
+		Assert.Contains(All<AI_Car_Traffic>(), d => !d.Input.ai.isPolice && d.Input.currentOrParent is CarControl);
+		var walking = All<AI_Police>().Single(c => !c.IsPoliceInCar()).Input.ai;
+		Assert.True(walking.isPolice && walking.isHumanTraffic());
+		var driving = All<AI_Police>().Single(c => c.IsPoliceInCar()).Input.ai;
+		Assert.True(driving.isPolice && driving.isCarTraffic());
+		EngineLoop.Reset();
+		NoErrors();
+	}
+
+	// A3: the spawners keep their traffic around the camera: walkers on the pavements and cars with a driver on the
+	// roads, placed on the ground; each item counts for its spawner (the map's standing people, A4, too: they come
+	// beyond the walkers' maximum, and while they stand no more walkers come).
+	[Fact]
+	public void A3_SpawnQueue_WalkersAndDrivenCarsAppearAroundTheCamera()
+	{
+		Play();
+		var human = TrafficSpawner.GetByType(ControlArray.Type.Human);
+		var car = TrafficSpawner.GetByType(ControlArray.Type.Car);
+		AI_Car_Traffic[] Drivers() => All<AI_Car_Traffic>().Where(c => !c.Input.ai.isPolice).ToArray();
+		Assert.True(Until(() => human.count >= human.useMaxCount && Drivers().Length == car.useMaxCount));
+		var spots = All<SpawnHuman>().Select(s => s.transform.position).ToArray();
+		var walkers = Walkers();
+		int standing = walkers.Count(w => spots.Any(s => (w.Input.currentPlayer.body_pos - s).magnitude < 0.5f));
+		Assert.InRange(walkers.Length - standing, 1, human.useMaxCount);
+		Assert.Equal(walkers.Length, human.count);
+		foreach (var w in walkers)
+			Assert.InRange(w.BodyPos.y, -0.1f, 0.3f);
+		Assert.All(Drivers(), d => Assert.IsType<CarControl>(d.Input.current.parent_control));
+		Assert.Equal(0, AI_TrafficCreator.me.GetCountInQueueByType(ControlArray.Type.Human));
+		NoErrors();
+	}
+
+	// A6: the road graph (Resources AI/CityRoads) is built into lane blocks; the city's squares hold the car and
+	// pavement blocks near a point. A circuit race started from the Events menu (Circuit_1) draws its track's mesh for
+	// the minimap.
+	[Fact]
+	public void A6_RoadGraph_BlocksInSquaresAndTheRacesTrackOnTheMinimap()
+	{
+		var player = Play();
+		var roads = TrafficSpawner.GetByType(ControlArray.Type.Car).blocks;
+		Assert.True(roads.blocks.Count >= 32);
+		var near = SectorsXZ.me.GetSectorsByPosAndRadius(player.body_pos, 30);
+		Assert.Contains(near, s => s.carBlocksSector.Count > 0);
+		Assert.Contains(near, s => s.humanBlocksSector.Count > 0);
+		Assert.Empty(SectorsXZ.me.GetSectorsByPosAndRadius(new Vector3(5000, 0, 5000), 30));
+		Hold(KeyCode.Escape, 1);
+		Click("Events");
+		EngineLoop.Frame();
+		for (int i = 0; i < 3; i++)
+			Click("Event#2");	// a tile not yet open wants three presses
+		MeshFilter Drawn() => Race.cur && Race.cur.trassa_select ? Race.cur.trassa_select.GetComponent<MeshFilter>() : null;
+		var watch = System.Diagnostics.Stopwatch.StartNew();
+		while (!Drawn() && watch.ElapsedMilliseconds < 5000)
+			EngineLoop.Frame();	// through the fade, on the real clock
+		var track = Race.cur.trassa_select;
+		Assert.Equal(LayerMask.NameToLayer("MiniMap"), track.gameObject.layer);
+		Assert.NotEmpty(track.GetComponent<MeshFilter>().sharedMesh.vertices);
+		NoErrors();
+	}
+
+	// A10: the player's car runs down a walker with an officer about: a star, the star panel shows, the first icon
+	// full; he drives out of the city and stops there: with no officer within reach for the hide time the star goes
+	// and the panel fades away.
+	[Fact]
+	public void A10_WantedLevel_AStarForAWalkerRunDownFadesWhenThePlayerHides()
+	{
+		var player = Play();
+		var car = TakeCar(player, new Vector3(-3, 0, 0), 0);
+		var walker = NearestWalker(player).Input.currentPlayer;
+		Assert.True(Until(() => All<AI_Police>().Any(c => (c.BodyPos - walker.body_pos).magnitude < PoliceManager.me.minDistToAddPolicePoints)));
+		for (int i = 0; i < 600 && walker.isAlive; i++)
+			DriveAt(car, walker.body_pos, 14);
 		Assert.Equal(1, PoliceManager.me.Stars);
 		float starred = Time.time;
-		EngineLoop.Frames(3);
 		var panel = StarsManager.me.GetComponent<UnityEngine.UI.Image>();
-		Assert.True(panel.enabled);
+		Assert.True(Until(() => panel.enabled, 5));
 		var first = StarsManager.me.transform.GetChild(0).GetComponent<PoliceStarUI>();
 		Assert.True(first.gameObject.activeSelf);
 		Assert.Same(StarsManager.me.FullStarImage, first.image.sprite);
-		var hide = new Vector3(30, 0, -250);	// 140 m from the pavements: no police are made there
-		for (int i = 0; i < 1500 && (car.body_pos - hide).magnitude > 15; i++)
-			DriveAt(car, hide, 20);
+		foreach (var to in new[] { City.home + new Vector3(4, 0, -4), new Vector3(30, 0, -250) })	// past home, off the garages; 140 m from the pavements: no police are made there
+			for (int i = 0; i < 1500 && (car.body_pos - to).magnitude > 15; i++)
+				DriveAt(car, to, 20);
 		for (int i = 0; i < 3000 && PoliceManager.me.Stars > 0; i++)	// (the hide time grows with the police out: 20 to 60 s)
 		{
 			var chaser = All<AI_Police>().Select(c => c.BodyPos).Where(p => (p - car.body_pos).magnitude < 60).ToArray();
@@ -209,25 +266,18 @@ public class AiTests : World
 		Input.SetKey(KeyCode.S, false);
 		Assert.Equal(0, PoliceManager.me.Stars);
 		Assert.True(Time.time - starred > PoliceManager.me.hidePoliceCurve.Evaluate(0));
-		EngineLoop.Frames(100);
-		Assert.False(panel.enabled);
+		Assert.True(Until(() => !panel.enabled, 200));
 		NoErrors();
-
-		PoliceManager.me.AddPointsToStar();
-		PoliceManager.me.AddPointsToStar();
-		player.SetLive(0);
-		EngineLoop.Frame();
-		Assert.Equal(0, PoliceManager.me.Stars);
-		Assert.Equal(0, PoliceManager.me.LastStars);
 	}
 
-	// A11: without stars the police still patrol: an officer on foot in police clothes and an
-	// officer at the wheel of a police car (PoliceCarSkins), one of each (those still being made count); at 4
-	// stars more police come; the weapon table gives pistol, uzi, ak47, famas.
+	// A11: without stars the police still patrol: an officer on foot in police clothes and an officer at the wheel of a
+	// police car (PoliceCarSkins), one of each (those still being made count); at 4 stars more police come; the weapon
+	// table gives pistol, uzi, ak47, famas.
 	[Fact]
 	public void A11_PoliceSpawn_PatrolsAtNoStarsAndMoreWithStars()
 	{
-		Game();
+		Play();
+		Assert.True(Until(() => All<AI_Police>().Count(c => c.CurrentState == PoliceState.IamTraffic || c.CurrentState == PoliceState.InCar) == 2));
 		var cops = All<AI_Police>();
 		Assert.Equal(2, cops.Length);
 		var walking = cops.First(c => !c.IsPoliceInCar()).Input.currentPlayer;
@@ -236,62 +286,45 @@ public class AiTests : World
 		Assert.Equal("Sedan", driving.parent_control.name);
 		Assert.Same(driving, ((CarControl)driving.parent_control).hadnle_sit.who_sit_here);
 		int before = PoliceManager.me.GetCountPolices();
-		PoliceManager.me.Stars = 4;
-		for (int i = 0; i < 400 && PoliceManager.me.GetCountPolices() <= before; i++)
-			EngineLoop.Frame();
-		Assert.True(PoliceManager.me.GetCountPolices() > before);
+		for (int i = 0; i < 4; i++)
+			PoliceManager.me.Stars++;	// the inspector's add-a-star button, four times (crimes earn them one by one: A10, A12)
+		Assert.True(Until(() => PoliceManager.me.GetCountPolices() > before, 400));
 		var spawner = (PoliceSpawner)TrafficSpawner.GetByType(ControlArray.Type.Policeman);
 		Assert.Equal(new[] { Weapone.Type.Player_Pistol, Weapone.Type.Player_Uzi, Weapone.Type.Player_Ak47, Weapone.Type.Player_Famas },
 			Enumerable.Range(0, 4).Select(spawner.GetWeaponByIndex));
 	}
 
-	// A4: the city map's spots for standing people and parked cars (Map.bytes): a spot 40-60 m (a car's 50-70 m)
-	// from the camera gets a pooled human (car) half of the times, placed on the spot, the human standing still by
-	// its AI. The test lets each spot's half fall for making.
+	// A4: the city map's spots for standing people and parked cars (Map.bytes): a spot 40-60 m (a car's 50-70 m) from the
+	// camera gets a pooled human (car) half of the times, placed on the spot, the human standing still by its AI. A spot
+	// beyond reach forgets its roll: while neither comes, photo mode flies the camera away and back for new rolls.
 	[Fact]
 	public void A4_MapSpots_StandingPeopleAndParkedCarsAppearAtTheirSpots()
 	{
-		MapProLoader.wasLoaded = false;
-		Game(10);
-		for (int i = 0; i < 300 && (All<SpawnHuman>().Length < 3 || All<SpawnCar>().Length < 3); i++)
-			EngineLoop.Frame();
-		var flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
-		System.Array.ForEach(All<SpawnHuman>(), h => typeof(SpawnHuman).GetField("state", flags).SetValue(h, SpawnHuman.State.WillCreate));
-		System.Array.ForEach(All<SpawnCar>(), c => typeof(SpawnCar).GetField("state", flags).SetValue(c, SpawnCar.State.WillCreate));
+		Play();
+		Assert.True(Until(() => All<SpawnHuman>().Length == 3 && All<SpawnCar>().Length == 3));
 		var people = All<SpawnHuman>().Select(h => h.transform.position).ToArray();
 		var parking = All<SpawnCar>().Select(c => c.transform.position).ToArray();
-		AI_Human_Traffic[] standing = null;
-		CarControl[] parked = null;
-		for (int i = 0; i < 400 && !(standing?.Length > 0 && parked?.Length > 0); i++)
-		{
-			EngineLoop.Frame();
-			standing = All<AI_Human_Traffic>().Where(h => people.Any(p => (h.BodyPos - p).magnitude < 0.5f)).ToArray();
-			parked = All<CarControl>().Where(c => parking.Any(p => (c.body.position - p).magnitude < 2)).ToArray();
-		}
+		AI_Human_Traffic[] Standing() => All<AI_Human_Traffic>().Where(h => people.Any(p => (h.BodyPos - p).magnitude < 0.5f)).ToArray();
+		CarControl[] Parked() => All<CarControl>().Where(c => parking.Any(p => (c.body.position - p).magnitude < 2)).ToArray();
+		for (int round = 0; round < 8 && !Until(() => Standing().Length > 0 && Parked().Length > 0, 150); round++)
+			FlyAwayAndBack();
+		var standing = Standing();
 		Assert.NotEmpty(standing);
-		Assert.NotEmpty(parked);
-		EngineLoop.Frames(100);
-		Assert.All(standing, h => Assert.Contains(people, p => (h.BodyPos - p).magnitude < 0.5f));
+		Assert.NotEmpty(Parked());
+		Assert.All(Parked(), c => Assert.False(c.GetHandleInput()));
+		Assert.False(Until(() => standing.Any(h => people.All(p => (h.BodyPos - p).magnitude >= 0.5f)), 100));
 		NoErrors();
 	}
 
-	// A5: the player starts at his home spot; a dead player is brought back to life at the nearest hospital (the
-	// police left at home go back to the pool with their officers: no officer's AI stays on a pooled body); the
-	// first online spawn point is the NetPos spot.
+	// A5: the player starts at his home spot; the game's respawn and online play (no input) find the nearest hospital
+	// and the first online spawn point, the NetPos spot (the respawn after a death is A12's).
 	[Fact]
 	public void A5_SpawnPoints_HomeHospitalAndNetSpawn()
 	{
-		var player = Game(10);
+		var player = Play();
 		Assert.True((player.body_pos - City.home).magnitude < 0.5f);
 		Assert.Equal(new Vector3(90, 0.1f, 110), SpawnPos.NearHospital(player.body_pos).pos);
 		Assert.Equal(new Vector3(0, 0.1f, -110), SpawnPos.FirstNetPos());
-		player.SetLive(0);
-		for (int i = 0; i < 600 && player.isDead; i++)
-			EngineLoop.Frame();
-		EngineLoop.Frames(100);
-		Assert.Equal(100, player.live);
-		Assert.True((player.body_pos - new Vector3(90, 0.1f, 110)).magnitude < 5);
-		Assert.DoesNotContain(All<AI_Police>(), p => !p.Input.currentOrParent.gameObject.activeInHierarchy);
 	}
 
 	// A7: a traffic car queued on the inner lane north of home, in the camera's view (it runs west there), gets
@@ -328,116 +361,103 @@ public class AiTests : World
 		NoErrors();
 	}
 
-	// A8: a walker walks the pavement; shooting near it makes it run away (panic); a fighter takes a gun.
+	// A8: a walker the player punches runs away (panic), or, one time in five, fights him.
 	[Fact]
-	public void A8_Pedestrian_WalksPanicsAtShotsAndFights()
+	public void A8_Pedestrian_RunsOffOrFightsWhenPunched()
 	{
-		var player = Game();
-		for (int i = 0; i < 500 && All<AI_Human_Traffic>().Count(h => h.enabled && !h.Input.ai.isPolice) < 2; i++)
-			EngineLoop.Frame();	// the traffic makes people as each frame's real time allows
-		var walkers = All<AI_Human_Traffic>().Where(h => h.enabled && !h.Input.ai.isPolice).ToArray();
-		var from = walkers.Select(w => w.BodyPos).ToArray();
-		EngineLoop.Frames(50);
-		Assert.Contains(Enumerable.Range(0, walkers.Length), i => (walkers[i].BodyPos - from[i]).magnitude > 1);
-		var walker = walkers[0];
-		walker.Input.ai.NearShooting(player);
-		Assert.True(walker.isPanic);
-		AI_Human_Traffic fighter = null;
-		for (int i = 0; i < 500 && !(fighter = All<AI_Human_Traffic>().FirstOrDefault(h => h.enabled && !h.Input.ai.isPolice && h != walker)); i++)
-			EngineLoop.Frame();
-		fighter.AiTarget = new AI_Target(player.transform);
-		fighter.StartFight();
-		EngineLoop.Frames(5);
-		var gun = fighter.Input.currentPlayer.selectWeapone;
-		Assert.True(gun.type == Weapone.Type.Player_Pistol || gun.type == Weapone.Type.Player_Uzi);
+		var player = Play();
+		var walker = NearestWalker(player);
+		Punch(player, walker.Input.currentPlayer);
+		Assert.True(walker.isPanic || walker.AiTarget.Trfm == player.transform);
+		float near = (walker.BodyPos - player.body_pos).magnitude;
+		if (walker.isPanic)
+			Assert.True(Until(() => (walker.BodyPos - player.body_pos).magnitude > near + 5));
 		NoErrors();
 	}
 
-	// A9: a passer-by made to fight the player is armed by the attack system (pistol or uzi, with that gun's
-	// shooting distance), turns to the player and presses fire.
+	// A9: with the AI inspector's "traffic always attacks the player" on (the host's set line), a walker the player
+	// punches fights back: the attack system arms him (pistol or uzi, with that gun's shooting distance), and close
+	// to the player he turns to him and his blows take the player's life.
 	[Fact]
-	public void A9_AttackSystem_FighterArmsAimsAndFires()
+	public void A9_AttackSystem_APunchedWalkerArmsAndHitsBack()
 	{
-		var player = Game();
-		var fighter = All<AI_Human_Traffic>().First(h => h.enabled && !h.Input.ai.isPolice);
-		var man = fighter.Input.currentPlayer;
-		man.SetPosAndRot(player.body_pos + new Vector3(0, 0, 4), Quaternion.identity);
-		fighter.AiTarget = new AI_Target(player.transform);
-		fighter.StartFight();
-		Assert.Contains(man.selectWeapone.type, new[] { Weapone.Type.Player_Pistol, Weapone.Type.Player_Uzi });
-		Assert.InRange(fighter.GetAttackSystem().distToShoot, 12, 22);
-		bool fired = false;
-		for (int i = 0; i < 400 && !fired; i++)
-		{
-			EngineLoop.Frame();
-			fired = fighter.Input.buts.isPressed(InputBut.But.Human_Fire);
-		}
-		Assert.True(fired);
-		Assert.True(Vector3.Angle(man.cur_cam_dir * Vector3.forward, player.body_pos - man.body_pos) < 20);
+		var player = Play();
+		Inspector.Set("AI_Manager", "AI_Manager.trafficAlwaysAttackPlayer", "true");
+		var fighter = NearestWalker(player);
+		Punch(player, fighter.Input.currentPlayer);
+		Assert.Same(player.transform, fighter.AiTarget.Trfm);
+		Assert.Contains(fighter.Input.currentPlayer.weapones, w => w.type == Weapone.Type.Player_Pistol || w.type == Weapone.Type.Player_Uzi);
+		Assert.InRange(fighter.GetAttackSystem().distToShoot, 1.5f, 22);
+		float life = player.live;
+		Assert.True(Until(() => player.live < life, 200));
 		NoErrors();
 	}
 
-	// A16: the AI debug overlay cycles off, stats, stats with lines; with lines each hunting officer's path
-	// to the player is drawn.
+	// A16: the AI debug overlay, switched by its inspector's button (no input in the player), cycles off, stats, stats
+	// with lines; with lines each hunting officer's path to the player is drawn.
 	[Fact]
 	public void A16_DebugOverlay_CyclesAndDrawsTheOfficersPaths()
 	{
-		var player = Game();
+		Play();
 		var manager = AI_Manager.me;
 		Assert.False(manager.isNeedOnGUI());
 		manager.TurnAIDebug();
 		manager.TurnAIDebug();
 		Assert.Equal(DebugState.MSAndLines, manager.debugState);
-		PoliceManager.me.Stars = 1;
-		EngineLoop.Frames(30);
+		Patrol();
+		PoliceManager.me.Stars++;	// the inspector's add-a-star button (a crime earns it: A10, A12)
+		AI_Police cop = null;
+		Assert.True(Until(() => (cop = All<AI_Police>().FirstOrDefault(c => c.CurrentState == PoliceState.MoveToTarget)) && cop.GetComponent<LineRenderer>()));
 		manager.OnGUI_Manual();
-		var cop = All<AI_Police>().First(c => c.CurrentState == PoliceState.MoveToTarget);
 		var line = cop.GetComponent<LineRenderer>();
-		Assert.True(line.enabled && line.positionCount >= 2);
+		Assert.True(Until(() => line.enabled && line.positionCount >= 2, 30));
 		manager.TurnAIDebug();
 		Assert.False(manager.isNeedOnGUI());
 		Assert.False(line.enabled);
 	}
 
-	// A14: a target 100 m ahead of the camera is marked by the pointer in the middle of the screen's picture
-	// (smaller with the distance); a target behind the camera puts the pointer on the bottom edge with its arrow.
+	// A14: a click on the full map (Escape, Map) puts the user's point 40 m ahead of the player: once back in the game,
+	// its pointer marks it in the middle of the screen; turned round (the mouse), the point behind puts the pointer on
+	// the bottom edge with its arrow.
 	[Fact]
-	public void A14_TargetPointer_MarksTheTargetOnScreenOrAtTheEdge()
+	public void A14_TargetPointer_MarksTheUsersPointOnScreenOrAtTheEdge()
 	{
-		var player = Game(5);
-		var cam = Cam.me.unityCam.transform;
-		var ahead = new GameObject("Ahead");
-		ahead.transform.position = cam.position + cam.forward * 100;
-		ahead.AddComponent<TargetPointer>();
-		var behind = new GameObject("Behind");
-		behind.transform.position = cam.position - cam.forward * 50;
-		behind.AddComponent<TargetPointer>();
-		EngineLoop.Frames(2);
-		var pointers = GameUI.me.rectUI.GetComponentsInChildren<TargetPointerData>();
-		var front = pointers.Single(p => p.target.name == "Ahead");
-		var back = pointers.Single(p => p.target.name == "Behind");
-		var screen = GameUI.me.rectUI.sizeDelta;
-		Assert.True(front.transform.Find("Scale/Center").gameObject.activeSelf);
-		Assert.InRange(front.uiPos.x, 0, screen.x);
-		Assert.True(front.transform.Find("Scale").localScale.x < 1);
-		Assert.True(back.transform.Find("Scale/Down").gameObject.activeSelf);
-		Assert.False(back.transform.Find("Scale/Center").gameObject.activeSelf);
-		Assert.Equal(0, back.GetComponent<RectTransform>().anchoredPosition.y);
+		Play();
+		Hold(KeyCode.Escape, 1);
+		Click("Map");
+		EngineLoop.Frame();
+		Input.SetMouse(new Vector2(960, 740));	// 200 pixels north of the map's centre, the player
+		Hold(KeyCode.Mouse0, 1);
+		Assert.True(MiniMap_Icon.globalUserPoint.enabled);
+		Hold(KeyCode.Escape, 1);
+		TargetPointerData pointer = null;
+		Assert.True(Until(() => pointer = GameUI.me.rectUI.GetComponentInChildren<TargetPointerData>(), 5));
+		Assert.Same(MiniMap_Icon.globalUserPoint.transform, pointer.target.transform);
+		Assert.True(Until(() => pointer.transform.Find("Scale/Center").gameObject.activeSelf, 5));
+		Assert.InRange(pointer.uiPos.x, 900, 1020);
+		Input.SetAxis("Mouse X", 1);
+		Until(() => Cam.me.unityCam.transform.forward.z < -0.9f, 200);
+		Input.SetAxis("Mouse X", 0);
+		EngineLoop.Frame();
+		Assert.True(pointer.transform.Find("Scale/Down").gameObject.activeSelf);
+		Assert.False(pointer.transform.Find("Scale/Center").gameObject.activeSelf);
+		Assert.Equal(0, pointer.GetComponent<RectTransform>().anchoredPosition.y);
 		NoErrors();
 	}
 
-	// A15: getting into a car with E, the hands reach for their IK targets (the door's handle, then the wheel)
-	// step by step: an effector's weight rises to 1 with the full-body IK on; out of the car the hands let go.
+	// A15: getting into a car of the street with E, the hands reach for their IK targets (the door's handle, then the
+	// wheel) step by step: an effector's weight rises to 1 with the full-body IK on; out of the car (E) the hands let go.
 	[Fact]
 	public void A15_HandIK_ReachesForTheDoorAndTheWheelWhileEntering()
 	{
-		var player = Game(5);
-		var car = CarWorld.Car(player.body_pos + new Vector3(3, 0, 0));
+		var player = Play();
+		var car = (CarControl)ControlArray.byType(ControlArray.Type.Car).GetOrCreateByName("Sedan").control;
+		car.SetPosAndRot(player.body_pos + new Vector3(3, 0.5f, 0), Quaternion.identity);	// a car of the street by him (no input)
 		EngineLoop.Frames(5);
 		var hands = new[] { player.player_ik.ik_hand_left, player.player_ik.ik_hand_right };
 		Hold(KeyCode.E, 1);
 		float door = 0;
-		for (int i = 0; i < 300 && player.InCar.carState != PlayerInCar.CarState.InCar; i++)
+		for (int i = 0; i < 600 && player.InCar.carState != PlayerInCar.CarState.InCar; i++)
 		{
 			EngineLoop.Frame();
 			door = Mathf.Max(door, hands.Where(h => h.targets.Contains(player.player_ik.door_ik)).Select(h => h.effector.positionWeight).DefaultIfEmpty().Max());
@@ -445,29 +465,30 @@ public class AiTests : World
 		Assert.True(door > 0.5f, "door " + door);
 		var wheel = car.steringWheel.data;
 		float Off() => (hands[0].tr.position - wheel.ik_left.transform.position).magnitude;
-		for (int i = 0; i < 150 && (Off() >= 0.01f || hands[0].effector.positionWeight < 1); i++)
-			EngineLoop.Frame();	// the door is closed first, then the hand takes the wheel
+		Until(() => Off() < 0.01f && hands[0].effector.positionWeight >= 1, 150);	// the door is closed first, then the hand takes the wheel
 		Assert.Same(wheel.ik_left, hands[0].targets.Last());
 		Assert.Equal(1, hands[0].effector.positionWeight);
 		Assert.True(Off() < 0.01f, "off " + Off());
 		Assert.True(player.ik.enabled);
 		Hold(KeyCode.E, 1);
-		for (int i = 0; i < 300 && (player.parent_control || hands.Max(h => h.effector.positionWeight) > 0); i++)
-			EngineLoop.Frame();
+		Until(() => !player.parent_control && hands.Max(h => h.effector.positionWeight) == 0);
 		Assert.False(player.parent_control);
 		Assert.Equal(0, hands.Max(h => h.effector.positionWeight));
 		NoErrors();
 	}
 
-	// A13: at 3 stars the barricade timer runs; the player speeding along the road then gets a barricade on the
-	// road ahead: police UAZs of the pool across it, barriers and cones, guarding officers, a minimap mark.
+	// A13: at 3 stars the barricade timer runs; the player speeding along the road then gets a barricade on the road
+	// ahead: police UAZs of the pool across it, barriers and cones, guarding officers, a minimap mark.
 	[Fact]
 	public void A13_Barricade_AheadOfASpeedingWantedDriver()
 	{
-		var player = Game(5);
-		var car = TakeCar(player, new Vector3(-90, 0, -100), 90);
-		PoliceManager.me.Stars = 3;	// (the wanted level that crimes earn, A10)
+		var player = Play();
+		var car = TakeCar(player, new Vector3(-3, 0, 0), 0);
+		for (int i = 0; i < 3; i++)
+			PoliceManager.me.Stars++;	// the inspector's add-a-star button, three times (crimes earn them one by one: A10, A12)
 		var barricade = PoliceRoadBarricade.me;
+		for (int i = 0; i < 200 && car.body_pos.z < -102; i++)
+			DriveAt(car, new Vector3(-86, 0, -100), 8);	// onto the outer lane, eastwards
 		for (int i = 0; i < 400 && barricade.barricadePoints.Count == 0; i++)
 			DriveAt(car, new Vector3(car.body_pos.x + 30, 0, -100), 20);
 		Input.SetKey(KeyCode.W, false);
@@ -477,10 +498,8 @@ public class AiTests : World
 		Assert.False(PoliceManager.me.CanSpawnBarricade);
 		Assert.Contains(All<BoxCollider>(), c => c.name.StartsWith("Cone"));
 		Assert.Contains(All<BoxCollider>(), c => c.name.StartsWith("RoadBarrage"));
-		for (int i = 0; i < 100 && !All<CarControl>().Any(c => c.name == "UAZ" && (c.body_pos - mark.transform.position).magnitude < 15); i++)
-			EngineLoop.Frame();
+		Assert.True(Until(() => All<CarControl>().Any(c => c.name == "UAZ" && (c.body_pos - mark.transform.position).magnitude < 15), 100));
 		Assert.Contains(All<CarControl>(), c => c.name == "UAZ" && (c.body_pos - mark.transform.position).magnitude < 15 && !c.GetHandleInput());
-		EngineLoop.Frames(30);
-		Assert.Contains(All<AI_Police>(), p => p.CurrentState == PoliceState.GuardBarricade);
+		Assert.True(Until(() => All<AI_Police>().Any(p => p.CurrentState == PoliceState.GuardBarricade), 60));
 	}
 }

@@ -4,12 +4,10 @@ using Xunit;
 
 public class EngineTests : World
 {
-	// A fresh player's quality (a booted game's settings raise the LOD bias, and distances scale with it), and the city
-	// map not yet read.
+	// A fresh player's quality (a booted game's settings raise the LOD bias, and distances scale with it).
 	public EngineTests()
 	{
 		QualitySettings.lodBias = 1;
-		MapProLoader.wasLoaded = false;
 	}
 
 	// Frames until done: the map items' data blocks come from FileBlocks' loading thread, in real time.

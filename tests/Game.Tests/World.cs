@@ -25,6 +25,7 @@ public abstract class World : IDisposable
 		SettingsValues.Render.TrafficDencity.alpha = 0.5f;	// statics of the game's, as at a fresh start (a quality test lowers it,
 		Settings.hardLevel = Settings.HardLevel.Normal;		// a settings test may change the difficulty)
 		CarSell.alreadyBuy.Clear();		// the cars owned, loaded from the saved data
+		MapProLoader.wasLoaded = false;	// the city map not yet read
 		Debug.Logged += Keep;
 		((System.Collections.IList)typeof(AI_TrafficCreator).GetField("_trafficsToCreate", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();	// the traffic queue, as at a fresh start
 		((System.Collections.IList)typeof(Wire).GetField("free_meshses", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();	// no wire meshes pooled by an earlier game (they went with its scene)
