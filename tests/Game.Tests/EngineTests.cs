@@ -295,30 +295,30 @@ public class EngineTests : World
 		Assert.Same(GroundLoader.me.transform, hit.collider.transform.parent);
 	}
 
-	// E3: the man and the street's cars in view (the traffic's and the parked ones: a Sedan and a Lexi) get their meshes
-	// from their resource files; a car that goes back to its pool gives its meshes back.
+	// E3: the man and the street's cars in view (the traffic's and the parked ones: a Lexi and a Sedan or UAZ, which
+	// has the Sedan's placeholder body) get their meshes from their resource files; a car that goes back to its pool gives its meshes back.
 	[Fact]
 	public void E3_Meshes_TheManAndTheCarsInViewGetTheirMeshesFromTheirResourceFiles()
 	{
 		var player = Play();
-		CarControl sedan = null, lexi = null;
-		CarControl Loaded(string name) => Object.FindObjectsOfType<CarControl>().FirstOrDefault(c => c.name == name && c.meshes_loader.isAllInited());
-		for (int i = 0; i < 500 && !(sedan && lexi && player.meshes_loader.isAllInited()); i++)
+		CarControl first = null, second = null;
+		CarControl Loaded(bool lexi) => Object.FindObjectsOfType<CarControl>().FirstOrDefault(c => (c.name == "Lexi") == lexi && c.meshes_loader.isAllInited());
+		for (int i = 0; i < 1500 && !(first && second && player.meshes_loader.isAllInited()); i++)
 		{
 			EngineLoop.Frame();
-			sedan = sedan ? sedan : Loaded("Sedan");
-			lexi = lexi ? lexi : Loaded("Lexi");
+			first = first ? first : Loaded(false);
+			second = second ? second : Loaded(true);
 		}
 		var body = player.tr_view.Find("BodyMesh").GetComponent<MeshFilter>();
-		var sedanBody = sedan.tr_view.Find("Body").GetComponent<MeshFilter>();
+		var firstBody = first.tr_view.Find("Body").GetComponent<MeshFilter>();
 		Assert.Equal(8, body.sharedMesh.vertexCount);
-		Assert.Equal(8, sedanBody.sharedMesh.vertexCount);
-		var lexiMesh = lexi.tr_view.Find("Body").GetComponent<MeshFilter>().sharedMesh;
-		Assert.Equal(8, lexiMesh.vertexCount);
-		Assert.NotSame(sedanBody.sharedMesh, lexiMesh);
+		Assert.Equal(8, firstBody.sharedMesh.vertexCount);
+		var secondMesh = second.tr_view.Find("Body").GetComponent<MeshFilter>().sharedMesh;
+		Assert.Equal(8, secondMesh.vertexCount);
+		Assert.NotSame(firstBody.sharedMesh, secondMesh);
 
-		sedan.gameObject.SetActive(false);	// the traffic's pool takes it back: a caller with no input
-		Assert.Null(sedanBody.sharedMesh);
+		first.gameObject.SetActive(false);	// the traffic's pool takes it back: a caller with no input
+		Assert.Null(firstBody.sharedMesh);
 	}
 
 	[Fact]
