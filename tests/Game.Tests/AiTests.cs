@@ -225,18 +225,17 @@ public class AiTests : World
 		NoErrors();
 	}
 
-	// A10: the player's car runs down a walker with an officer about: a star, the star panel shows, the first icon
+	// A10: the player's car runs down the patrolling officer: a star, the star panel shows, the first icon
 	// full; he drives out of the city and stops there: with no officer within reach for the hide time the star goes
 	// and the panel fades away.
 	[Fact]
-	public void A10_WantedLevel_AStarForAWalkerRunDownFadesWhenThePlayerHides()
+	public void A10_WantedLevel_AStarForAnOfficerRunDownFadesWhenThePlayerHides()
 	{
 		var player = Play();
 		var car = TakeCar(player, new Vector3(-3, 0, 0), 0);
-		var walker = NearestWalker(player).Input.currentPlayer;
-		Assert.True(Until(() => All<AI_Police>().Any(c => (c.BodyPos - walker.body_pos).magnitude < PoliceManager.me.minDistToAddPolicePoints)));
-		for (int i = 0; i < 600 && walker.isAlive; i++)
-			DriveAt(car, walker.body_pos, 14);
+		var officer = Patrol().Input.currentPlayer;	// (a walker run down counts only with an officer within 60 m, and the patrol goes beyond the walkers by home)
+		for (int i = 0; i < 600 && officer.isAlive; i++)
+			DriveAt(car, officer.body_pos, 14);
 		Assert.Equal(1, PoliceManager.me.Stars);
 		float starred = Time.time;
 		var panel = StarsManager.me.GetComponent<UnityEngine.UI.Image>();

@@ -772,7 +772,7 @@ public class RaceTests : World
 	}
 
 	// R12: the shipped bomb mission, at night: E gets the user into its car (30 m off: the test puts him beside it);
-	// driven (W, A, D) into the garage 50 m ahead it gets its bomb behind a fade, then wants to be put back where it stood,
+	// driven (W, A, D) past the map's pole into the garage 50 m ahead it gets its bomb behind a fade, then wants to be put back where it stood,
 	// turned round (within a metre and 15 degrees: the test parks it); that done, the user is put out, and reaching the
 	// end point (30 m off: the test puts him there) wins by day.
 	[Fact]
@@ -786,6 +786,8 @@ public class RaceTests : World
 		GetIn(car);
 		Assert.True(mission.garage.activeSelf);
 		Assert.True(mission.timer_ui.gameObject.activeSelf);
+		var pastPole = new Vector3(-56, 0, -100);	// the map's wire pole at (-60, -104) stands between the car and the garage
+		Assert.True(DriveTo(pastPole, () => Vector3.Distance(car.body_pos, pastPole) < 3, 15));
 		Assert.True(DriveTo(mission.garage.transform.position, () => mission.fade_state > 0, 15));
 		Stop();
 		Assert.True(UntilReal(() => mission.fade_state == 10));	// the fade out and in
