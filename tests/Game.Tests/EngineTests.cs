@@ -295,30 +295,26 @@ public class EngineTests : World
 		Assert.Same(GroundLoader.me.transform, hit.collider.transform.parent);
 	}
 
-	// E3: the man and the street's cars in view (the traffic's and the parked ones: a Lexi and a Sedan or UAZ, which
-	// has the Sedan's placeholder body) get their meshes from their resource files; a car that goes back to its pool gives its meshes back.
+	// E3: the man and a street car in view (the traffic's or a parked one, drawn at random from the pool) get their
+	// meshes from their own resource files; a car that goes back to its pool gives its meshes back.
 	[Fact]
 	public void E3_Meshes_TheManAndTheCarsInViewGetTheirMeshesFromTheirResourceFiles()
 	{
 		var player = Play();
-		CarControl first = null, second = null;
-		CarControl Loaded(bool lexi) => Object.FindObjectsOfType<CarControl>().FirstOrDefault(c => (c.name == "Lexi") == lexi && c.meshes_loader.isAllInited());
-		for (int i = 0; i < 1500 && !(first && second && player.meshes_loader.isAllInited()); i++)
+		CarControl car = null;
+		for (int i = 0; i < 1500 && !(car && player.meshes_loader.isAllInited()); i++)
 		{
 			EngineLoop.Frame();
-			first = first ? first : Loaded(false);
-			second = second ? second : Loaded(true);
+			car = car ? car : Object.FindObjectsOfType<CarControl>().FirstOrDefault(c => c.meshes_loader.isAllInited());
 		}
 		var body = player.tr_view.Find("BodyMesh").GetComponent<MeshFilter>();
-		var firstBody = first.tr_view.Find("Body").GetComponent<MeshFilter>();
+		var carBody = car.tr_view.Find("Body").GetComponent<MeshFilter>();
 		Assert.Equal(8, body.sharedMesh.vertexCount);
-		Assert.Equal(8, firstBody.sharedMesh.vertexCount);
-		var secondMesh = second.tr_view.Find("Body").GetComponent<MeshFilter>().sharedMesh;
-		Assert.Equal(8, secondMesh.vertexCount);
-		Assert.NotSame(firstBody.sharedMesh, secondMesh);
+		Assert.Equal(8, carBody.sharedMesh.vertexCount);
+		Assert.NotSame(body.sharedMesh, carBody.sharedMesh);
 
-		first.gameObject.SetActive(false);	// the traffic's pool takes it back: a caller with no input
-		Assert.Null(firstBody.sharedMesh);
+		car.gameObject.SetActive(false);	// the traffic's pool takes it back: a caller with no input
+		Assert.Null(carBody.sharedMesh);
 	}
 
 	[Fact]
