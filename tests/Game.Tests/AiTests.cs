@@ -16,14 +16,6 @@ public class AiTests : World
 		return player;
 	}
 
-	// Frames until the condition holds (at most that many); true if it holds.
-	static bool Until(Func<bool> done, int frames = 300)
-	{
-		for (int i = 0; i < frames && !done(); i++)
-			EngineLoop.Frame();
-		return done();
-	}
-
 	void NoErrors() => Assert.True(errors.Count == 0, string.Join("\n", errors));
 
 	static T[] All<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectsOfType<T>();

@@ -13,26 +13,6 @@ public class CarTests : World
 		this.output = output;
 	}
 
-	// Frames until the condition holds (at most that many); true if it holds.
-	static bool Until(Func<bool> done, int frames = 300)
-	{
-		for (int i = 0; i < frames && !done(); i++)
-			EngineLoop.Frame();
-		return done();
-	}
-
-	// Frames until the condition holds, for at most a few seconds of the real clock (the game's fades and deliveries run on it).
-	static bool UntilReal(Func<bool> done)
-	{
-		var watch = System.Diagnostics.Stopwatch.StartNew();
-		while (!done() && watch.ElapsedMilliseconds < 5000)
-		{
-			EngineLoop.Frame();
-			System.Threading.Thread.Sleep(1);
-		}
-		return done();
-	}
-
 	// A car of the street traffic standing by the player (from there and turned by yaw): the cars' pool hands it out and
 	// the traffic places it (no input).
 	static CarControl StreetCar(PlayerControl player, Vector3 from, float yaw)
@@ -157,23 +137,6 @@ public class CarTests : World
 	{
 		var place = spot.transform.Find("CarPos").position;
 		return UnityEngine.Object.FindObjectsOfType<CarControl>().FirstOrDefault(c => (c.body_pos - place).magnitude < 1.5f);
-	}
-
-	// Walks the player (W held) towards a point, the mouse turning the camera to it, until the condition holds.
-	static bool WalkTo(PlayerControl player, Vector3 to, Func<bool> until)
-	{
-		Input.SetKey(KeyCode.W, true);
-		for (int i = 0; i < 1000 && !until(); i++)
-		{
-			Vector3 ahead = player.cur_cam_dir * Vector3.forward, way = to - player.body_pos;
-			ahead.y = way.y = 0;
-			Input.SetAxis("Mouse X", Mathf.Clamp(Vector3.SignedAngle(ahead, way, Vector3.up) * 0.2f, -5, 5));
-			EngineLoop.Frame();
-		}
-		Input.SetAxis("Mouse X", 0);
-		Input.SetKey(KeyCode.W, false);
-		EngineLoop.Frame();
-		return until();
 	}
 
 

@@ -17,26 +17,6 @@ public class RaceTests : World
 
 	static PlayerControl Game() => user = Play();
 
-	// Frames until the condition holds (at most that many); true if it holds.
-	static bool Until(System.Func<bool> done, int frames = 300)
-	{
-		for (int i = 0; i < frames && !done(); i++)
-			EngineLoop.Frame();
-		return done();
-	}
-
-	// Frames until the condition holds, for at most some seconds of the real clock (nTime.Ms).
-	static bool UntilReal(System.Func<bool> done, int ms = 5000)
-	{
-		var watch = System.Diagnostics.Stopwatch.StartNew();
-		while (!done() && watch.ElapsedMilliseconds < ms)
-		{
-			EngineLoop.Frame();
-			System.Threading.Thread.Sleep(1);
-		}
-		return done();
-	}
-
 	static EventDataItem Event(string name) => EventsData.me.eventsInfo.Find(e => e.LevelName == name);
 
 	// Starts an event as the user does: Escape, the menu's Events page (it loads the game type's catalogue), the chapter
@@ -63,23 +43,6 @@ public class RaceTests : World
 	{
 		Vector2 At(UI_Event_Item t) => t.GetComponent<RectTransform>().anchoredPosition;
 		return menu.GetComponentsInChildren<UI_Event_Item>(true).Skip(1).OrderBy(t => -At(t).y).ThenBy(t => At(t).x).ToList();
-	}
-
-	// Walks the user (W held) towards a point, the mouse turning the camera to it, until the condition holds.
-	static bool WalkTo(Vector3 to, System.Func<bool> done)
-	{
-		Input.SetKey(KeyCode.W, true);
-		bool ok = Until(() =>
-		{
-			Vector3 ahead = user.cur_cam_dir * Vector3.forward, way = to - user.body_pos;
-			ahead.y = way.y = 0;
-			Input.SetAxis("Mouse X", Mathf.Clamp(Vector3.SignedAngle(ahead, way, Vector3.up) * 0.2f, -5, 5));
-			return done();
-		}, 1000);
-		Input.SetAxis("Mouse X", 0);
-		Input.SetKey(KeyCode.W, false);
-		EngineLoop.Frame();
-		return ok;
 	}
 
 	// A tap of E by the car: the user walks to its driver's door and takes the wheel.
@@ -619,11 +582,11 @@ public class RaceTests : World
 		Assert.Contains("CarLoaded", fsm.Fsm.Events);
 		Assert.Equal(car.body.transform, mission.GetComponentInChildren<TargetPointer>().customTarget);
 
-		Assert.True(WalkTo(end.position, () => Vector3.Distance(user.body_pos, end.position) < 0.5f));
+		Assert.True(WalkTo(user, end.position, () => Vector3.Distance(user.body_pos, end.position) < 0.5f));
 		EngineLoop.Frames(2);
 		Assert.Equal("Start", fsm.Fsm.ActiveState.name);
 		Assert.StartsWith("0:5", mission.GetComponentInChildren<TimerUI>().time.text);	// a minute's back timer
-		Assert.True(WalkTo(car.body_pos, () => Vector3.Distance(user.body_pos, car.body_pos) < 3));
+		Assert.True(WalkTo(user, car.body_pos, () => Vector3.Distance(user.body_pos, car.body_pos) < 3));
 		GetIn(car);
 		Assert.DoesNotContain("LoseBoxes", fsm.Fsm.Events);
 		Input.SetKey(KeyCode.S, true);
@@ -664,7 +627,7 @@ public class RaceTests : World
 		var mission = StartEvent("Early_1");
 		int shown = Mis_Message.createdCount;
 		var point = mission.transform.Find("Point").position;
-		Assert.True(WalkTo(point, () => user.body_pos.z > point.z - 1));
+		Assert.True(WalkTo(user, point, () => user.body_pos.z > point.z - 1));
 		Assert.True(Until(() => Mis_Message.createdCount == shown + 2, 50));
 		var msg = Object.FindObjectOfType<Mis_Message>();
 		Assert.Equal(GameUI.me.rectUI, msg.transform.parent);
@@ -677,7 +640,7 @@ public class RaceTests : World
 		EngineLoop.Frame();
 		Assert.Equal(shown, Mis_Message.createdCount);
 		Assert.True(MissionBase.me);
-		Assert.True(WalkTo(point + new Vector3(0, 0, -40), () => !MissionBase.me));
+		Assert.True(WalkTo(user, point + new Vector3(0, 0, -40), () => !MissionBase.me));
 	}
 
 	// R10, R11, R13: the shipped hunt mission: its text shows; its man is cloned at its two points, each from the human
@@ -765,7 +728,7 @@ public class RaceTests : World
 		EngineLoop.Frame();
 		Assert.Equal("Meet", fsm.Fsm.ActiveState.name);
 		Assert.Equal(officer.created.body.transform, officer.GetComponent<TargetPointer>().customTarget);
-		Assert.True(WalkTo(officer.transform.position, () => MissionResultUI.me));
+		Assert.True(WalkTo(user, officer.transform.position, () => MissionResultUI.me));
 		Assert.True(MissionResultUI.me.misComplite.gameObject.activeSelf);
 		EngineLoop.Reset();	// all torn down with the mission on, as the player quits
 		Assert.Empty(errors);

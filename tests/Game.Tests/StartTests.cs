@@ -156,16 +156,16 @@ public class StartTests : World
 	{
 		Play();
 		var bark = Object.FindObjectOfType<TimeSound>().SoundSource;	// the dog by home
-		Assert.True(Until(() => bark.isPlaying));
+		Assert.True(Until(() => bark.isPlaying, 400));
 		float first = Time.time;
-		Assert.True(Until(() => !bark.isPlaying) && Until(() => bark.isPlaying));
+		Assert.True(Until(() => !bark.isPlaying, 400) && Until(() => bark.isPlaying, 400));
 		Assert.InRange(Time.time - first, 3f, 6.1f);
 
 		Weather("Night");
-		Assert.True(Until(() => !bark.gameObject.activeSelf));
+		Assert.True(Until(() => !bark.gameObject.activeSelf, 400));
 		Assert.False(bark.isPlaying);
 		Weather("Main");
-		Assert.True(Until(() => bark.gameObject.activeSelf));
+		Assert.True(Until(() => bark.gameObject.activeSelf, 400));
 	}
 
 	// The Esc menu's time and weather choice: its first press selects it, each next one steps to the next preset.
@@ -175,12 +175,5 @@ public class StartTests : World
 		for (int i = 0; i < 5 && WeatherManager.me.cur.name != name; i++)
 			Click("TimeWeather");
 		Hold(KeyCode.Escape, 1);
-	}
-
-	static bool Until(System.Func<bool> done)
-	{
-		for (int i = 0; i < 400 && !done(); i++)
-			EngineLoop.Frame();
-		return done();
 	}
 }

@@ -92,6 +92,43 @@ public abstract class World : IDisposable
 		EngineLoop.Frames(3);
 	}
 
+	// Frames until the condition holds (at most that many); true if it holds.
+	internal static bool Until(System.Func<bool> done, int frames = 300)
+	{
+		for (int i = 0; i < frames && !done(); i++)
+			EngineLoop.Frame();
+		return done();
+	}
+
+	// Frames until the condition holds, for at most some seconds of the real clock (nTime.Ms: the game's fades and deliveries run on it).
+	internal static bool UntilReal(System.Func<bool> done, int ms = 5000)
+	{
+		var watch = System.Diagnostics.Stopwatch.StartNew();
+		while (!done() && watch.ElapsedMilliseconds < ms)
+		{
+			EngineLoop.Frame();
+			System.Threading.Thread.Sleep(1);
+		}
+		return done();
+	}
+
+	// Walks the player (W held) towards a point, the mouse turning the camera to it, until the condition holds.
+	internal static bool WalkTo(PlayerControl player, Vector3 to, System.Func<bool> done)
+	{
+		Input.SetKey(KeyCode.W, true);
+		bool ok = Until(() =>
+		{
+			Vector3 ahead = player.cur_cam_dir * Vector3.forward, way = to - player.body_pos;
+			ahead.y = way.y = 0;
+			Input.SetAxis("Mouse X", Mathf.Clamp(Vector3.SignedAngle(ahead, way, Vector3.up) * 0.2f, -5, 5));
+			return done();
+		}, 1000);
+		Input.SetAxis("Mouse X", 0);
+		Input.SetKey(KeyCode.W, false);
+		EngineLoop.Frame();
+		return ok;
+	}
+
 	// Holds a key down for some frames, then lets it go (as the host's "key" lines).
 	internal static void Hold(KeyCode key, int frames)
 	{
