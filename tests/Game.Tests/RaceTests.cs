@@ -422,6 +422,7 @@ public class RaceTests : World
 		Assert.True(Until(() => GameUI.me.miniMap.GetComponentsInChildren<Text>(true).Any(t => t.text.StartsWith(car.GetWeapone(Weapone.Type.CarRocket).totalBulletsCount + " ")), 50));	// the minimap's side panel lists the car's weapons with their charges
 
 		var botCar = (CarControl)bot.currentOrParent;
+		Assert.True(Until(() => !botCar.GetComponent<Race_CarRespaum>(), 300));	// a bot killed on the way is respawning: a new kill counts once it is back (CarControl.LiveChanget)
 		botCar.SetLive(0);	// the hits that kill it (the game's damage of a racer's rockets and mines)
 		Assert.True(botCar.GetComponent<Race_CarKill>());
 		int frames = 0;
