@@ -12,7 +12,7 @@ static class EscPages
 		Page(esc.shop, Shop(esc));
 		Page(esc.GarageUI_Esc, GarageEsc(esc.gameObject));
 		Page(esc.buttonGuns, Guns(esc.gameObject, guns));
-		Page(esc.transform.Find("But_Player").GetComponent<MenuButton>(), Player(esc.gameObject));
+		Page(esc.top.mainPanel.transform.Find("But_Player").GetComponent<MenuButton>(), Player(esc.gameObject));
 		Page(esc.buttonMap, Map(esc.gameObject));
 		var online = Online(esc.gameObject);
 		Page(esc.onlineButton, online);
@@ -20,7 +20,7 @@ static class EscPages
 		var settings = Settings(esc.gameObject);
 		Menu.Button(settings, "ResourcesInfo", esc, "ShowResourcesInfo");
 		ResourcesInfo();
-		Page(Menu.Button(esc.gameObject, "Settings"), settings);
+		Page(Menu.Button(esc.top.mainPanel, "Settings"), settings);
 		Page(Menu.Button(settings, "Keys"), Keys(esc.gameObject, "Keyboard"));
 		Page(Menu.Button(settings, "Pad"), Keys(esc.gameObject, "JoyGroup"));
 	}

@@ -151,7 +151,7 @@ static class Hud
 		{
 			r.isSkipSaves = true;
 			r.rawImage = Kit.UI<RawImage>(render, "Map");
-			r.useCamera = Kit.Add<Camera>(Kit.Child(render, "MiniMap Camera"));
+			r.useCamera = Kit.Add<Camera>(Kit.Child(render, "MiniMap Camera"), c => c.orthographic = true);	// zoomed by its orthographicSize
 			r.PlayerImg = Kit.UI<Image>(render, "Player");
 			Kit.UI<Image>(r.PlayerImg.gameObject, "Arrow");
 			r.imgNoShadow = Kit.UI<Image>(render, "NoShadow");

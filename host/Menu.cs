@@ -6,7 +6,7 @@ using UnityEngine.UI;
 
 static class Menu
 {
-	// The menu object, woken with the scene: its top panel (Play, Back), money, the main buttons, the
+	// The menu object, woken with the scene: its top panel (Play, Back), money, the main page's buttons, the
 	// "play where" choice (single or online) and the settings it shows.
 	internal static MenuEsc Lay(Nuligine.Weapones guns)
 	{
@@ -18,25 +18,26 @@ static class Menu
 		var menu = Kit.Add<MenuEsc>(go);
 		menu.panel = Kit.UI<Image>(go, "Panel");
 		Kit.UI<Text>(go, "Logo");
-		menu.top = Top(go, menu);
+		var main = Kit.UI(go, "Main");	// the main page's buttons, hidden while a page is open
+		menu.top = Top(go, menu, main);
 		menu.money = Kit.UI<Text>(go, "Money");
 		menu.diamonds = Kit.UI<Text>(go, "Diamonds");
-		menu.phonoMode = Button(go, "PhotoMode", menu, "PhotoMode");
-		menu.restorePurchases = Button(go, "RestorePurchases", menu, "RestorePurchases");
-		menu.debugViewVR = Button(go, "DebugViewVR");
-		menu.exitButton = menu.ExitButton = Button(go, "Exit", menu, "ExitGamePressed");
-		menu.remove_ads = Button(go, "RemoveAds", menu, "RemoveAds");
-		menu.buttonCars = Button(go, "But_Car");
-		menu.buttonGuns = Button(go, "But_Gun");
-		Button(go, "But_Player");
-		menu.shop = Button(go, "Shop");
-		menu.eventsButton = Button(go, "Events");
-		menu.onlineButton = Button(go, "Online");
-		menu.buttonMap = Button(go, "Map");
-		menu.GarageUI_Esc = Button(go, "GarageUI_Esc");
-		Button(go, "EditTouches", menu, "EditTouches");
-		menu.VrTV = Switch(go, "VrTV");
-		menu.timeWeather = Choice(go, "TimeWeather");
+		menu.phonoMode = Button(main, "PhotoMode", menu, "PhotoMode");
+		menu.restorePurchases = Button(main, "RestorePurchases", menu, "RestorePurchases");
+		menu.debugViewVR = Button(main, "DebugViewVR");
+		menu.exitButton = menu.ExitButton = Button(main, "Exit", menu, "ExitGamePressed");
+		menu.remove_ads = Button(main, "RemoveAds", menu, "RemoveAds");
+		menu.buttonCars = Button(main, "But_Car");
+		menu.buttonGuns = Button(main, "But_Gun");
+		Button(main, "But_Player");
+		menu.shop = Button(main, "Shop");
+		menu.eventsButton = Button(main, "Events");
+		menu.onlineButton = Button(main, "Online");
+		menu.buttonMap = Button(main, "Map");
+		menu.GarageUI_Esc = Button(main, "GarageUI_Esc");
+		Button(main, "EditTouches", menu, "EditTouches");
+		menu.VrTV = Switch(main, "VrTV");
+		menu.timeWeather = Choice(main, "TimeWeather");
 		Kit.Bind(menu.timeWeather, "ChangeEvent", menu, "UpTimeWeather");
 		menu.playWhere = Kit.UI(go, "PlayWhere", false);
 		Kit.Add<MenuSetTopGroup>(menu.playWhere, g => g.set_text = "play_where");
@@ -82,7 +83,7 @@ static class Menu
 
 	// The top panel, at the top of the screen: the current group's name, Back and Play (back to the game), the
 	// coins and diamonds.
-	static MenuTopPanel Top(GameObject menu, MenuEsc esc)
+	static MenuTopPanel Top(GameObject menu, MenuEsc esc, GameObject main)
 	{
 		var go = Kit.UI(menu, "Top");
 		go.GetComponent<RectTransform>().anchoredPosition = new Vector2(0, 480);
@@ -93,7 +94,7 @@ static class Menu
 			t.back_to_game = Button(go, "Play", t, "BackToGaemPressed");
 			t.def_button = t.back_to_game.gameObject;
 			t.root = go;
-			t.mainPanel = Kit.UI(go, "Main");
+			t.mainPanel = main;
 			t.right_panel = Kit.UI(go, "Right").GetComponent<RectTransform>();
 			t.eventsButton = Kit.UI(go, "EventsButton").GetComponent<RectTransform>();
 			t.coins = Kit.UI(go, "Coins").GetComponent<RectTransform>();

@@ -107,7 +107,7 @@ public class UiTests : World
 	}
 
 	// U2: on the menu, a mouse click selects the time and weather choice (with the click sound), Return steps it,
-	// UpArrow moves the focus to the button above it (Shop) and Return opens that page.
+	// UpArrow moves the focus to the button above it (Settings) and Return opens that page.
 	[Fact]
 	public void U2_Menu_MouseClicksAButtonAndKeysMoveTheFocus()
 	{
@@ -121,9 +121,9 @@ public class UiTests : World
 		Hold(KeyCode.Return, 1);
 		Assert.Equal("Day", WeatherManager.me.cur.name);
 		Hold(KeyCode.UpArrow, 1);
-		Assert.Equal("Shop", MenuEsc.me.GetComponent<MenuFocusManager>().curActive.name);
+		Assert.Equal("Settings", MenuEsc.me.GetComponent<MenuFocusManager>().curActive.name);
 		Hold(KeyCode.Return, 1);
-		Assert.IsType<MenuShop>(MenuTopPanel.me.cur);
+		Assert.Equal("Settings", MenuTopPanel.me.cur.name);
 	}
 
 	static void Touch(Vector2 at, TouchPhase phase, int tapCount = 1)
@@ -481,8 +481,8 @@ public class UiTests : World
 	}
 
 	// U9: a click on the minimap opens the menu on the full map, centred on the player; W moves the map north;
-	// the menu's Map button opens it too; a click on the map puts the user's point on the ground there, a click on
-	// the map's shop puts none, and a second click on the point takes it away.
+	// the menu's Map button opens it too; a click on the map puts the user's point on the ground there or moves it, by
+	// fewer metres zoomed in; a click on the map's shop puts none, and a second click on the point takes it away.
 	[Fact]
 	public void U9_FullMap_OpensFromTheMinimapAndMovesWithTheKeys()
 	{
@@ -504,6 +504,18 @@ public class UiTests : World
 		EngineLoop.Frame();
 		Assert.True(map.isActiveAndEnabled);
 		var point = MiniMap_Icon.globalUserPoint;
+		Click(new Vector2(960, 360));	// where the main page's buttons lie, hidden by the page
+		Assert.True(point.enabled && map.isActiveAndEnabled);
+		Assert.Equal(cam.position.x, point.transform.position.x, 0);
+		float south = cam.position.z - point.transform.position.z;
+		Assert.True(south > 100);
+		Click(new Vector2(1000, 500));	// the point moves
+		Assert.True(point.enabled && point.transform.position.x > cam.position.x + 10);
+		Input.SetAxis("Mouse ScrollWheel", 0.5f);	// zoomed in: a click moves fewer metres
+		EngineLoop.Frame();
+		Input.SetAxis("Mouse ScrollWheel", 0);
+		Click(new Vector2(960, 360));
+		Assert.Equal(south / 2, cam.position.z - point.transform.position.z, 0);
 		Click(new Vector2(960, 540));
 		Assert.True(point.enabled);
 		Assert.Equal(cam.position.x, point.transform.position.x, 0);

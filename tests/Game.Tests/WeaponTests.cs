@@ -162,7 +162,7 @@ public class WeaponTests : World
 		Assert.Null(player.GetWeapone(Weapone.Type.Player_Ak47));
 
 		Diamonds.Add(Nuligine.me.weapones.ak47.cost + 1, "test");	// the user's diamonds, saved from earlier play
-		Take("Ak47");
+		Take("Ak47", true);
 		Assert.Same(player.GetWeapone(Weapone.Type.Player_Ak47), player.selectWeapone);
 		Assert.Equal(1, Diamonds.Count);
 		Assert.False(MenuEsc.me);
@@ -328,9 +328,11 @@ public class WeaponTests : World
 	}
 
 	// The menu's gun shop (Escape, But_Gun): Take on the gun of that name, as the user reads the list.
-	static void Take(string gun)
+	static void Take(string gun, bool fromShop = false)
 	{
 		Hold(KeyCode.Escape, 1);
+		if (fromShop)
+			Click("Back");	// the menu opens on the diamond shop that too little money asked for
 		Click("But_Gun");
 		EngineLoop.Frame();
 		var takes = UnityEngine.Object.FindObjectsOfType<MenuPress>().Where(b => b.name == "Take").ToList();
