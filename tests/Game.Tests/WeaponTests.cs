@@ -327,27 +327,6 @@ public class WeaponTests : World
 		Assert.Single(UnityEngine.Object.FindObjectsOfType<Transform>(), t => t.name == "HydrantBroken(Clone)");
 	}
 
-	// The menu's gun shop (Escape, But_Gun): Take on the gun of that name, as the user reads the list.
-	static void Take(string gun)
-	{
-		Hold(KeyCode.Escape, 1);
-		Click("But_Gun");
-		EngineLoop.Frame();
-		var takes = UnityEngine.Object.FindObjectsOfType<MenuPress>().Where(b => b.name == "Take").ToList();
-		Click("Take#" + (takes.FindIndex(b => b.GetComponentInParent<GunShop_Item>().car_name.text == gun) + 1));
-		EngineLoop.Frame();
-	}
-
-	// The gun bought in the gun shop with the user's diamonds (saved from earlier play): in hand, full.
-	static Weapone Buy(string gun)
-	{
-		var info = Nuligine.me.weapones.humanWeapones.Single(w => w.name == gun);
-		Diamonds.Add(info.cost, "test");
-		Take(gun);
-		Assert.Equal(info.type, PlayerControl.curPlyaer.selectWeapone.type);
-		return PlayerControl.curPlyaer.selectWeapone;
-	}
-
 	// A passer-by of the traffic's pool standing that far ahead of the camera (the traffic places him; no input).
 	static PlayerControl PasserBy(PlayerControl player, float metres)
 	{
@@ -366,37 +345,6 @@ public class WeaponTests : World
 		car.SetPosAndRot(pos, rot);
 		EngineLoop.Frames(5);
 		return car;
-	}
-
-	// The mouse turns the camera towards the point (yaw and pitch); true once it looks there.
-	static bool Turn(Vector3 at)
-	{
-		var cam = Cam.me.unityCam.transform;
-		var to = at - cam.position;
-		var f = cam.forward;
-		float yaw = Vector3.SignedAngle(new Vector3(f.x, 0, f.z), new Vector3(to.x, 0, to.z), Vector3.up);
-		float pitch = (float)(Math.Atan2(to.y, new Vector2(to.x, to.z).magnitude) - Math.Asin(f.y)) * Mathf.Rad2Deg;
-		Input.SetAxis("Mouse X", Mathf.Clamp(yaw * 0.2f, -1, 1));
-		Input.SetAxis("Mouse Y", Mathf.Clamp(pitch * 0.2f, -1, 1));
-		return Mathf.Abs(yaw) < 0.2f && Mathf.Abs(pitch) < 0.2f;
-	}
-
-	// Aims the gun in hand with the mouse at that point (or that far above it) and, once the aim holds, fires one shot
-	// (Mouse0 until the magazine drops).
-	static void ShootAt(Transform at, float up = 0)
-	{
-		var gun = PlayerControl.curPlyaer.selectWeapone;
-		int mag = gun.bulletsInMagazin, still = 0;
-		for (int i = 0; i < 300 && gun.bulletsInMagazin == mag; i++)
-		{
-			still = Turn(at.position + Vector3.up * up) ? still + 1 : 0;
-			Input.SetKey(KeyCode.Mouse0, still > 3);
-			EngineLoop.Frame();
-		}
-		Input.SetKey(KeyCode.Mouse0, false);
-		Input.SetAxis("Mouse X", 0);
-		Input.SetAxis("Mouse Y", 0);
-		EngineLoop.Frames(10);
 	}
 
 	// The player turns to the loot and walks (W) onto it until it is taken.
