@@ -476,7 +476,7 @@ public class RaceTests : World
 		int rockets = rocket.totalBulletsCount;
 		for (int i = 0; i < 200 && rocket.totalBulletsCount == rockets; i++)
 		{
-			car.SetPosAndRot(botCar.body_pos + botCar.body.transform.forward * 6, botCar.body.transform.rotation);	// the user just ahead
+			car.SetPosAndRot(botCar.body_pos + botCar.body.transform.forward * 25, botCar.body.transform.rotation);	// the user 25 m ahead (the bot aims its ray at his body)
 			EngineLoop.Frame();
 		}
 		Assert.Same(car, bot.ai.GetAiRacing().fire_to.to_fire);
