@@ -243,7 +243,7 @@ public class WeaponTests : World
 		Assert.Equal(4, nitro.totalBulletsCount);
 		var laid = WeaponMine.mines.FindAll(m => m.gameObject.activeSelf);
 		Hold(KeyCode.LeftControl, 1);
-		var mine = WeaponMine.mines.Single(m => m.gameObject.activeSelf && !laid.Contains(m));
+		var mine = WeaponMine.mines.Where(m => m.gameObject.activeSelf && !laid.Contains(m)).OrderBy(m => (m.transform.position - car.body_pos).magnitude).First();	// (the bot may drop one in the same frame)
 		Assert.True((mine.transform.position - car.body_pos).magnitude < 1.5f);
 		float full = car.live;
 		int boosted = 4;
