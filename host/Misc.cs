@@ -193,8 +193,7 @@ static class Misc
 				i.firePoint = Kit.Child(go, "FirePoint").transform;
 			});
 		}
-		// the hand's damage is per unit of a blow's power (Fight_AnimInfo: 3-8): a blow does 6-16, below a pistol's shot
-		w.hand = Info("Hand", Weapone.Type.Player_Hand, WeaponeInfo.Group.Unknow, 0, 2);
+		w.hand = Info("Hand", Weapone.Type.Player_Hand, WeaponeInfo.Group.Unknow, 0, 10);
 		w.gun = Info("Gun", Weapone.Type.Player_Pistol, WeaponeInfo.Group.Guns, 500, 20);
 		w.usp = Info("Usp", Weapone.Type.Player_Usp, WeaponeInfo.Group.Guns, 800, 22);
 		w.deagle = Info("Deagle", Weapone.Type.Player_Deagle, WeaponeInfo.Group.Guns, 1200, 35);

@@ -106,7 +106,7 @@ public class AiTests : World
 	}
 
 	// A12: the player punches a patrolling officer: a star; every officer stops being traffic and hunts the player,
-	// the one punched fights back, and as the player keeps at him his blows (6-16 each) kill the player: the stars go (A10: the
+	// the one punched fights back, and as the player keeps at him his blows kill the player: the stars go (A10: the
 	// target died), and the player is brought back to life at the nearest hospital (A5; the police left at home go back
 	// to the pool with their officers: no officer's AI stays on a pooled body).
 	[Fact]
