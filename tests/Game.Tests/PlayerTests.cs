@@ -108,7 +108,7 @@ public class PlayerTests : World
 		Punch(other);
 		Assert.InRange(other.live, 1, 84);
 		Assert.Contains(UI_EventIcon.icons, i => i is UI_EventIcon_LiveChanget);
-		for (int i = 0; i < 20 && !other.isDead; i++)
+		for (int i = 0; i < 5 && !other.isDead; i++)
 			Punch(other);
 		Assert.True(other.isDead);
 		Assert.Contains(UI_EventIcon.icons, i => i is UI_EventIcon_Dead);
