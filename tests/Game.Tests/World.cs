@@ -26,6 +26,7 @@ public abstract class World : IDisposable
 		Settings.hardLevel = Settings.HardLevel.Normal;		// a settings test may change the difficulty)
 		CarSell.alreadyBuy.Clear();		// the cars owned, loaded from the saved data
 		MapProLoader.wasLoaded = false;	// the city map not yet read
+		WeaponMine.mines.Clear();		// no mines of an earlier game (they went with its scene; Create reuses one from the list)
 		Debug.Logged += Keep;
 		((System.Collections.IList)typeof(AI_TrafficCreator).GetField("_trafficsToCreate", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();	// the traffic queue, as at a fresh start
 		((System.Collections.IList)typeof(Wire).GetField("free_meshses", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();	// no wire meshes pooled by an earlier game (they went with its scene)
