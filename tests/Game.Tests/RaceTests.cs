@@ -446,9 +446,10 @@ public class RaceTests : World
 	}
 
 	// R5, W4: the bot fires back: armed by the fire zone, a racer bot drops its mines; with the last one gone it selects
-	// its next weapon with charges that can be selected (its rocket, not its nitro), aims at the user's car ahead and
-	// fires its rocket at it; when the failed race goes, the bot's race parts go with it. (The rule of the bot's choice:
-	// the user drives through the zone; the bot, which has no input, is set where and as its race brings it.)
+	// its next weapon with charges that can be selected (its rocket, not its nitro), aims at the user's car 20-25 m ahead
+	// and fires its rocket at it; when the failed race goes, the bot's race parts go with it. (The rule of the bot's choice:
+	// the user drives through the zone; the bot, which has no input, is set where and as its race brings it, and the
+	// user's car stands once where a lead would bring it.)
 	[Fact]
 	public void R5_CombatRace_BotOutOfMinesSelectsItsRocketAndFiresAtTheUser()
 	{
@@ -474,13 +475,11 @@ public class RaceTests : World
 		}
 		Assert.Same(rocket, botCar.selectWeapone);
 		int rockets = rocket.totalBulletsCount;
-		for (int i = 0; i < 200 && rocket.totalBulletsCount == rockets; i++)
-		{
-			car.SetPosAndRot(botCar.body_pos + botCar.body.transform.forward * 25, botCar.body.transform.rotation);	// the user 25 m ahead (the bot aims its ray at his body)
-			EngineLoop.Frame();
-		}
+		car.SetPosAndRot(botCar.body_pos + botCar.body.transform.forward * 25, botCar.body.transform.rotation);	// the user stopped 25 m ahead (the bot aims its ray at his body)
+		float d = 0;
+		Assert.True(Until(() => (d = (car.body_pos - botCar.body_pos).magnitude) > 0 && rocket.totalBulletsCount < rockets, 200));
+		Assert.InRange(d, 20, 26);
 		Assert.Same(car, bot.ai.GetAiRacing().fire_to.to_fire);
-		Assert.Equal(rockets - 1, rocket.totalBulletsCount);
 
 		user.SetLive(0);	// the user dies (the game's damage: the bot's rocket): the race fails, and the end of its result's clip removes it
 		Assert.True(Until(() => !MissionBase.me, 150));
