@@ -193,7 +193,7 @@ static class Misc
 				i.firePoint = Kit.Child(go, "FirePoint").transform;
 			});
 		}
-		w.hand = Info("Hand", Weapone.Type.Player_Hand, WeaponeInfo.Group.Unknow, 0, 10);
+		w.hand = Info("Hand", Weapone.Type.Player_Hand, WeaponeInfo.Group.Unknow, 0, 2);	// a blow: its power (3-8) times this, 6-16, about a light gun's bullet at most
 		w.gun = Info("Gun", Weapone.Type.Player_Pistol, WeaponeInfo.Group.Guns, 500, 20);
 		w.usp = Info("Usp", Weapone.Type.Player_Usp, WeaponeInfo.Group.Guns, 800, 22);
 		w.deagle = Info("Deagle", Weapone.Type.Player_Deagle, WeaponeInfo.Group.Guns, 1200, 35);

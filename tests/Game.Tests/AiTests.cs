@@ -118,7 +118,7 @@ public class AiTests : World
 		Assert.Equal(1, PoliceManager.me.Stars);
 		Assert.Same(player.transform, PoliceManager.me.Target);
 		Assert.DoesNotContain(All<AI_Police>(), c => c.CurrentState == PoliceState.IamTraffic);
-		Assert.True(GoAt(player, cop.Input.currentPlayer, () => player.isDead, punch: false, frames: 500));
+		Assert.True(GoAt(player, cop.Input.currentPlayer, () => player.isDead, punch: false, frames: 2000));
 		Assert.True(Until(() => PoliceManager.me.Stars == 0, 5));
 		Assert.Equal(0, PoliceManager.me.LastStars);
 		Assert.True(Until(() => player.isAlive && player.live == 100, 1000));

@@ -106,9 +106,9 @@ public class PlayerTests : World
 
 		other.SetPosAndRot(player.body_pos + new Vector3(0, 0, 1), Quaternion.Euler(0, 180, 0));	// he comes up to the player
 		Punch(other);
-		Assert.InRange(other.live, 1, 84);
+		Assert.InRange(other.live, 1, 94);
 		Assert.Contains(UI_EventIcon.icons, i => i is UI_EventIcon_LiveChanget);
-		for (int i = 0; i < 5 && !other.isDead; i++)
+		for (int i = 0; i < 20 && !other.isDead; i++)
 			Punch(other);
 		Assert.True(other.isDead);
 		Assert.Contains(UI_EventIcon.icons, i => i is UI_EventIcon_Dead);

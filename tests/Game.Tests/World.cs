@@ -30,6 +30,7 @@ public abstract class World : IDisposable
 		Debug.Logged += Keep;
 		((System.Collections.IList)typeof(AI_TrafficCreator).GetField("_trafficsToCreate", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();	// the traffic queue, as at a fresh start
 		((System.Collections.IList)typeof(Wire).GetField("free_meshses", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();	// no wire meshes pooled by an earlier game (they went with its scene)
+		typeof(Fight_AnimInfo).GetField("_infos", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);	// no blows used in an earlier game (their times are of its clock, which went back to 0)
 		((System.Collections.IDictionary)typeof(ResourceLoading).GetField("itemsMap", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();	// no loads of an earlier game (its ResourceLoading went with its scene)
 	}
 
