@@ -476,10 +476,10 @@ public class RaceTests : World
 		Assert.Same(rocket, botCar.selectWeapone);
 		int rockets = rocket.totalBulletsCount;
 		car.SetPosAndRot(botCar.body_pos + botCar.body.transform.forward * 25, botCar.body.transform.rotation);	// the user stopped 25 m ahead (the bot aims its ray at his body)
-		float d = 0;
-		Assert.True(Until(() => (d = (car.body_pos - botCar.body_pos).magnitude) > 0 && rocket.totalBulletsCount < rockets, 200));
-		Assert.InRange(d, 20, 26);
+		Assert.True(Until(() => rocket.totalBulletsCount < rockets, 200));
+		Assert.InRange((car.body_pos - botCar.body_pos).magnitude, 20, 26);
 		Assert.Same(car, bot.ai.GetAiRacing().fire_to.to_fire);
+		Assert.Equal(rockets - 1, rocket.totalBulletsCount);
 
 		user.SetLive(0);	// the user dies (the game's damage: the bot's rocket): the race fails, and the end of its result's clip removes it
 		Assert.True(Until(() => !MissionBase.me, 150));
