@@ -43,6 +43,7 @@ namespace UnityEngine
 		{
 			steps++;
 			foreach (var rb in Live<Rigidbody>(null)) rb.Integrate(step);
+			Rigidbody.Separate();
 			Contacts.Step();
 		}
 

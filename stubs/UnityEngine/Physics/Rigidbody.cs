@@ -185,6 +185,48 @@ namespace UnityEngine
 			return rests;
 		}
 
+		// Body against body side-on, after the step (the solver's third rule, for boxes): two dynamic bodies of like weight
+		// (neither under a tenth of the other: a car and a car; lighter loads are left to Rest) whose solid boxes overlap,
+		// neither resting on the other, are pushed apart across the shallowest of the boxes' upright sides, each by the
+		// other's share of the mass, and closing, both take their common speed across it (what each lost or was given,
+		// it reports as stopped, as against a static collider).
+		internal static void Separate()
+		{
+			var cols = Physics.Live<Collider>(c => c.enabled && !c.isTrigger && c.attachedRigidbody != null && c.attachedRigidbody.detectCollisions && !c.attachedRigidbody.isKinematic);
+			for (int i = 0; i < cols.Count; i++)
+				for (int j = i + 1; j < cols.Count; j++)
+				{
+					Rigidbody ra = cols[i].attachedRigidbody, rb = cols[j].attachedRigidbody;
+					if (ra == rb || ra.mass < rb.mass * 0.1f || rb.mass < ra.mass * 0.1f || Physics.GetIgnoreLayerCollision(cols[i].gameObject.layer, cols[j].gameObject.layer)) continue;
+					if (!cols[i].GetShape(out var sa) || !cols[j].GetShape(out var sb) || !sa.box || !sb.box || !Shape.Overlap(sa, sb)) continue;
+					if (!Shape.Overlap(sa.Moved(Vector3.up * sa.h.y), sb) || !Shape.Overlap(sb.Moved(Vector3.up * sb.h.y), sa)) continue;
+					Vector3 n = Vector3.zero;
+					float depth = float.MaxValue;
+					foreach (var axis in new[] { sa.ax, sa.az, sb.ax, sb.az })
+					{
+						Vector3 d = new Vector3(axis.x, 0, axis.z);
+						if (d.sqrMagnitude < 1e-6f) continue;
+						d = Vector3.Dot(d, sa.c - sb.c) < 0 ? -d.normalized : d.normalized;
+						float lo = 0, hi = sa.Reach + sb.Reach;
+						for (int k = 0; k < 24; k++)
+						{
+							float m = (lo + hi) * 0.5f;
+							if (Shape.Overlap(sa.Moved(d * m), sb)) lo = m; else hi = m;
+						}
+						if (hi < depth) { depth = hi; n = d; }
+					}
+					if (n == Vector3.zero) continue;
+					float share = rb.mass / (ra.mass + rb.mass), va = Vector3.Dot(ra.v, n), vb = Vector3.Dot(rb.v, n);
+					ra.transform.position += n * (depth * share);
+					rb.transform.position -= n * (depth * (1 - share));
+					if (va - vb >= 0) continue;
+					float common = va * (1 - share) + vb * share;
+					ra.v += n * (common - va); ra.stopped -= n * (common - va);
+					rb.v += n * (common - vb); rb.stopped -= n * (common - vb);
+					ra.WakeUp(); rb.WakeUp();
+				}
+		}
+
 		// The solid colliders on bodies, once a step.
 		static readonly List<Collider> bodyColliders = new List<Collider>();
 		static int bodyStep = -1;
