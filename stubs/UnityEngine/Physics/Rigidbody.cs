@@ -150,6 +150,25 @@ namespace UnityEngine
 			return d;
 		}
 
+		// A solid static collider that moved into the body's box (a swinging bar) puts it out across the shallowest of their
+		// upright sides, and the body loses its velocity into it.
+		void PushOut()
+		{
+			if (!detectCollisions) return;
+			foreach (var col in GetComponentsInChildren<Collider>())
+			{
+				if (!col.enabled || col.isTrigger || col.attachedRigidbody != this || !col.GetShape(out var s) || !s.box) continue;
+				foreach (var ts in Solid())
+				{
+					if ((s.c - ts.c).magnitude > s.Reach + ts.Reach || !Apart(s, ts, out Vector3 n, out float depth)) continue;
+					transform.position += n * depth;
+					s = s.Moved(n * depth);
+					float into = Vector3.Dot(v, n);
+					if (into < 0) { v -= n * into; stopped += n * into; }
+				}
+			}
+		}
+
 		// Resting contact, body on body: a solid collider of this body that has sunk into a solid collider of a body no
 		// lighter from above, by less than half its own height, is put back on top of it (still touching), and the body
 		// moves with the other (takes its velocity there and its turn about the vertical, as friction holds it). True
@@ -185,6 +204,30 @@ namespace UnityEngine
 			return rests;
 		}
 
+		// The shallowest way for box sa out of box sb across the boxes' upright sides: its flat direction and length.
+		// False unless they overlap with neither resting on the other (whose way out is up).
+		static bool Apart(Shape sa, Shape sb, out Vector3 n, out float depth)
+		{
+			n = Vector3.zero;
+			depth = float.MaxValue;
+			if (!sa.box || !sb.box || !Shape.Overlap(sa, sb)) return false;
+			if (!Shape.Overlap(sa.Moved(Vector3.up * sa.h.y), sb) || !Shape.Overlap(sb.Moved(Vector3.up * sb.h.y), sa)) return false;
+			foreach (var axis in new[] { sa.ax, sa.az, sb.ax, sb.az })
+			{
+				Vector3 d = new Vector3(axis.x, 0, axis.z);
+				if (d.sqrMagnitude < 1e-6f) continue;
+				d = Vector3.Dot(d, sa.c - sb.c) < 0 ? -d.normalized : d.normalized;
+				float lo = 0, hi = sa.Reach + sb.Reach;
+				for (int k = 0; k < 24; k++)
+				{
+					float m = (lo + hi) * 0.5f;
+					if (Shape.Overlap(sa.Moved(d * m), sb)) lo = m; else hi = m;
+				}
+				if (hi < depth) { depth = hi; n = d; }
+			}
+			return n != Vector3.zero;
+		}
+
 		// Body against body side-on, after the step (the solver's third rule, for boxes): two dynamic bodies of like weight
 		// (neither under a tenth of the other: a car and a car; lighter loads are left to Rest) whose solid boxes overlap,
 		// neither resting on the other, are pushed apart across the shallowest of the boxes' upright sides, each by the
@@ -198,24 +241,8 @@ namespace UnityEngine
 				{
 					Rigidbody ra = cols[i].attachedRigidbody, rb = cols[j].attachedRigidbody;
 					if (ra == rb || ra.mass < rb.mass * 0.1f || rb.mass < ra.mass * 0.1f || Physics.GetIgnoreLayerCollision(cols[i].gameObject.layer, cols[j].gameObject.layer)) continue;
-					if (!cols[i].GetShape(out var sa) || !cols[j].GetShape(out var sb) || !sa.box || !sb.box || !Shape.Overlap(sa, sb)) continue;
-					if (!Shape.Overlap(sa.Moved(Vector3.up * sa.h.y), sb) || !Shape.Overlap(sb.Moved(Vector3.up * sb.h.y), sa)) continue;
-					Vector3 n = Vector3.zero;
-					float depth = float.MaxValue;
-					foreach (var axis in new[] { sa.ax, sa.az, sb.ax, sb.az })
-					{
-						Vector3 d = new Vector3(axis.x, 0, axis.z);
-						if (d.sqrMagnitude < 1e-6f) continue;
-						d = Vector3.Dot(d, sa.c - sb.c) < 0 ? -d.normalized : d.normalized;
-						float lo = 0, hi = sa.Reach + sb.Reach;
-						for (int k = 0; k < 24; k++)
-						{
-							float m = (lo + hi) * 0.5f;
-							if (Shape.Overlap(sa.Moved(d * m), sb)) lo = m; else hi = m;
-						}
-						if (hi < depth) { depth = hi; n = d; }
-					}
-					if (n == Vector3.zero) continue;
+					if (!cols[i].GetShape(out var sa) || !cols[j].GetShape(out var sb)) continue;
+					if (!Apart(sa, sb, out Vector3 n, out float depth)) continue;
 					float share = rb.mass / (ra.mass + rb.mass), va = Vector3.Dot(ra.v, n), vb = Vector3.Dot(rb.v, n);
 					ra.transform.position += n * (depth * share);
 					rb.transform.position -= n * (depth * (1 - share));
@@ -267,6 +294,7 @@ namespace UnityEngine
 			if (w.magnitude > maxAngularVelocity) w = w.normalized * maxAngularVelocity;
 
 			Transform t = transform;
+			PushOut();
 			Vector3 lc = centerOfMass;
 			Quaternion rot = t.rotation;
 			Vector3 c = t.position + rot * lc + Stop(v * dt);
