@@ -1,5 +1,6 @@
-// Stand-in for UnityEngine's Rigidbody and ForceMode (plain integration each fixed step; the solver's two rules:
-// solid static colliders stop the body's solid colliders, and a body rests on another body's solid collider below it).
+// Stand-in for UnityEngine's Rigidbody and ForceMode (plain integration each fixed step; the solver's rules: solid static
+// colliders stop the body's solid colliders (and put out a box they moved into), a body rests on another body's solid
+// collider below it, and two bodies' boxes of like weight are pushed apart side-on).
 using System;
 using System.Collections.Generic;
 
