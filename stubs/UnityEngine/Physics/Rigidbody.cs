@@ -175,6 +175,7 @@ namespace UnityEngine
 						float m = (up + clear) * 0.5f;
 						if (Shape.Overlap(s.Moved(Vector3.up * m), ts)) up = m; else clear = m;
 					}
+					if (mass >= rb.mass * 0.1f && s.box && ts.box && Side(s, ts, out _) < clear) continue;
 					transform.position += Vector3.up * up;
 					s = s.Moved(Vector3.up * up);
 					v = rb.GetPointVelocity(s.c);
@@ -199,23 +200,8 @@ namespace UnityEngine
 					Rigidbody ra = cols[i].attachedRigidbody, rb = cols[j].attachedRigidbody;
 					if (ra == rb || ra.mass < rb.mass * 0.1f || rb.mass < ra.mass * 0.1f || Physics.GetIgnoreLayerCollision(cols[i].gameObject.layer, cols[j].gameObject.layer)) continue;
 					if (!cols[i].GetShape(out var sa) || !cols[j].GetShape(out var sb) || !sa.box || !sb.box || !Shape.Overlap(sa, sb)) continue;
-					if (!Shape.Overlap(sa.Moved(Vector3.up * sa.h.y), sb) || !Shape.Overlap(sb.Moved(Vector3.up * sb.h.y), sa)) continue;
-					Vector3 n = Vector3.zero;
-					float depth = float.MaxValue;
-					foreach (var axis in new[] { sa.ax, sa.az, sb.ax, sb.az })
-					{
-						Vector3 d = new Vector3(axis.x, 0, axis.z);
-						if (d.sqrMagnitude < 1e-6f) continue;
-						d = Vector3.Dot(d, sa.c - sb.c) < 0 ? -d.normalized : d.normalized;
-						float lo = 0, hi = sa.Reach + sb.Reach;
-						for (int k = 0; k < 24; k++)
-						{
-							float m = (lo + hi) * 0.5f;
-							if (Shape.Overlap(sa.Moved(d * m), sb)) lo = m; else hi = m;
-						}
-						if (hi < depth) { depth = hi; n = d; }
-					}
-					if (n == Vector3.zero) continue;
+					float depth = Side(sa, sb, out Vector3 n);
+					if (n == Vector3.zero || (rb.mass >= ra.mass && Lift(sa, sb) < depth) || (ra.mass >= rb.mass && Lift(sb, sa) < depth)) continue;
 					float share = rb.mass / (ra.mass + rb.mass), va = Vector3.Dot(ra.v, n), vb = Vector3.Dot(rb.v, n);
 					ra.transform.position += n * (depth * share);
 					rb.transform.position -= n * (depth * (1 - share));
@@ -225,6 +211,43 @@ namespace UnityEngine
 					rb.v += n * (common - vb); rb.stopped -= n * (common - vb);
 					ra.WakeUp(); rb.WakeUp();
 				}
+		}
+
+		// The shallowest way out of the other box across an upright side of either (its depth; n, away from the other).
+		static float Side(Shape sa, Shape sb, out Vector3 n)
+		{
+			n = Vector3.zero;
+			float depth = float.MaxValue;
+			foreach (var axis in new[] { sa.ax, sa.az, sb.ax, sb.az })
+			{
+				Vector3 d = new Vector3(axis.x, 0, axis.z);
+				if (d.sqrMagnitude < 1e-6f) continue;
+				d = Vector3.Dot(d, sa.c - sb.c) < 0 ? -d.normalized : d.normalized;
+				float lo = 0, hi = sa.Reach + sb.Reach;
+				for (int k = 0; k < 24; k++)
+				{
+					float m = (lo + hi) * 0.5f;
+					if (Shape.Overlap(sa.Moved(d * m), sb)) lo = m; else hi = m;
+				}
+				if (hi < depth) { depth = hi; n = d; }
+			}
+			return depth;
+		}
+
+		// How far up the box must go to clear the other, as Rest lifts it (no further than half its upright span).
+		static float Lift(Shape s, Shape ts)
+		{
+			bool any = false;
+			Vector3 lo = Vector3.zero, hi = Vector3.zero;
+			s.Span(Vector3.zero, Quaternion.identity, ref any, ref lo, ref hi);
+			float up = 0, clear = (hi.y - lo.y) * 0.5f;
+			if (Shape.Overlap(s.Moved(Vector3.up * clear), ts)) return float.MaxValue;
+			for (int i = 0; i < 24; i++)
+			{
+				float m = (up + clear) * 0.5f;
+				if (Shape.Overlap(s.Moved(Vector3.up * m), ts)) up = m; else clear = m;
+			}
+			return clear;
 		}
 
 		// The solid colliders on bodies, once a step.
