@@ -109,8 +109,8 @@ static class People
 
 	// The host's "near [metres]" line: the player's seat state and each car within 30 m or as asked (its distance,
 	// its bearing from the camera's forward, clockwise, its speed and who sits at its wheel), so that a user can
-	// walk to one; the people on foot within reach (their life), each police officer within reach, and the wanted
-	// stars with the star panel's state.
+	// walk to one; the people on foot within reach (their life), each police officer within reach, each police road
+	// barricade (its mark, the barriers and cones laid), and the wanted stars with the star panel's state.
 	internal static void Near(float metres)
 	{
 		var player = PlayerControl.curPlyaer;
@@ -154,6 +154,9 @@ static class People
 		var on = hits.Take(n).OrderBy(h => h.distance).FirstOrDefault(h => !h.collider.isTrigger && h.collider.GetComponentInParent<Control>() is var c && c != player && (!c || c != player.parent_control));
 		if (on.collider)
 			System.Console.WriteLine("host: crosshair on " + on.collider.name + " " + on.distance.ToString("0.0") + " m");
+		foreach (var b in PoliceRoadBarricade.me ? PoliceRoadBarricade.me.barricadePoints : new System.Collections.Generic.List<GameObject>())
+			System.Console.WriteLine("host:   barricade " + (b.transform.position - player.body_pos).magnitude.ToString("0.0") + " m at " + Bearing(b.transform.position - player.body_pos, ahead) + " deg, "
+				+ Object.FindObjectsOfType<BoxCollider>().Count(c => c.name.StartsWith("RoadBarrage")) + " barriers, " + Object.FindObjectsOfType<BoxCollider>().Count(c => c.name.StartsWith("Cone")) + " cones");
 		if (PoliceManager.me && StarsManager.me)
 			System.Console.WriteLine("host: stars " + PoliceManager.me.Stars + ", star panel " + (StarsManager.me.GetComponent<UnityEngine.UI.Image>().enabled ? "on" : "off"));
 	}
