@@ -95,6 +95,20 @@ public class AiTests : World
 		EngineLoop.Frame();
 	}
 
+	// A car parked at one of the map's spots east of home (while none stands there, photo mode flies the camera away
+	// and back for new rolls): the player walks to it and takes the wheel (E).
+	static CarControl ParkedCar(PlayerControl player)
+	{
+		CarControl car = null;
+		bool Parked() => (car = All<CarControl>().FirstOrDefault(c => c.body_pos.x > City.home.x && All<SpawnCar>().Any(s => (c.body.position - s.transform.position).magnitude < 2))) != null;
+		for (int round = 0; round < 8 && !Until(Parked, 150); round++)
+			FlyAwayAndBack();
+		Assert.True(WalkTo(player, car.body_pos, () => (player.body_pos - car.body_pos).magnitude < 3));
+		Hold(KeyCode.E, 1);
+		Assert.True(Until(() => player.InCar.carState == PlayerInCar.CarState.InCar, 600));
+		return car;
+	}
+
 	// Photo mode (Escape, PhotoMode) flies the camera over the city's middle, beyond the traffic's and the map's reach
 	// round home; Backspace brings it back to the player.
 	static void FlyAwayAndBack()
@@ -217,14 +231,14 @@ public class AiTests : World
 		NoErrors();
 	}
 
-	// A10: the player's car runs down the patrolling officer: a star, the star panel shows, the first icon
-	// full; he drives out of the city and stops there: with no officer within reach for the hide time the star goes
+	// A10: in a car parked at a map spot the player runs down the patrolling officer: a star, the star panel shows,
+	// the first icon full; he drives out of the city and stops there: with no officer within reach for the hide time the star goes
 	// and the panel fades away.
 	[Fact]
 	public void A10_WantedLevel_AStarForAnOfficerRunDownFadesWhenThePlayerHides()
 	{
 		var player = Play();
-		var car = TakeCar(player, new Vector3(-3, 0, 0), 0);
+		var car = ParkedCar(player);
 		var officer = Patrol().Input.currentPlayer;	// (a walker run down counts only with an officer within 60 m, and the patrol goes beyond the walkers by home)
 		for (int i = 0; i < 600 && officer.isAlive; i++)
 			DriveAt(car, officer.body_pos, 14);
@@ -235,9 +249,9 @@ public class AiTests : World
 		var first = StarsManager.me.transform.GetChild(0).GetComponent<PoliceStarUI>();
 		Assert.True(first.gameObject.activeSelf);
 		Assert.Same(StarsManager.me.FullStarImage, first.image.sprite);
-		foreach (var to in new[] { City.home + new Vector3(4, 0, -4), new Vector3(30, 0, -250) })	// past home, off the garages; 140 m from the pavements: no police are made there
-			for (int i = 0; i < 1500 && (car.body_pos - to).magnitude > 15; i++)
-				DriveAt(car, to, 20);
+		var field = new Vector3(30, 0, -250);	// 140 m from the pavements: no police are made there
+		for (int i = 0; i < 1500 && (car.body_pos - field).magnitude > 15; i++)
+			DriveAt(car, field, 20);
 		for (int i = 0; i < 3000 && PoliceManager.me.Stars > 0; i++)	// (the hide time grows with the police out: 20 to 60 s)
 		{
 			var chaser = All<AI_Police>().Select(c => c.BodyPos).Where(p => (p - car.body_pos).magnitude < 60).ToArray();
@@ -248,8 +262,8 @@ public class AiTests : World
 				EngineLoop.Frame();
 				continue;
 			}
-			var away = (car.body_pos - chaser[0]).normalized * 40;	// a police car that follows him: on, round the field
-			for (int k = 0; k < 12 && (Mathf.Abs((car.body_pos + away).x) > 250 || Mathf.Abs((car.body_pos + away).z) > 250); k++)
+			var away = (car.body_pos - chaser[0]).normalized * 40;	// a police car that follows him: on, round the field (not back to the city)
+			for (int k = 0; k < 12 && (Mathf.Abs((car.body_pos + away).x) > 250 || Mathf.Abs((car.body_pos + away).z + 220) > 70); k++)
 				away = Quaternion.Euler(0, 30, 0) * away;
 			Input.SetKey(KeyCode.S, false);
 			DriveAt(car, car.body_pos + away, 20);
