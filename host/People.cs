@@ -154,9 +154,10 @@ static class People
 		var on = hits.Take(n).OrderBy(h => h.distance).FirstOrDefault(h => !h.collider.isTrigger && h.collider.GetComponentInParent<Control>() is var c && c != player && (!c || c != player.parent_control));
 		if (on.collider)
 			System.Console.WriteLine("host: crosshair on " + on.collider.name + " " + on.distance.ToString("0.0") + " m");
+		var laid = Object.FindObjectsOfType<BoxCollider>();
 		foreach (var b in PoliceRoadBarricade.me ? PoliceRoadBarricade.me.barricadePoints : new System.Collections.Generic.List<GameObject>())
 			System.Console.WriteLine("host:   barricade " + (b.transform.position - player.body_pos).magnitude.ToString("0.0") + " m at " + Bearing(b.transform.position - player.body_pos, ahead) + " deg, "
-				+ Object.FindObjectsOfType<BoxCollider>().Count(c => c.name.StartsWith("RoadBarrage")) + " barriers, " + Object.FindObjectsOfType<BoxCollider>().Count(c => c.name.StartsWith("Cone")) + " cones");
+				+ laid.Count(c => c.name.StartsWith("RoadBarrage")) + " barriers, " + laid.Count(c => c.name.StartsWith("Cone")) + " cones");
 		if (PoliceManager.me && StarsManager.me)
 			System.Console.WriteLine("host: stars " + PoliceManager.me.Stars + ", star panel " + (StarsManager.me.GetComponent<UnityEngine.UI.Image>().enabled ? "on" : "off"));
 	}
