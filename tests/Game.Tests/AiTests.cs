@@ -469,29 +469,109 @@ public class AiTests : World
 		NoErrors();
 	}
 
-	// A13: at 3 stars the barricade timer runs; the player speeding along the road then gets a barricade on the road
-	// ahead: police UAZs of the pool across it, barriers and cones, guarding officers, a minimap mark.
+	static readonly Vector3[] zones = { City.home + new Vector3(20, 0, 0), City.home + new Vector3(0, 0, -31), City.home + new Vector3(20, 0, 30) };
+
+	// One frame of driving at a point (DriveAt) off the zones of the garages and the car lot, which stop a car (and off
+	// the cars ahead, if asked); a car held up for a second backs off, turning.
+	static void Steer(CarControl car, Vector3 to, float speed, ref int held, bool offCars = false)
+	{
+		held = car.body_linear.magnitude < (offCars ? 3 : 1.5f) ? held + 1 : 0;
+		if (held > 50)
+		{
+			Input.SetKey(KeyCode.W, false);
+			Input.SetKey(KeyCode.A, false);
+			Input.SetKey(KeyCode.D, true);
+			Hold(KeyCode.S, 75);
+			held = 0;
+		}
+		foreach (var z in zones.Select(z => (z, 22f)).Concat(All<CarControl>().Where(c => offCars && c != car).Select(c => (c.body_pos, 10f))))
+		{
+			var d = z.Item1 - car.body_pos;
+			d.y = 0;
+			if (d.magnitude < z.Item2 && Vector3.Dot(car.body_dir, d.normalized) > 0.3f)
+				to = car.body_pos + (car.body_dir - d.normalized * 1.5f) * 10;
+		}
+		DriveAt(car, to, speed);
+	}
+
+	// The player's car runs down the officers on foot and, once he is wanted, the passers-by near an officer (a star for
+	// one, then for every two, then three), the nearest ahead and off the other cars first (none: round the ring road),
+	// till the stars come to that many, or an officer pulls the driver out (of a car under 6 m/s within 15 m). One too
+	// close to turn onto is passed and come back to: the car keeps going by the officers.
+	static bool RunDown(PlayerControl player, CarControl car, int stars)
+	{
+		float passUntil = 0;
+		Vector3 pass = Vector3.zero;
+		for (int i = 0, held = 0; i < 3000 && PoliceManager.me.Stars < stars && player.parent_control == car; i++)
+		{
+			var cops = All<AI_Police>().Where(p => p.Input && p.Input.currentPlayer && p.Input.currentPlayer.isAlive).ToArray();
+			var people = cops.Where(p => !p.IsPoliceInCar()).Select(p => p.Input.currentPlayer);
+			if (PoliceManager.me.Stars > 0)
+				people = people.Concat(Walkers().Select(h => h.Input.currentPlayer).Where(h => h.isAlive && cops.Any(c => (c.BodyPos - h.body_pos).magnitude < 55)));
+			float Cost(Vector3 d) => d.magnitude + 25 * (1 - Vector3.Dot(car.body_dir, d.normalized));
+			var cars = All<CarControl>().Where(c => c != car).Select(c => c.body_pos).ToArray();
+			var target = people.Where(p => !p.parent_control && zones.All(z => (p.body_pos - z).magnitude > 30) && cars.All(c => (p.body_pos - c).magnitude > 8) && (p.body_pos - car.body_pos).magnitude < 90)
+				.OrderBy(p => Cost(p.body_pos - car.body_pos)).FirstOrDefault();
+			var to = target ? target.body_pos : Ring(car.body_pos);
+			var way = to - car.body_pos;
+			way.y = 0;
+			if (Time.time < passUntil)
+				to = pass;
+			else if (target && way.magnitude < 14 && Vector3.Dot(car.body_dir, way.normalized) < 0.7f)
+			{
+				passUntil = Time.time + 2.5f;
+				to = pass = car.body_pos + car.body_dir * 30;
+			}
+			Steer(car, to, 13, ref held);
+		}
+		return PoliceManager.me.Stars >= stars;
+	}
+
+	// The outer ring road's nearest side, 30 m on along it (anticlockwise).
+	static Vector3 Ring(Vector3 at)
+	{
+		var side = new[] { Mathf.Abs(at.z + 100), Mathf.Abs(at.x - 100), Mathf.Abs(at.z - 100), Mathf.Abs(at.x + 100) };
+		int s = Array.IndexOf(side, side.Min());
+		if (s == 0)
+			return at.x > 85 ? new Vector3(100, 0, -85) : new Vector3(Mathf.Min(at.x + 30, 92), 0, -100);
+		if (s == 1)
+			return at.z > 85 ? new Vector3(85, 0, 100) : new Vector3(100, 0, Mathf.Min(at.z + 30, 92));
+		if (s == 2)
+			return at.x < -85 ? new Vector3(-100, 0, 85) : new Vector3(Mathf.Max(at.x - 30, -92), 0, 100);
+		return at.z < -85 ? new Vector3(-85, 0, -100) : new Vector3(-100, 0, Mathf.Max(at.z - 30, -85));
+	}
+
+	// A13: in a car parked at a map spot the player runs down officers and passers-by near them to 3 stars; the barricade
+	// timer then runs, and speeding round the ring road he gets a barricade on the road ahead: police UAZs of the pool
+	// across it, barriers and cones, guarding officers, a minimap mark. (Pulled out of the car by an officer before that,
+	// or held up, he starts the game again: up to 4 games.)
 	[Fact]
 	public void A13_Barricade_AheadOfASpeedingWantedDriver()
 	{
-		var player = Play();
-		var car = TakeCar(player, new Vector3(-3, 0, 0), 0);
-		for (int i = 0; i < 3; i++)
-			PoliceManager.me.Stars++;	// the inspector's add-a-star button, three times (crimes earn them one by one: A10, A12)
-		var barricade = PoliceRoadBarricade.me;
-		for (int i = 0; i < 200 && car.body_pos.z < -102; i++)
-			DriveAt(car, new Vector3(-86, 0, -100), 8);	// onto the outer lane, eastwards
-		for (int i = 0; i < 400 && barricade.barricadePoints.Count == 0; i++)
-			DriveAt(car, new Vector3(car.body_pos.x + 30, 0, -100), 20);
+		PoliceRoadBarricade barricade = null;
+		CarControl car = null;
+		for (int tries = 0; tries < 4 && !(barricade && barricade.barricadePoints.Count > 0); tries++)
+		{
+			if (tries > 0)
+				Fresh();
+			var player = Play();
+			barricade = PoliceRoadBarricade.me;
+			car = ParkedCar(player);
+			bool ok = RunDown(player, car, 3);
+			for (int i = 0, held = 0; ok && i < 1500 && barricade.barricadePoints.Count == 0 && player.parent_control == car; i++)
+			{
+				var to = Ring(car.body_pos);
+				Steer(car, to, Mathf.Abs(to.x) > 99 && Mathf.Abs(to.z) > 84 || Mathf.Abs(to.z) > 99 && Mathf.Abs(to.x) > 84 ? 8 : 16, ref held, true);	// (slower round the corners)
+			}
+		}
 		Input.SetKey(KeyCode.W, false);
 		var mark = Assert.Single(barricade.barricadePoints);
 		Assert.True(mark.GetComponent<MiniMap_Icon>());
-		Assert.True(mark.transform.position.x > car.body_pos.x + 20);
+		Assert.True(Vector3.Dot(car.body_dir, (mark.transform.position - car.body_pos).normalized) > 0.5f);
 		Assert.False(PoliceManager.me.CanSpawnBarricade);
 		Assert.Contains(All<BoxCollider>(), c => c.name.StartsWith("Cone"));
 		Assert.Contains(All<BoxCollider>(), c => c.name.StartsWith("RoadBarrage"));
-		Assert.True(Until(() => All<CarControl>().Any(c => c.name == "UAZ" && (c.body_pos - mark.transform.position).magnitude < 15), 100));
-		Assert.Contains(All<CarControl>(), c => c.name == "UAZ" && (c.body_pos - mark.transform.position).magnitude < 15 && !c.GetHandleInput());
-		Assert.True(Until(() => All<AI_Police>().Any(p => p.CurrentState == PoliceState.GuardBarricade), 60));
+		Assert.True(Until(() => All<CarControl>().Any(c => c.name == "UAZ" && c != car && (c.body_pos - mark.transform.position).magnitude < 15 && !c.GetHandleInput()), 100));	// (made in a few frames; the police cars that chase are UAZs too)
+		Assert.True(Until(() => All<AI_Police>().Any(p => p.CurrentState == PoliceState.GuardBarricade), 200));
 	}
 }

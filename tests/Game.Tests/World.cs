@@ -15,6 +15,13 @@ public abstract class World : IDisposable
 
 	protected World()
 	{
+		Debug.Logged += Keep;
+		Fresh();
+	}
+
+	// An empty engine and new saved data, as the player's fresh start of the game (a test may start again with it).
+	protected static void Fresh()
+	{
 		EngineLoop.Reset();
 		EngineLoop.SceneNames.Clear();
 		EngineLoop.LayScene = null;
@@ -27,7 +34,6 @@ public abstract class World : IDisposable
 		CarSell.alreadyBuy.Clear();		// the cars owned, loaded from the saved data
 		MapProLoader.wasLoaded = false;	// the city map not yet read
 		WeaponMine.mines.Clear();		// no mines of an earlier game (they went with its scene; Create reuses one from the list)
-		Debug.Logged += Keep;
 		((System.Collections.IList)typeof(AI_TrafficCreator).GetField("_trafficsToCreate", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();	// the traffic queue, as at a fresh start
 		((System.Collections.IList)typeof(Wire).GetField("free_meshses", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();	// no wire meshes pooled by an earlier game (they went with its scene)
 		typeof(Fight_AnimInfo).GetField("_infos", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);	// no blows used in an earlier game (their times are of its clock, which went back to 0)
