@@ -496,8 +496,8 @@ public class AiTests : World
 
 	// The player's car runs down the officers on foot and, once he is wanted, the passers-by near an officer (a star for
 	// one, then for every two, then three), the nearest ahead and off the other cars first (none: round the ring road),
-	// till the stars come to that many, or an officer pulls the driver out (of a car under 6 m/s within 15 m). One too
-	// close to turn onto is passed and come back to: the car keeps going by the officers.
+	// till the stars come to that many, or the driver is out (an officer pulls him out of a car under 6 m/s within 15 m,
+	// or he is shot). One too close to turn onto is passed and come back to: the car keeps going by the officers.
 	static bool RunDown(PlayerControl player, CarControl car, int stars)
 	{
 		float passUntil = 0;
@@ -543,8 +543,8 @@ public class AiTests : World
 
 	// A13: in a car parked at a map spot the player runs down officers and passers-by near them to 3 stars; the barricade
 	// timer then runs, and speeding round the ring road he gets a barricade on the road ahead: police UAZs of the pool
-	// across it, barriers and cones, guarding officers, a minimap mark. (Pulled out of the car by an officer before that,
-	// or held up, he starts the game again: up to 4 games.)
+	// across it, barriers and cones, guarding officers, a minimap mark. (Pulled out of the car or shot by the police
+	// before that, or held up, he starts the game again: up to 4 games.)
 	[Fact]
 	public void A13_Barricade_AheadOfASpeedingWantedDriver()
 	{
