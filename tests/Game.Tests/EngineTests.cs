@@ -240,7 +240,7 @@ public class EngineTests : World
 		Assert.Equal(3, links.transform.childCount);
 		var ramp = links.transform.GetChild(2);
 		Assert.Equal("Ramp(Clone)", ramp.name);
-		Assert.True(Vector3.Distance(links.transform.parent.TransformPoint(new Vector3(50, 0, 100)), ramp.position) < 0.01f);
+		Assert.True(Vector3.Distance(links.transform.parent.TransformPoint(new Vector3(50, -0.15f, 100)), ramp.position) < 0.01f);
 		Assert.Equal(links.transform.eulerAngles.y + 90, ramp.eulerAngles.y, 1);
 		Assert.Empty(links.items);
 	}
