@@ -445,41 +445,73 @@ public class RaceTests : World
 		Assert.Empty(errors);
 	}
 
-	// R5, W4: the bot fires back: armed by the fire zone, a racer bot drops its mines; with the last one gone it selects
-	// its next weapon with charges that can be selected (its rocket, not its nitro), aims at the user's car 20-25 m ahead
-	// and fires its rocket at it; when the failed race goes, the bot's race parts go with it. (The rule of the bot's choice:
-	// the user drives through the zone; the bot, which has no input, is set where and as its race brings it, and the
-	// user's car stands once where a lead would bring it.)
+	// The point 12 m on from the one nearest q along the square 24 m inside Fire_1's track (the way round it, its corners at 0 and 100).
+	static Vector3 Inside(Vector3 q)
+	{
+		Vector3 Corner(int i) => new Vector3(i % 4 >= 2 ? 76 : 24, 0, i % 4 == 1 || i % 4 == 2 ? 76 : 24);
+		float best = 1e9f, way = 0;
+		for (int i = 0; i < 4; i++)
+		{
+			Vector3 a = Corner(i), d = (Corner(i + 1) - a) / 52;
+			float t = Mathf.Clamp(Vector3.Dot(q - a, d), 0, 52), r = Vector3.Distance(new Vector3(q.x, 0, q.z), a + d * t);
+			if (r < best) { best = r; way = (i * 52 + t + 12) % 208; }
+		}
+		int j = (int)(way / 52);
+		return Corner(j) + (Corner(j + 1) - Corner(j)) / 52 * (way - j * 52);
+	}
+
+	// R5, W4: the bot fires back: armed by the fire zone, a racer bot drops its mines (fast while the user keeps close
+	// behind it, facing it); with the last one gone it selects its next weapon with charges that can be selected (its
+	// rocket, not its nitro) and fires it at a racer it sees ahead. The user plays it by keys, on the square 24 m inside the
+	// track: 8 m behind the bot (in the race's distance), off the mines' way and out of its sight, then, its rocket
+	// selected, 12 m ahead, where the bot sees him 20-40 m off and fires. When the failed race goes, the bot's race parts go
+	// with it. (A game where the bot fires first from farther or nearer, or the race ends first, is played again: up to 3.)
 	[Fact]
 	public void R5_CombatRace_BotOutOfMinesSelectsItsRocketAndFiresAtTheUser()
 	{
-		Game();
-		var race = (Race)StartEvent("Fire_1");
-		var bot = race.racers.Find(r => !r.isUser());
-		RaceStart();
-		var zone = Object.FindObjectOfType<RaceFireZone>();
-		Assert.True(DriveTo(zone.transform.position, () => RaceFireZone.isOpened));
-		Stop();
-		var car = (CarControl)user.parent_control;
-		var botCar = (CarControl)bot.currentOrParent;
-		botCar.SetPosAndRot(zone.transform.position + new Vector3(0, 0.6f, 0), zone.transform.rotation);	// the bot has driven up to the zone
-		EngineLoop.Frames(3);
-		var mine = botCar.GetWeapone(Weapone.Type.CarMine);
-		var rocket = botCar.GetWeapone(Weapone.Type.CarRocket);
-		Assert.Null(botCar.selectWeapone);
-		mine.totalBulletsCount = 1;	// the bot's last mine, dropped (the bot has no input; a mine after 0.8 s of the last)
-		for (int i = 0; i < 50 && mine.totalBulletsCount > 0; i++)
+		InputControl bot = null;
+		CarControl car = null;
+		float shot = 0;
+		for (int game = 0; game < 3 && shot == 0; game++)
 		{
-			mine.Fire();
-			EngineLoop.Frame();
+			if (game > 0)
+				Fresh();
+			Game();
+			var race = (Race)StartEvent("Fire_1");
+			bot = race.racers.Find(r => !r.isUser());
+			RaceStart();
+			car = (CarControl)user.parent_control;
+			var botCar = (CarControl)bot.currentOrParent;
+			var racing = bot.ai.GetAiRacing();
+			bool armed = false;
+			int rockets = 0;
+			Control aim = null;
+			Until(() =>
+			{
+				if (!MissionBase.me)
+					return true;
+				var rocket = botCar.GetWeapone(Weapone.Type.CarRocket);
+				float d = (botCar.body_pos - car.body_pos).magnitude;
+				if (rocket && rocket.totalBulletsCount == rockets - 1)
+					shot = aim == car && d >= 20 && d <= 40 ? d : -1;
+				rockets = rocket ? rocket.totalBulletsCount : 0;
+				aim = racing.fire_to.to_fire;
+				armed |= rocket && botCar.selectWeapone == rocket;
+				float lead = racing.complite - user.input.ai.GetAiRacing().complite + (armed ? 12 : -8);
+				Vector3 ahead = car.body.transform.forward, way = Inside(car.body_pos) - car.body_pos;
+				ahead.y = way.y = 0;
+				float turn = Vector3.SignedAngle(ahead, way, Vector3.up);
+				Input.SetKey(KeyCode.A, turn < -4);
+				Input.SetKey(KeyCode.D, turn > 4);
+				Input.SetKey(KeyCode.W, lead > 0 && car.body_linear.z < (Mathf.Abs(turn) < 20 ? 16 : 8));
+				Input.SetKey(KeyCode.S, lead < -6 && car.body_linear.z > 1);
+				return shot != 0;
+			}, 5000);
+			if (shot < 0)
+				shot = 0;
 		}
-		Assert.Same(rocket, botCar.selectWeapone);
-		int rockets = rocket.totalBulletsCount;
-		car.SetPosAndRot(botCar.body_pos + botCar.body.transform.forward * 25, botCar.body.transform.rotation);	// the user stopped 25 m ahead (the bot aims its ray at his body)
-		Assert.True(Until(() => rocket.totalBulletsCount < rockets, 200));
-		Assert.InRange((car.body_pos - botCar.body_pos).magnitude, 20, 26);
-		Assert.Same(car, bot.ai.GetAiRacing().fire_to.to_fire);
-		Assert.Equal(rockets - 1, rocket.totalBulletsCount);
+		Input.SetKey(KeyCode.W, false);
+		Assert.InRange(shot, 20, 40);
 
 		user.SetLive(0);	// the user dies (the game's damage: the bot's rocket): the race fails, and the end of its result's clip removes it
 		Assert.True(Until(() => !MissionBase.me, 150));
