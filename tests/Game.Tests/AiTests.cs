@@ -252,7 +252,7 @@ public class AiTests : World
 		var field = new Vector3(30, 0, -250);	// 140 m from the pavements: no police are made there
 		for (int i = 0; i < 1500 && (car.body_pos - field).magnitude > 15; i++)
 			DriveAt(car, field, 20);
-		for (int i = 0; i < 3000 && PoliceManager.me.Stars > 0; i++)	// (the hide time grows with the police out: 20 to 60 s)
+		for (int i = 0; i < 4500 && PoliceManager.me.Stars > 0; i++)	// (the hide time grows with the police out: 20 to 60 s, and starts again while one is within reach)
 		{
 			var chaser = All<AI_Police>().Select(c => c.BodyPos).Where(p => (p - car.body_pos).magnitude < 60).ToArray();
 			if (chaser.Length == 0)
