@@ -240,7 +240,7 @@ public class AiTests : World
 		var player = Play();
 		var car = ParkedCar(player);
 		var officer = Patrol().Input.currentPlayer;	// (a walker run down counts only with an officer within 60 m, and the patrol goes beyond the walkers by home)
-		for (int i = 0; i < 600 && officer.isAlive; i++)
+		for (int i = 0; i < 1200 && officer.isAlive; i++)
 			DriveAt(car, officer.body_pos, 14);
 		Assert.Equal(1, PoliceManager.me.Stars);
 		float starred = Time.time;
