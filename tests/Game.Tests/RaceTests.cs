@@ -61,9 +61,7 @@ public class RaceTests : World
 		var car = (CarControl)user.parent_control;
 		bool ok = Until(() =>
 		{
-			Vector3 ahead = car.body.transform.forward, way = to - car.body_pos;
-			ahead.y = way.y = 0;
-			float turn = Vector3.SignedAngle(ahead, way, Vector3.up);
+			float turn = Turn(car, to);
 			Input.SetKey(KeyCode.A, turn < -3);
 			Input.SetKey(KeyCode.D, turn > 3);
 			Input.SetKey(KeyCode.W, car.body_linear.z < speed);
@@ -73,6 +71,14 @@ public class RaceTests : World
 		Input.SetKey(KeyCode.D, false);
 		Input.SetKey(KeyCode.W, false);
 		return ok;
+	}
+
+	// The turn from the car's nose to a point, on the ground, clockwise in degrees.
+	static float Turn(CarControl car, Vector3 to)
+	{
+		Vector3 ahead = car.body.transform.forward, way = to - car.body_pos;
+		ahead.y = way.y = 0;
+		return Vector3.SignedAngle(ahead, way, Vector3.up);
 	}
 
 	// Brakes the user's car (S) to a stop.
@@ -498,9 +504,7 @@ public class RaceTests : World
 				aim = racing.fire_to.to_fire;
 				armed |= rocket && botCar.selectWeapone == rocket;
 				float lead = racing.complite - user.input.ai.GetAiRacing().complite + (armed ? 12 : -8);
-				Vector3 ahead = car.body.transform.forward, way = Inside(car.body_pos) - car.body_pos;
-				ahead.y = way.y = 0;
-				float turn = Vector3.SignedAngle(ahead, way, Vector3.up);
+				float turn = Turn(car, Inside(car.body_pos));
 				Input.SetKey(KeyCode.A, turn < -4);
 				Input.SetKey(KeyCode.D, turn > 4);
 				Input.SetKey(KeyCode.W, lead > 0 && car.body_linear.z < (Mathf.Abs(turn) < 20 ? 16 : 8));
