@@ -60,7 +60,8 @@ public class WeaponTests : World
 		float Shoot(HumanBodyBones at)
 		{
 			float was = man.live;
-			ShootAt(man.animator.GetBoneTransform(at));
+			for (int i = 0; i < 4 && man.live == was; i++)	// the spread (half the body's speed in degrees, PlayerWeapons.DoShot; a standing body keeps 1.1 m/s down under gravity) can carry a shot past the thin leg
+				ShootAt(man.animator.GetBoneTransform(at));
 			return was - man.live;
 		}
 		float ak = WeaponeData.GetHumanDamage(Weapone.Type.Player_Ak47);
