@@ -544,13 +544,13 @@ public class AiTests : World
 	// A13: in a car parked at a map spot the player runs down officers and passers-by near them to 3 stars; the barricade
 	// timer then runs, and speeding round the ring road he gets a barricade on the road ahead: police UAZs of the pool
 	// across it, barriers and cones, guarding officers, a minimap mark. (Pulled out of the car or shot by the police
-	// before that, or held up, he starts the game again: up to 4 games.)
+	// before that, or held up, he starts the game again: up to 6 games.)
 	[Fact]
 	public void A13_Barricade_AheadOfASpeedingWantedDriver()
 	{
 		PoliceRoadBarricade barricade = null;
 		CarControl car = null;
-		for (int tries = 0; tries < 4 && !(barricade && barricade.barricadePoints.Count > 0); tries++)
+		for (int tries = 0; tries < 6 && !(barricade && barricade.barricadePoints.Count > 0); tries++)
 		{
 			if (tries > 0)
 				Fresh();

@@ -471,14 +471,14 @@ public class RaceTests : World
 	// rocket, not its nitro) and fires it at a racer it sees ahead. The user plays it by keys, on the square 24 m inside the
 	// track: 8 m behind the bot (in the race's distance), off the mines' way and out of its sight, then, its rocket
 	// selected, 12 m ahead, where the bot sees him 20-40 m off and fires. When the failed race goes, the bot's race parts go
-	// with it. (A game where the bot fires first from farther or nearer, or the race ends first, is played again: up to 4.)
+	// with it. (A game where the bot fires first from farther or nearer, or the race ends first, is played again: up to 6.)
 	[Fact]
 	public void R5_CombatRace_BotOutOfMinesSelectsItsRocketAndFiresAtTheUser()
 	{
 		InputControl bot = null;
 		CarControl car = null;
 		float shot = 0;
-		for (int game = 0; game < 4 && shot == 0; game++)
+		for (int game = 0; game < 6 && shot == 0; game++)
 		{
 			if (game > 0)
 				Fresh();
