@@ -30,6 +30,6 @@ static class Inspector
 		if (f == null)
 			Console.WriteLine("host: no field " + member + " on " + path);
 		else
-			f.SetValue(c, Convert.ChangeType(value, f.FieldType, System.Globalization.CultureInfo.InvariantCulture));
+			f.SetValue(c, f.FieldType.IsEnum ? Enum.Parse(f.FieldType, value) : Convert.ChangeType(value, f.FieldType, System.Globalization.CultureInfo.InvariantCulture));
 	}
 }
