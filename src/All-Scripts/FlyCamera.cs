@@ -214,7 +214,11 @@ public class FlyCamera : MonoBehaviour
     public static void EnableAndSetPosTo(Vector3 controlBodyPos)
     {
         if (me)
+        {
+            me.cam.isView = false;
             Destroy(me.gameObject);
+            me = null;
+        }
         Create();
         CamCurrent.curView.transform.position = controlBodyPos + new Vector3(0, 2, 3);
         CamCurrent.curView.transform.LookAt(controlBodyPos);
