@@ -200,7 +200,7 @@ public class AI_Trassa : MonoBehaviour
 				meshRenderer = use_trassa.gameObject.AddComponent<MeshRenderer>();
 			}
 			meshRenderer.sharedMaterial = (Application.isPlaying ? Nuligine.me.materials.trassa : Nuligine.me.materials.trassa_in_editor);
-			if (!meshRenderer.enabled)
+			if (!meshRenderer.enabled && !forMiniMap)
 			{
 				return;
 			}
