@@ -101,7 +101,7 @@ public class MenuSroll_Area : MenuPress
 				cur_max_size = Mathf.Max(cur_max_size, childEnd);
 			}
 		}
-		scroll_root.sizeDelta = new Vector2(ourRect.sizeDelta.x, cur_max_size);
+		scroll_root.sizeDelta = (isHor ? new Vector2(cur_max_size, ourRect.sizeDelta.y) : new Vector2(ourRect.sizeDelta.x, cur_max_size));
 		ScrollContent(ourRect);
 		bar.gameObject.SetActive(isNeedScrollBar);
 		UpPress(ourRect);
@@ -167,9 +167,9 @@ public class MenuSroll_Area : MenuPress
 				}
 				return;
 			}
-			float startY = nHelp.MouseToLocal_0UP(our_rect, posWhenStartScroll).y * ourRect.sizeDelta.y;
-			float nowY = nHelp.MouseToLocal_0UP(our_rect, pressPos).y * ourRect.sizeDelta.y;
-			float offset = (startY - nowY) / (scroll_root.sizeDelta.y - ourRect.sizeDelta.y) * 100f;
+			float startY = (isHor ? (nHelp.MouseToLocal_0UP(our_rect, posWhenStartScroll).x * ourRect.sizeDelta.x) : (nHelp.MouseToLocal_0UP(our_rect, posWhenStartScroll).y * ourRect.sizeDelta.y));
+			float nowY = (isHor ? (nHelp.MouseToLocal_0UP(our_rect, pressPos).x * ourRect.sizeDelta.x) : (nHelp.MouseToLocal_0UP(our_rect, pressPos).y * ourRect.sizeDelta.y));
+			float offset = (startY - nowY) / (isHor ? (scroll_root.sizeDelta.x - ourRect.sizeDelta.x) : (scroll_root.sizeDelta.y - ourRect.sizeDelta.y)) * 100f;
 			cur_offset = offset;
 			scrollAlpha_100 = percent100_whenStartScroll + offset;
 		}
@@ -220,7 +220,7 @@ public class MenuSroll_Area : MenuPress
 			return;
 		}
 		float alpha = scrollAlpha_100 / 100f;
-		float pos = (cur_max_size - ourRect.sizeDelta.y) * alpha;
+		float pos = (cur_max_size - (isHor ? ourRect.sizeDelta.x : ourRect.sizeDelta.y)) * alpha;
 		scroll_root.anchoredPosition = new Vector2(isHor ? pos : 0f, isHor ? 0f : pos);
 	}
 }
