@@ -35,7 +35,7 @@ public class MenuTexturesBoxItem : MenuButton
 		{
 			imageRect.sizeDelta = new Vector2(size.x, size.y / sizeAcpect);
 		}
-		else if (sizeAcpect < 1f)
+		else
 		{
 			imageRect.sizeDelta = new Vector2(size.x * sizeAcpect, size.y);
 		}
