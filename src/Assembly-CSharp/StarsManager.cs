@@ -21,25 +21,29 @@ public class StarsManager : MonoBehaviour
         _starsPanel = GetComponent<Image>();
         _starsPanel.enabled = false;
         _starsUI = new PoliceStarUI[transform.childCount];
+        var count = 0;
         for (var i = 0; i < transform.childCount; i++)
         {
             var child = transform.GetChild(i);
             if (!child)
             {
-                return;
+                continue;
             }
 
             var ui = child.GetComponent<PoliceStarUI>();
             if (!ui)
             {
-                return;
+                continue;
             }
 
-            _starsUI[i] = ui;
-            _starsUI[i].starNumber = i + 1;
-            _starsUI[i].FullStarImage = FullStarImage;
-            _starsUI[i].EmptyStarImage = EmptyStarImage;
+            _starsUI[count] = ui;
+            _starsUI[count].starNumber = count + 1;
+            _starsUI[count].FullStarImage = FullStarImage;
+            _starsUI[count].EmptyStarImage = EmptyStarImage;
+            count++;
         }
+
+        System.Array.Resize(ref _starsUI, count);
     }
 
     private void OnEnable()
