@@ -9,6 +9,18 @@ public class hRigitBodyArr:MonoBehaviour
 	public List<Rigidbody> active = new List<Rigidbody>();
 	public List<Rigidbody> kineatic = new List<Rigidbody>();
 
+#if UNITY_EDITOR
+	[UnityEditor.CustomEditor(typeof(hRigitBodyArr))]
+	private class hRigitBodyArrEditor : UnityEditor.Editor
+	{
+		public override void OnInspectorGUI()
+		{
+			DrawDefaultInspector();
+			((hRigitBodyArr)target).OnInspectorGUI();
+		}
+	}
+#endif
+
 	private void OnInspectorGUI()
 	{
 		if (GUILayout.Button("Update List"))
