@@ -74,7 +74,9 @@ class AI_Human_Traffic : AI_Core {
                 _lastTimeChangeMisDir = nTime.Ms_thisFrame;
 
                 var dir = Quaternion.AngleAxis(mRandom.Range(0, 360), Vector3.up);
-                c.SetCamDir(dir);
+                if (c) {
+                    c.SetCamDir(dir);
+                }
             }
             else {
                 if (c) {
@@ -134,6 +136,7 @@ class AI_Human_Traffic : AI_Core {
         if (_goingToGetInCar) {
             if(aiTarget.GetDistToTarget(BodyPos) > 15) {
                 _isAttacking = false;
+                _goingToGetInCar = false;
                 pw = "IamTraffic";
             }
 
@@ -367,7 +370,6 @@ class AI_Human_Traffic : AI_Core {
             if (mRandom.Range(1, 20) != 1) { return; }
 
             _isAttacking = false;
-            isPanic = true;
 
             if (attackSystem != null) {
                 attackSystem.StopShooting();
