@@ -290,8 +290,8 @@ public class CarDamageMeshs
         {
             int count = indexes.Count;
 
-            pos = initPos + rotInv * pos;
-            point_to_dir = rotInv * point_to_dir;
+            var hit = rotInv * (pos - initPos);
+            var dir = rotInv * (point_to_dir - initPos);
             var arr = meshData.InitForSubmint();
             var arr_vertexes = arr.vertexes;
             var arr_colors = arr.colors;
@@ -304,7 +304,7 @@ public class CarDamageMeshs
                     var v = arr_vertexes[i];
                     var rgb = (Color32)arr_colors[i];
                     var _Color = rgb;
-                    var len = hVec3.FastLen(ref pos, ref v);
+                    var len = hVec3.FastLen(ref hit, ref v);
                     if (type == CarDamageType.cdt_Bullet)
                     {
                         if (len < 0.5f)
@@ -342,7 +342,7 @@ public class CarDamageMeshs
                             }
                             if (power_dist > 0.001f)
                             {
-                                var newPos = (v - point_to_dir).normalized * (power_dist * 0.1f);
+                                var newPos = (v - dir).normalized * (power_dist * 0.1f);
                                 arr_vertexes[i] = v + newPos;
                             }
                         }
