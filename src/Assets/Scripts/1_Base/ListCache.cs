@@ -28,6 +28,8 @@ public class ListNotClear <T> where T : class {
       ret = createOne();
       arr.Add(ret);
     }
+    else
+      return ret;
     addedCount++;
     return ret;
   }
