@@ -205,7 +205,7 @@ internal class AI_CalcWayBlocks : MonoBehaviour
                 for (int i = 0; i < size; i++)
                 {
                     AI_TrassaBlock o_block = block.out_blocks[i];
-                    if (o_block != null && o_block.wp_out_stop) continue;
+                    if (o_block == null || o_block.wp_out_stop) continue;
 
                     float ange = GetAngeToBlock(o_block, intersection, dir);
 
@@ -254,7 +254,7 @@ internal class AI_CalcWayBlocks : MonoBehaviour
                 {
                     AI_TrassaBlock o_block = block.in_blocks[i];
 
-                    if (o_block != null && o_block.wp_in_stop) continue;
+                    if (o_block == null || o_block.wp_in_stop) continue;
 
                     float ange = GetAngeToBlock(o_block, intersection, dir);
 
