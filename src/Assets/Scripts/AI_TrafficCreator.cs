@@ -84,11 +84,11 @@ public class AI_TrafficCreator : MonoBehaviour
         {
             SpawnInfo s = _spawnHelper.GetSpawnInfo(traffic.spawner.MinDist, traffic.spawner.MaxDist, traffic.TypeToSpawn);
 
-            traffic.spawnInfo = s;
             if (s == null) { return; }
 
             bool created = ModifySpawnInfoValues(ref s);
             if (!created) { return; }
+            traffic.spawnInfo = s;
         }
 
         CreateTrafficByTypeAndPos(traffic);
@@ -170,6 +170,7 @@ public class AI_TrafficCreator : MonoBehaviour
                         traffic.listToAddItem.Add(car.gameObject);
                     }
                     _trafficsToCreate.Remove(traffic);
+                    return;
                 }
             }
             #endregion
