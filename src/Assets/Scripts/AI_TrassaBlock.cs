@@ -153,7 +153,7 @@ public class AI_TrassaBlock
     internal Vector3 GetPos3ByOffset(float offset)
     {
         var dis = offset / dist;
-        return Vector3.Slerp(pos_in3, pos_out3, dis);
+        return Vector3.Lerp(pos_in3, pos_out3, dis);
     }
     private float GetOffsetByPos(Vector3 pos)
     {
@@ -261,7 +261,7 @@ public class AI_TrassaBlock
 
                 if (block.wp_out_stop) continue;
 
-                float dot = nHelp.Dot(carDir, (pos_in - carPos).normalized);
+                float dot = nHelp.Dot(carDir, (block.pos_in - carPos).normalized);
 
                 if (dot > currentMaxDot || prevForTraffic == null)
                 {
