@@ -237,7 +237,7 @@ public class AmbienceWeather : MonoBehaviour
         item.lastTimePlayed = time;
         _lastTimePlaySound = time;
 
-        minTimeBetweenSounds = mRandom.Range(5f, 15f);
+        minTimeBetweenSounds = mRandom.Range(5f, 15f) * 1000f;
 
         switch (item.frequency)
         {
