@@ -221,6 +221,8 @@ public class CarLight : FixIt, CarDamage.IPoint
 
 	internal override void Fix(bool isNowAppear)
 	{
+		curColor = Color.black;
+		SetMatsColor(curColor);
 		SetState(State.Def);
 	}
 }
