@@ -32,7 +32,8 @@ public class SteeringWheel : MonoBehaviour
 	internal void Init(Control setControl)
 	{
 		car = setControl as CarControl;
-		car.steringWheel = this;
+		if (car)
+			car.steringWheel = this;
 		baseRot = transform.localRotation.eulerAngles;
 
 		enabled = car;
