@@ -104,6 +104,20 @@ public class CarSystem_ForkLift : MonoBehaviour
 		if (NetManager.lastWasServer)
 			return;
 
+		if (pendingPos && netForkLift && netForkLift.hasAuthority && (nTime.GameThisFrame - lastTimeSend > 100))
+		{
+			lastTimeSend = nTime.GameThisFrame;
+			pendingPos = false;
+			netForkLift.Cmd_ForkLiftPos((Half)targetPos);
+		}
+
+		if (pendingRot && netForkLift && netForkLift.hasAuthority && (nTime.GameThisFrame - lastTimeSendRot > 100))
+		{
+			lastTimeSendRot = nTime.GameThisFrame;
+			pendingRot = false;
+			netForkLift.Cmd_ForkLiftRot((Half)targetRot);
+		}
+
 		if (!Touchs.me && Input.mousePresent)
 		{
 			var user = InputControl.firstUser;
@@ -116,6 +130,9 @@ public class CarSystem_ForkLift : MonoBehaviour
 	}
 
 	float lastTimeSend;
+	float lastTimeSendRot;
+	bool pendingPos;
+	bool pendingRot;
 
 	internal void SetTargetRot(float setRot)
 	{
@@ -130,11 +147,16 @@ public class CarSystem_ForkLift : MonoBehaviour
 			return;
 		}
 
-		if (netForkLift && netForkLift.hasAuthority && (nTime.GameThisFrame - lastTimeSend > 100))
+		if (netForkLift && netForkLift.hasAuthority && (nTime.GameThisFrame - lastTimeSendRot > 100))
 		{
-			lastTimeSend = nTime.GameThisFrame;
+			lastTimeSendRot = nTime.GameThisFrame;
+			pendingRot = false;
 
 			netForkLift.Cmd_ForkLiftRot((Half)targetRot);
+		}
+		else if (netForkLift && netForkLift.hasAuthority)
+		{
+			pendingRot = true;
 		}
 	}
 
@@ -154,8 +176,13 @@ public class CarSystem_ForkLift : MonoBehaviour
 		if (netForkLift && netForkLift.hasAuthority && (nTime.GameThisFrame - lastTimeSend > 100))
 		{
 			lastTimeSend = nTime.GameThisFrame;
+			pendingPos = false;
 
 			netForkLift.Cmd_ForkLiftPos((Half)targetPos);
+		}
+		else if (netForkLift && netForkLift.hasAuthority)
+		{
+			pendingPos = true;
 		}
 	}
 }
