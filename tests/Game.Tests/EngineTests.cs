@@ -451,6 +451,11 @@ public class EngineTests : World
 		Assert.Equal(new Vector3(-95, 0, -100), list[0].transform.position);
 		Assert.True(list[0].mesh.isFlat && list[0].mesh.GetMeshForRender());
 		Assert.Contains(Cam.me.unityCam.GetCommandBuffers(UnityEngine.Rendering.CameraEvent.BeforeLighting), b => b.name == "My! DeferredRenderer");
+		var system = Object.FindObjectOfType<DecalRendererSystem>().gameObject;	// switched off and on again, it puts its buffer back
+		system.SetActive(false);
+		system.SetActive(true);
+		EngineLoop.Frame();
+		Assert.Contains(Cam.me.unityCam.GetCommandBuffers(UnityEngine.Rendering.CameraEvent.BeforeLighting), b => b.name == "My! DeferredRenderer");
 	}
 
 	// E7: the object pool hands out the race's bonus boxes (a combat race's killed car drops them) and the magnet bomb,

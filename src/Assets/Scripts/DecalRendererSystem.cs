@@ -110,6 +110,7 @@ public class DecalRendererSystem : MonoBehaviour
             if (item.Key)
                 item.Key.RemoveCommandBuffer(CameraEvent.BeforeLighting, item.Value);
         }
+        m_Cameras.Clear();
     }
 
     public void OnWillRenderObject()
