@@ -240,7 +240,7 @@ public class Fight_AnimInfo
 
 		if (numMatch > 0)
 		{
-			int rnd = mRandom.Range(0, numMatch + 1);
+			int rnd = mRandom.Range(0, numMatch);
 			int countIt = 0;
 			for (int i = 0; i < _infos.Count; i++)
 			{
