@@ -78,11 +78,11 @@ public class PlayerIK : MonoBehaviour
 		ik = player.ik;
 
 		// first person
-		ik_hand_left.Init();
-		ik_hand_right.Init();
+		if (ik_hand_left) ik_hand_left.Init();
+		if (ik_hand_right) ik_hand_right.Init();
 
 		// first and third
-		ik_body.Init();
+		if (ik_body) ik_body.Init();
 
 		// Go init
 		ik_hand_left = GetTr(ik_hand_left, "Hand Left", player.ik.solver.leftHandEffector as IKEffector);
