@@ -48,7 +48,7 @@ public class PlyaerHoldIK : MonoBehaviour
 
 	void SetHandPoserAlpha(float alpha)
 	{
-		if (handPoser == null || handPoser.poseRoot != null) return;
+		if (handPoser == null || handPoser.poseRoot == null) return;
 		handPoser.weight = alpha;
 		handPoser.enabled = alpha > 0.001f;
 	}
