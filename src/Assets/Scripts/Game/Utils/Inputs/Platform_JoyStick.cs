@@ -297,7 +297,7 @@ public class JoyStick {
             }
             index = Mathf.Abs(nHelp.ToIntFafe(s));
             fromKeyCode = 0;
-            if (!isAxis) {
+            if (!isAxis && s.Length > 0) {
                 fromKeyCode = (KeyCode)(330 + joy.GetJoyIndexForButtons() * 20 + index);
             }
         }
