@@ -374,7 +374,7 @@ public class GameUI : MonoBehaviour
     bool isNeedMotionVectorForCamera()
     {
         PostProcessingBehaviour post = Cam.me.unityCam.GetComponent<PostProcessingBehaviour>();
-        return post != null && post.profile.motionBlur.enabled;
+        return post != null && post.profile && post.profile.motionBlur.enabled;
     }
     public Vector3 WorldToScreenPointScreen_UP1(Vector3 p)
     {
