@@ -55,7 +55,10 @@ public class LinkResourceFile
 			foreach (var link in file.links)
 				CarDamageMesh.CachedVertexes.ClearVBForMesh(link);
 			if (file.root)
-				Resources.UnloadAsset(file.root);
+			{
+				file.root = null;
+				file.links = new LinkResource[0];
+			}
 		}
 	}
 
