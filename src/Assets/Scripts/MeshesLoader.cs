@@ -248,6 +248,7 @@ public class MeshLoadFromResources : MonoBehaviour
 		wasLoaded = false;
 		if(rootBone && Application.isPlaying)
 		{
+			isMatInited = false;
 			Destroy(GetComponent<SkinnedMeshRenderer>());
 		}
 		else
