@@ -53,6 +53,7 @@ public class PlayerShotsBones : MonoBehaviour
 
     public Boolean ProcessShot(ref Ray ray, ref hPhysics.RayShotResult shot)
     {
+        var hit = false;
         for (Int32 i = 0; i < bones.Length; i++)
             if (bones[i].ProcessShot(ref ray, ref shot)) {
                 shot.hitPlayer     = playerControl;
@@ -61,8 +62,8 @@ public class PlayerShotsBones : MonoBehaviour
                 shot.isHitPlayer   = true;
                 shot.hitNormal     = ray.direction * -1f;
                 shot.haveResult    = true;
-                return true;
+                hit                = true;
             }
-        return false;
+        return hit;
     }
 }
