@@ -46,8 +46,8 @@ public class WeaponTests : World
 	}
 
 	// W2: the user's shot (Mouse0, along the camera's aim) that reaches a man hurts him by the gun's damage times the
-	// body part's factor (head 1.5, lower leg 0.5); his vest takes part of a chest hit and wears down; the man the user
-	// hurt is marked as the user's enemy.
+	// body part's factor (head 1.5, lower leg 0.5); his vest takes part of a chest hit and wears down (worn out, it comes
+	// off, and a new one protects again); the man the user hurt is marked as the user's enemy.
 	[Fact]
 	public void W2_HitResolution_BodyPartAndVestSetTheDamageAndTheShooterIsKnown()
 	{
@@ -70,6 +70,10 @@ public class WeaponTests : World
 		Assert.InRange(Shoot(HumanBodyBones.Chest), ak * 0.46f * 0.79f, ak * 0.46f);
 		Assert.InRange(man.armor.bodyArmorLive, 100 - ak * 0.6f, 100 - ak * 0.6f * 0.79f);
 		Assert.True(man.isMarkAsAnamyForCurUser > 0);
+		man.armor.GetBulletHitMul(HumanBodyBones.Chest, 1000);	// a hit that wears the vest out takes it off; a new vest protects again
+		Assert.Equal(0, man.armor.bodyArmorLevel);
+		man.saveLoad.SetSelectSkin(PlayerSkin.Type.BodyArmor, PlayerSkins.me.GetGroup(PlayerSkin.Type.BodyArmor, PlayerSkins.Sex.Male).TryFindByName("vest_2"));
+		Assert.Equal(0.46f, man.armor.GetBulletHitMul(HumanBodyBones.Chest, 0), 3);
 	}
 
 	// W3: the magnet bomb thrown at a car with the fire key (the throw clip's event) sticks to it, the

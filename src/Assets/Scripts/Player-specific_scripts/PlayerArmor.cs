@@ -54,6 +54,7 @@ public class PlayerArmor
 		if (bodyArmorLevel != setLevel)
 		{
 			bodyArmorLevel = setLevel;
+			bodyArmorLive = 100f;
 		}
 	}
 
