@@ -113,7 +113,8 @@ internal class AI_Human_Traffic_FireTo
 
     public void ResetAll()
     {
-        this.calc_move_to.ResetAll();
+        if (this.calc_move_to != null)
+            this.calc_move_to.ResetAll();
     }
 
     internal void CurrentChanged()
