@@ -35,6 +35,7 @@ partial class SettingsValues : Values
             {
                 strValue = "true";
                 canUseAutoFire = !Platform.isSteam();
+                isUseAutoFire = canUseAutoFire && nHelp.toBoolSafe(strValue);
             }
 
             internal override void Init(MenuButton it)
@@ -176,7 +177,7 @@ partial class SettingsValues : Values
                     isVisibleGui = nHelp.toBoolSafe(setVal) || alwaysMustShow;
                     strValue = isVisibleGui ? "true" : "false";
 
-                    if (GameUI.me.race)
+                    if (GameUI.me && GameUI.me.race)
                         GameUI.me.race.UpShowGui();
                 }
             }
