@@ -10,6 +10,7 @@ public class WeaponMine:MonoBehaviour
     public ParticleSystem bumParticle;
 
     Control creator;
+    Control owner;
     string prefabName;
     private void Awake()
     {
@@ -23,6 +24,7 @@ public class WeaponMine:MonoBehaviour
         if (!hPhysics.RaycastNoTriggers(new Ray(who_activate.body_pos, Vector3.down), ref raycastHit, 10f, who_activate.body))
             return;
         creator = who_activate;
+        owner = who_activate;
         transform.position = raycastHit.point;
         transform.rotation = nQuat.FromAxes(new Vector3(1f, 0f, 0f), raycastHit.normal, Vector3.Cross(new Vector3(1f, 0f, 0f), raycastHit.normal));
         if (enterSound != null)
@@ -61,7 +63,7 @@ public class WeaponMine:MonoBehaviour
         if (bumParticle != null && !NetManager.isServer)
             CachParticles.me.PlayAll(transform.position + new Vector3(0f, 1f, 0f), transform.rotation, bumParticle.gameObject);
 
-        hPhysics.Explosion(transform.position, 15f, WhoKill.Init(creator, Weapone.Type.CarMine), 0.95f);
+        hPhysics.Explosion(transform.position, 15f, WhoKill.Init(owner, Weapone.Type.CarMine), 0.95f);
     }
 
     private void OnTriggerExit(Collider coll)
