@@ -223,8 +223,9 @@ public struct nMat3
 
             m20 = this.At(2, 0),
             m21 = this.At(2, 1),
-            m22 = this.At(2, 2)
+            m22 = this.At(2, 2),
 
+            m33 = 1.0f
         };
     }
     internal bool Inverse(nMat3 rkInverse, float fTolerance) 
