@@ -159,7 +159,7 @@ public class Loading : MonoBehaviour
                 if (GroundLoader.me)
                 {
                     GroundLoader.me.CamWasMovedFar();
-                    waitAll = !GroundLoader.isAllLoaded;
+                    waitAll = waitAll || !GroundLoader.isAllLoaded;
                 }
 
                 if (MapProLoader.me && !waitAll)
