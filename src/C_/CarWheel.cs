@@ -667,8 +667,7 @@ public class CarWheel : FixIt
 		{
 			car.sound.SetEnableDirtSound(true);
 		}
-		else if((curPhMatData != null && !curPhMatData.DirtSoundPlay) ||
-		        (car.ph_car.is_fly || car.isDead || car.ph_car.speed < 2.5f || car.distToCam > 100f))
+		else
 		{
 			car.sound.SetEnableDirtSound(false);
 		}
