@@ -15,6 +15,7 @@ public class CarSellArea : MonoBehaviour
 
     void OnDisable()
     {
+        enterInputs.Clear();
         if (_items.Remove(this))
         {
             for (int i = 0; i < transform.childCount; i++) transform.GetChild(i).gameObject.SetActive(false);
@@ -33,7 +34,15 @@ public class CarSellArea : MonoBehaviour
     internal void UpdateActiveInOnline()
     {
         _canUse = NetManager.isSingleMode;
-        if(!_canUse) enterInputs.Clear();
+        if (!_canUse && enterInputs.Count > 0)
+        {
+            enterInputs.Clear();
+            for (int i = 0; i < transform.childCount; i++) transform.GetChild(i).gameObject.SetActive(false);
+            foreach (var t in GetComponentsInChildren<CarSell>(true))
+            {
+                t.SetCanUse(false);
+            }
+        }
         GetComponent<MiniMap_Icon>().enabled = _canUse;
     }
 
