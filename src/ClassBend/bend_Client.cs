@@ -179,7 +179,7 @@ public class bend_Client : MonoBehaviour, INetLogger
         JObject curSend = needSend[0];
         me.token.WriteToken(curSend);
         JObject json = (await RequestUDP.AsyncRequestJson(RequestUDP.ip_Mirror, "/stat/data/", curSend, 10f)).ConvertAnsverToJson();
-        if (me.token.CheckForFail(json))
+        if (me.token.CheckForFail(json) || (json != null && json.ContainsKey("error")))
         {
             needSend.RemoveAt(0);
             needSend.Add(curSend);
