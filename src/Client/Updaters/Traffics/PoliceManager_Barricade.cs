@@ -287,7 +287,7 @@ public class PoliceRoadBarricade : MonoBehaviour
 
 		if(count == 1)
 		{
-			Instantiate(obs, startPos + dir * roadWidth / 2, rotation);
+			barricadeObjects.Add(Instantiate(obs, startPos + dir * roadWidth / 2, rotation));
 			return;
 		}
 		
