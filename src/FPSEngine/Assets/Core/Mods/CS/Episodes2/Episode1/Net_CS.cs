@@ -707,7 +707,7 @@ public class Net_CS : Net_BaseEvent
 
             bool isFriendlyFire = killer.data.commandID == item.data.commandID;
             if (NetManager.isServer)
-                ChangeMoney(killer.id, isFriendlyFire ? minusMoneyFriendlyFire : addMoneyWhenKill);
+                ChangeMoney(killer.id, isFriendlyFire ? -minusMoneyFriendlyFire : addMoneyWhenKill);
         }
 
 
