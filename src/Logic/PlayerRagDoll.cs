@@ -11,7 +11,7 @@ public class PlayerRagDoll : MonoBehaviour {
 
   internal float MinTimeBeforeCanStandUp = 1000;
   /// <summary>время в MS сколько требуется для перехода из рэгдолла в анимацию встать</summary>
-  float ragdollToMecanimBlendTime = 0.7f;
+  float ragdollToMecanimBlendTime = 0.7f * 1000f;
 
   internal Vector3 velocity_when_ragdolled;
 
