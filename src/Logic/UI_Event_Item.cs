@@ -49,6 +49,7 @@ public class UI_Event_Item : MonoBehaviour {
     pressCount = 0;
     reward.text = setInfo.GetReward().ToString();
     tipFirstPress.enabled = false;
+    if(isActiveAndEnabled) OnEnable();
   }
   UI_Events events;
   void OnEnable() {
@@ -65,6 +66,7 @@ public class UI_Event_Item : MonoBehaviour {
   }
   public void Pressed() {
     pressCount++;
+    skip_time = nTime.Ms;
     if(!events.nowChapterIsOpen || closed.activeSelf) {
       if(pressCount < 3) {
         return;
@@ -89,7 +91,7 @@ public class UI_Event_Item : MonoBehaviour {
       tipFirstPress.rectTransform.anchoredPosition = new Vector2(posX, 0);
       transform.SetSiblingIndex(20);
     }
-    if(nTime.Ms - skip_time >= 1000) return;
+    if(nTime.Ms - skip_time < 1000) return;
     skip_time = nTime.Ms;
     pressCount--;
     if(pressCount < 0) {
