@@ -51,10 +51,8 @@ public class ResourceLoading : MonoBehaviour
 
 			if (state == State.Loading) 
 			{
-				while (!request.isDone) 
-				{
-					System.Threading.Thread.Sleep(5);
-				}
+				// Accessing asset completes the request synchronously on this thread.
+				obj = request.asset;
 				TryFinishLoading ();
 			}
 		}
