@@ -119,7 +119,7 @@ public class MapProObjInfo
 		}
 		if (NetManager.isServer)
 		{
-			obj = UnityEngine.Object.Instantiate(obj);
+			copyFrom = (obj = UnityEngine.Object.Instantiate(obj));
 			obj.SetActive(false);
 			obj.hideFlags = HideFlags.HideAndDontSave;
 			DeleteAllByType<Distance>();
