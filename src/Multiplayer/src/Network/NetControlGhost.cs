@@ -39,7 +39,7 @@ public class NetControlGhost : NetworkBehaviour
     public override void OnStartClient()
     {
         base.OnStartClient();
-        netControl = netControlGO.GetComponent<NetControl>();
+        if (netControlGO) netControl = netControlGO.GetComponent<NetControl>();
         Update();
         
         //Respawn if sync work faiedl
