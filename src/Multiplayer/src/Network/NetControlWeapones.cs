@@ -136,7 +136,7 @@ public class NetControlWeapones : NetworkBehaviour
     void AddWeaponeOnClient(Weapone.Type type, short addTotalBulletsCount)
     {
         var item = GetOrCreate(type);
-        item.totalBulletsCount = addTotalBulletsCount;
+        if (!NetManager.isServer) item.totalBulletsCount += addTotalBulletsCount;
 
         if (this.netControl.control)
         {
