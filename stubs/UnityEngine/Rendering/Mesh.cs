@@ -101,6 +101,7 @@ namespace UnityEngine
 		}
 
 		public void MarkDynamic() { }
-		public void UploadMeshData(bool markNoLongerReadable) { }
+		public bool isReadable { get; private set; } = true;
+		public void UploadMeshData(bool markNoLongerReadable) { if (markNoLongerReadable) isReadable = false; }
 	}
 }

@@ -34,7 +34,7 @@ public struct DecalMesh
     {
         writer.Bool(isFlat);
             if (isFlat) writer.Float(flatDist);
-        else if (mesh)
+        else if (mesh && mesh.isReadable)
         {
             vertexes = mesh.vertices;
             normals = mesh.normals;
