@@ -5,7 +5,7 @@ public static class nVec2  {
     {
         float ang;
 
-        ang = Mathf.Acos(Vector2.Dot(vec.normalized, by_vec));
+        ang = Mathf.Acos(Mathf.Clamp(Vector2.Dot(vec.normalized, by_vec.normalized), -1f, 1f));
         if (Cross(vec, by_vec) < 0)
         {
             ang = -ang;
