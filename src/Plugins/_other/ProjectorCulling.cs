@@ -44,7 +44,7 @@ public class ProjectorCulling : DistanceView
             {
                 pr.material = mat = new Material(pr.material);
                 mat.name += "_Clone";
-                mat.color = new Color(1, 0, 0, 1);
+                mat.color = new Color(1, 1, 1, curOpacity);
             }
 
         }
