@@ -227,7 +227,7 @@ public class EventsData : MonoBehaviour
 					}
 					catch {
 						Debug.LogWarning ("Failt to load EventList from xml");
-						return;
+						continue;
 					}
 					
 					if (eventDoc [i].FirstChild == null)
