@@ -590,7 +590,8 @@ public class Net_BaseEvent : NetworkBehaviour {
 		for(int i=0; i<players.Count; i++) {
 			BasePlayer pl = players[i];
 
-			Target_AddPlayer(c, pl.input.gameObject, pl.GetInitData(), pl.id);
+			if(pl.input)
+				Target_AddPlayer(c, pl.input.gameObject, pl.GetInitData(), pl.id);
 		}
 		Target_SetState(c, state);
 	}
