@@ -440,12 +440,13 @@ public class DownloadAssetBundle : MonoBehaviour
 		{
 			if (wasInited)
 			{
+				CallBack();
 				return true;
 			}
 
 			for (int i = 0; i < dependecies.Count; i++)
 			{
-				if (!dependecies[i].UpInit(true))
+				if (!dependecies[i].UpLoad() || !dependecies[i].UpInit(true))
 				{
 					return false;
 				}
@@ -459,6 +460,7 @@ public class DownloadAssetBundle : MonoBehaviour
 			if (!bundle)
 			{
 				wasInited = true;
+				CallBack();
 				return wasInited;
 			}
 
