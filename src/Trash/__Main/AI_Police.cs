@@ -602,7 +602,7 @@ public class AI_Police : AI_Core
         if (_policeCarSystem != null && _policeCarSystem.CarControl)
         {
             //Если цель движется или же далеко то вернуться в машину 
-            if (AiTarget.IsCarControl && AiTarget.Speed > 2f || _targetDist > 20f)
+            if (AiTarget.IsCarControl && AiTarget.Speed > 2f || AiTarget.GetDistToTarget(BodyPos) > 20f)
             {
                 CurrentState = PoliceState.GoToCar;
             }
