@@ -234,7 +234,7 @@ public static class hPhysics
                             {
                                 if (player.ShotBones.ProcessShot(ref ray, ref retVal))
                                 {
-                                    break;
+                                    continue;
                                 }
                             }
                         }
