@@ -79,6 +79,7 @@ public class WeaponeTool : MonoBehaviour
 	StringBuilder	sBuilder = new StringBuilder();
 	int				lastMagazineCount		= -1;
 	int				lastTotalBulletsCount	= -1;
+	Weapone			lastWeapone;
 	void	UpWeponeIcon(Control control, InputControl user)
 	{
 
@@ -90,8 +91,9 @@ public class WeaponeTool : MonoBehaviour
 
 			 if (weapone.isShowOnUIAmountOfItems())
 			 {
-				if (lastTotalBulletsCount != weapone.totalBulletsCount)
+				if (lastTotalBulletsCount != weapone.totalBulletsCount  ||  lastMagazineCount != weapone.bulletsInMagazin  ||  lastWeapone != weapone)
 				{
+					lastWeapone				= weapone;
 					lastMagazineCount		= weapone.bulletsInMagazin;
 					lastTotalBulletsCount	= weapone.totalBulletsCount;
 
@@ -287,9 +289,9 @@ public class WeaponeTool : MonoBehaviour
 						break;
 					}
 
-					count --;
 				}
 
+				count --;
 			}
 		}
 
