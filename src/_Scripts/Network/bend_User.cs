@@ -160,6 +160,13 @@ public class bend_User
 
         if (token.CheckForFail(answerJson)) return;
 
+        if (answerJson.ContainsKey("error"))
+        {
+            if (bend.isLog(bend.LogType.Error))
+                Debug.LogError("[C] Register Fail, errorTxt: " + (string) answerJson["error"]);
+            return;
+        }
+
         login = (string) answerJson["login"];
         password = (string)answerJson["pass"];
         if (bend.isLog(bend.LogType.Warning))
