@@ -55,7 +55,7 @@ public class UI_SitSelect : MonoBehaviour {
             type = setType;
             var selPoint = setImg.transform.Find(str_SelectPoint);
             selectPoint = (selPoint ? selPoint : img.transform).GetComponent<RectTransform>();
-            selectPoint.GetComponent<Image>().enabled = false;
+            if (selPoint) selectPoint.GetComponent<Image>().enabled = false;
 
             var findSterring = setImg.transform.Find(str_stering);
             sterring = findSterring ? findSterring.GetComponent<Image>() : null;
