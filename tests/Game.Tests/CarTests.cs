@@ -141,9 +141,10 @@ public class CarTests : World
 
 
 	// C9: the user paints his car in the tuning garage and has the phone deliver it (Tab, DeliveryCar, the car, Fast:
-	// 25 diamonds): it comes beside him, his, in its paint; at the home garage (31 m south of home) the user who walks
-	// through its shut door into the zone before it gets the car menu for that garage there, the car chosen appears
-	// inside, and the door opens as he walks back up to it and stays open while he is inside.
+	// 25 diamonds): it comes beside him, his, in its paint (his L locks it, under the Lock notice); at the home garage
+	// (31 m south of home) the user who walks through its shut door into the zone before it gets the car menu for that
+	// garage there, the car chosen appears inside, and the door opens as he walks back up to it and stays open while he
+	// is inside.
 	[Fact]
 	public void C9_Delivery_CarComesToThePlayerAndToHisGarage()
 	{
@@ -167,6 +168,11 @@ public class CarTests : World
 		Assert.Equal("Sedan", car.prefabName);
 		Assert.InRange((car.body_pos - player.body_pos).magnitude, 1, 4);
 		Assert.Equal(paint, car.carMaterial.body.color);
+		Hold(KeyCode.L, 1);
+		Assert.True(car.isLocked);
+		var notices = UI_EventProgressCenter.me.items;
+		Assert.True(notices.Find(n => n.type == UI_EventProgressCenter.Type.CarLocked).isBegin);
+		Assert.False(notices.Find(n => n.type == UI_EventProgressCenter.Type.CarUnLocked).isBegin);
 
 		var door = GarageDoor.arr.Single();	// the home garage that the city lays
 		CarSell.BuyCar("Lexi");

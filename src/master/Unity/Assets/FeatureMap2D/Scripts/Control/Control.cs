@@ -782,9 +782,9 @@ public class Control : MonoBehaviour, InputBut.IEvent {
 			return;
 		isLocked = setLocked;
 		if(InputControl.firstUser == whoChange || inputOwner == InputControl.firstUser) {
-			UI_EventProgressCenter.me.Cancel(isLocked? UI_EventProgressCenter.Type.CarLocked : UI_EventProgressCenter.Type.CarUnLocked);
+			UI_EventProgressCenter.me.Cancel(isLocked? UI_EventProgressCenter.Type.CarUnLocked : UI_EventProgressCenter.Type.CarLocked);
 
-			UI_EventProgressCenter.me.Begin(isLocked ? UI_EventProgressCenter.Type.CarUnLocked : UI_EventProgressCenter.Type.CarLocked);
+			UI_EventProgressCenter.me.Begin(isLocked ? UI_EventProgressCenter.Type.CarLocked : UI_EventProgressCenter.Type.CarUnLocked);
 		}
 	}
 
