@@ -453,7 +453,7 @@ public class FileBlocks_File: LinkedListMyNode
 			Debug.LogError("FileBlocks. Not Found MemGroup for size: " + size);
 			lock (lock_obj)
 			{
-				memGroups.Add(new FileBlocks_File.FileBlocks_Loader.MemGroup(size * 2, 1));
+				memGroups.Add(new FileBlocks_File.FileBlocks_Loader.MemGroup(size * 2 / 1024 + 1, 1));
 			}
 
 			return memGroups.Last_NoAlloc();
