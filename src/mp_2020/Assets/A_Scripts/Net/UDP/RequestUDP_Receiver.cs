@@ -66,6 +66,8 @@ public class RequestUDP_Receiver : INetEventListener
                         Debug.LogError($"* * * checkSelfConnect_FailCount == 3, {nameof(port)}: {rec.port} do restart {nameof(RequestUDP_Receiver)}.net, time: {DateTime.Now}, count: {restartNetCount}");
                         rec.RestartNet();
                     }
+
+                    curReq = null;
                 }
             }
             else
