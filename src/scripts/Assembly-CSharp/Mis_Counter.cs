@@ -111,6 +111,11 @@ public class Mis_Counter : MonoBehaviour
             return;
         }
 
+        if (_counterShow == CounterShow.Message)
+        {
+            return;
+        }
+
         _progressUi.Change(_currentCount);
     }
 }
