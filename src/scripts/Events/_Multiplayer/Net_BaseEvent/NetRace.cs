@@ -98,7 +98,7 @@ public class NetRace : Net_BaseEvent
             //slic to send server for get dist to finish
             int forComplite = (int)((nTime.NetworkTimeCached - beginRaceTime) / 1500f);
             var curInput = InputControl.firstUser;
-            if (lastTimeSent2ServerComplite != forComplite && curInput && curInput.current)
+            if (lastTimeSent2ServerComplite != forComplite && curInput && curInput.current && racePoints)
             {
                 lastTimeSent2ServerComplite = forComplite;
                 float dist = racePoints.GetDistToFinish(curInput.current.body_pos);
