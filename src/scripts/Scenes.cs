@@ -157,7 +157,8 @@ public class Scenes : OnReleaseGameCheck
             float timeShowName = Debug.isDebugBuild ? 3000 : 0;
             while (isOk && async != null && !async.isDone || nTime.Ms - time < timeShowName)
             {
-                loadVal = (int)(async.progress * 100);
+                if (async != null)
+                    loadVal = (int)(async.progress * 100);
                 yield return null;
             }
             isLoaded = true;
