@@ -88,6 +88,8 @@ public class MenuSliderPanel : MonoBehaviour {
 		newVal += (Input.GetKey(KeyCode.RightArrow) || Input.GetKey(KeyCode.Keypad9) || Input.GetKey(KeyCode.Keypad3)) ? step : 0;
 		newVal -= JoyStick.GetKey(JoyStick.But.Left, useJoy) ? step : 0 + JoyStick.GetValue(JoyStick.But.L_Trigger, useJoy) * step * 1.5f;
 		newVal += JoyStick.GetKey(JoyStick.But.Right, useJoy) ? step : 0 + JoyStick.GetValue(JoyStick.But.R_Trigger, useJoy) * step * 1.5f;
+		if (moveByStep > 0 && newVal > cur)
+			newVal = Mathf.Ceil(newVal * moveByStep) / moveByStep;
 		SetCur(newVal);
 	}
 }
