@@ -59,9 +59,9 @@ class WeaponeBullet : MonoBehaviour
                 return;
             }
 
-            tr.position += dir_move;
             RaycastHit hit = new RaycastHit();
             Ray ray = new Ray(tr.position, dir_move);
+            tr.position += dir_move;
             if (hPhysics.RaycastNoTriggers(ray, ref hit, speed, creator != null ? creator.body : null))
             {
                 if (hit.rigidbody != null)
@@ -72,7 +72,7 @@ class WeaponeBullet : MonoBehaviour
                         control.MinusLive(hit.point, 3, WhoKill.Init(creator, Weapone.Type.CarBullet));
                     }
                 }
-                var cur_dist = (tr.position - hit.point).magnitude - 0.3f;
+                var cur_dist = (ray.origin - hit.point).magnitude - 0.3f;
                 tr.position = ray.GetPoint(cur_dist);
                 SetVisibleMesh(false);
                 if (ImpactParticle != null)
