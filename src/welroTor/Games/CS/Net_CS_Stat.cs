@@ -125,7 +125,7 @@ public class Net_CS_Stat : MonoBehaviour
             Money.Add  (addMoney, "WinCS", true);
         }
 
-        addMoney = 999999999;
+        addMoney = 0;
     }
 
 
