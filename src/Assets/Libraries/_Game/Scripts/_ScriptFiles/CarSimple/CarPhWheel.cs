@@ -343,14 +343,13 @@ public class CarPhWheel : MonoBehaviour
             var velAt = car_ph.GetBodyVelocityAtPointW(mContactPointWs);
 
             float verticalSpeed = -Vector3.Dot(car_ph.body_rot * new Vector3(0, 1, 0), velAt);
-            float visual39 = verticalSpeed * car_ph.body_mass;
+            float verticalMomentum = verticalSpeed * car_ph.body_mass;
 
             var setVal = car_ph.body_mass * 3;
-            if (visual39 > setVal)
+            if (verticalMomentum > setVal)
             {
                 float set_x = 0.1f + Mathf.Abs(verticalSpeed) * 0.005f;
-                var visual40 = (verticalSpeed * set_x);
-                m_SuspensionForce = (visual40);
+                m_SuspensionForce = verticalSpeed * set_x;
             }
 
             if (m_SuspensionForce <= 0)
@@ -562,13 +561,11 @@ public class CarPhWheel : MonoBehaviour
 		}
 		if (val_to > val_from)
 		{
-			var visual7 = Mathf.Min(val_to - val_from, step);
-			return val_from + visual7;
+			return val_from + Mathf.Min(val_to - val_from, step);
 		}
 		else if (val_from > val_to)
 		{
-			var visual7 = Mathf.Min(val_from - val_to, step);
-			return val_from - visual7;
+			return val_from - Mathf.Min(val_from - val_to, step);
 		}
 		else
 			return val_to;
