@@ -50,7 +50,7 @@ public static class nVec2  {
     {
         float ang;
 
-        ang = Mathf.Acos(nHelp.Dot(v, v2))*57.295780181884766f;
+        ang = Mathf.Acos(nHelp.Dot(v, v2))*Mathf.Rad2Deg;
         if (nHelp.Cross(v, v2) > 0)
         {
             ang = -ang;

@@ -159,7 +159,7 @@ class WeaponRoket:MonoBehaviour
 
             Quaternion toRot = tr.rotation;
             float b = Vector3.Dot(toRot * Vector3.forward, to_v.normalized);
-            float t = (1 - (Mathf.Acos(b) / 3.14159265359f)) * 0.05f;
+            float t = (1 - (Mathf.Acos(b) / Mathf.PI)) * 0.05f;
             if (float.IsNaN(t))
                 t = 0.01f;
             tr.rotation = Quaternion.Slerp(tr.rotation, toRot, t);

@@ -195,7 +195,7 @@ internal class AI_Race_MoveTo : MonoBehaviour {
             this.max_speed_points.Add(Vector2.zero);
         }
         Vector2 from = this.car_pos;
-        Vector2 step_dir = nVec2.Rot(this.car_dir, 0.0174532924f * -(this.cur_control.ang * 40f));
+        Vector2 step_dir = nVec2.Rot(this.car_dir, Mathf.Deg2Rad * -(this.cur_control.ang * 40f));
         float step_len = look_dist / (float) this.max_speed_step_count;
         bool hit = false;
         this.dist_to_max_speed = 0f;
@@ -212,7 +212,7 @@ internal class AI_Race_MoveTo : MonoBehaviour {
                 } else {
                     this.dist_to_max_speed += (from - to).magnitude;
                     from = to;
-                    step_dir = nVec2.Rot(step_dir, 0.0174532924f * -(this.cur_control.ang * 40f));
+                    step_dir = nVec2.Rot(step_dir, Mathf.Deg2Rad * -(this.cur_control.ang * 40f));
                 }
             }
         }

@@ -298,7 +298,7 @@ public class JoyStick {
             index = Mathf.Abs(nHelp.ToIntFafe(s));
             fromKeyCode = 0;
             if (!isAxis && s.Length > 0) {
-                fromKeyCode = (KeyCode)(330 + joy.GetJoyIndexForButtons() * 20 + index);
+                fromKeyCode = (KeyCode)((int)KeyCode.JoystickButton0 + joy.GetJoyIndexForButtons() * 20 + index);
             }
         }
 
