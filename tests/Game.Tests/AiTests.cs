@@ -332,7 +332,7 @@ public class AiTests : World
 		Assert.Equal(new Vector3(0, 0.1f, -110), SpawnPos.FirstNetPos());
 	}
 
-	// A7: the player walks from home onto the street's lane, just past the corner (the spot): a street car
+	// A7: the player walks from home onto the street's lane, just past the corner: a street car
 	// comes round it, its driver finds him ahead, brakes and stands behind him (handbrake on), and he is unhurt.
 	[Fact]
 	public void A7_CivilianDriver_BrakesForAPersonOnItsLane()
