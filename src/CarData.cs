@@ -175,7 +175,7 @@ public class CarData : MonoBehaviour
 		for (int i = 0; i < cars.Count; i++)
 		{
 			CarControl c = cars[i].control as CarControl;
-			if ((bool)c && (bool)c.ph_car)
+			if (c && c.ph_car)
 			{
 				if ((c.ph_car.engine ? c.ph_car.engine : CarData.me.DefEngine) == engine)
 					ret.Add(c);

@@ -180,7 +180,7 @@ public class AI_Trassa : MonoBehaviour
 			for (int k = 0; k < point.connect_to.Count; k++)
 			{
 				WayPoint wayPoint = point.connect_to[k];
-				if ((bool)wayPoint)
+				if (wayPoint)
 				{
 					CalcSizeVB(wayPoint, ref vbSize, ref ibSize);
 				}
@@ -298,7 +298,7 @@ public class AI_Trassa : MonoBehaviour
 			{
 				spawnType = ControlArray.Type.Car;
 			}
-			if (HideMeshInGame && (bool)GetComponent<MeshRenderer>())
+			if (HideMeshInGame && GetComponent<MeshRenderer>())
 			{
 				GetComponent<MeshRenderer>().enabled = false;
 			}
@@ -316,7 +316,7 @@ public class AI_Trassa : MonoBehaviour
 		for (int i = 0; i < WayPoint.allWayPoints.Count; i++)
 		{
 			WayPoint wayPoint = WayPoint.allWayPoints[i];
-			if ((bool)wayPoint)
+			if (wayPoint)
 			{
 				wayPoint.dist = (wayPoint.flag = 0);
 			}
@@ -326,7 +326,7 @@ public class AI_Trassa : MonoBehaviour
 			for (int j = 0; j < traffic_ids.Count; j++)
 			{
 				WayPoint wayPoint2 = traffic_ids[j];
-				if ((bool)wayPoint2)
+				if (wayPoint2)
 				{
 					wayPoint2.CalcDist();
 				}

@@ -91,7 +91,7 @@ public class MenuSroll_Area : MenuPress
 		for (int i = 0; i < scroll_root.transform.childCount; i++)
 		{
 			RectTransform child = scroll_root.transform.GetChild(i).GetComponent<RectTransform>();
-			if ((bool)child)
+			if (child)
 			{
 				float childEnd = Mathf.Abs(child.anchoredPosition.y) + Mathf.Abs(child.sizeDelta.y);
 				if (isHor)
@@ -177,7 +177,7 @@ public class MenuSroll_Area : MenuPress
 
 	internal override void isNowPressedChanget()
 	{
-		if (isNowPressed && (bool)bar && nHelp.isMouseIntersect(bar.GetComponent<RectTransform>(), posWhenPress))
+		if (isNowPressed && bar && nHelp.isMouseIntersect(bar.GetComponent<RectTransform>(), posWhenPress))
 		{
 			ResetPress();
 		}
@@ -189,7 +189,7 @@ public class MenuSroll_Area : MenuPress
 
 	private void UpAlpha()
 	{
-		if ((bool)bar && bar.isNowPressed)
+		if (bar && bar.isNowPressed)
 		{
 			return;
 		}

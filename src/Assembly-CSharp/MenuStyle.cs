@@ -17,7 +17,7 @@ public class MenuStyle : MonoBehaviour
 
 		public void Apply(Graphic img)
 		{
-			if ((bool)style.parentStyle)
+			if (style.parentStyle)
 			{
 				if (ovverideParrent)
 				{
@@ -63,7 +63,7 @@ public class MenuStyle : MonoBehaviour
 		press.parentItem = ((!parentStyle) ? null : parentStyle.press);
 		disabled.style = this;
 		disabled.parentItem = ((!parentStyle) ? null : parentStyle.disabled);
-		if ((bool)styleForText)
+		if (styleForText)
 		{
 			styleForText.Init();
 		}

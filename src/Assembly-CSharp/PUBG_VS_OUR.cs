@@ -31,7 +31,7 @@ public class PUBG_VS_OUR : MonoBehaviour
 		{
 			SetUsePubg(!isPubg);
 			InputControl inputControl = InputControl.firstUser;
-			if ((bool)inputControl && (bool)inputControl.currentPlayer && (bool)inputControl.currentPlayer.selectWeapone)
+			if (inputControl && inputControl.currentPlayer && inputControl.currentPlayer.selectWeapone)
 			{
 				inputControl.currentPlayer.selectWeapone.firePressed = false;
 			}

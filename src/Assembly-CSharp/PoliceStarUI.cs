@@ -21,7 +21,7 @@ public class PoliceStarUI : MonoBehaviour
         image = GetComponent<Image>();
         gameObject.SetActive(false);
 
-        if ((bool) image)
+        if (image)
         {
             startColor = image.color;
         }

@@ -17,12 +17,12 @@ public class Test_Memory : MonoBehaviour
 	private void OnGUI()
 	{
 		Rect position = new Rect(500f, 100f, 300f, 50f);
-		if ((bool)map && !map.gameObject.activeSelf && GUI.Button(position, "Ebable Map"))
+		if (map && !map.gameObject.activeSelf && GUI.Button(position, "Ebable Map"))
 		{
 			map.gameObject.SetActive(value: true);
 		}
 		position = new Rect(500f, 150f, 300f, 50f);
-		if ((bool)traffic && !traffic.gameObject.activeSelf && GUI.Button(position, "Ebable Traffic"))
+		if (traffic && !traffic.gameObject.activeSelf && GUI.Button(position, "Ebable Traffic"))
 		{
 			traffic.gameObject.SetActive(value: true);
 		}

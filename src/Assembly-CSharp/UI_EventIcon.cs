@@ -86,7 +86,7 @@ public class UI_EventIcon : MonoBehaviour
 		}
 		UI_EventIcon icon = Object.Instantiate(cloneFrom, GameUI.me.rectUI);
 		icon.targetPos = targetPos;
-		if ((bool)icon.text)
+		if (icon.text)
 		{
 			icon.defText = icon.text.text;
 			icon.defColor = ((Graphic)icon.text).color;
@@ -123,7 +123,7 @@ public class UI_EventIcon : MonoBehaviour
 		}
 		Vector3 pos = netControl.getPosForMiniMap + new Vector3(0f, 1f, 0f);
 		PlayerControl playerControl = netControl.control as PlayerControl;
-		if ((bool)playerControl)
+		if (playerControl)
 		{
 			pos = playerControl.anims.head.position;
 		}

@@ -17,7 +17,7 @@ public class UI_EventIcon_Dead : UI_EventIcon
 	public static void Create(Vector3 targetPos)
 	{
 		UI_EventIcon icon = CreateBase(targetPos, Nuligine.me.ui.EventIconDead);
-		if ((bool)icon && (bool)icon.text)
+		if (icon && icon.text)
 		{
 			icon.text.text = icon.defText;
 			((Graphic)icon.text).color = icon.defColor;
@@ -27,7 +27,7 @@ public class UI_EventIcon_Dead : UI_EventIcon
 	public static void CreateForNetControl(NetControl netControl, string killCount)
 	{
 		UI_EventIcon icon = CreateForNetControlBase(netControl, Nuligine.me.ui.EventIconDead);
-		if ((bool)icon && (bool)icon.text)
+		if (icon && icon.text)
 		{
 			icon.text.text = killCount;
 			((Graphic)icon.text).color = Color.white;

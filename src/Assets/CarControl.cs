@@ -174,7 +174,7 @@ public class CarControl : Control
 	{
 		 base.Start();
 
-		hadnle_sit = sitdowns.FirstOrDefault(s => (bool)s.steering_wheel);
+		hadnle_sit = sitdowns.FirstOrDefault(s => s.steering_wheel);
 	}
 
 
@@ -971,7 +971,7 @@ public class CarControl : Control
 	{
 		float shotVal = data.type == ImpactHandler.Type.Shot ? 0.03f : 1f;
 
-		if ((bool)data.hitRagDollItem && data.hitRagDollItem.player.parent_control == this)
+		if (data.hitRagDollItem && data.hitRagDollItem.player.parent_control == this)
 		{
 			shotVal *= 0.5f;
 			data.isHitRagdollInside = true;

@@ -228,7 +228,7 @@ public class CarEngine : MonoBehaviour
 		cur_state = seState;
 		if (cur_state == State.Starting)
 		{
-			if ((bool)carControl.sound)
+			if (carControl.sound)
 			{
 				carControl.sound.SetEnableSignalSoundIfNeed();
 			}
@@ -285,7 +285,7 @@ public class CarEngine : MonoBehaviour
 				source.enabled = false;
 			}
 		}
-		else if ((bool)carControl.hadnle_sit && !carControl.hadnle_sit.who_sit_here)
+		else if (carControl.hadnle_sit && !carControl.hadnle_sit.who_sit_here)
 		{
 			if (source.enabled)
 			{
@@ -323,7 +323,7 @@ public class CarEngine : MonoBehaviour
 			foreach (ControlArray.ControlItem item in controls)
 			{
 				CarControl carControl = item.control as CarControl;
-				if ((bool)carControl && (bool)carControl.ph_car && (bool)carControl.ph_car.engine)
+				if (carControl && carControl.ph_car && carControl.ph_car.engine)
 				{
 					nHelp.AddIfNotExits(engines, carControl.ph_car.engine);
 				}

@@ -56,7 +56,7 @@ public class CarLight : FixIt, CarDamage.IPoint
 			oreol.material.color = Color.black;
 		}
 		useLight = GetComponentInChildren<Light>(includeInactive: true);
-		if ((bool)useLight)
+		if (useLight)
 		{
 			useRange = (lightDefRange = useLight.range);
 			useLight.color = UseColor;
@@ -66,7 +66,7 @@ public class CarLight : FixIt, CarDamage.IPoint
 
 	private void SetMatsColor(Color setColor)
 	{
-		if ((bool)damageMesh)
+		if (damageMesh)
 		{
 			MaterialPropertyBlock block = damageMesh.GetBlock();
 			if (block != null)
@@ -94,7 +94,7 @@ public class CarLight : FixIt, CarDamage.IPoint
 			}
 			curColor.r = curAlpha;
 			SetMatsColor(curColor);
-			if ((bool)useLight)
+			if (useLight)
 			{
 				useLight.range = useRange * curAlpha;
 			}
@@ -111,11 +111,11 @@ public class CarLight : FixIt, CarDamage.IPoint
 		{
 			setEnabled = false;
 		}
-		if ((bool)oreol)
+		if (oreol)
 		{
 			oreol.gameObject.SetActive(setEnabled);
 		}
-		if ((bool)useLight)
+		if (useLight)
 		{
 			useLight.gameObject.SetActive(setEnabled);
 		}

@@ -23,7 +23,7 @@ public class CarLockedUI : MonoBehaviour
 
 	internal static void Show()
 	{
-		if ((bool)me)
+		if (me)
 		{
 			me.showTime = nTime.GameThisFrame;
 			return;

@@ -34,7 +34,7 @@ public class CarGarageUI_Back : MonoBehaviour
 		Debug.Log("pressCallBack: " + base.name + " activateWhenBack: " + (activateWhenBack ? activateWhenBack.name : "null"));
 		wasPressedBack = true;
 		base.gameObject.SetActive(false);
-		if ((bool)activateWhenBack)
+		if (activateWhenBack)
 		{
 			activateWhenBack.gameObject.SetActive(true);
 		}

@@ -533,7 +533,7 @@ public class CarPaintItems : MonoBehaviour, SaveLoad
 
 	internal void UnloadRt()
 	{
-		if ((bool)textureRt)
+		if (textureRt)
 		{
 			freeTextures.Add(textureRt);
 			textureRt = null;
@@ -543,7 +543,7 @@ public class CarPaintItems : MonoBehaviour, SaveLoad
 
 	private bool TryGetTextureRt()
 	{
-		if ((bool)textureRt)
+		if (textureRt)
 		{
 			return true;
 		}
@@ -565,7 +565,7 @@ public class CarPaintItems : MonoBehaviour, SaveLoad
 			textureRt.name = "CarPaint, idx: " + totalCreatedTextures;
 			Debug.Log("UpCarPaintTextures, freeCount: " + freeTextures.Count + " total: " + totalCreatedTextures);
 		}
-		if ((bool)textureRt)
+		if (textureRt)
 		{
 			car.carMaterial.Apply();
 		}

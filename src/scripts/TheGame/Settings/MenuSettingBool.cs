@@ -56,9 +56,9 @@ public class MenuSettingBool : MenuButton {
     public bool noHideBackGround;
 	internal override void SetContentActive(bool set){
 		panel.color = isSelected ? textColor : panelColor;
-        if ((bool)value) {
+        if (value) {
             value.ui.color = isSelected ? panelColor : textColor;
-            if ((bool)text)
+            if (text)
                 text.ui.color = value.ui.color;
         }
         if (!isSelected && !noHideBackGround)

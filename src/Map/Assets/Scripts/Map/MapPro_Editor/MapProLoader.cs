@@ -129,7 +129,7 @@ public class MapProLoader : MonoBehaviour
 			Print("MapProLoader.wait GroundLoading");
 			return false;
 		}
-		if (MapPro.loggerLevel >= mLogger.Level.Top && Nuligine.RealGame && !(bool)MapProLinks.me)
+		if (MapPro.loggerLevel >= mLogger.Level.Top && Nuligine.RealGame && !MapProLinks.me)
 		{
 			Print("MapProLoader.wait links");
 			return false;

@@ -26,7 +26,7 @@ public class MapProObjInfo
 			}
 			data = GetData(go);
 			rb = go.GetComponent<Rigidbody>();
-			if ((bool)rb && rb.isKinematic)
+			if (rb && rb.isKinematic)
 			{
 				rb = null;
 			}
@@ -138,7 +138,7 @@ public class MapProObjInfo
 		else if (Application.isPlaying)
 		{
 			Destruction component = obj.GetComponent<Destruction>();
-			if ((bool)component)
+			if (component)
 			{
 				obj.SetActive(false);
 				copyFrom = UnityEngine.Object.Instantiate(obj, InitSetParent());
@@ -154,7 +154,7 @@ public class MapProObjInfo
 		}
 		decalData = obj.GetComponent<DecalData>();
 		isDecal = decalData;
-		isMovable = (bool)obj.GetComponentInChildren<Rigidbody>();
+		isMovable = obj.GetComponentInChildren<Rigidbody>();
 		quality = obj.GetComponent<Quality>();
 	}
 
@@ -176,7 +176,7 @@ public class MapProObjInfo
 		if (one == null && isLoaded)
 		{
 			one = CreateObj();
-			if (one != null && (bool)one.go)
+			if (one != null && one.go)
 			{
 				one.go.transform.SetParent(InitSetParent());
 			}
@@ -208,7 +208,7 @@ public class MapProObjInfo
 
 	private Obj CreateObj()
 	{
-		if ((bool)decalData)
+		if (decalData)
 		{
 			GameObject gameObject = new GameObject("Decal");
 			gameObject.SetActive(false);
@@ -222,11 +222,11 @@ public class MapProObjInfo
 			};
 		}
 		Obj obj = new Obj();
-		if ((bool)copyFrom)
+		if (copyFrom)
 		{
 			obj.go = mPrefabUtility.InstantiatePrefab(copyFrom);
 		}
-		if ((bool)obj.go)
+		if (obj.go)
 		{
 			obj.InitData();
 			if (NetManager.isServer)
@@ -274,7 +274,7 @@ public class MapProObjInfo
 				}
 			}
 		}
-		if ((bool)ctr.rb)
+		if (ctr.rb)
 		{
 			ctr.rb.ResetForces();
 		}
@@ -305,7 +305,7 @@ public class MapProObjInfo
 			if (loadAsync != null && loadAsync.isDone)
 			{
 				GameObject gameObject = loadAsync.asset as GameObject;
-				LinkResource linkResource = ((bool)gameObject ? gameObject.GetComponent<LinkResource>() : null);
+				LinkResource linkResource = (gameObject ? gameObject.GetComponent<LinkResource>() : null);
 				SetLoadedObject(linkResource ? linkResource.resource : null);
 				loadAsync = null;
 				return true;
@@ -333,7 +333,7 @@ public class MapProObjInfo
 			loadAsync = null;
 			isLoaded = true;
 			GameObject gameObject = Resources.Load<GameObject>("Objects/" + objGUID);
-			LinkResource linkResource = ((bool)gameObject ? gameObject.GetComponent<LinkResource>() : null);
+			LinkResource linkResource = (gameObject ? gameObject.GetComponent<LinkResource>() : null);
 			SetLoadedObject(linkResource ? linkResource.resource : null);
 		}
 	}
@@ -387,22 +387,22 @@ public class MapProObjInfo
 	internal static MapProData GetData(GameObject go)
 	{
 		Decal component = go.GetComponent<Decal>();
-		if ((bool)component)
+		if (component)
 		{
 			return component;
 		}
 		Wire component2 = go.GetComponent<Wire>();
-		if ((bool)component2)
+		if (component2)
 		{
 			return component2;
 		}
 		SpawnHuman component3 = go.GetComponent<SpawnHuman>();
-		if ((bool)component3)
+		if (component3)
 		{
 			return component3;
 		}
 		SpawnCar component4 = go.GetComponent<SpawnCar>();
-		if ((bool)component4)
+		if (component4)
 		{
 			return component4;
 		}
@@ -412,7 +412,7 @@ public class MapProObjInfo
 	internal static DistanceWorker TryFindDistance(GameObject go)
 	{
 		Distance component = go.GetComponent<Distance>();
-		if ((bool)component)
+		if (component)
 		{
 			return component.worker;
 		}

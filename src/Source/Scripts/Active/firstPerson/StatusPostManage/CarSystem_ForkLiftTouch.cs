@@ -69,7 +69,7 @@ public class CarSystem_ForkLiftTouch : MonoBehaviour
 
 	private void LateUpdate()
 	{
-		if (!wasInit && (bool)getLift)
+		if (!wasInit && getLift)
 		{
 			UpLiftImgPosRot(getLift);
 			wasInit = true;
