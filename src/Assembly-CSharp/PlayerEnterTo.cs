@@ -81,7 +81,7 @@ public class PlayerEnterTo : MonoBehaviour
 
     public void UpEnterTo()
     {
-        if (!(bool)(UnityEngine.Object)this.enter_to_control || this.player.InCar.carState == PlayerInCar.CarState.CarStartEnter)
+        if (!this.enter_to_control || this.player.InCar.carState == PlayerInCar.CarState.CarStartEnter)
             return;
         if (this.isNeedIgnore())
         {
@@ -89,7 +89,7 @@ public class PlayerEnterTo : MonoBehaviour
         }
         else
         {
-            if (!this.UpMove2Point() || this.player.player_ik.door_ik.GetCurState() != PlayerDoorIK.State.Unused || !(bool)(UnityEngine.Object)this.enter_to_control)
+            if (!this.UpMove2Point() || this.player.player_ik.door_ik.GetCurState() != PlayerDoorIK.State.Unused || !this.enter_to_control)
                 return;
             if (this.stopEnterCar_WhenWeDropOut_WhoSitHere)
             {
@@ -105,7 +105,7 @@ public class PlayerEnterTo : MonoBehaviour
             Sitdown.SitID peresadkaAfterSitID = this.needPeresadkaAfterSitID;
             this.ResetInterTo(this.exitType);
             this.needPeresadkaAfterSitID = peresadkaAfterSitID;
-            if ((bool)(UnityEngine.Object)this.player.net_control)
+            if (this.player.net_control)
                 this.player.net_control.Send2Server_TrySetParent(setParentData);
             else
                 this.player.SetParentControlV(setParentData);
@@ -138,7 +138,7 @@ public class PlayerEnterTo : MonoBehaviour
         float magnitude = (nHelp.xz(this.player.body_pos) - nHelp.xz(vector3_1)).magnitude;
         if (magnitude < (this.hook_is_traktor ? 0.8f : 0.5f))
         {
-            if ((bool)(UnityEngine.Object)this.enter_to_control && this.enter_to_control.isLocked)
+            if (this.enter_to_control && this.enter_to_control.isLocked)
             {
                 this.ResetInterTo(PlayerEnterTo.CarExitType.Def);
                 CarLockedUI.Show();
@@ -209,7 +209,7 @@ public class PlayerEnterTo : MonoBehaviour
         this.stopEnterCar_WhenWeDropOut_WhoSitHere = false;
         this.needPeresadkaAfterSitID.Reset();
         this.UpExitTypeAnimatorID();
-        if (!(bool)(UnityEngine.Object)NavMeshManager.Instance)
+        if (!NavMeshManager.Instance)
             return;
         NavMeshManager.Instance.ClearNavMesh(this.gameObject);
     }
@@ -218,20 +218,20 @@ public class PlayerEnterTo : MonoBehaviour
     {
         if (this.player.player_ik.door_ik.GetCurState() != PlayerDoorIK.State.Unused)
             return false;
-        if ((bool)(UnityEngine.Object)this.sit_data.nearDoor && !this.sit_data.nearDoor.isOpened())
+        if (this.sit_data.nearDoor && !this.sit_data.nearDoor.isOpened())
         {
             if (this.player.player_ik.door_ik.GetCurState() == PlayerDoorIK.State.Unused)
             {
                 this.player.player_ik.door_ik.SetOpenDoor(this.sit_data.nearDoor, true);
-                if ((bool)(UnityEngine.Object)this.player.net_control && this.player.net_control.hasAuthority)
+                if (this.player.net_control && this.player.net_control.hasAuthority)
                     this.player.net_control.syncPlayer.CallCmd_OpenOrCloseDoor(this.enter_to_control.net_control.gameObject, this.sitID, PlayerEnterTo.CarExitType.Def, true);
             }
             return false;
         }
-        if ((bool)(UnityEngine.Object)this.sit_data.who_sit_here && NetManager.isSingleMode)
+        if (this.sit_data.who_sit_here && NetManager.isSingleMode)
         {
             PlayerControl playerControl = this.sit_data.who_sit_here as PlayerControl;
-            if ((bool)(UnityEngine.Object)playerControl && playerControl.InCar.carState == PlayerInCar.CarState.InCar)
+            if (playerControl && playerControl.InCar.carState == PlayerInCar.CarState.InCar)
             {
                 this.InitExitType();
                 playerControl.ExitFromParent();
@@ -241,16 +241,16 @@ public class PlayerEnterTo : MonoBehaviour
                     return true;
             }
         }
-        return !(bool)(UnityEngine.Object)this.sit_data.who_sit_here;
+        return !this.sit_data.who_sit_here;
     }
 
     private void UpdatePath(Control carControl, Vector3 toPos)
     {
         this._corners = new List<Vector3>();
         this._path = new NavMeshPath();
-        if (!(bool)(UnityEngine.Object)this.sit_data || !(bool)(UnityEngine.Object)carControl)
+        if (!this.sit_data || !carControl)
             return;
-        if (!(bool)(UnityEngine.Object)this._navMeshAgent)
+        if (!this._navMeshAgent)
             this._navMeshAgent = new GameObject("navAgent " + ((UnityEngine.Object)this.gameObject).name);
         NavMeshAgent componentOrAdd = nHelp.GetOrAddComponent<NavMeshAgent>(this._navMeshAgent);
         if (!componentOrAdd.isOnNavMesh)
@@ -266,7 +266,7 @@ public class PlayerEnterTo : MonoBehaviour
     internal bool TrySetParentByThisData(ref Control.SetParentData data)
     {
         Control control = data.control;
-        if (!(bool)(UnityEngine.Object)control)
+        if (!control)
             return true;
         if (data.sitID.isValid)
         {
@@ -274,7 +274,7 @@ public class PlayerEnterTo : MonoBehaviour
             {
                 if (sitdown.sitID == data.sitID)
                 {
-                    if ((bool)(UnityEngine.Object)sitdown.who_sit_here)
+                    if (sitdown.who_sit_here)
                     {
                         data.sitID.Reset();
                         break;
@@ -288,9 +288,9 @@ public class PlayerEnterTo : MonoBehaviour
             bool flag = false;
             foreach (Sitdown sitdown in control.sitdowns)
             {
-                if (!(bool)(UnityEngine.Object)sitdown.who_sit_here)
+                if (!sitdown.who_sit_here)
                 {
-                    if ((bool)(UnityEngine.Object)sitdown.steering_wheel)
+                    if (sitdown.steering_wheel)
                     {
                         flag = true;
                         data.sitID = sitdown.sitID;
@@ -311,14 +311,14 @@ public class PlayerEnterTo : MonoBehaviour
         if (!this.sitID.isValid)
         {
             this.sitID = this.enter_to_control.sitdowns[0].sitID;
-            foreach (Sitdown sitdown in Enumerable.Where<Sitdown>((IEnumerable<Sitdown>)this.enter_to_control.sitdowns, (Func<Sitdown, bool>)(sitdown => (bool)(UnityEngine.Object)sitdown.steering_wheel)))
+            foreach (Sitdown sitdown in Enumerable.Where<Sitdown>((IEnumerable<Sitdown>)this.enter_to_control.sitdowns, (Func<Sitdown, bool>)(sitdown => sitdown.steering_wheel)))
             {
                 this.sitID = sitdown.sitID;
                 break;
             }
         }
         this.sit_data = Enumerable.FirstOrDefault(this.enter_to_control.sitdowns, t => t.sitID == sitID);
-        if (!(bool)(UnityEngine.Object)this.sit_data)
+        if (!this.sit_data)
         {
             Debug.LogError((object)("Fail to find sit_data, sitID: " + (object)this.sitID + " car " + ((UnityEngine.Object)data.control).name));
             this.enter_to_control = (Control)null;
@@ -332,7 +332,7 @@ public class PlayerEnterTo : MonoBehaviour
             this.need_move2point = true;
             this.start_time = nTime.GameThisFrame;
             this.exitType = data.ExitType;
-            if (!this.player.isInputFromUser() || !(bool)(UnityEngine.Object)Touchs.me)
+            if (!this.player.isInputFromUser() || !Touchs.me)
                 return;
             Touchs.me.dPad.ResetPressed();
         }
@@ -340,7 +340,7 @@ public class PlayerEnterTo : MonoBehaviour
 
     internal void InitExitType()
     {
-        if ((bool)(UnityEngine.Object)this.sit_data && (bool)(UnityEngine.Object)this.sit_data.who_sit_here)
+        if (this.sit_data && this.sit_data.who_sit_here)
         {
             if (this.sit_data.who_sit_here.isDead)
             {
@@ -348,7 +348,7 @@ public class PlayerEnterTo : MonoBehaviour
             }
             else
             {
-                if ((bool)(UnityEngine.Object)this.player.input && this.player.input.ai.isPolice)
+                if (this.player.input && this.player.input.ai.isPolice)
                 {
                     this.exitType = PlayerEnterTo.CarExitType.OutOfCar_Kik;
                     return;
@@ -363,17 +363,17 @@ public class PlayerEnterTo : MonoBehaviour
 
     internal void closeDoorIfNeed(Control.SetParentData data, Control wasParent)
     {
-        if (!data.sitID.isValid || !(bool)(UnityEngine.Object)wasParent)
+        if (!data.sitID.isValid || !wasParent)
             return;
         Sitdown sitdown = Enumerable.FirstOrDefault(wasParent.sitdowns, t => t.sitID == data.sitID);
-        if (!(bool)(UnityEngine.Object)sitdown)
+        if (!sitdown)
             return;
         this.player.player_ik.door_ik.SetOpenDoor(sitdown.nearDoor, false);
     }
 
     internal Sitdown TryFindSitdownInControl(Control ctr)
     {
-        if (!(bool)(UnityEngine.Object)ctr)
+        if (!ctr)
             return (Sitdown)null;
         Vector3 body_pos = this.player.body_pos;
         float num1 = 0.0f;
@@ -398,10 +398,10 @@ public class PlayerEnterTo : MonoBehaviour
         for (int index = 0; index < Control.controls.Count; ++index)
         {
             Control control2 = Control.controls[index];
-            if (!((UnityEngine.Object)control2 == (UnityEngine.Object)this.player) && (bool)(UnityEngine.Object)control2.ToCar() && (!control2.isDead && !(bool)(UnityEngine.Object)control2.parent_control) && control2.isActiveAndEnabled)
+            if (!((UnityEngine.Object)control2 == (UnityEngine.Object)this.player) && control2.ToCar() && (!control2.isDead && !control2.parent_control) && control2.isActiveAndEnabled)
             {
                 float num2 = (control2.body_pos - this.player.body_pos).magnitude;
-                if ((double)num2 < 8.0 && ((double)num2 < (double)num1 || !(bool)(UnityEngine.Object)control1))
+                if ((double)num2 < 8.0 && ((double)num2 < (double)num1 || !control1))
                 {
                     num1 = num2;
                     control1 = control2;
@@ -452,7 +452,7 @@ public class PlayerEnterTo : MonoBehaviour
             }
             else
             {
-                if ((bool)(UnityEngine.Object)this.player.parent_control)
+                if (this.player.parent_control)
                 {
                     float num = CarData.me.Enter2CarAlpha.Evaluate(timeAlpha);
                     Vector3 vector3_2 = pos1 - this.diffWhenSitPos * (1f - num);
@@ -495,7 +495,7 @@ public class PlayerEnterTo : MonoBehaviour
             control = setControl,
             sitID = this.sitID
         });
-        if (!(bool)(UnityEngine.Object)this.player || !(bool)(UnityEngine.Object)this.player.sound)
+        if (!this.player || !this.player.sound)
             return;
         this.player.sound.PlayerExitFromCarPlaySomePhrusesIfNeed();
     }
@@ -525,7 +525,7 @@ public class PlayerEnterTo : MonoBehaviour
             return;
         if ((UnityEngine.Object)this.need_2_sit == (UnityEngine.Object)this.sit_data)
             this.need_2_sit = (Sitdown)null;
-        else if ((bool)(UnityEngine.Object)this.need_2_sit.who_sit_here && (UnityEngine.Object)this.need_2_sit.who_sit_here != (UnityEngine.Object)this.player)
+        else if (this.need_2_sit.who_sit_here && (UnityEngine.Object)this.need_2_sit.who_sit_here != (UnityEngine.Object)this.player)
         {
             this.need_2_sit.who_sit_here.ExitFromParent();
         }
@@ -554,7 +554,7 @@ public class PlayerEnterTo : MonoBehaviour
 
     internal int MinusOneIfRightSit()
     {
-        if ((bool)(UnityEngine.Object)this.sit_data && !this.sit_data.sitID.isLeft)
+        if (this.sit_data && !this.sit_data.sitID.isLeft)
             return -1;
         return 1;
     }
@@ -589,14 +589,14 @@ public class PlayerEnterTo : MonoBehaviour
         for (int index = 0; index < car.sitdowns.Length; ++index)
         {
             Sitdown sitdown = car.sitdowns[index];
-            if ((!onlyFreeSeats || !(bool)(UnityEngine.Object)sitdown.who_sit_here) && ((bool)(UnityEngine.Object)sitdown.steering_wheel && sitdown.IsGoodSide(sideByCar)))
+            if ((!onlyFreeSeats || !sitdown.who_sit_here) && (sitdown.steering_wheel && sitdown.IsGoodSide(sideByCar)))
                 return sitdown.sitID;
         }
         Sitdown.SitID sitID = new Sitdown.SitID();
         for (int index = 0; index < car.sitdowns.Length; ++index)
         {
             Sitdown sitdown = car.sitdowns[index];
-            if (!onlyFreeSeats || !(bool)(UnityEngine.Object)sitdown.who_sit_here)
+            if (!onlyFreeSeats || !sitdown.who_sit_here)
             {
                 sitID = sitdown.sitID;
                 if (sitdown.IsGoodSide(sideByCar))

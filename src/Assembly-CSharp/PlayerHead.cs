@@ -47,7 +47,7 @@ public class PlayerHead : MonoBehaviour
 
     private void SetVisibleItems(bool setVisible)
     {
-        if (!setVisible && (bool)(Object)FlyCamera.me)
+        if (!setVisible && FlyCamera.me)
             setVisible = true;
         PlayerSaveLoad.CurSkin skinByType1 = this.player.saveLoad.GetCurSkinByType(PlayerSkin.Type.Head);
         if (skinByType1 != null)

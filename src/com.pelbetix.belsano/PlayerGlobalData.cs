@@ -23,7 +23,7 @@ public class PlayerGlobalData : MonoBehaviour
 
     internal static void ShowPlayerDead_MiniMapIcon(Vector3 pos)
     {
-        if (!(bool)(UnityEngine.Object)PlayerGlobalData.me)
+        if (!PlayerGlobalData.me)
             return;
         UnityEngine.Object.Instantiate<GameObject>(PlayerGlobalData.me.PlayerDead_MiniMapIcon).transform.position = pos;
     }
