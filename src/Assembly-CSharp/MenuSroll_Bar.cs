@@ -20,11 +20,11 @@ public class MenuSroll_Bar : MenuPress
 	{
 		if (isNowPressed)
 		{
-			isPressOverHandel = nHelp.isMouseIntersect(((Graphic)handelPos).rectTransform, pressPos);
+			isPressOverHandel = nHelp.isMouseIntersect(handelPos.rectTransform, pressPos);
 			if (isPressOverHandel)
 			{
-				handleOffsetWhenPress = getPressLocal() - ((Graphic)handelPos).rectTransform.anchoredPosition;
-				Debug.LogWarning((object)("handleOffsetWhenPress " + handleOffsetWhenPress + " P " + getPressLocal() + " ancP " + ((Graphic)handelPos).rectTransform.anchoredPosition));
+				handleOffsetWhenPress = getPressLocal() - handelPos.rectTransform.anchoredPosition;
+				Debug.LogWarning((object)("handleOffsetWhenPress " + handleOffsetWhenPress + " P " + getPressLocal() + " ancP " + handelPos.rectTransform.anchoredPosition));
 			}
 			else
 			{
@@ -47,7 +47,7 @@ public class MenuSroll_Bar : MenuPress
 	{
 		base.Update();
 		RectTransform ourRect = GetComponent<RectTransform>();
-		RectTransform handleRect = ((Graphic)handelPos).rectTransform;
+		RectTransform handleRect = handelPos.rectTransform;
 		_ = ((Component)scrollArea).GetComponent<RectTransform>().sizeDelta;
 		if (scrollArea.isHorizontal)
 		{

@@ -17,10 +17,10 @@ public class MenuTexturesBox : MonoBehaviour
 		for (int i = 0; i < spriteTextures.Length; i++)
 		{
 			MenuTexturesBoxItem item = Object.Instantiate(src);
-			((Component)item).transform.SetParent(base.transform);
-			nHelp.SetGlobalTr(((Component)item).transform, nHelp.GetGlobalTr(((Component)src).transform));
-			((Component)item).GetComponent<RectTransform>().anchoredPosition = new Vector2(x, y);
-			((Component)item).GetComponent<RectTransform>().sizeDelta = new Vector2(cellSize, cellSize);
+			item.transform.SetParent(base.transform);
+			nHelp.SetGlobalTr(item.transform, nHelp.GetGlobalTr(src.transform));
+			item.GetComponent<RectTransform>().anchoredPosition = new Vector2(x, y);
+			item.GetComponent<RectTransform>().sizeDelta = new Vector2(cellSize, cellSize);
 			x += cellSize;
 			if (x >= cellSize * (float)countPerLine)
 			{
@@ -29,6 +29,6 @@ public class MenuTexturesBox : MonoBehaviour
 			}
 			item.SetSprite(spriteTextures[i]);
 		}
-		((Component)src).gameObject.SetActive(false);
+		src.gameObject.SetActive(false);
 	}
 }

@@ -17,7 +17,7 @@ public class MenuTexturesBoxItem : MenuButton
 		isStaickPos = true;
 		panelColor = panel.color;
 		panel.color = new Color(0f, 0f, 0f, 0f);
-		((Graphic)image).color = Color.white;
+		image.color = Color.white;
 	}
 
 	internal void SetSprite(Sprite setSprite)
@@ -26,7 +26,7 @@ public class MenuTexturesBoxItem : MenuButton
 		sprite = setSprite;
 		image.sprite = setSprite;
 		float sizeAcpect = nHelp.GetSizeAcpect(sprite);
-		RectTransform imageRect = ((Graphic)image).GetComponent<RectTransform>();
+		RectTransform imageRect = image.GetComponent<RectTransform>();
 		Vector2 size = GetComponent<RectTransform>().sizeDelta;
 		float padding = 3f;
 		size.x -= padding * 2f;

@@ -47,7 +47,7 @@ public class PlayerEnterTo : MonoBehaviour
             if (value == this._exitType)
                 return;
             if (NetManager.isLogType(NetManager.mLogType.Info) && !NetManager.isSingleMode)
-                Debug.Log((object)(((UnityEngine.Object)this.player).name + " SetExitType: " + (object)value + "    ---  was " + (object)this._exitType), (UnityEngine.Object)this.gameObject);
+                Debug.Log((object)(this.player.name + " SetExitType: " + (object)value + "    ---  was " + (object)this._exitType), (UnityEngine.Object)this.gameObject);
             this._exitType = value;
             this.UpExitTypeAnimatorID();
         }
@@ -55,7 +55,7 @@ public class PlayerEnterTo : MonoBehaviour
 
     private void UpExitTypeAnimatorID()
     {
-        if (!((Component)this.player.animator).gameObject.activeInHierarchy)
+        if (!this.player.animator.gameObject.activeInHierarchy)
             return;
         this.player.animator.SetFloat(PlayerEnterTo.car_exit_type_ID, (float)this._exitType);
     }
@@ -251,7 +251,7 @@ public class PlayerEnterTo : MonoBehaviour
         if (!this.sit_data || !carControl)
             return;
         if (!this._navMeshAgent)
-            this._navMeshAgent = new GameObject("navAgent " + ((UnityEngine.Object)this.gameObject).name);
+            this._navMeshAgent = new GameObject("navAgent " + this.gameObject.name);
         NavMeshAgent componentOrAdd = nHelp.GetOrAddComponent<NavMeshAgent>(this._navMeshAgent);
         if (!componentOrAdd.isOnNavMesh)
             NavMeshManager.Instance.CreateNavMesh(carControl.body_pos, this.gameObject);
@@ -320,14 +320,14 @@ public class PlayerEnterTo : MonoBehaviour
         this.sit_data = Enumerable.FirstOrDefault(this.enter_to_control.sitdowns, t => t.sitID == sitID);
         if (!this.sit_data)
         {
-            Debug.LogError((object)("Fail to find sit_data, sitID: " + (object)this.sitID + " car " + ((UnityEngine.Object)data.control).name));
+            Debug.LogError((object)("Fail to find sit_data, sitID: " + (object)this.sitID + " car " + data.control.name));
             this.enter_to_control = (Control)null;
             this.needPeresadkaAfterSitID.Reset();
         }
         else
         {
-            this.hook_is_traktor = ((UnityEngine.Object)this.enter_to_control).name.Contains(PlayerEnterTo.traktor_hook);
-            this.enter_pos_in_vehice = ((Component)this.sit_data).transform.localPosition - this.GetEnterOffset(this.sit_data.sitID.isLeft);
+            this.hook_is_traktor = this.enter_to_control.name.Contains(PlayerEnterTo.traktor_hook);
+            this.enter_pos_in_vehice = this.sit_data.transform.localPosition - this.GetEnterOffset(this.sit_data.sitID.isLeft);
             this.time_to_blend_pos = 0.0f;
             this.need_move2point = true;
             this.start_time = nTime.GameThisFrame;
@@ -380,7 +380,7 @@ public class PlayerEnterTo : MonoBehaviour
         Sitdown sitdown1 = (Sitdown)null;
         foreach (Sitdown sitdown2 in ctr.sitdowns)
         {
-            Vector3 position = ((Component)sitdown2).transform.position;
+            Vector3 position = sitdown2.transform.position;
             float num2 = hVec3.FastLen(ref body_pos, ref position);
             if ((UnityEngine.Object)sitdown1 == (UnityEngine.Object)null || (double)num1 > (double)num2)
             {

@@ -44,7 +44,7 @@ public class ProgressUI : MonoBehaviour
 			Vector2 sizeDelta = new Vector2(width, Rect.sizeDelta.y);
 			Rect.sizeDelta = sizeDelta;
 			float percent = _currentValue * 100f / _startValue;
-			((Graphic)Image).color = ((percent < 25f) ? DangerColor : NormalColor);
+			Image.color = ((percent < 25f) ? DangerColor : NormalColor);
 			if (percent <= 10f)
 			{
 				_blinkAlpha += nTime.deltaTimeAlpha * 0.1f;
@@ -58,7 +58,7 @@ public class ProgressUI : MonoBehaviour
 			{
 				_isVisible = true;
 			}
-			((Behaviour)Image).enabled = _isVisible;
+			Image.enabled = _isVisible;
 		}
 	}
 

@@ -46,13 +46,13 @@ public class SpeedMeterUI : MonoBehaviour
 	{
 		_canvas = GetComponent<Canvas>();
 		hVR.ApplyNoZTestMat(base.transform);
-		_progressRectParent = ((Component)((Transform)_progressRect).parent).GetComponent<RectTransform>();
+		_progressRectParent = _progressRect.parent.GetComponent<RectTransform>();
 	}
 
 	private void Update()
 	{
 		hVR.UpToVr(_canvas, false);
-		((Component)_progressRect).gameObject.SetActive(IsShowProgress);
+		_progressRect.gameObject.SetActive(IsShowProgress);
 	}
 
 	public void Init(float dangerValueHigh, float dangerValueLow, string text)
@@ -67,7 +67,7 @@ public class SpeedMeterUI : MonoBehaviour
 		_currentValue = currVal;
 		Color color = ((!(_currentValue < _dangerValueHigh) || !(_currentValue > _dangerValueLow)) ? _dangerColorForText : _normalColorForText);
 		_speedText.text = Mathf.Abs(_currentValue).ToString("0");
-		((Graphic)_speedText).color = color;
+		_speedText.color = color;
 	}
 
 	public void ChangeProgressInPercent(float percent)
@@ -75,6 +75,6 @@ public class SpeedMeterUI : MonoBehaviour
 		float width = _progressRectParent.rect.width;
 		_progressCurrentValue = width * percent / 100f;
 		_progressRect.sizeDelta = new Vector2(_progressCurrentValue, _progressRect.sizeDelta.y);
-		((Graphic)((Component)_progressRect).GetComponent<Image>()).color = ((percent > 10f) ? _normalColorForProgress : _dangerColorForProgress);
+		_progressRect.GetComponent<Image>().color = ((percent > 10f) ? _normalColorForProgress : _dangerColorForProgress);
 	}
 }

@@ -35,7 +35,7 @@ public class UI_EventIcon : MonoBehaviour
 	private void OnEnable()
 	{
 		timeCreated = nTime.GameThisFrame;
-		((Behaviour)canvas).enabled = false;
+		canvas.enabled = false;
 		if (!isAdded)
 		{
 			isAdded = true;
@@ -89,7 +89,7 @@ public class UI_EventIcon : MonoBehaviour
 		if (icon.text)
 		{
 			icon.defText = icon.text.text;
-			icon.defColor = ((Graphic)icon.text).color;
+			icon.defColor = icon.text.color;
 		}
 		return icon;
 	}
@@ -99,7 +99,7 @@ public class UI_EventIcon : MonoBehaviour
 		for (int i = 0; i < icons.Count; i++)
 		{
 			UI_EventIcon icon = icons[i];
-			((Behaviour)icon.canvas).enabled = icon.UpVisible();
+			icon.canvas.enabled = icon.UpVisible();
 			if (nTime.GameThisFrame - icon.timeCreated > icon.GetLiveTime())
 			{
 				icons.RemoveAt(i);

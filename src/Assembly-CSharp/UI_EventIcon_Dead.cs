@@ -20,7 +20,7 @@ public class UI_EventIcon_Dead : UI_EventIcon
 		if (icon && icon.text)
 		{
 			icon.text.text = icon.defText;
-			((Graphic)icon.text).color = icon.defColor;
+			icon.text.color = icon.defColor;
 		}
 	}
 
@@ -30,7 +30,7 @@ public class UI_EventIcon_Dead : UI_EventIcon
 		if (icon && icon.text)
 		{
 			icon.text.text = killCount;
-			((Graphic)icon.text).color = Color.white;
+			icon.text.color = Color.white;
 		}
 	}
 }

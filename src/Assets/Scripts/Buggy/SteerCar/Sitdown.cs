@@ -98,8 +98,8 @@ public class Sitdown : TargetIK
                 }
             }
         }
-        if (!nearDoor && ((Object)control).name != "Buggy")
-            Debug.LogWarning("Not found CarDoor for sit: "+name+ " control.name: "+ ((Object)control).name, gameObject);
+        if (!nearDoor && control.name != "Buggy")
+            Debug.LogWarning("Not found CarDoor for sit: "+name+ " control.name: "+ control.name, gameObject);
 
 
         var handsPos = GetComponentsInChildren<HandPos>();
