@@ -382,7 +382,7 @@ public class PlayerEnterTo : MonoBehaviour
         {
             Vector3 position = sitdown2.transform.position;
             float num2 = hVec3.FastLen(ref body_pos, ref position);
-            if ((UnityEngine.Object)sitdown1 == (UnityEngine.Object)null || (double)num1 > (double)num2)
+            if (sitdown1 == null || (double)num1 > (double)num2)
             {
                 num1 = num2;
                 sitdown1 = sitdown2;
@@ -521,7 +521,7 @@ public class PlayerEnterTo : MonoBehaviour
 
     private void UpNeed2Sit()
     {
-        if ((UnityEngine.Object)this.need_2_sit == (UnityEngine.Object)null)
+        if (this.need_2_sit == null)
             return;
         if ((UnityEngine.Object)this.need_2_sit == (UnityEngine.Object)this.sit_data)
             this.need_2_sit = (Sitdown)null;
