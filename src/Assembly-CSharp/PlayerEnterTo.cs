@@ -398,7 +398,7 @@ public class PlayerEnterTo : MonoBehaviour
         for (int index = 0; index < Control.controls.Count; ++index)
         {
             Control control2 = Control.controls[index];
-            if (!((UnityEngine.Object)control2 == (UnityEngine.Object)this.player) && control2.ToCar() && (!control2.isDead && !control2.parent_control) && control2.isActiveAndEnabled)
+            if (!(control2 == this.player) && control2.ToCar() && (!control2.isDead && !control2.parent_control) && control2.isActiveAndEnabled)
             {
                 float num2 = (control2.body_pos - this.player.body_pos).magnitude;
                 if ((double)num2 < 8.0 && ((double)num2 < (double)num1 || !control1))
@@ -523,9 +523,9 @@ public class PlayerEnterTo : MonoBehaviour
     {
         if (this.need_2_sit == null)
             return;
-        if ((UnityEngine.Object)this.need_2_sit == (UnityEngine.Object)this.sit_data)
+        if (this.need_2_sit == this.sit_data)
             this.need_2_sit = (Sitdown)null;
-        else if (this.need_2_sit.who_sit_here && (UnityEngine.Object)this.need_2_sit.who_sit_here != (UnityEngine.Object)this.player)
+        else if (this.need_2_sit.who_sit_here && this.need_2_sit.who_sit_here != this.player)
         {
             this.need_2_sit.who_sit_here.ExitFromParent();
         }

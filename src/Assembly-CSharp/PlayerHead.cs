@@ -73,7 +73,7 @@ public class PlayerHead : MonoBehaviour
         {
             foreach (Material material in this.HideMaterials)
             {
-                if ((Object)material == (Object)mat)
+                if (material == mat)
                     return true;
             }
         }
