@@ -47,7 +47,7 @@ public class PlayerEnterTo : MonoBehaviour
             if (value == this._exitType)
                 return;
             if (NetManager.isLogType(NetManager.mLogType.Info) && !NetManager.isSingleMode)
-                Debug.Log((object)(this.player.name + " SetExitType: " + (object)value + "    ---  was " + (object)this._exitType), (UnityEngine.Object)this.gameObject);
+                Debug.Log((object)(this.player.name + " SetExitType: " + value + "    ---  was " + this._exitType), (UnityEngine.Object)this.gameObject);
             this._exitType = value;
             this.UpExitTypeAnimatorID();
         }
@@ -320,7 +320,7 @@ public class PlayerEnterTo : MonoBehaviour
         this.sit_data = Enumerable.FirstOrDefault(this.enter_to_control.sitdowns, t => t.sitID == sitID);
         if (!this.sit_data)
         {
-            Debug.LogError((object)("Fail to find sit_data, sitID: " + (object)this.sitID + " car " + data.control.name));
+            Debug.LogError((object)("Fail to find sit_data, sitID: " + this.sitID + " car " + data.control.name));
             this.enter_to_control = (Control)null;
             this.needPeresadkaAfterSitID.Reset();
         }
