@@ -48,7 +48,6 @@ public class MenuSroll_Bar : MenuPress
 		base.Update();
 		RectTransform ourRect = GetComponent<RectTransform>();
 		RectTransform handleRect = handelPos.rectTransform;
-		_ = ((Component)scrollArea).GetComponent<RectTransform>().sizeDelta;
 		if (scrollArea.isHorizontal)
 		{
 			handleRect.sizeDelta = new Vector2(handleRect.sizeDelta.x, ourRect.sizeDelta.y * (scrollArea.area_size / scrollArea.cur_max_size));
