@@ -239,9 +239,9 @@ public class WeaponeUI_Tool : MenuPress
 						break;
 					}
 
-					count --;
 				}
 
+				count --;
 			}
 		}
 
