@@ -81,7 +81,7 @@ public class Mis_Bot_MoveToTarget : MonoBehaviour
             if (SecondPoint)
             {
                 _alpha = Mathf.Clamp01(_alpha + nTime.deltaTimeAlpha * 0.03f);
-                _currentPos = Vector3.Slerp(FirstPoint.GetPosW(), SecondPoint.GetPosW(), _alpha);
+                _currentPos = Vector3.Lerp(FirstPoint.GetPosW(), SecondPoint.GetPosW(), _alpha);
                 _bot.item.control.SetCamDirByWorldPoint(_currentPos);
                 _isNeedMove = true;
             }
@@ -121,7 +121,7 @@ public class Mis_Bot_MoveToTarget : MonoBehaviour
                 if (FirstPoint)
                 {
                     _alpha = Mathf.Clamp01(_alpha + nTime.deltaTimeAlpha * 0.03f);
-                    _currentPos = Vector3.Slerp(_currentPos, FirstPoint.GetPosW(), _alpha);
+                    _currentPos = Vector3.Lerp(_currentPos, FirstPoint.GetPosW(), _alpha);
                     _bot.item.control.SetCamDirByWorldPoint(_currentPos);
                     _isNeedMove = true;
                 }
