@@ -37,11 +37,7 @@ public class CarSellArea : MonoBehaviour
         if (!_canUse && enterInputs.Count > 0)
         {
             enterInputs.Clear();
-            for (int i = 0; i < transform.childCount; i++) transform.GetChild(i).gameObject.SetActive(false);
-            foreach (var t in GetComponentsInChildren<CarSell>(true))
-            {
-                t.SetCanUse(false);
-            }
+            ShowSell(false);
         }
         GetComponent<MiniMap_Icon>().enabled = _canUse;
     }
@@ -79,12 +75,15 @@ public class CarSellArea : MonoBehaviour
             }    
         }
         if ((bfr == 0 && enterInputs.Count > 0) || (bfr > 0 && enterInputs.Count == 0))
+            ShowSell(enterInputs.Count > 0);
+    }
+
+    void ShowSell(bool show)
+    {
+        for (int i = 0; i < transform.childCount; i++) transform.GetChild(i).gameObject.SetActive(show);
+        foreach (var t in GetComponentsInChildren<CarSell>(true))
         {
-            for (int i = 0; i < transform.childCount; i++) transform.GetChild(i).gameObject.SetActive(enterInputs.Count > 0);
-            foreach (var t in GetComponentsInChildren<CarSell>(true))
-            {
-                t.SetCanUse(enterInputs.Count > 0);
-            }
+            t.SetCanUse(show);
         }
     }
 
