@@ -104,19 +104,11 @@ public class CarSystem_ForkLift : MonoBehaviour
 		if (NetManager.lastWasServer)
 			return;
 
-		if (pendingPos && netForkLift && netForkLift.hasAuthority && (nTime.GameThisFrame - lastTimeSend > 100))
-		{
-			lastTimeSend = nTime.GameThisFrame;
-			pendingPos = false;
-			netForkLift.Cmd_ForkLiftPos((Half)targetPos);
-		}
+		if (pendingPos && netForkLift && netForkLift.hasAuthority)
+			SendPos();
 
-		if (pendingRot && netForkLift && netForkLift.hasAuthority && (nTime.GameThisFrame - lastTimeSendRot > 100))
-		{
-			lastTimeSendRot = nTime.GameThisFrame;
-			pendingRot = false;
-			netForkLift.Cmd_ForkLiftRot((Half)targetRot);
-		}
+		if (pendingRot && netForkLift && netForkLift.hasAuthority)
+			SendRot();
 
 		if (!Touchs.me && Input.mousePresent)
 		{
@@ -147,17 +139,18 @@ public class CarSystem_ForkLift : MonoBehaviour
 			return;
 		}
 
-		if (netForkLift && netForkLift.hasAuthority && (nTime.GameThisFrame - lastTimeSendRot > 100))
-		{
-			lastTimeSendRot = nTime.GameThisFrame;
-			pendingRot = false;
+		if (netForkLift && netForkLift.hasAuthority)
+			SendRot();
+	}
 
-			netForkLift.Cmd_ForkLiftRot((Half)targetRot);
-		}
-		else if (netForkLift && netForkLift.hasAuthority)
-		{
-			pendingRot = true;
-		}
+	// Sends the target to the server, or, within 100 ms of the last send, keeps it for Update to send.
+	void SendRot()
+	{
+		pendingRot = nTime.GameThisFrame - lastTimeSendRot <= 100;
+		if (pendingRot)
+			return;
+		lastTimeSendRot = nTime.GameThisFrame;
+		netForkLift.Cmd_ForkLiftRot((Half)targetRot);
 	}
 
 	internal void SetTargetPos(float setPos)
@@ -173,16 +166,16 @@ public class CarSystem_ForkLift : MonoBehaviour
 			return;
 		}
 
-		if (netForkLift && netForkLift.hasAuthority && (nTime.GameThisFrame - lastTimeSend > 100))
-		{
-			lastTimeSend = nTime.GameThisFrame;
-			pendingPos = false;
+		if (netForkLift && netForkLift.hasAuthority)
+			SendPos();
+	}
 
-			netForkLift.Cmd_ForkLiftPos((Half)targetPos);
-		}
-		else if (netForkLift && netForkLift.hasAuthority)
-		{
-			pendingPos = true;
-		}
+	void SendPos()
+	{
+		pendingPos = nTime.GameThisFrame - lastTimeSend <= 100;
+		if (pendingPos)
+			return;
+		lastTimeSend = nTime.GameThisFrame;
+		netForkLift.Cmd_ForkLiftPos((Half)targetPos);
 	}
 }
