@@ -31,7 +31,7 @@ public class bend
             if (Application.isEditor)
                 return "http://localhost:8080/";
             else
-                return "http://203.0.113.10:8080/";
+                return "https://203.0.113.10:8080/";
         }
     }
     public static string page_login
