@@ -688,10 +688,19 @@ public class RaceTests : World
 	public void R10_MissionBots_KillingBothWins()
 	{
 		Game();
+		var data = Resources.Load<GameObject>("Missions_BCO/Events/Bots_1").GetComponentInChildren<Mis_Bot>(true);
+		string model = data.file_guid;
+		data.file_guid = "";	// men of a model the pool lacks: they are not made, and nothing throws
 		var mission = StartEvent("Bots_1");
+		data.file_guid = model;
 		Assert.Equal("#[Find and kill the two men]", GameUI.me.popup.txtCenter.text);
 		Mis_Bot[] bots = null;
-		Assert.True(Until(() => (bots = mission.GetComponentsInChildren<Mis_Bot>()).Length > 0 && System.Array.TrueForAll(bots, b => b.created), 20));
+		Assert.True(Until(() => (bots = mission.GetComponentsInChildren<Mis_Bot>()).Length == 2 && MapProLoader.skipUpdatesAfterCamMove_InstanciateBug <= 7, 20));
+		EngineLoop.Frames(5);
+		Assert.False(bots[0].created || bots[1].created);
+		Assert.Empty(errors);
+		System.Array.ForEach(bots, b => b.file_guid = model);
+		Assert.True(Until(() => System.Array.TrueForAll(bots, b => b.created), 20));
 		EngineLoop.Frames(2);
 		Assert.Equal(new[] { "cloned Man 0", "cloned Man 1" }, System.Array.ConvertAll(bots, b => b.name));
 		Assert.Equal(bots[0].created.body.transform, bots[0].GetComponent<TargetPointer>().customTarget);
@@ -750,7 +759,17 @@ public class RaceTests : World
 	public void R10_MissionPolice_TimeOutFailsReachingTheOfficerWins()
 	{
 		Game();
+		var data = Resources.Load<GameObject>("Missions_BCO/Events/Police_1").GetComponentInChildren<Mis_Bot_Police>(true);
+		string model = data.file_guid;
+		data.file_guid = "";	// an officer of a model the pool lacks: he is not made, and nothing throws
 		var mission = StartEvent("Police_1");
+		data.file_guid = model;
+		var first = mission.GetComponentInChildren<Mis_Bot_Police>();
+		Assert.True(Until(() => MapProLoader.skipUpdatesAfterCamMove_InstanciateBug <= 7, 20));	// he would be made now
+		EngineLoop.Frames(5);
+		Assert.False(first.created);
+		Assert.Empty(errors);
+		first.file_guid = model;
 		mission.GetComponentInChildren<TimerUI>().timeForTimer = 100;	// a minute is long for a test: the time left is short
 		Assert.True(Until(() => MissionResultUI.me, 20));
 		Assert.Equal("Fail", mission.GetComponent<PlayMakerFSM>().Fsm.ActiveState.name);

@@ -126,9 +126,9 @@ public class Mis_Bot : Mis_ControlBase
             }
 
             item = contrArray.GetOrCreateByGUID(file_guid);
-            item.control.AdditionalyViewDistance = distSpawn;
             if (item)
             {
+                item.control.AdditionalyViewDistance = distSpawn;
                 item.holdNotBackToCach = true;
                 created = item.control as PlayerControl;
                 if (created)
