@@ -119,7 +119,8 @@ public class AiTests : World
 		Hold(KeyCode.Backspace, 1);
 	}
 
-	// A12: the player punches a patrolling officer: a star; every officer stops being traffic and hunts the player,
+	// A12: the player punches a patrolling officer: a star; every officer stops being traffic and hunts the player
+	// (the star that blinks at the end of the hide time goes steady while one is at hand),
 	// the one punched fights back, and as the player keeps at him his blows kill the player: the stars go (A10: the
 	// target died), and the player is brought back to life at the nearest hospital (A5; the police left at home go back
 	// to the pool with their officers: no officer's AI stays on a pooled body).
@@ -132,6 +133,11 @@ public class AiTests : World
 		Assert.Equal(1, PoliceManager.me.Stars);
 		Assert.Same(player.transform, PoliceManager.me.Target);
 		Assert.DoesNotContain(All<AI_Police>(), c => c.CurrentState == PoliceState.IamTraffic);
+		var star = StarsManager.me.transform.GetChild(0).GetComponent<PoliceStarUI>();
+		bool Blinking() => star.anim.GetCurrentAnimatorStateInfo(0).IsName("StarBlinking");
+		Assert.True(Until(() => { PoliceManager.me.PointsToSubStar = PoliceManager.me.SecInHide2SubStar - 4; return Blinking(); }, 5));	// as if hidden that long
+		Assert.True(Until(() => !Blinking(), 30));
+		Assert.Equal(1, PoliceManager.me.Stars);
 		Assert.True(GoAt(player, cop.Input.currentPlayer, () => player.isDead, punch: false, frames: 2000));
 		Assert.True(Until(() => PoliceManager.me.Stars == 0, 5));
 		Assert.Equal(0, PoliceManager.me.LastStars);

@@ -389,10 +389,10 @@ public class PoliceManager : MonoBehaviour
 
 			if(distToPoliceman < spw.MinDist * .7f)
 			{
-				PointsToSubStar = 0;
-
 				if(pointsToSubStar > 0)
 					StarsManager.me.DisableBlinkingStar();
+
+				PointsToSubStar = 0;
 
 				_isAnyPoliceNearTarget = true;
 				return;
