@@ -53,7 +53,6 @@ public class Paint2Texture_Tool : MonoBehaviour
 
         if (isMousePress && !bfr)
         {
-            pressPos = Input.mousePosition;
             showTipTime = nTime.Ms;
         }
         img.color = isMousePress ? Color.white : baseColor;
@@ -160,6 +159,7 @@ public class Paint2Texture_Tool : MonoBehaviour
         if (type == Type.Size_Depth) toolPos = Get_Depth();
         if (type == Type.Rotate_Left) toolPos = Get_RotateLeft(true);
         if (type == Type.Move) toolPos = Get_Move(true);
+        if (!isMousePress) pressPos = toolPos;
 
         Vector3 screenPos = Cam.me.WorldToScreenPointScreen01(isMousePress ? newPos : toolPos);
 
