@@ -14,9 +14,9 @@ public static class hGenerate {
 
     mesh.uv = new[] {
       new Vector2(0, 0),
-      new Vector2(0, 1),
+      new Vector2(1, 0),
       new Vector2(1, 1),
-      new Vector2(1, 0)
+      new Vector2(0, 1)
     };
 
     mesh.triangles = new[] {0, 2, 1, 0, 3, 2};
